@@ -1,0 +1,36 @@
+using UnityEngine;
+
+/// <summary>
+/// Ability that only carries an ammo type; the switch itself is done by code reading m_AmmoType.
+/// </summary>
+public class AbilityChangeAmmo : Ability
+{
+	[System.Serializable]
+	public class AbilityData : Ability.AbilityData
+	{
+		public WeaponAmmoType m_AmmoType;
+
+		public AbilityData()
+		{
+		}
+
+		public AbilityData(int uid)
+			: base(uid)
+		{
+		}
+
+		public override Ability Create(UID owner)
+		{
+			return new AbilityChangeAmmo(this, owner);
+		}
+	}
+
+	public WeaponAmmoType m_AmmoType;
+
+	public AbilityChangeAmmo(Ability.AbilityData _data, UID _owner)
+		: base(_data, _owner)
+	{
+		AbilityData abilityData = (AbilityData)_data;
+		m_AmmoType = abilityData.m_AmmoType;
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>
+/// A job with no arguments to run later.
+/// </summary>
+public delegate void CallBackJob ();

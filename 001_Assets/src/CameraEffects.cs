@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members, so attaching it changes nothing.
+/// </summary>
+public class CameraEffects : MonoBehaviour
+{
+    
+}

@@ -1,0 +1,9 @@
+public enum DrawMode
+{
+	/// <summary>
+	/// Additive is zero and therefore the default mode.
+	/// </summary>
+	Additive,
+	Subtractive,
+	Detail,
+}

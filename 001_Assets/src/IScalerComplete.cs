@@ -1,0 +1,7 @@
+public interface IScalerComplete
+{
+	/// <summary>
+	/// Called once scaling has finished.
+	/// </summary>
+	void OnScaleComplete ();
+}

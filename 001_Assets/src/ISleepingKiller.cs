@@ -1,0 +1,5 @@
+public interface ISleepingKiller
+{
+    void ActivateKiller();
+    void DeactivateKiller();
+}

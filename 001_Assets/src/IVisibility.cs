@@ -1,0 +1,5 @@
+public interface IVisibility
+{
+	void IOnBecameInvisible ();
+	void IOnBecameVisible ();
+}

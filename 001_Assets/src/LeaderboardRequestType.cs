@@ -1,0 +1,9 @@
+public enum LeaderboardRequestType
+{
+	/// <summary>
+	/// The type of leaderboard data to fetch with GetLeaderBoardData.
+	/// </summary>
+	Global,
+	Friends,
+	Personal
+}

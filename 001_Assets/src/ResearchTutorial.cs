@@ -1,0 +1,18 @@
+using UnityEngine;
+
+using Assets.Scripts.ui.MainMenu;
+
+using Assets.Scripts.ui.MainMenu.PlayMenuUi;
+
+/// <summary>
+/// Has no behaviour beyond what TutorialBase provides.
+/// </summary>
+public class ResearchTutorial : TutorialBase
+{
+	// Update is called once per frame
+	private void Update () 
+	{
+	}
+	
+	
+}
