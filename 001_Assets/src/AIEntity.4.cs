@@ -1,4 +1,3 @@
-using Modding;
 using Unity;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -12,7 +11,7 @@ using UnityEngine.Networking.Types;
 /// Server-owned networked character. The server changes the synced fields below through their
 /// Network* setters, and the Invoke* handlers run the server's orders on each client.
 /// </summary>
-public class AIEntity : NetworkBehaviour, IVisibility, Abilities.IAbilitiesToAllowQuery, IStunable, IPickupHandler, IDespawnInstadOfTeleport, UID.IInputActionQuery, IEffectCanHazSome, Talkable.IGetBribeAmount, ISendRemoveMessages, IMessageHandler, IRespawnable, ILoadSave, ValueListener, IEntityUi, ITrackerIconQuery, ITrackerQuery, UIEntityInfo.IInfoProvider
+public partial class AIEntity : NetworkBehaviour, IVisibility, Abilities.IAbilitiesToAllowQuery, IStunable, IPickupHandler, IDespawnInstadOfTeleport, UID.IInputActionQuery, IEffectCanHazSome, Talkable.IGetBribeAmount, ISendRemoveMessages, IMessageHandler, IRespawnable, ILoadSave, ValueListener, IEntityUi, ITrackerIconQuery, ITrackerQuery, UIEntityInfo.IInfoProvider
 {
     /// <summary>
     /// Always assign through this setter on the server. Writing m_SyncedFlags directly skips the

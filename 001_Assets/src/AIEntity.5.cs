@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Networking;
-using UID;
-using Abilities;
+using static UID;
+using static Abilities;
 
 public partial class AIEntity : NetworkBehaviour, IVisibility, IAbilitiesToAllowQuery, IStunable, IPickupHandler, IDespawnInstadOfTeleport, IInputActionQuery, IEffectCanHazSome, Talkable.IGetBribeAmount, ISendRemoveMessages, IMessageHandler, IRespawnable, ILoadSave, ValueListener, IEntityUi, ITrackerIconQuery, ITrackerQuery, UIEntityInfo.IInfoProvider {
 

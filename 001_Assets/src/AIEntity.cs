@@ -46,7 +46,6 @@ public partial class AIEntity : NetworkBehaviour, IVisibility, Abilities.IAbilit
     /// shared by every instance.
     /// </summary>
     private static bool ms_DidStaticInit;
-    private static Dictionary<int, string> ms_AnimStateHashToName;
 
     public Stats m_Stats;
     public float m_ThreatProgressionMultiplier = 1f;
@@ -354,7 +353,7 @@ public partial class AIEntity : NetworkBehaviour, IVisibility, Abilities.IAbilit
     /// Static, so a pause set here applies to every AI instance at once.
     /// </summary>
     public static float ms_PauseForNewConnection = 0;
-    public static float ms_NextTeleportDump;
+    public static float ms_NextTeleportDump = 10.0f;
     private bool m_IsInDanger;
     private uint m_JammedID;
     private bool m_JammedModifiersAdded = false;
@@ -540,16 +539,6 @@ public partial class AIEntity : NetworkBehaviour, IVisibility, Abilities.IAbilit
         "Cover_State.Cover_Step_Low_R",
         "Cover_State.Run_Low_Cover",
         "Cover_State.Walk_Low_Cover"
-    };
-
-    /// <summary>
-    /// Indexed by the AIType value, so the order must match the enum and the array length is fixed
-    /// to AIType.Max.
-    /// </summary>
-    public static Type[] ms_TypeLookup = new Type[(int)AIType.Max] {
-        /*AIType.Civilian*/ typeof(FollowAI),
-        /*AIType.Enforcer*/ typeof(SwatAI),
-        /*AIType.Boss*/     typeof(BossCuboidAI)
     };
 
     protected float m_EyeOffsetHeightFromFloor = 1.8f; // was 1.6f but the dinguses look way too small when they look at flashlight.

@@ -1,11 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.Standard_Assets.Scripts.Infrastructure;
 using Assets.Standard_Assets.Scripts.Utility_Scripts;
-using Assets.Standard_Assets.Scripts.World;
-using Radical.Collections;
-using RadicalUnityTools;
 using System.Collections;
 using UnityEngine.Networking;
 
@@ -1869,7 +1865,7 @@ public class AIWorld : MonoBehaviour
 
         if (DebugOptions.ms_DebugEnabled)
         {
-            if (VelleZo.ms_DebugLevel == DebugLineType.None)
+            if (VelleZo.ms_DebugLevel == (int)DebugLineType.None)
                 foreach (UID u in civs)
                 {
                     VelleZo.DrawLineP(u.transform.position, _pos, Color.yellow, DebugLineType.TeleportBubble,0.3f);

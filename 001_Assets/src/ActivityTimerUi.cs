@@ -1,8 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Assets.Scripts.Core;
-using Assets.Scripts.gui;
-using Assets.Scripts.input;
 using Assets.Scripts.ui.Tracker;
 
 /// <summary>

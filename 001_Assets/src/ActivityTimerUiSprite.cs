@@ -1,6 +1,4 @@
 using UnityEngine;
-using Assets.Scripts.Core;
-using Assets.Scripts.gui;
 using Assets.Scripts.ui.Tracker;
 
 /**

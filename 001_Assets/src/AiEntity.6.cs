@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.Networking;
-using JsonFx.Json;
 using UnityEngine.Networking.NetworkSystem;
 
 /// <summary>
@@ -29,7 +28,7 @@ public class StateLerpToPoint : State {
 		_agent.ForceStop();
 
 		// The agent must stay stopped for the whole lerp, since both would move the owner.
-		if( m_NavMeshAgent.GetNavStatus() != EnumNavAgentStatus.NAV_NONE ){
+		if( m_NavMeshAgent.GetNavStatus() != NavStatus.NONE ){
 			LogError( " nav status must be none when starting lerp" + m_NavMeshAgent.GetNavStatus() );
 		}
 	}
@@ -58,7 +57,7 @@ public class StateLerpToPoint : State {
 		}
 		// Release forced facing only while the agent is idle, so a newly started path keeps
 		// control.
-		if( m_WantFaceActive && m_NavMeshAgent.GetNavStatus() == EnumNavAgentStatus.NAV_NONE){
+		if( m_WantFaceActive && m_NavMeshAgent.GetNavStatus() == NavStatus.NONE){
 			AIEntity ai = m_Owner.GetComponent<AIEntity>();
 			ai.m_ForceFaceDir=false;
 		}
@@ -77,7 +76,7 @@ public class StateLerpToPoint : State {
 		return true;
 	}
 	public override bool Update(){
-		if( m_NavMeshAgent.GetNavStatus() != EnumNavAgentStatus.NAV_NONE ){
+		if( m_NavMeshAgent.GetNavStatus() != NavStatus.NONE ){
 			LogError( " nav status must be none during lerp" + m_NavMeshAgent.GetNavStatus() );
 		}
 		if(!m_Arrived){

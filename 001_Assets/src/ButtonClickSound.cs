@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-[RequireComponent(typeof(Selectable))]
+[RequireComponent(typeof(UnityEngine.UI.Selectable))]
 public class ButtonClickSound : MonoBehaviour
 {
 	[Tooltip("Specify audio cue to play, if none specified default will be MenuButtonClick")]

@@ -191,6 +191,32 @@ public class CallbackManager : MonoBehaviour
 		return _ptr.m_LogicCallbacks.Contains( callbackObject);
 	}
 
+	/// <summary>
+	/// Seconds until the delayed delegate fires, or -1 when it is not queued.
+	/// </summary>
+	public static float CallbackTimeRemaining(DelayedCallbackDelegate callbackDelegate)
+	{
+		foreach (CallbackData cd in _ptr.m_Callbacks)
+		{
+			if (cd.m_CallbackDelegate == callbackDelegate)
+			{
+				return cd.m_Time - (cd.m_useScaledTime ? Time.time : Time.unscaledTime);
+			}
+		}
+		return -1f;
+	}
+
+	/// <summary>
+	/// Takes every queued call of the delegate off the queue.
+	/// </summary>
+	public static void RemoveDelayedCallback(DelayedCallbackDelegate callbackDelegate)
+	{
+		if (_ptr != null)
+		{
+			_ptr.m_Callbacks.RemoveAll(cd => cd.m_CallbackDelegate == callbackDelegate);
+		}
+	}
+
 	public static string GetStats( )
 	{
 		string info = string.Empty;

@@ -1,4 +1,3 @@
-using FoxTrot.NavMeshAA;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

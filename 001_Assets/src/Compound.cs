@@ -361,7 +361,7 @@ public class Compound : CompoundArea, ILoadSave
                 {
                     float multiplier = ProgressionManager.Get().
                         GetCompoundBonus(ProgressionManager.BonusType.enemyHealthDebuf, GetDistrict(), m_CompoundType);
-                    units[i].GetComponent<Modifiers>().AddModifier(ModifierType.HealthModifier, multiplier);
+                    units[i].GetComponent<Modifiers>().AddModifier(ModifierType.HealthModifier, multiplier, 0f);
                 }
             }
         }

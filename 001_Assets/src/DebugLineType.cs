@@ -49,4 +49,13 @@ public enum DebugLineType
 	Door,
 	Max,
 
+	// Names from the older list of debug layers that VelleZo and some callers still use; NONE is
+	// level 0 (the frame rate line only) and BUILDINGS the top level that VelleZo clamps to.
+	NONE = 0,
+	DEFAULT = NONE,
+	Default = NONE,
+	Informational = NONE,
+	STATE = State,
+	BUILDINGS = 40,
+
 }

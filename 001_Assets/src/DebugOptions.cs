@@ -6,7 +6,6 @@ using System.Xml;
 using System.IO;
 using System.Xml.Serialization;
 using System.Linq;
-using AmplifyColor;
 using AdvancedInspector;
 using Assets.Standard_Assets.Scripts.Utility_Scripts;
 

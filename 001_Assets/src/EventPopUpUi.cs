@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Collections;
-using JsonFx.Json;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

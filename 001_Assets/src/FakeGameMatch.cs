@@ -1,6 +1,4 @@
 using System;
-using Assets.UnityEssentials;
-using Assets.UnityEssentials.Scripts;
 using UnityEngine;
 using UnityEngine.Internal;
 using UnityEngine.Networking;

@@ -1,5 +1,4 @@
 using Assets.Standard_Assets.Scripts.Utility_Scripts;
-using Assets.UnityEssentials.Scripts;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Networking.Match;

@@ -1,7 +1,5 @@
 using UnityEngine;
-using Ubiq.Rendering;
 using UnityEngine.Networking;
-using ProvenHash;
 
 /// <summary>
 /// Flying enemy drone: physics-driven hover with knockback impulses, no gore, animation or aim

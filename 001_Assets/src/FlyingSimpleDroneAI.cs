@@ -1,8 +1,6 @@
 using UnityEngine;
 using System.Collections;
-using Ubiq.Rendering;
 using System.Collections.Generic;
-using ProvenHash;
 using UnityEngine.Networking;
 using Assets.Scripts.Multiplayer;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Lane;
 /// <summary>
 /// Lazily created singleton that holds every GuardNode in a spatial grid for radius queries.
 /// </summary>

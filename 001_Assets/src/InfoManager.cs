@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using JsonFx.Json;
 
 public class InfoManager : MonoBehaviour, ValueListener
 {

@@ -34,7 +34,7 @@ public abstract class ListElementUi<T> : MonoBehaviour, ISelectHandler
     /// Keyboard navigation goes through m_Button, so entries without a button are left out of the
     /// chain.
     /// </summary>
-    public Selectable Selectable
+    public UnityEngine.UI.Selectable Selectable
     {
         get
         {

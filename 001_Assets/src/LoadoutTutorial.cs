@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using Assets.Scripts.ui.MainMenu;
-using Assets.Scripts.ui.MainMenu.PlayMenuUi;
 
 
 /// <summary>

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Messaging;
-using JsonFx.Json;
 using Messaging;
 using UnityEngine;
 

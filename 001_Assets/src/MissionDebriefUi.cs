@@ -153,11 +153,11 @@ public class MissionDebriefUi : MonoBehaviour, IListEvents<string>, IListDataSou
 				foreach( var desc in quest.GetDescriptionData() )
 				{
 					// Determine state
-					if( desc.m_ExpandDescriptionOnDebrief != ExpandBehaviour.Default )
+					if( desc.m_ExpandDescriptionOnDebrief != ExpandBehaviour.DontCare )
 					{
 						desc.m_Expanded = ( desc.m_ExpandDescriptionOnDebrief == ExpandBehaviour.Expand );
 					}
-					else if( quest.m_ExpandDescriptionsOnDebrief != ExpandBehaviour.Default )
+					else if( quest.m_ExpandDescriptionsOnDebrief != ExpandBehaviour.DontCare )
 					{
 						desc.m_Expanded = ( quest.m_ExpandDescriptionsOnDebrief == ExpandBehaviour.Expand );
 					}

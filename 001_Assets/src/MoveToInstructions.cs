@@ -3,7 +3,6 @@ using System.Collections;
 using UnityEngine;
 
 using Assets.Scripts.ui.MainMenu;
-using Assets.Scripts.ui.MainMenu.PlayMenuUi;
 
 /// <summary>
 /// Shows optional hints and a pointer to m_Destination, then deactivates itself once the first

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using LantaTec.Game.Scripts.AI;
 using UnityEngine;
 
 /// <summary>

@@ -3,7 +3,7 @@ using UnityEngine.Networking;
 /// <summary>
 /// Singleton that turns server-side events into popups on each client.
 /// </summary>
-public class NetworkEventPopupManager : NetworkBehaviour
+public partial class NetworkEventPopupManager : NetworkBehaviour
 {
     private static NetworkEventPopupManager _instance;
 
@@ -12,12 +12,12 @@ public class NetworkEventPopupManager : NetworkBehaviour
 
     void Awake()
     {
-        Assets.UnityEssentials.Scripts.MonoBehaviourExtensions.AssignSingletonRef(this, ref _instance);
+        MonoBehaviourExtensions.AssignSingletonRef(this, ref _instance);
     }
 
     void OnDestroy()
     {
-        Assets.UnityEssentials.Scripts.MonoBehaviourExtensions.ReleaseSingletonRef(this, ref _instance);
+        MonoBehaviourExtensions.ReleaseSingletonRef(this, ref _instance);
     }
 
     #region Client Events

@@ -5,7 +5,7 @@ using UnityEngine.Networking;
 /// <summary>
 /// Singleton that relays health events from the server to clients, keyed by suid.
 /// </summary>
-public class NetworkHealthManager : NetworkBehaviour
+public partial class NetworkHealthManager : NetworkBehaviour
 {
     private static NetworkHealthManager _instance;
 
@@ -19,12 +19,12 @@ public class NetworkHealthManager : NetworkBehaviour
 
     public void Awake()
     {
-        Assets.UnityEssentials.Scripts.MonoBehaviourExtensions.AssignSingletonRef(this, ref _instance);
+        MonoBehaviourExtensions.AssignSingletonRef(this, ref _instance);
     }
 
     private void OnDestroy()
     {
-        Assets.UnityEssentials.Scripts.MonoBehaviourExtensions.ReleaseSingletonRef(this, ref _instance);
+        MonoBehaviourExtensions.ReleaseSingletonRef(this, ref _instance);
     }
 
     internal static void NetworkBroadcastStates()

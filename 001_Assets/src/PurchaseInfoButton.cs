@@ -1,4 +1,3 @@
-using Reaction.Quest.Purchasable;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -11,7 +11,7 @@ public class QDistrictBonus : QBase, IQ_RewardDescription
 		Faction,
 	}
 	[Header("Will use local if not set")]
-	public District 					m_District  = global::District.Invalid;		// district
+	public District 					m_District  = global::District.NONE;		// district
 	public GroupID						m_Faction;
 	public Compound.CompoundType		m_Compound;
 	public ProgressionManager.BonusType m_Bonus;
@@ -44,14 +44,14 @@ public class QDistrictBonus : QBase, IQ_RewardDescription
 	}
 
 	/// <summary>
-	/// Returns District.Invalid, after logging an error, when no district is set or found above.
+	/// Returns District.NONE, after logging an error, when no district is set or found above.
 	/// </summary>
 	District GetDistrict()
 	{
 		District iDistrict = m_District;
-		if (iDistrict == District.Invalid)
+		if (iDistrict == District.NONE)
 			iDistrict = DistrictGroup.SearchParentsForDistrict(transform);
-		if (iDistrict == global::District.Invalid)
+		if (iDistrict == global::District.NONE)
 		{
 			Debug.LogError("Can not find district to award bonuses", transform);
 		}

@@ -185,7 +185,7 @@ public class QGiveItem : QBase, IQ_RewardDescription
 
   public static void ShowBannerPrototypesAcquired(bool plural)
   {
-    Manager.GetUIManager().ShowBannerMessage(TextManager.GetLoc(!plural ? "BANNER_PROTOTYPE_ACQUIRED" : "BANNER_PROTOTYPES_ACQUIRED"), (AudioCue) null, TextManager.GetLoc("BANNER_GET_TO_SAFETY"), -1f);
+    Manager.GetUIManager().ShowBannerMessage(TextManager.GetLoc(!plural ? "BANNER_PROTOTYPE_ACQUIRED" : "BANNER_PROTOTYPES_ACQUIRED"), null, TextManager.GetLoc("BANNER_GET_TO_SAFETY"), -1f);
   }
 
   /// <summary>

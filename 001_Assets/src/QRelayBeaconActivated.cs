@@ -20,7 +20,7 @@ public class QRelayBeaconActivated : QBase, IQ_Destructable
       this.m_District = Assets.Scripts.Messaging.DistrictGroup.SearchParentsForDistrict(this.transform);
     else
       this.m_District = this.GetComponent<Assets.Scripts.Messaging.DistrictGroup>().m_District;
-    if (this.m_District != District.None)
+    if (this.m_District != District.NONE)
       return;
     Debug.LogError((object) "Quest element does not have a valid district.", (UnityEngine.Object) this.transform);
   }

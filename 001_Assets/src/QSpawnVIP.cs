@@ -42,7 +42,7 @@ public class QSpawnVIP : QBase, IQ_GetAIEntity, IQ_Destructable, QRemovePings.IQ
     public class SaveQSpawnVIP : QSave
     {
         public uint m_VIPID = 0;
-        public WardrobeManager.Sex m_VIPSex = WardrobeManager.Sex.NONE;
+        public WardrobeManager.Sex m_VIPSex = WardrobeManager.Sex.Both;
         public int m_NameID = -1;
         public bool m_AddToPingList = true;
 
@@ -378,7 +378,7 @@ public class QSpawnVIP : QBase, IQ_GetAIEntity, IQ_Destructable, QRemovePings.IQ
             {
                 // With no entity yet and no fixed name, a random sex is chosen first and a
                 // matching random name drawn from it.
-                m_VIPSex = Random.value > 0.5f ? WardrobeManager.Sex.MALE : WardrobeManager.Sex.FEMALE;
+                m_VIPSex = Random.value > 0.5f ? WardrobeManager.Sex.Male : WardrobeManager.Sex.Female;
                 m_NameID = IdentityManager.GetRandomNameID( m_VIPSex );
             }
             else
@@ -453,7 +453,7 @@ public class QSpawnVIP : QBase, IQ_GetAIEntity, IQ_Destructable, QRemovePings.IQ
         Wardrobe wr = uid.GetComponent<Wardrobe>();
         // The body is rebuilt when a saved or chosen sex differs from the spawned rig, so the look
         // matches the name.
-        if( m_VIPSex != WardrobeManager.Sex.NONE && m_VIPSex != wr.m_Sex )
+        if( m_VIPSex != WardrobeManager.Sex.Both && m_VIPSex != wr.m_Sex )
         {
             aie.Log( "rebuild rig", 0 );
             wr.ReconstructBody( m_VIPSex );

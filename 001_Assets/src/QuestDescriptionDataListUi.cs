@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Reaction.Quest.Purchasable;
 using UnityEngine;
 using UnityEngine.UI;
 

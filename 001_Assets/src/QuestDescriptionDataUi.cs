@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using Assets.Scripts.Content;
 using UnityEngine;
 using UnityEngine.UI;
 

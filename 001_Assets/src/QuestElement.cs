@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.Messaging;
-using EventPopUpUi;
+using static EventPopUpUi;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,4 +1,3 @@
-using Assets.Scripts.Events;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,4 @@
 using System.Linq;
-using Assets.Scripts.Content;
 using UnityEngine;
 
 public class QuestListUi : ItemScrollListUi<QuestElement>, IListDataSource<QuestElement>, IListEvents<QuestElement>

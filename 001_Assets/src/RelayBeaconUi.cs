@@ -2,10 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using System.Collections.Generic;
 using Assets.Scripts.ui.MainMenu;
-using Assets.Scripts.Events;
 using System.Collections;
 using System.Linq;
-using Assets.Scripts.Events.StoryEvents.Quest;
 
 public class RelayBeaconUi : MonoBehaviour, IAgentSelectorEvents
 {

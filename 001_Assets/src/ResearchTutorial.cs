@@ -2,7 +2,6 @@ using UnityEngine;
 
 using Assets.Scripts.ui.MainMenu;
 
-using Assets.Scripts.ui.MainMenu.PlayMenuUi;
 
 /// <summary>
 /// Has no behaviour beyond what TutorialBase provides.

@@ -1,4 +1,3 @@
-using NetworkUtils;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;

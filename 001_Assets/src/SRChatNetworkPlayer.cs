@@ -1,5 +1,4 @@
 using System;
-using NetworkUtils;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;

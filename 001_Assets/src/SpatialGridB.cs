@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Linq;
 using System.Collections.Generic;
-using JsonFx.Json;
 
 [System.Serializable]
 public class SpatialGridB<T> where T : UnityEngine.Component 

@@ -26,6 +26,8 @@ public class SpriteFlasher : MonoBehaviour, Assets.Scripts.ui.IFlasher {
 
     public float FlashPeriod { get { return m_FlashPeriod; } set { m_FlashPeriod = value; } }
     public float FlashDuration { get { return m_FlashDuration; } set { m_FlashDuration = value; } }
+    public bool FlashOnEnable { get { return m_FlashOnEnable; } set { m_FlashOnEnable = value; } }
+    public bool DefaultVisible { get { return m_DefaultVisible; } set { m_DefaultVisible = value; } }
 
     public void Flash() {
         m_StartFlashTime = GetCurrentTime();

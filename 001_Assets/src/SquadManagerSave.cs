@@ -18,7 +18,7 @@ public class SquadSave
 		{
 			// Work on a copy so the time offset below never changes the live squad's value field.
 			m_Squad = _squad.ShallowCopy();
-			if (m_Squad.m_GroupID > GroupID.SCIENTISTS)
+			if (m_Squad.m_GroupID > GroupID.ScienceFaction)
 			{
 				Debug.LogError(" group id out of range" + m_Squad.m_GroupID);
 			}
@@ -380,7 +380,7 @@ public class Squad : System.IComparable<Squad>
 	public Squad() { }
 	public Squad(int index, GroupID _group, bool reinforcements = false, Compound _compound = null)
 	{
-		if (_group > GroupID.SCIENTISTS)
+		if (_group > GroupID.ScienceFaction)
 		{
 			UnityEngine.Debug.LogError( " how did that happen groupID out of range " + _group);
 		}

@@ -6,7 +6,6 @@ using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Networking.Match;
 using UnityEngine.Networking.Types;
-using Open.Nat;
 using Assets.Scripts.Multiplayer;
 using Ionic.Zip;
 using Steamworks;
@@ -1131,6 +1130,51 @@ public partial class SrNetworkManager : NATTraversal.NetworkManager, IGameMatch,
         return StartCoroutine(StartHostRoutine());
     }
 
+    private IEnumerator StartHostRoutine()
+    {
+        SceneCheck();
+        // Only a multiplayer host takes outside players; any other host allows one connection,
+        // which keeps IsMultiplayerServer false.
+        MaxConnections = EnableHost ? (int)m_MaxMultiplayerConnections : 1;
+        ConfigurePort();
+        if (EnableHost)
+        {
+            // The addresses are advertised with the game so that clients can connect directly.
+            yield return StartCoroutine(WaitForExternalAddressRoutine());
+            hostExternalIP = externalIP;
+            hostInternalIP = NetworkUtils.GetLocalIpAddress();
+        }
+        // The connection settings are also used by the proxy relay clients made later.
+        initConfig();
+
+        Debug.LogFormat("Starting host on port {0}", networkPort);
+        if (StartHost() == null)
+        {
+            Debug.LogError("Failed to start host");
+            yield break;
+        }
+        // The host's own local client has to be connected before the networked managers are
+        // spawned. The wait also ends if the server goes down meanwhile.
+        yield return this.WaitUntilTrue(() => ClientConnected || !NetworkServer.active);
+        if (!NetworkServer.active)
+        {
+            Debug.LogError("Host stopped while starting");
+            yield break;
+        }
+        OnHostStarted();
+
+        if (EnableHost && DebugOptions.GetUser().m_MPEnableMatchmaker)
+        {
+            // The relay match is listed once it is created; PublishGameRoutine waits for it.
+            ValueWrapper<MatchInfo> createMatchResult = new ValueWrapper<MatchInfo>(null);
+            yield return m_UnityMatchMakerService.DoCreateMatch(this, createMatchResult);
+            if (createMatchResult.Value == null)
+            {
+                Debug.LogError("Failed to create relay match, the game can only be joined directly");
+            }
+        }
+    }
+
     private IEnumerator WaitForExternalAddressRoutine()
     {
         if (!isDoneFetchingExternalIP)
@@ -1489,6 +1533,24 @@ public partial class SrNetworkManager : NATTraversal.NetworkManager, IGameMatch,
         {
             Debug.LogFormat("No direct connection details provided");
         }
+    }
+
+    private IEnumerator PunchThroughConnectRoutine(ValueWrapper<bool> _startClientResult)
+    {
+        _startClientResult.Value = false;
+        if (m_GameMatch.GetNatGuid() == 0 || string.IsNullOrEmpty(m_GameMatch.GetExternalIp()))
+        {
+            Debug.LogFormat("No punch-through connection details provided");
+            yield break;
+        }
+        // The hole is punched with the facilitator's help, so this machine needs its own
+        // facilitator id as well as the host's. Without it the relay is tried next.
+        if (natHelper.guid == 0)
+        {
+            Debug.LogWarningFormat("Not connected to the NAT facilitator, cannot punch through to {0}", m_GameMatch.GetNatGuid());
+            yield break;
+        }
+        Debug.LogWarningFormat("No punch-through request available for {0}, skipping", m_GameMatch.GetNatGuid());
     }
 
     public override void OnHolePunchedClient(int natListenPort, int natConnectPort, bool success)

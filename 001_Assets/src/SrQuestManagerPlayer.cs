@@ -1,7 +1,7 @@
 using UnityEngine;
 using UnityEngine.Networking;
 
-public class SrQuestManagerPlayer : NetworkBehaviour
+public partial class SrQuestManagerPlayer : NetworkBehaviour
 {
     /// <summary>
     /// Sends the ID to the server, which runs the purchase there.

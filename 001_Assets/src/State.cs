@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Networking;
-using Abilities;
+using static Abilities;
 
 public struct ExtraExitInfo
 {

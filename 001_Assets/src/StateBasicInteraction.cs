@@ -1,7 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using UnityEngine.Networking;
-using Abilities;
+using static Abilities;
 using System.Collections.Generic;
 
 public class StateBasicInteraction : State, Abilities.IAbilitiesToAllowQuery, UID.IInputActionQuery, ILoadSaveState 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Networking;
 using System.Collections.Generic;
-using GarroNix.UNetwork;
 
 /// <summary>
 /// Guard behaviour: walks to a guard point claimed from m_GuardTarget, holds it while the squad

@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.Networking;
-using GarroNix.SocialPlatforms;
-using SECTR_Unity;
 
 public class StateHijack : State
 {

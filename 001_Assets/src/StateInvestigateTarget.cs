@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Multiplayer;
 using UnityEngine.Networking;
 
 /// <summary>

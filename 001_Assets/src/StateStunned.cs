@@ -14,7 +14,7 @@ public class StateStunned : State
 
     int m_CoverWas;
 
-    SECTR_AudioCueInstance m_Sfx = null;
+    SECTR_AudioCueInstance m_Sfx;
 
     public StateStunned(Transform _owner, float _time)
         : base(_owner, false, 0f)

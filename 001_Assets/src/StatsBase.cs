@@ -1,4 +1,3 @@
-using Common;
 using UnityEngine;
 
 //descriptive stats of the character

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Standard_Assets.Scripts.Utility_Scripts;
-using SRF;
 using Steamworks;
 using UnityEngine;
 

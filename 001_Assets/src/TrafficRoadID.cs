@@ -20,7 +20,7 @@ public class TrafficRoadID : MonoBehaviour
 	// Use this for initialization
 	void Start () 
 	{
-		TrafficNodeSpatial spatial = TrafficNode.GetSpatial();
+		SpatialGridLine<TrafficEdge> spatial = TrafficNode.GetSpatial();
 		if( spatial == null )
 		{			
 			Debug.LogError( "no traffic spatial" );

@@ -1,5 +1,3 @@
-using DunGen.Demo;
-using JsonFx.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;

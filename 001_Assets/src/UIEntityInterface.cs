@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Linq;
-using Assets.Scripts.Code.Entities.Types;
 using Assets.Scripts.ui.Tracker;
 using Assets.Scripts.Util;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Assets.Scripts.Gameplay;
 using Assets.Scripts.ui.MainMenu;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -43,7 +43,7 @@ public class UITracker : MonoBehaviour, IVisibility
     }
     #endregion
 
-    public void SetTarget(Transform target, Vector3 worldOffset, Vector2 screenOffset)
+    public virtual void SetTarget(Transform target, Vector3 worldOffset, Vector2 screenOffset)
     {
         m_Target = target;
         m_3DOffset = worldOffset;

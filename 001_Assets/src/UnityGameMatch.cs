@@ -3,7 +3,6 @@ using UnityEngine.Networking.Match;
 using UnityEngine.Networking.Types;
 using System;
 using Assets.Standard_Assets.Scripts.Utility_Scripts;
-using SRF;
 
 /// <summary>
 /// A UNET match whose extra details are packed into the match name as comma-separated fields.

@@ -9,60 +9,6 @@ using UnityEngine.UI;
 using UnityEngine.Networking;
 using System;
 	 
-public enum DebugLineType
-{
-		NONE = 0,
-		FACTION = 1,
-		PLAYER = 2,
-		AI = 3,	
-		LOS = 4,
-		PEDESTRIAN = 5,
-		VEHICLE = 6,
-		MISSION = 7,	
-
-		ORDERS 	= 8,
-		EVENTS 	= 9,
-		MISC	= 10,
-		SPAWNCODE = 11,
-		PATROLS = 12,
-		RAYCASTS = 13,
-
-		INVESTIGATE = 14,
-		BOID 		= 15,
-		NAVMESH		= 16,
-		AIBASIC  	= 17,
-		AIWORLD 	= 18,
-		SQUADS		= 20,
-		IDSTEER		= 21,
-		CLIMB		= 22,
-		CAR			= 23,
-		INJURY		= 24,
-		STEER		= 25,
-		NETSQUAD	= 26,
-		PATTERNS	= 27,
-		ATTRIBUTES	= 28,
-		SIMPLESTEER = 29,
-		NEARESTPLAYER    = 30,
-
-		AIIK = 31,
-
-		LOSPIXELS = 32,
-
-		CIVILIAN = 33,
-		CHASE = 34,
-		ANIMALS = 35,
-
-		COLLISION = 36,
-
-		AISTATES = 37,
-
-		VEHIAVOID = 38,
-		BOMB = 39,
-		BUILDINGS = 40,
-	
-};
-
-
 /// <summary>
 /// Shared debug state and helpers for the overlay text, screen log pages, debug line levels and
 /// error de-duplication. All state is static, so it persists across scenes.

@@ -38,5 +38,6 @@ public class PGuid : MonoBehaviour
 
     public void Generate()
     {
+        m_Id = Guid.NewGuid().ToString();
     }
 }

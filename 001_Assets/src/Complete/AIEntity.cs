@@ -1,14 +1,10 @@
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.UI;
-using BehaviorDesigner.Runtime;
-using Abilities;
+using static Abilities;
 using Vector3 = UnityEngine.Vector3;
 using Complete;
-using RootMotion.Dynamics;
 using static Complete.NavMeshSystem;
-using Pathfinding.RVO;
-using BehaviorDesigner.Runtime.Tasks.Unity.UnityInput;
 using Pathfinding;
 
 namespace Complete {

@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Linq;
-using Assets.Scripts.utilities.extentionMethods;
-using Assets.Scripts.settings;
 
 namespace Assets.Scripts.ui.LoadOut
 {

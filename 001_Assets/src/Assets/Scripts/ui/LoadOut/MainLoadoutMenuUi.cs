@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.ui.MainMenu;
-using Assets.Scripts.network;
 using Assets.Scripts.ui.LoadOut.Augmentation;
 using Assets.Scripts.ui.LoadOut.Weapons;
 using Assets.Scripts.ui.LoadOut.Skills;

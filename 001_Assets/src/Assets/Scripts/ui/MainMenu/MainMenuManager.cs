@@ -1,5 +1,4 @@
 /// IMainMenu.cs
-using Assets.Scripts.Loadout;
 using Assets.Scripts.ui.LoadOut;
 using Assets.Standard_Assets.Scripts.Utility_Scripts;
 

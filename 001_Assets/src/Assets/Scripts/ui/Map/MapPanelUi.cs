@@ -1,6 +1,5 @@
 using System.Linq;
 using Assets.Scripts.ui.MainMenu;
-using DarkMultiPlayerCommon;
 using UnityEngine;
 using UnityEngine.EventSystems;
 

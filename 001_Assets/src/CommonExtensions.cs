@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+/// <summary>
+/// Small helpers the game calls as members of lists, strings, delegates and transforms.
+/// </summary>
+public static class CommonExtensions
+{
+    /// <summary>
+    /// Makes a new empty object with the given name under _parent, at the parent's origin.
+    /// </summary>
+    public static Transform AddChild(this Transform _parent, string _name)
+    {
+        Transform child = new GameObject(_name).transform;
+        child.SetParent(_parent, false);
+        return child;
+    }
+
+    /// <summary>
+    /// Adds _item only when the list doesn't already hold it.
+    /// </summary>
+    public static void AddUnique<T>(this IList<T> _list, T _item)
+    {
+        if (!_list.Contains(_item))
+        {
+            _list.Add(_item);
+        }
+    }
+
+    /// <summary>
+    /// Any one element, picked with the engine's random numbers; the list must not be empty.
+    /// </summary>
+    public static T RandomElement<T>(this IList<T> _list)
+    {
+        return _list[UnityEngine.Random.Range(0, _list.Count)];
+    }
+
+    /// <summary>
+    /// The index of the first element that matches, or -1.
+    /// </summary>
+    public static int FindIndex<T>(this IList<T> _list, Predicate<T> _match)
+    {
+        for (int i = 0; i < _list.Count; ++i)
+        {
+            if (_match(_list[i]))
+            {
+                return i;
+            }
+        }
+        return -1;
+    }
+
+    /// <summary>
+    /// Removes every element that matches, one RemoveAt each (so a synced list sends each removal),
+    /// and returns how many went.
+    /// </summary>
+    public static int RemoveAll<T>(this IList<T> _list, Predicate<T> _match)
+    {
+        int removed = 0;
+        for (int i = _list.Count - 1; i >= 0; --i)
+        {
+            if (_match(_list[i]))
+            {
+                _list.RemoveAt(i);
+                removed++;
+            }
+        }
+        return removed;
+    }
+
+    public static bool ContainsIgnoreCase(this string _text, string _value)
+    {
+        return _text.IndexOf(_value, StringComparison.OrdinalIgnoreCase) >= 0;
+    }
+
+    public static void SafeInvoke(this Action _action)
+    {
+        Utils.SafeInvoke(_action);
+    }
+
+    public static void SafeInvoke<T>(this Action<T> _action, T _arg)
+    {
+        Utils.SafeInvoke(_action, _arg);
+    }
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// How two groups stand towards each other.
+/// </summary>
+public enum RelationshipType
+{
+    Neutral,
+    Ally,
+    Enemies,
+}

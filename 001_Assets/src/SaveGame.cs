@@ -1,0 +1,395 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+using UnityEngine;
+
+/// <summary>
+/// A saved game: the save components of every UID'd object (what their ILoadSave components hand
+/// over) and the player's totals, written as XML into a slot file of the current user's folder.
+/// Loading runs in phases: reset the world, give each component its save back, then report
+/// completion. The static side keeps the users and the save slots.
+/// </summary>
+public class SaveGame
+{
+    public const int CurrentSaveVersion = 3;
+
+    /// <summary>
+    /// The single save file from before user folders.
+    /// </summary>
+    public const int LegacySlot = -1;
+
+    public const int SaveSlotCount = 10;
+    public const int AutoSaveSlot = SaveSlotCount;
+
+    public enum ResetPass
+    {
+        RESET = 0,
+        CHARACTER_DESPAWN = 1,
+        COUNT
+    }
+
+    // Load phases returned by RestoreFromSave; 0 means done.
+    private const int PhaseReset = 0;
+    private const int PhaseRestore = 1;
+    private const int PhaseComplete = 2;
+    private const int PhaseCount = 3;
+
+    public delegate void ResetDelegate(int pass, bool lastPass);
+
+    public static event ResetDelegate OnReset;
+    public static event Action OnLoadComplete;
+    public static event Action OnCurrentUserChanged;
+    public static event Action AddDeleteUserEvent;
+
+    private static UserData ms_CurrentUser;
+    private static int ms_ActiveSlot = LegacySlot - 1;
+
+    // Saved fields: the checksums hold agent deaths, facilities infiltrated and total play time.
+    public int m_SaveVersion = CurrentSaveVersion;
+    public int m_CheckSum1;
+    public int m_CheckSum2;
+    public float m_CheckSum3;
+    public SaveUIDDictionary<SaveComponentsNoUID> m_Entities;
+
+    public SaveGame()
+    {
+    }
+
+    /// <summary>
+    /// Collects the save of every object with a UID now in the scene.
+    /// </summary>
+    public SaveGame(List<InputControl.PlayerEntity> playerEntities, float timeTotal, int agentDeaths, int facilitiesInfiltrated)
+    {
+        m_CheckSum1 = agentDeaths;
+        m_CheckSum2 = facilitiesInfiltrated;
+        m_CheckSum3 = timeTotal;
+
+        Dictionary<UID, SaveComponentsNoUID> entities = new Dictionary<UID, SaveComponentsNoUID>();
+        foreach (UID uid in UnityEngine.Object.FindObjectsOfType<UID>())
+        {
+            if (!uid.m_Despawned && !entities.ContainsKey(uid))
+            {
+                entities.Add(uid, new SaveComponentsNoUID(uid.gameObject));
+            }
+        }
+        m_Entities = SaveUIDDictionary<SaveComponentsNoUID>.FromDictionary(entities);
+    }
+
+    #region Users
+
+    public static UserData CurrentUser
+    {
+        get { return ms_CurrentUser; }
+        set
+        {
+            ms_CurrentUser = value;
+            ms_ActiveSlot = LegacySlot - 1;
+            if (OnCurrentUserChanged != null)
+            {
+                OnCurrentUserChanged();
+            }
+        }
+    }
+
+    public static string UsersFolder
+    {
+        get { return Path.Combine(Application.persistentDataPath, "Users"); }
+    }
+
+    public static string GetUserFolder(string userName)
+    {
+        return Path.Combine(UsersFolder, userName);
+    }
+
+    public static bool UserFolderExists(string userName)
+    {
+        return ValidUserName(userName) && Directory.Exists(GetUserFolder(userName));
+    }
+
+    /// <summary>
+    /// Not empty and usable as a folder name.
+    /// </summary>
+    public static bool ValidUserName(string userName)
+    {
+        return !string.IsNullOrEmpty(userName) && userName.Trim().Length == userName.Length
+               && userName.IndexOfAny(Path.GetInvalidFileNameChars()) < 0 && userName != "." && userName != "..";
+    }
+
+    public static List<UserData> GetUsers()
+    {
+        List<UserData> users = new List<UserData>();
+        if (Directory.Exists(UsersFolder))
+        {
+            foreach (string folder in Directory.GetDirectories(UsersFolder).OrderBy(f => f))
+            {
+                UserData user = UserData.Load(Path.GetFileName(folder));
+                if (user != null)
+                {
+                    users.Add(user);
+                }
+            }
+        }
+        return users;
+    }
+
+    public static UserData GetUser(string userName)
+    {
+        return UserFolderExists(userName) ? UserData.Load(userName) : null;
+    }
+
+    public static UserData CreateUser(string userName)
+    {
+        UserData user = new UserData(userName);
+        user.Save();
+        if (AddDeleteUserEvent != null)
+        {
+            AddDeleteUserEvent();
+        }
+        return user;
+    }
+
+    #endregion
+
+    #region Slots
+
+    private static string GetSlotPath(int slot)
+    {
+        if (slot == LegacySlot || CurrentUser == null)
+        {
+            return Path.Combine(Application.persistentDataPath, "savegame.xml");
+        }
+        string fileName = slot == AutoSaveSlot ? "autosave.xml" : "save" + slot + ".xml";
+        return Path.Combine(GetUserFolder(CurrentUser.UserName), fileName);
+    }
+
+    public static List<SaveSlotInfo> GetSaveSlots()
+    {
+        List<SaveSlotInfo> slots = new List<SaveSlotInfo>();
+        for (int slot = 0; slot <= AutoSaveSlot; slot++)
+        {
+            slots.Add(GetSaveSlotInfo(slot));
+        }
+        return slots;
+    }
+
+    private static SaveSlotInfo GetSaveSlotInfo(int slot)
+    {
+        string path = GetSlotPath(slot);
+        bool empty = !File.Exists(path);
+        string title = slot == AutoSaveSlot ? "AUTOSAVE" : "SLOT " + (slot + 1);
+        if (!empty)
+        {
+            title += " " + File.GetLastWriteTime(path).ToString("yyyy-MM-dd HH:mm");
+        }
+        return new SaveSlotInfo(title, slot, empty, slot == AutoSaveSlot);
+    }
+
+    /// <summary>
+    /// The save files of the current user, newest first.
+    /// </summary>
+    public static List<string> GetCurrentUserSaveFiles()
+    {
+        List<string> files = new List<string>();
+        if (CurrentUser != null)
+        {
+            for (int slot = 0; slot <= AutoSaveSlot; slot++)
+            {
+                if (File.Exists(GetSlotPath(slot)))
+                {
+                    files.Add(GetSlotPath(slot));
+                }
+            }
+        }
+        return files.OrderByDescending(f => File.GetLastWriteTime(f)).ToList();
+    }
+
+    /// <summary>
+    /// The slot of the user's newest save, or -1 with none.
+    /// </summary>
+    public static int GetFirstUserSaveSlot()
+    {
+        List<string> files = GetCurrentUserSaveFiles();
+        if (files.Count == 0)
+        {
+            return -1;
+        }
+        for (int slot = 0; slot <= AutoSaveSlot; slot++)
+        {
+            if (GetSlotPath(slot) == files[0])
+            {
+                return slot;
+            }
+        }
+        return -1;
+    }
+
+    public static SaveSlotInfo GetFirstUserSaveSlotInfo()
+    {
+        return GetSaveSlotInfo(GetFirstUserSaveSlot());
+    }
+
+    /// <summary>
+    /// True for the slot that the game in play was last loaded from or saved to.
+    /// </summary>
+    public static bool IsActive(int slot)
+    {
+        return slot == ms_ActiveSlot;
+    }
+
+    public static bool HasActiveSave()
+    {
+        return ms_ActiveSlot >= LegacySlot && File.Exists(GetSlotPath(ms_ActiveSlot));
+    }
+
+    #endregion
+
+    #region Save and load
+
+    public bool Save(int slot)
+    {
+        string path = GetSlotPath(slot);
+        try
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            XmlSerializer serializer = new XmlSerializer(typeof(SaveGame));
+            using (FileStream stream = new FileStream(path, FileMode.Create))
+            {
+                serializer.Serialize(stream, this);
+            }
+        }
+        catch (Exception e)
+        {
+            Debug.LogError("SaveGame: failed to write " + path + ": " + e);
+            return false;
+        }
+        if (slot != AutoSaveSlot)
+        {
+            ms_ActiveSlot = slot;
+        }
+        return true;
+    }
+
+    public bool SaveActive()
+    {
+        return HasActiveSave() && Save(ms_ActiveSlot);
+    }
+
+    public bool SaveAuto()
+    {
+        return Save(AutoSaveSlot);
+    }
+
+    /// <summary>
+    /// The save in the slot, or null when there is none or it can't be read.
+    /// </summary>
+    public static SaveGame Load(int slot)
+    {
+        string path = GetSlotPath(slot);
+        if (!File.Exists(path))
+        {
+            return null;
+        }
+        try
+        {
+            XmlSerializer serializer = new XmlSerializer(typeof(SaveGame));
+            using (FileStream stream = new FileStream(path, FileMode.Open, FileAccess.Read))
+            {
+                SaveGame saveGame = (SaveGame)serializer.Deserialize(stream);
+                ms_ActiveSlot = slot;
+                return saveGame;
+            }
+        }
+        catch (Exception e)
+        {
+            Debug.LogError("SaveGame: failed to read " + path + ": " + e);
+            return null;
+        }
+    }
+
+    public static SaveGame LoadActive()
+    {
+        return HasActiveSave() ? Load(ms_ActiveSlot) : null;
+    }
+
+    public static float GetLoadProgressPct(int phase)
+    {
+        return phase <= 0 ? 1f : (float)phase / PhaseCount;
+    }
+
+    /// <summary>
+    /// Runs one load phase and returns the next, 0 when the load is complete.
+    /// </summary>
+    public int RestoreFromSave(int phase)
+    {
+        switch (phase)
+        {
+            case PhaseReset:
+                Reset();
+                return PhaseRestore;
+            case PhaseRestore:
+                RestoreComponents();
+                return PhaseComplete;
+            default:
+                if (OnLoadComplete != null)
+                {
+                    OnLoadComplete();
+                }
+                return 0;
+        }
+    }
+
+    private static void Reset()
+    {
+        for (int pass = 0; pass < (int)ResetPass.COUNT; pass++)
+        {
+            if (OnReset != null)
+            {
+                OnReset(pass, pass == (int)ResetPass.COUNT - 1);
+            }
+        }
+    }
+
+    /// <summary>
+    /// Each saved component goes back to the component of the same type on its object.
+    /// </summary>
+    private void RestoreComponents()
+    {
+        if (m_Entities == null || m_Entities.m_Values == null)
+        {
+            return;
+        }
+        foreach (KeyValuePair<UID, SaveComponentsNoUID> entity in m_Entities.ToDictionary())
+        {
+            Component[] components = entity.Key.GetComponentsInChildren<Component>();
+            foreach (SaveComponentBase save in entity.Value.m_Components)
+            {
+                Component component = components.FirstOrDefault(c => c is ILoadSave && c.GetType().ToString() == save.GetName());
+                if (component == null)
+                {
+                    Debug.LogError("SaveGame: no " + save.GetName() + " on " + entity.Key.name);
+                    continue;
+                }
+                try
+                {
+                    ((ILoadSave)component).FromSave(save);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogError(" Load Exception " + e);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// The position that tells an object apart in a save.
+    /// </summary>
+    public static Vector3 GetUniquePos(GameObject go)
+    {
+        return go.transform.position;
+    }
+
+    #endregion
+}

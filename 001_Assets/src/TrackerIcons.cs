@@ -1,0 +1,8 @@
+/// <summary>
+/// Index into UIManager.m_EntityTrackerSprites.
+/// </summary>
+public enum TrackerIcons
+{
+    Hacked,
+    HasItems
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Base of the world-space buttons: the component that receives the press and hover messages of its
+/// collider and that a UIOwner is told about.
+/// </summary>
+public class UIEventListener : MonoBehaviour
+{
+}

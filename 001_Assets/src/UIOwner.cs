@@ -1,0 +1,7 @@
+/// <summary>
+/// Owner of world-space buttons: handles their presses.
+/// </summary>
+public interface UIOwner
+{
+    void OnPressHandler(UIEventListener btn);
+}

@@ -1,0 +1,6 @@
+// Stand-in for MegaWires: a wire hung between poles. Its shape is not computed here.
+using UnityEngine;
+
+public class MegaWire : MonoBehaviour
+{
+}

@@ -1,0 +1,13 @@
+// Part of the engine stand-in: UnityEngine.HideFlags (editor flags; nothing reads them here).
+using System;
+
+namespace UnityEngine
+{
+	[Flags]
+	public enum HideFlags
+	{
+		None = 0,
+		NotEditable = 8,
+		HideAndDontSave = 61
+	}
+}

@@ -1,0 +1,74 @@
+// Part of the engine stand-in: asset loading (plain: the stand-in has no packed assets, so Resources and asset
+// bundles find nothing; the operations are done at once).
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+	// A load that the engine would do in the background; here it is done when it is handed out.
+	public class AsyncOperation : YieldInstruction
+	{
+		internal AsyncOperation() { }
+
+		public bool isDone => true;
+		public float progress => 1f;
+	}
+
+	public sealed class AssetBundleCreateRequest : AsyncOperation
+	{
+		public AssetBundle assetBundle { get; internal set; }
+	}
+
+	public sealed class AssetBundle : Object
+	{
+		public static AssetBundle LoadFromFile(string path) => null;
+		public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) => new AssetBundleCreateRequest();
+		public T[] LoadAllAssets<T>() where T : Object => new T[0];
+		public void Unload(bool unloadAllLoadedObjects) => Destroy(this);
+	}
+
+	public static class Resources
+	{
+		public static Object Load(string path) => null;
+		public static T Load<T>(string path) where T : Object => null;
+		public static T[] LoadAll<T>(string path) where T : Object => new T[0];
+
+		// The objects the engine has in memory, active or not.
+		public static T[] FindObjectsOfTypeAll<T>() where T : Object
+		{
+			List<T> found = new List<T>();
+			foreach (Object o in new List<Object>(Object.ms_live.Values))
+				if (o is T t && !o.m_destroyed)
+					found.Add(t);
+			return found.ToArray();
+		}
+	}
+
+	public sealed class TextAsset : Object
+	{
+		public string text { get; internal set; } = "";
+		public override string ToString() => text;
+	}
+
+	public sealed class Font : Object { }
+
+	// A download (plain: there is no network; a file:// address is read from the disk). It is done when made, so a
+	// coroutine that yields it goes on in the next frame.
+	public sealed class WWW : System.IDisposable
+	{
+		public WWW(string url)
+		{
+			const string file = "file://";
+			if (!url.StartsWith(file))
+				error = "No network in the stand-in";
+			else if (File.Exists(url.Substring(file.Length)))
+				bytes = File.ReadAllBytes(url.Substring(file.Length));
+			else
+				error = "Couldn't open file " + url.Substring(file.Length);
+		}
+
+		public string error { get; }
+		public byte[] bytes { get; }
+		public void Dispose() { }
+	}
+}

@@ -1,0 +1,27 @@
+// Part of the engine stand-in: the immediate-mode GUI and the old GUI text (plain: nothing is drawn, no button is
+// clicked).
+namespace UnityEngine
+{
+	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+
+	public static class GUI
+	{
+		public static bool Button(Rect position, string text) => false;
+	}
+
+	public static class GUILayout
+	{
+		public static void Label(string text) { }
+	}
+
+	public class GUIStyle { }
+
+	public sealed class GUIText : Behaviour
+	{
+		Material m_material;
+
+		public string text { get; set; }
+		public int fontSize { get; set; }
+		public Material material { get => m_material ?? (m_material = new Material((Shader)null)); set => m_material = value; }
+	}
+}

@@ -1,0 +1,93 @@
+// Part of the engine stand-in: Input (plain: nothing is pressed and the axes rest, unless the host sets the state
+// through SetKey, SetMouseButton, SetMousePosition, SetAxis and SetInputString; a key or button set down between
+// two frames reads as "down" in the next frame only, and as held until it is set up again).
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public static class Input
+	{
+		// For each key held: the frame in which it went down.
+		static readonly Dictionary<KeyCode, int> ms_held = new Dictionary<KeyCode, int>();
+		static readonly Dictionary<string, float> ms_axes = new Dictionary<string, float>();
+		static string ms_inputString = "";
+		static int ms_inputStringFrame = -1;
+
+		public static Vector3 mousePosition { get; private set; }
+
+		// The host's side: the state of the keys, buttons, pointer and axes.
+		public static void SetKey(KeyCode key, bool down)
+		{
+			if (!down)
+				ms_held.Remove(key);
+			else if (!ms_held.ContainsKey(key))
+				ms_held[key] = Time.frameCount + 1;
+		}
+		public static void SetMouseButton(int button, bool down) => SetKey(KeyCode.Mouse0 + button, down);
+		public static void SetMousePosition(Vector3 position) => mousePosition = position;
+		public static void SetAxis(string axisName, float value) => ms_axes[axisName] = value;
+		// The text typed for the next frame.
+		public static void SetInputString(string text)
+		{
+			ms_inputString = text ?? "";
+			ms_inputStringFrame = Time.frameCount + 1;
+		}
+
+		public static bool GetKey(KeyCode key) => ms_held.TryGetValue(key, out int frame) && frame <= Time.frameCount;
+		public static bool GetKeyDown(KeyCode key) => ms_held.TryGetValue(key, out int frame) && frame == Time.frameCount;
+		public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
+		public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
+		public static float GetAxis(string axisName) => ms_axes.TryGetValue(axisName, out float v) ? v : 0f;
+		public static string inputString => ms_inputStringFrame == Time.frameCount ? ms_inputString : "";
+
+		public static bool anyKeyDown
+		{
+			get
+			{
+				foreach (int frame in ms_held.Values)
+					if (frame == Time.frameCount)
+						return true;
+				return false;
+			}
+		}
+	}
+
+	public enum CursorMode { Auto, ForceSoftware }
+	public enum CursorLockMode { None, Locked, Confined }
+
+	// The pointer's look and lock (plain: kept as set).
+	public static class Cursor
+	{
+		public static CursorLockMode lockState { get; set; }
+		public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
+	}
+
+	public struct Resolution
+	{
+		public int width { get; set; }
+		public int height { get; set; }
+		public int refreshRate { get; set; }
+	}
+
+	// A fixed screen of 1920 by 1080; SetResolution keeps what it is given.
+	public static class Screen
+	{
+		public static int width { get; private set; } = 1920;
+		public static int height { get; private set; } = 1080;
+		public static bool fullScreen { get; set; } = true;
+		public static Resolution currentResolution => new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+		public static Resolution[] resolutions => new Resolution[]
+		{
+			new Resolution { width = 1280, height = 720, refreshRate = 60 },
+			new Resolution { width = 1600, height = 900, refreshRate = 60 },
+			new Resolution { width = 1920, height = 1080, refreshRate = 60 },
+		};
+
+		public static void SetResolution(int width, int height, bool fullscreen)
+		{
+			Screen.width = width;
+			Screen.height = height;
+			fullScreen = fullscreen;
+		}
+	}
+}

@@ -1,0 +1,157 @@
+// Part of the engine stand-in: UnityEngine.Networking.NetworkConnection, one end of a connection
+// between a server and a client. There is no transport to other machines: only the in-process pair
+// that joins a host's server to its own local client carries bytes. A message is framed by
+// NetworkWriter (length, type, content), handed to the other end and read there with NetworkReader,
+// then given to the handler registered for its type.
+using System.Collections.Generic;
+
+namespace UnityEngine.Networking
+{
+	public class NetworkConnection
+	{
+		public int hostId = -1;
+		public int connectionId = -1;
+		public bool isReady;
+		public string address;
+
+		private readonly List<PlayerController> m_PlayerControllers = new List<PlayerController>();
+		private Dictionary<short, NetworkMessageDelegate> m_MessageHandlers = new Dictionary<short, NetworkMessageDelegate>();
+		private NetworkConnection m_Peer;
+
+		public List<PlayerController> playerControllers { get { return m_PlayerControllers; } }
+
+		public bool isConnected { get { return hostId != -1; } }
+
+		public virtual void Initialize(string networkAddress, int networkHostId, int networkConnectionId, HostTopology hostTopology)
+		{
+			address = networkAddress;
+			hostId = networkHostId;
+			connectionId = networkConnectionId;
+		}
+
+		// There are no transport channels to configure.
+		public bool SetChannelOption(int channelId, ChannelOption option, int value)
+		{
+			return false;
+		}
+
+		internal void SetHandlers(Dictionary<short, NetworkMessageDelegate> handlers)
+		{
+			m_MessageHandlers = handlers;
+		}
+
+		// Joins two connections of this process so that what one sends the other receives.
+		internal static void Pair(NetworkConnection a, NetworkConnection b)
+		{
+			a.m_Peer = b;
+			b.m_Peer = a;
+		}
+
+		internal NetworkConnection peer { get { return m_Peer; } }
+
+		public void RegisterHandler(short msgType, NetworkMessageDelegate handler)
+		{
+			m_MessageHandlers[msgType] = handler;
+		}
+
+		internal void SetPlayerController(PlayerController player)
+		{
+			while (player.playerControllerId >= m_PlayerControllers.Count)
+			{
+				m_PlayerControllers.Add(new PlayerController());
+			}
+			m_PlayerControllers[player.playerControllerId] = player;
+		}
+
+		public virtual bool Send(short msgType, MessageBase msg)
+		{
+			return SendByChannel(msgType, msg, Channels.DefaultReliable);
+		}
+
+		public virtual bool SendByChannel(short msgType, MessageBase msg, int channelId)
+		{
+			NetworkWriter writer = new NetworkWriter();
+			writer.StartMessage(msgType);
+			msg.Serialize(writer);
+			writer.FinishMessage();
+			return SendWriter(writer, channelId);
+		}
+
+		public virtual bool SendWriter(NetworkWriter writer, int channelId)
+		{
+			return SendBytes(writer.AsArray(), writer.Position, channelId);
+		}
+
+		// Only an in-process pair delivers; with no transport anything else is not sent.
+		public virtual bool SendBytes(byte[] bytes, int numBytes, int channelId)
+		{
+			if (m_Peer == null)
+			{
+				return false;
+			}
+			byte[] copy = new byte[numBytes];
+			System.Array.Copy(bytes, copy, numBytes);
+			m_Peer.TransportReceive(copy, numBytes, channelId);
+			return true;
+		}
+
+		// Splits the bytes into messages (ushort length, short type, content) and runs each one's handler.
+		internal void TransportReceive(byte[] bytes, int numBytes, int channelId)
+		{
+			NetworkReader reader = new NetworkReader(bytes, numBytes);
+			while (reader.Position < numBytes)
+			{
+				ushort size = reader.ReadUInt16();
+				short msgType = reader.ReadInt16();
+				InvokeHandler(msgType, new NetworkReader(reader.ReadBytes(size)), channelId);
+			}
+		}
+
+		internal bool InvokeHandler(short msgType, NetworkReader reader, int channelId)
+		{
+			NetworkMessageDelegate handler;
+			if (!m_MessageHandlers.TryGetValue(msgType, out handler))
+			{
+				if (LogFilter.logWarn)
+				{
+					Debug.LogWarning("Unknown message ID " + msgType + " connId:" + connectionId);
+				}
+				return false;
+			}
+			handler(new NetworkMessage { msgType = msgType, conn = this, reader = reader, channelId = channelId });
+			return true;
+		}
+
+		// Ends the connection; an in-process pair tells both ends' disconnect handlers.
+		public void Disconnect()
+		{
+			NetworkConnection peer = m_Peer;
+			Drop();
+			if (peer != null)
+			{
+				peer.InvokeHandler(MsgType.Disconnect, new NetworkReader(new byte[0]), Channels.DefaultReliable);
+				InvokeHandler(MsgType.Disconnect, new NetworkReader(new byte[0]), Channels.DefaultReliable);
+			}
+		}
+
+		// Ends the connection at both ends of an in-process pair without telling any handler, as when
+		// the server or client of this process shuts down.
+		internal void Drop()
+		{
+			isReady = false;
+			hostId = -1;
+			if (m_Peer != null)
+			{
+				m_Peer.isReady = false;
+				m_Peer.hostId = -1;
+				m_Peer.m_Peer = null;
+				m_Peer = null;
+			}
+		}
+
+		public override string ToString()
+		{
+			return string.Format("hostId: {0} connectionId: {1} isReady: {2}", hostId, connectionId, isReady);
+		}
+	}
+}

@@ -1,0 +1,62 @@
+// Part of the engine stand-in: UnityEngine.UI.Slider. The value is kept within minValue..maxValue (whole
+// when wholeNumbers) and onValueChanged fires when it changes.
+using System;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+	public class Slider : Selectable
+	{
+		[Serializable]
+		public class SliderEvent : UnityEvent<float>
+		{
+		}
+
+		float m_MinValue;
+		float m_MaxValue = 1f;
+		bool m_WholeNumbers;
+		float m_Value;
+		SliderEvent m_OnValueChanged = new SliderEvent();
+
+		public SliderEvent onValueChanged
+		{
+			get { return m_OnValueChanged; }
+			set { m_OnValueChanged = value; }
+		}
+
+		public float minValue
+		{
+			get { return m_MinValue; }
+			set { m_MinValue = value; Set(m_Value); }
+		}
+
+		public float maxValue
+		{
+			get { return m_MaxValue; }
+			set { m_MaxValue = value; Set(m_Value); }
+		}
+
+		public bool wholeNumbers
+		{
+			get { return m_WholeNumbers; }
+			set { m_WholeNumbers = value; Set(m_Value); }
+		}
+
+		public float value
+		{
+			get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
+			set { Set(value); }
+		}
+
+		void Set(float input)
+		{
+			float v = Mathf.Clamp(input, m_MinValue, m_MaxValue);
+			if (m_WholeNumbers)
+				v = Mathf.Round(v);
+			if (m_Value == v)
+				return;
+			m_Value = v;
+			m_OnValueChanged.Invoke(v);
+		}
+	}
+}
