@@ -78,7 +78,7 @@ public class ATMNetwork : MonoBehaviour
         if (prev != now)
         {
             // Hub only
-            if(m_IAmBank != MoneyManager.Banks.Bank_0)
+            if(m_IAmBank != MoneyManager.Banks.NotAssigned)
             {
                 Manager.GetMoneyManager().UpdateBankSiphonAmount(m_IAmBank, now);
             }

@@ -560,7 +560,7 @@ public class AudioManager : MonoBehaviour
             {
                 // This needs m_CorpSpeech to hold an entry at the Acknowledge index. Unlike
                 // PlayCorpSpeech, there is no bounds check here.
-                m_CorpSpeechInstance = SECTR_AudioSystem.Play( m_CorpSpeech[(int)CorpAudio.Acknowledge], transform, Vector3.zero, false );
+                m_CorpSpeechInstance = SECTR_AudioSystem.Play( m_CorpSpeech[(int)CorpAudio.GenericBanterAffirmitive], transform, Vector3.zero, false );
                 if ( m_CorpSpeechStartBeep != null )
                 {
                     SECTR_AudioSystem.Play( m_CorpSpeechStartBeep, transform, Vector3.zero, false );

@@ -77,7 +77,7 @@ public class BI_AbilityCancel : MonoBehaviour, BasicInteractable.IBasicInteracta
                 {
                     Ability b = a.GetAbility(ids[i]);
                     // Inactive abilities are skipped so Cancel is only called on running ones.
-                    if (b != null && b.m_State != Ability.State.inactive)
+                    if (b != null && b.m_State != Ability.AbilityState.ready)
                     {
                         b.Cancel();
                     }

@@ -251,7 +251,7 @@ public class CloneManager : NetworkBehaviour
         Utils.PushSetRandomSeed(cloneableData.RandomSeed);
         try
         {
-            if (wardrobe.m_Sex == Sex.None)
+            if (wardrobe.m_Sex == WardrobeManager.Sex.Both)
             {
                 cloneableData.Sex = Wardrobe.GenerateRandomSex();
             }

@@ -844,7 +844,7 @@ public class ClonePanelUi : LoadOutPanelUi, IListEvents<CloneableData>, IListDat
 
         if( CanAssign() )
         {
-            yield return Manager.GetUIManager().DoModalMessageBox( TextManager.GetLoc("APPLY_CLONE_CHANGES_TITLE"), TextManager.GetLoc("APPLY_CLONE_CHANGES_MSG"), InputBoxUi.InputBoxTypes.YESNO, TextManager.GetLoc("YES"), TextManager.GetLoc("NO"));
+            yield return Manager.GetUIManager().DoModalMessageBox( TextManager.GetLoc("APPLY_CLONE_CHANGES_TITLE"), TextManager.GetLoc("APPLY_CLONE_CHANGES_MSG"), InputBoxUi.InputBoxTypes.MbOkcancel, TextManager.GetLoc("YES"), TextManager.GetLoc("NO"));
            
             try
             {

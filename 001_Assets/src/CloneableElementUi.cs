@@ -76,7 +76,7 @@ internal class CloneableElementUi : ListElementUi<CloneableData>
         yield return Manager.GetUIManager().DoModalMessageBox(
             TextManager.GetLoc("DELETE_CLONE_SOURCE_TITLE"),
             string.Format(TextManager.GetLoc("DELETE_CLONE_SOURCE_MSG"), CloneManager.GetCloneName(m_CloneableData.IdentityId)),
-            InputBoxUi.InputBoxTypes.OkCancel
+            InputBoxUi.InputBoxTypes.MbOkcancel
         );
 
         // If user hit ok answer then perform delete

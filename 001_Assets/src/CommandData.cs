@@ -105,4 +105,17 @@ public struct CommandData
 		m_Extra = 0;
 		m_GotoIcon = null;
 	}
+
+	public CommandData( uint _UID, CommandID _command )
+	{
+		m_UID = _UID;
+		m_Command = _command;
+		m_TargetUID = 0;
+		m_TargetSUID = 0;
+		m_Pos = Vector3.zero;
+		m_Index = -1;
+		m_Flags = 0;
+		m_Extra = 0;
+		m_GotoIcon = null;
+	}
 }

@@ -10,4 +10,5 @@ public enum CommandFlags
 	QUEUED = 0x1,
 	SPRINT = 0x2,
 	TARGET_IS_INDEX = 0x4,
+	PROTECT = 0x8,
 }

@@ -655,11 +655,11 @@ public class CoverGen
                                 if (!leftt)
                                 {
                                     _cn.m_StepOut = _cn.transform.position + perpRight;
-                                    _cn.m_CoverFlags |= CoverNode.CoverFlags.StepOutRight;
+                                    _cn.m_CoverFlags |= (int)CoverFlags.RIGHT;
                                 }
                                 if (!rightt)
                                 {
-                                    _cn.m_CoverFlags |= CoverNode.CoverFlags.StepOutLeft;
+                                    _cn.m_CoverFlags |= (int)CoverFlags.LEFT;
                                     _cn.m_StepOut = _cn.transform.position - perpRight;
                                 }
 

@@ -129,7 +129,7 @@ public class CoverManager : MonoBehaviour {
             for (int j = 0; j < 20; j++)
             {
                 CoverNode cn = AllocCover();
-                cn.m_CoverFlags |= (int)CoverFlags.COVER_FAKE;
+                cn.m_CoverFlags |= (int)CoverFlags.FAKE;
                 m_FakeCoverNodesFree[i].Enqueue(cn);
             }
         }
@@ -160,12 +160,12 @@ public class CoverManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Only nodes carrying COVER_FAKE may come back into a pool; anything else is logged and
+    /// Only nodes carrying FAKE may come back into a pool; anything else is logged and
     /// dropped.
     /// </summary>
     public void FreeFakeCover(CoverNode cn)
     {
-        if ((cn.m_CoverFlags & (int)CoverFlags.COVER_FAKE) == 0 )
+        if ((cn.m_CoverFlags & (int)CoverFlags.FAKE) == 0 )
         {
             Debug.LogError(" trying to free a fake cover node that itsnt fake");
             return;

@@ -38,7 +38,7 @@ public class CurrentVersionUi : UnityEngine.MonoBehaviour
 
         var lConnectionType = Manager.GetNetworkManager().ClientConnectionType;
         // Offline, the text shows only the version string.
-        if (lConnectionType != SrNetworkManager.ConnectionRole.None) // Don't show connection type when we are offline
+        if (lConnectionType != ClientConnectionType.None) // Don't show connection type when we are offline
         {
             lText.text = lText.text + " " + Manager.GetNetworkManager().GetCurrentConnectionTypeTxt();
         }

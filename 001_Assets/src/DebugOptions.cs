@@ -1858,7 +1858,7 @@ public class DebugOptions : MonoBehaviour
 
         if (restartRequried)
         {
-            yield return Manager.GetUIManager().DoModalMessageBox(TextManager.GetLoc("MENU_VIDEO_Quality", true), TextManager.GetLoc("RESTART_REQUIRED", true));
+            yield return Manager.GetUIManager().DoModalMessageBox(TextManager.GetLoc("MENU_VIDEO_Quality", true), TextManager.GetLoc("RESTART_REQUIRED", true), InputBoxUi.InputBoxTypes.MbOk);
             PlayerPrefs.SetInt(GraphicsQualityKey, _level);
         }
         else

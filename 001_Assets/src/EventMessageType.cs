@@ -30,6 +30,11 @@ public enum EventMessageType
 	MARKER_SUSPICIOUS                       = 20,
 	DOOR_NOISE								= 21,
 	HACKING_NOISE							= 22,
+	DOOR_OPEN								= 23,
+	DOOR_BROKEN								= 24,
+	UNCONCIOUS								= 25,
+	DEATH									= 26,
+	FOUND_TARGET							= 27,
 
 	// Other
 	FUNCTIONAL                              = 100,

@@ -20,7 +20,7 @@ public class Faction
 	/// <summary>
 	/// One entry per GroupID, indexed by the group's integer value.
 	/// </summary>
-	public Relationship[] m_Relationships = new Relationship[(int)GroupID.MAX];
+	public Relationship[] m_Relationships = new Relationship[(int)GroupID.MaxGroupCount];
 	public int m_Allies = 0;
 	public int m_Enemies = 0;
 	[XmlIgnoreAttribute]
@@ -34,7 +34,7 @@ public class Faction
 	{
 		m_Group = id;
 		m_LastSeenInfo = new LastSeenInfoContainer(id);
-		for(int i = 0; i < (int)GroupID.MAX;++i)
+		for(int i = 0; i < (int)GroupID.MaxGroupCount;++i)
 		{
 			m_Relationships[i] = new Relationship();
 			SetDefaultRelationship(id,i);
@@ -250,7 +250,7 @@ public class Faction
 	{
 		m_Enemies = 0;
 		m_Allies = 0;
-		for(int f = 0; f < (int) GroupID.MAX; ++f)
+		for(int f = 0; f < (int) GroupID.MaxGroupCount; ++f)
 		{
 			if(FactionManager.Get().IsEnemy(m_Group,(GroupID)f))
 			{

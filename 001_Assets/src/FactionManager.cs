@@ -209,7 +209,7 @@ public class FactionManager : MonoBehaviour
 	/// Adds guilt and refreshes last-seen data for _perp in _victim's wanted list, creating the
 	/// entry when absent. Suspicion only grows here, capped at MAX_SUSPICION (140).
 	/// </summary>
-	public void UpdateWanted(UID _perp, GroupID _victim, Vector3 _pos, float _crime, float _idKnown, bool _canCreate)
+	public void UpdateWanted(UID _perp, GroupID _victim, Vector3 _pos, float _crime, float _idKnown, bool _canCreate = true)
 	{
 		AIEntity aIEntity = _perp.transform.GetComponent<AIEntity>();
 		// Despawned or despawn-pending entities are ignored so they are not re-added after

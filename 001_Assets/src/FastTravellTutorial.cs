@@ -40,7 +40,7 @@ public class FastTravellTutorial : TutorialBase
     // lines up only if none is the last enum value.
     for (int i = 0; i < Enum.GetValues( typeof(AgentAI.AgentClass)).Length; i++)
     {
-      if (i != (int)AgentAI.AgentClass.none)
+      if (i != (int)AgentAI.AgentClass.NONE)
       {
         m_AgentsHaveFastTraveled.Add( false );
       }
@@ -112,7 +112,7 @@ public class FastTravellTutorial : TutorialBase
     bool retVal = true;
     for (int i = 0; i < Enum.GetValues(typeof(AgentAI.AgentClass)).Length; i++)
     {
-      if (i != (int)AgentAI.AgentClass.none && !m_AgentsHaveFastTraveled[i] )
+      if (i != (int)AgentAI.AgentClass.NONE && !m_AgentsHaveFastTraveled[i] )
       {
         AgentAI agent = AgentAI.GetAgent((AgentAI.AgentClass)i);
         if (agent != null)

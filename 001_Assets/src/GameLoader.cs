@@ -160,7 +160,7 @@ public class GameLoader : MonoBehaviour
         m_EventSystem.gameObject.SetActive(true);
         InputBoxUi instance = Instantiate(m_InputBoxUi);
         instance.transform.SetParent(m_LoadingCanvas.transform, false);
-        instance.InputBoxType = InputBoxUi.InputBoxTypes.Message;
+        instance.InputBoxType = InputBoxUi.InputBoxTypes.MbOkcancel;
         instance.InputFieldLabelText = GetLowMemoryMbText();
         instance.TitleText = GetLowMemoryMbTitle();
         instance.OkButtonText.text = "OK";

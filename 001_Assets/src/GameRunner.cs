@@ -184,7 +184,7 @@ public class GameRunner : MonoBehaviour
 		m_TestMatch = null;
 		StopListening();
 		// Every client type except LAN uses the high speed discovery service.
-		GameDiscoveryServiceType gameDiscoverServiceType = ((m_GameType != GameType.MpLanClient) ? GameDiscoveryServiceType.HighSpeed : GameDiscoveryServiceType.Lan);
+		GameDiscoveryServiceType gameDiscoverServiceType = ((m_GameType != GameType.MpLanClient) ? GameDiscoveryServiceType.Unity : GameDiscoveryServiceType.SimpleLan);
 		m_GameDiscoveryService = Manager.GetNetworkManager().GetGameDiscoveryService(gameDiscoverServiceType);
 		IGameDiscoveryService gameDiscoveryService = m_GameDiscoveryService;
 		gameDiscoveryService.GameServerFound = (Action<IGameMatch>)Delegate.Combine(gameDiscoveryService.GameServerFound, new Action<IGameMatch>(OnServerFound));

@@ -39,7 +39,7 @@ public class GuardNode : MonoBehaviour, IPosition
         GuardNodeManager.Get().Add(this);
         // Player-owned tiles are treated as Corporate territory for guarding.
         m_Group = TileMap.Get().GetGroup(transform.position);
-        if (m_Group == GroupID.Player)
+        if (m_Group == GroupID.Resistance)
         {
             m_Group = GroupID.Corporate;
         }

@@ -78,7 +78,7 @@ public class InfoManager : MonoBehaviour, ValueListener
 			if (!m_Unlocked)
 			{
 				// District.None means there is no district prerequisite.
-				if (m_PreReq_DistrictToEnterComplete || m_PreReq_DistrictToEnter == District.None)
+				if (m_PreReq_DistrictToEnterComplete || m_PreReq_DistrictToEnter == District.NONE)
 				{
 					m_Unlocked = true;
 				}

@@ -3354,7 +3354,7 @@ protected IEnumerable<PlayerEntity> LocalPlayerEntitiesOnScreen()
             if (s.IsIgnoringInput(ActionStateType.Move))
                 continue;
 
-            m_Client.IssueNewCommand(new CommandData(s.GetUID(), sprint ? CommandID.SPRINT : CommandID.MOVE,
+            m_Client.IssueNewCommand(new CommandData(s.GetUID(), sprint ? CommandID.SPRINT : CommandID.GOTO,
                 offsets[count]));
 
             for (var p = 0; p < m_PlayerEntities.Count; ++p)
@@ -3590,7 +3590,7 @@ protected IEnumerable<PlayerEntity> LocalPlayerEntitiesOnScreen()
                     // resolves it as a cover index rather than an entity UID.
                     var coverUID = (uint) cn.m_CoverID;
                     m_Client.IssueNewCommand(new CommandData(p.m_Selectable.GetUID(),
-                        _sprint ? CommandID.SPRINT_TO_COVER : CommandID.MOVE_TO_COVER, coverUID,
+                        _sprint ? CommandID.USE_COVER_SPRINT : CommandID.USE_COVER, coverUID,
                         CommandFlags.TARGET_IS_INDEX));
                 }
 

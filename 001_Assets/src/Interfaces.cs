@@ -93,10 +93,12 @@ public struct FakeTransform
 [Flags]
 public enum GraphTypes
 {
+	Empty			= 0,
 	CivilianWander	= 1,
 	PatrolPoints	= 2,
 	SpawnPoint		= 4,
-	NoCivSpawn		= 8		// Some rando waypoints think they're civ graphs
+	NoCivSpawn		= 8,	// Some rando waypoints think they're civ graphs
+	Security		= 16
 }
 
 public enum GraphDebugMode

@@ -75,7 +75,7 @@ public class MapPing : MonoBehaviour
 
 	private void Awake()
 	{
-		this.AssignSingletonRef(out _ptr);
+		this.AssignSingletonRef(ref _ptr);
 	}
 
 	public void AddPings(List<Transform> t)
@@ -187,7 +187,7 @@ public class MapPing : MonoBehaviour
 
 	private void OnDestroy()
 	{
-		this.ReleaseSingletonRef(out _ptr);
+		this.ReleaseSingletonRef(ref _ptr);
 		// Skipped while quitting, when destroying other objects is not needed.
 		if (!Manager.ApplicationQuitting)
 		{

@@ -198,7 +198,7 @@ public static class ModifierTypes
 		}
 	}
 
-	public static string FormatDelta(ModifierType modType, float value, float value2, bool colorCode)
+	public static string FormatDelta(ModifierType modType, float value, float value2, bool colorCode = true)
 	{
 		ModifierTypeInfo spec;
 		if (FormatSpecs.TryGetValue(modType, out spec))

@@ -124,7 +124,7 @@ public class MultiLayerOptionsMenuPanelUi : MenuPanelUi, IListEvents<OptionData>
 		bool userResponded = false;
 		Manager.GetUIManager().DoModalMessageBox(TextManager.GetLoc("KEEP_SETTINGS_CHANGES_TITLE"), 
 		                                         null, 
-		                                         InputBoxUi.InputBoxTypes.OKCancel, 
+		                                         InputBoxUi.InputBoxTypes.MbOkcancel, 
 		                                         TextManager.GetLoc("YES"), 
 		                                         TextManager.GetLoc("NO"), 	
 		                                         delegate(bool b) { 
@@ -296,7 +296,7 @@ public class MultiLayerOptionsMenuPanelUi : MenuPanelUi, IListEvents<OptionData>
 		RoutineBegin();
 		yield return Manager.GetUIManager().DoModalMessageBox( TextManager.GetLoc("APPLY_SETTINGS_CHANGES_TITLE"), 
 		                                                      TextManager.GetLoc("APPLY_SETTINGS_CHANGES_MSG"), 
-		                                                      InputBoxUi.InputBoxTypes.OKCancel, 
+		                                                      InputBoxUi.InputBoxTypes.MbOkcancel, 
 		                                                      TextManager.GetLoc("MSG_BOX_APPLY"), 
 		                                                      TextManager.GetLoc("MSG_BOX_REVERT"));
 		// RoutineEnd runs in finally so a failure in apply or revert never leaves the routine

@@ -210,6 +210,11 @@ public partial class NetworkDoorManager : NetworkBehaviour
         }
     }
 
+    private void OnDoorStatesChanged(SyncList<DoorIdState>.Operation op, int itemIndex)
+    {
+        UpdateClientDoorStates();
+    }
+
     void Update()
     {
         if (isServer)

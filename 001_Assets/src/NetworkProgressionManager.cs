@@ -78,6 +78,11 @@ public partial class NetworkProgressionManager : NetworkBehaviour
 		}
 	}
 
+	void OnSyncDataChanged(SyncListFloat.Operation op, int itemIndex)
+	{
+		SyncToLocal();
+	}
+
 	public override void OnStartClient()
 	{
 		base.OnStartClient();

@@ -56,7 +56,7 @@ public class PoisonNetwork : MonoBehaviour, NetworkedNode.INetworkedNode
     public void SetHierarchy(bool val, bool _sound = true)
     {
         var interfaces = gameObject.GetInterfacesInChildren<IPoisonNetwork>(false, false);
-        for (int i = 0; i < interfaces.Count; ++i)
+        for (int i = 0; i < interfaces.Length; ++i)
         {
             interfaces[i].SetPoisoned(val, _sound);
         }

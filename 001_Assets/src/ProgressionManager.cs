@@ -538,7 +538,7 @@ public class ProgressionManager : MonoBehaviour
 				
 			}
 
-			for (int faction = 0; faction < (int)GroupID.NUMTOTAL; ++faction)
+			for (int faction = 0; faction < (int)GroupID.MaxGroupCount; ++faction)
 			{
 				bool val = false;
 				if (pmSave.m_FactionBonusFlags != null && pmSave.m_FactionBonusFlags.Count > faction)
@@ -937,7 +937,7 @@ public class ProgressionManager : MonoBehaviour
 		}
 
 		m_FactionBonusFlags = new List<int>();
-		while (m_FactionBonusFlags.Count < (int)GroupID.NUMTOTAL)
+		while (m_FactionBonusFlags.Count < (int)GroupID.MaxGroupCount)
 		{
 			m_FactionBonusFlags.Add(0);
 		}
@@ -1467,7 +1467,7 @@ public class ProgressionManager : MonoBehaviour
 			//Faction bonuses
 			firstLine = false;
 
-			for (int faction = 0; faction < (int)GroupID.NUMTOTAL; ++faction)
+			for (int faction = 0; faction < (int)GroupID.MaxGroupCount; ++faction)
 			{
 				// The header flag resets for each faction, so each faction with a bonus gets its
 				// own heading.
@@ -1680,7 +1680,7 @@ public class ProgressionManager : MonoBehaviour
 		for (int b = 0; b < (int)ProgressionManager.BonusType.COUNT; ++b)
 		{
 			BonusType bonus = (BonusType)b;
-			for (int faction = 0; faction < (int)GroupID.NUMTOTAL; ++faction)
+			for (int faction = 0; faction < (int)GroupID.MaxGroupCount; ++faction)
 			{
 				bool val = false;
 				if (bonusFlags != null && bonusFlags.Count > faction)

@@ -68,7 +68,7 @@ public class RelayBeaconConnection : MonoBehaviour, IEffectCanHazSome
             AIEntity aiEntity = GetComponent<AIEntity>();
             if(!aiEntity.m_Dead && aiEntity.m_Concious
                 && aiEntity.GetHealthPct() < 1f) {
-                mask[(int)FXType.Trickery_Regeneration] = true;
+                mask[(int)EffectManager.EffectID.HealthRegen] = true;
             }
         }
     }

@@ -47,7 +47,7 @@ public class ReviveTutorial : TutorialBase {
     // cast from the index matches each class.
     for (int i = 0; i < Enum.GetValues(typeof(AgentAI.AgentClass)).Length; ++i)
     {
-      if ((AgentAI.AgentClass)i == AgentAI.AgentClass.AI_Drone) continue;
+      if ((AgentAI.AgentClass)i == AgentAI.AgentClass.NONE) continue;
       m_AgentsHaveFastTraveled.Add(false);
     }
   }

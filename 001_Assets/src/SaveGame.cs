@@ -36,9 +36,10 @@ public class SaveGame
     private const int PhaseComplete = 2;
     private const int PhaseCount = 3;
 
-    public delegate void ResetDelegate(int pass, bool lastPass);
-
-    public static event ResetDelegate OnReset;
+    /// <summary>
+    /// Raised for each reset pass with the pass and whether it is the last.
+    /// </summary>
+    public static event Action<int, bool> OnReset;
     public static event Action OnLoadComplete;
     public static event Action OnCurrentUserChanged;
     public static event Action AddDeleteUserEvent;

@@ -200,7 +200,7 @@ public class Skills : MonoBehaviour, IEffectCanHazSome, ICallback
 	{
 		if (m_ShowLevelUpFX > 0)
 		{
-			mask[(int)FX_LIST.SkillUp] = true;
+			mask[(int)EffectManager.EffectID.LevelUp] = true;
 			--m_ShowLevelUpFX;
 		}
 	}

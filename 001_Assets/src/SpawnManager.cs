@@ -257,7 +257,7 @@ public class SpawnManager : MonoBehaviour
 		return this.m_SquadTemplate.GetPosOffset(positionInSquad);
 	}
 
-	public static AIEntity SpawnFromPrefab(Transform _prefab, Vector3 _pos, FakeEnemy _fakeEnemy, int _squadID, List<uint> patrolAreaIDs)
+	public static AIEntity SpawnFromPrefab(Transform _prefab, Vector3 _pos, FakeEnemy _fakeEnemy, int _squadID, List<uint> patrolAreaIDs = null)
 	{
 		AIEntity aientity = SpawnManager.Get().SpawnEntityFromPrefab(_prefab, patrolAreaIDs, _squadID, _pos, false);
 		if (aientity != null)

@@ -1684,7 +1684,7 @@ public partial class SrNetworkManager : NATTraversal.NetworkManager, IGameMatch,
         Utils.Set((int) BroadcastServerOptions.IronmanMode, Manager.IronmanMode, ref mask);
         Utils.Set((int) BroadcastServerOptions.UberDamage, Manager.UberDamage, ref mask);
 		Utils.Set((int) BroadcastServerOptions.RealtimeWithPause, Manager.RealtimeWithPause, ref mask);
-        Utils.Set((int)BroadcastServerOptions.PasswordProtected, PasswordProtected, ref mask);
+        Utils.Set((int)BroadcastServerOptions.RequiresPassword, PasswordProtected, ref mask);
         Utils.Set((int) BroadcastServerOptions.Modded, Manager.Modded, ref mask);
         return mask;
     }

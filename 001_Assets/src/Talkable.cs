@@ -127,7 +127,7 @@ public class Talkable : NetworkBehaviour, IRespawnable, IToolTipQuery, UIEntityI
 		// Avoids stacking a second talk state.
 		if (m_AIEntity.m_Stack.Find(typeof(StateTalk), false) == null)
 		{
-			m_AIEntity.m_Stack.Push(new StateTalk(base.transform, _talkable), null);
+			m_AIEntity.m_Stack.Push(new StateTalk(base.transform, _talkable, false), null);
 		}
 	}
 

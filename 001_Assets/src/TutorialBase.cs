@@ -96,6 +96,14 @@ public class TutorialBase : MonoBehaviour {
     }
   }
 
+  /// <summary>
+  /// Waits until a locally controlled agent exists, the one the tutorial steps then act on.
+  /// </summary>
+  protected Coroutine WaitForAgentToSpawn()
+  {
+    return this.WaitUntilTrue(() => AgentAI.FirstAgentAi(true) != null);
+  }
+
   protected string GetLoc(string token)
   {
     // Localises first, then applies the text manager's generic filtering to the result.

@@ -47,16 +47,28 @@ public class UserData
         return m_UserConfiguration != null && m_UserConfiguration.IsComplete();
     }
 
-    public void Save()
+    /// <summary>
+    /// Writes the user into its folder; false when that fails.
+    /// </summary>
+    public bool Save()
     {
-        string folder = SaveGame.GetUserFolder(m_UserName);
-        Directory.CreateDirectory(folder);
-        XmlSerializer serializer = new XmlSerializer(typeof(UserData));
-        using (FileStream stream = new FileStream(Path.Combine(folder, UserFileName), FileMode.Create))
+        try
         {
-            serializer.Serialize(stream, this);
+            string folder = SaveGame.GetUserFolder(m_UserName);
+            Directory.CreateDirectory(folder);
+            XmlSerializer serializer = new XmlSerializer(typeof(UserData));
+            using (FileStream stream = new FileStream(Path.Combine(folder, UserFileName), FileMode.Create))
+            {
+                serializer.Serialize(stream, this);
+            }
+        }
+        catch (System.Exception e)
+        {
+            UnityEngine.Debug.LogError("UserData: failed to save " + m_UserName + ": " + e);
+            return false;
         }
         m_Persistent = true;
+        return true;
     }
 
     /// <summary>

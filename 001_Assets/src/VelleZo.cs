@@ -219,7 +219,7 @@ public static class VelleZo
 	{
 	}
 	
-	public static void DrawLineP( Vector3 _from, Vector3 _to, Color _col, DebugLineType _lvl, float _time)
+	public static void DrawLineP( Vector3 _from, Vector3 _to, Color _col, DebugLineType _lvl, float _time = 0f)
 	{
 	}
 	
@@ -251,12 +251,12 @@ public static class VelleZo
 	}
 	
 	
-	public static void DrawLine(Vector3 _from, Vector3 _to, Color _col, DebugLineType _lvl )
+	public static void DrawLine(Vector3 _from, Vector3 _to, Color _col, DebugLineType _lvl = DebugLineType.None )
 	{
 	}
 
 
-	public static void DrawGizmoLine(Vector3 _from, Vector3 _to, Color _col, DebugLineType _lvl )
+	public static void DrawGizmoLine(Vector3 _from, Vector3 _to, Color _col, DebugLineType _lvl = DebugLineType.None )
 	{
 	}
 

@@ -556,7 +556,7 @@ public class sCamera : MonoBehaviour
     {
         Vector3 attemptDir = Quaternion.AngleAxis(angle, Vector3.up) * dir;
         District d = TileMap.Get().GetDistrict(pos + attemptDir);
-        bool result = (d != District.Null && ProgressionManager.Get().HasEnteredDistrict(d)) || DebugOptions.Get().m_IgnoreCameraLimits;
+        bool result = (d != District.NONE && ProgressionManager.Get().HasEnteredDistrict(d)) || DebugOptions.Get().m_IgnoreCameraLimits;
 
         // A hit while searching for hits, or a miss while searching for misses, reverses the
         // search direction and the mode. Otherwise the search keeps stepping the same way with
@@ -614,7 +614,7 @@ public class sCamera : MonoBehaviour
         }
 
         District targetDistrict = TileMap.Get().GetDistrict(m_target);
-        if ((targetDistrict != District.Null && ProgressionManager.Get().HasEnteredDistrict(targetDistrict)) || DebugOptions.Get().m_IgnoreCameraLimits)
+        if ((targetDistrict != District.NONE && ProgressionManager.Get().HasEnteredDistrict(targetDistrict)) || DebugOptions.Get().m_IgnoreCameraLimits)
         {
             m_HasHadValidTargetPoint = true;
             if (DebugOptions.Get().m_ShowCameraDebugInfo)
@@ -651,7 +651,7 @@ public class sCamera : MonoBehaviour
         float dirmod = 1;
         Vector3 deltaPos = m_target - m_LastValidTargetPoint;
         targetDistrict = TileMap.Get().GetDistrict(m_LastValidTargetPoint + (Quaternion.AngleAxis(pan, Vector3.up) * deltaPos));
-        if (targetDistrict == District.Null || !ProgressionManager.Get().HasEnteredDistrict(targetDistrict))
+        if (targetDistrict == District.NONE || !ProgressionManager.Get().HasEnteredDistrict(targetDistrict))
         {
             if (!DebugOptions.Get().m_IgnoreCameraLimits)
             {
@@ -687,7 +687,7 @@ public class sCamera : MonoBehaviour
     public static bool ValidTargetPos(Vector3 targetPos)
     {
         District targetDistrict = TileMap.Get().GetDistrict(targetPos);
-        return (targetDistrict != District.Null && ProgressionManager.Get().HasEnteredDistrict(targetDistrict)) || DebugOptions.Get().m_IgnoreCameraLimits;
+        return (targetDistrict != District.NONE && ProgressionManager.Get().HasEnteredDistrict(targetDistrict)) || DebugOptions.Get().m_IgnoreCameraLimits;
     }
 
     /// <summary>

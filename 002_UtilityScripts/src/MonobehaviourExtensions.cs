@@ -8,7 +8,7 @@ using UnityEngine;
 /// ends them too.
 /// </summary>
 public static class MonoBehaviourExtensions {
-    public static Coroutine WaitForActive(this MonoBehaviour monoBehaviour, GameObject gameObject, bool active) {
+    public static Coroutine WaitForActive(this MonoBehaviour monoBehaviour, GameObject gameObject, bool active = false) {
         return monoBehaviour.StartCoroutine(Utils.WaitForActive(gameObject, active));
     }
 
@@ -26,7 +26,7 @@ public static class MonoBehaviourExtensions {
     }
 
     public static Coroutine WaitForBool(this MonoBehaviour monoBehaviour, Utils.BoolFunc boolFunc,
-                                        bool targetValue) {
+                                        bool targetValue = true) {
         return monoBehaviour.StartCoroutine(Utils.WaitForBool(boolFunc, targetValue, null));
     }
 
@@ -62,7 +62,7 @@ public static class MonoBehaviourExtensions {
         return monoBehaviour.StartCoroutine(Utils.SetActiveAndWaitForChildren(gameObject));
     }
 
-    public static Coroutine WaitForSeconds(this MonoBehaviour monoBehaviour, float seconds, bool unscaledTime) {
+    public static Coroutine WaitForSeconds(this MonoBehaviour monoBehaviour, float seconds, bool unscaledTime = false) {
         return monoBehaviour.StartCoroutine(Utils.WaitForSeconds(seconds, unscaledTime));
     }
 
@@ -83,7 +83,7 @@ public static class MonoBehaviourExtensions {
         return components.FirstOrDefault(c => c.enabled);
     }
 
-    public static Coroutine WaitForNextMouseClick(this MonoBehaviour behaviour, int mouseButton) {
+    public static Coroutine WaitForNextMouseClick(this MonoBehaviour behaviour, int mouseButton = -1) {
         return behaviour.StartCoroutine(Utils.WaitForNextMouseClickRoutine(mouseButton));
     }
 

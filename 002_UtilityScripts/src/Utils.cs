@@ -318,7 +318,10 @@ public static class Utils
 
     #region Coroutine waits
 
-    public static IEnumerator WaitForActive(GameObject gameObject, bool active = true)
+    /// <summary>
+    /// Waits until the object's own active state is the given one; by default until it is closed.
+    /// </summary>
+    public static IEnumerator WaitForActive(GameObject gameObject, bool active = false)
     {
         while (gameObject.activeSelf != active)
         {
@@ -438,6 +441,14 @@ public static class Utils
         if (gameObject != null && gameObject.activeSelf != active)
         {
             gameObject.SetActive(active);
+        }
+    }
+
+    public static void CheckedSetActive(Component component, bool active)
+    {
+        if (component != null)
+        {
+            CheckedSetActive(component.gameObject, active);
         }
     }
 

@@ -89,7 +89,7 @@ namespace UnityEngine
 			}
 		}
 
-		static bool IsSerialized(FieldInfo f) => !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
+		static bool IsSerialized(FieldInfo f) => (f.Attributes & FieldAttributes.NotSerialized) == 0 && (f.IsPublic || f.IsDefined(typeof(SerializeField), false));
 
 		// A serialized value: engine objects are remapped, arrays, lists and [Serializable] classes are copied deep;
 		// anything else the engine would not serialize keeps the new object's own value.
@@ -124,7 +124,7 @@ namespace UnityEngine
 					}
 					return copy;
 				}
-				if (t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t) && t.Assembly != typeof(object).Assembly)
+				if ((t.Attributes & TypeAttributes.Serializable) != 0 && !typeof(Delegate).IsAssignableFrom(t) && t.Assembly != typeof(object).Assembly)
 				{
 					object copy = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
 						? Activator.CreateInstance(t, true)

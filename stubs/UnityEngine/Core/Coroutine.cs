@@ -110,6 +110,11 @@ namespace UnityEngine
 		{
 			if (m_done || m_wait is Coroutine)
 				return false;
+			if (m_owner.m_destroyed)
+			{
+				Stop();
+				return false;
+			}
 			if (m_wait is WaitForEndOfFrame)
 				return endOfFrame && m_stamp < EngineLoop.ms_endOfFrames;
 			if (endOfFrame || m_stamp >= Time.frameCount)

@@ -42,8 +42,6 @@ namespace UnityEngine
 			set { m_tag = value ?? "Untagged"; }
 		}
 
-		public bool CompareTag(string tag) => m_tag == tag;
-
 		public bool activeSelf => m_activeSelf;
 
 		public bool active

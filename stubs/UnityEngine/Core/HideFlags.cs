@@ -6,7 +6,6 @@ namespace UnityEngine
 	[Flags]
 	public enum HideFlags
 	{
-		None = 0,
 		NotEditable = 8,
 		HideAndDontSave = 61
 	}

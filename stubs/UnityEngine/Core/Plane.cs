@@ -12,9 +12,6 @@ namespace UnityEngine
 			m_Distance = -Vector3.Dot(m_Normal, inPoint);
 		}
 
-		public Vector3 normal => m_Normal;
-		public float distance => m_Distance;
-
 		// Where the ray meets the plane; false (with the distance it would have, or 0 when parallel) if it does not.
 		public bool Raycast(Ray ray, out float enter)
 		{

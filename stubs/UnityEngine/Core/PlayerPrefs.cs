@@ -34,12 +34,7 @@ namespace UnityEngine
 
 		static string Unescape(string s) => s.Replace("\\e", "=").Replace("\\r", "\r").Replace("\\n", "\n").Replace("\\\\", "\\");
 
-		public static int GetInt(string key, int defaultValue)
-		{
-			return Values.TryGetValue(key, out string v) && int.TryParse(v, out int r) ? r : defaultValue;
-		}
-
-		public static int GetInt(string key) => GetInt(key, 0);
+		public static int GetInt(string key) => Values.TryGetValue(key, out string v) && int.TryParse(v, out int r) ? r : 0;
 
 		public static void SetInt(string key, int value) => Values[key] = value.ToString();
 

@@ -31,7 +31,7 @@ namespace UnityEngine
 				if (!(m_parent is RectTransform p))
 					return Vector2.zero;
 				Rect pr = p.rect;
-				Vector2 a = Vector2.Lerp(m_anchorMin, m_anchorMax, 0f) + Vector2.Scale(m_anchorMax - m_anchorMin, m_pivot);
+				Vector2 a = m_anchorMin + Vector2.Scale(m_anchorMax - m_anchorMin, m_pivot);
 				return pr.min + Vector2.Scale(pr.size, a);
 			}
 		}

@@ -1,0 +1,38 @@
+using UnityEngine;
+
+/// <summary>
+/// Forwards the trigger events of its collider to another object (its parent when none is set).
+/// </summary>
+public class TriggerCallback : MonoBehaviour
+{
+    public Transform m_CallbackObject;
+
+    private GameObject Target
+    {
+        get { return m_CallbackObject != null ? m_CallbackObject.gameObject : (transform.parent != null ? transform.parent.gameObject : null); }
+    }
+
+    void OnTriggerEnter(Collider other)
+    {
+        Forward("OnTriggerEnter", other);
+    }
+
+    void OnTriggerStay(Collider other)
+    {
+        Forward("OnTriggerStay", other);
+    }
+
+    void OnTriggerExit(Collider other)
+    {
+        Forward("OnTriggerExit", other);
+    }
+
+    private void Forward(string message, Collider other)
+    {
+        GameObject target = Target;
+        if (target != null && target != gameObject)
+        {
+            target.SendMessage(message, other, SendMessageOptions.DontRequireReceiver);
+        }
+    }
+}
