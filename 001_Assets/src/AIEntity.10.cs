@@ -23,7 +23,7 @@ public partial class AIEntity
 
     public bool m_Dead { get { return m_UID != null && m_UID.m_Dead; } }
     public bool m_Concious { get { return m_UID == null || m_UID.m_Concious; } }
-    public bool m_IsControllable { get { return m_UID != null && m_UID.m_IsControllable; } }
+    public bool m_IsControllable { get { return m_UID != null && m_UID.m_IsControllable; } set { m_UID.m_IsControllable = value; } }
     public bool m_IgnoreMe { get { return m_UID != null && m_UID.m_IgnoreMe; } }
     /// <summary>
     /// Set while an interaction that ignores input runs.
@@ -92,6 +92,8 @@ public partial class AIEntity
 
     protected virtual void Start()
     {
+        if (m_AIWorld == null)
+            m_AIWorld = AIWorld.Get();
         if (m_Abilities != null)
         {
             m_BroadcastIDAddAbility = ValueBroadcaster._AddListener("_AddAbility", this);
@@ -102,9 +104,9 @@ public partial class AIEntity
             Networkm_RandomFailValueNet = m_RandomFailValue = UnityEngine.Random.value;
             Networkm_InitialRandomSeed = UnityEngine.Random.Range(1, int.MaxValue);
         }
+        else
+            m_RandomFailValue = m_RandomFailValueNet;
         m_RandomSeed = m_InitialRandomSeed;
-        if (m_UID != null && m_AIWorld != null)
-            m_AIWorld.AddAI(m_UID, true);
         CommonSetup();
         AddBaseState();
         if (NetworkClient.active && !NetworkServer.active)
@@ -305,7 +307,7 @@ public partial class AIEntity
         m_DelayedAnimVars1.Add(new KeyValuePair<HashString, int>(nameHash, _value));
     }
 
-    public virtual void IsInDanagerChanged()
+    protected virtual void IsInDanagerChanged()
     {
         CallBackInDangerEvents();
     }
@@ -509,7 +511,7 @@ public partial class AIEntity
             Log((NetworkServer.active ? "[S] " : "[C] ") + _str);
     }
 
-    public void LogError(string _str, int _lvl)
+    public void LogError(string _str, int _lvl = 0)
     {
         if (_str == m_LastLog)
         {

@@ -96,11 +96,11 @@ public partial class AIEntity
         return true;
     }
 
-    // ---- sync var hooks: each stores the new value, then reacts to it ----
+    // ---- sync var hooks: each reacts to the new value before it is stored (the field still holds
+    // the old one), so that the setter on a host still sees the change and marks it dirty ----
 
     void OnHijackerChanged(long _snuid)
     {
-        m_HijackerSnuid = _snuid;
         AIEntity hijacker = null;
         if (_snuid != 0 && _snuid != LocalControllerSnuid && m_AIWorld != null)
             hijacker = m_AIWorld.FindFromSnid<AIEntity>(_snuid);
@@ -114,21 +114,18 @@ public partial class AIEntity
 
     void OnSyncedMoveType(byte _moveType)
     {
-        m_SyncedMoveType = _moveType;
         if (m_Locomotion != null)
             m_Locomotion.m_MoveType = (MoveType)_moveType;
     }
 
     void OnInitialRandomSeedChanged(int _seed)
     {
-        m_InitialRandomSeed = _seed;
         m_RandomSeed = _seed;
     }
 
     void OnSyncedFlagsChanged(byte _flags)
     {
         byte changed = (byte)(m_SyncedFlags ^ _flags);
-        m_SyncedFlags = _flags;
         if ((changed & (1 << WarningActiveIdx)) != 0 && m_WarningActiveChanged != null)
             m_WarningActiveChanged();
         if ((changed & ((1 << JammedIdx) | (1 << HasBeenScannedIdx) | (1 << PuchasedInfoIdx))) != 0)
@@ -139,19 +136,16 @@ public partial class AIEntity
 
     void OnHealthSyncChanged(byte _health)
     {
-        m_HealthSync = _health;
         SetTrackerDirty();
     }
 
     void OnHealthStateChanged(byte _state)
     {
-        m_HealthState = _state;
         SetTrackerDirty();
     }
 
     void OnCurrentWeaponTypeChanged(WeaponType _type)
     {
-        m_CurrentWeaponTypeSynced = _type;
         if (!NetworkServer.active && m_HasStarted && _type != WeaponType.Max)
             SetWeapon(_type);
     }
@@ -159,7 +153,6 @@ public partial class AIEntity
     void WantedTotalSyncHook(byte _wanted)
     {
         bool changed = m_WantedTotalSynced != _wanted;
-        m_WantedTotalSynced = _wanted;
         if (!NetworkServer.active)
             m_WantedTotal = _wanted;
         if (changed && m_WantedLevelChanged != null)
@@ -257,10 +250,10 @@ public partial class AIEntity
         uint bits = reader.ReadPackedUInt32();
         if ((bits & DirtyRandomFailValueNet) != 0) m_RandomFailValueNet = reader.ReadSingle();
         if ((bits & DirtySpeedAdjust) != 0) m_SpeedAdjust = reader.ReadSingle();
-        if ((bits & DirtyHijackerSnuid) != 0) OnHijackerChanged((long)reader.ReadPackedUInt64());
-        if ((bits & DirtyInitialRandomSeed) != 0) OnInitialRandomSeedChanged((int)reader.ReadPackedUInt32());
-        if ((bits & 16U) != 0) OnSyncedFlagsChanged((byte)reader.ReadPackedUInt32());
-        if ((bits & 32U) != 0) OnSyncedMoveType((byte)reader.ReadPackedUInt32());
+        if ((bits & DirtyHijackerSnuid) != 0) { long v = (long)reader.ReadPackedUInt64(); OnHijackerChanged(v); m_HijackerSnuid = v; }
+        if ((bits & DirtyInitialRandomSeed) != 0) { int v = (int)reader.ReadPackedUInt32(); OnInitialRandomSeedChanged(v); m_InitialRandomSeed = v; }
+        if ((bits & 16U) != 0) { byte v = (byte)reader.ReadPackedUInt32(); OnSyncedFlagsChanged(v); m_SyncedFlags = v; }
+        if ((bits & 32U) != 0) { byte v = (byte)reader.ReadPackedUInt32(); OnSyncedMoveType(v); m_SyncedMoveType = v; }
         if ((bits & 64U) != 0) m_BribeAmount = (short)reader.ReadPackedUInt32();
         if ((bits & 128U) != 0) m_IsTrespassingInSecureArea = reader.ReadBoolean();
         if ((bits & 256U) != 0) m_NameID = (short)reader.ReadPackedUInt32();
@@ -269,12 +262,12 @@ public partial class AIEntity
         if ((bits & DirtySyncedAbilities) != 0) SyncListInt.ReadReference(reader, m_SyncedAbilities);
         if ((bits & DirtyQueuedCommandDisplay) != 0) GeneratedNetworkCode._ReadStructSyncListVector_AIEntity(reader, m_QueuedCommandDisplay);
         if ((bits & DirtyAbilityStates) != 0) GeneratedNetworkCode._ReadStructSyncListAbilityStates_AIEntity(reader, m_AbilityStates);
-        if ((bits & 16384U) != 0) OnHealthSyncChanged((byte)reader.ReadPackedUInt32());
+        if ((bits & 16384U) != 0) { byte v = (byte)reader.ReadPackedUInt32(); OnHealthSyncChanged(v); m_HealthSync = v; }
         if ((bits & 32768U) != 0) m_ReviveAmount = (byte)reader.ReadPackedUInt32();
         if ((bits & 65536U) != 0) m_MaxHealth = reader.ReadSingle();
-        if ((bits & 131072U) != 0) OnHealthStateChanged((byte)reader.ReadPackedUInt32());
-        if ((bits & 262144U) != 0) OnCurrentWeaponTypeChanged((WeaponType)reader.ReadInt32());
-        if ((bits & 524288U) != 0) WantedTotalSyncHook((byte)reader.ReadPackedUInt32());
+        if ((bits & 131072U) != 0) { byte v = (byte)reader.ReadPackedUInt32(); OnHealthStateChanged(v); m_HealthState = v; }
+        if ((bits & 262144U) != 0) { WeaponType v = (WeaponType)reader.ReadInt32(); OnCurrentWeaponTypeChanged(v); m_CurrentWeaponTypeSynced = v; }
+        if ((bits & 524288U) != 0) { byte v = (byte)reader.ReadPackedUInt32(); WantedTotalSyncHook(v); m_WantedTotalSynced = v; }
     }
 
     private static int kRpcRpcDumpTeleportNeeded = 551422444;

@@ -712,7 +712,7 @@ public partial class AIEntity
     public void RpcSetRootMotion(bool _enable)
     {
         if (!HostCopy)
-            SetRootMotion(_enable, false);
+            SetRootMotion(_enable, true);
     }
 
     public void RpcSetMoveSpeed(float _speed)

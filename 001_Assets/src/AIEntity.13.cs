@@ -72,9 +72,12 @@ public partial class AIEntity
         return m_Weapons != null && m_Weapons.CanGetWeaponOut();
     }
 
-    public virtual void GetWeaponOut(bool validate = true)
+    /// <summary>
+    /// Draws the weapon; a quick draw skips the check whether drawing is allowed now.
+    /// </summary>
+    public virtual void GetWeaponOut(bool quickGetOut = false)
     {
-        if (m_Weapons == null || (validate && !m_Weapons.CanGetWeaponOut()))
+        if (m_Weapons == null || (!quickGetOut && !m_Weapons.CanGetWeaponOut()))
             return;
         m_Weapons.GetWeaponOut();
         m_WeaponOutTime = Time.time;
@@ -91,14 +94,16 @@ public partial class AIEntity
         return was;
     }
 
-    public void PutWeaponAway(bool _immediate = false, bool _network = true)
+    /// <summary>
+    /// Holsters the weapon; without the switch transition it goes away at once.
+    /// </summary>
+    public void PutWeaponAway(bool _immediate = false, bool switchTranistion = true)
     {
         if (m_Weapons == null)
             return;
-        m_Weapons.PutWeaponAway(_immediate);
+        m_Weapons.PutWeaponAway(_immediate || !switchTranistion);
         m_TimePutWeaponAway = Time.time;
-        if (_network)
-            SyncWeaponType();
+        SyncWeaponType();
         CallBackAIEvents(AIEventNotification.PutWeaponAway);
     }
 
@@ -148,7 +153,7 @@ public partial class AIEntity
             m_Stack.Push(new StateReload(transform, weapon));
     }
 
-    public void ReloadFinished(int _nid)
+    public void ReloadFinished(int _nid = 0)
     {
         Weapon weapon = GetWeapon();
         if (weapon == null)
@@ -296,7 +301,7 @@ public partial class AIEntity
 
     // ---- facing ----
 
-    public void FaceDirectionInstant(Vector3 _dir, bool _network)
+    public void FaceDirectionInstant(Vector3 _dir, bool _network = true)
     {
         _dir.y = 0f;
         if (_dir.sqrMagnitude < 0.0001f)
@@ -322,7 +327,7 @@ public partial class AIEntity
             CallRpcSetForceFaceDir(_dir, _turnRate);
     }
 
-    public void SetForceFacePos(Vector3 _pos, bool _network)
+    public void SetForceFacePos(Vector3 _pos, bool _network = false)
     {
         m_ForceFaceDir = true;
         if (m_FaceDirectionComponent != null)
@@ -352,13 +357,18 @@ public partial class AIEntity
 
     // ---- movement ----
 
-    public virtual void SetRootMotion(bool _enable, bool _network = false)
+    /// <summary>
+    /// Switches root motion; the server tells the clients when it changes, or always when forced.
+    /// </summary>
+    public virtual void SetRootMotion(bool rootMotion, bool forceUpdate = false)
     {
+        if (!forceUpdate && m_RootMotionOverridenByAnim == rootMotion)
+            return;
         if (m_Animator != null)
-            m_Animator.applyRootMotion = _enable;
-        m_RootMotionOverridenByAnim = _enable;
-        if (_network && NetworkServer.active)
-            CallRpcSetRootMotion(_enable);
+            m_Animator.applyRootMotion = rootMotion;
+        m_RootMotionOverridenByAnim = rootMotion;
+        if (NetworkServer.active)
+            CallRpcSetRootMotion(rootMotion);
     }
 
     public void SetMoveSpeed(float _speed, bool _network)
@@ -400,7 +410,15 @@ public partial class AIEntity
 
     public virtual float GetSpeedAdjust()
     {
-        return m_SpeedAdjust;
+        return GetSpeedAdjust(m_Modifiers);
+    }
+
+    /// <summary>
+    /// The anim speed adjustment with the given modifiers applied.
+    /// </summary>
+    public float GetSpeedAdjust(Modifiers _modifiers)
+    {
+        return Mathf.Clamp01(m_SpeedAdjust * (_modifiers != null ? _modifiers.GetValue(ModifierType.SpeedMultiplier) : 1f));
     }
 
     public virtual void UpdateSpeedAdjust()
@@ -408,9 +426,9 @@ public partial class AIEntity
         SetAnimValueFloat(m_APSpeedAdjust, GetSpeedAdjust());
     }
 
-    public GoToPoint MoveTo(Vector3 _pos, MoveType _moveType)
+    public GoToPoint MoveTo(Vector3 _pos, float _range)
     {
-        GoToPoint gp = new GoToPoint(transform, m_Locomotion, _pos, m_StoppingDistanceRun, _moveType, false);
+        GoToPoint gp = new GoToPoint(transform, m_Locomotion, _pos, _range, MoveType.RUN, false);
         PushState(gp);
         return gp;
     }

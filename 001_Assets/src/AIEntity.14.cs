@@ -64,9 +64,15 @@ public partial class AIEntity
         return m_UID != null && m_UID.IsEnemy(_group);
     }
 
+    public void Log(DebugPage _page, string _str)
+    {
+        DEBUG_text.SetText(_page, transform, _str);
+        Log(_str);
+    }
+
     public bool IsSquadBoss()
     {
-        return m_SquadID >= 0 && SquadManager.Get().IsSquadBoss(m_SquadID, m_UID);
+        return m_SquadID >= 0 && m_Stack != null && m_Stack.Find<SquadMemberState>(true) == null;
     }
 
     public bool CanTalk()
@@ -355,6 +361,15 @@ public partial class AIEntity
         return m_Cloneable != null && !GetSyncedFlag(PuchasedInfoIdx) && !Hijacked;
     }
 
+    /// <summary>
+    /// Runs on the host: takes the info cost from the funds and, if they sufficed, marks the info as bought.
+    /// </summary>
+    public void PurchaseInfo()
+    {
+        if (CanPurchaseInfo() && Manager.GetMoneyManager().OffsetFunds(-m_Cloneable.PurchaseInfoCost))
+            SetSyncedFlag(PuchasedInfoIdx, true);
+    }
+
     public bool InfoVisible()
     {
         return GetSyncedFlag(PuchasedInfoIdx) || HasBeenScanned;
@@ -404,7 +419,7 @@ public partial class AIEntity
 
     public void OffsetBaseSuspicion(float _offset)
     {
-        m_BaseSuspicion += _offset;
+        m_BaseSuspicious += _offset;
     }
 
     public void AddSuspicionSource(ISuspicionSource _source)
@@ -426,7 +441,7 @@ public partial class AIEntity
     {
         if (m_UID != null && m_UID.IsAlly(_toGroup))
             return 0f;
-        float suspicion = m_BaseSuspicion;
+        float suspicion = m_BaseSuspicious;
         if (m_Stack != null)
             suspicion += m_Stack.GetSuspicion();
         if (m_Weapons != null)
@@ -441,10 +456,10 @@ public partial class AIEntity
     public EventResponse CalcSuspiciousEventResponse(Message _msg, out float _importance, bool _checkRecent)
     {
         _importance = m_Stats != null ? m_Stats.m_Bravery : 1f;
-        if (_msg.m_Sender == null)
+        if (_msg.m_Cause == null)
             return EventResponse.Ignore;
-        float suspicion = GetSuspicionOf(_msg.m_Sender);
-        return suspicion >= ApproxViewRadius ? EventResponse.Attack : (suspicion > 0.01f ? EventResponse.Investigate : EventResponse.Ignore);
+        float suspicion = GetSuspicionOf(_msg.m_Cause);
+        return suspicion >= ApproxViewRadius ? EventResponse.Fight : (suspicion > 0.01f ? EventResponse.Investigate : EventResponse.Ignore);
     }
 
     float GetSuspicionOf(Transform _other)
@@ -484,12 +499,17 @@ public partial class AIEntity
 
     // ---- cover ----
 
-    public static bool IsInCover(Vector3 _pos)
+    /// <summary>
+    /// True when the entity sits at its cover node and the node shields it from the given position.
+    /// </summary>
+    public bool IsInCover()
     {
-        foreach (CoverNode node in CoverManager.Get().m_CoverNodes)
-            if (node != null && node.m_InUse != null && (node.transform.position - _pos).sqrMagnitude < 1f)
-                return true;
-        return false;
+        return m_CoverNode != null && m_CoverNode.m_InUse == this && (m_CoverNode.transform.position - transform.position).sqrMagnitude < 1f;
+    }
+
+    public bool IsInCover(Vector3 _fromPos)
+    {
+        return IsInCover() && m_CoverNode.ProvidesCoverFromEnemyAt(_fromPos);
     }
 
     public void ChangeCoverNode(CoverNode _node, bool _network = true)
@@ -510,7 +530,7 @@ public partial class AIEntity
     bool InRecentCover(CoverNode _cover, float _time)
     {
         for (LinkedListNode<Pair<float, CoverNode>> n = m_RecentCover.First; n != null; n = n.Next)
-            if (n.Value.Second == _cover && Time.time - n.Value.First < _time)
+            if (n.Value.B == _cover && Time.time - n.Value.A < _time)
                 return true;
         return false;
     }
@@ -529,18 +549,17 @@ public partial class AIEntity
         return candidates;
     }
 
-    public List<UID> GetMyEnemiesNearby(float _range, bool _onlyVisible, Transform _ignore, bool _onlyEnemies)
+    /// <summary>
+    /// The entities of the world within range (only enemies unless asked otherwise), passing the
+    /// optional check.
+    /// </summary>
+    public List<UID> GetMyEnemiesNearby(float _range, bool _ignoreIgnore, AIWorld.CheckValid _check = null, bool _onlyEnemies = true)
     {
-        List<UID> list = new List<UID>();
-        foreach (AIEntity ai in FindObjectsOfType<AIEntity>())
-        {
-            if (ai == this || ai.m_UID == null || ai.transform == _ignore || (_onlyVisible && !ai.m_IsVisible))
-                continue;
-            if (_onlyEnemies && !m_UID.IsEnemy(ai.m_UID))
-                continue;
-            if ((ai.transform.position - transform.position).sqrMagnitude <= _range * _range)
-                list.Add(ai.m_UID);
-        }
+        if (m_AIWorld == null || m_UID == null)
+            return new List<UID>();
+        int mask = _onlyEnemies ? FactionManager.Get().GetEnemiesMask(m_UID.m_Group) : Message.AllGroups;
+        List<UID> list = m_AIWorld.FindMask(mask, transform.position, _range, _check, _ignoreIgnore);
+        list.Remove(m_UID);
         return list;
     }
 
@@ -548,13 +567,13 @@ public partial class AIEntity
     {
         Vector3 to = GetTargetPos(_target.transform) + (_overHead ? Vector3.up : Vector3.zero);
         RaycastHit hit;
-        return !Physics.Linecast(_from, to, out hit) || hit.transform == _target.transform;
+        return !Physics.Raycast(_from, to - _from, out hit, (to - _from).magnitude) || hit.transform == _target.transform;
     }
 
     void DrawLOSGameLine(UID _target, float _dist, Ray _ray)
     {
         if (m_DebugMe)
-            Debug.DrawRay(_ray.origin, _ray.direction * _dist, Color.red);
+            Log("LOS to " + _target.name + " at " + _dist + " from " + _ray.origin);
     }
 
     // ---- the stack and commands ----
@@ -573,7 +592,7 @@ public partial class AIEntity
 
     public void OnPopCallBack(State _state)
     {
-        if (_state.m_Parent == null && m_CommandQueue.Count > 0 && NetworkServer.active)
+        if (m_Stack.IsEmpty() && m_CommandQueue.Count > 0 && NetworkServer.active)
             StartCoroutine(CoroutinePoppedLast());
     }
 
@@ -616,14 +635,20 @@ public partial class AIEntity
             ClearCommands(false);
     }
 
-    public void PushStateBasicInteract(BasicInteractable _target, bool _clearStack, bool _teleportToStart, MoveType _moveType, StateBasicInteraction.StartInteractCallback _callback = null, OnPoppedCallback _popped = null, bool _allocateBI = true)
+    /// <summary>
+    /// Starts an interaction, as a child of the given state when there is one, else on the stack.
+    /// </summary>
+    public void PushStateBasicInteract(BasicInteractable _target, bool _clearStack, bool _teleportToStart, MoveType _moveType, StateBasicInteraction.StartInteractCallback _callback = null, State _fromState = null, bool _allocateBI = true)
     {
         if (_target == null)
             return;
         if (_clearStack)
             ClearCommands(false);
         State state = new StateBasicInteraction(transform, _target, _teleportToStart, _moveType, _callback, true, _allocateBI);
-        m_Stack.Push(state, _popped);
+        if (_fromState != null)
+            _fromState.AddChild(state);
+        else
+            m_Stack.Push(state);
     }
 
     public void PushStateBasicQueue(BasicQueue _target, bool _clearStack, bool _teleportToStart, MoveType _moveType)
@@ -716,11 +741,11 @@ public partial class AIEntity
         {
             case CommandID.GOTO:
             case CommandID.SPRINT:
-                MoveTo(_cd.m_Pos, sprint ? MoveType.SPRINT : MoveType.RUN);
+                PushState(new GoToPoint(transform, m_Locomotion, _cd.m_Pos, m_StoppingDistanceRun, sprint ? MoveType.SPRINT : MoveType.RUN, false));
                 break;
             case CommandID.SHOOT:
                 if (target != null)
-                    ShootAtTransform(target.transform);
+                    ShootAtTransform(target.transform, false, false);
                 break;
             case CommandID.HEADSHOT:
                 if (target != null)
@@ -769,18 +794,13 @@ public partial class AIEntity
     }
 
     /// <summary>
-    /// Shows the path of queued commands while asked to, from the entity through each position.
+    /// Shows the markers of the queued commands while asked to.
     /// </summary>
     public void DrawCommands(bool _show)
     {
-        if (!_show || m_QueuedCommandDisplay.Count == 0)
-            return;
-        Vector3 from = transform.position;
-        foreach (Vector3 pos in m_QueuedCommandDisplay)
-        {
-            Debug.DrawLine(from, pos, Color.green);
-            from = pos;
-        }
+        foreach (Transform icon in m_QueuedCommandDisplayIcons)
+            if (icon != null)
+                icon.gameObject.SetActive(_show);
     }
 
     void ClearQueuedCommandIcons()
@@ -814,8 +834,9 @@ public partial class AIEntity
     }
 
     /// <summary>
-    /// Takes the entity out of the world: marks it despawned, leaves cover and the world's lists,
-    /// tells the listeners and destroys it (on the server through the network).
+    /// Takes the entity out of the world: marks it despawned, leaves cover, tells the listeners and
+    /// destroys it (on the server through the network) or else deactivates it; its UID leaves the
+    /// world's lists as it goes.
     /// </summary>
     public void DeSpawn(bool _destroy, bool _notify)
     {
@@ -826,10 +847,11 @@ public partial class AIEntity
         ClearQueue();
         if (_notify)
             CallBackAIEvents(AIEventNotification.Despawn);
-        if (m_AIWorld != null && m_UID != null)
-            m_AIWorld.RemoveAI(m_UID, m_UID.m_Group);
         if (!_destroy)
+        {
+            gameObject.SetActive(false);
             return;
+        }
         if (NetworkServer.active)
             NetworkServer.Destroy(gameObject);
         else

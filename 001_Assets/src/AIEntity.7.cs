@@ -3,11 +3,12 @@ using UnityEngine;
 
 /// <summary>
 /// Each ability is one bit, so sets combine with | and are tested with &amp;. A new ability needs
-/// the next free bit, 0x40000, not the next sequential number.
+/// the next free bit, 0x2000000, not the next sequential number.
 /// </summary>
 [System.Flags]
 public enum AIAbilities
 {
+    None = 0,
     Shoot = 1,
     FindBetterCover = 2,
     LeaveCover = 4,
@@ -26,6 +27,13 @@ public enum AIAbilities
     CanNotBeArrested = 0x8000,
     CanMelee = 0x10000,
     HasSpeedAdjust = 0x20000,
+    CanPutWeaponAway = 0x40000,
+    Sidestep = 0x80000,
+    Reload = 0x100000,
+    CanPerformDirectHits = 0x200000,
+    CanEMPSelfDestruct = 0x400000,
+    AcceptsBodies = 0x800000,
+    HideFromMinimap = 0x1000000,
 }
 
 public enum AbilityDelayType
@@ -41,7 +49,7 @@ public enum AbilityDelayType
 
 public enum AbilityInstruction
 {
-    NONE,
+    None,
     Advance,
     Cancel,
 }

@@ -140,7 +140,7 @@ public partial class AIEntity
         }
     }
 
-    public virtual void SetAnimValueInt(HashString nameHash, int _value, bool _networking)
+    public virtual void SetAnimValueInt(HashString nameHash, int _value, bool _networking = false)
     {
         if (m_Animator != null)
         {
@@ -180,13 +180,14 @@ public partial class AIEntity
     /// Blends the animator float nameHash from its value now to _value over _time seconds, after
     /// _delay; a new blend of the same value replaces the old one.
     /// </summary>
-    public void AddAnimBlend(HashString nameHash, float _value, float _time, float _delay = 0f)
+    public float AddAnimBlend(HashString nameHash, float _value, float _time, float _delay = 0f)
     {
         RemoveAnimBlend(nameHash);
         float from = m_Animator != null ? m_Animator.GetFloat(nameHash) : 0f;
         BlendAnimValue blend = new BlendAnimValue(nameHash, from, _value, _time, _delay);
         m_AnimBlendValues[nameHash] = blend;
         m_AnimBlendValuesList.Add(blend);
+        return from;
     }
 
     public void RemoveAnimBlend(HashString nameHash)

@@ -39,6 +39,11 @@ public class AIWorld : MonoBehaviour
 
     public static float ms_StandardEnemyVisionRange;
     public static float ms_StandardEnemyHearingRange = 40;
+    /// <summary>
+    /// A hearing range beyond any distance on the map (4000 units a side); a thousand times it is
+    /// an importance that outweighs any task.
+    /// </summary>
+    public static float ms_InfinityHearingRange = 10000f;
     public List<ArrestGroup> m_ArrestGroups = new List<ArrestGroup>();
 
     [HideInInspector]
@@ -161,6 +166,14 @@ public class AIWorld : MonoBehaviour
     public float m_GrenadeMaxDodgeProbability = 0.9f;
 
     public delegate bool CheckValid(UID _uid);
+
+    /// <summary>
+    /// Group masks (bits of 1 &lt;&lt; GroupID) for FindMask.
+    /// </summary>
+    public static class Filters
+    {
+        public const int Civillian = 1 << (int)GroupID.Civs;
+    }
     public float ProbabilityGrenadeDodge { get { return m_ProbabilityGrenadeDodge; } }
 
     public System.Action<AIEntity> AiEntityUpdate

@@ -18,6 +18,15 @@ public class Abilities : MonoBehaviour, IAmmoReciever, IEffectCanHazSome, ILoadS
     }
 
     /// <summary>
+    /// Input actions that abilities take away, as bits of UID's input action mask
+    /// (1 &lt;&lt; InputControl.ActionStateType).
+    /// </summary>
+    public enum Actions
+    {
+        actSuppressed = 1 << (int)InputControl.ActionStateType.DoAbility,
+    }
+
+    /// <summary>
     /// What abilities the entity has by default
     /// </summary>
     public List<int> m_DefaultAbilityIds = new List<int>();

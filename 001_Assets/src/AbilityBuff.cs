@@ -202,7 +202,7 @@ public class AbilityBuff : Ability
 	private GroupID GetMyGroup()
 	{
 		m_Group = m_Owner.m_Group;
-		if (m_Group == GroupID.NONE)
+		if (m_Group == GroupID.None)
 		{
 			m_Group = m_Owner.GetComponent<Abilities>().m_OverrideGroup;
 		}

@@ -68,7 +68,7 @@ public class AbilityReturnToBase : Ability
         if (this.m_AIEntity.CanReturnToBase())
         {
             // The reason Cloned is what the scrambler checks to refuse such units as targets.
-            State state = this.m_AIEntity.PushStateReturnToBase(true, this.m_MoveType, (!this.m_ReturnAsCloneable) ? StateReturnToBase.ReturnReason.Abiltiy : StateReturnToBase.ReturnReason.Cloned);
+            State state = this.m_AIEntity.PushStateReturnToBase(true, this.m_MoveType, (!this.m_ReturnAsCloneable) ? StateReturnToBase.Why.Abiltiy : StateReturnToBase.Why.Cloned);
             if (state != null)
             {
                 state.m_OnPopped += new OnPoppedCallback(this.OnPoppedCallback);
@@ -76,7 +76,7 @@ public class AbilityReturnToBase : Ability
         }
         else
         {
-            this.m_AIEntity.StartCoroutine(this.m_AIEntity.WaitToReturnToBase(this.m_MoveType, (!this.m_ReturnAsCloneable) ? StateReturnToBase.ReturnReason.Abiltiy : StateReturnToBase.ReturnReason.Cloned, new OnPoppedCallback(this.OnPoppedCallback)));
+            this.m_AIEntity.StartCoroutine(this.m_AIEntity.WaitToReturnToBase(this.m_MoveType, (!this.m_ReturnAsCloneable) ? StateReturnToBase.Why.Abiltiy : StateReturnToBase.Why.Cloned, new OnPoppedCallback(this.OnPoppedCallback)));
         }
     }
 

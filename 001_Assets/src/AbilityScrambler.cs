@@ -150,7 +150,7 @@ public class AbilityScrambler : Ability
         {
             StateReturnToBase stateReturnToBase = (StateReturnToBase)aie.m_Stack.Find(typeof(StateReturnToBase), true);
             // Units leaving as clones are excluded so they cannot be disrupted on the way out.
-            if (stateReturnToBase != null && stateReturnToBase.m_Why == StateReturnToBase.ReturnReason.Cloned)
+            if (stateReturnToBase != null && stateReturnToBase.m_Why == StateReturnToBase.Why.Cloned)
             {
                 return false;
             }

@@ -1060,7 +1060,7 @@ public class AgentAI : AIEntity
 	/// </summary>
 	public override bool HandleMessage( Message _msg )
 	{
-		if( ( m_Locomotion as StateLocomotion).m_Joypad && _msg.m_Type < MessageType.FreeMove)
+		if( ( m_Locomotion as StateLocomotion).m_Joypad && _msg.m_Type < EventMessageType.FUNCTIONAL)
 		{
 			return true;
 		}

@@ -1397,7 +1397,7 @@ public class CarAI : AIEntity, IMessageHandler
             }
             quat = Quaternion.LookRotation(tempDir, Vector3.up);
         }
-        Vector3 dir = quat * Vector3.forward;
+        Vector3 lookDir = quat * Vector3.forward;
         if (m_FollowerA.m_Turning)
         {
             // The lean factor is 1 for m_BT up to 2/3, then falls to 0 at m_BT 1; for example, 0.8
@@ -1421,8 +1421,8 @@ public class CarAI : AIEntity, IMessageHandler
             {
                 bt = -bt;
             }
-            tempDir = dir;
-            Quaternion temp = Quaternion.AngleAxis(bt * 40 * m_FollowerA.m_TurnSize, dir);
+            tempDir = lookDir;
+            Quaternion temp = Quaternion.AngleAxis(bt * 40 * m_FollowerA.m_TurnSize, lookDir);
             quat = temp * quat;
         }
     }

@@ -208,7 +208,7 @@ public class AbilityTalk : Ability
 
     private void Start(Transform target)
     {
-        m_AIEntity.m_Stack.Push(new StateTalk(m_Owner.transform, target.GetComponent<Talkable>(), faceTarget: true));
+        m_AIEntity.m_Stack.Push(new StateTalk(m_Owner.transform, target.GetComponent<Talkable>(), true));
     }
 
     private void Stop()
@@ -1016,7 +1016,7 @@ public class AbilityWorldScan : Ability
             {
                 m_BroadcastIDFx_WorldScanOverideStart = ValueBroadcaster.GetIDIndex("_Fx_WorldScanOverideStart");
             }
-            ValueBroadcaster._Broadcast(m_BroadcastIDFx_WorldScanOverideStart, val: true);
+            ValueBroadcaster._Broadcast(m_BroadcastIDFx_WorldScanOverideStart, true);
             AIWorld aIWorld = Manager.GetAIWorld();
             aIWorld.AiEntityUpdate = (Action<AIEntity>)Delegate.Combine(aIWorld.AiEntityUpdate, new Action<AIEntity>(OnAiEntityUpdate));
         }

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.SceneManagement;
 
-public class Client : NetworkBehaviour {
+public partial class Client : NetworkBehaviour {
 
 	public Vector3 m_CameraFocusPos;
 	static public List<Client> m_AllClients = new List<Client>();

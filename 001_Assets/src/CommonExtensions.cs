@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using UnityEngine;
 
 /// <summary>
@@ -67,6 +68,27 @@ public static class CommonExtensions
             }
         }
         return removed;
+    }
+
+    /// <summary>
+    /// Sets the named instance field of the component (public or not); does nothing when the type
+    /// has no such field.
+    /// </summary>
+    public static void SetFieldValue(this Component _component, string _fieldName, object _value)
+    {
+        FieldInfo field = _component.GetType().GetField(_fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        if (field != null)
+        {
+            field.SetValue(_component, _value);
+        }
+    }
+
+    /// <summary>
+    /// The index of _item in the array, or -1.
+    /// </summary>
+    public static int IndexOf<T>(this T[] _array, T _item)
+    {
+        return Array.IndexOf(_array, _item);
     }
 
     public static bool ContainsIgnoreCase(this string _text, string _value)

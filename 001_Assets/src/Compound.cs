@@ -58,6 +58,8 @@ public class Compound : CompoundArea, ILoadSave
         CheckpointToIND,
         CheckpointToGRID,
         CheckpointToCBD,
+        Other,
+        Cathedral,
         COUNT
     };
 

@@ -609,7 +609,7 @@ public class CompoundArea : MonoBehaviour, ILoadSave
 		}
 	}
 
-	public float RequestReinforcements(float threat, Vector3 pos, float progression, bool _alarm, GroupID _group = GroupID.None)
+	public float RequestReinforcements(float threat, Vector3 pos, float progression, bool _alarm = false, GroupID _group = GroupID.None)
 	{
 		return m_Parent.RequestReinforcements(threat, pos, progression, _alarm, _group);
 	}

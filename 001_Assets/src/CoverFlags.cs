@@ -2,26 +2,27 @@ using System;
 
 /// <summary>
 /// Bits of CoverNode.m_CoverFlags. The low four bits are not flags: they hold the player ID that
-/// owns a fake node, so every flag starts above them.
+/// owns a fake node, so every flag starts above them. The values are those of CoverFlag, which
+/// InputControl also tests as plain numbers.
 /// </summary>
 [Flags]
 public enum CoverFlags
 {
-	HALFHEIGHT = 0x10,
+	HALFHEIGHT = (int)CoverFlag.HalfHeight,
 	/// <summary>
 	/// Cover stepped out of to the left; RIGHT to the right. A node with neither, and not half
 	/// height, is for the player only.
 	/// </summary>
-	LEFT = 0x20,
-	RIGHT = 0x40,
-	WALL = 0x80,
+	LEFT = (int)CoverFlag.LeftCover,
+	RIGHT = (int)CoverFlag.RightCover,
+	WALL = (int)CoverFlag.WallCover,
 	/// <summary>
 	/// A pooled copy of another node, handed out to one player at a time.
 	/// </summary>
-	FAKE = 0x01000000,
+	FAKE = (int)CoverFlag.Fake,
 	/// <summary>
 	/// The node was set up for a client; CopyFrom keeps this bit with the owner ID.
 	/// </summary>
-	COVER_FROMCLIENT = 0x02000000,
-	COVER_FROMSERVER = 0x04000000,
+	COVER_FROMCLIENT = (int)CoverFlag.LocalAlloc,
+	COVER_FROMSERVER = 0x01000000,
 }

@@ -4,7 +4,7 @@ public class Damage_data
 {
     public Damage_data(WeaponAmmoType _type, float _damage, float _emp, Transform _perp,
         float _SuppressionMiss, float _SuppressionHit, Vector3 _Knockback, UID _owner,
-        Weapon _weapon, float radius, bool _perfectShot = false, bool _sendMessage = true)
+        Weapon _weapon = null, float radius = 0f, bool _perfectShot = false, bool _sendMessage = true)
     {
         m_RicochetAndDecals = true;
         m_Kills = 0;

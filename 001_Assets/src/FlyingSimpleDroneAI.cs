@@ -176,7 +176,7 @@ public class FlyingSimpleDroneAI : AIEntity
         }
     }
 
-    internal void ForceDeploy(bool deploy)
+    internal void ForceDeploy(bool deploy = true)
     {
         StateDroneLocomotion.ForceDeploy(deploy);
         SetTrackerDirty();

@@ -64,7 +64,7 @@ public class GoToPoint :State, ILoadSaveState
 	private Vector3 m_DestAfterBI;	//were waiting for we wont change nav till we doneF
 	private float m_LastUpdateDest;
 
-	public GoToPoint( Transform _owner, INavAgent _agent, Vector3 _pos, float _range, MoveType moveType = MoveType.NONE, bool _ignoreNavMesh = false, bool _networked = true ) 
+	public GoToPoint( Transform _owner, INavAgent _agent, Vector3 _pos, float _range = 0f, MoveType moveType = MoveType.NONE, bool _ignoreNavMesh = false, bool _networked = true ) 
 		: base( _owner, false, 0.0f )
 	{
 		if( NetworkServer.active )

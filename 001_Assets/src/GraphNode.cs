@@ -316,7 +316,7 @@ public class GraphNode : MonoBehaviour, IPosition, IScore
         }
 
         m_GraphTypes = GraphTypes.Empty;
-        // Non-secure nodes get the Random type and secure nodes get the Security type. Every node
+        // Non-secure nodes get the CivilianWander type and secure nodes the Security type. Every node
         // also gets PatrolPoints.
         m_GraphTypes = (m_IsSecure ? m_GraphTypes : (m_GraphTypes | GraphTypes.CivilianWander));
         m_GraphTypes = (!m_IsSecure ? m_GraphTypes : (m_GraphTypes | GraphTypes.Security));

@@ -25,4 +25,9 @@ public class HashString
     {
         return hs.m_Hash;
     }
+
+    public static implicit operator HashString( string _str)
+    {
+        return new HashString(_str);
+    }
 }

@@ -315,7 +315,7 @@ public class LoadoutTutorial : TutorialBase
 									// only the soldier.
 									foreach (AgentAI agent in AgentAI.GetAgents())
 									{
-										if (agent.GetItems().HasEquipped(ShopItem.ItemID.SILENCER1))
+										if (agent.GetItems().HasEquipped((int)ShopItem.ItemID.SILENCER1))
 										{
 											m_State = TutorialState.finished;		// finished
 										}

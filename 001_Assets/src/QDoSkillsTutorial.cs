@@ -205,8 +205,7 @@ public class QDoSkillsTutorial : QBase, IQ_Destructable
                         }
                         else
                         {
-                            var agentdata = Manager.GetSkillManager().GetAgentSkillData(Manager.GetUIManager().GetMainMenuManager().GetLoadoutMenuManager().GetSelectedAgentClass())
-                                as SkillManager.AgentData;
+                            var agentdata = (SkillManager.AgentData)Manager.GetSkillManager().GetAgentSkillData(Manager.GetUIManager().GetMainMenuManager().GetLoadoutMenuManager().GetSelectedAgentClass());
                             // Completion is detected when m_CurrentLevel and
                             // m_AvailableSkillPoints differ. For example, level 2 with 2 points
                             // waits, while level 2 with 1 point completes.

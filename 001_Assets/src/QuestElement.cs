@@ -88,7 +88,7 @@ public class QuestElement : QBase, EventPopUpMessage.IMessageCommandObj
     /// Same walk as GetElementsWithComponent, but matches by interface, so any component
     /// implementing T counts.
     /// </summary>
-    public static List<T> GetElementsWithInterface<T>(QuestElement e)
+    public static List<T> GetElementsWithInterface<T>(QuestElement e) where T : class
     {
         List<T> list = new List<T>();
         List<Transform> list2 = new List<Transform>();

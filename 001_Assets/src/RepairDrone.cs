@@ -22,7 +22,7 @@ public class RepairDrone : AIEntity
 	
 	void Update()
 	{
-		IState state = null;
+		State state = null;
 		
 		state = m_Stack.Peek(StateLayer.MOVEMENT);
 		// While repairing, pushes a move back whenever the drone drifts more than 1 unit from the

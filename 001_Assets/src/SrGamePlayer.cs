@@ -521,6 +521,24 @@ public class SrGamePlayer : NetworkBehaviour, IGamePlayer
         GetComponent<SrQuestManagerPlayer>().CallCmdPurchaseInfo(id);
     }
 
+    /// <summary>
+    /// Buys the extra info of the entity with this network id.
+    /// </summary>
+    public void CallCmdPurchaseInfo(uint _nid)
+    {
+        CmdPurchaseEntityInfo(_nid);
+    }
+
+    [Command]
+    public void CmdPurchaseEntityInfo(uint nid)
+    {
+        AIEntity entity = FindEntity(nid);
+        if (entity != null)
+        {
+            entity.PurchaseInfo();
+        }
+    }
+
     public void ShowBannerPrototypesAcquired(bool _plural)
     {
         RpcShowBannerPrototypesAcquired(_plural);

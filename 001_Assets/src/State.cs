@@ -359,7 +359,7 @@ public abstract class State
     /// Returns false when this state has finished; the parent then marks it for deletion and pops
     /// it.
     /// </summary>
-    public bool StateUpdate(int _depth)
+    public bool StateUpdate(int _depth = 0)
     {
         bool somethingFinished = false;
         if (m_Children != null)
@@ -646,7 +646,7 @@ public abstract class State
             Log(GetName() + " adds child " + _s);
     }
 
-    public State FindChild(System.Type type, bool _recurse)
+    public State FindChild(System.Type type, bool immediateChildrenOnly = false)
     {
         if (m_Children == null)
             return null;
@@ -658,12 +658,12 @@ public abstract class State
                 return state;
         }
 
-        if (_recurse)
+        if (immediateChildrenOnly)
         {
             for (int i = 0; i < m_Children.Count; i++)
             {
                 State state = m_Children[i];
-                State ret = state.FindChild(type, _recurse);
+                State ret = state.FindChild(type, immediateChildrenOnly);
                 if (ret != null)
                     return ret;
             }

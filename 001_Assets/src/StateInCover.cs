@@ -775,6 +775,6 @@ public class StateInCover : State
 
     void Reload()
     {
-        AddChild( new StateReload(m_Owner, null, false), true);
+        AddChild( new StateReload(m_Owner, null), true);
     }
 }

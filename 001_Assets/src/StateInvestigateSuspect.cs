@@ -37,7 +37,7 @@ public class StateInvestigateSuspect : State
 
     int m_NavRetry = 0;
 
-    public StateInvestigateSuspect(Transform _owner, AIEntity _cause, bool _extended, bool _causedByNoise) : base(_owner, false)
+    public StateInvestigateSuspect(Transform _owner, AIEntity _cause, bool _extended, bool _causedByNoise = false) : base(_owner, false)
 	{
 		if ( NetworkServer.active )
 		{

@@ -76,7 +76,7 @@ public class StateLocomotionBiped : StateLocomotion
 			turning = true;
 		}
 
-        if( DEBUG_text.ms_CurrentPageIndex == (int)DebugPages.NAV )
+        if( DEBUG_text.ms_CurrentPageIndex == (int)DebugPage.Locomotion )
         {
             SetDebugText( " angle " + angle + " dir " + direction + " turn " +turning, false );
         }
@@ -93,7 +93,7 @@ public class StateLocomotionBiped : StateLocomotion
 
 			m_PhysicalRotationCumlative += ( angle* 180.0f/Mathf.PI );
 
-            if( DEBUG_text.ms_CurrentPageIndex == (int)DebugPages.NAV )
+            if( DEBUG_text.ms_CurrentPageIndex == (int)DebugPage.Locomotion )
             {
                 SetDebugText("Perform a physics Rotate Delta angle " + angle + " lean " + m_Lean, false);
             }

@@ -635,7 +635,7 @@ public class StateLocomotionFlyingDrone : StateLocomotion
         }     
         if( DebugOptions.ms_DebugNavEnabled )
         {
-            if( DEBUG_text.ms_CurrentPageIndex == (int) DebugPages.NAV )
+            if( DEBUG_text.ms_CurrentPageIndex == (int) DebugPage.Locomotion )
             {
                 SetDebugText(" nav status " + m_NavStatus, false);
             }
@@ -652,14 +652,14 @@ public class StateLocomotionFlyingDrone : StateLocomotion
             return;
         }
     	
-        if( DebugOptions.ms_DebugNavEnabled && DEBUG_text.ms_CurrentPageIndex == (int)DebugPages.NAV )
+        if( DebugOptions.ms_DebugNavEnabled && DEBUG_text.ms_CurrentPageIndex == (int)DebugPage.Locomotion )
         {
             SetDebugText(" Nav Done ", false);
         }
 
         if ((m_NavStatus != NavStatus.SUCCESS) && (m_NavStatus != NavStatus.STOPPING))
         {
-            if (DebugOptions.ms_DebugNavEnabled && DEBUG_text.ms_CurrentPageIndex == (int)DebugPages.NAV)
+            if (DebugOptions.ms_DebugNavEnabled && DEBUG_text.ms_CurrentPageIndex == (int)DebugPage.Locomotion)
             {
                 float delToDest = (transform.position - m_NavDestination).magnitude;
                 AnimatorClipInfo[] clipInfo = m_Animator.GetCurrentAnimatorClipInfo(0);
@@ -689,7 +689,7 @@ public class StateLocomotionFlyingDrone : StateLocomotion
                 if( DebugOptions.ms_DebugNavEnabled )
                 {
                     Log( transform + " path not complete no changes speed queued? " + m_NavQueued + " dest " + m_NavDestination + " queued " + m_NavDestinationQ, 0, false );
-                    if( DEBUG_text.ms_CurrentPageIndex == (int) DebugPages.NAV )
+                    if( DEBUG_text.ms_CurrentPageIndex == (int) DebugPage.Locomotion )
                     {
                         VelleZo.ScreenLog("ai", "NO Movement requested  SPEED 0.0f");
                     

@@ -71,7 +71,7 @@ public class StateLocomotionMech : StateLocomotion
         if ( !(info.IsTag( "turn" )) && !(info2.IsTag( "turn" )))
         {
             turn = false;
-            if ( !m_WaitForTurn && GetComponent<FaceDirection>().m_RotAngle == 0.0f )
+            if ( !m_WaitForTurn && m_Owner.GetComponent<FaceDirection>().m_RotAngle == 0.0f )
             {
                 if ( Mathf.Abs( rotation ) > 15.0f && Mathf.Abs( rotation ) < 45.0f )
                 {
@@ -129,7 +129,7 @@ public class StateLocomotionMech : StateLocomotion
             {
                 Log( " start moving direction error " + rotation );
             }
-            if ( Mathf.Abs( rotation ) > 0.1f && GetComponent<FaceDirection>().m_RotAngle == 0.0f )
+            if ( Mathf.Abs( rotation ) > 0.1f && m_Owner.GetComponent<FaceDirection>().m_RotAngle == 0.0f )
             {
                 m_AIEntity.SetFixedRotationBy( rotation * Mathf.PI / 180.0f, giantMechAI.m_DelayBeforeApplyTurn );
                 Log( " fix direction error " + rotation );

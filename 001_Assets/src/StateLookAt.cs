@@ -47,7 +47,7 @@ public class StateLookAt : State
         {
             // Message types ordered before the combat type trigger an immediate flee from the look
             // point.
-            if ( (int)_msg.m_Type < (int)MsgType.K_MSG_COMBAT ) 
+            if ( (int)_msg.m_Type < (int)EventMessageType.FUNCTIONAL ) 
             {
                 ReplaceState( new StateFlee( m_Owner, m_LookAtPos, 0.0f, 30.0f ) );
                 return true;

@@ -85,7 +85,7 @@ public class StateMiniMechExplosiveAttack : State
 
         // The stop distance is 0.25 units inside m_Range, so the arrival check in IsInRange
         // passes.
-        AddChild(new GoToTransform(m_Owner, m_INavAgent, m_Target, m_Range - 0.25f, 2.0f, Vector3.zero, MoveType.RUN, false, networked:true),  true);
+        AddChild(new GoToTransform(m_Owner, m_INavAgent, m_Target, m_Range - 0.25f, 2.0f, Vector3.zero, MoveType.RUN, false, true),  true);
     }
 
     private void StartCharge()

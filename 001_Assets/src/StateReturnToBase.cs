@@ -20,7 +20,8 @@ public class StateReturnToBase : State
     {
         Bribed,
         Cloned,
-        Patrol
+        Patrol,
+        Abiltiy
     };
 
     MoveType m_MoveType;

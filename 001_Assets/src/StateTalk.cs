@@ -185,7 +185,7 @@ public class StateTalk : State
 			AIEntity other = TalkTargetAi;
 			if (other != null)
 			{
-				other.m_Stack.HandleMessage(Message.CreateMessage(EventMessageType.ACTION_TALKER_ARRIVED, m_Owner, Vector3.zero, 0, 1, SpawnType.ALL, false), false);
+				other.m_Stack.HandleMessage(Message.CreateMessage(EventMessageType.ACTION_TALKER_ARRIVED, m_Owner, Vector3.zero, 0, 1, Message.AllGroups, false), false);
 			}
 
 			m_AIEntity.SetForceFacePos(m_TargetTalkable.transform.position, true);
@@ -222,7 +222,7 @@ public class StateTalk : State
 				AIEntity other = m_TargetTalkable.GetComponent<AIEntity>();
 				if (other != null)
 				{
-					other.m_Stack.HandleMessage(Message.CreateMessage(EventMessageType.ACTION_TALKER_STOPPED, m_Owner, Vector3.zero, 0, 1, SpawnType.ALL, false), false);
+					other.m_Stack.HandleMessage(Message.CreateMessage(EventMessageType.ACTION_TALKER_STOPPED, m_Owner, Vector3.zero, 0, 1, Message.AllGroups, false), false);
 				}
 			}
         }

@@ -118,7 +118,7 @@ public class TrafficNodeFollower
 	/// The lane position is offset m_RoadWidth to one side of the centre line. One-way and parking
 	/// segments stay on the centre line. _otherSide mirrors the offset for the opposite lane.
 	/// </summary>
-	public Vector3 GetPos(bool _otherSide)
+	public Vector3 GetPos(bool _otherSide = false)
 	{
 		Vector3 ret;
 		if(DebugOptions.ms_DebugEnabled && m_DebugTime>0)

@@ -178,7 +178,7 @@ public class TurretAI : AIEntity,
 		// Tiles with no group fall back to Corporate; that value is what SetSecurity restores when
 		// security returns.
 		m_Group = TileMap.Get().GetGroup( transform.position );
-		if( m_Group == GroupID.Invalid )
+		if( m_Group == GroupID.None )
 			m_Group = GroupID.Corporate;
 		m_OriginalGroupID = m_Group;
 
@@ -212,7 +212,7 @@ public class TurretAI : AIEntity,
 		var respawnables = GameObjectExtensions.GetInterfacesgo<IRespawnable>(gameObject);
 		foreach (var respawnable in respawnables)
 		{
-			respawnable.Respawned(withEffect:false);
+			respawnable.Respawned(false);
 		}
 	}
 

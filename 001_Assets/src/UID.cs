@@ -162,6 +162,10 @@ public class UID : MonoBehaviour, ITrackerQuery
     return m_InputActionsAvailable;
   }
 
+  public bool ValidHijackTarget(AIEntity _hijacker) {
+    return AbilityHijack.ValidHijackTarget(this, _hijacker);
+  }
+
   public int GetInputActions() {
     return m_InputActionsAvailable;
   }

@@ -603,6 +603,14 @@ public class UIEntityInterface : MonoBehaviour, IComponentAddedHandler, IVisibil
 	{
 	}
 
+	/// <summary>
+	/// Icon numbers for SetIcon besides the 0 and 1 that the cover combat state passes.
+	/// </summary>
+	public static class IconState
+	{
+		public const int arrest = 2;
+	}
+
 	public void SetIcon(int _icon)
 	{
 	}

@@ -322,7 +322,7 @@ public class VIP : NetworkBehaviour, IDespawnInstadOfTeleport, Talkable.IGetBrib
 			this.m_AiEntity.DirtyXRay();
 			if (base.isServer)
 			{
-				this.m_AiEntity.PushStateReturnToBase(true, MoveType.NONE, StateReturnToBase.oq.Bribed);
+				this.m_AiEntity.PushStateReturnToBase(true, MoveType.NONE, StateReturnToBase.Why.Bribed);
 				VIPManager.Get().FlagResearcherForRemoval(this);
 			}
 		}
@@ -335,7 +335,7 @@ public class VIP : NetworkBehaviour, IDespawnInstadOfTeleport, Talkable.IGetBrib
 			return;
 		}
 		this.Networkm_Bribed = false;
-		this.m_AiEntity.PushStateReturnToBase(false, MoveType.NONE, StateReturnToBase.oq.Bribed);
+		this.m_AiEntity.PushStateReturnToBase(false, MoveType.NONE, StateReturnToBase.Why.Bribed);
 		if (this.IsResearcher())
 		{
 			ProgressionManager.Get().RemoveResearcher();

@@ -122,7 +122,7 @@ public class ValrafenAI : AIEntity
 	{
 		base.Start();
 		// No melee, no sidestepping and no cover use; bravery is set to 10.
-		m_AIAbilities &= ~AIAbilities.Melee;
+		m_AIAbilities &= ~AIAbilities.CanMelee;
 		m_AIAbilities &= ~AIAbilities.Sidestep;
 		m_EditorFlags |= EntityEditorFlags.NoCoverSupport;
 		m_Stats.m_Bravery = 10f;
@@ -541,10 +541,10 @@ public class ValrafenAI : AIEntity
 		}
 		if (num > 0f)
 		{
-			SetAnimValue(AIEntity.m_APValrafenL_Gun, isOn: false, isTrigger: false);
-			SetAnimValue(AIEntity.m_APValrafenR_Gun, isOn: false, isTrigger: false);
-			SetAnimValue(AIEntity.m_APValrafenHead_Gun, isOn: false, isTrigger: false);
-			SetAnimValue(AIEntity.m_APValrafenChest_Gun, isOn: false, isTrigger: false);
+			SetAnimValue(AIEntity.m_APValrafenL_Gun, false, false);
+			SetAnimValue(AIEntity.m_APValrafenR_Gun, false, false);
+			SetAnimValue(AIEntity.m_APValrafenHead_Gun, false, false);
+			SetAnimValue(AIEntity.m_APValrafenChest_Gun, false, false);
 			m_AnimStateLGunPrev = (m_AnimStateRGunPrev = (m_AnimStateHeadGunPrev = (m_AnimStateChestGunPrev = false)));
 			if (m_GunMode != GunMode.pistol)
 			{
@@ -556,13 +556,13 @@ public class ValrafenAI : AIEntity
 		bool flag2 = m_CombatMode == CombatMode.twoHands || (m_CombatMode == CombatMode.everything && m_GunMode == GunMode.twoHands);
 		bool flag3 = m_CombatMode == CombatMode.everything && m_GunMode == GunMode.head;
 		bool flag4 = m_CombatMode == CombatMode.everything && m_GunMode == GunMode.chest;
-		SetAnimValue(AIEntity.m_APValrafenL_Gun, flag, isTrigger: false);
+		SetAnimValue(AIEntity.m_APValrafenL_Gun, flag, false);
 		m_AnimStateLGunPrev = flag;
-		SetAnimValue(AIEntity.m_APValrafenR_Gun, flag2, isTrigger: false);
+		SetAnimValue(AIEntity.m_APValrafenR_Gun, flag2, false);
 		m_AnimStateRGunPrev = flag2;
-		SetAnimValue(AIEntity.m_APValrafenHead_Gun, flag3, isTrigger: false);
+		SetAnimValue(AIEntity.m_APValrafenHead_Gun, flag3, false);
 		m_AnimStateHeadGunPrev = flag3;
-		SetAnimValue(AIEntity.m_APValrafenChest_Gun, flag4, isTrigger: false);
+		SetAnimValue(AIEntity.m_APValrafenChest_Gun, flag4, false);
 		m_AnimStateChestGunPrev = flag4;
 		if (m_GunMode != GunMode.pistol)
 		{
@@ -572,12 +572,12 @@ public class ValrafenAI : AIEntity
 
 	private void StartFiringFace()
 	{
-		SetAnimValue(AIEntity.m_APValrafenDramaticOpenHead, isOn: true, isTrigger: false);
+		SetAnimValue(AIEntity.m_APValrafenDramaticOpenHead, true, false);
 	}
 
 	private void StopFiringFace()
 	{
-		SetAnimValue(AIEntity.m_APValrafenDramaticOpenHead, isOn: false, isTrigger: false);
+		SetAnimValue(AIEntity.m_APValrafenDramaticOpenHead, false, false);
 	}
 
 	private void StartFiringChest()

@@ -215,7 +215,12 @@ public static class VelleZo
 	{
 	}
 
-	public static void DrawArrow( Vector3 p0, Vector3 p1, Color _col, DebugLineType _lvl )
+	public static void DrawArrow( Vector3 p0, Vector3 p1 )
+	{
+		DrawArrow( p0, p1, Color.white );
+	}
+
+	public static void DrawArrow( Vector3 p0, Vector3 p1, Color _col, DebugLineType _lvl = DebugLineType.NONE )
 	{
 	}
 	
@@ -251,12 +256,17 @@ public static class VelleZo
 	}
 	
 	
-	public static void DrawLine(Vector3 _from, Vector3 _to, Color _col, DebugLineType _lvl = DebugLineType.None )
+	public static void DrawLine(Vector3 _from, Vector3 _to)
+	{
+		DrawLine(_from, _to, Color.white);
+	}
+
+	public static void DrawLine(Vector3 _from, Vector3 _to, Color _col, DebugLineType _lvl = DebugLineType.NONE )
 	{
 	}
 
 
-	public static void DrawGizmoLine(Vector3 _from, Vector3 _to, Color _col, DebugLineType _lvl = DebugLineType.None )
+	public static void DrawGizmoLine(Vector3 _from, Vector3 _to, Color _col, DebugLineType _lvl = DebugLineType.NONE )
 	{
 	}
 
@@ -590,7 +600,7 @@ public static class VelleZo
 		}
 	}
 
-	public static void DrawSphere( Vector3 _pos, float _radius, Color _col, DebugLineType _lvl)
+	public static void DrawSphere( Vector3 _pos, float _radius, Color _col, DebugLineType _lvl = DebugLineType.NONE)
 	{
 	}
 

@@ -42,7 +42,7 @@ public class Wander : State {
 			// The random offset is uniform in distance from the node, not uniform in area, so
 			// points cluster near the node centre.
 			random *= UnityEngine.Random.Range(0.0f,graphNode.m_Radius);
-			m_Agent.SetDestination(graphNode.transform.position + random);
+			m_Agent.SetDestination(graphNode.transform.position + random, false, false, null);
 			VelleZo.DrawLine(m_Owner.transform.position,graphNode.transform.position,Color.magenta,DebugLineType.StatePatrol);
 		}
 	}

@@ -518,7 +518,7 @@ public static class Utils
         }
     }
 
-    public static string GetStackTrace(int skipFrames)
+    public static string GetStackTrace(int skipFrames = 1)
     {
         return "\n" + new StackTrace(skipFrames, true);
     }

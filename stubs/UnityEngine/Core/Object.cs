@@ -127,7 +127,10 @@ namespace UnityEngine
 					continue;
 				found.Add(o);
 			}
-			return found.ToArray();
+			// As the engine, the array is of the asked type, so callers may cast it ("as GraphNode[]").
+			Object[] typed = (Object[])Array.CreateInstance(type, found.Count);
+			found.CopyTo(typed);
+			return typed;
 		}
 		public static Object FindObjectOfType(Type type)
 		{

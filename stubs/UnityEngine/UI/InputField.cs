@@ -40,11 +40,11 @@ namespace UnityEngine.UI
 			}
 		}
 
-		// A limit of 0 means no limit; a new limit cuts the text.
+		// A limit of 0 means no limit; it applies to text set afterwards.
 		public int characterLimit
 		{
 			get { return m_CharacterLimit; }
-			set { m_CharacterLimit = value < 0 ? 0 : value; text = m_Text; }
+			set { m_CharacterLimit = value < 0 ? 0 : value; }
 		}
 
 		public Graphic placeholder

@@ -1,5 +1,5 @@
-// Part of the engine stand-in: asset loading (plain: the stand-in has no packed assets, so Resources and asset
-// bundles find nothing; the operations are done at once).
+// Part of the engine stand-in: asset loading (plain: the stand-in has no packed assets, so asset bundles find nothing
+// and Resources only what the host puts in; the operations are done at once).
 using System.Collections.Generic;
 using System.IO;
 
@@ -29,8 +29,12 @@ namespace UnityEngine
 
 	public static class Resources
 	{
-		public static Object Load(string path) => null;
-		public static T Load<T>(string path) where T : Object => null;
+		static readonly Dictionary<string, Object> ms_assets = new Dictionary<string, Object>();
+
+		// What the build's Resources folders hold; the host puts in the prefabs that the game loads by name.
+		public static void Add(string path, Object asset) => ms_assets[path] = asset;
+		public static Object Load(string path) => path != null && ms_assets.TryGetValue(path, out Object o) && o ? o : null;
+		public static T Load<T>(string path) where T : Object => Load(path) as T;
 		public static T[] LoadAll<T>(string path) where T : Object => new T[0];
 
 		// The objects the engine has in memory, active or not.

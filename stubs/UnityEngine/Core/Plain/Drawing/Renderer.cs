@@ -70,14 +70,8 @@ namespace UnityEngine
 		Vector3[] m_positions = new Vector3[0];
 
 		public bool useWorldSpace { get; set; } = true;
-		public bool loop { get; set; }
-		public int positionCount
-		{
-			get => m_positions.Length;
-			set => System.Array.Resize(ref m_positions, value);
-		}
 
-		public void SetVertexCount(int count) => positionCount = count;
+		public void SetVertexCount(int count) => System.Array.Resize(ref m_positions, count);
 		public void SetPosition(int index, Vector3 position) => m_positions[index] = position;
 		public void SetWidth(float start, float end) { }
 		public void SetColors(Color start, Color end) { }
@@ -91,5 +85,5 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-	public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
+	public enum ShadowCastingMode { Off, On }
 }
