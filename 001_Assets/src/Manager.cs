@@ -438,14 +438,14 @@ public class Manager : MonoBehaviour
     }
 
     /// <summary>
-    /// Modded once any add-on has been loaded.
+    /// Modded once an add-on from outside the game's own assembly (the mods folder) has been loaded.
     /// </summary>
     public static bool Modded
     {
         get
         {
             PluginManager pluginManager = GetPluginManager();
-            return pluginManager != null && pluginManager.LoadedPlugins.Count > 0;
+            return pluginManager != null && pluginManager.LoadedPlugins.Exists(p => p.FullPath != typeof(Manager).Assembly.Location);
         }
     }
 

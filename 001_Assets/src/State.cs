@@ -646,7 +646,7 @@ public abstract class State
             Log(GetName() + " adds child " + _s);
     }
 
-    public State FindChild(System.Type type, bool immediateChildrenOnly = false)
+    public State FindChild(System.Type type, bool _recurse = true)
     {
         if (m_Children == null)
             return null;
@@ -658,12 +658,12 @@ public abstract class State
                 return state;
         }
 
-        if (immediateChildrenOnly)
+        if (_recurse)
         {
             for (int i = 0; i < m_Children.Count; i++)
             {
                 State state = m_Children[i];
-                State ret = state.FindChild(type, immediateChildrenOnly);
+                State ret = state.FindChild(type, _recurse);
                 if (ret != null)
                     return ret;
             }

@@ -141,7 +141,7 @@ public class StateCoverCombat : State
 			if (cover != null)
 			{
 				m_AIEntity.ChangeCoverNode(cover);
-				StateInCover stateInCover = (StateInCover)FindChild(typeof(StateInCover), immediateChildrenOnly: false);
+				StateInCover stateInCover = (StateInCover)FindChild(typeof(StateInCover), true);
 				if (stateInCover != null)
 				{
 					stateInCover.m_DontClearCoverStateOnExit = true;
@@ -150,7 +150,7 @@ public class StateCoverCombat : State
 						Log(" SCC.StateInCover set m_DontClearCoverStateOnExit true");
 					}
 				}
-				StateRunToCover stateRunToCover = (StateRunToCover)FindChild(typeof(StateRunToCover), immediateChildrenOnly: false);
+				StateRunToCover stateRunToCover = (StateRunToCover)FindChild(typeof(StateRunToCover), true);
 				if (stateRunToCover != null)
 				{
 					if (DebugOptions.ms_DebugEnabled)
@@ -162,7 +162,7 @@ public class StateCoverCombat : State
 				PopChildren();
 				// ACTION_CHANGE_COVER_SPRINT runs to the new cover, and plain ACTION_CHANGE_COVER
 				// walks.
-				AddChild(new StateRunToCover(m_AIEntity, _reRun: true, (_msg.m_Type != EventMessageType.ACTION_CHANGE_COVER_SPRINT) ? MoveType.WALK : MoveType.RUN));
+				AddChild(new StateRunToCover(m_AIEntity, true, (_msg.m_Type != EventMessageType.ACTION_CHANGE_COVER_SPRINT) ? MoveType.WALK : MoveType.RUN));
 			}
 			return true;
 		}
@@ -265,7 +265,7 @@ public class StateCoverCombat : State
 		if (m_AIEntity.m_CoverNode != null)
 		{
 			Log(" push cover combat with a run to cover");
-			StateRunToCover stateRunToCover = new StateRunToCover(m_AIEntity, _reRun: false, m_Sprint ? MoveType.RUN : MoveType.WALK);
+			StateRunToCover stateRunToCover = new StateRunToCover(m_AIEntity, false, m_Sprint ? MoveType.RUN : MoveType.WALK);
 			AddChild(stateRunToCover);
 			stateRunToCover.m_NoShootOnWayToCover = m_NoShootOnWayToCover;
 			m_NoShootOnWayToCover = false;
@@ -273,7 +273,7 @@ public class StateCoverCombat : State
 		else if (m_EnemyWhoStartedIt != null)
 		{
 			Log("No CoverNode just run in");
-			AddChild(new StateGotoAndKill(m_Owner, m_EnemyWhoStartedIt, igniteWeapon: false, noPathTwice: !m_AIEntity.m_IsControllable));
+			AddChild(new StateGotoAndKill(m_Owner, m_EnemyWhoStartedIt, false, !m_AIEntity.m_IsControllable));
 		}
 		else
 		{
@@ -318,7 +318,7 @@ public class StateCoverCombat : State
 					{
 						Log("GotoAndKill no cover node &&!enemyWho Started it but found a threat " + num);
 					}
-					AddChild(new StateGotoAndKill(m_Owner, m_EnemyWhoStartedIt, igniteWeapon: false, noPathTwice: !m_AIEntity.m_IsControllable));
+					AddChild(new StateGotoAndKill(m_Owner, m_EnemyWhoStartedIt, false, !m_AIEntity.m_IsControllable));
 				}
 			}
 			// If nothing was pushed, the code takes cover. Only the cover node is set here, and
@@ -391,7 +391,7 @@ public class StateCoverCombat : State
 			}
 			// A pending go-kill target is pushed onto the stack as a new state after this one
 			// pops.
-			m_AIEntity.m_Stack.Push(new StateGotoAndKill(m_Owner, m_GoKillOnPop, igniteWeapon: false, noPathTwice: !m_AIEntity.m_IsControllable));
+			m_AIEntity.m_Stack.Push(new StateGotoAndKill(m_Owner, m_GoKillOnPop, false, !m_AIEntity.m_IsControllable));
 		}
 		m_AIEntity.SetRootMotion(rootMotion: true, forceUpdate: false);
 		m_AIEntity.SetAnimValue(AIEntity.m_APstepOut, _value: false);
@@ -421,7 +421,7 @@ public class StateCoverCombat : State
 			{
 				m_AIEntity.ChangeCoverNode(useCoverNode);
 				Log("we found cover push cover combat with a run to cover");
-				StateRunToCover stateRunToCover = new StateRunToCover(m_AIEntity, _reRun: false, m_Sprint ? MoveType.RUN : MoveType.WALK);
+				StateRunToCover stateRunToCover = new StateRunToCover(m_AIEntity, false, m_Sprint ? MoveType.RUN : MoveType.WALK);
 				AddChild(stateRunToCover);
 				stateRunToCover.m_NoShootOnWayToCover = true;
 				m_NoShootOnWayToCover = false;
@@ -543,7 +543,7 @@ public class StateCoverCombat : State
 			{
 				return true;
 			}
-			if (FindChild(typeof(StateReload), immediateChildrenOnly: true) != null)
+			if (FindChild(typeof(StateReload), false) != null)
 			{
 				return true;
 			}
@@ -574,7 +574,7 @@ public class StateCoverCombat : State
 				if (m_AIEntity.m_CoverNode != null)
 				{
 					Log("we found cover push cover combat with a run to cover");
-					AddChild(new StateRunToCover(m_AIEntity, _reRun: false, m_Sprint ? MoveType.RUN : MoveType.WALK));
+					AddChild(new StateRunToCover(m_AIEntity, false, m_Sprint ? MoveType.RUN : MoveType.WALK));
 				}
 				else
 				{
@@ -586,7 +586,7 @@ public class StateCoverCombat : State
 						UID uID = AIWorld.Get().GetUID(lastSeenNearestEnemyInfo.m_LastSeenID);
 						if (uID != null)
 						{
-							AddChild(new StateGotoAndKill(m_Owner, uID, igniteWeapon: false, noPathTwice: !m_AIEntity.m_IsControllable));
+							AddChild(new StateGotoAndKill(m_Owner, uID, false, !m_AIEntity.m_IsControllable));
 							if (DebugOptions.ms_DebugEnabled)
 							{
 								Log("GotoAndKill no cover node and found someone to kill " + uID);

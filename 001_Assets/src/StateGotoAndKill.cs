@@ -25,17 +25,17 @@ public class StateGotoAndKill : State
     private bool m_OldCrouch;
     bool m_OnlyCurrentTarget = false;
     float m_NoShootUntil = 0f;
-    public StateGotoAndKill(Transform _owner, UID _target,bool igniteWeapon, bool noPathTwice)
+    public StateGotoAndKill(Transform _owner, UID _target,bool _onlyThisTarget, bool _canMove)
         : base(_owner, false, 0)
     {              
         // On the server, clients are told to create the matching state; 0 is sent when there is no
         // target.
         if (NetworkServer.active)
         {
-            m_AIEntity.CallRpcIDStateGotoAndKill(m_NID, _target ? _target.GetSNID() : 0, igniteWeapon, noPathTwice);
+            m_AIEntity.CallRpcIDStateGotoAndKill(m_NID, _target ? _target.GetSNID() : 0, _onlyThisTarget, _canMove);
             m_Networked = true;
         }
-        m_OnlyCurrentTarget = igniteWeapon;
+        m_OnlyCurrentTarget = _onlyThisTarget;
         if (DebugOptions.ms_DebugEnabled)
         {
             Log(" StateGotoAndKill target " + _target);
@@ -90,7 +90,7 @@ public class StateGotoAndKill : State
         }
         m_CheckForCoverTimer = 1f;
 
-        m_CanMove = noPathTwice;
+        m_CanMove = _canMove;
         if (m_CanMove)
         {
             m_CanMoveTarget = m_GotoAndKillTarget.transform;

@@ -40,19 +40,19 @@ public class StateRunToCover : State
     int m_RenavCount = 0;
     bool m_StopAfterSleep = false;
 
-    public StateRunToCover(AIEntity _owner, bool _reRun, MoveType _mt) : base(_owner.transform , false, 0)
+    public StateRunToCover(AIEntity _owner, bool _fromCover, MoveType _mt) : base(_owner.transform , false, 0)
     {
 
         // Notify clients of this state.
         if (NetworkServer.active)
         {
-            m_AIEntity.CallRpcIDRunToCover(m_NID, _reRun, _mt, false, m_AIEntity.m_CoverNode != null ? m_AIEntity.m_CoverNode.m_CoverID : 0);
+            m_AIEntity.CallRpcIDRunToCover(m_NID, _fromCover, _mt, false, m_AIEntity.m_CoverNode != null ? m_AIEntity.m_CoverNode.m_CoverID : 0);
             m_Networked = true;
         }
 
         if( DebugOptions.ms_DebugEnabled ) 
         {
-            if(_reRun)
+            if(_fromCover)
             {
                 Log( m_Owner.name+" run cover to cover " );
             }
@@ -61,14 +61,14 @@ public class StateRunToCover : State
         // A sprint always counts as coming from out of cover.
         if(_mt == MoveType.SPRINT)
         {
-            _reRun = false;
+            _fromCover = false;
         }
         m_MoveType = _mt;
-        m_FromCover = _reRun;
+        m_FromCover = _fromCover;
         m_HasArrived = false;
 
         // Capsule height 1 from cover, 2 otherwise.
-        if(_reRun)
+        if(_fromCover)
         {
             m_AIEntity.SetPhysicsCapsuleHeight(1f);
         }

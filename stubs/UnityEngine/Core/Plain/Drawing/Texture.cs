@@ -82,8 +82,9 @@ namespace UnityEngine
 		public bool Create() => m_created = true;
 		public bool IsCreated() => m_created;
 
-		public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) => new RenderTexture(width, height, depthBuffer, format);
-		public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => new RenderTexture(width, height, depthBuffer);
+		// A temporary texture is handed out created.
+		public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) => new RenderTexture(width, height, depthBuffer, format) { m_created = true };
+		public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default);
 		public static void ReleaseTemporary(RenderTexture temp) { }
 	}
 
