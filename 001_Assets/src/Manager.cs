@@ -1228,6 +1228,8 @@ public class Manager : MonoBehaviour
             return;
         }
         ms_Ptr = this;
+        // The AI world queues its messages in this pool (DelayedMessage.Create needs it made first).
+        DelayedMessage.CreatePool(64);
         string assemblyPath = typeof(Manager).Assembly.Location;
         m_BuildDate = string.IsNullOrEmpty(assemblyPath) ? DateTime.Now : File.GetLastWriteTime(assemblyPath);
         if (m_MapTitles == null)

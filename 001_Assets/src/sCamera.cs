@@ -187,6 +187,7 @@ public class sCamera : MonoBehaviour
         transform.position = m_target + m_camera_offset_vector * m_camera_max_distance;
         transform.LookAt(m_target);
         m_camera_component = gameObject.GetComponent<Camera>();
+        main = m_camera_component;
         m_camera_component.fieldOfView = m_max_fov;
         m_Backup = transform.rotation;
 

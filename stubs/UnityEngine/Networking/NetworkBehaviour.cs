@@ -8,6 +8,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine.Networking
 {
+	[RequireComponent(typeof(NetworkIdentity))]
 	public class NetworkBehaviour : MonoBehaviour
 	{
 		public delegate void CmdDelegate(NetworkBehaviour obj, NetworkReader reader);

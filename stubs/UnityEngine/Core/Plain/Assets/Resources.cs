@@ -51,6 +51,8 @@ namespace UnityEngine
 	public sealed class TextAsset : Object
 	{
 		public string text { get; internal set; } = "";
+		public TextAsset() { }
+		public TextAsset(string text) { this.text = text; }
 		public override string ToString() => text;
 	}
 
