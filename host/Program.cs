@@ -1,6 +1,7 @@
 // The start: does the engine's part and no more. The game reads the command line itself (as in the engine); the
 // host's own options are "--frames N" (stop after N frames; default: run until the game quits) and "--click LABEL"
-// (the user clicks the button that shows LABEL once it is up; there is no mouse in a console).
+// (the user clicks the button that shows LABEL once it is up; there is no mouse in a console) and "--runner TYPE"
+// (scene 1 holds the game's GameRunner, set to play the GameRunner.GameType TYPE).
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -17,6 +18,8 @@ static class Program
 				frames = int.Parse(args[++i]);
 			else if (args[i] == "--click")
 				clicks.Add(args[++i]);
+			else if (args[i] == "--runner")
+				Scenes.Runner = Enum.Parse<GameRunner.GameType>(args[++i]);
 		}
 		int n = Scenes.Run(frames, () => false, clicks.ToArray());
 		if (!EngineLoop.QuitRequested)

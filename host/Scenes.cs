@@ -48,6 +48,8 @@ public static class Scenes
 	static bool ms_SceneOne;
 	static Dictionary<GameObject, string> ms_Shown = new Dictionary<GameObject, string>();
 	static readonly List<string> ms_Clicks = new List<string>();
+	// The game's own test runner, placed in scene 1 when asked for (its other settings keep their defaults).
+	public static GameRunner.GameType? Runner;
 
 	// Scene 0: the loader with its canvas, texts, progress bar and the (inactive) event system.
 	public static void LoadFirst()
@@ -89,6 +91,8 @@ public static class Scenes
 		login.m_DefaultPage = login.m_GameModePanelUi;
 		ui.m_MainMenuUi.m_DefaultPage = login;
 		Resources.Add(ui.m_SplashSequence, Prefab<SplashSequenceUi>(ui.m_SplashSequence).gameObject);
+		if (Runner != null)
+			Child<GameRunner>("GameRunner", root.transform).m_GameType = Runner.Value;
 		root.SetActive(true);
 	}
 

@@ -428,5 +428,10 @@ public class NetworkAndSaveTests : IDisposable
         Assert.False(SaveGame.HasActiveSave());
         Assert.Null(SaveGame.Load(3));
         Assert.Equal(-1, SaveGame.GetFirstUserSaveSlot());
+        // A save that can't be read loads as none and does not become the active one.
+        File.WriteAllText(Path.Combine(SaveGame.GetUserFolder("carol"), "save7.xml"), "<SaveGame><m_CheckSum1>x");
+        Assert.Null(SaveGame.Load(7));
+        Assert.False(SaveGame.IsActive(7));
+        Assert.Equal(7, SaveGame.GetFirstUserSaveSlot());
     }
 }

@@ -247,13 +247,13 @@ public class Manager : MonoBehaviour
     }
 
     /// <summary>
-    /// No platform stats service runs here, so unlocks are kept by the achievements object alone.
+    /// The achievements over the platform's stats and achievements service (GogGalaxy).
     /// </summary>
     public static Achievements GetAchievements()
     {
         if (ms_Achievements == null)
         {
-            ms_Achievements = new Achievements(null);
+            ms_Achievements = new Achievements(new GogGalaxy(new string[0], new int[0], new Achievement_t[0]));
         }
         return ms_Achievements;
     }
