@@ -35,6 +35,7 @@ public static class Scenes
 		{ "m_PlayersListContainer", new[] { typeof(Manager).Assembly.GetType("Assets.Scripts.ui.MainMenu.Multiplayer.PlayersListUi") } },
 		{ "ScrollListUi", new[] { typeof(ScrollRect) } },
 		{ "m_LoginUserListContainer", new[] { typeof(LoginUserListUi) } },
+		{ "m_ResourcesAndMessagesPanel", new[] { typeof(ResourcesUi), typeof(EventPopUpUi) } },
 	};
 	static readonly Dictionary<string, Type[]> ms_Holds = new Dictionary<string, Type[]>
 	{
@@ -78,7 +79,7 @@ public static class Scenes
 	{
 		GameObject root = new GameObject("Game");
 		root.SetActive(false);
-		foreach (Type t in new[] { typeof(DebugOptions), typeof(TextManager), typeof(SrNetworkManager), typeof(AudioManager), typeof(ColorLibrary), typeof(SrColors), typeof(LightingManager), typeof(ItemManager), typeof(AIWorld), typeof(sCamera), typeof(Manager), typeof(UIManager) })
+		foreach (Type t in new[] { typeof(DebugOptions), typeof(TextManager), typeof(SrNetworkManager), typeof(AudioManager), typeof(ColorLibrary), typeof(SrColors), typeof(LightingManager), typeof(ItemManager), typeof(AIWorld), typeof(sCamera), typeof(CallbackManager), typeof(MoneyManager), typeof(TileMap), typeof(Manager), typeof(UIManager) })
 			Dress(Fill(Child(t, t.Name, root.transform), ms_Prefabs, new List<Component>()), t.Name);
 		// The lighting of each district (blank values).
 		for (District d = District.RedLight; d < District.COUNT; d++)
@@ -91,6 +92,10 @@ public static class Scenes
 		login.m_DefaultPage = login.m_GameModePanelUi;
 		ui.m_MainMenuUi.m_DefaultPage = login;
 		Resources.Add(ui.m_SplashSequence, Prefab<SplashSequenceUi>(ui.m_SplashSequence).gameObject);
+		// The network manager's player prefab (fields of the engine's own types are not filled above).
+		GameObject player = Prefab<UnityEngine.Networking.NetworkIdentity>("SrGamePlayer").gameObject;
+		Fill(player.AddComponent<SrGamePlayer>(), null, new List<Component>());
+		root.GetComponentInChildren<SrNetworkManager>(true).playerPrefab = player;
 		if (Runner != null)
 			Child<GameRunner>("GameRunner", root.transform).m_GameType = Runner.Value;
 		root.SetActive(true);

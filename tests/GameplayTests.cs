@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -31,12 +32,9 @@ public class GameplayTests : IDisposable
     // A state that writes what the stack does to it.
     class LogState : State
     {
-        public List<string> m_Log;
-        public string m_N;
-        public bool m_Keep = true;
-        public bool m_Handle;
-        public bool m_Veto;
-
+        List<string> m_Log;
+        string m_N;
+        public bool m_Keep = true, m_Handle, m_Veto;
         public LogState(Transform _t, List<string> _log, string _n, StateLayer _layer = StateLayer.MOVEMENT) : base(_t)
         {
             m_Log = _log;
@@ -55,10 +53,7 @@ public class GameplayTests : IDisposable
 
     static void Frames(int _n, float _dt = 1f / 60f)
     {
-        for (int i = 0; i < _n; i++)
-        {
-            EngineLoop.Frame(_dt);
-        }
+        for (int i = 0; i < _n; i++) EngineLoop.Frame(_dt);
     }
 
     // The managers an AI character needs in a level, set up as the level's objects would be.
@@ -66,30 +61,30 @@ public class GameplayTests : IDisposable
     {
         new GameObject("CallbackManager").AddComponent<CallbackManager>();
         new GameObject("FactionManager").AddComponent<FactionManager>();
-        GameObject go = new GameObject("AIWorld");
-        go.SetActive(false);
-        AIWorld world = go.AddComponent<AIWorld>();
-        world.m_AmmoBox = new GameObject("AmmoBox").transform;
-        world.m_CivTemplate = new CivilianAI[0];
-        world.m_CarTemplate = new CarAI[0];
-        go.SetActive(true);
-
+        AIWorld world = Make<AIWorld>(w =>
+        {
+            w.m_AmmoBox = new GameObject("AmmoBox").transform;
+            w.m_CivTemplate = new CivilianAI[0];
+            w.m_CarTemplate = new CarAI[0];
+        });
         WeaponManager weapons = new GameObject("WeaponManager").AddComponent<WeaponManager>();
         int ammo = Enum.GetValues(typeof(WeaponAmmoType)).Length;
-        weapons.m_BaseShieldDamageMultiplier = Filled(ammo, 2f);
-        weapons.m_BaseArmorDamageMultiplier = Filled(ammo, 0.5f);
-        weapons.m_BaseDamageMultiplier = new[] { new WeaponManager.ListOfFloats { m_Values = Filled(ammo, 1f) }, new WeaponManager.ListOfFloats { m_Values = Filled(ammo, 1f) } };
+        weapons.m_BaseShieldDamageMultiplier = Enumerable.Repeat(2f, ammo).ToArray();
+        weapons.m_BaseArmorDamageMultiplier = Enumerable.Repeat(0.5f, ammo).ToArray();
+        WeaponManager.ListOfFloats flesh = new WeaponManager.ListOfFloats { m_Values = Enumerable.Repeat(1f, ammo).ToArray() };
+        weapons.m_BaseDamageMultiplier = new[] { flesh, flesh };
         return world;
     }
 
-    static float[] Filled(int _n, float _v)
+    // A level object whose fields are set before it wakes.
+    static T Make<T>(Action<T> _setup) where T : Component
     {
-        float[] a = new float[_n];
-        for (int i = 0; i < _n; i++)
-        {
-            a[i] = _v;
-        }
-        return a;
+        GameObject go = new GameObject(typeof(T).Name);
+        go.SetActive(false);
+        T c = go.AddComponent<T>();
+        _setup(c);
+        go.SetActive(true);
+        return c;
     }
 
     // Messages are only processed while a game is in progress.
@@ -109,10 +104,7 @@ public class GameplayTests : IDisposable
         go.AddComponent<Health>();
         go.AddComponent<Modifiers>();
         CivilianAI ai = go.AddComponent<CivilianAI>();
-        if (_setup != null)
-        {
-            _setup(go);
-        }
+        _setup?.Invoke(go);
         go.SetActive(true);
         Frames(2);
         return ai;
@@ -130,7 +122,6 @@ public class GameplayTests : IDisposable
         Assert.True(stack.Push(a, s => popped++));
         Assert.Same(a, stack.Peek(StateLayer.MOVEMENT));
         Assert.Empty(log);
-
         Frames(1);
         LogState b = new LogState(ai.transform, log, "B");
         LogState upper = new LogState(ai.transform, log, "U", StateLayer.UPPERBODY);
@@ -142,7 +133,6 @@ public class GameplayTests : IDisposable
         Assert.Equal(new[] { "push A", "upd A", "covered A", "push B", "push U", "upd B", "upd U", "upd B", "upd U",
             "upd B", "pop B", "resume A", "upd U" }, log);
         Assert.Same(a, stack.Peek(StateLayer.MOVEMENT));
-
         // A state below the top runs too when it always updates; a top state can refuse a push.
         a.m_AlwaysUpdate = true;
         a.m_Veto = true;
@@ -168,13 +158,11 @@ public class GameplayTests : IDisposable
         stack.Push(b);
         Frames(1);
         log.Clear();
-
         LogState c = new LogState(ai.transform, log, "C");
         b.ReplaceState(c);
         Frames(1);
         Assert.Equal(new[] { "pop B", "push C" }, log);
         Assert.Same(c, stack.Peek(StateLayer.MOVEMENT));
-
         // A force stop below the top is seen only once the walk reaches it (both always update),
         // and then pops everything above it as well.
         log.Clear();
@@ -210,7 +198,6 @@ public class GameplayTests : IDisposable
         source.m_Stack.Push(new LogState(source.transform, log, "source"));
         Frames(1);
         log.Clear();
-
         top.m_Handle = true;
         Message msg = Message.CreateMessageCause(EventMessageType.SHOT_FIRED, source.transform, source.transform, 20f, 2f);
         world.AddMessage(msg);
@@ -218,22 +205,21 @@ public class GameplayTests : IDisposable
         Frames(60);
         Assert.Equal(new[] { "msg near-top" }, log.FindAll(s => s.StartsWith("msg")));
         Assert.Equal(0, msg.m_Ref);
-        Assert.Same(msg, Message.CreateMessage(EventMessageType.SHOT_FIRED, null, Vector3.zero, 1f, 1f, Message.AllGroups));
-
+        Assert.Same(msg, Noise());
         // Not handled by the top, the message goes on to a lower state only if it always updates.
         log.Clear();
         top.m_Handle = false;
         lower.m_Handle = true;
-        Assert.False(near.m_Stack.HandleMessage(Message.CreateMessage(EventMessageType.SHOT_FIRED, null, Vector3.zero, 1f, 1f, Message.AllGroups), true));
+        Assert.False(near.m_Stack.HandleMessage(Noise(), true));
         lower.m_AlwaysUpdate = true;
-        Assert.True(near.m_Stack.HandleMessage(Message.CreateMessage(EventMessageType.SHOT_FIRED, null, Vector3.zero, 1f, 1f, Message.AllGroups), true));
+        Assert.True(near.m_Stack.HandleMessage(Noise(), true));
         Assert.Equal(new[] { "msg near-top", "msg near-top", "msg near-lower" }, log);
     }
 
     [Fact]
     public void AMessageKeptByQueuesIsFreedOnlyByItsLastReferenceAndThenRunsItsUnhandledCallbacks()
     {
-        Message msg = Message.CreateMessage(EventMessageType.SHOT_FIRED, null, Vector3.zero, 1f, 1f, Message.AllGroups);
+        Message msg = Noise();
         int unhandled = 0;
         msg.AddUnhandledCallback(m => unhandled++);
         msg.IncRef();
@@ -243,13 +229,16 @@ public class GameplayTests : IDisposable
         Assert.Equal(0, unhandled);
         msg.DecRef();
         Assert.Equal(1, unhandled);
-
-        Message handled = Message.CreateMessage(EventMessageType.SHOT_FIRED, null, Vector3.zero, 1f, 1f, Message.AllGroups);
-        Assert.Same(msg, handled);
-        handled.AddUnhandledCallback(m => unhandled++);
-        handled.m_Handled++;
-        handled.free();
+        Assert.Same(msg, Noise());
+        msg.AddUnhandledCallback(m => unhandled++);
+        msg.m_Handled++;
+        msg.free();
         Assert.Equal(1, unhandled);
+    }
+
+    static Message Noise()
+    {
+        return Message.CreateMessage(EventMessageType.SHOT_FIRED, null, Vector3.zero, 1f, 1f, Message.AllGroups);
     }
 
     static Health.SaveStateHealth Numbers(Health _h)
@@ -266,18 +255,14 @@ public class GameplayTests : IDisposable
     public void DamageTakesShieldThenArmorThenHealthAndRegenerates()
     {
         MakeWorld();
-        CivilianAI ai = Civ("civ", Vector3.zero, GroupID.Civs, go =>
-        {
-            Health h = go.GetComponent<Health>();
-            h.m_baseShield = 10f;
-            h.m_baseArmor = 10f;
-            h.m_RegenRate = 4f;
-            h.m_ShieldRegenRate = 5f;
-            h.m_ShieldRegenDelay = 3f;
-        });
+        CivilianAI ai = Civ("civ", Vector3.zero);
         Health health = ai.GetComponent<Health>();
+        health.m_baseShield = health.m_baseArmor = 10f;
+        health.m_RegenRate = 4f;
+        health.m_ShieldRegenRate = 5f;
+        health.SetShieldFull();
+        health.Revive(false);
         UID ally = Civ("ally", new Vector3(3f, 0f, 0f)).m_UID;
-
         // Shield takes double (10 of 30 used 5), armor half (10 used 20), the rest 5 hits health.
         Assert.Equal(WhatWasHit.Shield, Health.TryDoDamage(ai.transform, Shot(30f), true));
         Assert.Equal(0f, Numbers(health).m_Shield);
@@ -285,12 +270,10 @@ public class GameplayTests : IDisposable
         Assert.Equal(95f, health.GetHealth(), 3);
         Assert.Equal(WhatWasHit.Organic, Health.TryDoDamage(ai.transform, Shot(5f), true));
         Assert.Equal(90f, health.GetHealth(), 3);
-
         // An ally's bullets do not hurt, its explosives do.
         Assert.Equal(WhatWasHit.Nothing, health.Do_damage(Shot(10f, ally), true));
         health.Do_damage(Shot(10f, ally, WeaponAmmoType.explosive), true);
         Assert.Equal(80f, health.GetHealth(), 3);
-
         // Health regenerates each second; the shield only after its delay without damage.
         Frames(2, 1f);
         Assert.Equal(88f, health.GetHealth(), 1);
@@ -315,7 +298,6 @@ public class GameplayTests : IDisposable
         List<string> log = new List<string>();
         first.m_Stack.Push(new LogState(first.transform, log, "A"));
         Frames(1);
-
         Health.TryDoDamage(first.transform, Shot(500f), true);
         Assert.False(first.m_Concious);
         Assert.False(first.m_Dead);
@@ -324,7 +306,6 @@ public class GameplayTests : IDisposable
         Assert.False(first.GetComponent<Health>().is_alive);
         Assert.Contains("pop A", log);
         Assert.True(first.m_Stack.IsEmpty());
-
         Health.TryDoDamage(second.transform, Shot(500f), true);
         Frames(1, 1f);
         Assert.False(second.m_Dead);
@@ -340,14 +321,12 @@ public class GameplayTests : IDisposable
         CivilianAI edge = Civ("edge", new Vector3(5f, 0f, 0f));
         CivilianAI outside = Civ("outside", new Vector3(30f, 0f, 0f));
         NetworkServer.Listen(0);
-
         // Falloff 1 - (d/r)^2: at 5 of 10 three quarters of 40 hurts.
         AIWorld.ShockWaveDamage(Vector3.zero, new GameObject("grenade").transform, 40f, 0f, 0f, 0f, 10f, Message.AllGroups, true);
         Assert.Equal(100f - 40f * 0.99f, centre.GetComponent<Health>().GetHealth(), 2);
         Assert.Equal(70f, edge.GetComponent<Health>().GetHealth(), 2);
         Assert.Equal(100f, outside.GetComponent<Health>().GetHealth());
         NetworkServer.Reset();
-
         outside.Teleport(new Vector3(200f, 0f, 200f));
         Assert.Equal(new Vector3(200f, 0f, 200f), outside.transform.position);
         Assert.Contains(outside.m_UID, world.FindMask(Message.AllGroups, new Vector3(200f, 0f, 200f), 5f));
@@ -382,18 +361,11 @@ public class GameplayTests : IDisposable
         QWait wait = Step<QWait>("Wait", template.transform, 2, true);
         wait.m_WaitTime = 1f;
         Step<QCompleteQuest>("Complete", wait.transform, 3, false);
-
-        GameObject managerObject = new GameObject("QuestManager");
-        managerObject.SetActive(false);
-        QuestManager manager = managerObject.AddComponent<QuestManager>();
-        manager.m_BaseQuestTemplate = quest;
-        managerObject.SetActive(true);
-
+        QuestManager manager = Make<QuestManager>(m => m.m_BaseQuestTemplate = quest);
         QuestElement running = manager.GetQuestElement(1);
         Assert.NotSame(quest, running);
         Assert.Same(running.GetComponentInChildren<QCompleteQuest>(true), manager.GetQuestBit(3));
         Assert.Null(manager.GetQuestBit(99));
-
         running.gameObject.SetActive(true);
         Frames(30, 1f / 60f);
         Assert.False(running.IsCompleted());
@@ -408,23 +380,18 @@ public class GameplayTests : IDisposable
     }
 
     [Fact]
-    public void EquippingAnItemAppliesItsModifiersAndTakingItOffRemovesThem()
+    public void EquippingAnItemAppliesItsModifiersByTheirStackingRules()
     {
         MakeWorld();
-        GameObject itemsObject = new GameObject("ItemManager");
-        itemsObject.SetActive(false);
-        ItemManager itemManager = itemsObject.AddComponent<ItemManager>();
-        itemManager.m_ItemDefinitions = new List<ItemManager.ItemData>
+        Make<ItemManager>(m => m.m_ItemDefinitions = new List<ItemManager.ItemData>
         {
             new ItemManager.ItemData { m_ID = 7, m_Slot = ItemSlotTypes.Gear, m_AbilityIDs = new List<int>(),
                 m_Modifiers = new[] { new ModifierData5L { m_Type = ModifierType.HealthOffset, m_Ammount = 50f } } },
-        };
-        itemsObject.SetActive(true);
+        });
         CivilianAI ai = Civ("civ", Vector3.zero, GroupID.Civs, go => go.AddComponent<Items>());
         Items items = ai.GetComponent<Items>();
         Modifiers mods = ai.GetComponent<Modifiers>();
         Health health = ai.GetComponent<Health>();
-
         Assert.Empty(items.Add(7, -1, true, -1));
         Assert.Equal(150f, health.GetMaxHealth(mods));
         // Equipping it again in its slot replaces it: the modifier is not doubled.
@@ -432,12 +399,8 @@ public class GameplayTests : IDisposable
         Assert.Equal(150f, health.GetMaxHealth(mods));
         Assert.Equal(new[] { 7 }, items.Remove(ItemSlotTypes.Gear, 0, true));
         Assert.Equal(100f, health.GetMaxHealth(mods));
-    }
 
-    [Fact]
-    public void ModifiersOfOneOwnerReplaceEachOtherOthersStackAndTimedOnesRunOut()
-    {
-        Modifiers mods = new GameObject("mods").AddComponent<Modifiers>();
+        // The rules of modifiers: one owner's replace each other, others stack, timed ones run out.
         List<ModifierType> changed = new List<ModifierType>();
         mods.RegisterEventCallback(ModifierType.HealthModifier, t => changed.Add(t));
         mods.AddModifier(ModifierType.HealthModifier, 2f, 0f, 5);
@@ -447,11 +410,9 @@ public class GameplayTests : IDisposable
         mods.AddModifier(ModifierType.HealthModifier, 0.5f, 1f);
         Assert.Equal(3f, mods.GetModifier(ModifierType.HealthModifier));
         Assert.Equal(5.5f, mods.GetModifierAdditive(ModifierType.HealthModifier));
-
         // A modifier scaled by another type takes that type's product.
         mods.AddModifier(ModifierType.HealthOffset, 10f, 0f, 9, ModifierType.HealthModifier);
         Assert.Equal(30f, mods.GetModifierAdditive(ModifierType.HealthOffset));
-
         Frames(70, 1f / 60f);
         Assert.Equal(6f, mods.GetModifier(ModifierType.HealthModifier));
         mods.RemoveModifier(ModifierType.HealthModifier, 5);
@@ -479,5 +440,76 @@ public class GameplayTests : IDisposable
         TimeManager.RemoveTimeScaler(slower);
         TimeManager.RemoveTimeScaler(slow);
         Assert.Equal(baseScale, Time.timeScale);
+    }
+
+    [Fact]
+    public void FactionsJudgeEnemiesByRealGroupAlliesByDisguiseAndSquadsTalkToTheirMembers()
+    {
+        AIWorld world = MakeWorld();
+        StartGame();
+        CivilianAI police = Civ("police", Vector3.zero, GroupID.Police);
+        CivilianAI rebel = Civ("rebel", new Vector3(3f, 0f, 0f), GroupID.Resistance);
+        FactionManager factions = FactionManager.Get();
+        Assert.Equal(RelationshipType.Enemies, factions.GetRelationship(GroupID.Police, GroupID.Resistance));
+        Assert.Equal(RelationshipType.Ally, factions.GetRelationship(GroupID.Police, GroupID.Civs));
+        Assert.Equal(RelationshipType.Neutral, factions.GetRelationship(GroupID.Police, GroupID.Corporate));
+        Assert.True(police.m_UID.IsEnemy(rebel.m_UID));
+        Assert.False(police.m_UID.IsAlly(rebel.m_UID));
+        // Disguised, the rebel still is an enemy but no longer looks like one; as a civilian it is
+        // no ally (civilians only half like the police), as a policeman it is.
+        rebel.m_UID.m_GroupLooksLike = GroupID.Civs;
+        Assert.True(police.m_UID.IsEnemy(rebel.m_UID));
+        Assert.False(police.m_UID.LooksLikeEnemy(rebel.m_UID));
+        Assert.False(police.m_UID.IsAlly(rebel.m_UID));
+        rebel.m_UID.m_GroupLooksLike = GroupID.Police;
+        Assert.True(police.m_UID.IsAlly(rebel.m_UID));
+
+        // A squad takes its faction's enemy, and a squad message reaches the other members only.
+        CivilianAI a = Civ("a", Vector3.zero, GroupID.Police);
+        CivilianAI b = Civ("b", new Vector3(50f, 0f, 0f), GroupID.Police);
+        CivilianAI c = Civ("c", new Vector3(1f, 0f, 0f), GroupID.Police);
+        SquadManager squads = SquadManager.Get();
+        int squad = squads.CreateNewSquad(GroupID.Police, false);
+        Assert.Equal(GroupID.Resistance, squads.GetSquadPrimaryEnemyGroup(squad));
+        squads.AddSquadMember(squad, a.m_UID);
+        squads.AddSquadMember(squad, b.m_UID);
+        squads.AddSquadMember(squad, b.m_UID); // once only
+        Assert.Equal(new[] { a.m_UID, b.m_UID }, squads.GetSquadMembers(squad));
+        List<string> log = new List<string>();
+        foreach (CivilianAI ai in new[] { a, b, c }) ai.m_Stack.Push(new LogState(ai.transform, log, ai.name));
+        Frames(1);
+        log.Clear();
+        world.AddMessage(Message.CreateMessageToSquad(EventMessageType.SHOT_FIRED, a.transform, null, squad));
+        Frames(60);
+        Assert.Equal(new[] { "msg b" }, log.FindAll(s => s.StartsWith("msg")));
+    }
+
+    static CoverNode Cover(float _x, float _z)
+    {
+        CoverNode cn = new CoverNode();
+        cn.transform.position = new Vector3(_x, 0f, _z);
+        return cn;
+    }
+
+    [Fact]
+    public void TheCoverGridFindsNodesBetweenMinimumDistanceAndRadiusAndForgetsDestroyedOnes()
+    {
+        CoverNode origin = Cover(0f, 0f);
+        CoverNode near = Cover(5f, 0f);
+        CoverNode nextCell = Cover(0f, 21f);
+        CoverNode off = Cover(-5000f, 0f);
+        Make<CoverManager>(m => m.m_CoverNodes = new List<CoverNode> { origin, near, nextCell, Cover(30f, 0f), off });
+        Frames(1);
+        Assert.Equal(new[] { origin, near }, CoverManager.m_Spatial.Find(Vector3.zero, 0f, 7f).OrderBy(n => n.GetPos().x));
+        Assert.Equal(new[] { near }, CoverManager.m_Spatial.Find(Vector3.zero, 3f, 7f));
+        Assert.Equal(new[] { nextCell }, CoverManager.m_Spatial.Find(new Vector3(0f, 0f, 19f), 0f, 3f));
+        Assert.Equal(new[] { off }, CoverManager.m_Spatial.Find(new Vector3(-4999f, 0f, 0f), 0f, 3f));
+        List<CoverNode> found = null;
+        CoverManager.m_Spatial.Find(ref found, Vector3.zero, 0f, 7f, n => n != origin);
+        Assert.Equal(new[] { near }, found);
+        near.BreakableDestroyed();
+        Assert.Equal(new[] { origin }, CoverManager.m_Spatial.Find(Vector3.zero, 0f, 7f));
+        near.BreakableRepaired();
+        Assert.Equal(2, CoverManager.m_Spatial.Find(Vector3.zero, 0f, 7f).Count);
     }
 }

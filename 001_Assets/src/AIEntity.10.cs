@@ -196,6 +196,7 @@ public partial class AIEntity
 
     public virtual void OnDestroy()
     {
+        m_CleanUp = true;
         if (m_BroadcastIDAddAbility != -1)
             ValueBroadcaster._RemoveListener(m_BroadcastIDAddAbility, this);
         if (m_BroadcastIDRemoveAbility != -1)
@@ -206,6 +207,7 @@ public partial class AIEntity
         if (m_Stack != null)
             m_Stack.Destroy();
         ClearQueuedCommandIcons();
+        m_DidCleanup = true;
     }
 
     protected virtual void Update()

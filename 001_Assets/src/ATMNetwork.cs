@@ -102,6 +102,7 @@ public class ATMNetwork : MonoBehaviour
 
     public void MSG_Hacked(bool val)
     {
+        m_IsHacked = val;
     }
 
     public void SetPowered(int _flags)

@@ -243,7 +243,7 @@ public class Manager : MonoBehaviour
 
     public static SkillManager GetSkillManager()
     {
-        return Instance(ref ms_SkillManager, SkillManager.Get());
+        return ms_SkillManager = SkillManager.Get();
     }
 
     /// <summary>
@@ -270,7 +270,7 @@ public class Manager : MonoBehaviour
 
     public static CloneManager GetCloneManager()
     {
-        return Instance(ref ms_CloneManager, CloneManager.Get());
+        return ms_CloneManager = CloneManager.Get();
     }
 
     public static AbilityManager GetAbilityManager()
@@ -552,7 +552,7 @@ public class Manager : MonoBehaviour
 
     public static float GameTime
     {
-        get { return Time.time; }
+        get { return TimeManager.GameTime; }
     }
 
     public bool IsLoading()
@@ -910,6 +910,8 @@ public class Manager : MonoBehaviour
         if (m_GameStart == GameStart.NewGame || (m_GameStart == GameStart.LoadGame && !LoadSlot(m_LoadSlot)))
         {
             inputControl.ResetGame();
+            // A new game starts with the agents at the level's spawn points.
+            GetAIWorld().SpawnAgents();
         }
         yield return this.WaitUntilFalse(() => inputControl.IsLoading());
         m_LoadingGame = false;
@@ -1259,6 +1261,9 @@ public class Manager : MonoBehaviour
         }
         DebugOptions.ReadCommandLine();
         m_DevModeEnabled = DebugOptions.Get().m_DebugEnabled;
+        // The level's relay beacons register with their manager, which follows the progression's districts.
+        GetProgressionManager();
+        RelayBeaconManager.Init();
         if (FindObjectOfType<GameSequence>() == null)
         {
             new GameObject("GameSequence").AddComponent<GameSequence>();

@@ -101,6 +101,14 @@ public static class TimeManager
         ms_OverrideGameTimeOffset = _gameTime - Time.time;
     }
 
+    /// <summary>
+    /// The game clock: the local time, moved onto the host's clock while an override is set.
+    /// </summary>
+    public static float GameTime
+    {
+        get { return ms_HasOverrideGameTime ? Time.time + ms_OverrideGameTimeOffset : Time.time; }
+    }
+
     public static void ResetOverrideGameTime()
     {
         ms_HasOverrideGameTime = false;

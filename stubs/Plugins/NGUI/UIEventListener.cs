@@ -1,3 +1,4 @@
+// Stand-in for NGUI (a UI library): only what the game's world-space buttons and trackers use.
 using UnityEngine;
 
 /// <summary>

@@ -1,3 +1,4 @@
+// Stand-in for TrashMan (an object-pooling library): spawning and recycling copies of prefabs, done for real.
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
