@@ -35,6 +35,7 @@ public static class Scenes
 		{ "m_PlayersListContainer", new[] { typeof(Manager).Assembly.GetType("Assets.Scripts.ui.MainMenu.Multiplayer.PlayersListUi") } },
 		{ "ScrollListUi", new[] { typeof(ScrollRect) } },
 		{ "m_LoginUserListContainer", new[] { typeof(LoginUserListUi) } },
+		{ "LocationTextUi", new[] { typeof(Text) } },
 		{ "m_ResourcesAndMessagesPanel", new[] { typeof(ResourcesUi), typeof(EventPopUpUi) } },
 	};
 	static readonly Dictionary<string, Type[]> ms_Holds = new Dictionary<string, Type[]>

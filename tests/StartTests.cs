@@ -65,4 +65,28 @@ public class StartTests : IDisposable
         Assert.Null(GameObject.Find("SplashSequence(Clone)"));
         Assert.True(Manager.GetUIManager().GetMainMenuUi().UserLoginUi.GameModePanelUi.IsVisible());
     }
+
+    static bool GameUp() => Manager.Exists() && Manager.ptr.GameInProgress && Manager.GetUIManager().GameUiVisible();
+
+    [Fact]
+    public void TheGameRunnerInSceneOneStartsASinglePlayerGameWithTheGameUiUp()
+    {
+        Scenes.Runner = GameRunner.GameType.SinglePlayer;
+        try
+        {
+            int frames = Scenes.Run(3000, GameUp);
+            Assert.True(GameUp(), "no game in progress with its UI after " + frames + " frames");
+            Assert.True(UnityEngine.Networking.NetworkServer.active);
+            Assert.True(Manager.LocalPlayer.isLocalPlayer);
+            Assert.NotNull(Manager.GetSkillManager());
+            Assert.NotNull(RelayBeaconManager.Get());
+            Assert.False(Manager.GetUIManager().GetMainMenuUi().IsVisible());
+            Assert.True(DebugOptions.Get().m_HideIntro);
+        }
+        finally
+        {
+            Scenes.Runner = null;
+            UnityEngine.Networking.NetworkServer.Reset();
+        }
+    }
 }
