@@ -496,15 +496,6 @@ public partial class AIEntity
         NetworkCRC.RegisterBehaviour("AIEntity", 0);
     }
 
-    public void CallRpcDumpTeleportNeeded(Vector3 _p0, Vector3 _p1)
-    {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcDumpTeleportNeeded, "RpcDumpTeleportNeeded");
-        if (networkWriter == null)
-            return;
-        networkWriter.Write(_p0);
-        networkWriter.Write(_p1);
-        SendRPCInternal(networkWriter, 0, "RpcDumpTeleportNeeded");
-    }
     public void CallRpcRequestDespawn()
     {
         NetworkWriter networkWriter = BeginRpc(kRpcRpcRequestDespawn, "RpcRequestDespawn");
@@ -701,22 +692,6 @@ public partial class AIEntity
         networkWriter.Write(_p11);
         SendRPCInternal(networkWriter, 0, "RpcIDGoToTransform");
     }
-    public void CallRpcIDGoToTransformP(int ID, uint _p1, float _p2, float _p3, MoveType _p4, bool _p5, Vector3 _p6, float _p7, float _p8)
-    {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDGoToTransformP, "RpcIDGoToTransformP");
-        if (networkWriter == null)
-            return;
-        networkWriter.WritePackedUInt32((uint)ID);
-        networkWriter.WritePackedUInt32(_p1);
-        networkWriter.Write(_p2);
-        networkWriter.Write(_p3);
-        networkWriter.Write((int)_p4);
-        networkWriter.Write(_p5);
-        networkWriter.Write(_p6);
-        networkWriter.Write(_p7);
-        networkWriter.Write(_p8);
-        SendRPCInternal(networkWriter, 0, "RpcIDGoToTransformP");
-    }
     public void CallRpcIDStateDroneFollow(int ID, uint _p1)
     {
         NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateDroneFollow, "RpcIDStateDroneFollow");
@@ -734,15 +709,6 @@ public partial class AIEntity
         networkWriter.WritePackedUInt32((uint)ID);
         networkWriter.WritePackedUInt32(_p1);
         SendRPCInternal(networkWriter, 0, "RpcIDStateGotoAndHeadShot");
-    }
-    public void CallRpcIDStateDroneTransitionInOut(int ID, uint _p1)
-    {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateDroneTransitionInOut, "RpcIDStateDroneTransitionInOut");
-        if (networkWriter == null)
-            return;
-        networkWriter.WritePackedUInt32((uint)ID);
-        networkWriter.WritePackedUInt32(_p1);
-        SendRPCInternal(networkWriter, 0, "RpcIDStateDroneTransitionInOut");
     }
     public void CallRpcIDStatePatrolGraph(int ID, uint _p1, uint _p2, bool _p3, bool _p4, bool _p5)
     {
@@ -880,15 +846,6 @@ public partial class AIEntity
         networkWriter.WritePackedUInt32(_p1);
         SendRPCInternal(networkWriter, 0, "RpcIDStateArrestSecure");
     }
-    public void CallRpcIDStateAttackedByMiniMech(int ID, uint _p1)
-    {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateAttackedByMiniMech, "RpcIDStateAttackedByMiniMech");
-        if (networkWriter == null)
-            return;
-        networkWriter.WritePackedUInt32((uint)ID);
-        networkWriter.WritePackedUInt32(_p1);
-        SendRPCInternal(networkWriter, 0, "RpcIDStateAttackedByMiniMech");
-    }
     public void CallRpcIDStateMiniMechAttack(int ID, uint _p1)
     {
         NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateMiniMechAttack, "RpcIDStateMiniMechAttack");
@@ -928,28 +885,6 @@ public partial class AIEntity
         networkWriter.Write(_p3);
         networkWriter.WritePackedUInt32((uint)_p4);
         SendRPCInternal(networkWriter, 0, "RpcIDStateCoverShootPos");
-    }
-    public void CallRpcIDThrowProjectilePos(int ID, Vector3 _p1, int _p2, float _p3)
-    {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDThrowProjectilePos, "RpcIDThrowProjectilePos");
-        if (networkWriter == null)
-            return;
-        networkWriter.WritePackedUInt32((uint)ID);
-        networkWriter.Write(_p1);
-        networkWriter.WritePackedUInt32((uint)_p2);
-        networkWriter.Write(_p3);
-        SendRPCInternal(networkWriter, 0, "RpcIDThrowProjectilePos");
-    }
-    public void CallRpcIDThrowProjectileTransform(int ID, uint _p1, int _p2, float _p3)
-    {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDThrowProjectileTransform, "RpcIDThrowProjectileTransform");
-        if (networkWriter == null)
-            return;
-        networkWriter.WritePackedUInt32((uint)ID);
-        networkWriter.WritePackedUInt32(_p1);
-        networkWriter.WritePackedUInt32((uint)_p2);
-        networkWriter.Write(_p3);
-        SendRPCInternal(networkWriter, 0, "RpcIDThrowProjectileTransform");
     }
     public void CallRpcIDStateFlee(int ID, uint _p1, float _p2)
     {

@@ -491,12 +491,6 @@ public partial class AIEntity
         _text = string.IsNullOrEmpty(_text) ? _line : _text + "\n" + _line;
     }
 
-    public void WitnessedBy(AIEntity _witness)
-    {
-        if (OnAddWitness != null)
-            OnAddWitness(_witness);
-    }
-
     // ---- cover ----
 
     /// <summary>

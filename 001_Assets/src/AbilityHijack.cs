@@ -21,10 +21,6 @@ public class AbilityHijack : Ability
 		{
 		}
 
-		public AbilityData(int uid) : base(uid)
-		{
-		}
-
 		public override Ability Create(UID owner)
 		{
 			return new AbilityHijack(this, owner);

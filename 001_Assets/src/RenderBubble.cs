@@ -13,12 +13,6 @@ public class RenderBubble : MonoBehaviour
     /// </summary>
     public class BehaviourWrapper
     {
-        public Behaviour m_Behaviour;
-
-        public BehaviourWrapper(Behaviour behaviour)
-        {
-            m_Behaviour = behaviour;
-        }
     }
 
     private static RenderBubble ms_Instance;

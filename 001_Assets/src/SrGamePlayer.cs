@@ -514,14 +514,6 @@ public class SrGamePlayer : NetworkBehaviour, IGamePlayer
     }
 
     /// <summary>
-    /// Info purchases go through the quest manager player on this player's object.
-    /// </summary>
-    public void CallCmdPurchaseInfo(int id)
-    {
-        GetComponent<SrQuestManagerPlayer>().CallCmdPurchaseInfo(id);
-    }
-
-    /// <summary>
     /// Buys the extra info of the entity with this network id.
     /// </summary>
     public void CallCmdPurchaseInfo(uint _nid)

@@ -4,7 +4,6 @@
 [System.Flags]
 public enum UIDFlags
 {
-    None = 0,
     IsHijacked = 1 << 0,
     IsScrambled = 1 << 1,
     InSmoke = 1 << 2,

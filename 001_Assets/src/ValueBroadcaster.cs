@@ -64,14 +64,6 @@ public static class ValueBroadcaster
         }
     }
 
-    public static void _Broadcast(int id, string v)
-    {
-        foreach (ValueListener listener in GetListeners(id))
-        {
-            listener.ReceiveValueBroadcast(v, id);
-        }
-    }
-
     public static void _Broadcast(int id, bool v)
     {
         foreach (ValueListener listener in GetListeners(id))

@@ -32,7 +32,6 @@ namespace Steamworks
 	// The handle of an asynchronous call; the default one stands for "no call made".
 	public struct SteamAPICall_t
 	{
-		public ulong m_SteamAPICall;
 	}
 
 	public enum EResult { k_EResultOK = 1 }

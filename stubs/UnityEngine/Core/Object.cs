@@ -93,14 +93,12 @@ namespace UnityEngine
 				throw new ArgumentException("The Object you want to instantiate is null.");
 			return Cloner.Instantiate(original, null, false, null);
 		}
-		public static Object Instantiate(Object original, Transform parent) => Instantiate(original, parent, false);
 		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
 		{
 			if (IsNull(original))
 				throw new ArgumentException("The Object you want to instantiate is null.");
 			return Cloner.Instantiate(original, parent, instantiateInWorldSpace, null);
 		}
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Instantiate(original, position, rotation, null);
 		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
 		{
 			if (IsNull(original))
@@ -108,10 +106,8 @@ namespace UnityEngine
 			return Cloner.Instantiate(original, parent, true, Tuple.Create(position, rotation));
 		}
 		public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Instantiate((Object)original, parent, false);
 		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Instantiate((Object)original, parent, worldPositionStays);
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation, null);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Instantiate((Object)original, position, rotation, parent);
 
 		// The finds see live objects; components and game objects only when their game object is active.
 		public static Object[] FindObjectsOfType(Type type)

@@ -195,6 +195,5 @@ namespace UnityEngine.Networking
 
 		internal const int InvokeKindCommand = (int)InvokeType.Command;
 		internal const int InvokeKindRpc = (int)InvokeType.ClientRpc;
-		internal const int InvokeKindSyncList = (int)InvokeType.SyncList;
 	}
 }

@@ -100,11 +100,7 @@ namespace UnityEngine.Networking
 		public short ReadInt16() { return (short)ReadLittleEndian(2); }
 		public ushort ReadUInt16() { return (ushort)ReadLittleEndian(2); }
 		public int ReadInt32() { return (int)ReadLittleEndian(4); }
-		public uint ReadUInt32() { return (uint)ReadLittleEndian(4); }
-		public long ReadInt64() { return (long)ReadLittleEndian(8); }
-		public ulong ReadUInt64() { return ReadLittleEndian(8); }
 		public float ReadSingle() { return BitConverter.Int32BitsToSingle((int)ReadLittleEndian(4)); }
-		public double ReadDouble() { return BitConverter.Int64BitsToDouble((long)ReadLittleEndian(8)); }
 
 		public string ReadString()
 		{
@@ -143,13 +139,6 @@ namespace UnityEngine.Networking
 		{
 			NetworkIdentity identity = ReadNetworkIdentity();
 			return identity != null ? identity.transform : null;
-		}
-
-		public TMsg ReadMessage<TMsg>() where TMsg : MessageBase, new()
-		{
-			TMsg msg = new TMsg();
-			msg.Deserialize(this);
-			return msg;
 		}
 	}
 }

@@ -111,11 +111,7 @@ namespace UnityEngine.Networking
 		public void Write(short value) { WriteLittleEndian((ushort)value, 2); }
 		public void Write(ushort value) { WriteLittleEndian(value, 2); }
 		public void Write(int value) { WriteLittleEndian((uint)value, 4); }
-		public void Write(uint value) { WriteLittleEndian(value, 4); }
-		public void Write(long value) { WriteLittleEndian((ulong)value, 8); }
-		public void Write(ulong value) { WriteLittleEndian(value, 8); }
 		public void Write(float value) { WriteLittleEndian((uint)BitConverter.SingleToInt32Bits(value), 4); }
-		public void Write(double value) { WriteLittleEndian((ulong)BitConverter.DoubleToInt64Bits(value), 8); }
 
 		// A string is its UTF-8 byte count as a ushort, then the bytes; null goes out as empty.
 		public void Write(string value)

@@ -58,7 +58,6 @@ namespace UnityEngine
 	public sealed class NavMeshAgent : Behaviour
 	{
 		NavMeshPath m_path = new NavMeshPath();
-		Vector3 m_destination;
 
 		public float speed { get; set; } = 3.5f;
 		public float angularSpeed { get; set; } = 120f;
@@ -77,7 +76,6 @@ namespace UnityEngine
 		bool m_stopped;
 		public Vector3 velocity { get; set; }
 
-		public Vector3 destination { get => m_destination; set => SetDestination(value); }
 		public bool pathPending => false;
 		bool hasPath => m_path.m_corners.Length > 0;
 		public NavMeshPathStatus pathStatus => m_path.status;
@@ -106,15 +104,12 @@ namespace UnityEngine
 		bool SetPath(NavMeshPath path)
 		{
 			m_path = new NavMeshPath { m_corners = (Vector3[])path.m_corners.Clone(), status = path.status };
-			if (hasPath)
-				m_destination = pathEndPosition;
 			return hasPath;
 		}
 
-		// The destination is kept, with the straight way to it as the path.
+		// The straight way to the destination is the path.
 		public bool SetDestination(Vector3 target)
 		{
-			m_destination = target;
 			m_path = new NavMeshPath { m_corners = new Vector3[] { transform.position, target }, status = NavMeshPathStatus.PathComplete };
 			return true;
 		}
@@ -167,5 +162,5 @@ namespace UnityEngine.AI
 {
 	// Two of the project's files name this namespace (the engine's later home of the navigation types) without
 	// using anything from it; the code itself uses the types above, so only the namespace is given here.
-	public enum NavMeshBuildDebugFlags { None = 0 }
+	public enum NavMeshBuildDebugFlags { }
 }

@@ -49,7 +49,6 @@ namespace UnityEngine
 		public AnimatorCullingMode cullingMode { get; set; }
 		public AnimatorUpdateMode updateMode { get; set; }
 		public bool applyRootMotion { get; set; }
-		public float speed { get; set; } = 1f;
 		// No controller's layers are known to the stand-in.
 		public int layerCount => 0;
 
@@ -74,13 +73,10 @@ namespace UnityEngine
 		}
 		float GetParam(int hash) => m_params.TryGetValue(hash, out Param p) ? p.value : 0f;
 
-		public void SetFloat(string name, float value) => SetParam(StringToHash(name), name, AnimatorControllerParameterType.Float, value);
 		public void SetFloat(int id, float value) => SetParam(id, null, AnimatorControllerParameterType.Float, value);
-		public float GetFloat(string name) => GetParam(StringToHash(name));
 		public float GetFloat(int id) => GetParam(id);
 		public void SetInteger(string name, int value) => SetParam(StringToHash(name), name, AnimatorControllerParameterType.Int, value);
 		public void SetInteger(int id, int value) => SetParam(id, null, AnimatorControllerParameterType.Int, value);
-		public int GetInteger(string name) => (int)GetParam(StringToHash(name));
 		public int GetInteger(int id) => (int)GetParam(id);
 		public void SetBool(string name, bool value) => SetParam(StringToHash(name), name, AnimatorControllerParameterType.Bool, value ? 1f : 0f);
 		public void SetBool(int id, bool value) => SetParam(id, null, AnimatorControllerParameterType.Bool, value ? 1f : 0f);
@@ -102,8 +98,6 @@ namespace UnityEngine
 		}
 
 		public void Play(string stateName) => Play(StringToHash(stateName), -1, 0f);
-		public void Play(string stateName, int layer) => Play(StringToHash(stateName), layer, 0f);
-		public void Play(string stateName, int layer, float normalizedTime) => Play(StringToHash(stateName), layer, normalizedTime);
 		public void Play(int stateNameHash, int layer, float normalizedTime)
 		{
 			bool unscaled = updateMode == AnimatorUpdateMode.UnscaledTime;
@@ -111,9 +105,7 @@ namespace UnityEngine
 			m_states[layer < 0 ? 0 : layer] = new AnimatorStateInfo { m_hash = stateNameHash, m_start = start, m_unscaled = unscaled };
 		}
 		public void CrossFade(string stateName, float transitionDuration) => Play(StringToHash(stateName), -1, 0f);
-		public void CrossFade(string stateName, float transitionDuration, int layer) => Play(StringToHash(stateName), layer, 0f);
 		public void CrossFade(int stateNameHash, float transitionDuration) => Play(stateNameHash, -1, 0f);
-		public void CrossFade(int stateNameHash, float transitionDuration, int layer) => Play(stateNameHash, layer, 0f);
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => m_states.TryGetValue(layerIndex, out AnimatorStateInfo s) ? s : default(AnimatorStateInfo);
 		// States change at once in the stand-in, so there is never a next state.

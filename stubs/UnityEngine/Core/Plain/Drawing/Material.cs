@@ -34,13 +34,11 @@ namespace UnityEngine
 		public void SetFloat(int id, float value) => m_props.Set(id, value);
 		public float GetFloat(string name) => m_props.Get<float>(Shader.PropertyToID(name));
 		public void SetColor(string name, Color value) => m_props.Set(Shader.PropertyToID(name), value);
-		public void SetColor(int id, Color value) => m_props.Set(id, value);
 		public Color GetColor(string name) => m_props.Get<Color>(Shader.PropertyToID(name));
 		public Color GetColor(int id) => m_props.Get<Color>(id);
 		public void SetVector(string name, Vector4 value) => m_props.Set(Shader.PropertyToID(name), value);
 		public void SetVector(int id, Vector4 value) => m_props.Set(id, value);
 		public void SetMatrix(string name, Matrix4x4 value) => m_props.Set(Shader.PropertyToID(name), value);
-		public void SetMatrix(int id, Matrix4x4 value) => m_props.Set(id, value);
 		public void SetTexture(string name, Texture value) => m_props.Set(Shader.PropertyToID(name), value);
 		public void SetTexture(int id, Texture value) => m_props.Set(id, value);
 		public Texture GetTexture(string name) => m_props.Get<Texture>(Shader.PropertyToID(name));
@@ -69,18 +67,14 @@ namespace UnityEngine
 		public void SetFloat(string name, float value) => m_props.Set(Shader.PropertyToID(name), value);
 		public void SetFloat(int id, float value) => m_props.Set(id, value);
 		public void AddFloat(string name, float value) => SetFloat(name, value);
-		public void AddFloat(int id, float value) => SetFloat(id, value);
 		public void SetColor(string name, Color value) => m_props.Set(Shader.PropertyToID(name), value);
 		public void SetColor(int id, Color value) => m_props.Set(id, value);
 		public void AddColor(string name, Color value) => SetColor(name, value);
-		public void AddColor(int id, Color value) => SetColor(id, value);
 		public void SetVector(string name, Vector4 value) => m_props.Set(Shader.PropertyToID(name), value);
 		public void SetVector(int id, Vector4 value) => m_props.Set(id, value);
 		public void AddVector(string name, Vector4 value) => SetVector(name, value);
-		public void AddVector(int id, Vector4 value) => SetVector(id, value);
 		public void SetTexture(string name, Texture value) => m_props.Set(Shader.PropertyToID(name), value);
 		public void SetTexture(int id, Texture value) => m_props.Set(id, value);
 		public void AddTexture(string name, Texture value) => SetTexture(name, value);
-		public void AddTexture(int id, Texture value) => SetTexture(id, value);
 	}
 }

@@ -12,7 +12,6 @@ namespace UnityEngine
 		public void Play() { }
 		public void Play(bool withChildren) { }
 		public void Stop() { }
-		public void Stop(bool withChildren) { }
 		public void Clear() { }
 		public void Clear(bool withChildren) { }
 	}

@@ -32,13 +32,9 @@ namespace UnityEngine
 		}
 
 		public static void SetGlobalTexture(string name, Texture value) => ms_globals.Set(PropertyToID(name), value);
-		public static void SetGlobalTexture(int id, Texture value) => ms_globals.Set(id, value);
 		public static void SetGlobalVector(string name, Vector4 value) => ms_globals.Set(PropertyToID(name), value);
-		public static void SetGlobalVector(int id, Vector4 value) => ms_globals.Set(id, value);
 		public static void SetGlobalFloat(string name, float value) => ms_globals.Set(PropertyToID(name), value);
-		public static void SetGlobalFloat(int id, float value) => ms_globals.Set(id, value);
 		public static void SetGlobalColor(string name, Color value) => ms_globals.Set(PropertyToID(name), value);
-		public static void SetGlobalColor(int id, Color value) => ms_globals.Set(id, value);
 	}
 
 	// The values of shader properties by id, as a material, a property block or the globals keep them.

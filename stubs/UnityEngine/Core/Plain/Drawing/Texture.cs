@@ -84,7 +84,6 @@ namespace UnityEngine
 
 		// A temporary texture is handed out created.
 		public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format) => new RenderTexture(width, height, depthBuffer, format) { m_created = true };
-		public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default);
 		public static void ReleaseTemporary(RenderTexture temp) { }
 	}
 

@@ -1,6 +1,6 @@
-// Part of the engine stand-in: Input (plain: nothing is pressed and the axes rest, unless the host sets the state
-// through SetKey, SetMouseButton, SetMousePosition, SetAxis and SetInputString; a key or button set down between
-// two frames reads as "down" in the next frame only, and as held until it is set up again).
+// Part of the engine stand-in: Input (plain: nothing is pressed, the axes rest and no text is typed, unless the host
+// sets a key through SetKey; a key or button set down between two frames reads as "down" in the next frame only, and
+// as held until it is set up again).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,13 +9,10 @@ namespace UnityEngine
 	{
 		// For each key held: the frame in which it went down.
 		static readonly Dictionary<KeyCode, int> ms_held = new Dictionary<KeyCode, int>();
-		static readonly Dictionary<string, float> ms_axes = new Dictionary<string, float>();
-		static string ms_inputString = "";
-		static int ms_inputStringFrame = -1;
 
-		public static Vector3 mousePosition { get; private set; }
+		public static Vector3 mousePosition { get; }
 
-		// The host's side: the state of the keys, buttons, pointer and axes.
+		// The host's side: the state of the keys (mouse buttons from KeyCode.Mouse0 on).
 		public static void SetKey(KeyCode key, bool down)
 		{
 			if (!down)
@@ -23,22 +20,13 @@ namespace UnityEngine
 			else if (!ms_held.ContainsKey(key))
 				ms_held[key] = Time.frameCount + 1;
 		}
-		public static void SetMouseButton(int button, bool down) => SetKey(KeyCode.Mouse0 + button, down);
-		public static void SetMousePosition(Vector3 position) => mousePosition = position;
-		public static void SetAxis(string axisName, float value) => ms_axes[axisName] = value;
-		// The text typed for the next frame.
-		public static void SetInputString(string text)
-		{
-			ms_inputString = text ?? "";
-			ms_inputStringFrame = Time.frameCount + 1;
-		}
 
 		public static bool GetKey(KeyCode key) => ms_held.TryGetValue(key, out int frame) && frame <= Time.frameCount;
 		public static bool GetKeyDown(KeyCode key) => ms_held.TryGetValue(key, out int frame) && frame == Time.frameCount;
 		public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
-		public static float GetAxis(string axisName) => ms_axes.TryGetValue(axisName, out float v) ? v : 0f;
-		public static string inputString => ms_inputStringFrame == Time.frameCount ? ms_inputString : "";
+		public static float GetAxis(string axisName) => 0f;
+		public static string inputString => "";
 
 		public static bool anyKeyDown
 		{
