@@ -167,8 +167,9 @@ public partial class AIEntity : NetworkBehaviour , IVisibility, Abilities.IAbili
 			}
 		}
 
-		// Sight of an enemy also updates the faction's last-seen position and wanted state as a
-		// side effect, so callers that only want to test sight still trigger these updates.
+		// Sight of an enemy also updates the faction's last-seen position and wanted state, and
+		// tells the seen entity it was witnessed, as a side effect, so callers that only want to
+		// test sight still trigger these updates.
 		if (hasLOS)
 		{
 			UID targetUID = target.GetComponent<UID>();
@@ -181,6 +182,10 @@ public partial class AIEntity : NetworkBehaviour , IVisibility, Abilities.IAbili
 					FactionManager.GetFaction(m_Group).SetLastSeenEnemyPosition(this, targetUID);
 
 					FactionManager.Get().UpdateWanted(targetUID, m_Group, target.position, 0, 0);
+
+					AIEntity targetAI = target.GetComponent<AIEntity>();
+					if (targetAI != null && targetAI.OnAddWitness != null)
+						targetAI.OnAddWitness(this);
 				}
 			}
 		}
