@@ -746,6 +746,7 @@ public class Manager : MonoBehaviour
         uiManager.ShowGameUi(false);
         EnableGameCamera(false, false);
         uiManager.ShowLoginPage();
+        GetAudioManager().StartLoginMusic();
 
         string serverAddress = DebugOptions.Get().m_MPServerAddress;
         if (!string.IsNullOrEmpty(serverAddress))
@@ -1025,6 +1026,7 @@ public class Manager : MonoBehaviour
 
     public Coroutine DoCredits()
     {
+        GetAudioManager().StartCreditsMusic();
         return GetUIManager().DoShowCredits();
     }
 
@@ -1259,6 +1261,8 @@ public class Manager : MonoBehaviour
         {
             new GameObject("DebugOptions").AddComponent<DebugOptions>();
         }
+        // The saved options first, so that the command line can override them.
+        DebugOptions.LoadOptions();
         DebugOptions.ReadCommandLine();
         m_DevModeEnabled = DebugOptions.Get().m_DebugEnabled;
         // The level's relay beacons register with their manager, which follows the progression's districts.
