@@ -295,21 +295,21 @@ public class NetworkAndSaveTests : IDisposable
     [Fact]
     public void NetworkAddressesAreSplitIntoHostAndPort()
     {
-        Assert.Equal(("10.0.0.2", 8000), Parse("10.0.0.2:8000", 7777));
+        Assert.Equal(("127.0.0.2", 8000), Parse("127.0.0.2:8000", 7777));
         Assert.Equal(("example.org", 7777), Parse("example.org", 7777));
         Assert.Equal(("::1", 9000), Parse("[::1]:9000", 7777));
         Assert.Equal(("fe80::2", 7777), Parse("[fe80::2]", 7777));
         // Text after the last colon that is no number is not a port.
         Assert.Equal(("a:b", 1), Parse("a:b", 1));
         // A hybrid address keeps only its IPv4 part.
-        Assert.Equal(("192.168.1.5", 7000), Parse("[::ffff:192.168.1.5]:7000", 7777));
+        Assert.Equal(("127.0.1.5", 7000), Parse("[::ffff:127.0.1.5]:7000", 7777));
         // A bracketed port that is no number throws.
         Assert.ThrowsAny<FormatException>(() => Parse("[::1]:9x", 7777));
 
         // What ToNetworkString writes parses back to the same host and port.
         Assert.Equal("[fe80::1]:1", NetworkUtils.ToNetworkString("fe80::1", 1));
         Assert.Equal(("fe80::1", 4242), Parse(NetworkUtils.ToNetworkString("fe80::1", 4242), 0));
-        Assert.Equal(("192.168.0.1", 4242), Parse(NetworkUtils.ToNetworkString("192.168.0.1", 4242), 0));
+        Assert.Equal(("127.0.0.9", 4242), Parse(NetworkUtils.ToNetworkString("127.0.0.9", 4242), 0));
     }
 
     [Fact]
