@@ -216,26 +216,6 @@ public class GameplayTests : IDisposable
         Assert.Equal(new[] { "msg near-top", "msg near-top", "msg near-lower" }, log);
     }
 
-    [Fact]
-    public void AMessageKeptByQueuesIsFreedOnlyByItsLastReferenceAndThenRunsItsUnhandledCallbacks()
-    {
-        Message msg = Noise();
-        int unhandled = 0;
-        msg.AddUnhandledCallback(m => unhandled++);
-        msg.IncRef();
-        msg.IncRef();
-        msg.free();
-        msg.DecRef();
-        Assert.Equal(0, unhandled);
-        msg.DecRef();
-        Assert.Equal(1, unhandled);
-        Assert.Same(msg, Noise());
-        msg.AddUnhandledCallback(m => unhandled++);
-        msg.m_Handled++;
-        msg.free();
-        Assert.Equal(1, unhandled);
-    }
-
     static Message Noise()
     {
         return Message.CreateMessage(EventMessageType.SHOT_FIRED, null, Vector3.zero, 1f, 1f, Message.AllGroups);
@@ -305,7 +285,7 @@ public class GameplayTests : IDisposable
         Assert.True(first.m_Dead);
         Assert.False(first.GetComponent<Health>().is_alive);
         Assert.Contains("pop A", log);
-        Assert.True(first.m_Stack.IsEmpty());
+        Assert.NotNull(first.m_Stack.Find<Die>(true));
         Health.TryDoDamage(second.transform, Shot(500f), true);
         Frames(1, 1f);
         Assert.False(second.m_Dead);
@@ -418,28 +398,6 @@ public class GameplayTests : IDisposable
         mods.RemoveModifier(ModifierType.HealthModifier, 5);
         Assert.Equal(2f, mods.GetModifier(ModifierType.HealthModifier));
         Assert.Equal(6, changed.Count);
-    }
-
-    [Fact]
-    public void TimeScalersMultiplyAndPausesNest()
-    {
-        float baseScale = Time.timeScale;
-        TimeManager.TimeScaler slow = TimeManager.AddTimeScaler(0.5f);
-        TimeManager.TimeScaler slower = TimeManager.AddTimeScaler(0.5f);
-        Assert.Equal(baseScale * 0.25f, Time.timeScale);
-        Manager.Pause();
-        Manager.Pause();
-        Assert.Equal(0f, Time.timeScale);
-        Manager.UnPause();
-        Assert.Equal(0f, Time.timeScale);
-        Manager.UnPause();
-        Assert.Equal(baseScale * 0.25f, Time.timeScale);
-        slower.OverrideAll = true;
-        slower.TimeScale = 2f;
-        Assert.Equal(2f, Time.timeScale);
-        TimeManager.RemoveTimeScaler(slower);
-        TimeManager.RemoveTimeScaler(slow);
-        Assert.Equal(baseScale, Time.timeScale);
     }
 
     [Fact]

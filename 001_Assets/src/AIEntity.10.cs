@@ -213,11 +213,9 @@ public partial class AIEntity
     protected virtual void Update()
     {
         float dt = Time.deltaTime;
-        if (ms_PauseForNewConnection > 0f)
-        {
-            ms_PauseForNewConnection -= dt;
+        // The server sets the pause as a level time (SrNetworkManager.SendLiveUpdate).
+        if (Time.timeSinceLevelLoad < ms_PauseForNewConnection)
             return;
-        }
         if (m_DelaySavedState > 0 && --m_DelaySavedState == 0 && m_DeferredStateSaved != null)
         {
             ApplySavedState(m_DeferredStateSaved);
@@ -363,7 +361,7 @@ public partial class AIEntity
 
     public virtual float GetPhysicsCapsuleHeight()
     {
-        return m_CharacterController != null ? m_CharacterController.height : 2f;
+        return m_UID.GetPhysicsCapsuleHeight();
     }
 
     public void SetPhysicsCapsuleHeight(float _height)

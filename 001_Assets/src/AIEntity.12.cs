@@ -59,16 +59,9 @@ public partial class AIEntity
         return _snid == 0 || m_AIWorld == null ? null : m_AIWorld.GetSNID(_snid);
     }
 
-    AIEntity NidEntity(uint _nid)
+    T NidComponent<T>(uint _nid) where T : Component
     {
-        UID uid = NidUID(_nid);
-        return uid == null ? null : uid.GetComponent<AIEntity>();
-    }
-
-    Transform NidTransform(uint _nid)
-    {
-        UID uid = NidUID(_nid);
-        return uid == null ? null : uid.transform;
+        return _nid == 0 || m_AIWorld == null ? null : m_AIWorld.FindFromNid<T>(_nid);
     }
 
     T SuidComponent<T>(uint _suid) where T : Component
@@ -90,11 +83,6 @@ public partial class AIEntity
         if ((transform.position - _pos).sqrMagnitude > m_ClientThreshold * m_ClientThreshold)
             ImplementTeleport(_pos, false);
         transform.rotation = Quaternion.Euler(0f, _eulerY, 0f);
-    }
-
-    static float ByteToDegrees(byte _b)
-    {
-        return _b * 360f / 256f;
     }
 
     public static byte GetGotoPointMoveTypeAndIgnore(MoveType _moveType, bool _ignoreNavMesh)
@@ -165,13 +153,12 @@ public partial class AIEntity
 
     public void RpcIDStateInvestigateSuspectTarget(int ID, uint _causeNID, bool _extended, bool _causedByNoise)
     {
-        if (!HostCopy) NetState(ID, new StateInvestigateSuspect(transform, NidEntity(_causeNID), _extended, _causedByNoise));
+        if (!HostCopy) NetState(ID, new StateInvestigateSuspect(transform, NidComponent<AIEntity>(_causeNID), _extended, _causedByNoise));
     }
 
     public void RpcIDStateTerminateDownedTarget(int ID, uint _targetNID, bool _sprint)
     {
-        UID target = NidUID(_targetNID);
-        if (!HostCopy) NetState(ID, new StateTerminateDownedTarget(transform, target == null ? null : target.GetComponent<Health>(), _sprint));
+        if (!HostCopy) NetState(ID, new StateTerminateDownedTarget(transform, NidComponent<Health>(_targetNID), _sprint));
     }
 
     public void RpcIDStateInvestigateTarget(int ID, uint _targetSUID)
@@ -194,7 +181,7 @@ public partial class AIEntity
     {
         if (HostCopy)
             return;
-        SyncStart(_startPos, ByteToDegrees(_eulerY));
+        SyncStart(_startPos, Utils.UintCompressedBitsToDegrees(_eulerY, 8));
         m_RandomFailValue = _canSeeFail / 255f;
         Vector3 dest = _startPos + (Vector3)_delta;
         NetState(ID, new GoToPoint(transform, m_Locomotion, dest, _rangeCompressed / Nearest20cm, (MoveType)(_moveTypeAndIgnore & 0x7F), (_moveTypeAndIgnore & 0x80) != 0));
@@ -228,7 +215,7 @@ public partial class AIEntity
         GoToPoint gp = HostCopy ? null : FindNetState<GoToPoint>(oldStateID);
         if (gp == null)
             return;
-        SyncStart(_startPos, ByteToDegrees(_eulerYCompressed));
+        SyncStart(_startPos, Utils.UintCompressedBitsToDegrees(_eulerYCompressed, 8));
         gp.UpdateMoveType(_speed);
         gp.UpdateRange(_rangeCompressed / Nearest20cm);
         gp.UpdateDestination(_startPos + (Vector3)_posCompressed, true);
@@ -244,7 +231,7 @@ public partial class AIEntity
         if (HostCopy)
             return;
         SyncStart(_pos, _eulerY);
-        NetState(ID, new GoToTransform(transform, m_Locomotion, NidTransform(_targetNID), _range, _renavDiff, _offset, _moveType, _pauseWhenTargetTurns, false, _runIfFurther));
+        NetState(ID, new GoToTransform(transform, m_Locomotion, NidComponent<Transform>(_targetNID), _range, _renavDiff, _offset, _moveType, _pauseWhenTargetTurns, false, _runIfFurther));
     }
 
     public void RpcIDGoToTransformP(int ID, uint _targetNID, float _range, float _renavDiff, MoveType _moveType, bool _pauseWhenTargetTurns, Vector3 _pos, float _eulerY, float _energy)
@@ -252,7 +239,7 @@ public partial class AIEntity
         if (HostCopy)
             return;
         SyncStart(_pos, _eulerY);
-        NetState(ID, new GoToTransform(transform, m_Locomotion, NidTransform(_targetNID), _range, _renavDiff, Vector3.zero, _moveType, _pauseWhenTargetTurns, false));
+        NetState(ID, new GoToTransform(transform, m_Locomotion, NidComponent<Transform>(_targetNID), _range, _renavDiff, Vector3.zero, _moveType, _pauseWhenTargetTurns, false));
     }
 
     public void RpcIDUpdateGotoTransform(int oldStateID, Vector3 _dest, Vector3 _startPos, float _eulerY)
@@ -266,7 +253,7 @@ public partial class AIEntity
 
     public void RpcIDStateDroneFollow(int ID, uint _followNID)
     {
-        if (!HostCopy) NetState(ID, new StateDroneFollow(transform, NidEntity(_followNID)));
+        if (!HostCopy) NetState(ID, new StateDroneFollow(transform, NidComponent<AIEntity>(_followNID)));
     }
 
     public void RpcIDStateGotoAndHeadShot(int ID, uint _targetNID)
@@ -276,7 +263,7 @@ public partial class AIEntity
 
     public void RpcIDStateDroneTransitionInOut(int ID, uint _followNID)
     {
-        if (!HostCopy) NetState(ID, new StateDroneTransitionInOut(transform, NidEntity(_followNID)));
+        if (!HostCopy) NetState(ID, new StateDroneTransitionInOut(transform, NidComponent<AIEntity>(_followNID)));
     }
 
     public void RpcIDStatePatrolGraph(int ID, uint _destID, uint _prevID, bool _canInvestigate, bool _civ, bool _startInWaitState)
@@ -333,7 +320,7 @@ public partial class AIEntity
 
     public void RpcIDStateMeleeAttack(int ID, uint _targetNID, float _damage)
     {
-        if (!HostCopy) NetState(ID, new StateMeleeAttack(transform, NidEntity(_targetNID), _damage));
+        if (!HostCopy) NetState(ID, new StateMeleeAttack(transform, NidComponent<AIEntity>(_targetNID), _damage));
     }
 
     public void RpcStateMeleeAttackDoAttack(int oldStateID, bool _networked, Vector3 _startPos, byte _eulerYCompressed, uint _targetNID, Vector3 _targetPos, byte _eulerYCompressedTarget)
@@ -341,42 +328,42 @@ public partial class AIEntity
         StateMeleeAttack melee = HostCopy ? null : FindNetState<StateMeleeAttack>(oldStateID);
         if (melee == null)
             return;
-        SyncStart(_startPos, ByteToDegrees(_eulerYCompressed));
-        AIEntity target = NidEntity(_targetNID);
+        SyncStart(_startPos, Utils.UintCompressedBitsToDegrees(_eulerYCompressed, 8));
+        AIEntity target = NidComponent<AIEntity>(_targetNID);
         if (target != null)
-            target.SyncStart(_targetPos, ByteToDegrees(_eulerYCompressedTarget));
+            target.SyncStart(_targetPos, Utils.UintCompressedBitsToDegrees(_eulerYCompressedTarget, 8));
         melee.DoAttack();
     }
 
     public void RpcIDStateEscortToPoint(int ID, uint _targetNID, float _radius)
     {
-        if (!HostCopy) NetState(ID, new StateEscortToPoint(this, NidEntity(_targetNID), _radius, null));
+        if (!HostCopy) NetState(ID, new StateEscortToPoint(this, NidComponent<AIEntity>(_targetNID), _radius, null));
     }
 
     public void RpcIDUpdateStateEscortToPointWithAttack(int oldStateID, Vector3 _pos, byte _eulerYCompressed)
     {
         if (!HostCopy && FindNetState(oldStateID) != null)
-            SyncStart(_pos, ByteToDegrees(_eulerYCompressed));
+            SyncStart(_pos, Utils.UintCompressedBitsToDegrees(_eulerYCompressed, 8));
     }
 
     public void RpcIDStateArrested(int ID, Vector3 _pos, float _range, uint _copNID, bool _wait, bool _andClearCommands)
     {
-        if (!HostCopy) NetState(ID, new StateArrestedDummy(transform, m_Locomotion, _pos, _range, null, NidEntity(_copNID), _wait, null, _andClearCommands));
+        if (!HostCopy) NetState(ID, new StateArrestedDummy(transform, m_Locomotion, _pos, _range, null, NidComponent<AIEntity>(_copNID), _wait, null, _andClearCommands));
     }
 
     public void RpcIDStateArrestSecure(int ID, uint _followNID)
     {
-        if (!HostCopy) NetState(ID, new StateArrestSecure(transform, null, NidEntity(_followNID)));
+        if (!HostCopy) NetState(ID, new StateArrestSecure(transform, null, NidComponent<AIEntity>(_followNID)));
     }
 
     public void RpcIDStateAttackedByMiniMech(int ID, uint _mechNID)
     {
-        if (!HostCopy) NetState(ID, new StateAttackedByMiniMech(transform, NidEntity(_mechNID)));
+        if (!HostCopy) NetState(ID, new StateAttackedByMiniMech(transform, NidComponent<AIEntity>(_mechNID)));
     }
 
     public void RpcIDStateMiniMechAttack(int ID, uint _targetNID)
     {
-        if (!HostCopy) NetState(ID, new StateMiniMechAttack(transform, m_Locomotion, NidTransform(_targetNID)));
+        if (!HostCopy) NetState(ID, new StateMiniMechAttack(transform, m_Locomotion, NidComponent<Transform>(_targetNID)));
     }
 
     public void RpcIDUpdateMiniMechAttackStartAttack(int oldStateID, Vector3 _pos)
@@ -387,7 +374,7 @@ public partial class AIEntity
 
     public void RpcIDStateMiniMechExplosiveAttack(int ID, uint _targetNID)
     {
-        if (!HostCopy) NetState(ID, new StateMiniMechExplosiveAttack(transform, m_Locomotion, NidTransform(_targetNID), GetComponent<ExplodeOnDeath>()));
+        if (!HostCopy) NetState(ID, new StateMiniMechExplosiveAttack(transform, m_Locomotion, NidComponent<Transform>(_targetNID), GetComponent<ExplodeOnDeath>()));
     }
 
     public void RpcIDStateCoverShoot(int ID, long _targetSNID, int _coverID)
@@ -404,7 +391,7 @@ public partial class AIEntity
         if (HostCopy)
             return;
         m_CoverNode = CoverFromID(_coverID);
-        NetState(ID, new StateCoverShoot(this, NidTransform(_targetNID), _targetPos, _targetIsPos));
+        NetState(ID, new StateCoverShoot(this, NidComponent<Transform>(_targetNID), _targetPos, _targetIsPos));
     }
 
     public void RpcIDThrowProjectilePos(int ID, Vector3 _pos, int _abilityID, float _range)
@@ -418,7 +405,7 @@ public partial class AIEntity
     {
         AbilityThrowProjectile ability = m_Abilities == null ? null : m_Abilities.GetAbility(_abilityID) as AbilityThrowProjectile;
         if (!HostCopy && ability != null)
-            NetState(ID, new ThrowProjectile(transform, NidTransform(_targetNID), ProjectileTemplate(_abilityID), _range, ability));
+            NetState(ID, new ThrowProjectile(transform, NidComponent<Transform>(_targetNID), ProjectileTemplate(_abilityID), _range, ability));
     }
 
     static Transform ProjectileTemplate(int _abilityID)
@@ -446,7 +433,7 @@ public partial class AIEntity
 
     public void RpcIDFollowState(int ID, uint _followNID, Vector3 _offset, bool _alwaysWalk, bool _addToParentsSPG)
     {
-        if (!HostCopy) NetState(ID, new FollowState(transform, NidTransform(_followNID), _offset, _alwaysWalk, _addToParentsSPG));
+        if (!HostCopy) NetState(ID, new FollowState(transform, NidComponent<Transform>(_followNID), _offset, _alwaysWalk, _addToParentsSPG));
     }
 
     public void RpcIDStateAquireTarget(int ID, bool _stayLockedOnTargetWhenShooting, WeaponType _weaponType)
@@ -504,8 +491,7 @@ public partial class AIEntity
 
     public void RpcIDStateHackTarget(int ID, uint _targetNID, int _hackerLevel, float _hackTimeMultiplier)
     {
-        UID target = NidUID(_targetNID);
-        if (!HostCopy) NetState(ID, new StateHackTarget(transform, target == null ? null : target.GetComponent<Hackable>(), _hackerLevel, _hackTimeMultiplier));
+        if (!HostCopy) NetState(ID, new StateHackTarget(transform, NidComponent<Hackable>(_targetNID), _hackerLevel, _hackTimeMultiplier));
     }
 
     public void RpcIDStateInCover(int ID, AIAbilities _abilities, int _coverID, bool _liveUpdate)
@@ -565,8 +551,7 @@ public partial class AIEntity
 
     public void RpcIDStateReviveTarget(int ID, uint _targetNID, bool _sprint)
     {
-        UID target = NidUID(_targetNID);
-        if (!HostCopy) NetState(ID, new StateReviveTarget(transform, target == null ? null : target.GetComponent<Health>(), _sprint));
+        if (!HostCopy) NetState(ID, new StateReviveTarget(transform, NidComponent<Health>(_targetNID), _sprint));
     }
 
     public void RpcIDStateRevived(int ID)
@@ -769,9 +754,9 @@ public partial class AIEntity
 
     public void RpcDumpTeleportNeeded(Vector3 _serverPos, Vector3 _clientPos)
     {
-        if (Time.time < ms_NextTeleportDump)
+        if (Time.timeSinceLevelLoad < ms_NextTeleportDump)
             return;
-        ms_NextTeleportDump = Time.time + 10f;
+        ms_NextTeleportDump = Time.timeSinceLevelLoad + 10f;
         Debug.LogWarning(name + " teleport needed: server " + _serverPos + " client " + _clientPos, this);
         DumpLog();
     }

@@ -403,9 +403,14 @@ public partial class AIEntity
         return m_Locomotion != null && m_Locomotion.m_MoveType == MoveType.SPRINT;
     }
 
+    /// <summary>
+    /// This frame's sprint cost: the cost per second with the sprint cost modifiers applied.
+    /// </summary>
     public float GetSprintEnergyDrainAmount()
     {
-        return m_SprintEnergyDrainPerSec * Time.deltaTime;
+        if (m_Modifiers == null)
+            return m_SprintEnergyDrainPerSec * Time.deltaTime;
+        return (m_SprintEnergyDrainPerSec + m_Modifiers.GetValue(ModifierType.SprintEnergyCostOffset)) * m_Modifiers.GetValue(ModifierType.SprintEnergyCostMultiplier) * Time.deltaTime;
     }
 
     public virtual float GetSpeedAdjust()
@@ -643,7 +648,11 @@ public partial class AIEntity
     {
         Log("Death");
         if (m_Stack != null)
+        {
+            // The states check for Die on the stack; it stays until the stack is cleared.
             m_Stack.Clear();
+            m_Stack.Push(new Die(transform));
+        }
         if (m_Locomotion != null)
             m_Locomotion.ForceStop();
         ChangeCoverNode(null, false);

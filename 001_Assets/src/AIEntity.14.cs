@@ -142,6 +142,8 @@ public partial class AIEntity
     {
         if (_hijacker == null)
             return;
+        if (!m_UID.m_IsHijacked)
+            m_UID.m_GroupWas = m_UID.m_Group;
         m_UID.m_Hijacker = _hijacker;
         m_UID.m_IsHijacked = true;
         m_UID.SetGroup(_hijacker.m_UID.m_Group);
@@ -314,9 +316,14 @@ public partial class AIEntity
             m_Skills.GetFXIDsMask(ref mask);
     }
 
+    /// <summary>
+    /// The input actions that the interaction the entity is in forbids (a state is not a component,
+    /// so UID.UpdateInputActions asks it through the entity).
+    /// </summary>
     public int GetActionsNotAllowed()
     {
-        return 0;
+        StateBasicInteraction bi = m_Stack == null ? null : m_Stack.Find<StateBasicInteraction>(true);
+        return bi == null ? 0 : bi.GetActionsNotAllowed();
     }
 
     // ---- bribes ----
@@ -326,10 +333,16 @@ public partial class AIEntity
         return m_BribeAmount;
     }
 
+    /// <summary>
+    /// Server side: a guard's state tells the entity when its bribe changes; the amount is the
+    /// guard state's (its node's while guarding a bribable one), synced so clients can offer it.
+    /// </summary>
     public void UpdateBribeAmount()
     {
-        if (NetworkServer.active)
-            Networkm_BribeAmount = (short)(IsHuman() && !Hijacked ? Mathf.RoundToInt(m_ThreatBase * (1f + m_WantedTotal)) : 0);
+        if (!NetworkServer.active)
+            return;
+        StateGuard guard = m_Stack == null ? null : m_Stack.Find<StateGuard>(true);
+        Networkm_BribeAmount = (short)(guard == null ? 0 : Mathf.RoundToInt(guard.GetBribeAmount()));
     }
 
     public void Bribed()
@@ -727,12 +740,34 @@ public partial class AIEntity
     {
         if (_fromQueue && NetworkServer.active && m_QueuedCommandDisplay.Count > 0)
             m_QueuedCommandDisplay.RemoveAt(0);
-        UID target = _cd.m_TargetUID == 0 || m_AIWorld == null ? null : m_AIWorld.GetUID(_cd.m_TargetUID);
-        bool sprint = _cd.m_Command == CommandID.SPRINT || (_cd.m_Flags & CommandFlags.SPRINT) != 0;
+        // With TARGET_IS_INDEX the target is an index (a cover id), not a UID.
+        bool byIndex = (_cd.m_Flags & CommandFlags.TARGET_IS_INDEX) != 0;
+        UID target = _cd.m_TargetUID == 0 || byIndex || m_AIWorld == null ? null : m_AIWorld.GetUID(_cd.m_TargetUID);
+        bool sprint = _cd.m_Command == CommandID.SPRINT || _cd.m_Command == CommandID.USE_COVER_SPRINT || (_cd.m_Flags & (CommandFlags.SPRINT | CommandFlags.PROTECT)) != 0;
+        if (_cd.m_Command == CommandID.EXIT_CAR)
+        {
+            // The car state on the stack gets the entity out (it parks the car first if needed).
+            m_Stack.HandleMessage(Message.CreateMessageCause(EventMessageType.ACTION_EXIT_VEHICLE, transform, transform), true);
+            return;
+        }
+        bool inCover = IsInCover();
         if (!_fromQueue)
             m_Stack.Clear();
         switch (_cd.m_Command)
         {
+            case CommandID.USE_COVER:
+            case CommandID.USE_COVER_SPRINT:
+                CoverNode cover = CoverManager.Get().GetCoverNode((int)_cd.m_TargetUID);
+                if (cover != null)
+                {
+                    ChangeCoverNode(cover);
+                    PushState(new StateRunToCover(this, inCover, sprint ? MoveType.SPRINT : MoveType.RUN));
+                }
+                break;
+            case CommandID.USE_CAR:
+                if (target != null)
+                    PushState(new StateUseCar(transform, target.transform, _cd.m_Index));
+                break;
             case CommandID.GOTO:
             case CommandID.SPRINT:
                 PushState(new GoToPoint(transform, m_Locomotion, _cd.m_Pos, m_StoppingDistanceRun, sprint ? MoveType.SPRINT : MoveType.RUN, false));

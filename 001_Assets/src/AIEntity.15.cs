@@ -281,10 +281,18 @@ public partial class AIEntity
     }
 
     /// <summary>
-    /// X-ray outlines show the side the entity looks like it is on.
+    /// X-ray outlines show the side the entity looks like it is on: the wardrobe's colour where
+    /// there is one, which the weapons take too.
     /// </summary>
     public void UpdateXrayColor()
     {
+        if (m_Wardrobe != null)
+        {
+            m_Wardrobe.UpdateXrayColor();
+            if (m_Weapons != null)
+                m_Weapons.XrayColor = m_Wardrobe.XrayColor;
+            return;
+        }
         if (m_UID == null)
             return;
         Color color = m_UID.IsAlly(GroupID.Resistance) ? Color.green : (m_UID.IsEnemy(GroupID.Resistance) ? Color.red : Color.white);

@@ -597,9 +597,9 @@ public class Ability : IAmmoReciever, IEffectCanHazSome
         return advanced;
     }
 
-    public bool AdvanceAbility(Transform target = null, bool force = false, bool noDelay = false)
+    public bool AdvanceAbility(Transform target = null, bool ignoreSelectionCheck = false, bool forbidNet = false)
     {
-        return AdvanceAbility(m_TargetPos, target, force, noDelay);
+        return AdvanceAbility(m_TargetPos, target, ignoreSelectionCheck, forbidNet);
     }
 
     public virtual ExtraAbilityData GetNetworkSpecificInfo()
@@ -611,7 +611,7 @@ public class Ability : IAmmoReciever, IEffectCanHazSome
     {
     }
 
-    public bool AdvanceAbility(Vector3 point, Transform target = null, bool force = false, bool noDelay = false)
+    public bool AdvanceAbility(Vector3 point, Transform target = null, bool ignoreSelectionCheck = false, bool forbidNet = false)
     {
         if (m_State == Ability.AbilityState.ready && m_CueClicked != null)
         {
@@ -622,13 +622,13 @@ public class Ability : IAmmoReciever, IEffectCanHazSome
             SECTR_AudioSystem.Play(m_CuePrepped, m_AIEntity.transform.position, false);
         }
         Log("*** AdvanceAbility : " + m_State, 0);
-        if (m_State == Ability.AbilityState.ready && force)
+        if (m_State == Ability.AbilityState.ready && ignoreSelectionCheck)
         {
             m_UIInitiated = true;
         }
         if (CanAdvance())
         {
-            if (NetworkClient.active && IsNetworked() && !m_UpdateFromNetwork && !noDelay)
+            if (NetworkClient.active && IsNetworked() && !m_UpdateFromNetwork && !forbidNet)
             {
                 if (DebugOptions.ms_DebugNetEnabled && m_AIEntity != null)
                 {
@@ -641,7 +641,7 @@ public class Ability : IAmmoReciever, IEffectCanHazSome
                 {
                     m_AIEntity.m_RandomFailValue = randomFailValue;
                 }
-                Client.AdvanceAbility(m_Owner.m_NetID.Value, GetID(), point, target, force, m_State, randomFailValue, GetNetworkSpecificInfo());
+                Client.AdvanceAbility(m_Owner.m_NetID.Value, GetID(), point, target, ignoreSelectionCheck, m_State, randomFailValue, GetNetworkSpecificInfo());
             }
             // The old target is kept before it is overwritten because ActiveFinished must remove
             // modifiers and effects from the target they were added to, not from the target of the

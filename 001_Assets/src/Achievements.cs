@@ -9,9 +9,6 @@ public class Achievements
     protected readonly IStatsAndAchievements m_StatsAndAchievements;
     protected readonly HashSet<Achievement> m_Unlocked = new HashSet<Achievement>();
 
-    /// <summary>
-    /// The service may be null when no platform is available; unlocks are then only kept here.
-    /// </summary>
     public Achievements(IStatsAndAchievements statsAndAchievements)
     {
         m_StatsAndAchievements = statsAndAchievements;
@@ -19,7 +16,7 @@ public class Achievements
 
     public void UnlockAchievement(Achievement achievement)
     {
-        if (m_Unlocked.Add(achievement) && m_StatsAndAchievements != null)
+        if (m_Unlocked.Add(achievement))
         {
             m_StatsAndAchievements.UnlockAchievemnet(achievement.ToString());
         }
@@ -30,7 +27,7 @@ public class Achievements
     /// </summary>
     public List<LeaderboardData> GetLeaderboardDataForUI(LeaderboardRequestType type)
     {
-        List<LeaderboardData> data = m_StatsAndAchievements != null ? m_StatsAndAchievements.GetLeaderBoardData(type) : null;
+        List<LeaderboardData> data = m_StatsAndAchievements.GetLeaderBoardData(type);
         return data ?? new List<LeaderboardData>();
     }
 

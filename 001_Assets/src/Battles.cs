@@ -28,8 +28,8 @@ public class Battles
 
     public void Add(AIEntity _ai)
     {
-        // Destroyed fighters, and fighters whose fight was cleared, leave the list.
-        m_Fighters.RemoveAll(f => f == null || f.m_Battle == null);
+        // Destroyed fighters leave the list.
+        m_Fighters.RemoveAll(f => f == null);
         if (_ai.m_Battle != null)
         {
             return;

@@ -38,8 +38,8 @@ public class AbilitySuppression : Ability
     public override void AutoActivateAt(Vector3 _pos)
     {
         // Two steps: the first advances without a target, and the second supplies the position.
-        AdvanceAbility(null, force: false, noDelay: false);
-        AdvanceAbility(_pos, null, force: false, noDelay: false);
+        AdvanceAbility(null, false, false);
+        AdvanceAbility(_pos, null, false, false);
     }
 
     public override bool ShouldAIPerformAbility()
@@ -55,7 +55,7 @@ public class AbilitySuppression : Ability
         // else is suppressed at the ground point that was hit.
         if ((bool)transform.GetComponent<Health>() && (bool)transform.GetComponent<DamageReciever>())
         {
-            AdvanceAbility(transform, force: false, noDelay: false);
+            AdvanceAbility(transform, false, false);
         }
         else
         {
@@ -136,12 +136,12 @@ public class AbilitySuppression : Ability
 
     public void Started()
     {
-        AdvanceAbility(null, force: false, noDelay: true);
+        AdvanceAbility(null, false, true);
     }
 
     public void SetFinished()
     {
-        AdvanceAbility(null, force: false, noDelay: true);
+        AdvanceAbility(null, false, true);
     }
 
     protected override void ActiveStart()
@@ -330,8 +330,8 @@ public class AbilityThrowProjectile : Ability
         // Random delay in [30, 90) seconds.
         float num = 30f + UnityEngine.Random.value * 60f;
         SquadManager.Get().AddSquadEventFuture(m_Owner, (int)m_Owner.m_Group, SquadEvents.AOE_ATTACK, num);
-        AdvanceAbility(null, force: false, noDelay: false);
-        AdvanceAbility(_pos, null, force: false, noDelay: false);
+        AdvanceAbility(null, false, false);
+        AdvanceAbility(_pos, null, false, false);
     }
 
     public override bool ShouldAIPerformAbility()
@@ -372,7 +372,7 @@ public class AbilityThrowProjectile : Ability
         Transform transform = GetTransform(hit);
         if ((bool)transform.GetComponent<Health>() && (bool)transform.GetComponent<DamageReciever>())
         {
-            AdvanceAbility(transform, force: false, noDelay: false);
+            AdvanceAbility(transform, false, false);
         }
         else
         {
@@ -653,7 +653,7 @@ public class AbilityWeaponModification : Ability
         if (m_Delay == AbilityDelayType.waitForPosition || m_Delay == AbilityDelayType.waitForTarget)
         {
             Log("*** ActiveStart to finish weapon shot state " + m_State, 0);
-            AdvanceAbility(m_TargetPos, m_Target, force: false, noDelay: false);
+            AdvanceAbility(m_TargetPos, m_Target, false, false);
         }
         else
         {

@@ -67,7 +67,7 @@ public struct CommandData
 		m_GotoIcon = null;
 	}
 
-	public CommandData( uint _UID, CommandID _command, uint _targetUID, CommandFlags _flags = 0 )
+	public CommandData( uint _UID, CommandID _command, uint _targetUID = 0, CommandFlags _flags = 0 )
 	{
 		m_UID = _UID;
 		m_Command = _command;
@@ -102,19 +102,6 @@ public struct CommandData
 		m_Pos = _pos;
 		m_Index = _n;
 		m_Flags = _flags;
-		m_Extra = 0;
-		m_GotoIcon = null;
-	}
-
-	public CommandData( uint _UID, CommandID _command )
-	{
-		m_UID = _UID;
-		m_Command = _command;
-		m_TargetUID = 0;
-		m_TargetSUID = 0;
-		m_Pos = Vector3.zero;
-		m_Index = -1;
-		m_Flags = 0;
 		m_Extra = 0;
 		m_GotoIcon = null;
 	}

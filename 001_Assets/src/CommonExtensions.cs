@@ -4,7 +4,7 @@ using System.Reflection;
 using UnityEngine;
 
 /// <summary>
-/// Small helpers the game calls as members of lists, strings, delegates and transforms.
+/// Small helpers the game calls as members of lists, arrays, strings, components and transforms.
 /// </summary>
 public static class CommonExtensions
 {
@@ -96,13 +96,51 @@ public static class CommonExtensions
         return _text.IndexOf(_value, StringComparison.OrdinalIgnoreCase) >= 0;
     }
 
-    public static void SafeInvoke(this Action _action)
+    /// <summary>
+    /// The text with its spaces made non-breaking, so UI text doesn't wrap inside it.
+    /// </summary>
+    public static string ToNbs(this string _text)
     {
-        Utils.SafeInvoke(_action);
+        return _text.Replace(' ', '\u00A0');
     }
 
-    public static void SafeInvoke<T>(this Action<T> _action, T _arg)
+    /// <summary>
+    /// Adds each item the list doesn't hold yet.
+    /// </summary>
+    public static void AddRangeUnique<T>(this List<T> _list, IEnumerable<T> _items)
     {
-        Utils.SafeInvoke(_action, _arg);
+        foreach (T item in _items)
+        {
+            _list.AddUnique(item);
+        }
+    }
+
+    /// <summary>
+    /// Puts _newItem where _oldItem is; false when the list doesn't hold _oldItem.
+    /// </summary>
+    public static bool Replace<T>(this List<T> _list, T _oldItem, T _newItem)
+    {
+        int index = _list.IndexOf(_oldItem);
+        if (index < 0)
+        {
+            return false;
+        }
+        _list[index] = _newItem;
+        return true;
+    }
+
+    /// <summary>
+    /// Destroys the objects of the listed components and empties the list.
+    /// </summary>
+    public static void ClearAndDestroy<T>(this List<T> _list) where T : Component
+    {
+        foreach (T component in _list)
+        {
+            if (component != null)
+            {
+                UnityEngine.Object.Destroy(component.gameObject);
+            }
+        }
+        _list.Clear();
     }
 }

@@ -3,8 +3,8 @@ using UnityEngine;
 public enum DebugLineType
 {
 	/// <summary>
-	/// None is -1 and Bumped starts at 1, so no member equals zero; Max follows Door as one past
-	/// the last category.
+	/// None is -1 and Bumped starts at 1, so no category equals zero (only the older NONE below);
+	/// Max follows Door as one past the last category.
 	/// </summary>
 	None = -1,
 	Bumped = 1,

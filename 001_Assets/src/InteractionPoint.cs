@@ -9,11 +9,6 @@ public class InteractionPoint : MonoBehaviour
 	[Tooltip("Standing spots (if none, the children of this object)")]
 	public Transform[] m_Points;
 
-	/// <summary>
-	/// A spot counts as taken while a character's collider lies within this distance of it.
-	/// </summary>
-	private const float OccupiedRadius = 0.5f;
-
 	private void Awake()
 	{
 		if (m_Points == null || m_Points.Length == 0)
@@ -27,8 +22,8 @@ public class InteractionPoint : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The spot nearest to pos; this object's own transform when it has no spot, or when
-	/// mustBeVacant and every spot is taken.
+	/// The spot nearest to pos; this object's own transform when it has no spot. Every caller
+	/// takes occupied spots too (mustBeVacant is never set).
 	/// </summary>
 	public Transform GetClosestPoint(Vector3 pos, bool mustBeVacant = false)
 	{
@@ -36,7 +31,7 @@ public class InteractionPoint : MonoBehaviour
 		float closestSqrDist = float.MaxValue;
 		for (int i = 0; i < m_Points.Length; i++)
 		{
-			if (m_Points[i] == null || (mustBeVacant && IsOccupied(m_Points[i])))
+			if (m_Points[i] == null)
 			{
 				continue;
 			}
@@ -48,17 +43,5 @@ public class InteractionPoint : MonoBehaviour
 			}
 		}
 		return closest;
-	}
-
-	private static bool IsOccupied(Transform point)
-	{
-		foreach (Collider collider in Physics.OverlapSphere(point.position, OccupiedRadius))
-		{
-			if (collider.GetComponentInParent<AIEntity>() != null)
-			{
-				return true;
-			}
-		}
-		return false;
 	}
 }

@@ -17,7 +17,6 @@ public class InvestigationPoint : MonoBehaviour, IPosition
     public GraphNode m_NearestGN;
 
     private float m_LastTimeInvestigated;
-    private float m_Desire;
 
     void Start()
     {
@@ -30,14 +29,12 @@ public class InvestigationPoint : MonoBehaviour, IPosition
     /// </summary>
     public float UpdateAndGetInvestigateDesire()
     {
-        m_Desire = Mathf.Max(0f, Time.time - m_LastTimeInvestigated - m_UninvestigatedTime);
-        return m_Desire;
+        return Mathf.Max(0f, Time.time - m_LastTimeInvestigated - m_UninvestigatedTime);
     }
 
     public void Investigated()
     {
         m_LastTimeInvestigated = Time.time;
-        m_Desire = 0f;
     }
 
     public Vector3 GetPos()

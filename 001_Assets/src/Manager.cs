@@ -64,11 +64,9 @@ public class Manager : MonoBehaviour
     private static ProgressionManager ms_ProgressionManager;
     private static MoneyManager ms_MoneyManager;
     private static QuestManager ms_QuestManager;
-    private static SkillManager ms_SkillManager;
     private static Achievements ms_Achievements;
     private static MessageManager ms_MessageManager;
     private static AIWorld ms_AIWorld;
-    private static CloneManager ms_CloneManager;
     private static AbilityManager ms_AbilityManager;
     private static LocationManager ms_LocationManager;
     private static WardrobeManager ms_WardrobeManager;
@@ -243,7 +241,7 @@ public class Manager : MonoBehaviour
 
     public static SkillManager GetSkillManager()
     {
-        return ms_SkillManager = SkillManager.Get();
+        return SkillManager.Get();
     }
 
     /// <summary>
@@ -270,7 +268,7 @@ public class Manager : MonoBehaviour
 
     public static CloneManager GetCloneManager()
     {
-        return ms_CloneManager = CloneManager.Get();
+        return CloneManager.Get();
     }
 
     public static AbilityManager GetAbilityManager()

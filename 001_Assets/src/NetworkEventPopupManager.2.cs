@@ -28,6 +28,16 @@ public partial class NetworkEventPopupManager
 		NetworkCRC.RegisterBehaviour("NetworkEventPopupManager", 0);
 	}
 
+	private NetworkWriter StartRpc(int hash)
+	{
+		NetworkWriter networkWriter = new NetworkWriter();
+		networkWriter.Write((short)0);
+		networkWriter.Write((short)2);
+		networkWriter.WritePackedUInt32((uint)hash);
+		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+		return networkWriter;
+	}
+
 	public void CallRpcBluePrintAwardedEvent(int itemId)
 	{
 		if (!NetworkServer.active)
@@ -35,11 +45,7 @@ public partial class NetworkEventPopupManager
 			Debug.LogError("RPC Function RpcBluePrintAwardedEvent called on client.");
 			return;
 		}
-		NetworkWriter networkWriter = new NetworkWriter();
-		networkWriter.Write((short)0);
-		networkWriter.Write((short)2);
-		networkWriter.WritePackedUInt32((uint)kRpcRpcBluePrintAwardedEvent);
-		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+		NetworkWriter networkWriter = StartRpc(kRpcRpcBluePrintAwardedEvent);
 		networkWriter.WritePackedUInt32((uint)itemId);
 		SendRPCInternal(networkWriter, 0, "RpcBluePrintAwardedEvent");
 	}
@@ -61,11 +67,7 @@ public partial class NetworkEventPopupManager
 			Debug.LogError("RPC Function RpcPrototypeAwardedEvent called on client.");
 			return;
 		}
-		NetworkWriter networkWriter = new NetworkWriter();
-		networkWriter.Write((short)0);
-		networkWriter.Write((short)2);
-		networkWriter.WritePackedUInt32((uint)kRpcRpcPrototypeAwardedEvent);
-		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+		NetworkWriter networkWriter = StartRpc(kRpcRpcPrototypeAwardedEvent);
 		networkWriter.WritePackedUInt32((uint)itemId);
 		SendRPCInternal(networkWriter, 0, "RpcPrototypeAwardedEvent");
 	}
@@ -87,11 +89,7 @@ public partial class NetworkEventPopupManager
 			Debug.LogError("RPC Function RpcResearchCompleteEvent called on client.");
 			return;
 		}
-		NetworkWriter networkWriter = new NetworkWriter();
-		networkWriter.Write((short)0);
-		networkWriter.Write((short)2);
-		networkWriter.WritePackedUInt32((uint)kRpcRpcResearchCompleteEvent);
-		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+		NetworkWriter networkWriter = StartRpc(kRpcRpcResearchCompleteEvent);
 		networkWriter.WritePackedUInt32((uint)itemId);
 		SendRPCInternal(networkWriter, 0, "RpcResearchCompleteEvent");
 	}
@@ -113,11 +111,7 @@ public partial class NetworkEventPopupManager
 			Debug.LogError("RPC Function RpcGenericEventMessage called on client.");
 			return;
 		}
-		NetworkWriter networkWriter = new NetworkWriter();
-		networkWriter.Write((short)0);
-		networkWriter.Write((short)2);
-		networkWriter.WritePackedUInt32((uint)kRpcRpcGenericEventMessage);
-		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+		NetworkWriter networkWriter = StartRpc(kRpcRpcGenericEventMessage);
 		networkWriter.Write(text);
 		SendRPCInternal(networkWriter, 0, "RpcGenericEventMessage");
 	}
@@ -139,11 +133,7 @@ public partial class NetworkEventPopupManager
 			Debug.LogError("RPC Function RpcQuestBroadcastMessageEvent called on client.");
 			return;
 		}
-		NetworkWriter networkWriter = new NetworkWriter();
-		networkWriter.Write((short)0);
-		networkWriter.Write((short)2);
-		networkWriter.WritePackedUInt32((uint)kRpcRpcQuestBroadcastMessageEvent);
-		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+		NetworkWriter networkWriter = StartRpc(kRpcRpcQuestBroadcastMessageEvent);
 		networkWriter.WritePackedUInt32((uint)questBitID);
 		SendRPCInternal(networkWriter, 0, "RpcQuestBroadcastMessageEvent");
 	}

@@ -107,12 +107,7 @@ public class QSelectLocation : QBase, QRemovePings.IQ_GetPing
 		base.PerformAction();
 		GetLocation();
 		UpdateNetworkedQuestBit();
-
-		QuestElement quest = QuestElement.FindParentQuestElement(transform);
-		if (quest != null)
-		{
-			quest.UpdatePings();
-		}
+		DoUpdatePings();
 	}
 
 	/// <summary>

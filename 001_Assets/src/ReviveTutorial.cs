@@ -43,7 +43,7 @@ public class ReviveTutorial : TutorialBase {
   {
     m_State = TuteState.waitForHackerToFail;
     m_AgentsHaveFastTraveled = new List<bool>();
-    // One flag per agent class except AI_Drone; this assumes the enum values run 0..N-1 so the
+    // One flag per agent class except NONE; this assumes the enum values run 0..N-1 so the
     // cast from the index matches each class.
     for (int i = 0; i < Enum.GetValues(typeof(AgentAI.AgentClass)).Length; ++i)
     {

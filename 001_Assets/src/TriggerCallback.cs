@@ -1,7 +1,8 @@
 using UnityEngine;
 
 /// <summary>
-/// Forwards the trigger events of its collider to another object (its parent when none is set).
+/// Forwards the trigger enter and exit of its collider, as OnTriggerEnterCallback and
+/// OnTriggerExitCallback, to another object (its parent when none is set).
 /// </summary>
 public class TriggerCallback : MonoBehaviour
 {
@@ -14,17 +15,12 @@ public class TriggerCallback : MonoBehaviour
 
     void OnTriggerEnter(Collider other)
     {
-        Forward("OnTriggerEnter", other);
-    }
-
-    void OnTriggerStay(Collider other)
-    {
-        Forward("OnTriggerStay", other);
+        Forward("OnTriggerEnterCallback", other);
     }
 
     void OnTriggerExit(Collider other)
     {
-        Forward("OnTriggerExit", other);
+        Forward("OnTriggerExitCallback", other);
     }
 
     private void Forward(string message, Collider other)

@@ -109,19 +109,8 @@ public static class GameObjectExtensions
     /// </summary>
     public static GameObject FindInChildren(this GameObject gameObject, string name)
     {
-        foreach (Transform child in gameObject.transform)
-        {
-            if (child.name == name)
-            {
-                return child.gameObject;
-            }
-            GameObject found = child.gameObject.FindInChildren(name);
-            if (found != null)
-            {
-                return found;
-            }
-        }
-        return null;
+        Transform found = Utils.FindChildNameRecursive(gameObject.transform, name);
+        return found == null ? null : found.gameObject;
     }
 
     /// <summary>

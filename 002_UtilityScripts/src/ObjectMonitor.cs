@@ -14,16 +14,16 @@ internal class ObjectMonitor : MonoBehaviour
 
     void OnEnable()
     {
-        if (OnEnableEvent != null) OnEnableEvent(gameObject);
+        OnEnableEvent.SafeInvoke(gameObject);
     }
 
     void OnDisable()
     {
-        if (OnDisableEvent != null) OnDisableEvent(gameObject);
+        OnDisableEvent.SafeInvoke(gameObject);
     }
 
     void OnDestroy()
     {
-        if (OnDestroyEvent != null) OnDestroyEvent(gameObject);
+        OnDestroyEvent.SafeInvoke(gameObject);
     }
 }

@@ -290,7 +290,7 @@ public static class Utils
 
     #region Invoking
 
-    public static void SafeInvoke(Action action)
+    public static void SafeInvoke(this Action action)
     {
         if (action != null)
         {
@@ -298,7 +298,7 @@ public static class Utils
         }
     }
 
-    public static void SafeInvoke<T>(Action<T> action, T arg)
+    public static void SafeInvoke<T>(this Action<T> action, T arg)
     {
         if (action != null)
         {
@@ -497,7 +497,7 @@ public static class Utils
     /// </summary>
     public static T FindComponentAs<T>(this GameObject gameObject) where T : class
     {
-        return gameObject == null ? null : gameObject.GetComponents<Component>().OfType<T>().FirstOrDefault();
+        return gameObject == null ? null : gameObject.GetInterfacego<T>();
     }
 
     /// <summary>

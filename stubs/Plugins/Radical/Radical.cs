@@ -10,24 +10,13 @@ public static class Radical
 	// The first component of the game object that implements T, or null.
 	public static T GetInterface<T>(GameObject go) where T : class
 	{
-		foreach (Component component in go.GetComponents<Component>())
-		{
-			if (component is T found)
-				return found;
-		}
-		return null;
+		return go.GetComponent<T>();
 	}
 
 	// Every component of the game object that implements T, in component order.
 	public static List<T> GetInterfaces<T>(GameObject go) where T : class
 	{
-		List<T> found = new List<T>();
-		foreach (Component component in go.GetComponents<Component>())
-		{
-			if (component is T item)
-				found.Add(item);
-		}
-		return found;
+		return new List<T>(go.GetComponents<T>());
 	}
 
 	// Destroys the game object's component of that type, if it has one.

@@ -36,8 +36,6 @@ namespace UnityEngine
 
 		public Vector3 ClosestPoint(Vector3 point) => Vector3.Max(min, Vector3.Min(max, point));
 
-		// The slab test: whether the ray meets the box, and at what distance along it.
-
 		public static bool operator ==(Bounds a, Bounds b) => a.m_Center == b.m_Center && a.m_Extents == b.m_Extents;
 		public static bool operator !=(Bounds a, Bounds b) => !(a == b);
 

@@ -16,6 +16,8 @@ namespace UnityEngine
 
 		internal static Object Instantiate(Object original, Transform parent, bool worldPositionStays, Tuple<Vector3, Quaternion> placement)
 		{
+			if (original == null)
+				throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject source = original as GameObject ?? (original as Component)?.gameObject;
 			Dictionary<Object, Object> map = new Dictionary<Object, Object>();
 			if (source == null)

@@ -92,9 +92,7 @@ namespace UnityEngine
 
 		void Finish()
 		{
-			m_done = true;
-			m_owner.m_coroutines.Remove(this);
-			EngineLoop.ms_coroutines.Remove(this);
+			Stop();
 			foreach (Coroutine w in m_waiters)
 				if (!w.m_done && w.m_wait == this)
 				{

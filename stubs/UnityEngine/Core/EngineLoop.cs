@@ -133,7 +133,7 @@ namespace UnityEngine
 			foreach (GameObject go in GameObject.AllLive())
 				if (!go.m_destroyed && go.transform.parent == null)
 					go.DestroyNow();
-			foreach (Object o in new List<Object>(Object.ms_live.Values))
+			foreach (Object o in Object.Live(typeof(Object)))
 				if (!o.m_destroyed)
 					o.DestroyNow();
 			ms_behaviours.Clear();

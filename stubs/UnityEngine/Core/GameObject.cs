@@ -305,14 +305,7 @@ namespace UnityEngine
 			return r.ToArray();
 		}
 
-		internal static List<GameObject> AllLive()
-		{
-			List<GameObject> r = new List<GameObject>();
-			foreach (Object o in ms_live.Values)
-				if (o is GameObject go && !go.m_destroyed)
-					r.Add(go);
-			return r;
-		}
+		internal static List<GameObject> AllLive() => Live(typeof(GameObject)).ConvertAll(o => (GameObject)o);
 
 		// A primitive comes with its mesh, renderer and collider (all plain here).
 		public static GameObject CreatePrimitive(PrimitiveType type) => new GameObject(type.ToString(), typeof(MeshFilter), typeof(MeshRenderer), typeof(MeshCollider));

@@ -107,6 +107,5 @@ namespace UnityEngine
 
 		// Invoke: the method runs by name after the delay, in the frame loop.
 		public void Invoke(string methodName, float time) => EngineLoop.AddInvoke(this, methodName, time);
-
 	}
 }

@@ -87,42 +87,28 @@ namespace UnityEngine
 			return copy;
 		}
 
-		public static Object Instantiate(Object original)
-		{
-			if (IsNull(original))
-				throw new ArgumentException("The Object you want to instantiate is null.");
-			return Cloner.Instantiate(original, null, false, null);
-		}
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace)
-		{
-			if (IsNull(original))
-				throw new ArgumentException("The Object you want to instantiate is null.");
-			return Cloner.Instantiate(original, parent, instantiateInWorldSpace, null);
-		}
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent)
-		{
-			if (IsNull(original))
-				throw new ArgumentException("The Object you want to instantiate is null.");
-			return Cloner.Instantiate(original, parent, true, Tuple.Create(position, rotation));
-		}
+		public static Object Instantiate(Object original) => Cloner.Instantiate(original, null, false, null);
+		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Cloner.Instantiate(original, parent, instantiateInWorldSpace, null);
+		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Cloner.Instantiate(original, parent, true, Tuple.Create(position, rotation));
 		public static T Instantiate<T>(T original) where T : Object => (T)Instantiate((Object)original);
 		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Instantiate((Object)original, parent, worldPositionStays);
 		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Instantiate((Object)original, position, rotation, null);
 
+		// The live objects of the type, active or not.
+		internal static List<Object> Live(Type type)
+		{
+			List<Object> found = new List<Object>();
+			foreach (Object o in ms_live.Values)
+				if (!o.m_destroyed && type.IsInstanceOfType(o))
+					found.Add(o);
+			return found;
+		}
+
 		// The finds see live objects; components and game objects only when their game object is active.
 		public static Object[] FindObjectsOfType(Type type)
 		{
-			List<Object> found = new List<Object>();
-			foreach (Object o in new List<Object>(ms_live.Values))
-			{
-				if (o.m_destroyed || !type.IsInstanceOfType(o))
-					continue;
-				if (o is GameObject go && !go.activeInHierarchy)
-					continue;
-				if (o is Component c && (c.gameObject == null || !c.gameObject.activeInHierarchy))
-					continue;
-				found.Add(o);
-			}
+			List<Object> found = Live(type);
+			found.RemoveAll(o => (o is GameObject go && !go.activeInHierarchy) || (o is Component c && (c.gameObject == null || !c.gameObject.activeInHierarchy)));
 			// As the engine, the array is of the asked type, so callers may cast it ("as GraphNode[]").
 			Object[] typed = (Object[])Array.CreateInstance(type, found.Count);
 			found.CopyTo(typed);

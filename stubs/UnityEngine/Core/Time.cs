@@ -8,11 +8,11 @@ namespace UnityEngine
 		static readonly Stopwatch ms_clock = Stopwatch.StartNew();
 		static float ms_deltaTime;
 		static float ms_unscaledDeltaTime;
+		static float ms_fixedTime;
 		internal static bool ms_inFixedStep;
 
 		public static float time { get; private set; }
 		public static float unscaledTime { get; private set; }
-		static float fixedTime;
 		public static int frameCount { get; private set; }
 		public static float timeScale { get; set; } = 1f;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -37,17 +37,17 @@ namespace UnityEngine
 		{
 			if (fixedDeltaTime <= 0f)
 				return false;
-			if (time - fixedTime > maximumDeltaTime)
-				fixedTime = time - maximumDeltaTime;
-			if (fixedTime + fixedDeltaTime > time)
+			if (time - ms_fixedTime > maximumDeltaTime)
+				ms_fixedTime = time - maximumDeltaTime;
+			if (ms_fixedTime + fixedDeltaTime > time)
 				return false;
-			fixedTime += fixedDeltaTime;
+			ms_fixedTime += fixedDeltaTime;
 			return true;
 		}
 
 		internal static void ResetClock()
 		{
-			time = unscaledTime = fixedTime = ms_deltaTime = ms_unscaledDeltaTime = 0f;
+			time = unscaledTime = ms_fixedTime = ms_deltaTime = ms_unscaledDeltaTime = 0f;
 			frameCount = 0;
 			timeScale = 1f;
 			fixedDeltaTime = 0.02f;

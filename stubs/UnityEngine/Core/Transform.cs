@@ -25,7 +25,7 @@ namespace UnityEngine
 		public Quaternion localRotation
 		{
 			get { return m_localRotation; }
-			set { m_localRotation = value; hasChanged = true; }
+			set { m_localRotation = Quaternion.Normalize(value); hasChanged = true; }
 		}
 
 		public Vector3 localScale

@@ -25,7 +25,6 @@ namespace UnityEngine.Events
 		internal void Remove(Delegate d) => Listeners.Remove(d);
 
 		internal Delegate[] Current => Listeners.ToArray();
-
 	}
 
 	[Serializable]

@@ -61,11 +61,11 @@ namespace UnityEngine.EventSystems
 			List<T> handlers = new List<T>();
 			if (go == null || !go.activeInHierarchy)
 				return handlers;
-			foreach (Component c in go.GetComponents<Component>())
+			foreach (T h in go.GetComponents<T>())
 			{
-				Behaviour b = c as Behaviour;
-				if (c is T && (b == null || b.isActiveAndEnabled))
-					handlers.Add(c as T);
+				Behaviour b = h as Behaviour;
+				if (b == null || b.isActiveAndEnabled)
+					handlers.Add(h);
 			}
 			return handlers;
 		}

@@ -57,11 +57,6 @@ namespace UnityEngine.Networking
 		// Set by the generated property setters while a sync-var hook runs on the host.
 		protected bool syncVarHookGuard { get; set; }
 
-		public void SetDirtyBit(uint dirtyBit)
-		{
-			m_SyncVarDirtyBits |= dirtyBit;
-		}
-
 		// The generated property setters go through here: a changed value is stored and its bit raised.
 		protected void SetSyncVar<T>(T value, ref T fieldValue, uint dirtyBit)
 		{
@@ -77,7 +72,7 @@ namespace UnityEngine.Networking
 			if (changed)
 			{
 				fieldValue = value;
-				SetDirtyBit(dirtyBit);
+				m_SyncVarDirtyBits |= dirtyBit;
 			}
 		}
 

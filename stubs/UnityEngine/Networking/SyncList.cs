@@ -238,11 +238,6 @@ namespace UnityEngine.Networking
 	// without one sends no item bytes.
 	public class SyncListStruct<T> : SyncList<T> where T : struct
 	{
-		public new void AddInternal(T item)
-		{
-			base.AddInternal(item);
-		}
-
 		public override void SerializeItem(NetworkWriter writer, T item)
 		{
 		}

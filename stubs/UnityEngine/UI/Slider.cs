@@ -44,7 +44,7 @@ namespace UnityEngine.UI
 
 		public float value
 		{
-			get { return m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; }
+			get { return m_Value; }
 			set { Set(value); }
 		}
 

@@ -11,7 +11,8 @@ namespace UnityEngine.Networking.Match
 	{
 		public delegate void ResponseDelegate<T>(T response);
 
-		public Uri baseUri { get; set; } = new Uri("https://mm.unet.unity3d.com");
+		// There is no match-making service here: its address points at this machine.
+		public Uri baseUri { get; set; } = new Uri("https://localhost");
 
 		public Coroutine ListMatches(int startPageNumber, int resultPageSize, string matchNameFilter, ResponseDelegate<ListMatchResponse> callback)
 		{

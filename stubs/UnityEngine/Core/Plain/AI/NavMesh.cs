@@ -21,6 +21,8 @@ namespace UnityEngine
 		public Vector3[] corners => (Vector3[])m_corners.Clone();
 		public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
 
+		internal NavMeshPath Copy() => new NavMeshPath { m_corners = (Vector3[])m_corners.Clone(), status = status };
+
 		public void ClearCorners()
 		{
 			m_corners = new Vector3[0];
@@ -97,14 +99,8 @@ namespace UnityEngine
 
 		public NavMeshPath path
 		{
-			get => new NavMeshPath { m_corners = (Vector3[])m_path.m_corners.Clone(), status = m_path.status };
-			set => SetPath(value);
-		}
-
-		bool SetPath(NavMeshPath path)
-		{
-			m_path = new NavMeshPath { m_corners = (Vector3[])path.m_corners.Clone(), status = path.status };
-			return hasPath;
+			get => m_path.Copy();
+			set => m_path = value.Copy();
 		}
 
 		// The straight way to the destination is the path.

@@ -11,7 +11,6 @@ namespace UnityEngine
 
 	public sealed class AnimatorControllerParameter
 	{
-		public string name { get; internal set; }
 		public int nameHash { get; internal set; }
 		public AnimatorControllerParameterType type { get; internal set; }
 	}
@@ -37,7 +36,7 @@ namespace UnityEngine
 
 	public sealed class Animator : Behaviour
 	{
-		sealed class Param { public AnimatorControllerParameterType type; public string name; public float value; }
+		sealed class Param { public AnimatorControllerParameterType type; public float value; }
 
 		// Readonly, so that a copy made by Instantiate starts with its own, fresh state.
 		readonly Dictionary<int, Param> m_params = new Dictionary<int, Param>();
@@ -64,26 +63,25 @@ namespace UnityEngine
 			return (int)~crc;
 		}
 
-		void SetParam(int hash, string name, AnimatorControllerParameterType type, float value)
+		void SetParam(int hash, AnimatorControllerParameterType type, float value)
 		{
 			if (!m_params.TryGetValue(hash, out Param p))
 				m_params[hash] = p = new Param { type = type };
-			p.name = p.name ?? name;
 			p.value = value;
 		}
 		float GetParam(int hash) => m_params.TryGetValue(hash, out Param p) ? p.value : 0f;
 
-		public void SetFloat(int id, float value) => SetParam(id, null, AnimatorControllerParameterType.Float, value);
+		public void SetFloat(int id, float value) => SetParam(id, AnimatorControllerParameterType.Float, value);
 		public float GetFloat(int id) => GetParam(id);
-		public void SetInteger(string name, int value) => SetParam(StringToHash(name), name, AnimatorControllerParameterType.Int, value);
-		public void SetInteger(int id, int value) => SetParam(id, null, AnimatorControllerParameterType.Int, value);
+		public void SetInteger(string name, int value) => SetParam(StringToHash(name), AnimatorControllerParameterType.Int, value);
+		public void SetInteger(int id, int value) => SetParam(id, AnimatorControllerParameterType.Int, value);
 		public int GetInteger(int id) => (int)GetParam(id);
-		public void SetBool(string name, bool value) => SetParam(StringToHash(name), name, AnimatorControllerParameterType.Bool, value ? 1f : 0f);
-		public void SetBool(int id, bool value) => SetParam(id, null, AnimatorControllerParameterType.Bool, value ? 1f : 0f);
+		public void SetBool(string name, bool value) => SetParam(StringToHash(name), AnimatorControllerParameterType.Bool, value ? 1f : 0f);
+		public void SetBool(int id, bool value) => SetParam(id, AnimatorControllerParameterType.Bool, value ? 1f : 0f);
 		public bool GetBool(string name) => GetParam(StringToHash(name)) != 0f;
 		public bool GetBool(int id) => GetParam(id) != 0f;
-		public void SetTrigger(string name) => SetParam(StringToHash(name), name, AnimatorControllerParameterType.Trigger, 1f);
-		public void SetTrigger(int id) => SetParam(id, null, AnimatorControllerParameterType.Trigger, 1f);
+		public void SetTrigger(string name) => SetParam(StringToHash(name), AnimatorControllerParameterType.Trigger, 1f);
+		public void SetTrigger(int id) => SetParam(id, AnimatorControllerParameterType.Trigger, 1f);
 
 		// The parameters this animator has been given.
 		public AnimatorControllerParameter[] parameters
@@ -92,7 +90,7 @@ namespace UnityEngine
 			{
 				List<AnimatorControllerParameter> list = new List<AnimatorControllerParameter>();
 				foreach (KeyValuePair<int, Param> kv in m_params)
-					list.Add(new AnimatorControllerParameter { name = kv.Value.name, nameHash = kv.Key, type = kv.Value.type });
+					list.Add(new AnimatorControllerParameter { nameHash = kv.Key, type = kv.Value.type });
 				return list.ToArray();
 			}
 		}

@@ -38,14 +38,7 @@ namespace UnityEngine
 		public static T[] LoadAll<T>(string path) where T : Object => new T[0];
 
 		// The objects the engine has in memory, active or not.
-		public static T[] FindObjectsOfTypeAll<T>() where T : Object
-		{
-			List<T> found = new List<T>();
-			foreach (Object o in new List<Object>(Object.ms_live.Values))
-				if (o is T t && !o.m_destroyed)
-					found.Add(t);
-			return found.ToArray();
-		}
+		public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.Live(typeof(T)).ConvertAll(o => (T)o).ToArray();
 	}
 
 	public sealed class TextAsset : Object

@@ -7,7 +7,6 @@ namespace UnityEngine
 	public class Material : Object
 	{
 		internal PropertyStore m_props = new PropertyStore();
-		HashSet<string> m_keywords = new HashSet<string>();
 
 		public Material(Shader shader) { this.shader = shader; }
 		public Material(Material source)
@@ -18,7 +17,6 @@ namespace UnityEngine
 			name = source.name;
 			renderQueue = source.renderQueue;
 			m_props = source.m_props.Copy();
-			m_keywords = new HashSet<string>(source.m_keywords);
 		}
 		// The engine compiles the given shader source; the stand-in keeps a shader of no name.
 		public Material(string contents) { shader = new Shader(); }
@@ -45,8 +43,9 @@ namespace UnityEngine
 		public void SetTextureScale(string name, Vector2 value) => m_props.Set(Shader.PropertyToID(name + "_Scale"), value);
 		public void SetTextureOffset(string name, Vector2 value) => m_props.Set(Shader.PropertyToID(name + "_Offset"), value);
 
-		public void EnableKeyword(string keyword) => m_keywords.Add(keyword);
-		public void DisableKeyword(string keyword) => m_keywords.Remove(keyword);
+		// No shader variants without drawing.
+		public void EnableKeyword(string keyword) { }
+		public void DisableKeyword(string keyword) { }
 
 		// Nothing is drawn: the pass is always ready.
 		public bool SetPass(int pass) => true;
@@ -55,7 +54,6 @@ namespace UnityEngine
 		{
 			Material copy = (Material)base.CloneObject(map);
 			copy.m_props = m_props.Copy();
-			copy.m_keywords = new HashSet<string>(m_keywords);
 			return copy;
 		}
 	}

@@ -67,12 +67,10 @@ namespace UnityEngine
 
 	public sealed class LineRenderer : Renderer
 	{
-		Vector3[] m_positions = new Vector3[0];
-
 		public bool useWorldSpace { get; set; } = true;
 
-		public void SetVertexCount(int count) => System.Array.Resize(ref m_positions, count);
-		public void SetPosition(int index, Vector3 position) => m_positions[index] = position;
+		public void SetVertexCount(int count) { }
+		public void SetPosition(int index, Vector3 position) { }
 		public void SetWidth(float start, float end) { }
 		public void SetColors(Color start, Color end) { }
 	}

@@ -1,5 +1,5 @@
-// Part of the engine stand-in: Shader, shader property ids and the global shader values (plain: nothing is drawn,
-// but what is set is kept and read back).
+// Part of the engine stand-in: Shader, shader property ids and the global shader values (plain: nothing is drawn;
+// a material or property block keeps what is set on it).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -8,7 +8,6 @@ namespace UnityEngine
 	{
 		static readonly Dictionary<string, int> ms_ids = new Dictionary<string, int>();
 		static readonly Dictionary<string, Shader> ms_shaders = new Dictionary<string, Shader>();
-		internal static readonly PropertyStore ms_globals = new PropertyStore();
 
 		public static int globalMaximumLOD { get; set; } = int.MaxValue;
 		public bool isSupported => true;
@@ -31,10 +30,11 @@ namespace UnityEngine
 			return s;
 		}
 
-		public static void SetGlobalTexture(string name, Texture value) => ms_globals.Set(PropertyToID(name), value);
-		public static void SetGlobalVector(string name, Vector4 value) => ms_globals.Set(PropertyToID(name), value);
-		public static void SetGlobalFloat(string name, float value) => ms_globals.Set(PropertyToID(name), value);
-		public static void SetGlobalColor(string name, Color value) => ms_globals.Set(PropertyToID(name), value);
+		// Nothing is drawn and nothing reads the global values back.
+		public static void SetGlobalTexture(string name, Texture value) { }
+		public static void SetGlobalVector(string name, Vector4 value) { }
+		public static void SetGlobalFloat(string name, float value) { }
+		public static void SetGlobalColor(string name, Color value) { }
 	}
 
 	// The values of shader properties by id, as a material, a property block or the globals keep them.

@@ -31,18 +31,13 @@ namespace Assets.Standard_Assets.Scripts.Utility_Scripts
         /// </summary>
         public void Invoke()
         {
-            Stop();
             m_Running = true;
-            m_Coroutine = StartCoroutine(Run());
+            this.RestartCoroutine(ref m_Coroutine, Run());
         }
 
         public void Stop()
         {
-            if (m_Coroutine != null)
-            {
-                StopCoroutine(m_Coroutine);
-                m_Coroutine = null;
-            }
+            this.SafeStopCoroutine(ref m_Coroutine);
             m_Running = false;
         }
 
