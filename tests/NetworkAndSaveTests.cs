@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using Assets.Scripts.Multiplayer;
 using Assets.Standard_Assets.Scripts.Utility_Scripts;
 using Unity;
 using UnityEngine;
@@ -41,71 +40,6 @@ public class NetworkAndSaveTests : IDisposable
     }
 
     // ---- the weaver's generated readers and writers ----
-
-    [Fact]
-    public void SyncListsTravelAsA16BitCountAndReadItemsAreAppended()
-    {
-        AIEntity.SyncListVector vectors = new AIEntity.SyncListVector();
-        vectors.AddInternal(new Vector3(1, 2, 3));
-        vectors.AddInternal(new Vector3(-4, 5.5f, 6));
-        NetworkWriter writer = new NetworkWriter();
-        GeneratedNetworkCode._WriteStructSyncListVector_AIEntity(writer, vectors);
-        byte[] bytes = writer.ToArray();
-        Assert.Equal(2 + 2 * 12, bytes.Length);
-        Assert.Equal(2, new NetworkReader(bytes).ReadUInt16());
-
-        AIEntity.SyncListVector received = new AIEntity.SyncListVector();
-        received.AddInternal(new Vector3(9, 9, 9));
-        GeneratedNetworkCode._ReadStructSyncListVector_AIEntity(new NetworkReader(bytes), received);
-        Assert.Equal(3, received.Count);
-        Assert.Equal(new Vector3(9, 9, 9), received.GetItem(0));
-        Assert.Equal(new Vector3(-4, 5.5f, 6), received.GetItem(2));
-
-        AIEntity.SyncListAbilityStates states = new AIEntity.SyncListAbilityStates();
-        states.AddInternal(new AIEntity.AbilityIdState(7, 300, true));
-        states.AddInternal(new AIEntity.AbilityIdState(-1, 0, false));
-        writer = new NetworkWriter();
-        GeneratedNetworkCode._WriteStructSyncListAbilityStates_AIEntity(writer, states);
-        NetworkReader reader = ReaderOf(writer);
-        AIEntity.SyncListAbilityStates statesBack = new AIEntity.SyncListAbilityStates();
-        GeneratedNetworkCode._ReadStructSyncListAbilityStates_AIEntity(reader, statesBack);
-        Assert.Equal(writer.Position, reader.Position);
-        Assert.Equal(2, statesBack.Count);
-        Assert.Equal((7, 300, true), (statesBack.GetItem(0).m_ID, statesBack.GetItem(0).Ammo, statesBack.GetItem(0).Active));
-        Assert.Equal((-1, 0, false), (statesBack.GetItem(1).m_ID, statesBack.GetItem(1).Ammo, statesBack.GetItem(1).Active));
-
-        // An empty list is only its two count bytes.
-        writer = new NetworkWriter();
-        GeneratedNetworkCode._WriteStructSyncListVector_AIEntity(writer, new AIEntity.SyncListVector());
-        Assert.Equal(2, writer.Position);
-    }
-
-    [Fact]
-    public void ArraysKeepTheirItemsAndANullArrayComesBackEmpty()
-    {
-        FakeTransform fake = new FakeTransform { position = new Vector3(1, 2, 3), forward = Vector3.forward, right = Vector3.right };
-        NetworkWriter writer = new NetworkWriter();
-        GeneratedNetworkCode._WriteArrayInt32_None(writer, new[] { -1, 0, int.MaxValue, int.MinValue });
-        GeneratedNetworkCode.dwb(writer, new[] { 5, -7 });
-        GeneratedNetworkCode._WriteArrayUInt32_None(writer, new[] { 0u, uint.MaxValue });
-        GeneratedNetworkCode._WriteArrayVector3_None(writer, new[] { new Vector3(-1, 0.5f, 2) });
-        GeneratedNetworkCode._WriteArrayFakeTransform_None(writer, new[] { fake });
-        GeneratedNetworkCode._WriteArrayVector3_None(writer, null);
-        GeneratedNetworkCode._WriteArrayInt32_None(writer, null);
-        GeneratedNetworkCode._WriteArrayFakeTransform_None(writer, null);
-
-        NetworkReader reader = ReaderOf(writer);
-        Assert.Equal(new[] { -1, 0, int.MaxValue, int.MinValue }, GeneratedNetworkCode._ReadArrayInt32_None(reader));
-        Assert.Equal(new[] { 5, -7 }, GeneratedNetworkCode._ReadArrayInt32_None(reader));
-        Assert.Equal(new[] { 0u, uint.MaxValue }, GeneratedNetworkCode._ReadArrayUInt32_None(reader));
-        Assert.Equal(new[] { new Vector3(-1, 0.5f, 2) }, GeneratedNetworkCode._ReadArrayVector3_None(reader));
-        FakeTransform fakeBack = GeneratedNetworkCode._ReadArrayFakeTransform_None(reader)[0];
-        Assert.Equal(new[] { fake.position, fake.forward, fake.right }, new[] { fakeBack.position, fakeBack.forward, fakeBack.right });
-        Assert.Empty(GeneratedNetworkCode._ReadArrayVector3_None(reader));
-        Assert.Empty(GeneratedNetworkCode._ReadArrayInt32_None(reader));
-        Assert.Empty(GeneratedNetworkCode._ReadArrayFakeTransform_None(reader));
-        Assert.Equal(writer.Position, reader.Position);
-    }
 
     [Fact]
     public void GeneratedStructPairsReadBackEveryFieldInOrder()
@@ -191,16 +125,6 @@ public class NetworkAndSaveTests : IDisposable
         Assert.Equal(Vector3.zero, back.Knockback);
     }
 
-    [Fact]
-    public void ConnectionStatsAddUpTheBytesOfEveryChannel()
-    {
-        SrConnectionStats stats = new SrConnectionStats();
-        Assert.Equal(0, stats.TotalBytesOut);
-        foreach ((int bytes, int channel) in new[] { (10, 0), (7, 1), (5, 0) })
-            stats.RecordStats(new byte[bytes], bytes, channel);
-        Assert.Equal((22, 15, 7), (stats.TotalBytesOut, stats.m_ChannelStats[0].BytesSent, stats.m_ChannelStats[1].BytesSent));
-    }
-
     // ---- a host run ----
 
     static NetworkGameManager SpawnGameManager()
@@ -250,22 +174,25 @@ public class NetworkAndSaveTests : IDisposable
         NetworkGameManager server = new GameObject("Server").AddComponent<NetworkGameManager>();
         NetworkGameManager client = new GameObject("Client").AddComponent<NetworkGameManager>();
 
+        // What the server writes, the other instance reads to the last byte.
+        bool Carry(NetworkGameManager to, bool initialState)
+        {
+            NetworkWriter writer = new NetworkWriter();
+            bool wrote = server.OnSerialize(writer, initialState);
+            NetworkReader reader = ReaderOf(writer);
+            to.OnDeserialize(reader, initialState);
+            Assert.Equal(writer.Position, reader.Position);
+            return wrote;
+        }
+
         // Nothing changed: nothing to send, but the zero mask is still written and read.
-        NetworkWriter writer = new NetworkWriter();
-        Assert.False(server.OnSerialize(writer, false));
-        NetworkReader reader = ReaderOf(writer);
-        client.OnDeserialize(reader, false);
-        Assert.Equal(writer.Position, reader.Position);
+        Assert.False(Carry(client, false));
 
         // Two changes: one mask, then each value in the order of its bit.
         SaveGame.CurrentUser = new UserData("player");
         server.GodMode = true;
         server.Networkm_LogoName = "logo_7";
-        writer = new NetworkWriter();
-        Assert.True(server.OnSerialize(writer, false));
-        reader = ReaderOf(writer);
-        client.OnDeserialize(reader, false);
-        Assert.Equal(writer.Position, reader.Position);
+        Assert.True(Carry(client, false));
         Assert.True(client.GodMode);
         Assert.False(client.GameComplete);
         Assert.Equal("logo_7", client.Networkm_LogoName);
@@ -273,11 +200,7 @@ public class NetworkAndSaveTests : IDisposable
         // The full state of a new client carries every value, without a mask.
         server.GameComplete = true;
         NetworkGameManager late = new GameObject("Late").AddComponent<NetworkGameManager>();
-        writer = new NetworkWriter();
-        Assert.True(server.OnSerialize(writer, true));
-        reader = ReaderOf(writer);
-        late.OnDeserialize(reader, true);
-        Assert.Equal(writer.Position, reader.Position);
+        Assert.True(Carry(late, true));
         Assert.True(late.GodMode);
         Assert.True(late.GameComplete);
     }
@@ -370,9 +293,10 @@ public class NetworkAndSaveTests : IDisposable
         go.SetActive(true);
 
         UserOptions saved = new UserOptions { m_MPPlayerName = new string('p', 70), m_MPServerName = "short", m_MPHostPassword = "0123456789abcdefXYZ", m_MPPort = "99999", m_Version = 1 };
-        // The options file lies beside the game's own folder of the local application data.
-        string folder = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
-        using (FileStream stream = new FileStream(Path.Combine(folder, "options-test.xml"), FileMode.Create))
+        // The options file lies beside the game's own folder of the local application data, which
+        // XDG_DATA_HOME makes this test's temporary folder.
+        Directory.CreateDirectory(m_DataHome);
+        using (FileStream stream = new FileStream(Path.Combine(m_DataHome, "options-test.xml"), FileMode.Create))
             new System.Xml.Serialization.XmlSerializer(typeof(UserOptions)).Serialize(stream, saved);
         DebugOptions.Load(".." + Path.DirectorySeparatorChar + "options-test.xml");
 

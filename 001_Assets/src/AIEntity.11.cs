@@ -69,33 +69,6 @@ public partial class AIEntity
         m_AbilityStates.InitializeBehaviour(this, kListm_AbilityStates);
     }
 
-    /// <summary>
-    /// Starts an RPC message: the header, the RPC's hash and this object's net id. Null on a client,
-    /// where RPCs cannot be sent.
-    /// </summary>
-    NetworkWriter BeginRpc(int _hash, string _name)
-    {
-        if (!NetworkServer.active)
-        {
-            Debug.LogError("RPC Function " + _name + " called on client.");
-            return null;
-        }
-        NetworkWriter networkWriter = new NetworkWriter();
-        networkWriter.Write((short)0);
-        networkWriter.Write((short)2);
-        networkWriter.WritePackedUInt32((uint)_hash);
-        networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-        return networkWriter;
-    }
-
-    static bool RpcOnServer(string _name)
-    {
-        if (NetworkClient.active)
-            return false;
-        Debug.LogError("RPC " + _name + " called on server.");
-        return true;
-    }
-
     // ---- sync var hooks: each reacts to the new value before it is stored (the field still holds
     // the old one), so that the setter on a host still sees the change and marks it dirty ----
 
@@ -498,7 +471,7 @@ public partial class AIEntity
 
     public void CallRpcRequestDespawn()
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcRequestDespawn, "RpcRequestDespawn");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcRequestDespawn, "RpcRequestDespawn");
         if (networkWriter == null)
             return;
 
@@ -506,7 +479,7 @@ public partial class AIEntity
     }
     public void CallRpcTeleport(Vector3 _p0, bool _p1)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcTeleport, "RpcTeleport");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcTeleport, "RpcTeleport");
         if (networkWriter == null)
             return;
         networkWriter.Write(_p0);
@@ -515,7 +488,7 @@ public partial class AIEntity
     }
     public void CallRpcChangeCoverNode(int _p0)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcChangeCoverNode, "RpcChangeCoverNode");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcChangeCoverNode, "RpcChangeCoverNode");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)_p0);
@@ -523,7 +496,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateNetworkDummy(int ID)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateNetworkDummy, "RpcIDStateNetworkDummy");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateNetworkDummy, "RpcIDStateNetworkDummy");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -531,7 +504,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateInvestigateSuspect(int ID, Vector3 _p1, bool _p2, bool _p3)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateInvestigateSuspect, "RpcIDStateInvestigateSuspect");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateInvestigateSuspect, "RpcIDStateInvestigateSuspect");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -542,7 +515,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateInvestigateSuspectPosList(int ID, Vector3[] _p1)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateInvestigateSuspectPosList, "RpcIDStateInvestigateSuspectPosList");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateInvestigateSuspectPosList, "RpcIDStateInvestigateSuspectPosList");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -551,7 +524,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateInvestigateSuspectTarget(int ID, uint _p1, bool _p2, bool _p3)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateInvestigateSuspectTarget, "RpcIDStateInvestigateSuspectTarget");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateInvestigateSuspectTarget, "RpcIDStateInvestigateSuspectTarget");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -562,7 +535,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateTerminateDownedTarget(int ID, uint _p1, bool _p2)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateTerminateDownedTarget, "RpcIDStateTerminateDownedTarget");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateTerminateDownedTarget, "RpcIDStateTerminateDownedTarget");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -572,7 +545,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateInvestigateTarget(int ID, uint _p1)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateInvestigateTarget, "RpcIDStateInvestigateTarget");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateInvestigateTarget, "RpcIDStateInvestigateTarget");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -581,7 +554,7 @@ public partial class AIEntity
     }
     public void CallRpcIDRunToCover(int ID, bool _p1, MoveType _p2, bool _p3, int _p4)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDRunToCover, "RpcIDRunToCover");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDRunToCover, "RpcIDRunToCover");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -593,7 +566,7 @@ public partial class AIEntity
     }
     public void CallRpcIDGotoPointEndFacing(int ID, Vector3 _p1)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDGotoPointEndFacing, "RpcIDGotoPointEndFacing");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDGotoPointEndFacing, "RpcIDGotoPointEndFacing");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -602,7 +575,7 @@ public partial class AIEntity
     }
     public void CallRpcSetPosAndYaw(Vector3 _p0, float _p1)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcSetPosAndYaw, "RpcSetPosAndYaw");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcSetPosAndYaw, "RpcSetPosAndYaw");
         if (networkWriter == null)
             return;
         networkWriter.Write(_p0);
@@ -611,7 +584,7 @@ public partial class AIEntity
     }
     public void CallRpcIDGotoPointUpdateDestCheap(int ID, Vector3Compressed5cm _p1)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDGotoPointUpdateDestCheap, "RpcIDGotoPointUpdateDestCheap");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDGotoPointUpdateDestCheap, "RpcIDGotoPointUpdateDestCheap");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -620,7 +593,7 @@ public partial class AIEntity
     }
     public void CallRpcIDGotoPointUpdateDest(int ID, Vector3 _p1, Vector3 _p2, float _p3, float _p4)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDGotoPointUpdateDest, "RpcIDGotoPointUpdateDest");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDGotoPointUpdateDest, "RpcIDGotoPointUpdateDest");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -632,7 +605,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateBasicInteractUpdateMoveType(int ID, MoveType _p1)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateBasicInteractUpdateMoveType, "RpcIDStateBasicInteractUpdateMoveType");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateBasicInteractUpdateMoveType, "RpcIDStateBasicInteractUpdateMoveType");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -641,7 +614,7 @@ public partial class AIEntity
     }
     public void CallRpcStartInteractionForBasicInteract(uint _p0)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcStartInteractionForBasicInteract, "RpcStartInteractionForBasicInteract");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcStartInteractionForBasicInteract, "RpcStartInteractionForBasicInteract");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32(_p0);
@@ -649,7 +622,7 @@ public partial class AIEntity
     }
     public void CallRpcIDGotoPoint(int ID, Vector3Compressed5cm _p1, int _p2, byte _p3, byte _p4, Vector3 _p5, byte _p6, int _p7)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDGotoPoint, "RpcIDGotoPoint");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDGotoPoint, "RpcIDGotoPoint");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -664,7 +637,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateLerpToPoint(int ID, Vector3 _p1, float _p2, float _p3)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateLerpToPoint, "RpcIDStateLerpToPoint");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateLerpToPoint, "RpcIDStateLerpToPoint");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -675,7 +648,7 @@ public partial class AIEntity
     }
     public void CallRpcIDGoToTransform(int ID, uint _p1, float _p2, float _p3, Vector3 _p4, MoveType _p5, bool _p6, float _p7, Vector3 _p8, float _p9, float _p10, float _p11)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDGoToTransform, "RpcIDGoToTransform");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDGoToTransform, "RpcIDGoToTransform");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -694,7 +667,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateDroneFollow(int ID, uint _p1)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateDroneFollow, "RpcIDStateDroneFollow");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateDroneFollow, "RpcIDStateDroneFollow");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -703,7 +676,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateGotoAndHeadShot(int ID, uint _p1)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateGotoAndHeadShot, "RpcIDStateGotoAndHeadShot");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateGotoAndHeadShot, "RpcIDStateGotoAndHeadShot");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -712,7 +685,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStatePatrolGraph(int ID, uint _p1, uint _p2, bool _p3, bool _p4, bool _p5)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStatePatrolGraph, "RpcIDStatePatrolGraph");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStatePatrolGraph, "RpcIDStatePatrolGraph");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -725,7 +698,7 @@ public partial class AIEntity
     }
     public void CallRpcIDSStateCoverCombat(int ID, GroupID _p1, Vector3 _p2, int _p3, bool _p4, uint _p5, bool _p6)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDSStateCoverCombat, "RpcIDSStateCoverCombat");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDSStateCoverCombat, "RpcIDSStateCoverCombat");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -739,7 +712,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateDowned(int ID, float _p1)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateDowned, "RpcIDStateDowned");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateDowned, "RpcIDStateDowned");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -748,7 +721,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateStunned(int ID, float _p1)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateStunned, "RpcIDStateStunned");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateStunned, "RpcIDStateStunned");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -757,7 +730,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateCall(int ID, CallType _p1)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateCall, "RpcIDStateCall");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateCall, "RpcIDStateCall");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -766,7 +739,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateCheckSmoke(int ID, Vector3 _p1, float _p2, float _p3, bool _p4)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateCheckSmoke, "RpcIDStateCheckSmoke");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateCheckSmoke, "RpcIDStateCheckSmoke");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -778,7 +751,7 @@ public partial class AIEntity
     }
     public void CallRpcIDSquadMemberState(int ID)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDSquadMemberState, "RpcIDSquadMemberState");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDSquadMemberState, "RpcIDSquadMemberState");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -786,7 +759,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateGotoAndKill(int ID, long _p1, bool _p2, bool _p3)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateGotoAndKill, "RpcIDStateGotoAndKill");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateGotoAndKill, "RpcIDStateGotoAndKill");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -797,7 +770,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateValrafenGotoAndKill(int ID, uint _p1)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateValrafenGotoAndKill, "RpcIDStateValrafenGotoAndKill");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateValrafenGotoAndKill, "RpcIDStateValrafenGotoAndKill");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -806,7 +779,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateMeleeAttack(int ID, uint _p1, float _p2)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateMeleeAttack, "RpcIDStateMeleeAttack");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateMeleeAttack, "RpcIDStateMeleeAttack");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -816,7 +789,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateEscortToPoint(int ID, uint _p1, float _p2)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateEscortToPoint, "RpcIDStateEscortToPoint");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateEscortToPoint, "RpcIDStateEscortToPoint");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -826,7 +799,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateArrested(int ID, Vector3 _p1, float _p2, uint _p3, bool _p4, bool _p5)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateArrested, "RpcIDStateArrested");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateArrested, "RpcIDStateArrested");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -839,7 +812,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateArrestSecure(int ID, uint _p1)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateArrestSecure, "RpcIDStateArrestSecure");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateArrestSecure, "RpcIDStateArrestSecure");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -848,7 +821,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateMiniMechAttack(int ID, uint _p1)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateMiniMechAttack, "RpcIDStateMiniMechAttack");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateMiniMechAttack, "RpcIDStateMiniMechAttack");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -857,7 +830,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateMiniMechExplosiveAttack(int ID, uint _p1)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateMiniMechExplosiveAttack, "RpcIDStateMiniMechExplosiveAttack");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateMiniMechExplosiveAttack, "RpcIDStateMiniMechExplosiveAttack");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -866,7 +839,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateCoverShoot(int ID, long _p1, int _p2)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateCoverShoot, "RpcIDStateCoverShoot");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateCoverShoot, "RpcIDStateCoverShoot");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -876,7 +849,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateCoverShootPos(int ID, uint _p1, Vector3 _p2, bool _p3, int _p4)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateCoverShootPos, "RpcIDStateCoverShootPos");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateCoverShootPos, "RpcIDStateCoverShootPos");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -888,7 +861,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateFlee(int ID, uint _p1, float _p2)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateFlee, "RpcIDStateFlee");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateFlee, "RpcIDStateFlee");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -898,7 +871,7 @@ public partial class AIEntity
     }
     public void CallRpcIDFollowState(int ID, uint _followNID, Vector3 _offset, bool _alwaysWalk, bool _addToParentsSPG)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDFollowState, "RpcIDFollowState");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDFollowState, "RpcIDFollowState");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -910,7 +883,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateAquireTarget(int ID, bool _stayLockedOnTargetWhenShooting, WeaponType _weaponType)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateAquireTarget, "RpcIDStateAquireTarget");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateAquireTarget, "RpcIDStateAquireTarget");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -920,7 +893,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateAttackMove(int ID)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateAttackMove, "RpcIDStateAttackMove");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateAttackMove, "RpcIDStateAttackMove");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -928,7 +901,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateBasicInteraction(int ID, uint _targetSUID, bool _teleportToStart, MoveType _moveType, StateBasicInteraction.NetworkData _data, Vector3 _pos, float _eulerY)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateBasicInteraction, "RpcIDStateBasicInteraction");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateBasicInteraction, "RpcIDStateBasicInteraction");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -942,7 +915,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateDoJob(int ID, uint _jobSUID)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateDoJob, "RpcIDStateDoJob");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateDoJob, "RpcIDStateDoJob");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -951,7 +924,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateFleePos(int ID, Vector3 _pos, float _forTime, float _minDistToFlee)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateFleePos, "RpcIDStateFleePos");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateFleePos, "RpcIDStateFleePos");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -962,7 +935,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateGiantMechAI(int ID)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateGiantMechAI, "RpcIDStateGiantMechAI");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateGiantMechAI, "RpcIDStateGiantMechAI");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -970,7 +943,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateGuard(int ID, uint _guardSUID, int _hash, float _animTime, bool _animValue)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateGuard, "RpcIDStateGuard");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateGuard, "RpcIDStateGuard");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -982,7 +955,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateHackTarget(int ID, uint _targetNID, int _hackerLevel, float _hackTimeMultiplier)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateHackTarget, "RpcIDStateHackTarget");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateHackTarget, "RpcIDStateHackTarget");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -993,7 +966,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateInCover(int ID, AIAbilities _abilities, int _coverID, bool _liveUpdate)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateInCover, "RpcIDStateInCover");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateInCover, "RpcIDStateInCover");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -1004,7 +977,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateKnockBack(int ID, Vector3 _dir, float _downTime)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateKnockBack, "RpcIDStateKnockBack");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateKnockBack, "RpcIDStateKnockBack");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -1014,7 +987,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateLookAt(int ID, uint _targetNID, float _time, bool _thenFlee)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateLookAt, "RpcIDStateLookAt");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateLookAt, "RpcIDStateLookAt");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -1025,7 +998,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateLookAtPos(int ID, Vector3 _pos, float _time, bool _thenFlee)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateLookAtPos, "RpcIDStateLookAtPos");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateLookAtPos, "RpcIDStateLookAtPos");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -1036,7 +1009,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStatePickupItem(int ID, uint _targetNID)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStatePickupItem, "RpcIDStatePickupItem");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStatePickupItem, "RpcIDStatePickupItem");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -1045,7 +1018,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStatePopBackToCover(int ID, int _coverID)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStatePopBackToCover, "RpcIDStatePopBackToCover");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStatePopBackToCover, "RpcIDStatePopBackToCover");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -1054,7 +1027,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStatePopOutOfCover(int ID, bool _aimAtPos, Vector3 _targetPos, int _coverID)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStatePopOutOfCover, "RpcIDStatePopOutOfCover");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStatePopOutOfCover, "RpcIDStatePopOutOfCover");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -1065,7 +1038,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateReload(int ID, WeaponType _weaponType)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateReload, "RpcIDStateReload");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateReload, "RpcIDStateReload");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -1074,7 +1047,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateReturnToBase(int ID, uint _targetSUID, MoveType _moveType, StateReturnToBase.Why _why)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateReturnToBase, "RpcIDStateReturnToBase");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateReturnToBase, "RpcIDStateReturnToBase");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -1085,7 +1058,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateReviveTarget(int ID, uint _targetNID, bool _sprint)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateReviveTarget, "RpcIDStateReviveTarget");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateReviveTarget, "RpcIDStateReviveTarget");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -1095,7 +1068,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateRevived(int ID)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateRevived, "RpcIDStateRevived");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateRevived, "RpcIDStateRevived");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -1103,7 +1076,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateScrambled(int ID)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateScrambled, "RpcIDStateScrambled");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateScrambled, "RpcIDStateScrambled");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -1111,7 +1084,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateSearch(int ID, float _howLong)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateSearch, "RpcIDStateSearch");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateSearch, "RpcIDStateSearch");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -1120,7 +1093,7 @@ public partial class AIEntity
     }
     public void CallRpcIDStateZipWire(int ID, uint _zipSUID, bool _getWeaponOut, bool _forceFall)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcIDStateZipWire, "RpcIDStateZipWire");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcIDStateZipWire, "RpcIDStateZipWire");
         if (networkWriter == null)
             return;
         networkWriter.WritePackedUInt32((uint)ID);
@@ -1131,7 +1104,7 @@ public partial class AIEntity
     }
     public void CallRpcLocomotionStop()
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcLocomotionStop, "RpcLocomotionStop");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcLocomotionStop, "RpcLocomotionStop");
         if (networkWriter == null)
             return;
 
@@ -1139,7 +1112,7 @@ public partial class AIEntity
     }
     public void CallRpcStartHijacking(Vector3 _from, Vector3 _to)
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcStartHijacking, "RpcStartHijacking");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcStartHijacking, "RpcStartHijacking");
         if (networkWriter == null)
             return;
         networkWriter.Write(_from);
@@ -1148,7 +1121,7 @@ public partial class AIEntity
     }
     public void CallRpcStartSelfExplodeFuse()
     {
-        NetworkWriter networkWriter = BeginRpc(kRpcRpcStartSelfExplodeFuse, "RpcStartSelfExplodeFuse");
+        NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcStartSelfExplodeFuse, "RpcStartSelfExplodeFuse");
         if (networkWriter == null)
             return;
 
@@ -1157,373 +1130,373 @@ public partial class AIEntity
 
     protected static void InvokeRpcRpcIDStateTalk(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStateTalk"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStateTalk"))
             return;
         ((AIEntity)obj).RpcIDStateTalk((int)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), reader.ReadBoolean());
     }
     protected static void InvokeRpcRpcStopShooting(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcStopShooting"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcStopShooting"))
             return;
         ((AIEntity)obj).RpcStopShooting((WeaponType)reader.ReadInt32(), reader.ReadSingle());
     }
     protected static void InvokeRpcRpcStartShootingPos(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcStartShootingPos"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcStartShootingPos"))
             return;
         ((AIEntity)obj).RpcStartShootingPos((WeaponType)reader.ReadInt32(), reader.ReadVector3(), (int)reader.ReadPackedUInt32(), reader.ReadSingle(), (byte)reader.ReadPackedUInt32());
     }
     protected static void InvokeRpcRpcStartShootingTransform(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcStartShootingTransform"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcStartShootingTransform"))
             return;
         ((AIEntity)obj).RpcStartShootingTransform((WeaponType)reader.ReadInt32(), (long)reader.ReadPackedUInt64(), (int)reader.ReadPackedUInt32(), reader.ReadSingle(), (byte)reader.ReadPackedUInt32());
     }
     protected static void InvokeRpcRpcSetWeaponTarget(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcSetWeaponTarget"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcSetWeaponTarget"))
             return;
         ((AIEntity)obj).RpcSetWeaponTarget((WeaponType)reader.ReadInt32(), (long)reader.ReadPackedUInt64());
     }
     protected static void InvokeRpcRpcIDShootTransform(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDShootTransform"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDShootTransform"))
             return;
         ((AIEntity)obj).RpcIDShootTransform((int)reader.ReadPackedUInt32(), (long)reader.ReadPackedUInt64(), (WeaponType)reader.ReadInt32(), reader.ReadBoolean(), reader.ReadSingle(), reader.ReadSingle(), (int)reader.ReadPackedUInt32(), reader.ReadBoolean(), reader.ReadVector3(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
     }
     protected static void InvokeRpcRpcIDShootPos(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDShootPos"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDShootPos"))
             return;
         ((AIEntity)obj).RpcIDShootPos((int)reader.ReadPackedUInt32(), reader.ReadVector3(), (WeaponType)reader.ReadInt32(), reader.ReadBoolean(), reader.ReadSingle(), reader.ReadSingle(), (int)reader.ReadPackedUInt32(), reader.ReadBoolean(), reader.ReadSingle(), reader.ReadVector3(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
     }
     protected static void InvokeRpcRpcAddChildState(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcAddChildState"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcAddChildState"))
             return;
         ((AIEntity)obj).RpcAddChildState((int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), reader.ReadBoolean());
     }
     protected static void InvokeRpcRpcIDUpdateMiniMechAttackStartAttack(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDUpdateMiniMechAttackStartAttack"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDUpdateMiniMechAttackStartAttack"))
             return;
         ((AIEntity)obj).RpcIDUpdateMiniMechAttackStartAttack((int)reader.ReadPackedUInt32(), reader.ReadVector3());
     }
     protected static void InvokeRpcRpcIDUpdateStateEscortToPointWithAttack(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDUpdateStateEscortToPointWithAttack"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDUpdateStateEscortToPointWithAttack"))
             return;
         ((AIEntity)obj).RpcIDUpdateStateEscortToPointWithAttack((int)reader.ReadPackedUInt32(), reader.ReadVector3(), (byte)reader.ReadPackedUInt32());
     }
     protected static void InvokeRpcRpcStateMeleeAttackDoAttack(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcStateMeleeAttackDoAttack"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcStateMeleeAttackDoAttack"))
             return;
         ((AIEntity)obj).RpcStateMeleeAttackDoAttack((int)reader.ReadPackedUInt32(), reader.ReadBoolean(), reader.ReadVector3(), (byte)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), reader.ReadVector3(), (byte)reader.ReadPackedUInt32());
     }
     protected static void InvokeRpcRpcIDUpdateGotoPoint(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDUpdateGotoPoint"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDUpdateGotoPoint"))
             return;
         ((AIEntity)obj).RpcIDUpdateGotoPoint((int)reader.ReadPackedUInt32(), GeneratedNetworkCode._ReadVector3Compressed5cm_None(reader), (MoveType)reader.ReadInt32(), (int)reader.ReadPackedUInt32(), reader.ReadVector3(), (byte)reader.ReadPackedUInt32());
     }
     protected static void InvokeRpcRpcIDUpdateGotoTransform(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDUpdateGotoTransform"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDUpdateGotoTransform"))
             return;
         ((AIEntity)obj).RpcIDUpdateGotoTransform((int)reader.ReadPackedUInt32(), reader.ReadVector3(), reader.ReadVector3(), reader.ReadSingle());
     }
     protected static void InvokeRpcRpcIDUpdateStateGotoAndKill(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDUpdateStateGotoAndKill"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDUpdateStateGotoAndKill"))
             return;
         ((AIEntity)obj).RpcIDUpdateStateGotoAndKill((int)reader.ReadPackedUInt32(), reader.ReadBoolean(), (long)reader.ReadPackedUInt64());
     }
     protected static void InvokeRpcRpcReplaceState(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcReplaceState"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcReplaceState"))
             return;
         ((AIEntity)obj).RpcReplaceState((int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
     }
     protected static void InvokeRpcRpcPushNewState(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcPushNewState"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcPushNewState"))
             return;
         ((AIEntity)obj).RpcPushNewState((int)reader.ReadPackedUInt32(), reader.ReadBoolean());
     }
     protected static void InvokeRpcRpcPopState(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcPopState"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcPopState"))
             return;
         ((AIEntity)obj).RpcPopState((int)reader.ReadPackedUInt32(), GeneratedNetworkCode._ReadExtraExitInfo_None(reader));
     }
     protected static void InvokeRpcRpcSetStateFloat(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcSetStateFloat"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcSetStateFloat"))
             return;
         ((AIEntity)obj).RpcSetStateFloat((int)reader.ReadPackedUInt32(), reader.ReadSingle());
     }
     protected static void InvokeRpcRpcSetAnimNormalizedFloat(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcSetAnimNormalizedFloat"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcSetAnimNormalizedFloat"))
             return;
         ((AIEntity)obj).RpcSetAnimNormalizedFloat((int)reader.ReadPackedUInt32(), (byte)reader.ReadPackedUInt32());
     }
     protected static void InvokeRpcRpcSetAnimNormalizedFloatDupe(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcSetAnimNormalizedFloatDupe"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcSetAnimNormalizedFloatDupe"))
             return;
         ((AIEntity)obj).RpcSetAnimNormalizedFloatDupe((int)reader.ReadPackedUInt32(), (byte)reader.ReadPackedUInt32());
     }
     protected static void InvokeRpcRpcSetAnimFloat(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcSetAnimFloat"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcSetAnimFloat"))
             return;
         ((AIEntity)obj).RpcSetAnimFloat((int)reader.ReadPackedUInt32(), reader.ReadSingle());
     }
     protected static void InvokeRpcRpcSetAnimInt(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcSetAnimInt"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcSetAnimInt"))
             return;
         ((AIEntity)obj).RpcSetAnimInt((int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
     }
     protected static void InvokeRpcRpcSetAnimBool(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcSetAnimBool"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcSetAnimBool"))
             return;
         ((AIEntity)obj).RpcSetAnimBool((int)reader.ReadPackedUInt32(), reader.ReadBoolean());
     }
     protected static void InvokeRpcRpcSetAnimTrigger(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcSetAnimTrigger"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcSetAnimTrigger"))
             return;
         ((AIEntity)obj).RpcSetAnimTrigger((int)reader.ReadPackedUInt32());
     }
     protected static void InvokeRpcRpcResetAnimTrigger(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcResetAnimTrigger"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcResetAnimTrigger"))
             return;
         ((AIEntity)obj).RpcResetAnimTrigger((int)reader.ReadPackedUInt32());
     }
     protected static void InvokeRpcRpcSetRootMotion(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcSetRootMotion"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcSetRootMotion"))
             return;
         ((AIEntity)obj).RpcSetRootMotion(reader.ReadBoolean());
     }
     protected static void InvokeRpcRpcClearCommands(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcClearCommands"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcClearCommands"))
             return;
         ((AIEntity)obj).RpcClearCommands();
     }
     protected static void InvokeRpcRpcClearCommandsExceptGoto(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcClearCommandsExceptGoto"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcClearCommandsExceptGoto"))
             return;
         ((AIEntity)obj).RpcClearCommandsExceptGoto();
     }
     protected static void InvokeRpcRpcReloadClip(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcReloadClip"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcReloadClip"))
             return;
         ((AIEntity)obj).RpcReloadClip((int)reader.ReadPackedUInt32(), reader.ReadBoolean(), (WeaponType)reader.ReadInt32());
     }
     protected static void InvokeRpcRpcNetworkItemPlaced(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcNetworkItemPlaced"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcNetworkItemPlaced"))
             return;
         ((AIEntity)obj).RpcNetworkItemPlaced((int)reader.ReadPackedUInt32(), reader.ReadNetworkId());
     }
     protected static void InvokeRpcRpcSetMoveSpeed(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcSetMoveSpeed"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcSetMoveSpeed"))
             return;
         ((AIEntity)obj).RpcSetMoveSpeed(reader.ReadSingle());
     }
     protected static void InvokeRpcRpcOutOfAmmo(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcOutOfAmmo"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcOutOfAmmo"))
             return;
         ((AIEntity)obj).RpcOutOfAmmo();
     }
     protected static void InvokeRpcRpcLerpTo(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcLerpTo"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcLerpTo"))
             return;
         ((AIEntity)obj).RpcLerpTo(reader.ReadVector3(), reader.ReadSingle());
     }
     protected static void InvokeRpcRpcFaceDirectionInstant(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcFaceDirectionInstant"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcFaceDirectionInstant"))
             return;
         ((AIEntity)obj).RpcFaceDirectionInstant(reader.ReadVector3(), reader.ReadVector3());
     }
     protected static void InvokeRpcRpcSetForceFaceDir(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcSetForceFaceDir"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcSetForceFaceDir"))
             return;
         ((AIEntity)obj).RpcSetForceFaceDir(reader.ReadVector3(), reader.ReadSingle());
     }
     protected static void InvokeRpcRpcSetForceFacePos(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcSetForceFacePos"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcSetForceFacePos"))
             return;
         ((AIEntity)obj).RpcSetForceFacePos(reader.ReadVector3());
     }
     protected static void InvokeRpcRpcIDFollowState(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDFollowState"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDFollowState"))
             return;
         ((AIEntity)obj).RpcIDFollowState((int)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), reader.ReadVector3(), reader.ReadBoolean(), reader.ReadBoolean());
     }
     protected static void InvokeRpcRpcIDStateAquireTarget(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStateAquireTarget"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStateAquireTarget"))
             return;
         ((AIEntity)obj).RpcIDStateAquireTarget((int)reader.ReadPackedUInt32(), reader.ReadBoolean(), (WeaponType)reader.ReadInt32());
     }
     protected static void InvokeRpcRpcIDStateAttackMove(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStateAttackMove"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStateAttackMove"))
             return;
         ((AIEntity)obj).RpcIDStateAttackMove((int)reader.ReadPackedUInt32());
     }
     protected static void InvokeRpcRpcIDStateBasicInteraction(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStateBasicInteraction"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStateBasicInteraction"))
             return;
         ((AIEntity)obj).RpcIDStateBasicInteraction((int)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), reader.ReadBoolean(), (MoveType)reader.ReadInt32(), GeneratedNetworkCode._ReadNetworkData_StateBasicInteraction(reader), reader.ReadVector3(), reader.ReadSingle());
     }
     protected static void InvokeRpcRpcIDStateDoJob(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStateDoJob"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStateDoJob"))
             return;
         ((AIEntity)obj).RpcIDStateDoJob((int)reader.ReadPackedUInt32(), reader.ReadPackedUInt32());
     }
     protected static void InvokeRpcRpcIDStateFleePos(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStateFleePos"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStateFleePos"))
             return;
         ((AIEntity)obj).RpcIDStateFleePos((int)reader.ReadPackedUInt32(), reader.ReadVector3(), reader.ReadSingle(), reader.ReadSingle());
     }
     protected static void InvokeRpcRpcIDStateGiantMechAI(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStateGiantMechAI"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStateGiantMechAI"))
             return;
         ((AIEntity)obj).RpcIDStateGiantMechAI((int)reader.ReadPackedUInt32());
     }
     protected static void InvokeRpcRpcIDStateGuard(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStateGuard"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStateGuard"))
             return;
         ((AIEntity)obj).RpcIDStateGuard((int)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), reader.ReadSingle(), reader.ReadBoolean());
     }
     protected static void InvokeRpcRpcIDStateHackTarget(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStateHackTarget"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStateHackTarget"))
             return;
         ((AIEntity)obj).RpcIDStateHackTarget((int)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32(), reader.ReadSingle());
     }
     protected static void InvokeRpcRpcIDStateInCover(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStateInCover"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStateInCover"))
             return;
         ((AIEntity)obj).RpcIDStateInCover((int)reader.ReadPackedUInt32(), (AIAbilities)reader.ReadInt32(), (int)reader.ReadPackedUInt32(), reader.ReadBoolean());
     }
     protected static void InvokeRpcRpcIDStateKnockBack(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStateKnockBack"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStateKnockBack"))
             return;
         ((AIEntity)obj).RpcIDStateKnockBack((int)reader.ReadPackedUInt32(), reader.ReadVector3(), reader.ReadSingle());
     }
     protected static void InvokeRpcRpcIDStateLookAt(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStateLookAt"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStateLookAt"))
             return;
         ((AIEntity)obj).RpcIDStateLookAt((int)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), reader.ReadSingle(), reader.ReadBoolean());
     }
     protected static void InvokeRpcRpcIDStateLookAtPos(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStateLookAtPos"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStateLookAtPos"))
             return;
         ((AIEntity)obj).RpcIDStateLookAtPos((int)reader.ReadPackedUInt32(), reader.ReadVector3(), reader.ReadSingle(), reader.ReadBoolean());
     }
     protected static void InvokeRpcRpcIDStatePickupItem(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStatePickupItem"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStatePickupItem"))
             return;
         ((AIEntity)obj).RpcIDStatePickupItem((int)reader.ReadPackedUInt32(), reader.ReadPackedUInt32());
     }
     protected static void InvokeRpcRpcIDStatePopBackToCover(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStatePopBackToCover"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStatePopBackToCover"))
             return;
         ((AIEntity)obj).RpcIDStatePopBackToCover((int)reader.ReadPackedUInt32(), (int)reader.ReadPackedUInt32());
     }
     protected static void InvokeRpcRpcIDStatePopOutOfCover(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStatePopOutOfCover"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStatePopOutOfCover"))
             return;
         ((AIEntity)obj).RpcIDStatePopOutOfCover((int)reader.ReadPackedUInt32(), reader.ReadBoolean(), reader.ReadVector3(), (int)reader.ReadPackedUInt32());
     }
     protected static void InvokeRpcRpcIDStateReload(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStateReload"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStateReload"))
             return;
         ((AIEntity)obj).RpcIDStateReload((int)reader.ReadPackedUInt32(), (WeaponType)reader.ReadInt32());
     }
     protected static void InvokeRpcRpcIDStateReturnToBase(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStateReturnToBase"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStateReturnToBase"))
             return;
         ((AIEntity)obj).RpcIDStateReturnToBase((int)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), (MoveType)reader.ReadInt32(), (StateReturnToBase.Why)reader.ReadInt32());
     }
     protected static void InvokeRpcRpcIDStateReviveTarget(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStateReviveTarget"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStateReviveTarget"))
             return;
         ((AIEntity)obj).RpcIDStateReviveTarget((int)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), reader.ReadBoolean());
     }
     protected static void InvokeRpcRpcIDStateRevived(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStateRevived"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStateRevived"))
             return;
         ((AIEntity)obj).RpcIDStateRevived((int)reader.ReadPackedUInt32());
     }
     protected static void InvokeRpcRpcIDStateScrambled(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStateScrambled"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStateScrambled"))
             return;
         ((AIEntity)obj).RpcIDStateScrambled((int)reader.ReadPackedUInt32());
     }
     protected static void InvokeRpcRpcIDStateSearch(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStateSearch"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStateSearch"))
             return;
         ((AIEntity)obj).RpcIDStateSearch((int)reader.ReadPackedUInt32(), reader.ReadSingle());
     }
     protected static void InvokeRpcRpcIDStateZipWire(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcIDStateZipWire"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcIDStateZipWire"))
             return;
         ((AIEntity)obj).RpcIDStateZipWire((int)reader.ReadPackedUInt32(), reader.ReadPackedUInt32(), reader.ReadBoolean(), reader.ReadBoolean());
     }
     protected static void InvokeRpcRpcLocomotionStop(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcLocomotionStop"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcLocomotionStop"))
             return;
         ((AIEntity)obj).RpcLocomotionStop();
     }
     protected static void InvokeRpcRpcStartHijacking(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcStartHijacking"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcStartHijacking"))
             return;
         ((AIEntity)obj).RpcStartHijacking(reader.ReadVector3(), reader.ReadVector3());
     }
     protected static void InvokeRpcRpcStartSelfExplodeFuse(NetworkBehaviour obj, NetworkReader reader)
     {
-        if (RpcOnServer("RpcStartSelfExplodeFuse"))
+        if (GeneratedNetworkCode._RpcOnServer("RpcStartSelfExplodeFuse"))
             return;
         ((AIEntity)obj).RpcStartSelfExplodeFuse();
     }

@@ -1878,7 +1878,7 @@ public class AIWorld : MonoBehaviour
 
         if (DebugOptions.ms_DebugEnabled)
         {
-            if (VelleZo.ms_DebugLevel == (int)DebugLineType.None)
+            if (VelleZo.ms_DebugLevel == (int)DebugLineType.NONE)
                 foreach (UID u in civs)
                 {
                     VelleZo.DrawLineP(u.transform.position, _pos, Color.yellow, DebugLineType.TeleportBubble,0.3f);

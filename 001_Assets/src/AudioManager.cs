@@ -558,7 +558,7 @@ public class AudioManager : MonoBehaviour
             m_PlayAcknowledgeTimer -= Time.deltaTime;
             if ( m_PlayAcknowledgeTimer < 0 )
             {
-                // This needs m_CorpSpeech to hold an entry at the Acknowledge index. Unlike
+                // This needs m_CorpSpeech to hold an entry at the GenericBanterAffirmitive index. Unlike
                 // PlayCorpSpeech, there is no bounds check here.
                 m_CorpSpeechInstance = SECTR_AudioSystem.Play( m_CorpSpeech[(int)CorpAudio.GenericBanterAffirmitive], transform, Vector3.zero, false );
                 if ( m_CorpSpeechStartBeep != null )

@@ -23,19 +23,6 @@ public partial class Client
 		NetworkCRC.RegisterBehaviour("Client", 0);
 	}
 
-	/// <summary>
-	/// A message of the given type (5 a command, 2 an RPC) that calls the hashed method on this object.
-	/// </summary>
-	private NetworkWriter StartMessage(short msgType, int hash)
-	{
-		NetworkWriter networkWriter = new NetworkWriter();
-		networkWriter.Write((short)0);
-		networkWriter.Write(msgType);
-		networkWriter.WritePackedUInt32((uint)hash);
-		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-		return networkWriter;
-	}
-
 	public void CallCmdSetClientFocusPos(Vector3 _clientPos)
 	{
 		if (!NetworkClient.active)
@@ -48,7 +35,7 @@ public partial class Client
 			CmdSetClientFocusPos(_clientPos);
 			return;
 		}
-		NetworkWriter networkWriter = StartMessage(5, kCmdCmdSetClientFocusPos);
+		NetworkWriter networkWriter = GeneratedNetworkCode._StartMessage(this, 5, kCmdCmdSetClientFocusPos);
 		networkWriter.Write(_clientPos);
 		SendCommandInternal(networkWriter, 0, "CmdSetClientFocusPos");
 	}
@@ -65,7 +52,7 @@ public partial class Client
 			CmdUpdateCoverNode(_id, _fakeTrans, _soPos, _valid, _coverFlags, _playerID);
 			return;
 		}
-		NetworkWriter networkWriter = StartMessage(5, kCmdCmdUpdateCoverNode);
+		NetworkWriter networkWriter = GeneratedNetworkCode._StartMessage(this, 5, kCmdCmdUpdateCoverNode);
 		networkWriter.WritePackedUInt32((uint)_id);
 		GeneratedNetworkCode._WriteFakeTransform_None(networkWriter, _fakeTrans);
 		networkWriter.Write(_soPos);
@@ -77,12 +64,9 @@ public partial class Client
 
 	public void CallRpcCreateNewCoverNode(int[] firstIndex, int groupIndex, FakeTransform[] _trans)
 	{
-		if (!NetworkServer.active)
-		{
-			Debug.LogError("RPC Function RpcCreateNewCoverNode called on client.");
+		NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcCreateNewCoverNode, "RpcCreateNewCoverNode");
+		if (networkWriter == null)
 			return;
-		}
-		NetworkWriter networkWriter = StartMessage(2, kRpcRpcCreateNewCoverNode);
 		GeneratedNetworkCode._WriteArrayInt32_None(networkWriter, firstIndex);
 		networkWriter.WritePackedUInt32((uint)groupIndex);
 		GeneratedNetworkCode._WriteArrayFakeTransform_None(networkWriter, _trans);
@@ -111,11 +95,8 @@ public partial class Client
 
 	protected static void InvokeRpcRpcCreateNewCoverNode(NetworkBehaviour obj, NetworkReader reader)
 	{
-		if (!NetworkClient.active)
-		{
-			Debug.LogError("RPC RpcCreateNewCoverNode called on server.");
+		if (GeneratedNetworkCode._RpcOnServer("RpcCreateNewCoverNode"))
 			return;
-		}
 		((Client)obj).RpcCreateNewCoverNode(GeneratedNetworkCode._ReadArrayInt32_None(reader), (int)reader.ReadPackedUInt32(), GeneratedNetworkCode._ReadArrayFakeTransform_None(reader));
 	}
 }

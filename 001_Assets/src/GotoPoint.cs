@@ -509,7 +509,7 @@ public class GoToPoint :State, ILoadSaveState
 				{
 					UnityEngine.Debug.Log( m_Owner.name + "NAVFailed dist to nav " + dif +  GetName() );
 				}
-				VelleZo.DrawLineP( m_Owner.position, m_Dest, Color.magenta, DebugLineType.STATE, 5.0f );
+				VelleZo.DrawLineP( m_Owner.position, m_Dest, Color.magenta, DebugLineType.State, 5.0f );
 			}
 			Why( " NavStatus Failed " );
 			m_NavMeshAgent.Stop( false, this );

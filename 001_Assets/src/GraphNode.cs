@@ -779,8 +779,8 @@ public class GraphNode : MonoBehaviour, IPosition, IScore
                 GraphNode component = uid.GetComponent<GraphNode>();
                 if (CircleIntersectsCircle(vector, _radius, component, out _out) && AIWorld.Get().IsUnderPopulated(_out, 1f))
                 {
-                    VelleZo.DrawCircleP(_out, 1f, Color.magenta, DebugLineType.Default, 1f);
-                    VelleZo.DrawCircleP(vector, _radius, Color.magenta, DebugLineType.Default, 1f);
+                    VelleZo.DrawCircleP(_out, 1f, Color.magenta, DebugLineType.NONE, 1f);
+                    VelleZo.DrawCircleP(vector, _radius, Color.magenta, DebugLineType.NONE, 1f);
                     _a = component;
                     _b = null;
                     return true;
@@ -838,8 +838,8 @@ public class GraphNode : MonoBehaviour, IPosition, IScore
                         {
                             _a = component;
                             _b = n;
-                            VelleZo.DrawCircleP(_out, 1f, Color.cyan, DebugLineType.Default, 1f);
-                            VelleZo.DrawCircleP(vector, _radius, Color.cyan, DebugLineType.Default, 1f);
+                            VelleZo.DrawCircleP(_out, 1f, Color.cyan, DebugLineType.NONE, 1f);
+                            VelleZo.DrawCircleP(vector, _radius, Color.cyan, DebugLineType.NONE, 1f);
                             return true;
                         }
                     }

@@ -251,7 +251,7 @@ public class Manager : MonoBehaviour
     {
         if (ms_Achievements == null)
         {
-            ms_Achievements = new Achievements(new GogGalaxy(new string[0], new int[0], new Achievement_t[0]));
+            ms_Achievements = new Achievements(new GogGalaxy(null, null, null));
         }
         return ms_Achievements;
     }

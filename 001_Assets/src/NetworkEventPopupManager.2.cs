@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.Networking;
+using Unity;
 
 /// <summary>
 /// The network code of NetworkEventPopupManager's RPCs: the Call methods write a call on the
@@ -28,123 +29,83 @@ public partial class NetworkEventPopupManager
 		NetworkCRC.RegisterBehaviour("NetworkEventPopupManager", 0);
 	}
 
-	private NetworkWriter StartRpc(int hash)
-	{
-		NetworkWriter networkWriter = new NetworkWriter();
-		networkWriter.Write((short)0);
-		networkWriter.Write((short)2);
-		networkWriter.WritePackedUInt32((uint)hash);
-		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-		return networkWriter;
-	}
-
 	public void CallRpcBluePrintAwardedEvent(int itemId)
 	{
-		if (!NetworkServer.active)
-		{
-			Debug.LogError("RPC Function RpcBluePrintAwardedEvent called on client.");
+		NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcBluePrintAwardedEvent, "RpcBluePrintAwardedEvent");
+		if (networkWriter == null)
 			return;
-		}
-		NetworkWriter networkWriter = StartRpc(kRpcRpcBluePrintAwardedEvent);
 		networkWriter.WritePackedUInt32((uint)itemId);
 		SendRPCInternal(networkWriter, 0, "RpcBluePrintAwardedEvent");
 	}
 
 	protected static void InvokeRpcRpcBluePrintAwardedEvent(NetworkBehaviour obj, NetworkReader reader)
 	{
-		if (!NetworkClient.active)
-		{
-			Debug.LogError("RPC RpcBluePrintAwardedEvent called on server.");
+		if (GeneratedNetworkCode._RpcOnServer("RpcBluePrintAwardedEvent"))
 			return;
-		}
 		((NetworkEventPopupManager)obj).RpcBluePrintAwardedEvent((int)reader.ReadPackedUInt32());
 	}
 
 	public void CallRpcPrototypeAwardedEvent(int itemId)
 	{
-		if (!NetworkServer.active)
-		{
-			Debug.LogError("RPC Function RpcPrototypeAwardedEvent called on client.");
+		NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcPrototypeAwardedEvent, "RpcPrototypeAwardedEvent");
+		if (networkWriter == null)
 			return;
-		}
-		NetworkWriter networkWriter = StartRpc(kRpcRpcPrototypeAwardedEvent);
 		networkWriter.WritePackedUInt32((uint)itemId);
 		SendRPCInternal(networkWriter, 0, "RpcPrototypeAwardedEvent");
 	}
 
 	protected static void InvokeRpcRpcPrototypeAwardedEvent(NetworkBehaviour obj, NetworkReader reader)
 	{
-		if (!NetworkClient.active)
-		{
-			Debug.LogError("RPC RpcPrototypeAwardedEvent called on server.");
+		if (GeneratedNetworkCode._RpcOnServer("RpcPrototypeAwardedEvent"))
 			return;
-		}
 		((NetworkEventPopupManager)obj).RpcPrototypeAwardedEvent((int)reader.ReadPackedUInt32());
 	}
 
 	public void CallRpcResearchCompleteEvent(int itemId)
 	{
-		if (!NetworkServer.active)
-		{
-			Debug.LogError("RPC Function RpcResearchCompleteEvent called on client.");
+		NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcResearchCompleteEvent, "RpcResearchCompleteEvent");
+		if (networkWriter == null)
 			return;
-		}
-		NetworkWriter networkWriter = StartRpc(kRpcRpcResearchCompleteEvent);
 		networkWriter.WritePackedUInt32((uint)itemId);
 		SendRPCInternal(networkWriter, 0, "RpcResearchCompleteEvent");
 	}
 
 	protected static void InvokeRpcRpcResearchCompleteEvent(NetworkBehaviour obj, NetworkReader reader)
 	{
-		if (!NetworkClient.active)
-		{
-			Debug.LogError("RPC RpcResearchCompleteEvent called on server.");
+		if (GeneratedNetworkCode._RpcOnServer("RpcResearchCompleteEvent"))
 			return;
-		}
 		((NetworkEventPopupManager)obj).RpcResearchCompleteEvent((int)reader.ReadPackedUInt32());
 	}
 
 	public void CallRpcGenericEventMessage(string text)
 	{
-		if (!NetworkServer.active)
-		{
-			Debug.LogError("RPC Function RpcGenericEventMessage called on client.");
+		NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcGenericEventMessage, "RpcGenericEventMessage");
+		if (networkWriter == null)
 			return;
-		}
-		NetworkWriter networkWriter = StartRpc(kRpcRpcGenericEventMessage);
 		networkWriter.Write(text);
 		SendRPCInternal(networkWriter, 0, "RpcGenericEventMessage");
 	}
 
 	protected static void InvokeRpcRpcGenericEventMessage(NetworkBehaviour obj, NetworkReader reader)
 	{
-		if (!NetworkClient.active)
-		{
-			Debug.LogError("RPC RpcGenericEventMessage called on server.");
+		if (GeneratedNetworkCode._RpcOnServer("RpcGenericEventMessage"))
 			return;
-		}
 		((NetworkEventPopupManager)obj).RpcGenericEventMessage(reader.ReadString());
 	}
 
 	public void CallRpcQuestBroadcastMessageEvent(int questBitID)
 	{
-		if (!NetworkServer.active)
-		{
-			Debug.LogError("RPC Function RpcQuestBroadcastMessageEvent called on client.");
+		NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcQuestBroadcastMessageEvent, "RpcQuestBroadcastMessageEvent");
+		if (networkWriter == null)
 			return;
-		}
-		NetworkWriter networkWriter = StartRpc(kRpcRpcQuestBroadcastMessageEvent);
 		networkWriter.WritePackedUInt32((uint)questBitID);
 		SendRPCInternal(networkWriter, 0, "RpcQuestBroadcastMessageEvent");
 	}
 
 	protected static void InvokeRpcRpcQuestBroadcastMessageEvent(NetworkBehaviour obj, NetworkReader reader)
 	{
-		if (!NetworkClient.active)
-		{
-			Debug.LogError("RPC RpcQuestBroadcastMessageEvent called on server.");
+		if (GeneratedNetworkCode._RpcOnServer("RpcQuestBroadcastMessageEvent"))
 			return;
-		}
 		((NetworkEventPopupManager)obj).RpcQuestBroadcastMessageEvent((int)reader.ReadPackedUInt32());
 	}
 }

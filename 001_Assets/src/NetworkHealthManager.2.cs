@@ -29,24 +29,11 @@ public partial class NetworkHealthManager
 		NetworkCRC.RegisterBehaviour("NetworkHealthManager", 0);
 	}
 
-	private NetworkWriter StartRpc(int hash)
-	{
-		NetworkWriter networkWriter = new NetworkWriter();
-		networkWriter.Write((short)0);
-		networkWriter.Write((short)2);
-		networkWriter.WritePackedUInt32((uint)hash);
-		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
-		return networkWriter;
-	}
-
 	public void CallRpcActuallyApplyDamage(long suid, Damage_dataNet dmgNet)
 	{
-		if (!NetworkServer.active)
-		{
-			Debug.LogError("RPC Function RpcActuallyApplyDamage called on client.");
+		NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcActuallyApplyDamage, "RpcActuallyApplyDamage");
+		if (networkWriter == null)
 			return;
-		}
-		NetworkWriter networkWriter = StartRpc(kRpcRpcActuallyApplyDamage);
 		networkWriter.WritePackedUInt64((ulong)suid);
 		GeneratedNetworkCode._WriteDamage_dataNet_None(networkWriter, dmgNet);
 		SendRPCInternal(networkWriter, 0, "RpcActuallyApplyDamage");
@@ -54,12 +41,9 @@ public partial class NetworkHealthManager
 
 	public void CallRpcRevive(long suid, bool _reviveSuccess)
 	{
-		if (!NetworkServer.active)
-		{
-			Debug.LogError("RPC Function RpcRevive called on client.");
+		NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcRevive, "RpcRevive");
+		if (networkWriter == null)
 			return;
-		}
-		NetworkWriter networkWriter = StartRpc(kRpcRpcRevive);
 		networkWriter.WritePackedUInt64((ulong)suid);
 		networkWriter.Write(_reviveSuccess);
 		SendRPCInternal(networkWriter, 0, "RpcRevive");
@@ -67,12 +51,9 @@ public partial class NetworkHealthManager
 
 	public void CallRpcDie(long suid, uint perpNID, Damage_dataNet causeNet, bool _reviveFail)
 	{
-		if (!NetworkServer.active)
-		{
-			Debug.LogError("RPC Function RpcDie called on client.");
+		NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcDie, "RpcDie");
+		if (networkWriter == null)
 			return;
-		}
-		NetworkWriter networkWriter = StartRpc(kRpcRpcDie);
 		networkWriter.WritePackedUInt64((ulong)suid);
 		networkWriter.WritePackedUInt32(perpNID);
 		GeneratedNetworkCode._WriteDamage_dataNet_None(networkWriter, causeNet);
@@ -82,12 +63,9 @@ public partial class NetworkHealthManager
 
 	public void CallRpcForceKill(long suid, bool gib)
 	{
-		if (!NetworkServer.active)
-		{
-			Debug.LogError("RPC Function RpcForceKill called on client.");
+		NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcForceKill, "RpcForceKill");
+		if (networkWriter == null)
 			return;
-		}
-		NetworkWriter networkWriter = StartRpc(kRpcRpcForceKill);
 		networkWriter.WritePackedUInt64((ulong)suid);
 		networkWriter.Write(gib);
 		SendRPCInternal(networkWriter, 0, "RpcForceKill");
@@ -95,12 +73,9 @@ public partial class NetworkHealthManager
 
 	public void CallRpcSyncState(long suid, float health, float shield, float armor)
 	{
-		if (!NetworkServer.active)
-		{
-			Debug.LogError("RPC Function RpcSyncState called on client.");
+		NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcSyncState, "RpcSyncState");
+		if (networkWriter == null)
 			return;
-		}
-		NetworkWriter networkWriter = StartRpc(kRpcRpcSyncState);
 		networkWriter.WritePackedUInt64((ulong)suid);
 		networkWriter.Write(health);
 		networkWriter.Write(shield);
@@ -110,51 +85,36 @@ public partial class NetworkHealthManager
 
 	protected static void InvokeRpcRpcActuallyApplyDamage(NetworkBehaviour obj, NetworkReader reader)
 	{
-		if (!NetworkClient.active)
-		{
-			Debug.LogError("RPC RpcActuallyApplyDamage called on server.");
+		if (GeneratedNetworkCode._RpcOnServer("RpcActuallyApplyDamage"))
 			return;
-		}
 		((NetworkHealthManager)obj).RpcActuallyApplyDamage((long)reader.ReadPackedUInt64(), GeneratedNetworkCode._ReadDamage_dataNet_None(reader));
 	}
 
 	protected static void InvokeRpcRpcRevive(NetworkBehaviour obj, NetworkReader reader)
 	{
-		if (!NetworkClient.active)
-		{
-			Debug.LogError("RPC RpcRevive called on server.");
+		if (GeneratedNetworkCode._RpcOnServer("RpcRevive"))
 			return;
-		}
 		((NetworkHealthManager)obj).RpcRevive((long)reader.ReadPackedUInt64(), reader.ReadBoolean());
 	}
 
 	protected static void InvokeRpcRpcDie(NetworkBehaviour obj, NetworkReader reader)
 	{
-		if (!NetworkClient.active)
-		{
-			Debug.LogError("RPC RpcDie called on server.");
+		if (GeneratedNetworkCode._RpcOnServer("RpcDie"))
 			return;
-		}
 		((NetworkHealthManager)obj).RpcDie((long)reader.ReadPackedUInt64(), reader.ReadPackedUInt32(), GeneratedNetworkCode._ReadDamage_dataNet_None(reader), reader.ReadBoolean());
 	}
 
 	protected static void InvokeRpcRpcForceKill(NetworkBehaviour obj, NetworkReader reader)
 	{
-		if (!NetworkClient.active)
-		{
-			Debug.LogError("RPC RpcForceKill called on server.");
+		if (GeneratedNetworkCode._RpcOnServer("RpcForceKill"))
 			return;
-		}
 		((NetworkHealthManager)obj).RpcForceKill((long)reader.ReadPackedUInt64(), reader.ReadBoolean());
 	}
 
 	protected static void InvokeRpcRpcSyncState(NetworkBehaviour obj, NetworkReader reader)
 	{
-		if (!NetworkClient.active)
-		{
-			Debug.LogError("RPC RpcSyncState called on server.");
+		if (GeneratedNetworkCode._RpcOnServer("RpcSyncState"))
 			return;
-		}
 		((NetworkHealthManager)obj).RpcSyncState((long)reader.ReadPackedUInt64(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle());
 	}
 }

@@ -1,5 +1,6 @@
 using UnityEngine;
 using UnityEngine.Networking;
+using Unity;
 
 /// <summary>
 /// The network code of SrQuestManagerPlayer's command and RPC: the Call methods write a call,
@@ -31,27 +32,16 @@ public partial class SrQuestManagerPlayer
 			CmdPurchaseInfo(id);
 			return;
 		}
-		NetworkWriter networkWriter = new NetworkWriter();
-		networkWriter.Write((short)0);
-		networkWriter.Write((short)5);
-		networkWriter.WritePackedUInt32((uint)kCmdCmdPurchaseInfo);
-		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
+		NetworkWriter networkWriter = GeneratedNetworkCode._StartMessage(this, 5, kCmdCmdPurchaseInfo);
 		networkWriter.WritePackedUInt32((uint)id);
 		SendCommandInternal(networkWriter, 0, "CmdPurchaseInfo");
 	}
 
 	public void CallRpcCompleteQuest(int id)
 	{
-		if (!NetworkServer.active)
-		{
-			Debug.LogError("RPC Function RpcCompleteQuest called on client.");
+		NetworkWriter networkWriter = GeneratedNetworkCode._StartRpc(this, kRpcRpcCompleteQuest, "RpcCompleteQuest");
+		if (networkWriter == null)
 			return;
-		}
-		NetworkWriter networkWriter = new NetworkWriter();
-		networkWriter.Write((short)0);
-		networkWriter.Write((short)2);
-		networkWriter.WritePackedUInt32((uint)kRpcRpcCompleteQuest);
-		networkWriter.Write(GetComponent<NetworkIdentity>().netId);
 		networkWriter.WritePackedUInt32((uint)id);
 		SendRPCInternal(networkWriter, 0, "RpcCompleteQuest");
 	}
@@ -68,11 +58,8 @@ public partial class SrQuestManagerPlayer
 
 	protected static void InvokeRpcRpcCompleteQuest(NetworkBehaviour obj, NetworkReader reader)
 	{
-		if (!NetworkClient.active)
-		{
-			Debug.LogError("RPC RpcCompleteQuest called on server.");
+		if (GeneratedNetworkCode._RpcOnServer("RpcCompleteQuest"))
 			return;
-		}
 		((SrQuestManagerPlayer)obj).RpcCompleteQuest((int)reader.ReadPackedUInt32());
 	}
 }

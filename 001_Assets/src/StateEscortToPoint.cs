@@ -401,7 +401,7 @@ public class StateEscortToPoint : State
 					this.m_ArrestGroup.SendActionArrestToAwaitingEscort(this.m_Owner);
 				}
 			}
-			VelleZo.DrawLine(this.m_Target.transform.position + Vector3.up, this.m_ArrestGroup.GetPos() + Vector3.up, Color.blue, DebugLineType.Informational);
+			VelleZo.DrawLine(this.m_Target.transform.position + Vector3.up, this.m_ArrestGroup.GetPos() + Vector3.up, Color.blue, DebugLineType.NONE);
 			Vector3 vector = this.m_Target.transform.position - this.m_ArrestGroup.GetPos();
 			this.m_AIEntity.AddAnimBlend(AIEntity.m_APInCombat, 1f, 0.2f, 0f);
 			this.m_AIEntity.SetAimForTarget(AIEntity.GetTargetPos(this.m_Target.transform) + Vector3.up * 0.5f, this.m_AIEntity.GetWeapon(), false);

@@ -297,7 +297,7 @@ public class StateMiniMechAttack : State
         // direction rotated by -30 degrees around the vertical axis.
         m_KnockOffPos = m_TargetAIEntity.transform.position - (dirToRotate * m_KnockedOffDistance);
 
-        VelleZo.DrawLineP(m_JumpPos, m_KnockOffPos, Color.green, DebugLineType.DEFAULT, 5.0f);
+        VelleZo.DrawLineP(m_JumpPos, m_KnockOffPos, Color.green, DebugLineType.NONE, 5.0f);
 
         Vector3 lookDir = m_Owner.transform.forward * 10;
         lookDir.y = m_Owner.transform.position.y;

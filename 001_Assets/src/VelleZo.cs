@@ -19,7 +19,7 @@ public static class VelleZo
     static string hr = "\n\n-------------------------------------------------------------------------------";
 
     /// <summary>
-    /// Selects which DebugLineType layer is drawn; HandleKeys keeps it between 0 and BUILDINGS
+    /// Selects which DebugLineType layer is drawn; HandleKeys keeps it between 0 and Door
     /// (40), and 0 switches the overlay to the frame rate line only.
     /// </summary>
     public static int ms_DebugLevel = 40;
@@ -168,9 +168,9 @@ public static class VelleZo
         if (ms_DebugLevel < 0)
             ms_DebugLevel = 0;
 		
-		// Caps the level at the last enum value, BUILDINGS (40).
-		if ( ms_DebugLevel >= (int)DebugLineType.BUILDINGS+1 )
-			ms_DebugLevel = (int)DebugLineType.BUILDINGS;
+		// Caps the level at the last category, Door (40).
+		if ( ms_DebugLevel >= (int)DebugLineType.Door+1 )
+			ms_DebugLevel = (int)DebugLineType.Door;
 
         // Moves to the page after debugKey in dictionary order. On the last page nothing matches,
         // so the key stays unchanged.

@@ -13,6 +13,44 @@ namespace Unity
 	public class GeneratedNetworkCode 
 	{
 		/// <summary>
+		/// Starts a command (message type 5) or RPC (type 2) to the object: the header, the method's
+		/// hash and the object's net id. The call's arguments follow.
+		/// </summary>
+		public static NetworkWriter _StartMessage(NetworkBehaviour obj, short msgType, int hash)
+		{
+			NetworkWriter writer = new NetworkWriter();
+			writer.Write((short)0);
+			writer.Write(msgType);
+			writer.WritePackedUInt32((uint)hash);
+			writer.Write(obj.GetComponent<NetworkIdentity>().netId);
+			return writer;
+		}
+
+		/// <summary>
+		/// Starts an RPC to the object; null on a client, where RPCs cannot be sent.
+		/// </summary>
+		public static NetworkWriter _StartRpc(NetworkBehaviour obj, int hash, string name)
+		{
+			if (!NetworkServer.active)
+			{
+				Debug.LogError("RPC Function " + name + " called on client.");
+				return null;
+			}
+			return _StartMessage(obj, 2, hash);
+		}
+
+		/// <summary>
+		/// True, with the error logged, when an RPC arrives where no client runs.
+		/// </summary>
+		public static bool _RpcOnServer(string name)
+		{
+			if (NetworkClient.active)
+				return false;
+			Debug.LogError("RPC " + name + " called on server.");
+			return true;
+		}
+
+		/// <summary>
 		/// Sync lists travel as a 16-bit count followed by each item in the list's own item
 		/// encoding. Read items are appended to whatever the instance already holds; nothing is
 		/// cleared first.
