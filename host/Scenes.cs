@@ -23,6 +23,7 @@ public static class Scenes
 	static readonly Dictionary<string, Type[]> ms_Has = new Dictionary<string, Type[]>
 	{
 		{ "m_DebugText_template", new[] { typeof(Text) } },
+		{ "m_FloatingMoneyText", new[] { typeof(Text) } },
 		{ "m_LoginButtonContainer", new[] { typeof(Button), typeof(Text) } },
 		{ "m_InitializeButtonContainer", new[] { typeof(Button), typeof(Text) } },
 		{ "LightingManager", new[] { typeof(LogicUpdater) } },

@@ -1813,6 +1813,12 @@ public class DebugOptions : MonoBehaviour
 	    {
 	        DebugOptions.Get().m_MPNoDirectConnect = true;
 	    }
+
+	    if (Utils.IsOnCommandLine(CommandLineOptions.EnableMultiplayer))
+	    {
+	        SrNetworkManager.m_MpEnabled = true;
+	    }
+	    SrNetworkManager.SetGlobalNetLoggingLevel();
     }
 
     protected static void SetQualityLevel(int _level)

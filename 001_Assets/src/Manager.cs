@@ -729,7 +729,8 @@ public class Manager : MonoBehaviour
 
     /// <summary>
     /// Opens the login page of the main menu and waits until it asks for a game (new, loaded or
-    /// joined). A host address given on the command line is joined at the first login.
+    /// joined). A host address, relay match id or Steam lobby given on the command line is joined
+    /// at the first login.
     /// </summary>
     public Coroutine DoUserLogin()
     {
@@ -747,10 +748,24 @@ public class Manager : MonoBehaviour
         GetAudioManager().StartLoginMusic();
 
         string serverAddress = DebugOptions.Get().m_MPServerAddress;
+        string matchId = DebugOptions.Get().m_MPUnityMatchId;
+        ulong lobbyId;
         if (!string.IsNullOrEmpty(serverAddress))
         {
             DebugOptions.Get().m_MPServerAddress = string.Empty;
             yield return DoJoinServerRoutine(TcpIpGameMatch.ParseAddress(serverAddress));
+        }
+        else if (!string.IsNullOrEmpty(matchId))
+        {
+            DebugOptions.Get().m_MPUnityMatchId = string.Empty;
+            yield return DoJoinServerRoutine(UnityGameMatch.ParseUnityGameMatch(matchId));
+        }
+        else if (ulong.TryParse(DebugOptions.Get().m_MPSteamLobbyId, out lobbyId))
+        {
+            DebugOptions.Get().m_MPSteamLobbyId = string.Empty;
+            ValueWrapper<IGameMatch> lobbyMatch = new ValueWrapper<IGameMatch>(null);
+            yield return GetNetworkManager().DoFindSteamMatch(lobbyId, lobbyMatch);
+            yield return DoJoinServerRoutine(lobbyMatch.Value);
         }
         yield return this.WaitUntilTrue(() => m_GameStart != GameStart.None);
     }
@@ -902,6 +917,11 @@ public class Manager : MonoBehaviour
         if (m_GameStart != GameStart.JoinGame)
         {
             yield return networkManager.DoStartHost();
+            if (networkManager.IsMultiplayerServer())
+            {
+                // A multiplayer host lists its game (LAN broadcast or relay match, and a Steam lobby).
+                networkManager.DoPublishGame();
+            }
         }
         m_LoadingProgress = 0.5f;
         m_GameTurn = 0;
@@ -1081,7 +1101,8 @@ public class Manager : MonoBehaviour
         {
             yield break;
         }
-        if (!SrNetworkManager.Compatible(gameMatch))
+        // A match known by its id alone has no version yet; the host checks it once connected.
+        if (gameMatch.GetServerVersion() != VersionNone && !SrNetworkManager.Compatible(gameMatch))
         {
             uiManager.ShowWarningPopup(string.Format("{0} V{1} / V{2}", gameMatch.GetServerName(), FormatVersion(gameMatch.GetServerVersion()), FormatVersion(SrNetworkManager.GetProtocolVersion())), 5f);
             yield break;

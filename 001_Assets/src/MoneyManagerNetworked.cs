@@ -26,7 +26,7 @@ public class MoneyManagerNetworked : NetworkBehaviour {
         // Marks which hook is running while the change is applied, then clears it.
         SRNetworkConnection.ms_ProcessingHook = "MM::OnAmountChange";
 
-        m_CurrentPlayerAmount = amount;
+        Networkm_CurrentPlayerAmount = amount;
         Manager.GetMoneyManager().DoSetCurrentFunds(m_CurrentPlayerAmount);
 
         SRNetworkConnection.ms_ProcessingHook = string.Empty;
@@ -35,14 +35,14 @@ public class MoneyManagerNetworked : NetworkBehaviour {
     public void SetCurrentFunds(float funds)
     {
         // Only the synced variable changes here; the local manager is updated by the hook.
-        m_CurrentPlayerAmount = funds;
+        Networkm_CurrentPlayerAmount = funds;
     }
    
     void OnBankSiphonTotalChange(float amount)
     {
         SRNetworkConnection.ms_ProcessingHook = "MM::OnBankSiphonTotalChange";
 
-        m_CurrentBankSiphonTotal = amount;
+        Networkm_CurrentBankSiphonTotal = amount;
         Manager.GetMoneyManager().DoSetBankSiphonTotal(m_CurrentBankSiphonTotal);
 
         SRNetworkConnection.ms_ProcessingHook = string.Empty;
@@ -50,7 +50,7 @@ public class MoneyManagerNetworked : NetworkBehaviour {
 
     public void SetBankSiphonTotal(float amount)
     {
-        m_CurrentBankSiphonTotal = amount;
+        Networkm_CurrentBankSiphonTotal = amount;
     }
 
     /// <summary>
@@ -63,5 +63,76 @@ public class MoneyManagerNetworked : NetworkBehaviour {
         // Sent through the local player object, so the change reaches the host from whichever peer
         // started it.
         Manager.GetNetworkManager().PlayerManager.GetLocalPlayer().OffsetFunds(_offset, instantUpdateUI, forceServerCommand);
+    }
+
+    public float Networkm_CurrentPlayerAmount
+    {
+        get { return m_CurrentPlayerAmount; }
+        set
+        {
+            // On a host the local client gets no deserialize call, so the hook is run here; the
+            // guard stops the hook's own write back to this property from recursing.
+            if (NetworkServer.localClientActive && !syncVarHookGuard)
+            {
+                syncVarHookGuard = true;
+                OnAmountChange(value);
+                syncVarHookGuard = false;
+            }
+            SetSyncVar(value, ref m_CurrentPlayerAmount, 1u);
+        }
+    }
+
+    public float Networkm_CurrentBankSiphonTotal
+    {
+        get { return m_CurrentBankSiphonTotal; }
+        set
+        {
+            if (NetworkServer.localClientActive && !syncVarHookGuard)
+            {
+                syncVarHookGuard = true;
+                OnBankSiphonTotalChange(value);
+                syncVarHookGuard = false;
+            }
+            SetSyncVar(value, ref m_CurrentBankSiphonTotal, 2u);
+        }
+    }
+
+    /// <summary>
+    /// A full send writes both values with no mask; a delta send writes the dirty mask, then the
+    /// values whose bits are set, in the order OnDeserialize reads them.
+    /// </summary>
+    public override bool OnSerialize(NetworkWriter writer, bool forceAll)
+    {
+        uint bits = forceAll ? 3u : syncVarDirtyBits;
+        if (!forceAll)
+        {
+            writer.WritePackedUInt32(bits);
+        }
+        if ((bits & 1u) != 0u)
+        {
+            writer.Write(m_CurrentPlayerAmount);
+        }
+        if ((bits & 2u) != 0u)
+        {
+            writer.Write(m_CurrentBankSiphonTotal);
+        }
+        return bits != 0u;
+    }
+
+    /// <summary>
+    /// The hooks apply the values to the local manager, also those of the initial state, so a
+    /// client that joins shows the host's funds at once.
+    /// </summary>
+    public override void OnDeserialize(NetworkReader reader, bool initialState)
+    {
+        uint bits = initialState ? 3u : reader.ReadPackedUInt32();
+        if ((bits & 1u) != 0u)
+        {
+            OnAmountChange(reader.ReadSingle());
+        }
+        if ((bits & 2u) != 0u)
+        {
+            OnBankSiphonTotalChange(reader.ReadSingle());
+        }
     }
 }

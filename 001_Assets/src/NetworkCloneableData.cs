@@ -15,7 +15,16 @@ public class NetworkCloneableData : NetworkBehaviour {
 
     public CloneableData._CloneableData Data {
         get {return m_CloneableData;}
-        set {m_CloneableData = value;}
+        set {
+            // Set as the generated sync-var setter would: on a host the local client gets no
+            // deserialize call, so the hook is run here.
+            if (NetworkServer.localClientActive && !syncVarHookGuard) {
+                syncVarHookGuard = true;
+                OnCloneableDataSynced( value );
+                syncVarHookGuard = false;
+            }
+            SetSyncVar( value, ref m_CloneableData, 1u );
+        }
     }
 
     void OnCloneableDataSynced( CloneableData._CloneableData _cloneableData ) {

@@ -108,7 +108,9 @@ public class SrGamePlayer : NetworkBehaviour, IGamePlayer
         if (isLocalPlayer)
         {
             CmdVerifyVersion(SrNetworkManager.GetProtocolVersion().ToString());
-            ClientSetPlayerName(DebugOptions.GetUser().m_MPPlayerName);
+            // A name given on the command line (or by the test runner) goes before the user's own.
+            string playerName = DebugOptions.Get().m_MPPlayerName;
+            ClientSetPlayerName(string.IsNullOrEmpty(playerName) ? DebugOptions.GetUser().m_MPPlayerName : playerName);
         }
     }
 
@@ -699,38 +701,75 @@ public class SrGamePlayer : NetworkBehaviour, IGamePlayer
 
     #region Sync vars
 
+    /// <summary>
+    /// A full send writes every value with no mask; a delta send writes the dirty mask, then the
+    /// values whose bits are set (the three states share one bit), in the order OnDeserialize
+    /// reads them.
+    /// </summary>
     public override bool OnSerialize(NetworkWriter writer, bool forceAll)
     {
-        if (!forceAll && syncVarDirtyBits == 0u)
+        uint bits = forceAll ? uint.MaxValue : syncVarDirtyBits;
+        if (!forceAll)
         {
-            return false;
+            writer.WritePackedUInt32(bits);
         }
-        writer.Write(m_PlayerID);
-        writer.Write(m_PlayerName);
-        writer.Write(m_OwnedAgents);
-        writer.Write(m_RequestedAgents);
-        writer.Write(m_DefaultController);
-        writer.Write(m_VersionState);
-        writer.Write(m_PasswordState);
-        return true;
+        if ((bits & PlayerIdDirtyBit) != 0u)
+        {
+            writer.Write(m_PlayerID);
+        }
+        if ((bits & PlayerNameDirtyBit) != 0u)
+        {
+            writer.Write(m_PlayerName);
+        }
+        if ((bits & OwnedAgentsDirtyBit) != 0u)
+        {
+            writer.Write(m_OwnedAgents);
+        }
+        if ((bits & RequestedAgentsDirtyBit) != 0u)
+        {
+            writer.Write(m_RequestedAgents);
+        }
+        if ((bits & StateDirtyBit) != 0u)
+        {
+            writer.Write(m_DefaultController);
+            writer.Write(m_VersionState);
+            writer.Write(m_PasswordState);
+        }
+        return bits != 0u;
     }
 
     public override void OnDeserialize(NetworkReader reader, bool initialState)
     {
-        m_PlayerID = reader.ReadInt32();
-        string playerName = reader.ReadString();
-        int owned = reader.ReadInt32();
-        m_RequestedAgents = reader.ReadInt32();
-        m_DefaultController = reader.ReadBoolean();
-        m_VersionState = reader.ReadInt32();
-        m_PasswordState = reader.ReadInt32();
-        if (playerName != m_PlayerName)
+        uint bits = initialState ? uint.MaxValue : reader.ReadPackedUInt32();
+        if ((bits & PlayerIdDirtyBit) != 0u)
         {
-            OnPlayerNameSynced(playerName);
+            m_PlayerID = reader.ReadInt32();
         }
-        if (owned != m_OwnedAgents)
+        if ((bits & PlayerNameDirtyBit) != 0u)
         {
-            OnOwnedAgentsSynced(owned);
+            string playerName = reader.ReadString();
+            if (playerName != m_PlayerName)
+            {
+                OnPlayerNameSynced(playerName);
+            }
+        }
+        if ((bits & OwnedAgentsDirtyBit) != 0u)
+        {
+            int owned = reader.ReadInt32();
+            if (owned != m_OwnedAgents)
+            {
+                OnOwnedAgentsSynced(owned);
+            }
+        }
+        if ((bits & RequestedAgentsDirtyBit) != 0u)
+        {
+            m_RequestedAgents = reader.ReadInt32();
+        }
+        if ((bits & StateDirtyBit) != 0u)
+        {
+            m_DefaultController = reader.ReadBoolean();
+            m_VersionState = reader.ReadInt32();
+            m_PasswordState = reader.ReadInt32();
         }
     }
 

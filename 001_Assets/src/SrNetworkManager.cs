@@ -71,6 +71,7 @@ public partial class SrNetworkManager : NATTraversal.NetworkManager, IGameMatch,
 
     private ulong m_ClientRelayNode;
     private bool m_ConnectError;
+    private bool? m_HolePunched;
     public SteamMatchMakerService SteamMatchMakerService { get; private set; }
 
     private readonly Dictionary<GameDiscoveryServiceType, IGameDiscoveryService> m_GameDiscoveryServices =
@@ -289,6 +290,7 @@ public partial class SrNetworkManager : NATTraversal.NetworkManager, IGameMatch,
         connectionConfig.MaxSentMessageQueueSize = 512;
         connectionConfig.NetworkDropThreshold = 80;
         useUnityMatchmaking = false;
+        SetLoggingLevels();
         
         base.Start();
     }
@@ -352,7 +354,8 @@ public partial class SrNetworkManager : NATTraversal.NetworkManager, IGameMatch,
 
         if (Utils.IsOnCommandLine(CommandLineOptions.NetLogEnabled))
         {
-            DebugOptions.ms_DebugNetEnabled = true;
+            // The options mirror their field into the static every frame, so both are set.
+            DebugOptions.ms_DebugNetEnabled = DebugOptions.Get().m_DebugNetEnabled = true;
             Debug.Log("Setting DebugNetEnabled to true");
         }
     }
@@ -1543,20 +1546,34 @@ public partial class SrNetworkManager : NATTraversal.NetworkManager, IGameMatch,
             Debug.LogFormat("No punch-through connection details provided");
             yield break;
         }
-        // The hole is punched with the facilitator's help, so this machine needs its own
-        // facilitator id as well as the host's. Without it the relay is tried next.
-        if (natHelper.guid == 0)
+        Debug.LogFormat("Attempting punch-through connection to {0}", m_GameMatch.GetNatGuid());
+        m_ClientConnectionType = ClientConnectionType.PunchThrough;
+        hostExternalIP = m_GameMatch.GetExternalIp();
+        Utils.Timeout timeout = new Utils.Timeout(PunchThroughTimeout);
+        m_HolePunched = null;
+        // The add-on punches the hole with the facilitator's help and answers in OnHolePunchedClient.
+        punchThroughToHost((ulong)m_GameMatch.GetNatGuid());
+        yield return this.WaitUntilTrue(() => m_HolePunched != null || timeout.TimedOut);
+        _startClientResult.Value = m_HolePunched == true;
+        if (!_startClientResult.Value)
         {
-            Debug.LogWarningFormat("Not connected to the NAT facilitator, cannot punch through to {0}", m_GameMatch.GetNatGuid());
-            yield break;
+            Debug.LogWarningFormat("Punch-through to {0} failed after {1} seconds", m_GameMatch.GetNatGuid(), timeout.Elapsed);
+            m_ClientConnectionType = ClientConnectionType.None;
         }
-        Debug.LogWarningFormat("No punch-through request available for {0}, skipping", m_GameMatch.GetNatGuid());
     }
 
     public override void OnHolePunchedClient(int natListenPort, int natConnectPort, bool success)
     {
         Debug.LogFormat("OnHolePunchedClient natListenPort={0} natConnectPort={1} success={2}", natListenPort, natConnectPort, success);
         base.OnHolePunchedClient(natListenPort, natConnectPort, success);
+        if (success)
+        {
+            // The host is reached at its public address, through the port the hole was punched to.
+            networkAddress = hostExternalIP;
+            networkPort = natConnectPort;
+            StartClient();
+        }
+        m_HolePunched = success;
     }
 
     private void ConnectToAddress(string serverAddress)

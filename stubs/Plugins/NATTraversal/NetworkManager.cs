@@ -51,6 +51,13 @@ namespace NATTraversal
 			directClient.Connect(externalAddress, networkPort);
 		}
 
+		// Asks the facilitator to punch a hole through the routers to the host with that id; the answer comes to
+		// OnHolePunchedClient. The facilitator is never reached here, so the answer is that no hole was punched.
+		public void punchThroughToHost(ulong hostGuid)
+		{
+			OnHolePunchedClient(0, 0, false);
+		}
+
 		public virtual void OnDoneConnectingToFacilitator(ulong guid)
 		{
 		}

@@ -122,14 +122,19 @@ namespace UnityEngine.Networking
 			return true;
 		}
 
-		// Ends the connection; an in-process pair tells both ends' disconnect handlers.
+		// Ends the connection: its own disconnect handler runs, as on the transport's disconnect event, and the
+		// other end of an in-process pair is told too.
 		public void Disconnect()
 		{
 			NetworkConnection peer = m_Peer;
+			bool connected = isConnected;
 			Drop();
 			if (peer != null)
 			{
 				peer.InvokeHandler(MsgType.Disconnect, new NetworkReader(new byte[0]), Channels.DefaultReliable);
+			}
+			if (peer != null || connected)
+			{
 				InvokeHandler(MsgType.Disconnect, new NetworkReader(new byte[0]), Channels.DefaultReliable);
 			}
 		}

@@ -1,8 +1,8 @@
 // Part of the engine stand-in: UnityEngine.Networking.NetworkServer, the server of this process.
-// There is no transport: the server listens for no one outside, and its only connection is the
-// host's own local client (connection id 0), joined in the same process. Spawning gives an object its
-// net id, registers it and tells the ready clients; commands from the client run on the server's
-// objects through the registered handlers.
+// There is no transport: the server listens for no one outside; its connections are the host's own
+// local client (connection id 0), joined in the same process, and those added from outside
+// (AddExternalConnection). Spawning gives an object its net id, registers it and tells the ready
+// clients; commands from the client run on the server's objects through the registered handlers.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using UnityEngine.Networking.NetworkSystem;
@@ -40,11 +40,23 @@ namespace UnityEngine.Networking
 		internal static void AddLocalClient(NetworkConnection localConnection)
 		{
 			localConnection.Initialize("localClient", 0, 0, null);
-			localConnection.SetHandlers(ms_MessageHandlers);
 			ms_LocalConnection = localConnection;
 			ms_LocalClientActive = true;
-			ms_Connections.Add(localConnection);
-			localConnection.InvokeHandler(MsgType.Connect, new NetworkReader(new byte[0]), Channels.DefaultReliable);
+			AddExternalConnection(localConnection);
+		}
+
+		// A connection that came in by another way than the server's own listening (the engine's accepting one
+		// does the same): it takes the server's handlers and its connect handler runs. Its id must be free.
+		public static bool AddExternalConnection(NetworkConnection conn)
+		{
+			if (conn.connectionId < 0 || ms_Connections.Exists(c => c.connectionId == conn.connectionId))
+			{
+				return false;
+			}
+			conn.SetHandlers(ms_MessageHandlers);
+			ms_Connections.Add(conn);
+			conn.InvokeHandler(MsgType.Connect, new NetworkReader(new byte[0]), Channels.DefaultReliable);
+			return true;
 		}
 
 		internal static void RemoveConnection(NetworkConnection conn)
