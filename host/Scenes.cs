@@ -28,28 +28,48 @@ public static class Scenes
 		{ "LightingManager", new[] { typeof(LogicUpdater) } },
 		{ "sCamera", new[] { typeof(Camera) } },
 		{ "m_AmmoBox", new[] { typeof(UnityEngine.Networking.NetworkIdentity) } },
-		{ "PrefabButton", new[] { typeof(Button), typeof(Text) } },
+		{ "PrefabButton", new[] { typeof(Button), typeof(Text), typeof(Image) } },
 		{ "MapCameraViewUi", new[] { typeof(RawImage) } },
 		{ "m_InputControlContainer", new[] { typeof(InputField) } },
 		{ "m_ConfigureUserUiContainer", new[] { typeof(ConfigureUserUi) } },
-		{ "m_PlayersListContainer", new[] { typeof(Manager).Assembly.GetType("Assets.Scripts.ui.MainMenu.Multiplayer.PlayersListUi") } },
+		{ "m_PlayersListContainer", new[] { Game("Assets.Scripts.ui.MainMenu.Multiplayer.PlayersListUi") } },
 		{ "ScrollListUi", new[] { typeof(ScrollRect) } },
 		{ "m_LoginUserListContainer", new[] { typeof(LoginUserListUi) } },
 		{ "LocationTextUi", new[] { typeof(Text) } },
 		{ "m_ResourcesAndMessagesPanel", new[] { typeof(ResourcesUi), typeof(EventPopUpUi) } },
+		{ "m_JoinButtonParent", new[] { typeof(PrefabButton) } },
+		{ "m_UserNameInputContainer", new[] { typeof(UserNameInputUi) } },
+		{ "m_ServerNameFilterContainer", new[] { typeof(InputField) } },
+		{ "m_FloatingMoneyText", new[] { typeof(Text) } },
+		{ "m_Intro", new[] { typeof(Intro) } },
 	};
 	static readonly Dictionary<string, Type[]> ms_Holds = new Dictionary<string, Type[]>
 	{
 		{ "m_CameraAssemblyTemplate", new[] { typeof(Camera) } },
 		{ "m_HudLayout", new[] { typeof(AgentsHudUi), typeof(Popup) } },
-		{ "QuestDescriptionDataListUi", new[] { typeof(ScrollListUi) } },
-		{ "PlayersListUi", new[] { typeof(ScrollListUi) } },
 	};
+	// Objects that hold a scroll list, with the component that the game looks for on the list's rows (on its row
+	// template, a prefab).
+	static readonly Dictionary<string, Type> ms_Rows = new Dictionary<string, Type>
+	{
+		{ "ColorListUi", typeof(ColorListElementUi) },
+		{ "LogoSelectorUi", typeof(LogoListElementUi) },
+		{ "StringListUi", typeof(StringListElementUi) },
+		{ "QuestDescriptionDataListUi", typeof(QuestDescriptionDataUi) },
+		{ "LoginUserListUi", Game("LoginUserListElementUi") },
+		{ "PlayersListUi", Game("Assets.Scripts.ui.MainMenu.Multiplayer.PlayerListElementUi") },
+		{ "m_MessageListRect", typeof(Assets.Scripts.ui.EventPopUp.EventPopUpListElementUi) },
+		{ "m_CollapsedMessageListRect", typeof(Assets.Scripts.ui.EventPopUp.EventPopUpListElementUi) },
+	};
+
+	// A class of the game's that is not public.
+	static Type Game(string name) => typeof(Manager).Assembly.GetType(name, true);
 
 	static Transform ms_Prefabs;
 	static bool ms_SceneOne;
 	static Dictionary<GameObject, string> ms_Shown = new Dictionary<GameObject, string>();
 	static readonly List<string> ms_Clicks = new List<string>();
+	static readonly List<string> ms_Typed = new List<string>();
 	// The game's own test runner, placed in scene 1 when asked for (its other settings keep their defaults).
 	public static GameRunner.GameType? Runner;
 
@@ -92,6 +112,11 @@ public static class Scenes
 		LoginPanelUi login = ui.m_MainMenuUi.m_UserLoginUi;
 		login.m_DefaultPage = login.m_GameModePanelUi;
 		ui.m_MainMenuUi.m_DefaultPage = login;
+		// The label of the main menu's credits button. The credits pause the game and fade in and out with one fader: it
+		// runs on real time and only turns itself off.
+		Child<Text>("Text", ui.m_MainMenuUi.m_ShowCreditsButton.transform).text = "CREDITS";
+		ui.m_Credits.m_Fader.m_UseUnscaledTime = true;
+		ui.m_Credits.m_Fader.m_AutoDisableGameObject = false;
 		Resources.Add(ui.m_SplashSequence, Prefab<SplashSequenceUi>(ui.m_SplashSequence).gameObject);
 		// The network manager's player prefab (fields of the engine's own types are not filled above).
 		GameObject player = Prefab<UnityEngine.Networking.NetworkIdentity>("SrGamePlayer").gameObject;
@@ -102,7 +127,8 @@ public static class Scenes
 		root.SetActive(true);
 	}
 
-	// One frame of the engine; scene 1 comes in once loaded, and the clicks asked for go to buttons that show them.
+	// One frame of the engine; scene 1 comes in once loaded, the clicks asked for go to buttons that show them and the
+	// texts asked for are typed, one at a time, into the input field that has the focus.
 	public static void Frame()
 	{
 		EngineLoop.Frame(1f / 60f);
@@ -121,6 +147,13 @@ public static class Scenes
 				Debug.LogFormat("Clicking {0}", label.text);
 				button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
 			}
+		}
+		InputField focused = Object.FindObjectsOfType<InputField>().FirstOrDefault(f => f.isFocused);
+		if (focused != null && ms_Typed.Count > 0)
+		{
+			Debug.LogFormat("Typing {0}", ms_Typed[0]);
+			focused.text += ms_Typed[0];
+			ms_Typed.RemoveAt(0);
 		}
 	}
 
@@ -146,11 +179,16 @@ public static class Scenes
 			Console.WriteLine("Screen: " + string.Join(" ", changes));
 	}
 
-	// Runs frames until the game quits, done says so or the count is reached; the user's clicks are button labels.
-	public static int Run(int frames, Func<bool> done, params string[] clicks)
+	// Runs frames until the game quits, done says so or the count is reached; the user's clicks are button labels, and
+	// what the user types goes into the focused input fields.
+	public static int Run(int frames, Func<bool> done, params string[] clicks) => Run(frames, done, clicks, new string[0]);
+
+	public static int Run(int frames, Func<bool> done, string[] clicks, string[] typed)
 	{
 		ms_Clicks.Clear();
 		ms_Clicks.AddRange(clicks);
+		ms_Typed.Clear();
+		ms_Typed.AddRange(typed);
 		LoadFirst();
 		int n = 0;
 		while (n < frames && !EngineLoop.QuitRequested && !done())
@@ -181,7 +219,7 @@ public static class Scenes
 	static void Dress(Component c, string name)
 	{
 		GameObject content = c is PrefabContainer container ? container.m_Prefab = Child<Transform>(name, ms_Prefabs).gameObject : c.gameObject;
-		foreach (string key in new[] { name, c.GetType().Name })
+		foreach (string key in new[] { name, c.GetType().Name }.Distinct())
 		{
 			if (ms_Has.TryGetValue(key, out Type[] has))
 				foreach (Type h in has)
@@ -189,7 +227,18 @@ public static class Scenes
 			if (ms_Holds.TryGetValue(key, out Type[] holds))
 				foreach (Type h in holds)
 					Value(h, h.Name, c.transform, new List<Component> { c });
+			if (ms_Rows.TryGetValue(key, out Type row))
+			{
+				RectTransform template = ((ScrollListUi)Value(typeof(ScrollListUi), "ScrollListUi", content.transform, new List<Component>())).m_ListElement;
+				template.SetParent(ms_Prefabs, false);
+				Dress(Fill(template.gameObject.AddComponent(row), null, new List<Component>()), row.Name);
+			}
 		}
+		// The engine's own references that the game reads: a scroll view's content, an input field's placeholder.
+		if (c is ScrollRect scroll)
+			scroll.content = Child<RectTransform>("Content", c.transform);
+		if (c is InputField field)
+			field.placeholder = Child<Text>("Placeholder", c.transform);
 	}
 
 	// Fills the serialized fields left empty: references go to new objects under parent (null: under the component
@@ -197,10 +246,17 @@ public static class Scenes
 	static Component Fill(Component c, Transform parent, List<Component> path)
 	{
 		path.Add(c);
+		// A parent menu's pages are the children of its root; its default page is the first of them.
+		ParentMenuPanelUi menu = c as ParentMenuPanelUi;
+		if (menu != null)
+			menu.m_Root = Child<RectTransform>("Root", c.transform);
 		for (Type t = c.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
 			foreach (FieldInfo f in t.GetFields(Fields))
 				if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && f.GetValue(c) == null)
-					f.SetValue(c, Value(f.FieldType, f.Name, parent ?? c.transform, path));
+				{
+					bool page = menu != null && typeof(MenuPanelUi).IsAssignableFrom(f.FieldType);
+					f.SetValue(c, page && f.Name == "m_DefaultPage" ? menu.m_Root.GetComponentInChildren<MenuPanelUi>(true) : Value(f.FieldType, f.Name, page ? menu.m_Root : parent ?? c.transform, path));
+				}
 		path.RemoveAt(path.Count - 1);
 		return c;
 	}
@@ -217,7 +273,11 @@ public static class Scenes
 		if (above != null)
 			return above;
 		if (t == typeof(GameObject))
-			return Child<Transform>(name, parent).gameObject;
+		{
+			Transform go = Child<Transform>(name, parent);
+			Dress(go, name);
+			return go.gameObject;
+		}
 		if (typeof(Component).IsAssignableFrom(t))
 		{
 			if (t.IsAbstract || path.Count > PrefabDepth || path.Exists(p => p.GetType() == t))

@@ -920,7 +920,8 @@ public class Manager : MonoBehaviour
         uiManager.HideBlank();
         uiManager.ShowGameUi(true);
         EnableGameCamera(true, true);
-        if (networkManager.IsMultiplayerActive())
+        // A joining player asks for agents on the assignment panel; a host starts owning them.
+        if (m_GameStart == GameStart.JoinGame)
         {
             uiManager.ShowAgentsAssignmentPanel();
         }

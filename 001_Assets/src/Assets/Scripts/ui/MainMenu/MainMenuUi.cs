@@ -172,6 +172,7 @@ namespace Assets.Scripts.ui.MainMenu
             SaveGame.OnReset += OnReset;
             base.MenuPanelAwake();
             BackButton.onClick.AddListener(OnBack);
+            m_ShowCreditsButton.onClick.AddListener(ShowCredits);
         }
 
         protected override void MenuPanelDestroyed()

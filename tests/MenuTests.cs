@@ -1,0 +1,104 @@
+using System;
+using System.Linq;
+using Assets.Scripts.ui.MainMenu;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+[Collection("Engine")]
+public class MenuTests : IDisposable
+{
+    public MenuTests()
+    {
+        EngineLoop.Reset();
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+        StartTests.DropHandlersOfDestroyedObjects();
+        UnityEngine.Networking.NetworkServer.Reset();
+        LoginPanelUi.MultiPlayer = false;
+    }
+
+    static MainMenuUi Menu => Manager.Exists() ? Manager.GetUIManager().GetMainMenuUi() : null;
+
+    static bool Until(Func<bool> done)
+    {
+        for (int n = 0; n < 1200 && !done(); n++)
+            Scenes.Frame();
+        return done();
+    }
+
+    static void Click(Button button)
+    {
+        button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+    }
+
+    static ListElementUi<UserData> Row(string userName) =>
+        UnityEngine.Object.FindObjectsOfType<ListElementUi<UserData>>().FirstOrDefault(row => row.GetItemData() != null && row.GetItemData().UserName == userName);
+
+    [Fact]
+    public void ANewUserTypedAndConfirmedGetsAFolderThatItsRowDeletes()
+    {
+        string name = "New User " + Guid.NewGuid().ToString("N").Substring(0, 6);
+        Scenes.Run(3000, () => Menu != null && Menu.UserLoginUi.ConfigureUserPanelUi.IsVisible(), new[] { "LOGIN", "SINGLE", "NEW_USER", "CONFIRM" }, new[] { name });
+        Assert.True(Menu.UserLoginUi.ConfigureUserPanelUi.IsVisible());
+        Assert.False(Menu.UserLoginUi.UserNamePanel.IsVisible());
+        Assert.True(SaveGame.UserFolderExists(name));
+
+        Click(Menu.BackButton);
+        Assert.True(Until(() => Row(name) != null));
+        Click(((PrefabButton)Row(name).GetType().GetField("m_DeleteButton").GetValue(Row(name))).Button);
+        Assert.True(Until(() => Manager.GetUIManager().InputBoxUi.isActiveAndEnabled));
+        Click(Manager.GetUIManager().InputBoxUi.OkButton);
+        Assert.True(Until(() => Row(name) == null));
+        Assert.False(SaveGame.UserFolderExists(name));
+    }
+
+    [Fact]
+    public void HostingANewGameFromTheMenuClosesTheMenu()
+    {
+        Scenes.Run(3000, () => Menu != null && Menu.UserLoginUi.SelectUserPanel.IsVisible(), "LOGIN", "MULTIPLAYER");
+        UserData user = new UserData("Host");
+        user.UserConfiguration.UserColor = Color.red;
+        user.UserConfiguration.Logo = "Logo";
+        Menu.UserLoginUi.OnItemSelected(user, Menu.UserLoginUi.SelectUserPanel.LoginUserListUi);
+        Assert.True(Until(() => Menu.UserLoginUi.LoadMpPanelUi.IsVisible()));
+        Click(Menu.UserLoginUi.LoadMpPanelUi.m_LoadButton.Button);
+        Assert.True(Until(() => Manager.ptr.GameInProgress && Manager.GetUIManager().GameUiVisible()));
+        Assert.True(Manager.GetNetworkManager().IsMultiplayerServer());
+        Assert.False(Menu.IsVisible());
+    }
+
+    [Fact]
+    public void TheCreditsFromTheMenuEndByThemselves()
+    {
+        bool shown = false;
+        Scenes.Run(6000, () => (shown |= UnityEngine.Object.FindObjectOfType<CreditsUi>() != null) && UnityEngine.Object.FindObjectOfType<CreditsUi>() == null, "LOGIN", "CREDITS");
+        Assert.True(shown);
+        Assert.Null(UnityEngine.Object.FindObjectOfType<CreditsUi>());
+        Assert.False(Manager.IsPaused());
+    }
+
+    [Fact]
+    public void TheHudShowsAnAutoSaveNoticeAndTheFundsThatFailed()
+    {
+        Scenes.Runner = GameRunner.GameType.SinglePlayer;
+        try
+        {
+            Scenes.Run(3000, () => Manager.Exists() && Manager.ptr.GameInProgress && Manager.GetUIManager().GameUiVisible());
+        }
+        finally
+        {
+            Scenes.Runner = null;
+        }
+        Manager.ptr.AutoSave();
+        Assert.False(Manager.GetMoneyManager().OffsetFunds(-1e9f));
+        Scenes.Frame();
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<Assets.Scripts.ui.EventPopUp.EventPopUpListElementUi>(), row => row.m_MessageText.text.Contains("AUTOSAVE"));
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<UIHitText>(), hit => hit.GetComponent<Text>().text == "-1000000000.00");
+        System.IO.Directory.Delete(SaveGame.GetUserFolder(SaveGame.CurrentUser.UserName), true);
+    }
+}
