@@ -41,7 +41,6 @@ public static class Scenes
 		{ "m_JoinButtonParent", new[] { typeof(PrefabButton) } },
 		{ "m_UserNameInputContainer", new[] { typeof(UserNameInputUi) } },
 		{ "m_ServerNameFilterContainer", new[] { typeof(InputField) } },
-		{ "m_FloatingMoneyText", new[] { typeof(Text) } },
 		{ "m_Intro", new[] { typeof(Intro) } },
 	};
 	static readonly Dictionary<string, Type[]> ms_Holds = new Dictionary<string, Type[]>
