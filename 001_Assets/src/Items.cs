@@ -26,11 +26,11 @@ public class Items : MonoBehaviour, ILoadSave
 	private SaveItems m_RestoreFrom;
 
 	/// <summary>
-	/// The equipped item ids as three lists of the same length: slot type, slot index, item id.
+	/// The equipped item ids as two lists of the same length: slot index, item id (an item goes
+	/// back into the slots of its own slot type).
 	/// </summary>
 	public class SaveItems : SaveComponentBase
 	{
-		public List<int> m_SlotTypes = new List<int>();
 		public List<int> m_SlotIndices = new List<int>();
 		public List<int> m_ItemIDs = new List<int>();
 
@@ -47,7 +47,6 @@ public class Items : MonoBehaviour, ILoadSave
 				{
 					if (slots[i] >= 0)
 					{
-						m_SlotTypes.Add(type);
 						m_SlotIndices.Add(i);
 						m_ItemIDs.Add(slots[i]);
 					}

@@ -1285,6 +1285,11 @@ public class Manager : MonoBehaviour
         float frameTime = Mathf.Max(Time.unscaledDeltaTime, 0.0001f);
         ms_PerformanceIndex = Mathf.Lerp(ms_PerformanceIndex, Mathf.Clamp01(1f / (TargetFrameRate * frameTime)), 0.1f);
 
+        // A load runs one of its phases a frame.
+        if (m_GameInProgress && GetInputControl().IsLoading())
+        {
+            GetInputControl().LoadingUpdate();
+        }
         if (!GameActive)
         {
             return;

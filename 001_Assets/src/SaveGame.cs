@@ -6,10 +6,11 @@ using System.Xml.Serialization;
 using UnityEngine;
 
 /// <summary>
-/// A saved game: the save components of every UID'd object (what their ILoadSave components hand
-/// over) and the player's totals, written as XML into a slot file of the current user's folder.
-/// Loading runs in phases: reset the world, give each component its save back, then report
-/// completion. The static side keeps the users and the save slots.
+/// A saved game: the save components of the player's entities and of every UID'd object (what
+/// their ILoadSave components hand over), the managers' saves and the player's totals, written as
+/// XML into a slot file of the current user's folder. Loading runs in phases: reset the world,
+/// give each manager its save back, then each component, then report completion. The static side
+/// keeps the users and the save slots.
 /// </summary>
 public class SaveGame
 {
@@ -32,9 +33,10 @@ public class SaveGame
 
     // Load phases returned by RestoreFromSave; 0 means done.
     private const int PhaseReset = 0;
-    private const int PhaseRestore = 1;
-    private const int PhaseComplete = 2;
-    private const int PhaseCount = 3;
+    private const int PhaseManagers = 1;
+    private const int PhaseRestore = 2;
+    private const int PhaseComplete = 3;
+    private const int PhaseCount = 4;
 
     /// <summary>
     /// Raised for each reset pass with the pass and whether it is the last.
@@ -54,12 +56,22 @@ public class SaveGame
     public float m_CheckSum3;
     public SaveUIDDictionary<SaveComponentsNoUID> m_Entities;
 
+    // The managers' saves; null for a manager that the scene doesn't hold.
+    public ProgressionManager.SaveProgressionManager m_ProgressionManager;
+    public MoneyManager.SaveMoneyManager m_MoneyManager;
+    public ItemManager.SaveItemManager m_ItemManager;
+    public SkillManager.SaveSkillManager m_SkillManager;
+    public CloneManager.SaveCloneManager m_CloneManager;
+    public MessageManager.MessageManagerState m_MessageManager;
+    public sCamera.SaveCamera m_Camera;
+
     public SaveGame()
     {
     }
 
     /// <summary>
-    /// Collects the save of every object with a UID now in the scene.
+    /// Collects the save of the player's entities (also those out of the scene) and of every other
+    /// object with a UID now in the scene, and the managers' saves.
     /// </summary>
     public SaveGame(List<InputControl.PlayerEntity> playerEntities, float timeTotal, int agentDeaths, int facilitiesInfiltrated)
     {
@@ -68,14 +80,34 @@ public class SaveGame
         m_CheckSum3 = timeTotal;
 
         Dictionary<UID, SaveComponentsNoUID> entities = new Dictionary<UID, SaveComponentsNoUID>();
-        foreach (UID uid in UnityEngine.Object.FindObjectsOfType<UID>())
+        IEnumerable<UID> playerUids = playerEntities.Where(p => p != null && p.m_Selectable != null).Select(p => p.m_Selectable.m_UID);
+        foreach (UID uid in playerUids.Concat(UnityEngine.Object.FindObjectsOfType<UID>()))
         {
-            if (!uid.m_Despawned && !entities.ContainsKey(uid))
+            if (uid != null && !uid.m_Despawned && !entities.ContainsKey(uid))
             {
                 entities.Add(uid, new SaveComponentsNoUID(uid.gameObject));
             }
         }
         m_Entities = SaveUIDDictionary<SaveComponentsNoUID>.FromDictionary(entities);
+
+        if (Manager.Exists())
+        {
+            m_ProgressionManager = SaveOf(Manager.GetProgressionManager(), m => new ProgressionManager.SaveProgressionManager(m));
+            m_MoneyManager = SaveOf(Manager.GetMoneyManager(), m => new MoneyManager.SaveMoneyManager(m));
+            m_ItemManager = SaveOf(Manager.GetItemManager(), m => new ItemManager.SaveItemManager(m));
+            m_SkillManager = SaveOf(Manager.GetSkillManager(), m => new SkillManager.SaveSkillManager(m));
+            m_CloneManager = SaveOf(Manager.GetCloneManager(), m => new CloneManager.SaveCloneManager(m));
+            m_MessageManager = SaveOf(Manager.GetMessageManager(), m => m.GetSaveData());
+            m_Camera = SaveOf(Manager.GetCamera(), m => new sCamera.SaveCamera(m));
+        }
+    }
+
+    /// <summary>
+    /// The manager's save, null without the manager (the networked ones exist only while a game is hosted).
+    /// </summary>
+    private static TSave SaveOf<TManager, TSave>(TManager manager, Func<TManager, TSave> save) where TManager : Component where TSave : class
+    {
+        return manager != null ? save(manager) : null;
     }
 
     #region Users
@@ -165,9 +197,17 @@ public class SaveGame
         return Path.Combine(GetUserFolder(CurrentUser.UserName), fileName);
     }
 
+    /// <summary>
+    /// The current user's slots and autosave; without a user, the one save file.
+    /// </summary>
     public static List<SaveSlotInfo> GetSaveSlots()
     {
         List<SaveSlotInfo> slots = new List<SaveSlotInfo>();
+        if (CurrentUser == null)
+        {
+            slots.Add(GetSaveSlotInfo(LegacySlot));
+            return slots;
+        }
         for (int slot = 0; slot <= AutoSaveSlot; slot++)
         {
             slots.Add(GetSaveSlotInfo(slot));
@@ -179,11 +219,8 @@ public class SaveGame
     {
         string path = GetSlotPath(slot);
         bool empty = !File.Exists(path);
-        string title = slot == AutoSaveSlot ? "AUTOSAVE" : "SLOT " + (slot + 1);
-        if (!empty)
-        {
-            title += " " + File.GetLastWriteTime(path).ToString("yyyy-MM-dd HH:mm");
-        }
+        // The slot's name is put in the player's language where the list shows it; the title is the save's time.
+        string title = empty ? string.Empty : File.GetLastWriteTime(path).ToString("yyyy-MM-dd HH:mm");
         return new SaveSlotInfo(title, slot, empty, slot == AutoSaveSlot);
     }
 
@@ -328,6 +365,9 @@ public class SaveGame
         {
             case PhaseReset:
                 Reset();
+                return PhaseManagers;
+            case PhaseManagers:
+                RestoreManagers();
                 return PhaseRestore;
             case PhaseRestore:
                 RestoreComponents();
@@ -349,6 +389,43 @@ public class SaveGame
             {
                 OnReset(pass, pass == (int)ResetPass.COUNT - 1);
             }
+        }
+    }
+
+    /// <summary>
+    /// Each manager gets its save back through its own FromSave, after the reset put its defaults back.
+    /// </summary>
+    private void RestoreManagers()
+    {
+        if (!Manager.Exists())
+        {
+            return;
+        }
+        ProgressionManager progressionManager = Manager.GetProgressionManager();
+        Restore(progressionManager, m_ProgressionManager, (m, s) => m.FromSave(s));
+        Restore(Manager.GetMoneyManager(), m_MoneyManager, (m, s) => m.FromSave(s));
+        Restore(Manager.GetItemManager(), m_ItemManager, (m, s) => m.FromSave(s));
+        Restore(Manager.GetSkillManager(), m_SkillManager, (m, s) => m.FromSave(s));
+        Restore(Manager.GetCloneManager(), m_CloneManager, (m, s) => m.FromSave(s));
+        Restore(Manager.GetMessageManager(), m_MessageManager, (m, s) => m.FromSave(s));
+        Restore(Manager.GetCamera(), m_Camera, (m, s) => m.FromSave(s));
+        // The districts entered and the resources are announced again for the restored progression.
+        Restore(progressionManager, m_ProgressionManager, (m, s) => m.HackeyFromSaveStuff());
+    }
+
+    private static void Restore<TManager, TSave>(TManager manager, TSave save, Action<TManager, TSave> fromSave) where TManager : Component where TSave : class
+    {
+        if (manager == null || save == null)
+        {
+            return;
+        }
+        try
+        {
+            fromSave(manager, save);
+        }
+        catch (Exception e)
+        {
+            Debug.LogError(" Load Exception " + e);
         }
     }
 

@@ -21,4 +21,24 @@ public class SaveGameListElementData
     {
         get { return m_SaveSlotInfo.SlotId; }
     }
+
+    public SaveSlotInfo SlotInfo
+    {
+        get { return m_SaveSlotInfo; }
+    }
+
+    public bool LoadPanel
+    {
+        get { return m_LoadPanel; }
+    }
+
+    public bool HasSave
+    {
+        get { return m_HasSave; }
+    }
+
+    public bool Active
+    {
+        get { return m_Active; }
+    }
 }

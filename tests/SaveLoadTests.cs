@@ -1,0 +1,185 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+[Collection("Engine")]
+public class SaveLoadTests : IDisposable
+{
+    // The saves go to a folder of this test, not to the user's own data folder.
+    readonly DirectoryInfo m_DataHome = Directory.CreateTempSubdirectory("testsave-");
+    readonly string m_OldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+
+    public SaveLoadTests()
+    {
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", m_DataHome.FullName);
+        EngineLoop.Reset();
+    }
+
+    public void Dispose()
+    {
+        Scenes.Runner = null;
+        UnityEngine.Networking.NetworkServer.Reset();
+        SaveGame.CurrentUser = null;
+        EngineLoop.Reset();
+        StartTests.DropHandlersOfDestroyedObjects();
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", m_OldDataHome);
+        m_DataHome.Delete(true);
+    }
+
+    static void Frames(int n)
+    {
+        for (int i = 0; i < n; i++)
+            Scenes.Frame();
+    }
+
+    static void Click(Button button) => button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+
+    static T Add<T>(string name, Transform parent) where T : Component
+    {
+        GameObject go = new GameObject(name, typeof(RectTransform));
+        go.transform.SetParent(parent, false);
+        return go.AddComponent<T>();
+    }
+
+    static PrefabButton ButtonPrefab(string name, Transform parent, Transform prefabs)
+    {
+        PrefabButton button = Add<PrefabButton>(name, parent);
+        button.m_Prefab = Add<Button>(name, prefabs).gameObject;
+        Add<Text>("Text", button.m_Prefab.transform);
+        return button;
+    }
+
+    // The system menu's load or save page as scene 1 holds it (the host leaves these pages bare): the slot list with
+    // its two buttons, and the row template.
+    static LoadSavePanelUi SlotPage(bool load)
+    {
+        Transform prefabs = new GameObject("SlotPagePrefabs").transform;
+        prefabs.gameObject.SetActive(false);
+        LoadSavePanelUi page = Add<LoadSavePanelUi>(load ? "LoadGamePanel" : "SaveGamePanel", prefabs);
+        page.m_LoadGamePanel = load;
+        page.m_LoadSaveListContainer = Add<UiPrefabContainer>("LoadSaveListContainer", page.transform);
+        SaveGameListUi list = Add<SaveGameListUi>("SaveGameListUi", prefabs);
+        page.m_LoadSaveListContainer.m_Prefab = list.gameObject;
+        list.m_LoadSaveButton = ButtonPrefab("LoadSaveButton", list.transform, prefabs);
+        list.m_LoadMpButton = ButtonPrefab("LoadMpButton", list.transform, prefabs);
+        ScrollListUi rows = Add<ScrollListUi>("Rows", list.transform);
+        rows.gameObject.AddComponent<ScrollRect>().content = Add<RectTransform>("Content", rows.transform);
+        SaveGameListElementUi row = Add<SaveGameListElementUi>("Row", prefabs);
+        row.m_TitleText = Add<Text>("Title", row.transform);
+        row.m_ActiveMarker = new GameObject("Active");
+        Add<Button>("Button", row.transform);
+        rows.m_ListElement = (RectTransform)row.transform;
+        page.gameObject.SetActive(false);
+        page.transform.SetParent(Manager.GetUIManager().GetMainMenuUi().SystemPanelUi.transform, false);
+        return page;
+    }
+
+    // A relay beacon placed as a level places one (with its static id).
+    static RelayBeacon Beacon()
+    {
+        GameObject go = new GameObject("RelayBeacon");
+        go.SetActive(false);
+        go.AddComponent<UID>().m_StaticUniqueID = 4242;
+        RelayBeacon beacon = go.AddComponent<RelayBeacon>();
+        beacon.m_ActiveMesh = new GameObject("ActiveMesh").transform;
+        beacon.m_InactiveMesh = new GameObject("InactiveMesh").transform;
+        beacon.m_Animation = go.AddComponent<Animation>();
+        beacon.m_SpawnPoints = new Transform[0];
+        go.SetActive(true);
+        return beacon;
+    }
+
+    static SaveGameListElementUi Row(LoadSavePanelUi page, int slot)
+    {
+        for (int i = 0; i < page.SaveGameListUi.ItemCount; i++)
+        {
+            SaveGameListElementUi row = page.SaveGameListUi.GetListElement(i).GetComponent<SaveGameListElementUi>();
+            if (row.GetItemData().SlotId == slot)
+                return row;
+        }
+        return null;
+    }
+
+    [Fact]
+    public void TheGameSavedToASlotOnTheSavePageComesBackFromTheLoadPage()
+    {
+        Scenes.Runner = GameRunner.GameType.SinglePlayer;
+        Scenes.Run(3000, StartTests.GameUp);
+        Assert.True(StartTests.GameUp());
+        // The runner's cheats (every skill level) come in first.
+        Frames(3);
+        SystemMenuPanelUi system = Manager.GetUIManager().GetMainMenuUi().SystemPanelUi;
+        LoadSavePanelUi savePage = SlotPage(false);
+        LoadSavePanelUi loadPage = SlotPage(true);
+        system.m_SaveGameMenuPanelUi = savePage;
+        system.m_LoadGameMenuPanelUi = loadPage;
+        // Until scene 1's pop-up rows carry their element (issue 18) the save's pop-up throws and leaves the pop-up
+        // list broken for the UI's reset, which would stop the load.
+        SaveGame.OnReset -= Manager.GetUIManager().OnReset;
+
+        // Saving waits for the tutorial's progression element, which the level's data (not here) holds.
+        DebugOptions.Get().m_AlwaysSave = true;
+        // An item of the level's data to research.
+        ProgressionManager progression = ProgressionManager.Get();
+        ItemManager items = Manager.GetItemManager();
+        items.m_ItemDefinitions.Add(new ItemManager.ItemData { m_ID = 500, m_ResearchDataPoints = new List<ResearchDataPoint>() });
+        SkillManager skills = SkillManager.Get();
+        CloneManager clones = CloneManager.Get();
+
+        progression.AddKey(SecurityKey.Checkpoint_to_GRID);
+        items.AddResearcher(500);
+        Assert.True(skills.SpendSkillPoints(AgentAI.AgentClass.Soldier, 3));
+        int skillPoints = skills.GetAgentSkillData(AgentAI.AgentClass.Soldier).m_AvailableSkillPoints;
+        // A clone (made from a character, it needs the characters' prefabs and names that scene 1 doesn't hold yet).
+        clones.m_Cloneables.Add(new CloneableData(7));
+        RelayBeacon beacon = Beacon();
+        Frames(1);
+        beacon.InteractionEnd(null);
+        Assert.True(beacon.IsActive());
+
+        Manager.GetUIManager().ShowSaveGames();
+        Frames(3);
+        Assert.True(savePage.IsVisible());
+        Click(Row(savePage, 2).m_Button);
+        Click(savePage.LoadSaveButton);
+        Frames(3);
+        Assert.True(File.Exists(Path.Combine(SaveGame.GetUserFolder(SaveGame.CurrentUser.UserName), "save2.xml")));
+
+        progression.RemoveKey(SecurityKey.Checkpoint_to_GRID);
+        items.StopResearch(500);
+        Assert.True(skills.SpendSkillPoints(AgentAI.AgentClass.Soldier, 1));
+        clones.DeleteCloneable(clones.GetCloneableData(7));
+
+        Manager.GetUIManager().ShowLoadGames();
+        Frames(3);
+        Assert.True(loadPage.IsVisible());
+        Assert.False(Row(loadPage, 5).m_Button.interactable);
+        Click(Row(loadPage, 2).m_Button);
+        Click(loadPage.LoadSaveButton);
+        Frames(10);
+        Assert.False(Manager.ptr.IsLoading());
+        Assert.True(progression.HasKey(SecurityKey.Checkpoint_to_GRID));
+        Assert.True(items.IsResearchingItem(500));
+        Assert.Equal(skillPoints, skills.GetAgentSkillData(AgentAI.AgentClass.Soldier).m_AvailableSkillPoints);
+        Assert.Equal(7, clones.GetCloneableData(7).Id);
+        Assert.True(beacon.IsActive());
+
+        // An empty slot loads nothing and the game goes on.
+        Manager.ptr.DoLoadGame(5);
+        Frames(10);
+        Assert.True(StartTests.GameUp());
+        Assert.False(Manager.ptr.IsLoading());
+        Assert.True(progression.HasKey(SecurityKey.Checkpoint_to_GRID));
+    }
+
+    [Fact]
+    public void WithoutAUserTheOneSaveFileIsTheOnlySlot()
+    {
+        SaveGame.CurrentUser = null;
+        Assert.Equal(SaveGame.LegacySlot, Assert.Single(SaveGame.GetSaveSlots()).SlotId);
+    }
+}
