@@ -66,7 +66,7 @@ public class StartTests : IDisposable
         Assert.True(Manager.GetUIManager().GetMainMenuUi().UserLoginUi.GameModePanelUi.IsVisible());
     }
 
-    static bool GameUp() => Manager.Exists() && Manager.ptr.GameInProgress && Manager.GetUIManager().GameUiVisible();
+    internal static bool GameUp() => Manager.Exists() && Manager.ptr.GameInProgress && Manager.GetUIManager().GameUiVisible();
 
     [Fact]
     public void TheGameRunnerInSceneOneStartsASinglePlayerGameWithTheGameUiUp()
