@@ -36,6 +36,7 @@ public static class Scenes
 		{ "m_PlayersListContainer", new[] { Game("Assets.Scripts.ui.MainMenu.Multiplayer.PlayersListUi") } },
 		{ "ScrollListUi", new[] { typeof(ScrollRect) } },
 		{ "m_LoginUserListContainer", new[] { typeof(LoginUserListUi) } },
+		{ "m_LoadSaveListContainer", new[] { typeof(SaveGameListUi) } },
 		{ "LocationTextUi", new[] { typeof(Text) } },
 		{ "m_ResourcesAndMessagesPanel", new[] { typeof(ResourcesUi), typeof(EventPopUpUi) } },
 		{ "m_JoinButtonParent", new[] { typeof(PrefabButton) } },
@@ -57,9 +58,17 @@ public static class Scenes
 		{ "StringListUi", typeof(StringListElementUi) },
 		{ "QuestDescriptionDataListUi", typeof(QuestDescriptionDataUi) },
 		{ "LoginUserListUi", Game("LoginUserListElementUi") },
+		{ "SaveGameListUi", typeof(SaveGameListElementUi) },
 		{ "PlayersListUi", Game("Assets.Scripts.ui.MainMenu.Multiplayer.PlayerListElementUi") },
 		{ "m_MessageListRect", typeof(Assets.Scripts.ui.EventPopUp.EventPopUpListElementUi) },
 		{ "m_CollapsedMessageListRect", typeof(Assets.Scripts.ui.EventPopUp.EventPopUpListElementUi) },
+	};
+
+	// Fields whose object in the scene is of a type under the one declared, by the field's name.
+	static readonly Dictionary<string, Type> ms_Is = new Dictionary<string, Type>
+	{
+		{ "m_LoadGameMenuPanelUi", typeof(LoadSavePanelUi) },
+		{ "m_SaveGameMenuPanelUi", typeof(LoadSavePanelUi) },
 	};
 
 	// A class of the game's that is not public.
@@ -112,6 +121,8 @@ public static class Scenes
 		LoginPanelUi login = ui.m_MainMenuUi.m_UserLoginUi;
 		login.m_DefaultPage = login.m_GameModePanelUi;
 		ui.m_MainMenuUi.m_DefaultPage = login;
+		// The system menu's save page lists the slots to save into.
+		((LoadSavePanelUi)ui.m_MainMenuUi.m_SystemPanelUi.m_SaveGameMenuPanelUi).m_LoadGamePanel = false;
 		// The label of the main menu's credits button. The credits pause the game and fade in and out with one fader: it
 		// runs on real time and only turns itself off.
 		Child<Text>("Text", ui.m_MainMenuUi.m_ShowCreditsButton.transform).text = "CREDITS";
@@ -255,7 +266,7 @@ public static class Scenes
 				if (!f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && f.GetValue(c) == null)
 				{
 					bool page = menu != null && typeof(MenuPanelUi).IsAssignableFrom(f.FieldType);
-					f.SetValue(c, page && f.Name == "m_DefaultPage" ? menu.m_Root.GetComponentInChildren<MenuPanelUi>(true) : Value(f.FieldType, f.Name, page ? menu.m_Root : parent ?? c.transform, path));
+					f.SetValue(c, page && f.Name == "m_DefaultPage" ? menu.m_Root.GetComponentInChildren<MenuPanelUi>(true) : Value(ms_Is.TryGetValue(f.Name, out Type type) ? type : f.FieldType, f.Name, page ? menu.m_Root : parent ?? c.transform, path));
 				}
 		path.RemoveAt(path.Count - 1);
 		return c;

@@ -38,46 +38,6 @@ public class SaveLoadTests : IDisposable
 
     static void Click(Button button) => button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
 
-    static T Add<T>(string name, Transform parent) where T : Component
-    {
-        GameObject go = new GameObject(name, typeof(RectTransform));
-        go.transform.SetParent(parent, false);
-        return go.AddComponent<T>();
-    }
-
-    static PrefabButton ButtonPrefab(string name, Transform parent, Transform prefabs)
-    {
-        PrefabButton button = Add<PrefabButton>(name, parent);
-        button.m_Prefab = Add<Button>(name, prefabs).gameObject;
-        Add<Text>("Text", button.m_Prefab.transform);
-        return button;
-    }
-
-    // The system menu's load or save page as scene 1 holds it (the host leaves these pages bare): the slot list with
-    // its two buttons, and the row template.
-    static LoadSavePanelUi SlotPage(bool load)
-    {
-        Transform prefabs = new GameObject("SlotPagePrefabs").transform;
-        prefabs.gameObject.SetActive(false);
-        LoadSavePanelUi page = Add<LoadSavePanelUi>(load ? "LoadGamePanel" : "SaveGamePanel", prefabs);
-        page.m_LoadGamePanel = load;
-        page.m_LoadSaveListContainer = Add<UiPrefabContainer>("LoadSaveListContainer", page.transform);
-        SaveGameListUi list = Add<SaveGameListUi>("SaveGameListUi", prefabs);
-        page.m_LoadSaveListContainer.m_Prefab = list.gameObject;
-        list.m_LoadSaveButton = ButtonPrefab("LoadSaveButton", list.transform, prefabs);
-        list.m_LoadMpButton = ButtonPrefab("LoadMpButton", list.transform, prefabs);
-        ScrollListUi rows = Add<ScrollListUi>("Rows", list.transform);
-        rows.gameObject.AddComponent<ScrollRect>().content = Add<RectTransform>("Content", rows.transform);
-        SaveGameListElementUi row = Add<SaveGameListElementUi>("Row", prefabs);
-        row.m_TitleText = Add<Text>("Title", row.transform);
-        row.m_ActiveMarker = new GameObject("Active");
-        Add<Button>("Button", row.transform);
-        rows.m_ListElement = (RectTransform)row.transform;
-        page.gameObject.SetActive(false);
-        page.transform.SetParent(Manager.GetUIManager().GetMainMenuUi().SystemPanelUi.transform, false);
-        return page;
-    }
-
     // A relay beacon placed as a level places one (with its static id).
     static RelayBeacon Beacon()
     {
@@ -113,23 +73,20 @@ public class SaveLoadTests : IDisposable
         // The runner's cheats (every skill level) come in first.
         Frames(3);
         SystemMenuPanelUi system = Manager.GetUIManager().GetMainMenuUi().SystemPanelUi;
-        LoadSavePanelUi savePage = SlotPage(false);
-        LoadSavePanelUi loadPage = SlotPage(true);
-        system.m_SaveGameMenuPanelUi = savePage;
-        system.m_LoadGameMenuPanelUi = loadPage;
-        // Until scene 1's pop-up rows carry their element (issue 18) the save's pop-up throws and leaves the pop-up
-        // list broken for the UI's reset, which would stop the load.
-        SaveGame.OnReset -= Manager.GetUIManager().OnReset;
+        LoadSavePanelUi savePage = (LoadSavePanelUi)system.m_SaveGameMenuPanelUi;
+        LoadSavePanelUi loadPage = (LoadSavePanelUi)system.m_LoadGameMenuPanelUi;
 
         // Saving waits for the tutorial's progression element, which the level's data (not here) holds.
         DebugOptions.Get().m_AlwaysSave = true;
-        // An item of the level's data to research.
+        MoneyManager money = Manager.GetMoneyManager();
         ProgressionManager progression = ProgressionManager.Get();
+        // An item of the level's data to research.
         ItemManager items = Manager.GetItemManager();
         items.m_ItemDefinitions.Add(new ItemManager.ItemData { m_ID = 500, m_ResearchDataPoints = new List<ResearchDataPoint>() });
         SkillManager skills = SkillManager.Get();
         CloneManager clones = CloneManager.Get();
 
+        money.SetCurrentFunds(5000);
         progression.AddKey(SecurityKey.Checkpoint_to_GRID);
         items.AddResearcher(500);
         Assert.True(skills.SpendSkillPoints(AgentAI.AgentClass.Soldier, 3));
@@ -149,6 +106,7 @@ public class SaveLoadTests : IDisposable
         Frames(3);
         Assert.True(File.Exists(Path.Combine(SaveGame.GetUserFolder(SaveGame.CurrentUser.UserName), "save2.xml")));
 
+        Assert.True(money.OffsetFunds(-1000));
         progression.RemoveKey(SecurityKey.Checkpoint_to_GRID);
         items.StopResearch(500);
         Assert.True(skills.SpendSkillPoints(AgentAI.AgentClass.Soldier, 1));
@@ -162,6 +120,7 @@ public class SaveLoadTests : IDisposable
         Click(loadPage.LoadSaveButton);
         Frames(10);
         Assert.False(Manager.ptr.IsLoading());
+        Assert.Equal(5000, money.GetCurrentFunds());
         Assert.True(progression.HasKey(SecurityKey.Checkpoint_to_GRID));
         Assert.True(items.IsResearchingItem(500));
         Assert.Equal(skillPoints, skills.GetAgentSkillData(AgentAI.AgentClass.Soldier).m_AvailableSkillPoints);
