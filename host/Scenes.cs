@@ -42,6 +42,12 @@ public static class Scenes
 		{ "m_UserNameInputContainer", new[] { typeof(UserNameInputUi) } },
 		{ "m_ServerNameFilterContainer", new[] { typeof(InputField) } },
 		{ "m_Intro", new[] { typeof(Intro) } },
+		{ "m_ItemResearchListContainer", new[] { typeof(ItemDataListUi), typeof(Assets.Scripts.ui.Research.ItemResearchListDataSource) } },
+		{ "m_ItemResearchDetail", new[] { typeof(Assets.Scripts.ui.Research.ItemResearchDetailUi) } },
+		{ "m_ItemResearchGraphContainer", new[] { typeof(ItemResearchGraphUi) } },
+		{ "m_LineTemplate", new[] { typeof(Image) } },
+		{ "m_MailMessageContainer", new[] { typeof(Assets.Scripts.ui.Mail.MailMessageUi) } },
+		{ "m_MailListContainer", new[] { typeof(Assets.Scripts.ui.Mail.MailListUi) } },
 	};
 	static readonly Dictionary<string, Type[]> ms_Holds = new Dictionary<string, Type[]>
 	{
@@ -55,11 +61,14 @@ public static class Scenes
 		{ "ColorListUi", typeof(ColorListElementUi) },
 		{ "LogoSelectorUi", typeof(LogoListElementUi) },
 		{ "StringListUi", typeof(StringListElementUi) },
+		{ "KeyboardMappingListUi", typeof(KeyboardMappingListElementUi) },
 		{ "QuestDescriptionDataListUi", typeof(QuestDescriptionDataUi) },
 		{ "LoginUserListUi", Game("LoginUserListElementUi") },
 		{ "PlayersListUi", Game("Assets.Scripts.ui.MainMenu.Multiplayer.PlayerListElementUi") },
 		{ "m_MessageListRect", typeof(Assets.Scripts.ui.EventPopUp.EventPopUpListElementUi) },
 		{ "m_CollapsedMessageListRect", typeof(Assets.Scripts.ui.EventPopUp.EventPopUpListElementUi) },
+		{ "m_ItemResearchListContainer", Game("Assets.Scripts.ui.Research.ItemResearchElementUi") },
+		{ "m_MailListContainer", Game("Assets.Scripts.ui.Mail.MailListElementUi") },
 	};
 
 	// A class of the game's that is not public.
@@ -118,6 +127,21 @@ public static class Scenes
 		ui.m_Credits.m_Fader.m_UseUnscaledTime = true;
 		ui.m_Credits.m_Fader.m_AutoDisableGameObject = false;
 		Resources.Add(ui.m_SplashSequence, Prefab<SplashSequenceUi>(ui.m_SplashSequence).gameObject);
+		// A new user's colours (the company colours) and logos (a blank one); the configure page takes the choices.
+		root.GetComponentInChildren<SrColors>(true).m_CompanyColors = new[] { Color.red, Color.green, Color.blue, Color.yellow, Color.cyan, Color.magenta };
+		Resources.Add(UIManager.ResourcesLogos + "/Blank", new Texture2D(1, 1) { name = "Blank" });
+		ConfigureUserUi configure = login.m_ConfigureUserPanelUi.m_ConfigureUserUiContainer.m_Prefab.GetComponent<ConfigureUserUi>();
+		Serve(configure.m_ColorListUi, configure);
+		Serve(configure.m_LogoSelectorUi, configure);
+		Label(configure.m_ColorListUi, "COLOR");
+		Label(configure.m_LogoSelectorUi, "LOGO");
+		// The research list's data source is beside it.
+		GameObject research = ui.m_MainMenuUi.m_ItemResearchUi.m_ItemResearchListContainer.m_Prefab;
+		research.GetComponent<ItemDataListUi>().m_DataSourceGameObject = research;
+		// The options page holds the key remapping list.
+		KeyboardMappingListUi keys = Child<KeyboardMappingListUi>("KeyboardMappingListUi", ui.m_MainMenuUi.m_SystemPanelUi.m_OptionsMenuPanelUi.transform);
+		Dress(Fill(keys, null, new List<Component>()), keys.name);
+		Serve(keys, keys);
 		// The network manager's player prefab (fields of the engine's own types are not filled above).
 		GameObject player = Prefab<UnityEngine.Networking.NetworkIdentity>("SrGamePlayer").gameObject;
 		Fill(player.AddComponent<SrGamePlayer>(), null, new List<Component>());
@@ -127,8 +151,23 @@ public static class Scenes
 		root.SetActive(true);
 	}
 
-	// One frame of the engine; scene 1 comes in once loaded, the clicks asked for go to buttons that show them and the
-	// texts asked for are typed, one at a time, into the input field that has the focus.
+	// A list that is its own data source, and the object that takes its events.
+	static void Serve<T>(ListUi<T> list, Component events)
+	{
+		list.m_DataSourceGameObject = list.gameObject;
+		list.m_ListEventsGameObject = events.gameObject;
+	}
+
+	// A colour or logo row shows no text: its button (the row's prefab button) is labelled for the host's clicks.
+	static void Label<T>(ListUi<T> list, string label)
+	{
+		ListElementUi<T> row = list.GetComponentInChildren<ScrollListUi>(true).m_ListElement.GetComponent<ListElementUi<T>>();
+		row.m_Button = null;
+		row.m_PrefabButton.m_Prefab.GetComponent<Text>().text = label;
+	}
+
+	// One frame of the engine; scene 1 comes in once loaded, the clicks asked for go to buttons that show them (once they
+	// can be clicked) and the texts asked for are typed, one at a time, into the input field that has the focus.
 	public static void Frame()
 	{
 		EngineLoop.Frame(1f / 60f);
@@ -142,7 +181,7 @@ public static class Scenes
 		{
 			Text label = button.gameObject.GetComponentInChildren<Text>();
 			string click = label == null ? null : ms_Clicks.Find(label.text.Contains);
-			if (click != null && ms_Clicks.Remove(click))
+			if (click != null && button.IsInteractable() && ms_Clicks.Remove(click))
 			{
 				Debug.LogFormat("Clicking {0}", label.text);
 				button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });

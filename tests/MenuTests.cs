@@ -22,16 +22,16 @@ public class MenuTests : IDisposable
         LoginPanelUi.MultiPlayer = false;
     }
 
-    static MainMenuUi Menu => Manager.Exists() ? Manager.GetUIManager().GetMainMenuUi() : null;
+    internal static MainMenuUi Menu => Manager.Exists() ? Manager.GetUIManager().GetMainMenuUi() : null;
 
-    static bool Until(Func<bool> done)
+    internal static bool Until(Func<bool> done)
     {
         for (int n = 0; n < 1200 && !done(); n++)
             Scenes.Frame();
         return done();
     }
 
-    static void Click(Button button)
+    internal static void Click(Button button)
     {
         button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
     }

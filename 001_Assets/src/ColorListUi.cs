@@ -27,4 +27,16 @@ public class ColorListElementUi : ListElementUi<Color>
     }
 }
 
-public class ColorListUi : ItemScrollListUi<Color> {}
+/// <summary>
+/// Data source for the colour lists: the company colours.
+/// </summary>
+public class ColorListUi : ItemScrollListUi<Color>, IListDataSource<Color>
+{
+    public int Count { get { return SrColors.CompanyColors.Length; } }
+
+    public Color this[int _index] { get { return SrColors.CompanyColors[_index]; } }
+
+    public void RefreshData()
+    {
+    }
+}

@@ -30,8 +30,29 @@ public class DebugOptions : MonoBehaviour
     public delegate void HideReportBugOptionUpdated( bool hide );
     public static event HideReportBugOptionUpdated OnHideReportBugOptionUpdate = null;
 
+    // The keys set here are the default key mapping: Load falls back on them for options without keys.
     [InspectAttribute]
-    public UserOptions m_UserOptions;
+    public UserOptions m_UserOptions = new UserOptions
+    {
+        m_Keys = new List<KeyRemap>
+        {
+            new KeyRemap { m_ID = "ScrollUp", m_Key = KeyCode.W },
+            new KeyRemap { m_ID = "ScrollDown", m_Key = KeyCode.S },
+            new KeyRemap { m_ID = "ScrollLeft", m_Key = KeyCode.A },
+            new KeyRemap { m_ID = "ScrollRight", m_Key = KeyCode.D },
+            new KeyRemap { m_ID = "RotateCameraLeft", m_Key = KeyCode.Q },
+            new KeyRemap { m_ID = "RotateCameraRight", m_Key = KeyCode.E },
+            new KeyRemap { m_ID = "ResetCameraYaw", m_Key = KeyCode.R },
+            new KeyRemap { m_ID = "ZoomIn", m_Key = KeyCode.PageUp },
+            new KeyRemap { m_ID = "ZoomOut", m_Key = KeyCode.PageDown },
+            new KeyRemap { m_ID = "AttackMove", m_Key = KeyCode.G },
+            new KeyRemap { m_ID = "FollowSelected", m_Key = KeyCode.Space },
+            new KeyRemap { m_ID = "Stop", m_Key = KeyCode.H },
+            new KeyRemap { m_ID = "ToggleWeapons", m_Key = KeyCode.Tab },
+            new KeyRemap { m_ID = "SelectAgentsOnScreen", m_Key = KeyCode.Z },
+            new KeyRemap { m_ID = "SelectAllAgents", m_Key = KeyCode.C },
+        }
+    };
     [InspectAttribute]
     public bool m_RemoveCivs;
     [InspectAttribute]
@@ -577,6 +598,9 @@ public class DebugOptions : MonoBehaviour
         {
             return;
         }
+
+        // The screen log on the debug text: the frame rate, the debug pages and the timed lines.
+        VelleZo.Update();
 
         DoDevModeKeyCommands();
 

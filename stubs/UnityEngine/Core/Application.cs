@@ -26,8 +26,9 @@ namespace UnityEngine
 
 		public static void Quit() => EngineLoop.Quit();
 
-		// No browser and no screen here.
-		public static void OpenURL(string url) { }
+		// No browser here: the address is printed.
+		public static void OpenURL(string url) => Console.WriteLine("Opening " + url);
+		// No screen here.
 		public static void CaptureScreenshot(string filename) { }
 		public static void CaptureScreenshot(string filename, int superSize) { }
 

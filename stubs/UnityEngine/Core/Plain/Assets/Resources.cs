@@ -2,6 +2,7 @@
 // and Resources only what the host puts in; the operations are done at once).
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -35,7 +36,8 @@ namespace UnityEngine
 		public static void Add(string path, Object asset) => ms_assets[path] = asset;
 		public static Object Load(string path) => path != null && ms_assets.TryGetValue(path, out Object o) && o ? o : null;
 		public static T Load<T>(string path) where T : Object => Load(path) as T;
-		public static T[] LoadAll<T>(string path) where T : Object => new T[0];
+		// The assets of that type in the folder and below it.
+		public static T[] LoadAll<T>(string path) where T : Object => ms_assets.Where(a => a.Key.StartsWith(path + "/") && a.Value is T && a.Value).Select(a => (T)a.Value).ToArray();
 
 		// The objects the engine has in memory, active or not.
 		public static T[] FindObjectsOfTypeAll<T>() where T : Object => Object.Live(typeof(T)).ConvertAll(o => (T)o).ToArray();

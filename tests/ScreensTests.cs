@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Assets.Scripts.ui.EventPopUp;
+using Assets.Scripts.ui.Mail;
+using Assets.Scripts.ui.MainMenu;
+using UnityEngine;
+using UnityEngine.UI;
+using Messaging;
+using Xunit;
+
+// The game's screens, started as the host does and driven through their own buttons and calls.
+[Collection("Engine")]
+public class ScreensTests : IDisposable
+{
+    public ScreensTests()
+    {
+        EngineLoop.Reset();
+        // The default keys are taken once a run, from the first options loaded: let them be the scene's DebugOptions'.
+        typeof(DebugOptions).GetField("m_DefaultKeys", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+    }
+
+    public void Dispose()
+    {
+        EngineLoop.Reset();
+        StartTests.DropHandlersOfDestroyedObjects();
+        UnityEngine.Networking.NetworkServer.Reset();
+    }
+
+    static MainMenuUi Menu => MenuTests.Menu;
+
+    static bool Until(Func<bool> done) => MenuTests.Until(done);
+
+    static void Click(Button button) => MenuTests.Click(button);
+
+    [Fact]
+    public void ANewUsersColourAndLogoPickedOnTheConfigurePageLetInitializeStartAGame()
+    {
+        string name = "Screens " + Guid.NewGuid().ToString("N").Substring(0, 6);
+        Scenes.Run(3000, () => Manager.Exists() && Manager.ptr.GameInProgress, new[] { "LOGIN", "SINGLE", "NEW_USER", "CONFIRM", "COLOR", "LOGO", "INITIALIZE" }, new[] { name });
+        Assert.True(Manager.ptr.GameInProgress);
+        UserConfiguration saved = SaveGame.GetUser(name).UserConfiguration;
+        Assert.Contains(saved.UserColor, SrColors.CompanyColors);
+        Assert.Equal("Blank", saved.Logo);
+        Directory.Delete(SaveGame.GetUserFolder(name), true);
+    }
+
+    [Fact]
+    public void AKeyRemappedOnTheOptionsPageIsSavedAndLoadedBack()
+    {
+        Scenes.Run(3000, () => Menu != null && Menu.UserLoginUi.gameObject.activeInHierarchy, "LOGIN");
+        Menu.ShowSystem();
+        Menu.SystemPanelUi.ShowOptions();
+        KeyboardMappingListElementUi zoomIn = null;
+        Assert.True(Until(() => (zoomIn = UnityEngine.Object.FindObjectsOfType<KeyboardMappingListElementUi>().FirstOrDefault(row => row.KeyRemap.m_ID == "ZoomIn")) != null));
+        Click(zoomIn.m_KeyCodeButton.Button);
+        // The new key must have a name: the empty localisation sheet names none but "=".
+        Input.SetKey(KeyCode.Equals, true);
+        Scenes.Frame();
+        Scenes.Frame();
+        Input.SetKey(KeyCode.Equals, false);
+        Click(zoomIn.GetComponentInParent<KeyboardMappingListUi>().m_SaveButton.Button);
+
+        DebugOptions.LoadOptions();
+        Manager.GetKeyRemapper().Init();
+        Assert.Equal(KeyCode.Equals, Manager.GetKeyRemapper().m_KeyLookup["ZoomIn"].m_Key);
+        Assert.Equal(KeyCode.PageDown, Manager.GetKeyRemapper().m_KeyLookup["ZoomOut"].m_Key);
+    }
+
+    static void StartSinglePlayer()
+    {
+        Scenes.Runner = GameRunner.GameType.SinglePlayer;
+        try
+        {
+            Scenes.Run(3000, () => Manager.Exists() && Manager.ptr.GameInProgress && Manager.GetUIManager().GameUiVisible());
+        }
+        finally
+        {
+            Scenes.Runner = null;
+        }
+        // The runner hands out every blueprint in the frame after the game starts.
+        Scenes.Frame();
+        Scenes.Frame();
+    }
+
+    [Fact]
+    public void AResearchStartedOnTheResearchPageAwardsItsBlueprintAndItsMessageBringsThePageBack()
+    {
+        StartSinglePlayer();
+        ItemManager.ItemData item = new ItemManager.ItemData { m_ID = 901, m_Slot = ItemSlotTypes.Gear, m_PlayerHasPrototype = true, m_AbilityIDs = new List<int>() };
+        Manager.GetItemManager().GetAllItems().Add(item);
+        Manager.Command(Manager.ManagerCommands.ShowResearch, null);
+        Assert.True(Until(() => Menu.ItemResearchUi.IsVisible()));
+        Click(Menu.ItemResearchUi.ResearchButton);
+        Assert.True(item.IsResearching());
+
+        // The game is paused while the menu is up; the debug multiplier shortens the research to seconds.
+        DebugOptions.Get().m_DEBUG_ResearchMul = 1000f;
+        Manager.GetUIManager().DoToggleMainMenu();
+        Assert.True(Until(() => item.PlayerHasBlueprints));
+        Assert.True(item.ResearchComplete);
+        Assert.False(item.IsResearching());
+        EventPopUpListElementUi message = null;
+        Assert.True(Until(() => (message = UnityEngine.Object.FindObjectsOfType<EventPopUpListElementUi>().FirstOrDefault(row => row.m_MessageText.text.Contains("RESEARCH_COMPLETE_MSG"))) != null));
+        Assert.False(Menu.IsVisible());
+        Click(message.m_Button);
+        Assert.True(Until(() => Menu.ItemResearchUi.IsVisible()));
+    }
+
+    [Fact]
+    public void ADeliveredMessageIsListedOnTheMailPageAndOpensFromItsRow()
+    {
+        StartSinglePlayer();
+        // A level's story line with one message, under the message manager.
+        GameObject stories = new GameObject("Stories");
+        stories.transform.SetParent(Manager.GetMessageManager().transform);
+        StoryLine story = new GameObject("Story").AddComponent<StoryLine>();
+        story.transform.SetParent(stories.transform);
+        story.m_StoryLineTitleToken = "STORY_TITLE";
+        GameMessage message = new GameObject("Message").AddComponent<GameMessage>();
+        message.transform.SetParent(story.transform);
+        message.m_MessageHeadingToken = "MESSAGE_HEADING";
+        message.m_MessageToken = "MESSAGE_TEXT";
+        message.MessageId = 1;
+        Manager.GetMessageManager().m_Stories = stories;
+        Manager.GetMessageManager().DeliverMessage(message);
+
+        Manager.GetUIManager().ShowMail();
+        MailPanelUi mail = Menu.MailPanelUi;
+        ListElementUi<GameMessageData> row = null;
+        Assert.True(Until(() => (row = UnityEngine.Object.FindObjectsOfType<ListElementUi<GameMessageData>>().FirstOrDefault()) != null));
+        Click(row.m_Button);
+        Assert.Contains("MESSAGE_HEADING", mail.MailMessageUi.m_MessageHeading.text);
+        Assert.True(Manager.GetMessageManager().GetMessageData(1).IsRead());
+    }
+}
