@@ -1,8 +1,9 @@
 // The scenes as the engine would load them. Scene 0 holds the loader and its loading screen; scene 1, put in when
-// the loader asks for it, holds Manager and UIManager. The prefabs that the scenes point at are game objects with the
-// game's own components under an inactive holder (assets are not in the scene); their references inside a prefab
-// are filled with children, serialized arrays, lists and strings are empty rather than null (as the engine loads
-// them), and art is left blank. Everything else is the game's own code.
+// the loader asks for it, holds Manager, UIManager and the other managers. The prefabs that the scenes point at are
+// game objects with the game's own components under an inactive holder (assets are not in the scene); their
+// references inside a prefab are filled with children, a reference to a scene manager points at the scene's own,
+// serialized arrays, lists and strings are empty rather than null (as the engine loads them), and art is left blank.
+// Everything else is the game's own code.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -22,6 +23,8 @@ public static class Scenes
 	// container: on its prefab) and children that it looks for in them, by the name of the field that points at them.
 	static readonly Dictionary<string, Type[]> ms_Has = new Dictionary<string, Type[]>
 	{
+		{ "m_CoverIcon", new[] { typeof(CoverIcon) } },
+		{ "m_MoveIcon", new[] { typeof(Animator) } },
 		{ "m_DebugText_template", new[] { typeof(Text) } },
 		{ "m_LoginButtonContainer", new[] { typeof(Button), typeof(Text) } },
 		{ "m_InitializeButtonContainer", new[] { typeof(Button), typeof(Text) } },
@@ -46,7 +49,27 @@ public static class Scenes
 		{ "PlayersListUi", new[] { typeof(ScrollListUi) } },
 	};
 
+	// Scene 1's managers: the ones that Manager and the others look up in the scene; a reference to one points at it.
+	static readonly Type[] ms_SceneManagers = { typeof(DebugOptions), typeof(TextManager), typeof(SrNetworkManager), typeof(AudioManager), typeof(ColorLibrary), typeof(SrColors), typeof(LightingManager), typeof(ItemManager), typeof(AbilityManager), typeof(InfoManager), typeof(WeaponManager), typeof(WardrobeManager), typeof(IdentityManager), typeof(FactionManager), typeof(MapPing), typeof(DMMap), typeof(ProgressionManager), typeof(QuestManager), typeof(MessageManager), typeof(LocationManager), typeof(EffectManager), typeof(SpawnManager), typeof(FakeCivManager), typeof(AIWorld), typeof(sCamera), typeof(InputControl), typeof(FontStyleLibrary), typeof(CallbackManager), typeof(MoneyManager), typeof(TileMap), typeof(Manager), typeof(UIManager) };
+	// The components that a character's code looks up on itself (UID before Abilities), an agent's and a civilian's
+	// own, and the prefabs that characters point at (the wardrobe's rigs, whose configurations the wardrobe manager
+	// gathers), by the name of the field.
+	static readonly Type[] ms_Character = { typeof(UnityEngine.Networking.NetworkIdentity), typeof(UID), typeof(Animator), typeof(NavMeshAgent), typeof(Modifiers), typeof(Health), typeof(Stunable), typeof(Energy), typeof(Abilities), typeof(Items), typeof(Weapons), typeof(Wardrobe), typeof(Identity), typeof(Effects), typeof(Selectable), typeof(FaceDirection), typeof(Cloneable) };
+	static readonly Type[] ms_Agent = { typeof(Skills), typeof(RelayBeaconConnection), typeof(AgentAI) };
+	static readonly Type[] ms_Civilian = { typeof(Talkable), typeof(CivilianAI) };
+	static readonly Dictionary<string, Type[]> ms_Templates = new Dictionary<string, Type[]>
+	{
+		{ "m_ShieldTemplate", new[] { typeof(SphereCollider), typeof(DamageReciever), typeof(Shield) } },
+		{ "m_MaleRig", new[] { typeof(RigReference) } },
+		{ "m_FemaleRig", new[] { typeof(RigReference) } },
+	};
+	// The references of characters and managers that the game links at run time or makes itself when they are left
+	// empty, and the story's quests, which are content that is not here.
+	static readonly string[] ms_Empty = { "m_Hijacker", "m_Owner", "m_StealthTransform", "m_Client", "iconContainer", "m_BaseQuestTemplate" };
+
 	static Transform ms_Prefabs;
+	static readonly List<Component> ms_Managers = new List<Component>();
+	static readonly HashSet<GameObject> ms_Characters = new HashSet<GameObject>();
 	static bool ms_SceneOne;
 	static Dictionary<GameObject, string> ms_Shown = new Dictionary<GameObject, string>();
 	static readonly List<string> ms_Clicks = new List<string>();
@@ -75,13 +98,47 @@ public static class Scenes
 		root.SetActive(true);
 	}
 
-	// Scene 1: Manager, which makes the other managers, and UIManager with the prefabs the scene gives it.
+	// Scene 1: the managers (Manager makes those it lacks), UIManager with the prefabs the scene gives it, and the
+	// characters' prefabs, with the plain data that the game needs to run.
 	static void LoadSceneOne()
 	{
 		GameObject root = new GameObject("Game");
 		root.SetActive(false);
-		foreach (Type t in new[] { typeof(DebugOptions), typeof(TextManager), typeof(SrNetworkManager), typeof(AudioManager), typeof(ColorLibrary), typeof(SrColors), typeof(LightingManager), typeof(ItemManager), typeof(AIWorld), typeof(sCamera), typeof(CallbackManager), typeof(MoneyManager), typeof(TileMap), typeof(Manager), typeof(UIManager) })
-			Dress(Fill(Child(t, t.Name, root.transform), ms_Prefabs, new List<Component>()), t.Name);
+		ms_Managers.Clear();
+		ms_Characters.Clear();
+		foreach (Type t in ms_SceneManagers)
+			ms_Managers.Add(Child(t, t.Name, root.transform));
+		// The agents' prefabs, one a class, also the manager's by prefab index, and a civilian's.
+		AIWorld world = root.GetComponentInChildren<AIWorld>(true);
+		AgentAI[] agents = Array.ConvertAll(AgentAI.AgentClasses.ToArray(), c => Character<AgentAI>(c + "Prefab", GroupID.Resistance, WardrobeManager.WardrobeTypeGroups.StandardAgents[(int)c], ms_Agent));
+		for (int i = 0; i < agents.Length; i++)
+			agents[i].m_MyPrefabIndex = (int)(agents[i].m_Class = (AgentAI.AgentClass)i);
+		root.GetComponentInChildren<Manager>(true).m_Agents = agents;
+		world.m_SoldierPrefab = agents[(int)AgentAI.AgentClass.Soldier];
+		world.m_SupportPrefab = agents[(int)AgentAI.AgentClass.Support];
+		world.m_AssassinPrefab = agents[(int)AgentAI.AgentClass.Assassin];
+		world.m_HackerPrefab = agents[(int)AgentAI.AgentClass.Hacker];
+		world.m_CivTemplate = new[] { Character<CivilianAI>("CivilianPrefab", GroupID.Civs, WardrobeManager.WardrobeType.Civilian, ms_Civilian) };
+		SrNetworkManager network = root.GetComponentInChildren<SrNetworkManager>(true);
+		network.spawnPrefabs.AddRange(agents.Select(a => a.gameObject).Append(world.m_CivTemplate[0].gameObject));
+		foreach (Component manager in ms_Managers)
+			Dress(Fill(manager, ms_Prefabs, new List<Component>()), manager.GetType().Name);
+		// The wardrobe's plainest data: a palette of each kind and a skin material for every wardrobe type; its
+		// configuration map gathers the characters' wardrobes.
+		WardrobeManager wardrobe = root.GetComponentInChildren<WardrobeManager>(true);
+		float[] everyType = Enumerable.Repeat(1f, Enum.GetValues(typeof(WardrobeManager.WardrobeType)).Length).ToArray();
+		foreach (List<WardrobeManager.ColorPallet> palettes in new[] { wardrobe.m_SkinColorPallets, wardrobe.m_HairColorPallets, wardrobe.m_ClothesColorPallets })
+			palettes.Add(new WardrobeManager.ColorPallet { m_Name = "Plain", m_Weights = everyType, m_Colors = Enumerable.Repeat(Color.white, 5).ToArray() });
+		wardrobe.m_MaterialItems.Add(new WardrobeManager.MaterialItem { m_UID = 1, m_MaterialSlot = WardrobeManager.MaterialSlot.Skin, m_Weights = everyType, m_MeshIDs = new List<int>(), m_Material = new Material((Shader)null) });
+		Child<WardrobeTypeConfigMap>("WardrobeTypeConfigurations", wardrobe.transform);
+		// The damage multipliers, one for each kind of ammunition (and of target), all plain.
+		WeaponManager weapons = root.GetComponentInChildren<WeaponManager>(true);
+		float[] everyAmmo = Enumerable.Repeat(1f, Enum.GetValues(typeof(WeaponAmmoType)).Length).ToArray();
+		weapons.m_BaseShieldDamageMultiplier = weapons.m_BaseArmorDamageMultiplier = weapons.m_BaseEMPMultiplier = everyAmmo;
+		weapons.m_BaseDamageMultiplier = Array.ConvertAll(Enum.GetNames(typeof(Assets.Scripts.SlotMachine.SlotMachineDefinition.SpecCategory)), n => new WeaponManager.ListOfFloats { m_Values = everyAmmo });
+		// The names sheet is a data asset that is not here: plain names, the first five men's (the ones the game
+		// picks now and then for a man), the next five women's.
+		root.GetComponentInChildren<IdentityManager>(true).m_NamesXML = new TextAsset("<table><sheet name=\"FullNames\">" + string.Concat(Enumerable.Range(0, 10).Select(i => string.Format("<row name=\"{0}\"><cell name=\"first\">First{0}</cell><cell name=\"last\">Last{0}</cell><cell name=\"gender\">{1}</cell></row>", i, i < 5 ? "M" : "F"))) + "</sheet></table>");
 		// The lighting of each district (blank values).
 		for (District d = District.RedLight; d < District.COUNT; d++)
 			((LightingSettings)Fill(Child<LightingSettings>(d.ToString(), root.GetComponentInChildren<LightingManager>(true).transform), null, new List<Component>())).m_District = d;
@@ -95,8 +152,11 @@ public static class Scenes
 		Resources.Add(ui.m_SplashSequence, Prefab<SplashSequenceUi>(ui.m_SplashSequence).gameObject);
 		// The network manager's player prefab (fields of the engine's own types are not filled above).
 		GameObject player = Prefab<UnityEngine.Networking.NetworkIdentity>("SrGamePlayer").gameObject;
-		Fill(player.AddComponent<SrGamePlayer>(), null, new List<Component>());
-		root.GetComponentInChildren<SrNetworkManager>(true).playerPrefab = player;
+		foreach (Type t in new[] { typeof(SrGamePlayer), typeof(Client), typeof(SrQuestManagerPlayer), typeof(SRChatNetworkPlayer) })
+			Fill(player.AddComponent(t), null, new List<Component>());
+		network.playerPrefab = player;
+		// The chat of the game's screen, which the player's chat looks up.
+		Fill(Child<SRChat>("SRChat", root.transform), null, new List<Component>());
 		if (Runner != null)
 			Child<GameRunner>("GameRunner", root.transform).m_GameType = Runner.Value;
 		root.SetActive(true);
@@ -170,6 +230,26 @@ public static class Scenes
 		return t.IsInstanceOfType(go.transform) ? go.transform : go.AddComponent(t);
 	}
 
+	static T Character<T>(string name, GroupID group, WardrobeManager.WardrobeType wardrobe, Type[] has) where T : AIEntity
+	{
+		GameObject go = Template(name, ms_Character.Concat(has));
+		go.GetComponent<UID>().m_Group = group;
+		go.GetComponent<Wardrobe>().m_WardrobeType = wardrobe;
+		return go.GetComponent<T>();
+	}
+
+	// A character's prefab, or a prefab that characters point at: the given components on one object, filled.
+	static GameObject Template(string name, IEnumerable<Type> has)
+	{
+		GameObject go = Child<Transform>(name, ms_Prefabs).gameObject;
+		ms_Characters.Add(go);
+		foreach (Type t in has)
+			go.AddComponent(t);
+		foreach (Component c in go.GetComponents<Component>())
+			Fill(c, null, new List<Component>());
+		return go;
+	}
+
 	static T Prefab<T>(string name) where T : Component
 	{
 		T c = Child<T>(name, ms_Prefabs);
@@ -193,7 +273,7 @@ public static class Scenes
 	}
 
 	// Fills the serialized fields left empty: references go to new objects under parent (null: under the component
-	// itself) or to the component above that has the type.
+	// itself), to the component above that has the type or to the scene's manager of that type.
 	static Component Fill(Component c, Transform parent, List<Component> path)
 	{
 		path.Add(c);
@@ -213,9 +293,16 @@ public static class Scenes
 			return Array.CreateInstance(t.GetElementType(), 0);
 		if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))
 			return Activator.CreateInstance(t);
-		Component above = path.FindLast(p => p.GetType() == t && p != path[path.Count - 1] && !(p is PrefabContainer));
+		Component above = path.FindLast(p => p.GetType() == t && p != path[path.Count - 1] && !(p is PrefabContainer)) ?? ms_Managers.Find(m => m.GetType() == t);
 		if (above != null)
 			return above;
+		GameObject character = path.Count > 0 && ms_Characters.Contains(path[0].gameObject) ? path[0].gameObject : null;
+		if ((character != null || (path.Count > 0 && ms_Managers.Contains(path[0]))) && ms_Empty.Contains(name))
+			return null;
+		// A character's reference: its own component, a template's prefab or a bone or node (a child); a link that
+		// the game makes stays empty.
+		if (character != null && typeof(Component).IsAssignableFrom(t) && t != typeof(Transform))
+			return (object)character.GetComponent(t) ?? (ms_Templates.TryGetValue(name, out Type[] template) ? (ms_Characters.FirstOrDefault(c => c.name == name.Substring(2)) ?? Template(name, template)).GetComponent(t) : null);
 		if (t == typeof(GameObject))
 			return Child<Transform>(name, parent).gameObject;
 		if (typeof(Component).IsAssignableFrom(t))

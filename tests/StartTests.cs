@@ -20,7 +20,7 @@ public class StartTests : IDisposable
 
     // The game's static events outlive the objects that subscribed to them (some never unsubscribe, as they live
     // as long as the game): the next test must not call the objects that the start made and Reset destroyed.
-    static void DropHandlersOfDestroyedObjects()
+    internal static void DropHandlersOfDestroyedObjects()
     {
         foreach (Type type in typeof(Manager).Assembly.GetTypes())
         {

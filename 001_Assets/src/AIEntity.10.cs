@@ -51,6 +51,8 @@ public partial class AIEntity
                 ms_AnimStateHashToName[Animator.StringToHash(s)] = s;
         }
         m_UID = GetComponent<UID>();
+        // The character's stats, drawn from the ranges of its StatsBase (at random without one).
+        m_Stats = new Stats(GetComponent<StatsBase>(), this);
         m_AIWorld = AIWorld.Get();
         m_Weapons = GetComponent<Weapons>();
         m_Abilities = GetComponent<Abilities>();

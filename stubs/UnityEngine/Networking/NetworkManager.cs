@@ -95,10 +95,22 @@ namespace UnityEngine.Networking
 			return null;
 		}
 
+		// The client's handlers, and the prefabs that the server may spawn: the player's and the listed ones.
 		private void RegisterClientMessages(NetworkClient netClient)
 		{
 			netClient.RegisterHandler(MsgType.Connect, OnClientConnectInternal);
 			netClient.RegisterHandler(MsgType.Disconnect, OnClientDisconnectInternal);
+			if (playerPrefab != null)
+			{
+				ClientScene.RegisterPrefab(playerPrefab);
+			}
+			foreach (GameObject prefab in spawnPrefabs)
+			{
+				if (prefab != null)
+				{
+					ClientScene.RegisterPrefab(prefab);
+				}
+			}
 		}
 
 		public void StopHost()

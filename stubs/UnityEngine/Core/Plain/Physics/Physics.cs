@@ -56,7 +56,7 @@ namespace UnityEngine
 			"Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null,
 			"Ground", "GroundScenery", "Scenery", "SceneryYawEnabled", "Cover", "Characters", "CharacterInCover", "Vehicles",
 			"DynamicObjects", "Weapons", "Target", "Selectable", "PopOutOfCoverProxy", "Shield", "LOSBlockerOnly", "CameraHelper",
-			"Debug", null, null, null, null, null, null, null,
+			"Debug", "DMMap", null, null, null, null, null, null,
 		};
 
 		int m_Mask;
