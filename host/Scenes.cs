@@ -52,6 +52,9 @@ public static class Scenes
 		{ "m_LineTemplate", new[] { typeof(Image) } },
 		{ "m_MailMessageContainer", new[] { typeof(Assets.Scripts.ui.Mail.MailMessageUi) } },
 		{ "m_MailListContainer", new[] { typeof(Assets.Scripts.ui.Mail.MailListUi) } },
+		{ "m_EntityInfoPanelUi", new[] { typeof(EntityInfoPanel) } },
+		{ "m_AgentSelectorContainer", new[] { typeof(AgentSelectorPanelUi) } },
+		{ "m_TeleportHijackedEntitiesGroup", new[] { typeof(Button) } },
 	};
 	static readonly Dictionary<string, Type[]> ms_Holds = new Dictionary<string, Type[]>
 	{
@@ -88,10 +91,10 @@ public static class Scenes
 
 	// Scene 1's managers: the ones that Manager and the others look up in the scene; a reference to one points at it.
 	static readonly Type[] ms_SceneManagers = { typeof(DebugOptions), typeof(TextManager), typeof(SrNetworkManager), typeof(AudioManager), typeof(ColorLibrary), typeof(SrColors), typeof(LightingManager), typeof(ItemManager), typeof(AbilityManager), typeof(InfoManager), typeof(WeaponManager), typeof(WardrobeManager), typeof(IdentityManager), typeof(FactionManager), typeof(MapPing), typeof(DMMap), typeof(ProgressionManager), typeof(QuestManager), typeof(MessageManager), typeof(LocationManager), typeof(EffectManager), typeof(SpawnManager), typeof(FakeCivManager), typeof(AIWorld), typeof(sCamera), typeof(InputControl), typeof(FontStyleLibrary), typeof(CallbackManager), typeof(MoneyManager), typeof(TileMap), typeof(Manager), typeof(UIManager) };
-	// The components that a character's code looks up on itself (UID before Abilities), an agent's and a civilian's
-	// own, and the prefabs that characters point at (the wardrobe's rigs, whose configurations the wardrobe manager
-	// gathers), by the name of the field.
-	static readonly Type[] ms_Character = { typeof(UnityEngine.Networking.NetworkIdentity), typeof(UID), typeof(Animator), typeof(NavMeshAgent), typeof(Modifiers), typeof(Health), typeof(Stunable), typeof(Energy), typeof(Abilities), typeof(Items), typeof(Weapons), typeof(Wardrobe), typeof(Identity), typeof(Effects), typeof(Selectable), typeof(FaceDirection), typeof(Cloneable) };
+	// The components that a character's code looks up on itself (UID before Abilities) and its minimap icon, an
+	// agent's and a civilian's own, and the prefabs that characters point at (the wardrobe's rigs, whose configurations
+	// the wardrobe manager gathers), by the name of the field.
+	static readonly Type[] ms_Character = { typeof(UnityEngine.Networking.NetworkIdentity), typeof(UID), typeof(Animator), typeof(NavMeshAgent), typeof(Modifiers), typeof(Health), typeof(Stunable), typeof(Energy), typeof(Abilities), typeof(Items), typeof(Weapons), typeof(Wardrobe), typeof(Identity), typeof(Effects), typeof(Selectable), typeof(FaceDirection), typeof(Cloneable), typeof(UIEntityInterface), typeof(DMMapIconSR) };
 	static readonly Type[] ms_Agent = { typeof(Skills), typeof(RelayBeaconConnection), typeof(AgentAI) };
 	static readonly Type[] ms_Civilian = { typeof(Talkable), typeof(CivilianAI) };
 	static readonly Dictionary<string, Type[]> ms_Templates = new Dictionary<string, Type[]>
@@ -113,6 +116,8 @@ public static class Scenes
 	static readonly List<string> ms_Typed = new List<string>();
 	// The game's own test runner, placed in scene 1 when asked for (its other settings keep their defaults).
 	public static GameRunner.GameType? Runner;
+	// The story's base quest, the quest manager's template, when a test gives one (the story is content that is not here).
+	public static QuestElement BaseQuest;
 
 	// Scene 0: the loader with its canvas, texts, progress bar and the (inactive) event system.
 	public static void LoadFirst()
@@ -187,6 +192,10 @@ public static class Scenes
 		LoginPanelUi login = ui.m_MainMenuUi.m_UserLoginUi;
 		login.m_DefaultPage = login.m_GameModePanelUi;
 		ui.m_MainMenuUi.m_DefaultPage = login;
+		// The trackers' icons are art that is not here: a blank sprite for each kind of timer (none for no timer) and
+		// of status icon.
+		ui.m_EntityTimerSprites = Array.ConvertAll(Enum.GetNames(typeof(TimerIcons)), n => n == "NONE" ? null : new Sprite { name = n });
+		ui.m_EntityTrackerSprites = Array.ConvertAll(Enum.GetNames(typeof(TrackerIcons)), n => new Sprite { name = n });
 		// The system menu's save page lists the slots to save into.
 		((LoadSavePanelUi)ui.m_MainMenuUi.m_SystemPanelUi.m_SaveGameMenuPanelUi).m_LoadGamePanel = false;
 		// The label of the main menu's credits button. The credits pause the game and fade in and out with one fader: it
@@ -219,6 +228,7 @@ public static class Scenes
 		Fill(Child<SRChat>("SRChat", root.transform), null, new List<Component>());
 		if (Runner != null)
 			Child<GameRunner>("GameRunner", root.transform).m_GameType = Runner.Value;
+		root.GetComponentInChildren<QuestManager>(true).m_BaseQuestTemplate = BaseQuest;
 		root.SetActive(true);
 	}
 

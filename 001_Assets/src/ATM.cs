@@ -55,6 +55,7 @@ public class ATM : MonoBehaviour, InfoManager.IGetMapToolTipText, UIEntityInfo.I
 
     void Start () 
     {
+        m_MoneyManager = Manager.GetMoneyManager();
         MoneyManager.AddATMToList( this );
     }
 

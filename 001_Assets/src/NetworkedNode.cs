@@ -8,7 +8,7 @@ using Assets.Scripts.ui.Tracker;
 using UnityEngine;
 
 //Place these on objects that you want to behave as part of the security/power network.
-public class NetworkedNode : MonoBehaviour, ITrackerActivityTimerQuery
+public class NetworkedNode : MonoBehaviour, ITrackerActivityTimerQuery, ITrackerQuery
 {
 	public interface INetworkedNode
 	{

@@ -117,6 +117,10 @@ public class PowerNetwork : MonoBehaviour, NetworkedNode.INetworkedNode
 		m_NetworkedNode.PropagateUpdateState(_sound);
 	}
 
+	/// <summary>
+	/// Power has no countdown of its own to pass down: a stunned generator shows its stun on its own
+	/// Stunable's tracker, and the node's one timer is the security hack's (see SecurityNetwork).
+	/// </summary>
 	public void UpdateTimer()
 	{
 	}

@@ -247,6 +247,7 @@ public class RelayBeaconUi : MonoBehaviour, IAgentSelectorEvents
         // Includes inactive children, so the button is found even while its group is hidden.
         m_TeleportHijacked = m_TeleportHijackedEntitiesGroup.GetComponentInChildren<Button>(true);
         m_TeleportHijacked.onClick.AddListener(OnTeleportHijacked);
+        m_TeleportAllButton.onClick.AddListener(OnTeleportAll);
 
         // This panel takes selection callbacks from the agent selector, and keyboard selection is
         // turned off.

@@ -44,14 +44,15 @@ public class SecurityNetwork : MonoBehaviour, NetworkedNode.INetworkedNode
 	}
 
 	/// <summary>
-	/// Sent by Hackable when this node is hacked or restored.
+	/// Sent by Hackable when this node is hacked or restored; the node's other components (a door, a
+	/// turret) re-read IsSecure with the nodes below.
 	/// </summary>
 	public void MSG_Hacked(bool hacked)
 	{
 		if (m_Hacked != hacked)
 		{
 			m_Hacked = hacked;
-			UpdateState(true);
+			m_NetworkedNode.UpdateState(true);
 		}
 	}
 
@@ -68,8 +69,17 @@ public class SecurityNetwork : MonoBehaviour, NetworkedNode.INetworkedNode
 		m_NetworkedNode.PropagateUpdateState(_sound);
 	}
 
+	/// <summary>
+	/// Sent while this node's hack counts down: the time it has left goes down to the nodes it
+	/// unlocks, whose trackers show it.
+	/// </summary>
 	public void UpdateTimer()
 	{
+		Hackable hackable = GetComponent<Hackable>();
+		if (hackable != null)
+		{
+			m_NetworkedNode.PropagateTimer(hackable.GetActivityProgress(), TimerIcons.HackDepleting);
+		}
 	}
 
 	/// <summary>

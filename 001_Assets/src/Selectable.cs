@@ -130,6 +130,15 @@ public class Selectable : MonoBehaviour, ILoadSave
 		{
 			OnSelectedChanged(selected);
 		}
+		// The info panel shows the selected entity (the UI manager leaves out the player's own).
+		if (selected)
+		{
+			Manager.GetUIManager().OnEntitySelected(m_UID);
+		}
+		else
+		{
+			Manager.GetUIManager().OnEntityDeselected(m_UID);
+		}
 	}
 
 	public void _OnMouseEnter(List<AIEntity> playersSelectedEntities)

@@ -1,8 +1,9 @@
 /// <summary>
-/// Index into UIManager.m_EntityTimerSprites; NONE is last so that it finds no sprite.
+/// Index into UIManager.m_EntityTimerSprites; NONE, the default, is no timer.
 /// </summary>
 public enum TimerIcons
 {
+    NONE,
     Hacking,
     HackDepleting,
     Hijacking,
@@ -11,6 +12,5 @@ public enum TimerIcons
     SuspiciousDepleting,
     SuspiciousStalled,
     CallingReinforcements,
-    PlaceItem,
-    NONE
+    PlaceItem
 }

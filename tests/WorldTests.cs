@@ -1,0 +1,252 @@
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+// The world's objects in a game started as the host does: the level's objects (a relay beacon, a generator, a
+// security hub, a door, an ATM, cameras, terminals...) are placed as a level holds them, and driven through the
+// game's own entry points.
+[Collection("Engine")]
+public class WorldTests : IDisposable
+{
+    static uint ms_NextId = 9000;
+    RelayBeacon m_Beacon;
+
+    public WorldTests()
+    {
+        EngineLoop.Reset();
+    }
+
+    public void Dispose()
+    {
+        Scenes.Runner = null;
+        Scenes.BaseQuest = null;
+        EngineLoop.Reset();
+        UnityEngine.Networking.NetworkServer.Reset();
+        StartTests.DropHandlersOfDestroyedObjects();
+    }
+
+    // A single-player game started by the game runner, with a level's beacon, until the owned agent stands there.
+    AgentAI StartGame()
+    {
+        Scenes.Runner = GameRunner.GameType.SinglePlayer;
+        Scenes.Run(3000, () =>
+        {
+            if (m_Beacon == null && Manager.Exists())
+                m_Beacon = SceneOneTests.PlaceLevel();
+            return AgentAI.GetAgents().Count > 0 && AgentAI.GetAgents()[0].m_Stack.IsEmpty();
+        });
+        Assert.NotEmpty(AgentAI.GetAgents());
+        return AgentAI.GetAgents()[0];
+    }
+
+    // A level's object: its components, set up as the level saved them, then woken.
+    static GameObject Place(string _name, Vector3 _pos, Action<GameObject> _setup, params Type[] _has)
+    {
+        GameObject go = new GameObject(_name);
+        go.SetActive(false);
+        go.transform.position = _pos;
+        foreach (Type t in _has)
+            go.AddComponent(t);
+        UID uid = go.GetComponent<UID>();
+        if (uid != null)
+            uid.m_StaticUniqueID = ++ms_NextId;
+        _setup?.Invoke(go);
+        go.SetActive(true);
+        return go;
+    }
+
+    // One walk-up point, where the agent stands.
+    static void Point(BasicInteractable _bi, Vector3 _at)
+    {
+        Transform start = new GameObject("StartPoint").transform;
+        start.SetParent(_bi.transform, false);
+        start.position = _at;
+        _bi.m_InteractionData.Add(new BasicInteractable.InteractionData { m_StartPoint = start });
+        _bi.m_StartAnimTriggers = _bi.m_Anims = _bi.m_EndAnimTriggers = new string[0];
+        _bi.m_ListStartedInteraction = new System.Collections.Generic.List<uint>();
+    }
+
+    static void Link(GameObject _parent, GameObject _child)
+    {
+        _parent.GetComponent<NetworkedNode>().m_Children.Add(_child.GetComponent<NetworkedNode>());
+        _child.GetComponent<NetworkedNode>().m_Parents.Add(_parent.GetComponent<NetworkedNode>());
+    }
+
+    static bool Frames(Func<bool> _done, int _max = 3000)
+    {
+        for (int n = 0; n < _max && !_done(); n++)
+            Scenes.Frame();
+        return _done();
+    }
+
+    [Fact]
+    public void AHackedHubUnlocksItsDoorUntilTheHackRunsOut()
+    {
+        AgentAI agent = StartGame();
+        GameObject generator = Place("Generator", new Vector3(20f, 0f, 0f), g => g.GetComponent<PowerNetwork>().m_GeneratesPower = true, typeof(NetworkedNode), typeof(PowerNetwork));
+        GameObject hub = Place("SecurityHub", agent.transform.position, h =>
+        {
+            Hackable hack = h.GetComponent<Hackable>();
+            hack.m_hackerLevelRequired = 0;
+            hack.m_TimeToRemainHacked = 2f;
+            Point(h.GetComponent<BasicInteractable>(), agent.transform.position);
+        }, typeof(UID), typeof(NetworkedNode), typeof(SecurityNetwork), typeof(Hackable), typeof(BasicInteractable), typeof(UIEntityInterface));
+        GameObject door = Place("Door", new Vector3(30f, 0f, 0f), d =>
+        {
+            Link(generator, d);
+            Link(hub, d);
+            d.GetComponent<Door>().m_Doors = new Transform[0];
+            d.GetComponent<Door>().m_RequiredSecurityPass = SecurityKey.AlwaysLocked;
+        }, typeof(UID), typeof(Animation), typeof(NetworkedNode), typeof(SecurityNetwork), typeof(PowerNetwork), typeof(Door), typeof(UIEntityInterface));
+        Scenes.Frame();
+        Door theDoor = door.GetComponent<Door>();
+        Assert.True(theDoor.IsSecure && theDoor.Powered);
+
+        agent.PushStateBasicInteract(hub.GetComponent<BasicInteractable>(), true, false, MoveType.RUN);
+        Assert.True(Frames(() => !theDoor.IsSecure, 600), "the door is still locked");
+        Assert.True(hub.GetComponent<Hackable>().IsHacked());
+        // The hub's tracker shows it hacked, the door's shows the time the hack has left.
+        EntityTrackerUi hubTracker = hub.GetComponent<UIEntityInterface>().EntityTrackerUi, doorTracker = door.GetComponent<UIEntityInterface>().EntityTrackerUi;
+        Assert.True(Frames(() => doorTracker.gameObject.activeSelf && doorTracker.m_ActivityTimer.m_TimerImage.fillAmount > 0f, 30), "no countdown on the door");
+        Assert.Equal("HackDepleting", doorTracker.m_ActivityTimer.m_ActivityIconImage.sprite.name);
+        Assert.Equal("Hacked", hubTracker.m_TrackerIcon.m_IconImage.sprite.name);
+        Assert.True(Frames(() => theDoor.IsSecure, 600), "the door stays unlocked");
+        Assert.False(hub.GetComponent<Hackable>().IsHacked());
+        Assert.Null(doorTracker.m_ActivityTimer.m_ActivityIconImage.sprite);
+    }
+
+    [Fact]
+    public void AQuestPingsItsBeaconOnTheMapUntilALaterStepRemovesItAndThePlayerPingsAPoint()
+    {
+        // The story: a quest that pings a relay beacon, and a later step that takes the ping away.
+        GameObject story = new GameObject("Story");
+        story.SetActive(false);
+        QuestElement quest = GameplayTests.Step<QuestElement>("Quest", GameplayTests.Step<QuestElement>("BaseQuest", story.transform, 1, true).transform, 2, true);
+        QRelayBeaconPings beaconPing = new GameObject("BeaconPing").AddComponent<QRelayBeaconPings>();
+        beaconPing.transform.SetParent(quest.transform, false);
+        GameplayTests.Step<QRemovePings>("RemovePings", quest.transform, 3, false).m_Targets.Add(beaconPing.transform);
+        Scenes.BaseQuest = story.GetComponentInChildren<QuestElement>(true);
+        StartGame();
+
+        QuestElement running = QuestManager.Get().GetQuestElement(2);
+        running.GetComponentInChildren<QRelayBeaconPings>().m_Beacons.Add(m_Beacon);
+        Assert.True(running.CanActivatePing());
+        running.ActivatePing();
+        Scenes.Frame();
+        Assert.Equal(new[] { m_Beacon.transform }, MapPing.Get().Pings.Select(p => p.GetTarget()));
+        QuestManager.Get().GetQuestBit(3).gameObject.SetActive(true);
+        Scenes.Frame();
+        Assert.Empty(MapPing.Get().Pings);
+
+        Manager.LocalPlayer.CreateCustomPing(new Vector3(5f, 0f, 5f));
+        Scenes.Frame();
+        Assert.Equal(new Vector3(5f, 0f, 5f), MapPing.Get().CustomPing.transform.position);
+        Assert.Equal(new[] { MapPing.Get().CustomPing.transform }, MapPing.Get().Pings.Select(p => p.GetTarget()));
+    }
+
+    [Fact]
+    public void AnAgentHacksAnAtmThatThenPaysIntoTheFunds()
+    {
+        AgentAI agent = StartGame();
+        GameObject atm = Place("ATM", agent.transform.position + Vector3.forward, a =>
+        {
+            a.GetComponent<Hackable>().m_hackerLevelRequired = 0;
+            a.GetComponent<Hackable>().m_TimeToRemainHacked = -1f;
+            a.GetComponent<ATM>().m_ID = (int)ms_NextId;
+            Point(a.GetComponent<BasicInteractable>(), agent.transform.position);
+        }, typeof(UID), typeof(Hackable), typeof(BasicInteractable), typeof(ATM));
+        MoneyManager money = Manager.GetMoneyManager();
+        Assert.Equal(0f, money.CurrentBankSiphonTotal);
+
+        agent.PushStateBasicInteract(atm.GetComponent<BasicInteractable>(), true, false, MoveType.RUN);
+        Assert.True(Frames(() => atm.GetComponent<ATM>().m_IsHacked, 600));
+        Assert.True(money.CurrentBankSiphonTotal > 0f);
+        float funds = money.GetCurrentFunds();
+        Assert.True(Frames(() => money.GetCurrentFunds() > funds, 1200), "no income");
+    }
+
+    [Fact]
+    public void HackingACctvTerminalSwitchesItsCameraOffUntilTheHackRunsOut()
+    {
+        AgentAI agent = StartGame();
+        Place("Compound", Vector3.zero, c => c.GetComponent<Compound>().m_Areas = new System.Collections.Generic.List<CompoundArea>(), typeof(Compound));
+        GameObject terminal = Place("CctvTerminal", agent.transform.position + Vector3.forward, t =>
+        {
+            t.GetComponent<Hackable>().m_hackerLevelRequired = 0;
+            t.GetComponent<Hackable>().m_TimeToRemainHacked = 2f;
+            Point(t.GetComponent<BasicInteractable>(), agent.transform.position);
+        }, typeof(UID), typeof(NetworkedNode), typeof(CCTVNetwork), typeof(Hackable), typeof(BasicInteractable));
+        GameObject cam = Place("CctvCamera", new Vector3(0f, 4f, 20f), c =>
+        {
+            Link(terminal, c);
+            CctvCamera camera = c.GetComponent<CctvCamera>();
+            camera.m_CameraViewer = new GameObject("Body").transform;
+            camera.m_CameraViewer.SetParent(c.transform, false);
+            camera.m_Pitch = camera.m_CameraViewer;
+            camera.m_SpotLight = new GameObject("Spot", typeof(LensFlare)).AddComponent<Light>();
+            camera.m_PointLight = new GameObject("Point").AddComponent<Light>();
+            camera.m_LightBeams = new GameObject("Beams").AddComponent<MeshRenderer>();
+            camera.m_LightBeams.sharedMaterial = new Material((Shader)null);
+        }, typeof(UID), typeof(Health), typeof(NetworkedNode), typeof(CCTVNetwork), typeof(CctvCamera));
+        CctvCamera cctv = cam.GetComponent<CctvCamera>();
+        Scenes.Frame();
+        Assert.Equal(CctvCamera.CCTVState.idle, cctv.State);
+        Assert.True(cctv.m_SpotLight.enabled);
+
+        agent.PushStateBasicInteract(terminal.GetComponent<BasicInteractable>(), true, false, MoveType.RUN);
+        Assert.True(Frames(() => !cctv.m_SpotLight.enabled, 600), "the camera stays on");
+        Assert.True(Frames(() => cam.GetComponent<CCTVNetwork>().ShouldTrackerBeVisible(), 30), "no countdown on the camera");
+        Assert.True(Frames(() => cctv.m_SpotLight.enabled && cctv.State == CctvCamera.CCTVState.idle, 900), "the camera stays off");
+    }
+
+    [Fact]
+    public void AnAgentUsingADataTerminalReleasesTheDistrictsNextStory()
+    {
+        AgentAI agent = StartGame();
+        InfoManager.InfoData story = new InfoManager.InfoData(700) { m_Type = InfoManager.InfoType.Story, m_PreReq_DistrictToEnter = District.BossFight };
+        Manager.GetInfoManager().m_InfoData.Add(story);
+        Manager.GetInfoManager().m_NextStoryIDs[(int)TileMap.Get().GetDistrict(agent.transform.position)] = story.m_ID;
+        GameObject terminal = Place("DataTerminal", agent.transform.position + Vector3.forward,
+            t => Point(t.GetComponent<BasicInteractable>(), agent.transform.position), typeof(UID), typeof(BasicInteractable), typeof(InformationTerminal));
+
+        Assert.False(story.m_Purchased);
+        agent.PushStateBasicInteract(terminal.GetComponent<BasicInteractable>(), true, false, MoveType.RUN);
+        Assert.True(Frames(() => story.m_Purchased, 600));
+    }
+
+    [Fact]
+    public void TheTeleportButtonOfASelectedBeaconFastTravelsTheAgentsThere()
+    {
+        AgentAI agent = StartGame();
+        RelayBeacon far = UnityEngine.Object.Instantiate(m_Beacon.gameObject, new Vector3(200f, 0f, 200f), Quaternion.identity).GetComponent<RelayBeacon>();
+        // The story's message that explains fast travel the first time.
+        Messaging.GameMessage tutorial = new GameObject("FastTravelTutorial").AddComponent<Messaging.GameMessage>();
+        tutorial.transform.SetParent(Manager.GetMessageManager().m_Stories.transform, false);
+        tutorial.m_MessageHeadingToken = "STORY_TUTE_FAST_TRAVEL_TITLE";
+        tutorial.MessageId = 1;
+        Scenes.Frame();
+
+        // A click on the beacon selects it (the input control's ray casts hit nothing here).
+        far.gameObject.AddComponent<Selectable>().SetSelected(true);
+        Scenes.Frame();
+        RelayBeaconUi ui = Manager.GetUIManager().m_EntityInfoPanelUi.GetComponentInChildren<RelayBeaconUi>();
+        Assert.Same(far, ui.RelayBeacon);
+        MenuTests.Click(ui.m_TeleportAllButton);
+        Assert.Contains(agent.transform.position, far.m_SpawnPoints.Select(p => p.position));
+        Assert.True(far.AtSpawnPoint(agent));
+        Assert.True(Manager.GetMessageManager().Delivered(tutorial));
+    }
+
+    [Fact]
+    public void TheMinimapShowsTheAgentTheCivilianAndTheActiveBeacon()
+    {
+        AgentAI agent = StartGame();
+        int mapLayer = LayerMask.NameToLayer(DMMap.DmMapLayerName);
+        Func<Component, string, bool> onMap = (c, icon) => c != null && c.GetComponentsInChildren<Transform>().Any(t => t.name == icon + "(Clone)" && t.gameObject.layer == mapLayer);
+        Func<DMMapIcon> beaconIcon = () => m_Beacon.GetComponentInChildren<DMMapIcon>();
+        Assert.True(Frames(() => onMap(agent, "MapIconAgentOP") && onMap(UnityEngine.Object.FindObjectOfType<CivilianAI>(), "MapIconCivOP") && beaconIcon() != null, 300));
+        Scenes.Frame();
+        Assert.Same(DMMap.instance.iconContainer.transform, beaconIcon().iconGO.transform.parent);
+    }
+}
