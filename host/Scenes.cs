@@ -12,6 +12,8 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Assets.Scripts.ui.MainMenu;
+using Assets.Scripts.ui.LoadOut;
+using Assets.Scripts.ui.LoadOut.Gear;
 using Object = UnityEngine.Object;
 
 public static class Scenes
@@ -52,6 +54,17 @@ public static class Scenes
 		{ "m_LineTemplate", new[] { typeof(Image) } },
 		{ "m_MailMessageContainer", new[] { typeof(Assets.Scripts.ui.Mail.MailMessageUi) } },
 		{ "m_MailListContainer", new[] { typeof(Assets.Scripts.ui.Mail.MailListUi) } },
+		{ "m_TabbedPanelContainer", new[] { typeof(TabbedComparePanelUi) } },
+		{ "m_ItemListContainer", new[] { typeof(ItemDataListUi) } },
+		{ "m_CloneInfoPanelContainer", new[] { typeof(CloneableInfoUi) } },
+		{ "m_OutfitConfigurationContainer", new[] { typeof(OutfitConfigurationUi) } },
+		{ "m_ListUiContainer", new[] { typeof(CloneableListUi) } },
+		{ "m_ColorPaletteScrollbarContainer", new[] { typeof(Scrollbar) } },
+		{ "m_MissionMapUiContainer", new[] { typeof(MissionMapUi) } },
+		{ "PrefabToggle", new[] { typeof(Toggle), typeof(Text) } },
+		{ "m_QuestDescriptionDataContainer", new[] { typeof(QuestDescriptionDataListUi) } },
+		{ "m_BreadCrumbButton", new[] { typeof(Text) } },
+		{ "m_PointerText", new[] { typeof(Text) } },
 	};
 	static readonly Dictionary<string, Type[]> ms_Holds = new Dictionary<string, Type[]>
 	{
@@ -74,6 +87,11 @@ public static class Scenes
 		{ "m_CollapsedMessageListRect", typeof(Assets.Scripts.ui.EventPopUp.EventPopUpListElementUi) },
 		{ "m_ItemResearchListContainer", Game("Assets.Scripts.ui.Research.ItemResearchElementUi") },
 		{ "m_MailListContainer", Game("Assets.Scripts.ui.Mail.MailListElementUi") },
+		{ "m_ItemListContainer", Game("Assets.Scripts.ui.LoadOut.AvailableItemListElementUi") },
+		{ "CloneableListUi", Game("CloneableElementUi") },
+		{ "ColorPalletListUi", Game("ClothingColorPaletteElementUi") },
+		{ "WardrobeTypeListUi", typeof(WardrobeTypeListElementUi) },
+		{ "QuestListUi", typeof(QuestListItemUi) },
 	};
 
 	// Fields whose object in the scene is of a type under the one declared, by the field's name.
@@ -113,6 +131,8 @@ public static class Scenes
 	static readonly List<string> ms_Typed = new List<string>();
 	// The game's own test runner, placed in scene 1 when asked for (its other settings keep their defaults).
 	public static GameRunner.GameType? Runner;
+	// The story's quests are content that is not here: the quest tree that a level hands the quest manager, if any.
+	public static QuestElement Quests;
 
 	// Scene 0: the loader with its canvas, texts, progress bar and the (inactive) event system.
 	public static void LoadFirst()
@@ -206,6 +226,31 @@ public static class Scenes
 		// The research list's data source is beside it.
 		GameObject research = ui.m_MainMenuUi.m_ItemResearchUi.m_ItemResearchListContainer.m_Prefab;
 		research.GetComponent<ItemDataListUi>().m_DataSourceGameObject = research;
+		// The loadout pages' slot panels; the gear panel holds a slot for each gear slot an agent may have, each one an
+		// item slot with its button.
+		MainLoadoutMenuUi loadout = ui.m_MainMenuUi.m_MainLoadOutMenuUi;
+		Fill(loadout.m_AugmentationPanelUi.m_SlotsContainer.m_Prefab.AddComponent<Assets.Scripts.ui.LoadOut.Augmentation.AugmentationSlotsPanelUi>(), null, new List<Component>());
+		loadout.m_WeaponsPanelUi.m_SlotsContainer.m_Prefab.AddComponent<Assets.Scripts.ui.LoadOut.Weapons.WeaponSlotsPanelUi>();
+		Transform gear = Fill(loadout.m_GearPanelUi.m_SlotsContainer.m_Prefab.AddComponent<GearSlotPanelUi>(), null, new List<Component>()).transform;
+		ItemSlotUi itemSlot = Prefab<ItemSlotUi>("ItemSlotUi");
+		itemSlot.m_ButtonContainer.m_Prefab.AddComponent<Button>();
+		itemSlot.m_ButtonHighlightContainer.m_Prefab.AddComponent<Image>();
+		for (int i = 0; i < 4; i++)
+		{
+			GearSlot slot = Child<GearSlot>("GearSlot", gear);
+			slot.m_GearSlotIndex = i;
+			slot.m_Prefab = itemSlot.gameObject;
+		}
+		// Mission control (the map page) holds the quest list, the shown quest's details and its trail (whose button is a
+		// prefab).
+		Transform map = ui.m_MainMenuUi.m_MapPanelUi.transform;
+		QuestListUi quests = Child<QuestListUi>("QuestListUi", map);
+		Dress(Fill(quests, null, new List<Component>()), quests.name);
+		Serve(quests, quests);
+		Dress(Fill(Child<QuestDetailsUi>("QuestDetailsUi", map), null, new List<Component>()), "QuestDetailsUi");
+		Fill(Child<QuestTrailUi>("QuestTrailUi", map), ms_Prefabs, new List<Component>());
+		// The model preview's default model: a body with its wardrobe.
+		ui.m_ModelPreviewManager.m_DefaultPreviewModelTemplate = Template("PreviewModel", new[] { typeof(Animator), typeof(Wardrobe) }).transform;
 		// The options page holds the key remapping list.
 		KeyboardMappingListUi keys = Child<KeyboardMappingListUi>("KeyboardMappingListUi", ui.m_MainMenuUi.m_SystemPanelUi.m_OptionsMenuPanelUi.transform);
 		Dress(Fill(keys, null, new List<Component>()), keys.name);
@@ -217,6 +262,7 @@ public static class Scenes
 		network.playerPrefab = player;
 		// The chat of the game's screen, which the player's chat looks up.
 		Fill(Child<SRChat>("SRChat", root.transform), null, new List<Component>());
+		root.GetComponentInChildren<QuestManager>(true).m_BaseQuestTemplate = Quests;
 		if (Runner != null)
 			Child<GameRunner>("GameRunner", root.transform).m_GameType = Runner.Value;
 		root.SetActive(true);

@@ -313,7 +313,7 @@ public class GameplayTests : IDisposable
         Assert.DoesNotContain(outside.m_UID, world.FindMask(Message.AllGroups, new Vector3(30f, 0f, 0f), 5f));
     }
 
-    static T Step<T>(string _name, Transform _parent, int _id, bool _active) where T : QBase
+    internal static T Step<T>(string _name, Transform _parent, int _id, bool _active) where T : QBase
     {
         GameObject go = new GameObject(_name);
         go.SetActive(_active);

@@ -1307,7 +1307,7 @@ public class AgentAI : AIEntity
 
 	public bool CanRespawnWithCost()
 	{
-		return Manager.GetMoneyManager().CanAfford(-GetCurrentRespawnCost());
+		return Manager.GetMoneyManager().CanAfford(GetCurrentRespawnCost());
 	}
 
 	/// <summary>

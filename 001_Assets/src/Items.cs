@@ -134,6 +134,11 @@ public class Items : MonoBehaviour, ILoadSave
 
 	public ItemManager.ItemData GetEquippedItem(ItemSlotTypes type, int slotIndex)
 	{
+		// No slot type chosen (an augmentation page with no slot picked) holds nothing.
+		if (type < 0 || type >= ItemSlotTypes.Max)
+		{
+			return null;
+		}
 		List<int> slots = GetSlots(type);
 		return slotIndex >= 0 && slotIndex < slots.Count ? GetData(slots[slotIndex]) : null;
 	}

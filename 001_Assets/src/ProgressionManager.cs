@@ -664,8 +664,7 @@ public class ProgressionManager : MonoBehaviour
 		if (val)
 		{
 			// Bonus bits are masked to the range 0..31 when stored. The Has* readers shift by the
-			// raw value, so bonus indexes must stay below 32. With BonusType.COUNT at 34, the last
-			// two values alias bits 0 and 1 in the setters.
+			// raw value, so bonus indexes must stay below 32.
 			m_GlobalBonusFlags |= (1 << ((int)b  & 31));
 		}
 		else
@@ -688,7 +687,7 @@ public class ProgressionManager : MonoBehaviour
 
 	public bool HasGlobalBonus(BonusType b)
 	{
-		return (m_GlobalBonusFlags & (1 << (int)b)) > 0;
+		return (m_GlobalBonusFlags & (1 << (int)b)) != 0;
 	}
 
 	public void SetDistrictBonus(BonusType b, District d, bool val = true)
@@ -724,7 +723,7 @@ public class ProgressionManager : MonoBehaviour
 
 	public bool HasDistrictBonus(BonusType b, District d)
 	{
-		return (m_DistrictBonusFlags[(int)d] & (1 << (int)b)) > 0;
+		return (m_DistrictBonusFlags[(int)d] & (1 << (int)b)) != 0;
 	}
 
 	public void SetFactionBonus(BonusType b, GroupID faction, bool val = true)
@@ -754,7 +753,7 @@ public class ProgressionManager : MonoBehaviour
 
 	public bool HasFactionBonus(BonusType b, GroupID faction)
 	{
-		return (m_FactionBonusFlags[(int)faction] & (1 << (int)b)) > 0;
+		return (m_FactionBonusFlags[(int)faction] & (1 << (int)b)) != 0;
 	}
 
 	public void SetCompoundBonus(BonusType b, District d, Compound.CompoundType c, bool val = true)

@@ -6,8 +6,8 @@ using UnityEngine;
 /// <summary>
 /// Runs the quests: creates the base quest from its template, finds quest elements by id, keeps
 /// the quest shown in mission control and its trail, collects the quests completed for the
-/// debriefing, refreshes the map pings when an element's state changes, and saves and loads every
-/// quest element.
+/// debriefing and brings it up, refreshes the map pings when an element's state changes, and
+/// saves and loads every quest element.
 /// </summary>
 public class QuestManager : MonoBehaviour, ILoadSave
 {
@@ -135,6 +135,7 @@ public class QuestManager : MonoBehaviour, ILoadSave
 		if (!quest.m_Hidden && quest.m_ShowDebrief && !m_CompletedQuests.Contains(quest))
 		{
 			m_CompletedQuests.Add(quest);
+			Manager.GetUIManager().ShowMissionDebrief(true);
 		}
 	}
 

@@ -532,6 +532,8 @@ public class SkillManager : NetworkBehaviour
             agentData.m_AvailableSkillPoints += 1;
             agentData.m_SkillPointsAcknowledged = false;
             agentData.m_CurrentLevel++;
+            // Written back before the progression and the agent read the new level.
+            SaveAgentData(agentData, classIndex);
 
             ProgressionManager.Get().CalcProgression();
 
@@ -549,15 +551,15 @@ public class SkillManager : NetworkBehaviour
             }
         }
 
-        // Every other class index gets amount * m_TrickleAmount with trickle off, so it never
-        // cascades. Example: 100 XP gives 25 to each other class.
+        // Every other agent class (not NONE, which is no agent) gets amount * m_TrickleAmount with
+        // trickle off, so it never cascades. Example: 100 XP gives 25 to each other class.
         if (trickleOn)
         {
             var numTypes = Enum.GetValues(typeof(AgentAI.AgentClass)).Length;
 
             for ( var n=0; n< numTypes;++n)
             {
-                if (n != (int)aClass)
+                if (n != (int)aClass && n != (int)AgentAI.AgentClass.NONE)
                 {
                     AddXP((AgentAI.AgentClass)n, amount * m_TrickleAmount, false);
                 }

@@ -58,13 +58,14 @@ namespace UnityEngine
 					Debug.LogException(e);
 					more = false;
 				}
-				if (m_done)
-					return;
+				// A routine that ran to its end has finished, also when its object was deactivated in that last step.
 				if (!more)
 				{
 					Finish();
 					return;
 				}
+				if (m_done)
+					return;
 				object y = m_routine.Current;
 				if (y is IEnumerator nested)
 				{

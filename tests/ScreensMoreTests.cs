@@ -1,0 +1,191 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Assets.Scripts.ui.LoadOut;
+using Assets.Scripts.ui.LoadOut.Gear;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using static GameplayTests;
+using static MenuTests;
+
+// More of the game's screens (quests, loadout, cloning, wardrobe) and the progression and price rules, in a game
+// started as the host does with an agent at a level's beacon.
+[Collection("Engine")]
+public class ScreensMoreTests : IDisposable
+{
+    public ScreensMoreTests()
+    {
+        EngineLoop.Reset();
+        // The pause of a menu left open when an earlier game was torn down outlives it (the count is static).
+        while (Manager.IsPaused())
+            Manager.UnPause();
+    }
+
+    public void Dispose()
+    {
+        Scenes.Runner = null;
+        Scenes.Quests = null;
+        EngineLoop.Reset();
+        StartTests.DropHandlersOfDestroyedObjects();
+        UnityEngine.Networking.NetworkServer.Reset();
+    }
+
+    static MoneyManager Money => Manager.GetMoneyManager();
+
+    // A single-player game whose agent stands at the level's beacon, in range of it.
+    static AgentAI StartWithAnAgent(QuestElement quests = null)
+    {
+        Scenes.Runner = GameRunner.GameType.SinglePlayer;
+        Scenes.Quests = quests;
+        bool placed = false;
+        Scenes.Run(3000, () =>
+        {
+            placed = placed || (Manager.Exists() && SceneOneTests.PlaceLevel() != null);
+            return StartTests.GameUp() && AgentAI.GetAgents().Count > 0 && AgentAI.GetAgents()[0].IsInRangeOfRelay();
+        });
+        Assert.True(AgentAI.GetAgents()[0].IsInRangeOfRelay());
+        return AgentAI.GetAgents()[0];
+    }
+
+    static ListElementUi<T> Row<T>(T data) where T : class
+    {
+        ListElementUi<T> row = null;
+        Assert.True(Until(() => (row = UnityEngine.Object.FindObjectsOfType<ListElementUi<T>>().FirstOrDefault(r => r.GetItemData() == data)) != null));
+        return row;
+    }
+
+    [Fact]
+    public void AMissionCompletedInPlayReachesTheDebriefPaysItsRewardAndOpensInMissionControl()
+    {
+        // A level's story: a mission done once the soldier is picked in the loadout, whose completion pays cash.
+        GameObject level = new GameObject("Quests");
+        level.SetActive(false);
+        QuestElement story = Step<QuestElement>("Story", level.transform, 1, true);
+        QuestElement template = Step<QuestElement>("Mission", story.transform, 2, true);
+        template.m_Title = "MISSION";
+        Step<QCompleteQuest>("Done", Step<QWaitForAgentSelected>("PickSoldier", template.transform, 3, true).transform, 4, false);
+        QGiveCash reward = Step<QGiveCash>("Reward", template.transform, 5, false);
+        reward.m_Cash = 500f;
+        template.m_CompleteElements.Add(reward.transform);
+        Assert.Equal(AgentAI.AgentClass.Soldier, StartWithAnAgent(story).GetClass());
+        QuestElement mission = Manager.GetQuestManager().GetQuestElement(2);
+        float funds = Money.GetCurrentFunds();
+
+        Manager.GetUIManager().DoToggleMainMenu();
+        Assert.True(Until(() => Menu.IsVisible()));
+        Menu.ShowLoadOut();
+        MissionDebriefUi debrief = Manager.GetUIManager().MissionDebriefUi;
+        Assert.True(Until(() => debrief.isActiveAndEnabled));
+        Assert.True(mission.IsCompleted());
+        Assert.Same(mission, debrief.SelectedQuest);
+        Assert.Contains("MISSION", debrief.m_SelectedQuestTitle.text);
+        Assert.Equal(funds + 500f, Money.GetCurrentFunds());
+
+        Click(debrief.m_MissionControlButton.Button);
+        Assert.True(Until(() => Menu.MapPanelUi.IsVisible()));
+        Assert.False(debrief.isActiveAndEnabled);
+        Assert.Same(mission, Manager.GetQuestManager().GetCurrentDisplayQuestElement());
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<QuestDescriptionDataUi>(), row => row.GetItemData().m_LocTitle.Contains("REWARD_TITLE"));
+    }
+
+    [Fact]
+    public void GearBoughtOnTheLoadoutPageTakesItsPriceAndIsEquippedThenRemovedIntoStockAndNoAgentBuysNothing()
+    {
+        Items items = StartWithAnAgent().GetItems();
+        // The level's item definitions: gear whose blueprint the player has, at the lowest price.
+        ItemManager.ItemData gear = new ItemManager.ItemData { m_ID = 902, m_Slot = ItemSlotTypes.Gear, m_PlayerHasBlueprints = true, m_Progression = 0f, m_AbilityIDs = new List<int>() };
+        Manager.GetItemManager().GetAllItems().Add(gear);
+        float funds = Money.GetCurrentFunds();
+        Manager.GetUIManager().DoToggleMainMenu();
+        Assert.True(Until(() => Menu.IsVisible()));
+        Menu.ShowLoadOut();
+        Assert.True(Until(() => Menu.MainLoadOutMenuUi.IsVisible()));
+        Menu.MainLoadOutMenuUi.ShowGear();
+        GearPanelUi page = Menu.MainLoadOutMenuUi.m_GearPanelUi;
+        Assert.True(Until(() => page.IsVisible()));
+
+        Click(Row(gear).m_Button);
+        Click(page.ActionButton);
+        Assert.True(Until(() => items.GetEquippedItem(ItemSlotTypes.Gear, 0) == gear));
+        Assert.Equal(funds - gear.GetCost(), Money.GetCurrentFunds());
+
+        // Its slot shows it equipped, and the button now takes it off, into stock.
+        Click(page.GetComponentsInChildren<ItemSlotUi>().First(slot => slot.ItemSlotIndex == 0).m_ButtonContainer.UiPrefabInstance.GetComponent<Button>());
+        Click(page.ActionButton);
+        Assert.True(Until(() => items.GetEquippedItem(ItemSlotTypes.Gear, 0) == null));
+        Assert.Equal(1, gear.Count);
+
+        Menu.MainLoadOutMenuUi.OnAgentSelected(AgentAI.AgentClass.NONE);
+        Assert.False(page.ActionButton.interactable);
+        Assert.False(Manager.GetUIManager().GetMainMenuManager().GetLoadoutMenuManager().AquireItem(gear));
+        Assert.Equal(funds - gear.GetCost(), Money.GetCurrentFunds());
+    }
+
+    [Fact]
+    public void AnAgentLeftOnTheCloningScreenWithANewCloneIsAskedToApplyItAndComesBackAsTheClone()
+    {
+        AgentAI agent = StartWithAnAgent();
+        // The player scans the level's civilian, which becomes a cloneable.
+        CloneableData civilian = Manager.GetCloneManager().AddCloneable(UnityEngine.Object.FindObjectOfType<CivilianAI>());
+        Manager.GetUIManager().ShowCloneScreen();
+        Assert.True(Until(() => Menu.MainLoadOutMenuUi.m_ClonePanelUi.IsVisible()));
+        Click(Row(civilian).m_Button);
+
+        Manager.GetUIManager().DoToggleMainMenu();
+        Assert.True(Until(() => Manager.GetUIManager().InputBoxUi.isActiveAndEnabled));
+        Click(Manager.GetUIManager().InputBoxUi.OkButton);
+        AgentAI clone = null;
+        Assert.True(Until(() => (clone = AgentAI.GetAgent(agent.GetClass())) != agent && clone != null && Manager.GetUIManager().GameUiVisible()));
+        Assert.Equal(civilian.Id, clone.CurrentCloneableId);
+        Assert.False(Menu.IsVisible());
+    }
+
+    [Fact]
+    public void AColourPaletteAppliedOnTheOutfitPageDressesTheAgentInItOnceTheScreenCloses()
+    {
+        AgentAI agent = StartWithAnAgent();
+        // The scene's wardrobe data holds a second clothes palette.
+        WardrobeManager wardrobes = Manager.GetWardrobeManager();
+        WardrobeManager.ColorPallet red = new WardrobeManager.ColorPallet { m_Name = "Red", m_Weights = wardrobes.m_ClothesColorPallets[0].m_Weights, m_Colors = Enumerable.Repeat(Color.red, 5).ToArray() };
+        wardrobes.m_ClothesColorPallets.Add(red);
+        Manager.GetUIManager().ShowCloneScreen();
+        ClonePanelUi page = Menu.MainLoadOutMenuUi.m_ClonePanelUi;
+        Assert.True(Until(() => page.IsVisible()));
+
+        Click(Row(red).m_Button);
+        Assert.Equal(Color.red, page.SelectedPrimaryColor.color);
+        Assert.True(page.AssignButton.gameObject.activeInHierarchy);
+        Click(page.AssignButton);
+        Manager.GetUIManager().DoToggleMainMenu();
+        AgentAI dressed = null;
+        Assert.True(Until(() => (dressed = AgentAI.GetAgent(agent.GetClass())) != agent && dressed != null && dressed.m_Wardrobe.IsBuilt()));
+        Assert.Equal(wardrobes.GetColorPaletteIndex(red), dressed.NextClothingPalette);
+        Assert.Equal(Color.red, dressed.m_Wardrobe.GetBodyData().m_UpperPrimaryColor);
+    }
+
+    [Fact]
+    public void ProgressionIsTheShareEarnedBonusesOnTheLastBitReadBackAndARespawnNeedsItsPriceInFunds()
+    {
+        AgentAI agent = StartWithAnAgent();
+        // The runner gives each agent every level; the XP that trickles between agents reaches no agent class NONE,
+        // so with no items to find the progression is complete, not past it.
+        Assert.Equal(0, Manager.GetSkillManager().GetAgentSkillData(AgentAI.AgentClass.NONE).m_CurrentLevel);
+        Assert.Equal(1f, ProgressionManager.progression);
+
+        ProgressionManager progression = Manager.GetProgressionManager();
+        ProgressionManager.BonusType last = ProgressionManager.BonusType.COUNT - 1;
+        progression.SetGlobalBonus(last);
+        progression.SetDistrictBonus(last, District.Industrial);
+        progression.SetFactionBonus(last, GroupID.Police);
+        Assert.True(progression.HasGlobalBonus(last));
+        Assert.True(progression.HasDistrictBonus(last, District.Industrial));
+        Assert.True(progression.HasFactionBonus(last, GroupID.Police));
+
+        agent.Death(1f);
+        Assert.True(agent.GetCurrentRespawnCost() > Money.GetCurrentFunds());
+        Assert.False(agent.CanRespawnWithCost());
+        Money.OffsetFunds(agent.GetCurrentRespawnCost());
+        Assert.True(agent.CanRespawnWithCost());
+    }
+}
