@@ -94,6 +94,12 @@ public static class Scenes
 	static readonly Type[] ms_Character = { typeof(UnityEngine.Networking.NetworkIdentity), typeof(UID), typeof(Animator), typeof(NavMeshAgent), typeof(Modifiers), typeof(Health), typeof(Stunable), typeof(Energy), typeof(Abilities), typeof(Items), typeof(Weapons), typeof(Wardrobe), typeof(Identity), typeof(Effects), typeof(Selectable), typeof(FaceDirection), typeof(Cloneable) };
 	static readonly Type[] ms_Agent = { typeof(Skills), typeof(RelayBeaconConnection), typeof(AgentAI) };
 	static readonly Type[] ms_Civilian = { typeof(Talkable), typeof(CivilianAI) };
+	// The enemies' own: the icons over their heads, and what a drone, a mech or a turret (on the power and security
+	// networks) is.
+	static readonly Type[] ms_Guard = { typeof(UIEntityInterface), typeof(AIEntity) };
+	static readonly Type[] ms_Drone = { typeof(UIEntityInterface), typeof(Rigidbody), typeof(FlyingDroneAI) };
+	static readonly Type[] ms_Mech = { typeof(UIEntityInterface), typeof(MiniMechAI) };
+	static readonly Type[] ms_Turret = { typeof(UIEntityInterface), typeof(NetworkedNode), typeof(PowerNetwork), typeof(SecurityNetwork), typeof(TurretAI) };
 	static readonly Dictionary<string, Type[]> ms_Templates = new Dictionary<string, Type[]>
 	{
 		{ "m_ShieldTemplate", new[] { typeof(SphereCollider), typeof(DamageReciever), typeof(Shield) } },
@@ -157,8 +163,23 @@ public static class Scenes
 		world.m_AssassinPrefab = agents[(int)AgentAI.AgentClass.Assassin];
 		world.m_HackerPrefab = agents[(int)AgentAI.AgentClass.Hacker];
 		world.m_CivTemplate = new[] { Character<CivilianAI>("CivilianPrefab", GroupID.Civs, WardrobeManager.WardrobeType.Civilian, ms_Civilian) };
+		// The enemies that the spawn manager deals out to the squads of the corporation and of the police (guards and
+		// police officers arrest), and the turret that a level's turret spawners place.
+		List<SpawnManager_EnemyEntry> enemies = root.GetComponentInChildren<SpawnManager>(true).m_EnemyDefinitions;
+		enemies.Add(Enemy(1, Character<AIEntity>("GuardPrefab", GroupID.Corporate, WardrobeManager.WardrobeType.CorpSoldier, ms_Guard)));
+		enemies.Add(Enemy(2, Character<AIEntity>("PolicePrefab", GroupID.Police, WardrobeManager.WardrobeType.Police, ms_Guard)));
+		enemies.Add(Enemy(3, Character<FlyingDroneAI>("DronePrefab", GroupID.Corporate, WardrobeManager.WardrobeType.DroneAttack, ms_Drone)));
+		enemies.Add(Enemy(4, Character<MiniMechAI>("MechPrefab", GroupID.Corporate, WardrobeManager.WardrobeType.MechMini, ms_Mech)));
+		enemies[0].m_Prefab.GetComponent<AIEntity>().m_AIAbilities = enemies[1].m_Prefab.GetComponent<AIEntity>().m_AIAbilities = AIAbilities.CanArrest;
+		// A turret (of no wardrobe type of its own) has its light, the light's shaft with a material and its turning
+		// body as parts.
+		TurretAI turret = Character<TurretAI>("TurretPrefab", GroupID.Corporate, WardrobeManager.WardrobeType.TEST, ms_Turret);
+		turret.m_Light = Child<Light>("Light", turret.transform);
+		turret.m_LightShaft = Child<MeshRenderer>("LightShaft", turret.transform);
+		turret.m_LightShaft.sharedMaterial = new Material((Shader)null);
+		turret.m_MainBodyTurret = (TurretTracker)Fill(Child<TurretTracker>("MainBody", turret.transform), null, new List<Component>());
 		SrNetworkManager network = root.GetComponentInChildren<SrNetworkManager>(true);
-		network.spawnPrefabs.AddRange(agents.Select(a => a.gameObject).Append(world.m_CivTemplate[0].gameObject));
+		network.spawnPrefabs.AddRange(agents.Select(a => a.gameObject).Append(world.m_CivTemplate[0].gameObject).Concat(enemies.Select(e => e.m_Prefab.gameObject)).Append(turret.gameObject));
 		foreach (Component manager in ms_Managers)
 			Dress(Fill(manager, ms_Prefabs, new List<Component>()), manager.GetType().Name);
 		// The wardrobe's plainest data: a palette of each kind and a skin material for every wardrobe type; its
@@ -325,6 +346,8 @@ public static class Scenes
 		go.GetComponent<Wardrobe>().m_WardrobeType = wardrobe;
 		return go.GetComponent<T>();
 	}
+
+	static SpawnManager_EnemyEntry Enemy(int id, AIEntity prefab) => new SpawnManager_EnemyEntry { m_UID = id, m_EnemyName = prefab.name, m_Group = prefab.GetComponent<UID>().m_Group, m_Prefab = prefab.transform };
 
 	// A character's prefab, or a prefab that characters point at: the given components on one object, filled.
 	static GameObject Template(string name, IEnumerable<Type> has)

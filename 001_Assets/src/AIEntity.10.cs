@@ -171,6 +171,7 @@ public partial class AIEntity
         Networkm_EnemyDataID = enemyDataUID;
         m_PatrolAreaIDs = patrolAreaIDs ?? new List<uint>();
         m_SquadID = newSquadID;
+        SquadManager.Get().AddSquadMember(newSquadID, m_UID);
         Networkm_SpawnCount = m_SpawnCount + 1;
     }
 

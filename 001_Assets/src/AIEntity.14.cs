@@ -627,11 +627,22 @@ public partial class AIEntity
         PushState(new StateFlee(transform, _pos, _forTime, _minDistToFlee));
     }
 
+    /// <summary>
+    /// A new arrest gathers its suspects in an arrest group of the compound area where the suspect stands.
+    /// </summary>
     public void GoArrest(Transform _perp)
     {
         AIEntity perp = _perp.GetComponent<AIEntity>();
-        if (perp != null)
-            PushState(new StateArrestSecure(transform, m_ArrestGroup, perp));
+        if (perp == null)
+            return;
+        ArrestGroup group = m_ArrestGroup;
+        CompoundArea area = TileMap.Get().GetCompoundArea(_perp.position);
+        if (group == null && area != null)
+        {
+            group = area.GetArrestGroup(_perp.position, TileMap.Get().IsTileSecure(_perp.position));
+            group.AddNewPerp(perp);
+        }
+        PushState(new StateArrestSecure(transform, group, perp));
     }
 
     public void StopAction(bool _clearCommands)

@@ -52,6 +52,18 @@ public class TurretSpawner : MonoBehaviour, Hardwireable.IHardwireListeners
 
     void Start()
     {
+        StartCoroutine(SpawnOnServer());
+    }
+
+    /// <summary>
+    /// The level starts before its game's host does: the server places the turret once it runs.
+    /// </summary>
+    private IEnumerator SpawnOnServer()
+    {
+        while (!NetworkServer.active && !NetworkClient.active)
+        {
+            yield return null;
+        }
         if (NetworkServer.active)
         {
             Spawn();

@@ -27,7 +27,13 @@ namespace UnityEngine
 		}
 	}
 
-	public sealed class BoxCollider : Collider { }
+	public sealed class BoxCollider : Collider
+	{
+		public Vector3 center { get; set; }
+		public Vector3 size { get; set; } = Vector3.one;
+
+		public override Bounds bounds => new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale));
+	}
 
 	public class CapsuleCollider : Collider
 	{

@@ -1,4 +1,5 @@
-// Part of the engine stand-in: the physics queries (plain: there is no physics world, so every cast hits nothing).
+// Part of the engine stand-in: the physics queries (plain: nothing is simulated; a ray hits the nearest enabled box
+// collider of its layers in its way, as a level's ground, and the other casts hit nothing).
 namespace UnityEngine
 {
 	public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1 }
@@ -26,7 +27,42 @@ namespace UnityEngine
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{
 			hitInfo = default(RaycastHit);
-			return false;
+			Vector3 d = direction.normalized;
+			float best = maxDistance;
+			// The slab test on each axis: the ray enters the box at the latest entry and leaves at the earliest exit. As in
+			// the engine, a box that the ray starts in is not hit.
+			foreach (BoxCollider c in Object.FindObjectsOfType<BoxCollider>())
+			{
+				if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0)
+					continue;
+				Bounds b = c.bounds;
+				float[] o = { origin.x, origin.y, origin.z }, dir = { d.x, d.y, d.z }, lo = { b.min.x, b.min.y, b.min.z }, hi = { b.max.x, b.max.y, b.max.z };
+				float near = 0f, far = best;
+				int face = -1;
+				for (int a = 0; a < 3 && near <= far; a++)
+				{
+					if (Mathf.Abs(dir[a]) < 1e-6f)
+					{
+						if (o[a] < lo[a] || o[a] > hi[a])
+							far = -1f;
+						continue;
+					}
+					float t0 = (lo[a] - o[a]) / dir[a], t1 = (hi[a] - o[a]) / dir[a];
+					if (Mathf.Min(t0, t1) > near)
+					{
+						near = Mathf.Min(t0, t1);
+						face = a;
+					}
+					far = Mathf.Min(far, Mathf.Max(t0, t1));
+				}
+				if (face >= 0 && near <= far)
+				{
+					best = near;
+					float side = dir[face] > 0f ? -1f : 1f;
+					hitInfo = new RaycastHit { point = origin + d * near, distance = near, normal = new Vector3(face == 0 ? side : 0f, face == 1 ? side : 0f, face == 2 ? side : 0f), collider = c };
+				}
+			}
+			return hitInfo.collider != null;
 		}
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 			=> Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
