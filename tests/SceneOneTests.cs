@@ -14,6 +14,11 @@ public class SceneOneTests : IDisposable
 
     public void Dispose()
     {
+        EndGame();
+    }
+
+    internal static void EndGame()
+    {
         Scenes.Runner = null;
         EngineLoop.Reset();
         UnityEngine.Networking.NetworkServer.Reset();
