@@ -177,6 +177,8 @@ public static class Scenes
 		// The names sheet is a data asset that is not here: plain names, the first five men's (the ones the game
 		// picks now and then for a man), the next five women's.
 		root.GetComponentInChildren<IdentityManager>(true).m_NamesXML = new TextAsset("<table><sheet name=\"FullNames\">" + string.Concat(Enumerable.Range(0, 10).Select(i => string.Format("<row name=\"{0}\"><cell name=\"first\">First{0}</cell><cell name=\"last\">Last{0}</cell><cell name=\"gender\">{1}</cell></row>", i, i < 5 ? "M" : "F"))) + "</sheet></table>");
+		// The effects that characters wear, one a kind, are blank art.
+		root.GetComponentInChildren<EffectManager>(true).m_effectTemplates = Enumerable.Range(0, (int)EffectManager.EffectID.MAX).Select(i => Child<Transform>(((EffectManager.EffectID)i).ToString(), ms_Prefabs)).ToArray();
 		// The lighting of each district (blank values).
 		for (District d = District.RedLight; d < District.COUNT; d++)
 			((LightingSettings)Fill(Child<LightingSettings>(d.ToString(), root.GetComponentInChildren<LightingManager>(true).transform), null, new List<Component>())).m_District = d;
@@ -323,6 +325,9 @@ public static class Scenes
 		GameObject go = Template(name, ms_Character.Concat(has));
 		go.GetComponent<UID>().m_Group = group;
 		go.GetComponent<Wardrobe>().m_WardrobeType = wardrobe;
+		// Their animations, whose root motion walks them, are art that is not here: they move as the game moves an
+		// unseen character, by its own (cheap) movement.
+		go.GetComponent<T>().m_CheapMovement = true;
 		return go.GetComponent<T>();
 	}
 

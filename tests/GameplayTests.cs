@@ -150,6 +150,8 @@ public class GameplayTests : IDisposable
         MakeWorld();
         CivilianAI ai = Civ("civ", Vector3.zero);
         StateStack stack = ai.m_Stack;
+        // Without the civilian's base state (its patrol), so that the stack can empty.
+        stack.Clear();
         List<string> log = new List<string>();
         LogState a = new LogState(ai.transform, log, "A");
         LogState b = new LogState(ai.transform, log, "B");

@@ -22,7 +22,7 @@ public class SceneOneTests : IDisposable
 
     // What a level holds besides scene 1's managers: an active relay beacon with its spawn points, and a point that
     // spawns a civilian at the start of a game.
-    static RelayBeacon PlaceLevel()
+    internal static RelayBeacon PlaceLevel()
     {
         GameObject go = new GameObject("RelayBeacon");
         go.SetActive(false);
@@ -80,7 +80,8 @@ public class SceneOneTests : IDisposable
             Assert.Contains(agent.transform.position, beacon.m_SpawnPoints.Select(p => p.position));
             Assert.True(agent.m_Stack.IsEmpty() && agent.m_Wardrobe.IsBuilt() && agent.m_Health.is_concious);
         }
-        Assert.Single(UnityEngine.Object.FindObjectsOfType<CivilianAI>());
+        // A civilian falls back to wandering the civilians' graph; an agent waits for orders with an empty stack.
+        Assert.NotNull(Assert.Single(UnityEngine.Object.FindObjectsOfType<CivilianAI>()).m_Stack.Find<StatePatrolGraph>());
         Assert.DoesNotContain("Exception", log.ToString());
     }
 }

@@ -82,6 +82,7 @@ public partial class AIEntity
         InitSyncLists();
         m_Stack = new StateStack(transform);
         m_Stack.m_AIEntity = this;
+        m_Stack.m_OnLastPopped = OnLastPopped;
         m_Locomotion = CreateLocomotion();
         SetWalkableNavLayers();
         m_StartPos = transform.position;
@@ -132,10 +133,22 @@ public partial class AIEntity
     }
 
     /// <summary>
-    /// The state that the entity falls back to when its stack is empty.
+    /// The state that the entity falls back to when its stack is empty: the server patrols the graph near it
+    /// (SetPatroling), a civilian the civilians' graph, unless a player controls it.
     /// </summary>
     protected virtual void AddBaseState()
     {
+        if ((NetworkClient.active && !NetworkServer.active) || m_IsControllable || !m_Stack.IsEmpty())
+            return;
+        m_Stack.Push(new StatePatrolGraph(transform, null, null, true, this is CivilianAI));
+    }
+
+    /// <summary>
+    /// The stack calls this when its last state has popped.
+    /// </summary>
+    void OnLastPopped(State _state)
+    {
+        AddBaseState();
     }
 
     protected virtual IEnumerator ClientSpawnRoutine()

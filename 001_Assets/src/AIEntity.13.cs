@@ -7,8 +7,12 @@ using UnityEngine.Networking;
 /// </summary>
 public partial class AIEntity
 {
-    [HideInInspector]
-    public bool m_ForceFaceDir;
+    // A forced facing lasts while the FaceDirection component turns the entity; it ends the request once turned.
+    public bool m_ForceFaceDir
+    {
+        get { return m_FaceDirectionComponent != null && m_FaceDirectionComponent.m_ForceFaceDir; }
+        set { if (m_FaceDirectionComponent != null) m_FaceDirectionComponent.m_ForceFaceDir = value; }
+    }
     float m_IKMinYaw = -Mathf.PI;
     float m_IKMaxYaw = Mathf.PI;
     float m_TimeLastSeen;
@@ -320,7 +324,6 @@ public partial class AIEntity
 
     public void SetForceFaceDir(Vector3 _dir, float _turnRate, bool _network = false)
     {
-        m_ForceFaceDir = true;
         if (m_FaceDirectionComponent != null)
             m_FaceDirectionComponent.SetForceFaceDir(_dir, _turnRate);
         if (_network && NetworkServer.active)
@@ -329,7 +332,6 @@ public partial class AIEntity
 
     public void SetForceFacePos(Vector3 _pos, bool _network = false)
     {
-        m_ForceFaceDir = true;
         if (m_FaceDirectionComponent != null)
             m_FaceDirectionComponent.SetForceFacePos(_pos);
         if (_network && NetworkServer.active)
@@ -338,7 +340,6 @@ public partial class AIEntity
 
     public virtual void SetForceFacePosWithin(Vector3 _pos, float _withinCOA)
     {
-        m_ForceFaceDir = true;
         if (m_FaceDirectionComponent != null)
             m_FaceDirectionComponent.SetForceFacePosWithin(_pos, _withinCOA);
     }

@@ -733,6 +733,13 @@ public class AgentAI : AIEntity
 		}
 	}
 
+	/// <summary>
+	/// An agent without orders stands with an empty stack, so that a queued order starts at once (QueueCommand).
+	/// </summary>
+	protected override void AddBaseState()
+	{
+	}
+
 	protected override bool ShouldHaveInfiniteAmmo()
 	{
 		return false;

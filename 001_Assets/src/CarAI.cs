@@ -833,6 +833,11 @@ public class CarAI : AIEntity, IMessageHandler
         return nearest;
     }
 
+    // A car drives itself along the roads (Update): it keeps no base state.
+    protected override void AddBaseState()
+    {
+    }
+
     /// <summary>
     /// Leaves any junction queue, then rebuilds the follower on the nearest road within 30 units.
     /// If none is found, the old follower stays.

@@ -176,6 +176,12 @@ public class FlyingSimpleDroneAI : AIEntity
         }
     }
 
+    // The drone's base state is following its owner.
+    protected override void AddBaseState()
+    {
+        SetFollowState();
+    }
+
     internal void ForceDeploy(bool deploy = true)
     {
         StateDroneLocomotion.ForceDeploy(deploy);

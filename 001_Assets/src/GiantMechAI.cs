@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.Networking;
 
 /// <summary>
 /// The giant walking mech: moves with the mech locomotion, which turns it in steps after
@@ -19,5 +20,14 @@ public class GiantMechAI : AIEntity
     protected override INavAgent CreateLocomotion()
     {
         return new StateLocomotionMech(this);
+    }
+
+    // The mech keeps near its home and goes for the targets that its guns acquire.
+    protected override void AddBaseState()
+    {
+        if ((NetworkClient.active && !NetworkServer.active) || m_IsControllable || !m_Stack.IsEmpty())
+            return;
+        m_Stack.Push(new StateGiantMechAI(this));
+        m_Stack.Push(new StateAquireTarget(transform, GetWeapon(), false));
     }
 }

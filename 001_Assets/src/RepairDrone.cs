@@ -45,6 +45,11 @@ public class RepairDrone : AIEntity
 		}
 	}
 	
+	// The drone's own Update gives it a wander once its movement ends.
+	protected override void AddBaseState()
+	{
+	}
+	
 	public void Repair_object(Transform t)
 	{
 		Health h = (t as Transform).GetComponent<Health>();

@@ -1,6 +1,6 @@
 // Part of the engine stand-in: the navigation mesh (plain: the stand-in has no baked mesh, so its queries answer
-// "none"; an agent keeps its settings and, given a destination, holds the straight way there as its path, without
-// moving itself). These are the pre-5.5 types of namespace UnityEngine that the code names.
+// "none"; an agent keeps its settings and, given a destination or asked for a path, holds the straight way there as
+// its path, without moving itself). These are the pre-5.5 types of namespace UnityEngine that the code names.
 namespace UnityEngine
 {
 	public enum NavMeshPathStatus { PathComplete, PathPartial, PathInvalid }
@@ -103,14 +103,15 @@ namespace UnityEngine
 			set => m_path = value.Copy();
 		}
 
-		// The straight way to the destination is the path.
-		public bool SetDestination(Vector3 target)
+		// The straight way to the destination is the path, set or calculated.
+		public bool SetDestination(Vector3 target) => CalculatePath(target, m_path = new NavMeshPath());
+
+		public bool CalculatePath(Vector3 targetPosition, NavMeshPath path)
 		{
-			m_path = new NavMeshPath { m_corners = new Vector3[] { transform.position, target }, status = NavMeshPathStatus.PathComplete };
+			path.m_corners = new Vector3[] { transform.position, targetPosition };
+			path.status = NavMeshPathStatus.PathComplete;
 			return true;
 		}
-
-		public bool CalculatePath(Vector3 targetPosition, NavMeshPath path) => NavMesh.CalculatePath(transform.position, targetPosition, areaMask, path);
 
 		void ResetPath() => m_path = new NavMeshPath();
 

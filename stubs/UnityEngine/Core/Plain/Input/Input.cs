@@ -1,6 +1,6 @@
-// Part of the engine stand-in: Input (plain: nothing is pressed, the axes rest and no text is typed, unless the host
-// sets a key through SetKey; a key or button set down between two frames reads as "down" in the next frame only, and
-// as held until it is set up again).
+// Part of the engine stand-in: Input (plain: nothing is pressed, the axes and the pointer rest and no text is typed,
+// unless the host sets a key through SetKey; a key or button set down between two frames reads as "down" in the next
+// frame only, and as held until it is set up again).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -10,7 +10,8 @@ namespace UnityEngine
 		// For each key held: the frame in which it went down.
 		static readonly Dictionary<KeyCode, int> ms_held = new Dictionary<KeyCode, int>();
 
-		public static Vector3 mousePosition { get; }
+		// There is no mouse: the pointer rests in the middle of the screen, away from its edges.
+		public static Vector3 mousePosition => new Vector3(Screen.width / 2f, Screen.height / 2f, 0f);
 
 		// The host's side: the state of the keys (mouse buttons from KeyCode.Mouse0 on).
 		public static void SetKey(KeyCode key, bool down)

@@ -1,0 +1,149 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+using Xunit;
+
+// The soldier's orders in a single-player game started as the host does, with a level's beacon where it spawns.
+[Collection("Engine")]
+public class AgentOrdersTests : IDisposable
+{
+    readonly TextWriter m_Console = Console.Out;
+    readonly StringWriter m_Log = new StringWriter();
+
+    public AgentOrdersTests()
+    {
+        EngineLoop.Reset();
+        Console.SetOut(m_Log);
+    }
+
+    public void Dispose()
+    {
+        Console.SetOut(m_Console);
+        Scenes.Runner = null;
+        EngineLoop.Reset();
+        UnityEngine.Networking.NetworkServer.Reset();
+        StartTests.DropHandlersOfDestroyedObjects();
+    }
+
+    // _level places what else the level holds, once scene 1 is in.
+    static AgentAI StartWithSoldier(Action _level = null)
+    {
+        Scenes.Runner = GameRunner.GameType.SinglePlayer;
+        bool placed = false;
+        int idle = 0;
+        Scenes.Run(3000, () =>
+        {
+            if (!placed && Manager.Exists())
+            {
+                placed = SceneOneTests.PlaceLevel() != null;
+                _level?.Invoke();
+            }
+            return AgentAI.GetAgents().Count > 0 && ++idle > 30;
+        });
+        return AgentAI.GetAgents()[0];
+    }
+
+    static void Frames(int _n)
+    {
+        for (int i = 0; i < _n; i++)
+            Scenes.Frame();
+    }
+
+    // An order as the game's input sends it.
+    static void Order(CommandData _command)
+    {
+        Manager.GetInputControl().m_Client.IssueNewCommand(_command);
+    }
+
+    [Fact]
+    public void AGotoOrderRunsTheAgentThereWithTheCameraFollowingAndLeavesItIdle()
+    {
+        AgentAI agent = StartWithSoldier();
+        Vector3 to = new Vector3(20f, 0f, 10f);
+        Manager.GetCamera().Follow(agent.transform);
+        Order(new CommandData(agent.m_UID.GetID(), CommandID.GOTO, to));
+        Frames(10);
+        Assert.True(agent.transform.position.x > 12.3f);
+        Frames(300);
+        Assert.InRange(Vector3.Distance(agent.transform.position, to), 0f, agent.m_StoppingDistanceRun + 0.5f);
+        Assert.True(agent.m_Stack.IsEmpty());
+        Assert.True(Manager.GetCamera().IsFollowing(agent.transform));
+        Assert.Equal(agent.transform.position, Manager.GetCamera().GetTargetPos());
+        Assert.DoesNotContain("Exception: System.", m_Log.ToString());
+    }
+
+    [Fact]
+    public void AUseCoverOrderTakesTheAgentIntoThePlacedCover()
+    {
+        CoverNode node = new CoverNode { m_CoverID = 1, transform = new FakeTransform { position = new Vector3(16f, 0f, 12f), forward = Vector3.forward, right = Vector3.right } };
+        AgentAI agent = StartWithSoldier(() =>
+        {
+            GameObject go = new GameObject("CoverManager");
+            go.SetActive(false);
+            CoverManager covers = go.AddComponent<CoverManager>();
+            covers.m_CoverNodes.Add(node);
+            // The bake leaves the next free ID in the manager.
+            typeof(CoverManager).GetField("m_CoverID", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(covers, 2);
+            go.SetActive(true);
+        });
+        Order(new CommandData(agent.m_UID.GetID(), CommandID.USE_COVER, (uint)node.m_CoverID, CommandFlags.TARGET_IS_INDEX));
+        Frames(200);
+        Assert.True(agent.IsInCover());
+        Assert.IsType<StateInCover>(agent.m_Stack.Peek(StateLayer.MOVEMENT));
+        Assert.DoesNotContain("goto origin", m_Log.ToString());
+    }
+
+    [Fact]
+    public void ARiderIsCarriedAlongTheZipwireToItsBottom()
+    {
+        zipwire zip = null;
+        AgentAI agent = StartWithSoldier(() =>
+        {
+            GameObject go = new GameObject("Zipwire");
+            go.SetActive(false);
+            go.AddComponent<UID>();
+            zip = go.AddComponent<zipwire>();
+            zip.m_Top = new GameObject("Top").transform;
+            zip.m_Top.position = new Vector3(12f, 8f, 12f);
+            zip.m_Bottom = new GameObject("Bottom").transform;
+            zip.m_Bottom.position = new Vector3(32f, 2f, 12f);
+            zip.m_Wire = go.AddComponent<MegaWire>();
+            zip.m_Wire.poles.AddRange(new[] { zip.m_Top, zip.m_Bottom });
+            go.SetActive(true);
+        });
+        agent.PushStateZipWire(zip, false, false, false);
+        Frames(60);
+        float halfway = agent.transform.position.x;
+        Assert.InRange(halfway, 12.5f, 31f);
+        Frames(300);
+        Assert.InRange(Vector3.Distance(zip.m_Bottom.position + new Vector3(0f, AIWorld.Get().m_ZipWireOffset, 0f), agent.transform.position), 0f, 0.01f);
+        Assert.Null(agent.m_Stack.Find<StateZipwire>());
+    }
+
+    [Fact]
+    public void XpFromTheAgentGivesAPointThatASkillSpendsOnItsHealthModifier()
+    {
+        AgentAI agent = StartWithSoldier(() =>
+        {
+            // The runner's cheat would award every skill: here the player earns them.
+            UnityEngine.Object.FindObjectOfType<GameRunner>().m_AwardAllSkills = false;
+            SkillManager.SkillData toughness = new SkillManager.SkillData { m_ID = 7, m_AgentClass = AgentAI.AgentClass.Soldier };
+            toughness.m_PersistantData = new SkillManager.SkillLevelData { m_Modifiers = new ModifierData5L[0], m_AbilityIDs = new List<int>() };
+            toughness.m_LevelData = new[] { new SkillManager.SkillLevelData { m_Modifiers = new[] { new ModifierData5L { m_Type = ModifierType.HealthOffset, m_Ammount = 25f } }, m_AbilityIDs = new List<int>() } };
+            Manager.GetNetworkManager().m_SkillManagerTemplate.m_SkillDefinitions.Add(toughness);
+        });
+        SkillManager skills = Manager.GetSkillManager();
+        Assert.Equal(100f, agent.m_Health.GetMaxHealth(agent.m_Modifiers));
+        agent.GetComponent<Skills>().AddXP(skills.GetXPRequired(0));
+        Frames(5);
+        Assert.Equal(1, skills.GetAgentSkillData(AgentAI.AgentClass.Soldier).m_AvailableSkillPoints);
+        Manager.LocalPlayer.ClientAddSkillLevel(7);
+        Frames(1);
+        Assert.Equal(1, skills.GetSkillData(7).CurrentLevel);
+        Assert.Equal(0, skills.GetAgentSkillData(AgentAI.AgentClass.Soldier).m_AvailableSkillPoints);
+        Assert.Equal(125f, agent.m_Health.GetMaxHealth(agent.m_Modifiers));
+        Assert.DoesNotContain("Exception: System.", m_Log.ToString());
+    }
+}
