@@ -85,7 +85,8 @@ public class SceneOneTests : IDisposable
             Assert.Contains(agent.transform.position, beacon.m_SpawnPoints.Select(p => p.position));
             Assert.True(agent.m_Stack.IsEmpty() && agent.m_Wardrobe.IsBuilt() && agent.m_Health.is_concious);
         }
-        Assert.Single(UnityEngine.Object.FindObjectsOfType<CivilianAI>());
+        // A civilian falls back to wandering the civilians' graph; an agent waits for orders with an empty stack.
+        Assert.NotNull(Assert.Single(UnityEngine.Object.FindObjectsOfType<CivilianAI>()).m_Stack.Find<StatePatrolGraph>());
         Assert.DoesNotContain("Exception", log.ToString());
     }
 }
