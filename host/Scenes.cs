@@ -30,7 +30,7 @@ public static class Scenes
 		{ "m_LoginButtonContainer", new[] { typeof(Button), typeof(Text) } },
 		{ "m_InitializeButtonContainer", new[] { typeof(Button), typeof(Text) } },
 		{ "LightingManager", new[] { typeof(LogicUpdater) } },
-		{ "sCamera", new[] { typeof(Camera) } },
+		{ "sCamera", new[] { typeof(Camera), typeof(Fx_Ping) } },
 		{ "m_AmmoBox", new[] { typeof(UnityEngine.Networking.NetworkIdentity) } },
 		{ "PrefabButton", new[] { typeof(Button), typeof(Text), typeof(Image) } },
 		{ "MapCameraViewUi", new[] { typeof(RawImage) } },
@@ -52,6 +52,7 @@ public static class Scenes
 		{ "m_LineTemplate", new[] { typeof(Image) } },
 		{ "m_MailMessageContainer", new[] { typeof(Assets.Scripts.ui.Mail.MailMessageUi) } },
 		{ "m_MailListContainer", new[] { typeof(Assets.Scripts.ui.Mail.MailListUi) } },
+		{ "m_EntityInfoPanelUi", new[] { typeof(EntityInfoPanel) } },
 	};
 	static readonly Dictionary<string, Type[]> ms_Holds = new Dictionary<string, Type[]>
 	{
@@ -91,7 +92,7 @@ public static class Scenes
 	// The components that a character's code looks up on itself (UID before Abilities), an agent's and a civilian's
 	// own, and the prefabs that characters point at (the wardrobe's rigs, whose configurations the wardrobe manager
 	// gathers), by the name of the field.
-	static readonly Type[] ms_Character = { typeof(UnityEngine.Networking.NetworkIdentity), typeof(UID), typeof(Animator), typeof(NavMeshAgent), typeof(Modifiers), typeof(Health), typeof(Stunable), typeof(Energy), typeof(Abilities), typeof(Items), typeof(Weapons), typeof(Wardrobe), typeof(Identity), typeof(Effects), typeof(Selectable), typeof(FaceDirection), typeof(Cloneable) };
+	static readonly Type[] ms_Character = { typeof(UnityEngine.Networking.NetworkIdentity), typeof(UID), typeof(Animator), typeof(NavMeshAgent), typeof(Modifiers), typeof(Health), typeof(Stunable), typeof(Energy), typeof(Abilities), typeof(Items), typeof(Weapons), typeof(Wardrobe), typeof(Identity), typeof(Effects), typeof(Selectable), typeof(FaceDirection), typeof(Cloneable), typeof(UIEntityInterface) };
 	static readonly Type[] ms_Agent = { typeof(Skills), typeof(RelayBeaconConnection), typeof(AgentAI) };
 	static readonly Type[] ms_Civilian = { typeof(Talkable), typeof(CivilianAI) };
 	static readonly Dictionary<string, Type[]> ms_Templates = new Dictionary<string, Type[]>
@@ -161,6 +162,11 @@ public static class Scenes
 		network.spawnPrefabs.AddRange(agents.Select(a => a.gameObject).Append(world.m_CivTemplate[0].gameObject));
 		foreach (Component manager in ms_Managers)
 			Dress(Fill(manager, ms_Prefabs, new List<Component>()), manager.GetType().Name);
+		// The sky drop's pod, which the network spawns, carries its own health.
+		SkyDropPod pod = root.GetComponentInChildren<SpawnManager>(true).m_SkyDropPrefab;
+		pod.gameObject.AddComponent<UID>();
+		pod.gameObject.AddComponent<Health>();
+		network.spawnPrefabs.Add(pod.gameObject);
 		// The wardrobe's plainest data: a palette of each kind and a skin material for every wardrobe type; its
 		// configuration map gathers the characters' wardrobes.
 		WardrobeManager wardrobe = root.GetComponentInChildren<WardrobeManager>(true);
@@ -174,6 +180,8 @@ public static class Scenes
 		float[] everyAmmo = Enumerable.Repeat(1f, Enum.GetValues(typeof(WeaponAmmoType)).Length).ToArray();
 		weapons.m_BaseShieldDamageMultiplier = weapons.m_BaseArmorDamageMultiplier = weapons.m_BaseEMPMultiplier = everyAmmo;
 		weapons.m_BaseDamageMultiplier = Array.ConvertAll(Enum.GetNames(typeof(Assets.Scripts.SlotMachine.SlotMachineDefinition.SpecCategory)), n => new WeaponManager.ListOfFloats { m_Values = everyAmmo });
+		// The effects' templates, one of each kind, blank.
+		root.GetComponentInChildren<EffectManager>(true).m_effectTemplates = Array.ConvertAll(Enum.GetNames(typeof(EffectManager.EffectID)), n => Prefab<Transform>(n));
 		// The names sheet is a data asset that is not here: plain names, the first five men's (the ones the game
 		// picks now and then for a man), the next five women's.
 		root.GetComponentInChildren<IdentityManager>(true).m_NamesXML = new TextAsset("<table><sheet name=\"FullNames\">" + string.Concat(Enumerable.Range(0, 10).Select(i => string.Format("<row name=\"{0}\"><cell name=\"first\">First{0}</cell><cell name=\"last\">Last{0}</cell><cell name=\"gender\">{1}</cell></row>", i, i < 5 ? "M" : "F"))) + "</sheet></table>");

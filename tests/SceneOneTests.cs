@@ -22,7 +22,7 @@ public class SceneOneTests : IDisposable
 
     // What a level holds besides scene 1's managers: an active relay beacon with its spawn points, and a point that
     // spawns a civilian at the start of a game.
-    static RelayBeacon PlaceLevel()
+    internal static RelayBeacon PlaceLevel()
     {
         GameObject go = new GameObject("RelayBeacon");
         go.SetActive(false);

@@ -476,6 +476,8 @@ public partial class AIEntity
         AnimEvent(_event);
     }
 
+    // An animation's event: the weapon's show and hide, any other goes to the states as an ANIM_EVENT message (a
+    // grenade's throw, a melee blow, a reload's end...).
     public virtual void AnimEvent(string _str)
     {
         if (_str == "showweapon" || _str == "hideweapon")
@@ -483,6 +485,8 @@ public partial class AIEntity
             if (m_Weapons != null)
                 m_Weapons.TriggerShowHideEvent(_str == "showweapon");
         }
+        else if (m_Stack != null)
+            m_Stack.HandleMessage(Message.CreateMessageString(EventMessageType.ANIM_EVENT, transform, _str, transform, 0f, 1f), true);
     }
 
     public void PlayDelayedCue(float _delay, SECTR_AudioCue _cue)

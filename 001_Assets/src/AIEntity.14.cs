@@ -284,9 +284,10 @@ public partial class AIEntity
             m_RemoteClientAbilities.Add(id);
     }
 
+    // Null when no state of the stack restricts the abilities (an empty list allows none).
     public List<int> GetAbilitiesToAllow()
     {
-        List<int> list = new List<int>();
+        List<int> list = null;
         if (m_Stack != null)
         {
             State top = m_Stack.Peek(StateLayer.MOVEMENT);

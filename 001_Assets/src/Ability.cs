@@ -201,10 +201,11 @@ public class Ability : IAmmoReciever, IEffectCanHazSome
         {
             MethodInfo method = GetType().GetMethod(activatingMethods[i], flags);
             // GetBaseDefinition returns the method as first declared on the base class. If the
-            // reflected method differs from it, a subclass overrides ActivatingStart or
+            // method found is declared elsewhere, a subclass overrides ActivatingStart or
             // ActivatingLogic, and only then does the ability stop in the activating state.
-            // Otherwise ActivatingStart passes straight through to active.
-            m_RequiresActivating = !ReferenceEquals(method, method.GetBaseDefinition());
+            // Otherwise ActivatingStart passes straight through to active. (The two are reflected
+            // from different types, so they are compared by where they are declared.)
+            m_RequiresActivating = method.DeclaringType != method.GetBaseDefinition().DeclaringType;
         }
         string[] mouseMethods = new string[] { "HandleMouseOverReady", "HandleMouseOverPrepped", "HandleMouseOverActive", "HandleMouseOutReady", "HandleMouseOutPrepped", "HandleMouseOutActive" };
         m_HandlesMouseOverOut = false;
@@ -213,7 +214,7 @@ public class Ability : IAmmoReciever, IEffectCanHazSome
             MethodInfo method = GetType().GetMethod(mouseMethods[i], flags);
             // Same override test for the six mouse-over/out hooks. If no subclass overrides any of
             // them, HandleMouseOver and HandleMouseOverPreTest do nothing and return early.
-            m_HandlesMouseOverOut = !ReferenceEquals(method, method.GetBaseDefinition());
+            m_HandlesMouseOverOut = method.DeclaringType != method.GetBaseDefinition().DeclaringType;
         }
         UpdateAvailable();
         UpdateEnabled();
