@@ -296,8 +296,12 @@ public static class Scenes
 		foreach (Type t in new[] { typeof(SrGamePlayer), typeof(Client), typeof(SrQuestManagerPlayer), typeof(SRChatNetworkPlayer) })
 			Fill(player.AddComponent(t), null, new List<Component>());
 		network.playerPrefab = player;
-		// The chat of the game's screen, which the player's chat looks up.
+		// The chat of the game's screen, which the player's chat looks up, and the terminal window, whose commands the chat's
+		// command handler answers; the window takes the keys while it is selected.
 		Fill(Child<SRChat>("SRChat", root.transform), null, new List<Component>());
+		TextInputEvent terminal = Child<TextInputEvent>("TextInputEvent", root.transform);
+		terminal.m_HandleKeysWhenHasFocus = terminal.gameObject.AddComponent<WindowSelect>().gameObject;
+		Fill(terminal, null, new List<Component>());
 		if (Runner != null)
 			Child<GameRunner>("GameRunner", root.transform).m_GameType = Runner.Value;
 		root.GetComponentInChildren<QuestManager>(true).m_BaseQuestTemplate = BaseQuest;

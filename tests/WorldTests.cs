@@ -41,7 +41,7 @@ public class WorldTests : IDisposable
     }
 
     // A level's object: its components, set up as the level saved them, then woken.
-    static GameObject Place(string _name, Vector3 _pos, Action<GameObject> _setup, params Type[] _has)
+    internal static GameObject Place(string _name, Vector3 _pos, Action<GameObject> _setup, params Type[] _has)
     {
         GameObject go = new GameObject(_name);
         go.SetActive(false);
@@ -57,7 +57,7 @@ public class WorldTests : IDisposable
     }
 
     // One walk-up point, where the agent stands.
-    static void Point(BasicInteractable _bi, Vector3 _at)
+    internal static void Point(BasicInteractable _bi, Vector3 _at)
     {
         Transform start = new GameObject("StartPoint").transform;
         start.SetParent(_bi.transform, false);

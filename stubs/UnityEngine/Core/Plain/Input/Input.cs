@@ -1,6 +1,6 @@
 // Part of the engine stand-in: Input (plain: nothing is pressed, the axes and the pointer rest and no text is typed,
-// unless the host sets a key through SetKey; a key or button set down between two frames reads as "down" in the next
-// frame only, and as held until it is set up again).
+// unless the host sets a key through SetKey or types through Type; a key or button set down between two frames reads as
+// "down" in the next frame only, and as held until it is set up again; typed text comes one character a frame).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -27,7 +27,31 @@ namespace UnityEngine
 		public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
 		public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
 		public static float GetAxis(string axisName) => 0f;
-		public static string inputString => "";
+		// The characters typed and not yet read, and the one read in this frame.
+		static readonly Queue<char> ms_typed = new Queue<char>();
+		static int ms_typedFrame = -1;
+		static string ms_frameText = "";
+
+		// The host's side: text typed on the keyboard ("\r" is the return key, "\b" backspace), one character in each
+		// frame that reads it.
+		public static void Type(string text)
+		{
+			foreach (char c in text)
+				ms_typed.Enqueue(c);
+		}
+
+		public static string inputString
+		{
+			get
+			{
+				if (ms_typedFrame != Time.frameCount)
+				{
+					ms_typedFrame = Time.frameCount;
+					ms_frameText = ms_typed.Count > 0 ? ms_typed.Dequeue().ToString() : "";
+				}
+				return ms_frameText;
+			}
+		}
 
 		public static bool anyKeyDown
 		{

@@ -1,0 +1,139 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+// An add-on of a mod: this assembly, copied into the game's mods folder, is the mod.
+public class TestModPlugin : ISrPlugin
+{
+    internal static int ms_Initialized, ms_Updates;
+
+    public void Initialize() => ms_Initialized++;
+
+    public void Update() => ms_Updates++;
+
+    public string GetName() => "TestMod";
+}
+
+// The chat, the achievements and the add-ons in a game started as the host does.
+[Collection("Engine")]
+public class ChatAchievementsPluginsTests : IDisposable
+{
+    public ChatAchievementsPluginsTests()
+    {
+        EngineLoop.Reset();
+    }
+
+    public void Dispose()
+    {
+        SceneOneTests.EndGame();
+    }
+
+    static bool PlayerUp() => Manager.Exists() && Manager.ptr.GameInProgress && Manager.LocalPlayer != null && Manager.LocalPlayer.IsReady();
+
+    static bool Frames(Func<bool> _done, int _max = 600)
+    {
+        for (int n = 0; n < _max && !_done(); n++)
+            Scenes.Frame();
+        return _done();
+    }
+
+    static void PressReturn()
+    {
+        Input.SetKey(KeyCode.Return, true);
+        Scenes.Frame();
+        Scenes.Frame();
+        Input.SetKey(KeyCode.Return, false);
+    }
+
+    [Fact]
+    public void AMessageTypedInTheChatReachesTheHostsChatLogAndTheTerminalAnswersItsCommands()
+    {
+        // The user presses return, types into the chat's input field and presses return again.
+        Scenes.Runner = GameRunner.GameType.MpLanHost;
+        Scenes.Run(3000, PlayerUp, new string[0], new[] { "hello all" });
+        Assert.True(PlayerUp());
+        PressReturn();
+        Assert.True(SRChat.IsChatting && SRChat.Get().m_InputField.text == "hello all");
+        PressReturn();
+        SRChatElement line = null;
+        Assert.True(Frames(() => (line = SRChat.Get().m_ChatPanel.GetComponentInChildren<SRChatElement>(true)) != null), "nothing in the chat log");
+        Assert.False(SRChat.IsChatting);
+        Assert.Equal("\thello all", line.m_Chat.text);
+        Assert.Contains(Manager.LocalPlayer.PlayerName + " : ", line.m_Label.text);
+
+        // The terminal window, selected, takes the keys typed; its handler answers the commands.
+        TextInputEvent terminal = UnityEngine.Object.FindObjectOfType<TextInputEvent>();
+        EventSystem.current.SetSelectedGameObject(terminal.gameObject);
+        Input.Type("help\r");
+        Assert.True(Frames(() => terminal.m_Text.text.Contains("help\nhelp     lists the commands\nwhoami   shows the user\n")), terminal.m_Text.text);
+        Input.Type("whoami\r");
+        Assert.True(Frames(() => terminal.m_Text.text.Contains("whoami\nuser\n")), terminal.m_Text.text);
+    }
+
+    [Fact]
+    public void HackingTheOnlyAtmAwardsItsAchievementOnceOnThePlatformsService()
+    {
+        // The achievements live as long as the program: this test starts with none unlocked.
+        typeof(Manager).GetField("ms_Achievements", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        Scenes.Runner = GameRunner.GameType.SinglePlayer;
+        RelayBeacon beacon = null;
+        Scenes.Run(3000, () =>
+        {
+            if (beacon == null && Manager.Exists())
+                beacon = SceneOneTests.PlaceLevel();
+            return AgentAI.GetAgents().Count > 0 && AgentAI.GetAgents()[0].m_Stack.IsEmpty();
+        });
+        AgentAI agent = AgentAI.GetAgents()[0];
+        ATM atm = WorldTests.Place("ATM", agent.transform.position + Vector3.forward, a =>
+        {
+            a.GetComponent<Hackable>().m_hackerLevelRequired = 0;
+            WorldTests.Point(a.GetComponent<BasicInteractable>(), agent.transform.position);
+        }, typeof(UID), typeof(Hackable), typeof(BasicInteractable), typeof(ATM)).GetComponent<ATM>();
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try
+        {
+            agent.PushStateBasicInteract(atm.GetComponent<BasicInteractable>(), true, false, MoveType.RUN);
+            Assert.True(Frames(() => atm.m_IsHacked), "the ATM is not hacked");
+            // The money manager checks them all again, as on loading a game.
+            Manager.GetMoneyManager().AwardAchievements();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        Assert.Single(log.ToString().Split('\n'), l => l.Contains("GOG:  UnlockAchievemnet ALL_ATMS_GAME"));
+        Assert.Equal(" Achievements unlocked: 1", Manager.GetAchievements().GetDebug());
+    }
+
+    [Fact]
+    public void TheGamesOwnAddOnAndAModsAreLoadedAndUpdatedAndTheGameCountsAsModded()
+    {
+        string mod = Path.Combine(PluginManager.ModsFolder, "TestMod.dll");
+        Directory.CreateDirectory(PluginManager.ModsFolder);
+        File.Copy(typeof(TestModPlugin).Assembly.Location, mod, true);
+        TestModPlugin.ms_Initialized = TestModPlugin.ms_Updates = 0;
+        try
+        {
+            Scenes.Runner = GameRunner.GameType.SinglePlayer;
+            Scenes.Run(3000, PlayerUp);
+            Assert.Equal(new[] { "StressTest", "TestMod" }, Manager.GetPluginManager().LoadedPlugins.Select(p => p.Plugin.GetName()).OrderBy(n => n));
+            Assert.NotNull(UnityEngine.Object.FindObjectOfType<StressTestRunner>());
+            Assert.Equal(1, TestModPlugin.ms_Initialized);
+            // The game calls its add-ons once a frame.
+            int updates = TestModPlugin.ms_Updates;
+            Scenes.Frame();
+            Assert.Equal(updates + 1, TestModPlugin.ms_Updates);
+            Assert.True(Manager.Modded);
+        }
+        finally
+        {
+            File.Delete(mod);
+        }
+    }
+}
