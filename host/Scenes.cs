@@ -113,7 +113,7 @@ public static class Scenes
 	// agent's and a civilian's own, and the prefabs that characters point at (the wardrobe's rigs, whose configurations
 	// the wardrobe manager gathers), by the name of the field.
 	static readonly Type[] ms_Character = { typeof(UnityEngine.Networking.NetworkIdentity), typeof(UID), typeof(Animator), typeof(NavMeshAgent), typeof(Modifiers), typeof(Health), typeof(Stunable), typeof(Energy), typeof(Abilities), typeof(Items), typeof(Weapons), typeof(Wardrobe), typeof(Identity), typeof(Effects), typeof(Selectable), typeof(FaceDirection), typeof(Cloneable), typeof(UIEntityInterface), typeof(DMMapIconSR) };
-	static readonly Type[] ms_Agent = { typeof(Skills), typeof(RelayBeaconConnection), typeof(AgentAI) };
+	static readonly Type[] ms_Agent = { typeof(Skills), typeof(RelayBeaconConnection), typeof(Talkable), typeof(DroneOwner), typeof(AgentAI) };
 	static readonly Type[] ms_Civilian = { typeof(Talkable), typeof(CivilianAI) };
 	// The enemies' own: what a drone, a mech or a turret (on the power and security networks) is.
 	static readonly Type[] ms_Guard = { typeof(AIEntity) };
@@ -200,8 +200,14 @@ public static class Scenes
 		turret.m_LightShaft = Child<MeshRenderer>("LightShaft", turret.transform);
 		turret.m_LightShaft.sharedMaterial = new Material((Shader)null);
 		turret.m_MainBodyTurret = (TurretTracker)Fill(Child<TurretTracker>("MainBody", turret.transform), null, new List<Component>());
+		// The agents' support drone, which their drone gear gives them.
+		FlyingSimpleDroneAI drone = Character<FlyingSimpleDroneAI>("SupportDronePrefab", GroupID.Resistance, WardrobeManager.WardrobeType.PlayerDroneAttack, new[] { typeof(FlyingSimpleDroneAI) });
+		root.GetComponentInChildren<ItemManager>(true).m_DronePrefab = drone.transform;
+		// The characters' rigs hold a blank bone for each body slot (a drone rides on its agent's chest).
+		foreach (RigReference rig in ms_Prefabs.GetComponentsInChildren<RigReference>(true))
+			rig.m_Bones = Array.ConvertAll(Enum.GetNames(typeof(WardrobeManager.BodySlot)), n => Child<Transform>(n, rig.transform));
 		SrNetworkManager network = root.GetComponentInChildren<SrNetworkManager>(true);
-		network.spawnPrefabs.AddRange(agents.Select(a => a.gameObject).Append(world.m_CivTemplate[0].gameObject).Concat(enemies.Select(e => e.m_Prefab.gameObject)).Append(turret.gameObject));
+		network.spawnPrefabs.AddRange(agents.Select(a => a.gameObject).Append(world.m_CivTemplate[0].gameObject).Concat(enemies.Select(e => e.m_Prefab.gameObject)).Append(turret.gameObject).Append(drone.gameObject));
 		foreach (Component manager in ms_Managers)
 			Dress(Fill(manager, ms_Prefabs, new List<Component>()), manager.GetType().Name);
 		// The sky drop's pod, which the network spawns, carries its own health.

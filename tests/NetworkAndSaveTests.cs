@@ -154,7 +154,10 @@ public class NetworkAndSaveTests : IDisposable
         NetworkGameManager gameManager = SpawnGameManager();
         Assert.True(gameManager.isServer && gameManager.isClient);
 
+        // The host's own client handles the RPC in its update, once a frame.
         gameManager.CallRpcCreateCustomPing(new Vector3(3, -4, 5.5f));
+        Assert.Null(mapPing.CustomPing);
+        Scenes.Frame();
         Assert.NotNull(mapPing.CustomPing);
         Assert.Equal(new Vector3(3, -4, 5.5f), mapPing.CustomPing.transform.position);
         Assert.Same(mapPing.CustomPing.transform, pinged);

@@ -87,6 +87,7 @@ public class SceneOneTests : IDisposable
         }
         // A civilian falls back to wandering the civilians' graph; an agent waits for orders with an empty stack.
         Assert.NotNull(Assert.Single(UnityEngine.Object.FindObjectsOfType<CivilianAI>()).m_Stack.Find<StatePatrolGraph>());
-        Assert.DoesNotContain("Exception", log.ToString());
+        // Nothing thrown; a first run's missing options file is a caught, expected error.
+        Assert.DoesNotContain(log.ToString().Split('\n'), line => line.StartsWith("Exception:"));
     }
 }

@@ -41,7 +41,7 @@ public class WorldTests : IDisposable
     }
 
     // A level's object: its components, set up as the level saved them, then woken.
-    static GameObject Place(string _name, Vector3 _pos, Action<GameObject> _setup, params Type[] _has)
+    internal static GameObject Place(string _name, Vector3 _pos, Action<GameObject> _setup, params Type[] _has)
     {
         GameObject go = new GameObject(_name);
         go.SetActive(false);
@@ -57,7 +57,7 @@ public class WorldTests : IDisposable
     }
 
     // One walk-up point, where the agent stands.
-    static void Point(BasicInteractable _bi, Vector3 _at)
+    internal static void Point(BasicInteractable _bi, Vector3 _at)
     {
         Transform start = new GameObject("StartPoint").transform;
         start.SetParent(_bi.transform, false);
@@ -190,9 +190,10 @@ public class WorldTests : IDisposable
             camera.m_LightBeams.sharedMaterial = new Material((Shader)null);
         }, typeof(UID), typeof(Health), typeof(NetworkedNode), typeof(CCTVNetwork), typeof(CctvCamera));
         CctvCamera cctv = cam.GetComponent<CctvCamera>();
+        // Switched on, it flickers a moment before it watches (its state comes by the host's RPC, which the host's own
+        // client handles in the frame's network update).
         Scenes.Frame();
-        Assert.Equal(CctvCamera.CCTVState.idle, cctv.State);
-        Assert.True(cctv.m_SpotLight.enabled);
+        Assert.True(Frames(() => cctv.State == CctvCamera.CCTVState.idle && cctv.m_SpotLight.enabled, 300));
 
         agent.PushStateBasicInteract(terminal.GetComponent<BasicInteractable>(), true, false, MoveType.RUN);
         Assert.True(Frames(() => !cctv.m_SpotLight.enabled, 600), "the camera stays on");

@@ -24,6 +24,11 @@ public class DroneOwner : MonoBehaviour
 
 	private float m_TimeToNextRespawn;
 
+	/// <summary>
+	/// The drones that the entity's DroneCountIncrease modifier (its drone gear) gives it, alive or respawning.
+	/// </summary>
+	private int m_DroneCount;
+
 	private bool DronesDeployed
 	{
 		get
@@ -38,6 +43,33 @@ public class DroneOwner : MonoBehaviour
 	private void Awake()
 	{
 		m_AIEntity = GetComponent<AIEntity>();
+	}
+
+	private void Start()
+	{
+		m_AIEntity.m_Modifiers.RegisterEventCallback(ModifierType.DroneCountIncrease, OnDroneCountChanged);
+		OnDroneCountChanged(ModifierType.DroneCountIncrease);
+	}
+
+	/// <summary>
+	/// The server adds a drone of the item manager's drone prefab for each one the modifier adds and removes one for
+	/// each it takes away; a remote client is given the drones that the server spawns.
+	/// </summary>
+	private void OnDroneCountChanged(ModifierType modType)
+	{
+		if (SrNetworkManager.RemoteClient)
+		{
+			return;
+		}
+		int count = Mathf.RoundToInt(m_AIEntity.m_Modifiers.GetModifierAdditive(ModifierType.DroneCountIncrease));
+		for (; m_DroneCount < count; m_DroneCount++)
+		{
+			AddSupportDrone(Manager.GetItemManager().m_DronePrefab, -1);
+		}
+		for (; m_DroneCount > count; m_DroneCount--)
+		{
+			RemoveSupportDrone();
+		}
 	}
 
 	public void RemoveSupportDrone()

@@ -31,7 +31,8 @@ namespace UnityEngine
 				ms_destroyQueue.Add(obj);
 		}
 
-		// One frame: Start for new scripts, the fixed steps (FixedUpdate), Update, the coroutines and invokes, LateUpdate,
+		// One frame: Start for new scripts, the fixed steps (FixedUpdate), Update, the coroutines and invokes, the network
+		// clients' update, LateUpdate,
 		// the end-of-frame coroutines, then the objects destroyed during the frame go.
 		public static void Frame(float deltaTime)
 		{
@@ -47,6 +48,7 @@ namespace UnityEngine
 			Call("Update");
 			Resume(false);
 			RunInvokes();
+			Networking.NetworkClient.UpdateClients();
 			Call("LateUpdate");
 			ms_endOfFrames++;
 			Resume(true);

@@ -1,7 +1,7 @@
 // Part of the engine stand-in: UnityEngine.Networking.ClientScene, the client side of this process:
 // the registered prefabs, the spawned objects this client knows, its local players and its ready
-// connection. A host's own client shares the server's objects, so a spawn message only makes the
-// object known to the client and starts its client side.
+// connection. A host's own client shares the server's objects, so the server makes an object known to
+// the client and starts its client side when it spawns it.
 using System.Collections.Generic;
 using UnityEngine.Networking.NetworkSystem;
 
@@ -46,8 +46,6 @@ namespace UnityEngine.Networking
 		internal static NetworkClient ConnectLocalServer()
 		{
 			NetworkClient client = new NetworkClient();
-			client.RegisterHandler(MsgType.ObjectSpawn, OnLocalClientObjectSpawn);
-			client.RegisterHandler(MsgType.ObjectDestroy, OnLocalClientObjectDestroy);
 			client.RegisterHandler(MsgType.Rpc, OnRPCMessage);
 			client.ConnectLocal(new NetworkConnection());
 			return client;
@@ -82,24 +80,18 @@ namespace UnityEngine.Networking
 			return conn.Send(MsgType.AddPlayer, new AddPlayerMessage { playerControllerId = playerControllerId });
 		}
 
-		private static void OnLocalClientObjectSpawn(NetworkMessage netMsg)
+		// On a host the server starts and ends its objects' client side at once, with no message to its own client,
+		// as the engine does.
+		internal static void SetLocalObject(NetworkIdentity identity, NetworkConnection connectionToServer)
 		{
-			ObjectSpawnMessage msg = netMsg.ReadMessage<ObjectSpawnMessage>();
-			GameObject obj = NetworkServer.FindLocalObject(msg.netId);
-			if (obj == null)
-			{
-				return;
-			}
-			NetworkIdentity identity = obj.GetComponent<NetworkIdentity>();
-			ms_Objects[msg.netId] = identity;
-			identity.OnStartClient(netMsg.conn);
+			ms_Objects[identity.netId] = identity;
+			identity.OnStartClient(connectionToServer);
 		}
 
-		private static void OnLocalClientObjectDestroy(NetworkMessage netMsg)
+		internal static void RemoveLocalObject(NetworkInstanceId netId)
 		{
-			ObjectDestroyMessage msg = netMsg.ReadMessage<ObjectDestroyMessage>();
-			ms_Objects.Remove(msg.netId);
-			ms_LocalPlayers.RemoveAll(player => player.unetView != null && player.unetView.netId == msg.netId);
+			ms_Objects.Remove(netId);
+			ms_LocalPlayers.RemoveAll(player => player.unetView != null && player.unetView.netId == netId);
 		}
 
 		// An RPC from the server: the hash and net id, then the arguments the RPC's handler reads.

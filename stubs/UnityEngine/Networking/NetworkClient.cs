@@ -1,6 +1,7 @@
 // Part of the engine stand-in: UnityEngine.Networking.NetworkClient, a client of a server. There is no
 // transport: connecting to an address or a match reaches no one and ends in a disconnect; only a
-// host's own local client (ClientScene.ConnectLocalServer) connects, to the server of this process.
+// host's own local client (ClientScene.ConnectLocalServer) connects, to the server of this process; what that
+// server sends it is handled in the client's update, once a frame.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Networking.Match;
@@ -83,6 +84,7 @@ namespace UnityEngine.Networking
 			ms_IsActive = true;
 			m_ServerIp = "localServer";
 			m_Connection = NewConnection("localServer", 0);
+			m_Connection.QueueIncoming();
 			NetworkConnection.Pair(m_Connection, serverSide);
 			NetworkServer.AddLocalClient(serverSide);
 		}
@@ -96,6 +98,18 @@ namespace UnityEngine.Networking
 			}
 			m_Connected = true;
 			m_Connection.InvokeHandler(MsgType.Connect, new NetworkReader(new byte[0]), Channels.DefaultReliable);
+		}
+
+		// Once a frame, between the scripts' Update and LateUpdate as in the engine, each client handles what reached it.
+		internal static void UpdateClients()
+		{
+			foreach (NetworkClient client in ms_Clients.ToArray())
+			{
+				if (client.m_Connection != null)
+				{
+					client.m_Connection.HandleQueued();
+				}
+			}
 		}
 
 		public void Disconnect()

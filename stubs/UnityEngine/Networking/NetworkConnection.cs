@@ -2,7 +2,9 @@
 // between a server and a client. There is no transport to other machines: only the in-process pair
 // that joins a host's server to its own local client carries bytes. A message is framed by
 // NetworkWriter (length, type, content), handed to the other end and read there with NetworkReader,
-// then given to the handler registered for its type.
+// then given to the handler registered for its type: at once on the server, while the host's own client
+// queues what its server sends and handles it in its next update (NetworkClient.UpdateClients), as the engine's
+// local client does.
 using System.Collections.Generic;
 
 namespace UnityEngine.Networking
@@ -17,6 +19,7 @@ namespace UnityEngine.Networking
 		private readonly List<PlayerController> m_PlayerControllers = new List<PlayerController>();
 		private Dictionary<short, NetworkMessageDelegate> m_MessageHandlers = new Dictionary<short, NetworkMessageDelegate>();
 		private NetworkConnection m_Peer;
+		private List<KeyValuePair<byte[], int>> m_Queued;
 
 		public List<PlayerController> playerControllers { get { return m_PlayerControllers; } }
 
@@ -48,6 +51,27 @@ namespace UnityEngine.Networking
 		}
 
 		internal NetworkConnection peer { get { return m_Peer; } }
+
+		// The host's own client's end: what reaches it waits for the client's update.
+		internal void QueueIncoming()
+		{
+			m_Queued = new List<KeyValuePair<byte[], int>>();
+		}
+
+		// Handles what was queued before this update; what these handlers bring waits for the next one.
+		internal void HandleQueued()
+		{
+			if (m_Queued == null || m_Queued.Count == 0)
+			{
+				return;
+			}
+			List<KeyValuePair<byte[], int>> due = m_Queued;
+			m_Queued = new List<KeyValuePair<byte[], int>>();
+			foreach (KeyValuePair<byte[], int> message in due)
+			{
+				TransportReceive(message.Key, message.Key.Length, message.Value);
+			}
+		}
 
 		public void RegisterHandler(short msgType, NetworkMessageDelegate handler)
 		{
@@ -91,6 +115,11 @@ namespace UnityEngine.Networking
 			}
 			byte[] copy = new byte[numBytes];
 			System.Array.Copy(bytes, copy, numBytes);
+			if (m_Peer.m_Queued != null)
+			{
+				m_Peer.m_Queued.Add(new KeyValuePair<byte[], int>(copy, channelId));
+				return true;
+			}
 			m_Peer.TransportReceive(copy, numBytes, channelId);
 			return true;
 		}
@@ -140,15 +169,17 @@ namespace UnityEngine.Networking
 		}
 
 		// Ends the connection at both ends of an in-process pair without telling any handler, as when
-		// the server or client of this process shuts down.
+		// the server or client of this process shuts down; what was queued is not handled.
 		internal void Drop()
 		{
 			isReady = false;
 			hostId = -1;
+			m_Queued?.Clear();
 			if (m_Peer != null)
 			{
 				m_Peer.isReady = false;
 				m_Peer.hostId = -1;
+				m_Peer.m_Queued?.Clear();
 				m_Peer.m_Peer = null;
 				m_Peer = null;
 			}

@@ -110,6 +110,11 @@ namespace UnityEngine.Networking
 
 		private static void SendSpawnMessage(NetworkIdentity identity, NetworkConnection conn)
 		{
+			if (conn == ms_LocalConnection)
+			{
+				ClientScene.SetLocalObject(identity, conn.peer);
+				return;
+			}
 			ObjectSpawnMessage msg = new ObjectSpawnMessage { netId = identity.netId, assetId = identity.assetId };
 			conn.Send(MsgType.ObjectSpawn, msg);
 		}
@@ -125,7 +130,11 @@ namespace UnityEngine.Networking
 			ObjectDestroyMessage msg = new ObjectDestroyMessage { netId = identity.netId };
 			foreach (NetworkConnection conn in ms_Connections.ToArray())
 			{
-				if (conn.isReady)
+				if (conn == ms_LocalConnection)
+				{
+					ClientScene.RemoveLocalObject(identity.netId);
+				}
+				else if (conn.isReady)
 				{
 					conn.Send(MsgType.ObjectDestroy, msg);
 				}
