@@ -190,9 +190,10 @@ public class WorldTests : IDisposable
             camera.m_LightBeams.sharedMaterial = new Material((Shader)null);
         }, typeof(UID), typeof(Health), typeof(NetworkedNode), typeof(CCTVNetwork), typeof(CctvCamera));
         CctvCamera cctv = cam.GetComponent<CctvCamera>();
+        // Switched on, it flickers a moment before it watches (its state comes by the host's RPC, which the host's own
+        // client handles in the frame's network update).
         Scenes.Frame();
-        Assert.Equal(CctvCamera.CCTVState.idle, cctv.State);
-        Assert.True(cctv.m_SpotLight.enabled);
+        Assert.True(Frames(() => cctv.State == CctvCamera.CCTVState.idle && cctv.m_SpotLight.enabled, 300));
 
         agent.PushStateBasicInteract(terminal.GetComponent<BasicInteractable>(), true, false, MoveType.RUN);
         Assert.True(Frames(() => !cctv.m_SpotLight.enabled, 600), "the camera stays on");
