@@ -108,7 +108,7 @@ public static class Scenes
 	static Type Game(string name) => typeof(Manager).Assembly.GetType(name, true);
 
 	// Scene 1's managers: the ones that Manager and the others look up in the scene; a reference to one points at it.
-	static readonly Type[] ms_SceneManagers = { typeof(DebugOptions), typeof(TextManager), typeof(SrNetworkManager), typeof(AudioManager), typeof(ColorLibrary), typeof(SrColors), typeof(LightingManager), typeof(ItemManager), typeof(AbilityManager), typeof(InfoManager), typeof(WeaponManager), typeof(WardrobeManager), typeof(IdentityManager), typeof(FactionManager), typeof(MapPing), typeof(DMMap), typeof(ProgressionManager), typeof(QuestManager), typeof(MessageManager), typeof(LocationManager), typeof(EffectManager), typeof(SpawnManager), typeof(FakeCivManager), typeof(AIWorld), typeof(sCamera), typeof(InputControl), typeof(FontStyleLibrary), typeof(CallbackManager), typeof(MoneyManager), typeof(TileMap), typeof(Manager), typeof(UIManager) };
+	static readonly Type[] ms_SceneManagers = { typeof(DebugOptions), typeof(TextManager), typeof(SrNetworkManager), typeof(AudioManager), typeof(ColorLibrary), typeof(SrColors), typeof(LightingManager), typeof(ItemManager), typeof(AbilityManager), typeof(InfoManager), typeof(WeaponManager), typeof(WardrobeManager), typeof(IdentityManager), typeof(FactionManager), typeof(MapPing), typeof(DMMap), typeof(ProgressionManager), typeof(QuestManager), typeof(MessageManager), typeof(LocationManager), typeof(EffectManager), typeof(SpawnManager), typeof(FakeCivManager), typeof(NavListManager), typeof(AIWorld), typeof(sCamera), typeof(InputControl), typeof(FontStyleLibrary), typeof(CallbackManager), typeof(MoneyManager), typeof(TileMap), typeof(Manager), typeof(UIManager) };
 	// The components that a character's code looks up on itself (UID before Abilities) and its minimap icon, an
 	// agent's and a civilian's own, and the prefabs that characters point at (the wardrobe's rigs, whose configurations
 	// the wardrobe manager gathers), by the name of the field.
@@ -174,6 +174,8 @@ public static class Scenes
 		ms_Characters.Clear();
 		foreach (Type t in ms_SceneManagers)
 			ms_Managers.Add(Child(t, t.Name, root.transform));
+		// The nav list manager scores its paths with an agent of its own.
+		root.GetComponentInChildren<NavListManager>(true).gameObject.AddComponent<NavMeshAgent>();
 		// The agents' prefabs, one a class, also the manager's by prefab index, and a civilian's.
 		AIWorld world = root.GetComponentInChildren<AIWorld>(true);
 		AgentAI[] agents = Array.ConvertAll(AgentAI.AgentClasses.ToArray(), c => Character<AgentAI>(c + "Prefab", GroupID.Resistance, WardrobeManager.WardrobeTypeGroups.StandardAgents[(int)c], ms_Agent));
@@ -193,6 +195,9 @@ public static class Scenes
 		enemies.Add(Enemy(3, Character<FlyingDroneAI>("DronePrefab", GroupID.Corporate, WardrobeManager.WardrobeType.DroneAttack, ms_Drone)));
 		enemies.Add(Enemy(4, Character<MiniMechAI>("MechPrefab", GroupID.Corporate, WardrobeManager.WardrobeType.MechMini, ms_Mech)));
 		enemies[0].m_Prefab.GetComponent<AIEntity>().m_AIAbilities = enemies[1].m_Prefab.GetComponent<AIEntity>().m_AIAbilities = AIAbilities.CanArrest;
+		// A drone hovers over the nav agent that steers it, a part of its own that it keeps on the ground below it.
+		Object.DestroyImmediate(enemies[2].m_Prefab.GetComponent<NavMeshAgent>());
+		Child<NavMeshAgent>("NavAgent", enemies[2].m_Prefab);
 		// A turret (of no wardrobe type of its own) has its light, the light's shaft with a material and its turning
 		// body as parts.
 		TurretAI turret = Character<TurretAI>("TurretPrefab", GroupID.Corporate, WardrobeManager.WardrobeType.TEST, ms_Turret);

@@ -5,12 +5,13 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 // The city's AI in a game started as the host does (single player), with what a level holds beside the beacon where
-// the agent spawns: a ground, a compound with the spawn point its squads come out of, a turret spawner.
+// the agent spawns: a ground, a compound with the spawn point its squads come out of and a patrol route, a turret
+// spawner.
 [Collection("Engine")]
 public class CityAiTests : IDisposable
 {
-    // A few metres before the beacon's spawn points, facing them.
-    static readonly Vector3 ms_SpawnPoint = new Vector3(12f, 0f, 9.5f);
+    // Some twenty metres from the beacon's spawn points.
+    static readonly Vector3 ms_SpawnPoint = new Vector3(12f, 0f, -8f);
 
     public CityAiTests()
     {
@@ -23,8 +24,9 @@ public class CityAiTests : IDisposable
     }
 
     // A compound of _group covering the level (its tiles are unpainted), on a ground, with a spawn point whose way in and
-    // way out are interactions that start where it stands; serialized arrays are empty as the engine loads them.
-    static Compound PlaceCompound(GroupID _group)
+    // way out are interactions that start where it stands, and _patrols patrols of one; serialized arrays are empty as
+    // the engine loads them.
+    static Compound PlaceCompound(GroupID _group, int _patrols = 0)
     {
         GameObject ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Ground") };
         BoxCollider box = ground.AddComponent<BoxCollider>();
@@ -32,7 +34,10 @@ public class CityAiTests : IDisposable
         box.center = new Vector3(0f, -0.5f, 0f);
         GameObject compound = new GameObject("Compound");
         compound.SetActive(false);
-        compound.AddComponent<Compound>().m_Group = _group;
+        Compound c = compound.AddComponent<Compound>();
+        c.m_Group = _group;
+        c.m_PatrolSquadSizes = Enumerable.Repeat(new CompoundArea.SquadSize { min = 1, max = 1 }, _patrols).ToArray();
+        c.m_ForceSpawnOnceAtStart = _patrols > 0;
         compound.SetActive(true);
         GameObject point = new GameObject("SpawnPoint");
         point.SetActive(false);
@@ -91,22 +96,58 @@ public class CityAiTests : IDisposable
         Assert.All(squad.m_SquadMembers, m => Assert.Equal((ms_SpawnPoint.x, ms_SpawnPoint.z), (m.transform.position.x, m.transform.position.z)));
         Assert.Equal(place, leader.m_Stack.Find<StateInvestigateSuspect>().m_InvestigatePos);
         Assert.Equal(leader.transform, squad.m_SquadMembers[1].GetComponent<AIEntity>().m_Stack.Find<FollowState>().m_Follow);
+        // The squad goes there (a drone flies over the ground).
+        Assert.True(MenuTests.Until(() => squad.m_SquadMembers.All(m => new Vector2(m.transform.position.x - place.x, m.transform.position.z - place.z).magnitude < 6f)));
     }
 
-    [Fact]
-    public void APoliceOfficerToldToLookIntoAnAgentWithinReachArrestsTheAgentInAnArrestGroupOfTheCompound()
+    // Graph nodes, each linked to the next and the last to the first.
+    static void PlaceRoute(params Vector3[] _at)
     {
-        Compound compound = null;
-        AgentAI agent = Start(() => compound = PlaceCompound(GroupID.Police));
-        SquadManager.Get().RequestSquadsToLocation(agent.transform.position, 0.9f, 40f, 1f, GroupID.Police, true, true);
-        // Out of the spawn point, the officer looks into the place.
-        Assert.True(MenuTests.Until(() => Reinforcements() != null && Reinforcements().GetLeader().m_Stack.Find<StateBasicInteraction>() == null));
-        AIEntity officer = Reinforcements().GetLeader();
-        // The message that has the police look into someone, the agent a few metres before the officer.
-        AIWorld.Get().AddMessage(Message.CreateMessageCause(EventMessageType.ACTION_NEED_TO_INVESTIGATE, agent.transform, agent.transform, 20f, 0.9f, 1 << (int)GroupID.Police));
-        Assert.True(MenuTests.Until(() => officer.m_Stack.Find<StateArrestSecure>() != null));
+        GraphNode[] nodes = _at.Select(p => { GameObject go = new GameObject("GraphNode"); go.transform.position = p; return go.AddComponent<GraphNode>(); }).ToArray();
+        for (int i = 0; i < nodes.Length; i++)
+            nodes[i].AddNext(nodes[(i + 1) % nodes.Length]);
+    }
+
+    // The police compound's patrol walks its route towards the agent, who hacks something there (an interaction that
+    // looks suspect while it runs). The compound is placed once the game is up, as a level loaded with it.
+    [Fact]
+    public void APatrollingOfficerWhoSeesAnAgentHackLooksIntoItArrestsEscortsAndLetsTheAgentGo()
+    {
+        AgentAI agent = Start(() => { });
+        Compound compound = PlaceCompound(GroupID.Police, 1);
+        PlaceRoute(Vector3.zero, new Vector3(20f, 0f, 20f));
+        AIEntity officer = null;
+        Assert.True(MenuTests.Until(() => (officer = Object.FindObjectsOfType<AIEntity>().FirstOrDefault(a => a.m_Group == GroupID.Police)) != null));
+        Vector3 spawned = officer.transform.position;
+        Assert.True(MenuTests.Until(() => (officer.transform.position - spawned).magnitude > 2f));
+        BasicInteractable hack = Interaction("Hack", agent.transform);
+        hack.m_InteractingSuspicion = 30f;
+        hack.m_MinTime = hack.m_MaxTime = 10f;
+        agent.PushStateBasicInteract(hack, true, false, MoveType.RUN);
+        Assert.True(MenuTests.Until(() => officer.m_Stack.Find<StateInvestigateSuspect>(true) != null));
+        // Arrested: the agent stands, hands up, in an arrest group of the compound, which the officer escorts.
+        Assert.True(MenuTests.Until(() => agent.m_Stack.Find<StateArrested>() != null));
         Assert.True(compound.m_ArrestGroups.Single().ContainsPerp(agent.transform) && agent.IsBeingArrested());
         Assert.Same(compound.m_ArrestGroups.Single(), officer.m_ArrestGroup);
+        Assert.True(MenuTests.Until(() => officer.m_Stack.Find<FollowState>(true)?.m_Follow == agent.transform));
+        // The arrest ends: the agent is let go, the group leaves the world and the officer patrols on.
+        Assert.True(MenuTests.Until(() => officer.m_Stack.Find<StateArrestSecure>() == null));
+        Assert.Equal((null, null, false), (agent.m_Stack.Find<StateArrested>(), agent.m_ArrestGroup, agent.IsBeingArrested()));
+        Assert.True(MenuTests.Until(() => compound.m_ArrestGroups.Count == 0));
+        Assert.NotNull(officer.m_Stack.Find<StatePatrolGraph>());
+    }
+
+    // A shot, raised as a weapon raises it (SHOT_FIRED from its owner, as far as it is heard), sends the civilian near
+    // by running away from it.
+    [Fact]
+    public void ACivilianWhoHearsAShotRunsFromIt()
+    {
+        AgentAI agent = Start(() => PlaceCompound(GroupID.Corporate));
+        CivilianAI civilian = Object.FindObjectOfType<CivilianAI>();
+        Assert.True(MenuTests.Until(() => civilian.m_Stack.Find<StatePatrolGraph>() != null));
+        float away = (civilian.transform.position - agent.transform.position).magnitude;
+        AIWorld.Get().AddMessage(Message.CreateMessageCause(EventMessageType.SHOT_FIRED, agent.transform, agent.transform, 30f, ActionPriority.MsgGunFired, Message.AllGroups, false));
+        Assert.True(MenuTests.Until(() => civilian.m_Stack.Find<StateFlee>() != null && (civilian.transform.position - agent.transform.position).magnitude > away + 10f));
     }
 
     [Fact]

@@ -294,6 +294,11 @@ public partial class AIEntity
         Networkm_IsTrespassingInSecureArea = trespassing;
     }
 
+    /// <summary>
+    /// Once a second the tracker shows a change of suspicion, and on the server a suspicious entity is seen to be so:
+    /// those in sight of it are told SUSPICION_HIGH when it looks dangerous, else SUSPICION_MID (one being arrested or
+    /// on a zip line pings nothing).
+    /// </summary>
     void UpdateSuspicionPing(float dt)
     {
         m_SuspicionPingTimer -= dt;
@@ -304,6 +309,8 @@ public partial class AIEntity
         if (!Mathf.Approximately(suspicion, m_PrevSuspicion))
             SetTrackerDirty();
         m_PrevSuspicion = suspicion;
+        if (NetworkServer.active && suspicion > 0.01f && (m_Flags & EntityFlags.NoPingSuspicion) == 0 && !m_Dead && m_Concious && m_AIWorld != null)
+            m_AIWorld.AddMessage(Message.CreateMessageCause(suspicion >= ApproxViewRadius ? EventMessageType.SUSPICION_HIGH : EventMessageType.SUSPICION_MID, transform, transform, AIWorld.ms_StandardEnemyVisionRange, ActionPriority.MsgSuspicious, Message.AllGroups, true));
     }
 
     void ApplyDelayedAnimVars()

@@ -467,19 +467,47 @@ public partial class AIEntity
         return suspicion;
     }
 
+    /// <summary>
+    /// How the AI answers an event of the world that it sees or hears, and the priority of that answer. Danger is a
+    /// gun out, shots, a loud noise, someone shot, killed or resisting arrest (the events before DRAW_FIRE) and a
+    /// trespasser to shoot on sight. A civilian flees danger. Another human looks into an event of nobody's making
+    /// and into danger raised by its own side, and lets the side's other doings be. Anyone else it judges by the
+    /// danger they raise and how suspicious they look to its side: it fights who raises danger, looks dangerous (100
+    /// and over) or stands where its side kills on sight; it arrests a suspect (50 and over) if it may arrest and they
+    /// stand in a compound area of its side, else fights them; it looks into a lesser suspicion. Who is dead, and who
+    /// raises no danger but is already arrested or not suspicious, it lets be; an entity that a player controls
+    /// answers nothing by itself.
+    /// </summary>
     public EventResponse CalcSuspiciousEventResponse(Message _msg, out float _importance, bool _checkRecent)
     {
-        _importance = m_Stats != null ? m_Stats.m_Bravery : 1f;
-        if (_msg.m_Cause == null)
+        _importance = _msg.m_Importance;
+        Transform about = _msg.m_Cause != null ? _msg.m_Cause : _msg.m_Source;
+        if (m_IsControllable || !IsHuman() || m_Dead || !m_Concious || about == null || about == transform)
             return EventResponse.Ignore;
-        float suspicion = GetSuspicionOf(_msg.m_Cause);
-        return suspicion >= ApproxViewRadius ? EventResponse.Fight : (suspicion > 0.01f ? EventResponse.Investigate : EventResponse.Ignore);
-    }
-
-    float GetSuspicionOf(Transform _other)
-    {
-        AIEntity other = _other.GetComponent<AIEntity>();
-        return other == null || m_UID == null ? 0f : other.GetSuspicion(m_UID.m_Group);
+        bool danger = _msg.m_Type < EventMessageType.DRAW_FIRE || _msg.m_Type == EventMessageType.TRESSPASS_SHOOT_ON_SIGHT;
+        if (this is CivilianAI)
+        {
+            _importance = ActionPriority.Flee;
+            return danger ? EventResponse.Flee : EventResponse.Ignore;
+        }
+        AIEntity other = about.GetComponent<AIEntity>();
+        _importance = ActionPriority.Investigating;
+        if (other == null || m_UID.IsAlly(other.m_UID))
+            return other == null || danger ? EventResponse.Investigate : EventResponse.Ignore;
+        float suspicion = other.GetSuspicion(m_Group);
+        if (other.m_Dead || (!danger && (other.m_ArrestGroup != null || suspicion <= 0.01f)))
+            return EventResponse.Ignore;
+        if (!danger && suspicion < ApproxViewRadius)
+            return EventResponse.Investigate;
+        CompoundArea area = TileMap.Get().GetCompoundArea(about.position);
+        bool mayArrest = (m_AIAbilities & AIAbilities.CanArrest) != 0 && (other.m_AIAbilities & AIAbilities.CanNotBeArrested) == 0 && area != null && area.GetGroup() == m_Group;
+        if (!danger && suspicion < 100f && mayArrest && !other.m_UID.IsInKillOnSightArea())
+        {
+            _importance = ActionPriority.Arresting;
+            return EventResponse.Arrest;
+        }
+        _importance = ActionPriority.GunFight;
+        return EventResponse.Fight;
     }
 
     /// <summary>

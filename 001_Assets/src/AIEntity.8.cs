@@ -241,11 +241,50 @@ public partial class AIEntity
     }
 
     /// <summary>
-    /// Offers the message to the states, from the most important down.
+    /// Offers the message to the states, from the most important down; an event of the world (the first block of
+    /// EventMessageType) that no state takes, the server's AI answers itself as CalcSuspiciousEventResponse decides.
     /// </summary>
     public virtual bool HandleMessage(Message _msg)
     {
-        return m_Stack != null && m_Stack.HandleMessage(_msg);
+        if (m_Stack == null)
+        {
+            return false;
+        }
+        bool handled = m_Stack.HandleMessage(_msg);
+        if (handled || !NetworkServer.active || _msg.m_Type > EventMessageType.FOUND_TARGET)
+        {
+            return handled;
+        }
+        float importance;
+        EventResponse response = CalcSuspiciousEventResponse(_msg, out importance, true);
+        Transform about = _msg.m_Cause != null ? _msg.m_Cause : _msg.m_Source;
+        AIEntity cause = about == null ? null : about.GetComponent<AIEntity>();
+        switch (response)
+        {
+            case EventResponse.Flee:
+                Flee(_msg.m_Pos, 0f, importance, 30f);
+                return true;
+            case EventResponse.Investigate:
+                // A suspect is looked into, else the place (danger of its own side's, a noise); the states that look
+                // into things (patrol, follow, guard, search) take the request, else the entity starts on its own.
+                if (cause != null && m_UID.IsAlly(cause.m_UID))
+                {
+                    cause = null;
+                }
+                Message investigate = Message.CreateMessageCause(cause != null ? EventMessageType.ACTION_NEED_TO_INVESTIGATE : EventMessageType.ACTION_NEED_TO_INVESTIGATE_NOISE, about, about, 0f, importance);
+                investigate.m_Pos = cause != null ? about.position : _msg.m_Pos;
+                if (!m_Stack.HandleMessage(investigate, true))
+                {
+                    PushState(cause != null ? new StateInvestigateSuspect(transform, cause, false) : new StateInvestigateSuspect(transform, _msg.m_Pos, false, true));
+                }
+                return true;
+            case EventResponse.Arrest:
+                GoArrest(about);
+                return true;
+            case EventResponse.Fight:
+                return AIAttack(cause);
+        }
+        return false;
     }
 
     /// <summary>

@@ -1,28 +1,26 @@
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.Networking;
 
 /// <summary>
-/// The suspects being arrested together at one point of a compound, and the guards arresting
-/// them. While it gathers, new suspects near the point join it; each suspect goes from awol
-/// (waiting for an escort) to escorted or walking in by itself, to waiting at the point, to
-/// arrived at the exit. The group leaves the world once no suspect and no guard is left.
+/// The suspects being arrested together at one point of a compound, and the guards arresting them. While it gathers,
+/// new suspects near the point join it. Each suspect (its ExtraArrestInfo) stops where it stands, hands up, waiting to
+/// be collected (StateArrested); it is escorted to the point, or walks there by itself; there it waits for the others.
+/// Once all are in and the guard who brought the last one in has dealt the final blow (or no guard escorts any more),
+/// they leave for the nearest way out of the area and are let go there. The group leaves the world once no suspect
+/// and no guard is left.
 /// </summary>
 public class ArrestGroup
 {
-    private enum PerpState
-    {
-        Awol,
-        Escorted,
-        FakeEscorted,
-        Waiting,
-        Arrived,
-        Resisting,
-    }
-
     /// <summary>
     /// Seconds a new group keeps taking in suspects.
     /// </summary>
     private const float ms_GatherTime = 5f;
+
+    /// <summary>
+    /// How near the point a suspect is in (as near as an escort brings it).
+    /// </summary>
+    private const float ms_InReach = 7f;
 
     public bool m_Gathering = true;
     public bool m_InSecure;
@@ -30,8 +28,7 @@ public class ArrestGroup
     private CompoundArea m_Compound;
     private Vector3 m_Pos;
     private float m_GatherTimer = ms_GatherTime;
-    private List<AIEntity> m_Perps = new List<AIEntity>();
-    private Dictionary<AIEntity, PerpState> m_PerpStates = new Dictionary<AIEntity, PerpState>();
+    private List<ExtraArrestInfo> m_Perps = new List<ExtraArrestInfo>();
     private List<AIEntity> m_Arresters = new List<AIEntity>();
 
     public ArrestGroup(CompoundArea _compound, bool _inSecure)
@@ -55,28 +52,44 @@ public class ArrestGroup
         return m_Perps.Count;
     }
 
+    private ExtraArrestInfo Find(AIEntity _perp)
+    {
+        return m_Perps.Find(p => p.m_AIEntity == _perp);
+    }
+
+    /// <summary>
+    /// On the server the new suspect stops where it stands and waits to be collected; a player's agent drops its
+    /// orders.
+    /// </summary>
     public void AddNewPerp(AIEntity _perp)
     {
-        if (!m_PerpStates.ContainsKey(_perp))
+        if (Find(_perp) == null)
         {
-            m_Perps.Add(_perp);
-            m_PerpStates[_perp] = PerpState.Awol;
+            m_Perps.Add(new ExtraArrestInfo(_perp) { m_Name = _perp.name });
             Log(" add perp " + _perp);
+            if (NetworkServer.active && _perp.m_Stack.Find<StateArrested>() == null)
+            {
+                if (_perp.m_IsControllable)
+                {
+                    _perp.ClearCommands(false);
+                }
+                _perp.PushState(new StateArrested(_perp.transform, _perp.m_Locomotion, _perp.transform.position, 0f, null, null, true, this, _perp.m_IsControllable));
+            }
         }
         _perp.m_ArrestGroup = this;
     }
 
     public bool ContainsPerp(Transform _perp)
     {
-        return _perp != null && m_Perps.Exists(p => p != null && p.transform == _perp);
+        return _perp != null && m_Perps.Exists(p => p.m_AIEntity != null && p.m_AIEntity.transform == _perp);
     }
 
     public void RemovePerp(Transform _perp)
     {
-        AIEntity perp = m_Perps.Find(p => p != null && p.transform == _perp);
-        if (perp != null)
+        ExtraArrestInfo info = m_Perps.Find(p => p.m_AIEntity != null && p.m_AIEntity.transform == _perp);
+        if (info != null)
         {
-            RemovePerp(perp, false, false);
+            RemovePerp(info.m_AIEntity, false, false);
         }
     }
 
@@ -86,11 +99,10 @@ public class ArrestGroup
     /// </summary>
     public void RemovePerp(AIEntity _perp, bool _complied, bool _resisted)
     {
-        if (!m_PerpStates.Remove(_perp))
+        if (m_Perps.RemoveAll(p => p.m_AIEntity == _perp) == 0)
         {
             return;
         }
-        m_Perps.Remove(_perp);
         if (_perp.m_ArrestGroup == this)
         {
             _perp.m_ArrestGroup = null;
@@ -111,52 +123,55 @@ public class ArrestGroup
         m_Arresters.Remove(_cop);
     }
 
-    private void SetState(AIEntity _perp, PerpState _state)
+    private void SetState(AIEntity _perp, ArrestState _state)
     {
-        if (m_PerpStates.ContainsKey(_perp))
+        ExtraArrestInfo info = Find(_perp);
+        if (info != null)
         {
-            m_PerpStates[_perp] = _state;
+            info.m_State = _state;
             Log(_perp + " now " + _state);
         }
     }
 
-    private int Count(PerpState _state)
+    /// <summary>
+    /// The suspects in the given state that don't resist.
+    /// </summary>
+    private int Count(ArrestState _state)
     {
-        int count = 0;
-        foreach (PerpState s in m_PerpStates.Values)
-        {
-            if (s == _state)
-            {
-                count++;
-            }
-        }
-        return count;
+        return m_Perps.FindAll(p => p.m_State == _state && !p.m_resist).Count;
     }
 
     public bool IsAwol(AIEntity _perp)
     {
-        PerpState state;
-        return m_PerpStates.TryGetValue(_perp, out state) && state == PerpState.Awol;
+        ExtraArrestInfo info = Find(_perp);
+        return info != null && info.m_State == ArrestState.WaitingToBeCollected && !info.m_resist;
     }
 
+    /// <summary>
+    /// A guard takes the suspect in; one out of reach of the point walks back to it, its guard following.
+    /// </summary>
     public void ChangeToEscorted(AIEntity _perp)
     {
-        SetState(_perp, PerpState.Escorted);
+        SetState(_perp, ArrestState.BeingEscorted);
+        if ((_perp.transform.position - m_Pos).magnitude >= ms_InReach)
+        {
+            _perp.m_Stack.HandleMessage(Message.CreateMessageCause(EventMessageType.ACTION_ARREST_GOTOPOINT, _perp.transform, _perp.transform), true);
+        }
     }
 
     public void StartFakeEscorted(AIEntity _perp)
     {
-        SetState(_perp, PerpState.FakeEscorted);
+        SetState(_perp, ArrestState.BeingEscorted);
     }
 
     public void StartWaiting(AIEntity _perp)
     {
-        SetState(_perp, PerpState.Waiting);
+        SetState(_perp, ArrestState.WaitingForOthers);
     }
 
     public void ArrivedAtDest(AIEntity _perp)
     {
-        SetState(_perp, PerpState.Arrived);
+        SetState(_perp, ArrestState.WaitingOutside);
     }
 
     /// <summary>
@@ -164,13 +179,18 @@ public class ArrestGroup
     /// </summary>
     public void StartResisting(AIEntity _perp)
     {
-        SetState(_perp, PerpState.Resisting);
+        ExtraArrestInfo info = Find(_perp);
+        if (info != null)
+        {
+            info.m_resist = true;
+            info.m_CountResist++;
+        }
         AIWorld.Get().AddMessage(Message.CreateMessageCause(EventMessageType.RESIST_ARREST, _perp.transform, _perp.transform, AIWorld.ms_StandardEnemyVisionRange, ActionPriority.Arresting));
     }
 
     public int HowManayAwaitingEscort()
     {
-        return Count(PerpState.Awol);
+        return Count(ArrestState.WaitingToBeCollected);
     }
 
     /// <summary>
@@ -178,10 +198,10 @@ public class ArrestGroup
     /// </summary>
     public void SendActionArrestToAwaitingEscort(Transform _cop)
     {
-        List<AIEntity> awol = m_Perps.FindAll(p => p != null && IsAwol(p));
-        foreach (AIEntity perp in awol)
+        List<ExtraArrestInfo> awol = m_Perps.FindAll(p => p.m_AIEntity != null && IsAwol(p.m_AIEntity));
+        foreach (ExtraArrestInfo perp in awol)
         {
-            perp.m_Stack.HandleMessage(Message.CreateMessageCause(EventMessageType.ACTION_ARREST_GOTOPOINT, perp.transform, _cop), true);
+            perp.m_AIEntity.m_Stack.HandleMessage(Message.CreateMessageCause(EventMessageType.ACTION_ARREST_GOTOPOINT, perp.m_AIEntity.transform, _cop), true);
         }
     }
 
@@ -193,8 +213,9 @@ public class ArrestGroup
     {
         AIEntity nearest = null;
         float best = float.MaxValue;
-        foreach (AIEntity perp in m_Perps)
+        foreach (ExtraArrestInfo info in m_Perps)
         {
+            AIEntity perp = info.m_AIEntity;
             if (perp != null && IsAwol(perp))
             {
                 float dist = (perp.transform.position - _pos).sqrMagnitude;
@@ -217,7 +238,7 @@ public class ArrestGroup
     /// </summary>
     public bool MorePerpsRemaining()
     {
-        return Count(PerpState.Awol) + Count(PerpState.Escorted) + Count(PerpState.FakeEscorted) > 1;
+        return Count(ArrestState.WaitingToBeCollected) + Count(ArrestState.BeingEscorted) > 1;
     }
 
     /// <summary>
@@ -225,7 +246,7 @@ public class ArrestGroup
     /// </summary>
     public bool AllDone()
     {
-        return Count(PerpState.Waiting) + Count(PerpState.Arrived) >= m_Perps.Count - 1;
+        return Count(ArrestState.WaitingForOthers) + Count(ArrestState.WaitingOutside) >= m_Perps.Count - 1;
     }
 
     /// <summary>
@@ -250,17 +271,13 @@ public class ArrestGroup
                 m_Gathering = false;
             }
         }
-        // Suspects that are gone or were taken into another group drop out.
-        for (int i = m_Perps.Count - 1; i >= 0; i--)
-        {
-            AIEntity perp = m_Perps[i];
-            if (perp == null || perp.m_ArrestGroup != this)
-            {
-                m_Perps.RemoveAt(i);
-                m_PerpStates.Remove(perp);
-            }
-        }
+        // Suspects that are gone, dead or were taken into another group drop out.
+        m_Perps.RemoveAll(p => p.m_AIEntity == null || p.m_AIEntity.m_Dead || p.m_AIEntity.m_ArrestGroup != this);
         m_Arresters.RemoveAll(c => c == null);
+        if (NetworkServer.active && !m_Gathering)
+        {
+            Progress();
+        }
         if (!m_Gathering && m_Perps.Count == 0 && m_Arresters.Count == 0)
         {
             Log(" finished");
@@ -270,15 +287,67 @@ public class ArrestGroup
     }
 
     /// <summary>
+    /// Brings in the escorted suspects within reach of the point, sends them all out once all are in and no escort is
+    /// still on its way, and lets them go once all are out (those who resist are left to the guards).
+    /// </summary>
+    private void Progress()
+    {
+        List<ExtraArrestInfo> held = m_Perps.FindAll(p => !p.m_resist);
+        foreach (ExtraArrestInfo info in held)
+        {
+            if (info.m_State == ArrestState.BeingEscorted && (info.m_AIEntity.transform.position - m_Pos).magnitude < ms_InReach)
+            {
+                StartWaiting(info.m_AIEntity);
+            }
+        }
+        bool allIn = held.Count > 0 && held.TrueForAll(p => p.m_State == ArrestState.WaitingForOthers) && !m_Arresters.Exists(EscortOnItsWay);
+        bool allOut = held.Count > 0 && held.TrueForAll(p => p.m_State == ArrestState.WaitingOutside);
+        GraphNode exit = allIn || allOut ? GraphNode.FindNearestExitNode(m_Pos) : null;
+        if (allIn)
+        {
+            foreach (ExtraArrestInfo info in held)
+            {
+                info.m_State = ArrestState.Leaving;
+                StateArrested arrested = info.m_AIEntity.m_Stack.Find<StateArrested>();
+                if (arrested != null)
+                {
+                    arrested.Follow(null, exit != null ? exit.transform.position : m_Pos);
+                }
+            }
+        }
+        else if (allOut)
+        {
+            foreach (ExtraArrestInfo info in held)
+            {
+                StateArrested arrested = info.m_AIEntity.m_Stack.Find<StateArrested>();
+                RemovePerp(info.m_AIEntity, true, false);
+                if (arrested != null)
+                {
+                    arrested.Finish(exit, true);
+                }
+            }
+        }
+    }
+
+    /// <summary>
+    /// The guard escorts a suspect and has not dealt its final blow yet.
+    /// </summary>
+    private static bool EscortOnItsWay(AIEntity _cop)
+    {
+        StateEscortToPoint escort = _cop.m_Stack.Find<StateEscortToPoint>(true);
+        return escort != null && escort.m_WaitMelee <= 0f;
+    }
+
+    /// <summary>
     /// Lets go of every suspect and guard and leaves the compound's list.
     /// </summary>
     public void CleanUp()
     {
-        foreach (AIEntity perp in m_Perps)
+        foreach (ExtraArrestInfo info in m_Perps)
         {
-            if (perp != null && perp.m_ArrestGroup == this)
+            if (info.m_AIEntity != null && info.m_AIEntity.m_ArrestGroup == this)
             {
-                perp.m_ArrestGroup = null;
+                info.m_AIEntity.m_ArrestGroup = null;
             }
         }
         foreach (AIEntity cop in m_Arresters)
@@ -289,7 +358,6 @@ public class ArrestGroup
             }
         }
         m_Perps.Clear();
-        m_PerpStates.Clear();
         m_Arresters.Clear();
         if (m_Compound != null)
         {

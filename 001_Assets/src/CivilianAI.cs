@@ -233,7 +233,7 @@ public class CivilianAI : AIEntity
     }
 
     /// <summary>
-    /// Only records the job. The job state is pushed by StartJobCR.
+    /// Records the job and starts StartJobCR, which pushes the job state a couple of frames later.
     /// </summary>
     internal void StartJob(JobAddOn j)
     {
@@ -244,6 +244,7 @@ public class CivilianAI : AIEntity
 
         j.m_NoWorkerTimer = 0;
         m_Job = j;
+        StartCoroutine(StartJobCR(j));
     }
 
     /// <summary>

@@ -1,6 +1,8 @@
-// Part of the engine stand-in: the navigation mesh (plain: the stand-in has no baked mesh, so its queries answer
-// "none"; an agent keeps its settings and, given a destination or asked for a path, holds the straight way there as
-// its path, without moving itself). These are the pre-5.5 types of namespace UnityEngine that the code names.
+// Part of the engine stand-in: the navigation mesh (plain: with no baked mesh the ground, the colliders that rays hit,
+// counts as walkable everywhere: a position samples to the ground above or below it within reach, a path is the
+// straight way between its ends, a ray along the mesh meets no edge and there are no edges to find; an agent keeps
+// its settings and, given a destination or asked for a path, holds that way there as its path, without moving
+// itself). These are the pre-5.5 types of namespace UnityEngine that the code names.
 namespace UnityEngine
 {
 	public enum NavMeshPathStatus { PathComplete, PathPartial, PathInvalid }
@@ -34,8 +36,10 @@ namespace UnityEngine
 	{
 		public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
 		{
-			hit = new NavMeshHit { position = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity), distance = float.PositiveInfinity };
-			return false;
+			RaycastHit ground;
+			bool found = Physics.Raycast(sourcePosition + Vector3.up * maxDistance, Vector3.down, out ground, 2f * maxDistance) && Vector3.Distance(ground.point, sourcePosition) <= maxDistance;
+			hit = found ? new NavMeshHit { position = ground.point, normal = ground.normal, distance = Vector3.Distance(ground.point, sourcePosition) } : new NavMeshHit { position = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity), distance = float.PositiveInfinity };
+			return found;
 		}
 
 		public static bool Raycast(Vector3 sourcePosition, Vector3 targetPosition, out NavMeshHit hit, int areaMask)
@@ -52,8 +56,9 @@ namespace UnityEngine
 
 		public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
 		{
-			path.ClearCorners();
-			return false;
+			path.m_corners = new Vector3[] { sourcePosition, targetPosition };
+			path.status = NavMeshPathStatus.PathComplete;
+			return true;
 		}
 	}
 
@@ -106,12 +111,7 @@ namespace UnityEngine
 		// The straight way to the destination is the path, set or calculated.
 		public bool SetDestination(Vector3 target) => CalculatePath(target, m_path = new NavMeshPath());
 
-		public bool CalculatePath(Vector3 targetPosition, NavMeshPath path)
-		{
-			path.m_corners = new Vector3[] { transform.position, targetPosition };
-			path.status = NavMeshPathStatus.PathComplete;
-			return true;
-		}
+		public bool CalculatePath(Vector3 targetPosition, NavMeshPath path) => NavMesh.CalculatePath(transform.position, targetPosition, areaMask, path);
 
 		void ResetPath() => m_path = new NavMeshPath();
 
