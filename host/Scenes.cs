@@ -112,7 +112,7 @@ public static class Scenes
 	// The components that a character's code looks up on itself (UID before Abilities) and its minimap icon, an
 	// agent's and a civilian's own, and the prefabs that characters point at (the wardrobe's rigs, whose configurations
 	// the wardrobe manager gathers), by the name of the field.
-	static readonly Type[] ms_Character = { typeof(UnityEngine.Networking.NetworkIdentity), typeof(UID), typeof(Animator), typeof(NavMeshAgent), typeof(Modifiers), typeof(Health), typeof(Stunable), typeof(Energy), typeof(Abilities), typeof(Items), typeof(Weapons), typeof(Wardrobe), typeof(Identity), typeof(Effects), typeof(Selectable), typeof(FaceDirection), typeof(Cloneable), typeof(UIEntityInterface), typeof(DMMapIconSR) };
+	static readonly Type[] ms_Character = { typeof(UnityEngine.Networking.NetworkIdentity), typeof(UID), typeof(Animator), typeof(NavMeshAgent), typeof(CharacterController), typeof(Modifiers), typeof(Health), typeof(Stunable), typeof(Energy), typeof(Abilities), typeof(Items), typeof(Weapons), typeof(Wardrobe), typeof(Identity), typeof(Effects), typeof(Selectable), typeof(FaceDirection), typeof(Cloneable), typeof(UIEntityInterface), typeof(DMMapIconSR) };
 	static readonly Type[] ms_Agent = { typeof(Skills), typeof(RelayBeaconConnection), typeof(AgentAI) };
 	static readonly Type[] ms_Civilian = { typeof(Talkable), typeof(CivilianAI) };
 	// The enemies' own: what a drone, a mech or a turret (on the power and security networks) is.
@@ -193,13 +193,16 @@ public static class Scenes
 		enemies.Add(Enemy(3, Character<FlyingDroneAI>("DronePrefab", GroupID.Corporate, WardrobeManager.WardrobeType.DroneAttack, ms_Drone)));
 		enemies.Add(Enemy(4, Character<MiniMechAI>("MechPrefab", GroupID.Corporate, WardrobeManager.WardrobeType.MechMini, ms_Mech)));
 		enemies[0].m_Prefab.GetComponent<AIEntity>().m_AIAbilities = enemies[1].m_Prefab.GetComponent<AIEntity>().m_AIAbilities = AIAbilities.CanArrest;
-		// A turret (of no wardrobe type of its own) has its light, the light's shaft with a material and its turning
-		// body as parts.
+		// A turret has its light, the light's shaft with a material and its turning body as parts, its gun mounted on that
+		// body; a machine, it has no wardrobe (which would hand its gun to a rig) nor a person's identity.
 		TurretAI turret = Character<TurretAI>("TurretPrefab", GroupID.Corporate, WardrobeManager.WardrobeType.TEST, ms_Turret);
+		Object.DestroyImmediate(turret.GetComponent<Wardrobe>());
+		Object.DestroyImmediate(turret.GetComponent<Identity>());
 		turret.m_Light = Child<Light>("Light", turret.transform);
 		turret.m_LightShaft = Child<MeshRenderer>("LightShaft", turret.transform);
 		turret.m_LightShaft.sharedMaterial = new Material((Shader)null);
 		turret.m_MainBodyTurret = (TurretTracker)Fill(Child<TurretTracker>("MainBody", turret.transform), null, new List<Component>());
+		turret.GetComponent<Weapons>().m_WeaponNodeRight = Child<Transform>("GunNode", turret.m_MainBodyTurret.transform);
 		SrNetworkManager network = root.GetComponentInChildren<SrNetworkManager>(true);
 		network.spawnPrefabs.AddRange(agents.Select(a => a.gameObject).Append(world.m_CivTemplate[0].gameObject).Concat(enemies.Select(e => e.m_Prefab.gameObject)).Append(turret.gameObject));
 		foreach (Component manager in ms_Managers)
@@ -222,6 +225,14 @@ public static class Scenes
 		float[] everyAmmo = Enumerable.Repeat(1f, Enum.GetValues(typeof(WeaponAmmoType)).Length).ToArray();
 		weapons.m_BaseShieldDamageMultiplier = weapons.m_BaseArmorDamageMultiplier = weapons.m_BaseEMPMultiplier = everyAmmo;
 		weapons.m_BaseDamageMultiplier = Array.ConvertAll(Enum.GetNames(typeof(Assets.Scripts.SlotMachine.SlotMachineDefinition.SpecCategory)), n => new WeaponManager.ListOfFloats { m_Values = everyAmmo });
+		// One weapon (type 0), a rifle: a blank model with its barrel, firing standard rounds, each shot a bullet with blank
+		// effects. The item that carries it, whose blueprint and prototype the player starts with, is what guards, police
+		// officers and turrets come with.
+		weapons.m_WeaponData = new[] { new WeaponData { m_Name = "Rifle", m_Class = WeaponClass.TwoHand, m_Template = Prefab<WeaponPrefab>("Rifle"), m_Ammo = new[] { new WeaponAttachmentAmmo { m_Effect = Prefab<BulletWeapon>("Bullet").transform } } } };
+		ItemManager.ItemData rifle = new ItemManager.ItemData { m_ID = 1, m_Slot = ItemSlotTypes.Weapon, m_WeaponType = 0, m_PlayerStartsWithBlueprints = true, m_PlayerStartsWithPrototype = true, m_AbilityIDs = new List<int>(), m_ResearchDataPoints = new List<ResearchDataPoint>() };
+		root.GetComponentInChildren<ItemManager>(true).m_ItemDefinitions.Add(rifle);
+		foreach (Component armed in new Component[] { enemies[0].m_Prefab, enemies[1].m_Prefab, turret })
+			armed.GetComponent<Items>().m_DefaultItemIDs = new[] { rifle.m_ID };
 		// The effects' templates, one of each kind, blank.
 		root.GetComponentInChildren<EffectManager>(true).m_effectTemplates = Array.ConvertAll(Enum.GetNames(typeof(EffectManager.EffectID)), n => Prefab<Transform>(n));
 		// The names sheet is a data asset that is not here: plain names, the first five men's (the ones the game
@@ -405,6 +416,9 @@ public static class Scenes
 		GameObject go = Template(name, ms_Character.Concat(has));
 		go.GetComponent<UID>().m_Group = group;
 		go.GetComponent<Wardrobe>().m_WardrobeType = wardrobe;
+		// Its physics capsule, on the characters' layer, stands on its feet.
+		go.layer = LayerMask.NameToLayer("Characters");
+		go.GetComponent<CharacterController>().center = Vector3.up;
 		// Their animations, whose root motion walks them, are art that is not here: they move as the game moves an
 		// unseen character, by its own (cheap) movement.
 		go.GetComponent<T>().m_CheapMovement = true;

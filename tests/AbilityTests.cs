@@ -29,7 +29,7 @@ public class AbilityTests : IDisposable
 
     // A new single player game with the level's beacon; the records go into the manager's lists before the game reads
     // them, and the soldier that spawns is given them.
-    static AgentAI Game(params Ability.AbilityData[] records)
+    internal static AgentAI Game(params Ability.AbilityData[] records)
     {
         Scenes.Runner = GameRunner.GameType.SinglePlayer;
         RelayBeacon beacon = null;

@@ -24,7 +24,7 @@ public class CityAiTests : IDisposable
 
     // A compound of _group covering the level (its tiles are unpainted), on a ground, with a spawn point whose way in and
     // way out are interactions that start where it stands; serialized arrays are empty as the engine loads them.
-    static Compound PlaceCompound(GroupID _group)
+    internal static Compound PlaceCompound(GroupID _group)
     {
         GameObject ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Ground") };
         BoxCollider box = ground.AddComponent<BoxCollider>();
@@ -57,7 +57,7 @@ public class CityAiTests : IDisposable
     }
 
     // Starts the game with the level; _place puts in the rest of the level once scene 1 is in. Returns the agent.
-    static AgentAI Start(Action _place)
+    internal static AgentAI Start(Action _place)
     {
         Scenes.Runner = GameRunner.GameType.SinglePlayer;
         bool placed = false;
@@ -76,7 +76,7 @@ public class CityAiTests : IDisposable
 
     // The squad manager outlives a game: squads of an earlier game have no members left (and its recent requests are
     // of an earlier game too, so the tests' requests ignore them).
-    static Squad Reinforcements() => SquadManager.Get().m_Squads.Values.FirstOrDefault(s => s.m_IsReinforcements && SquadManager.Get().GetSquadMembers(s.m_SquadID).Count > 0);
+    internal static Squad Reinforcements() => SquadManager.Get().m_Squads.Values.FirstOrDefault(s => s.m_IsReinforcements && SquadManager.Get().GetSquadMembers(s.m_SquadID).Count > 0);
 
     [Fact]
     public void ACallForHelpBringsASquadOfTheCompoundOutOfItsSpawnPointToLookIntoThePlace()

@@ -179,6 +179,9 @@ public partial class AIEntity
         }
     }
 
+    /// <summary>
+    /// An enemy the spawn manager deals out joins its squad and comes with its own items (its weapon).
+    /// </summary>
     public virtual void InitSpawnedEntity(int enemyDataUID, List<uint> patrolAreaIDs, int newSquadID)
     {
         Networkm_EnemyDataID = enemyDataUID;
@@ -186,6 +189,8 @@ public partial class AIEntity
         m_SquadID = newSquadID;
         SquadManager.Get().AddSquadMember(newSquadID, m_UID);
         Networkm_SpawnCount = m_SpawnCount + 1;
+        if (m_Items != null)
+            m_Items.Respawned(false);
     }
 
     public virtual void OnWardrobeLoaded()

@@ -623,10 +623,12 @@ public partial class AIEntity
             weapon.SetTargetInternal(target == null ? null : target.transform);
     }
 
+    /// <summary>
+    /// The clip is refilled here on every peer, a host's own included: the server's states that
+    /// reload (a turret's, a reload animation's end) only send this.
+    /// </summary>
     public void RpcReloadClip(int ID, bool _allWeapons, WeaponType _weaponType)
     {
-        if (HostCopy)
-            return;
         if (_allWeapons && m_Weapons != null)
             m_Weapons.ReloadFinished();
         else

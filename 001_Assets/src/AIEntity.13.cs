@@ -162,9 +162,10 @@ public partial class AIEntity
         Weapon weapon = GetWeapon();
         if (weapon == null)
             return;
-        weapon.ReloadFinished();
         if (NetworkServer.active)
             CallRpcReloadClip(_nid, false, weapon.GetWeaponType());
+        else
+            weapon.ReloadFinished();
     }
 
     public void CheckAutoReload()
@@ -296,11 +297,14 @@ public partial class AIEntity
         m_IKMaxYaw = _min == 0f && _max == 0f ? Mathf.PI : _max;
     }
 
+    /// <summary>
+    /// The angle, in radians, between the entity's facing and the way to the position.
+    /// </summary>
     public float GetAngleTo(Vector3 _pos)
     {
         Vector3 dir = _pos - transform.position;
         dir.y = 0f;
-        return Vector3.Angle(transform.forward, dir);
+        return Vector3.Angle(transform.forward, dir) * Mathf.Deg2Rad;
     }
 
     // ---- facing ----

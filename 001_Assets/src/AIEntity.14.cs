@@ -646,10 +646,17 @@ public partial class AIEntity
         PushState(new StateArrestSecure(transform, group, perp));
     }
 
+    /// <summary>
+    /// Stops what the entity is doing: its movement, and the states that stop on ACTION_STOP
+    /// (going somewhere, shooting, a melee charge); with _clearCommands its orders too.
+    /// </summary>
     public void StopAction(bool _clearCommands)
     {
         if (m_Locomotion != null)
             m_Locomotion.Stop(true, null, true);
+        Message stop = Message.CreateMessageCause(EventMessageType.ACTION_STOP, transform, transform);
+        HandleMessage(stop);
+        stop.free();
         if (_clearCommands)
             ClearCommands(false);
     }

@@ -30,7 +30,7 @@ public partial class AIEntity
         if (_preferCover && m_CoverNode != null)
             state = new StateCoverShoot(this, _trans);
         else
-            state = new Shoot(transform, _trans, GetBestWeapon(), true, 0f, GetWeaponBurstTime(), 0, true);
+            state = new Shoot(transform, _trans, null, true, 0f, GetWeaponBurstTime(), 0, true);
         if (_replace)
             m_Stack.Clear();
         PushState(state);

@@ -241,11 +241,16 @@ public partial class AIEntity
     }
 
     /// <summary>
-    /// Offers the message to the states, from the most important down.
+    /// Offers the message to the states, from the most important down. An empty weapon that no
+    /// state sees to (none handled it or counted it handled, as a parent reloading for its shot
+    /// does) is reloaded.
     /// </summary>
     public virtual bool HandleMessage(Message _msg)
     {
-        return m_Stack != null && m_Stack.HandleMessage(_msg);
+        bool handled = m_Stack != null && m_Stack.HandleMessage(_msg);
+        if (!handled && _msg.m_Type == EventMessageType.WEAPON_EMPTY && _msg.m_Handled == 0)
+            Reload();
+        return handled;
     }
 
     /// <summary>

@@ -7,7 +7,7 @@ using UnityEngine;
 /// item's modifiers, abilities and weapon; a weapon augmentation works only while its weapon is
 /// drawn.
 /// </summary>
-public class Items : MonoBehaviour, ILoadSave
+public class Items : MonoBehaviour, ILoadSave, IRespawnable
 {
 	/// <summary>
 	/// Modifiers of an item are owned by this plus the item id, so they are removed with it.
@@ -17,6 +17,8 @@ public class Items : MonoBehaviour, ILoadSave
 	public int m_GearSlots = 2;
 	public int m_WeaponSlots = 1;
 
+	[Tooltip("The items the entity comes with, equipped as it spawns (its weapon, for one).")]
+	public int[] m_DefaultItemIDs = new int[0];
 	[Tooltip("Chance that the entity carries the pistol item below when it spawns.")]
 	public float m_PistolChance;
 	public int m_PistolItemID = -1;
@@ -84,8 +86,9 @@ public class Items : MonoBehaviour, ILoadSave
 	}
 
 	/// <summary>
-	/// On the server the pending items are restored; a remote client gets its items from the
-	/// server.
+	/// On the server the pending items are restored; a remote client gets those from the server.
+	/// The entity's own items are equipped where it lacks them, on every peer, since each one
+	/// makes its weapons.
 	/// </summary>
 	public void Respawned(bool remoteClient)
 	{
@@ -93,6 +96,13 @@ public class Items : MonoBehaviour, ILoadSave
 		{
 			FromSave(m_RestoreFrom);
 			m_RestoreFrom = null;
+		}
+		foreach (int itemID in m_DefaultItemIDs)
+		{
+			if (!HasEquipped(itemID))
+			{
+				Add(itemID, -1, true, -1);
+			}
 		}
 		UpdateCarryPrototypes();
 	}

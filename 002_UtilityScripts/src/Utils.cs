@@ -18,7 +18,11 @@ public static class Utils
 {
     public delegate bool BoolFunc();
 
-    public static readonly Vector3 Vector3PositiveInfinity = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity);
+    /// <summary>
+    /// A position beyond any other, standing for none: as far as a float goes rather than infinite,
+    /// so that it equals itself under Vector3's == (two infinities differ by not-a-number).
+    /// </summary>
+    public static readonly Vector3 Vector3PositiveInfinity = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
 
     public static readonly UnityEngine.WaitForEndOfFrame WaitForEndOfFrame = new UnityEngine.WaitForEndOfFrame();
 

@@ -46,6 +46,8 @@ namespace UnityEngine
 
 	public sealed class CharacterController : Collider
 	{
+		public Vector3 center { get; set; }
+		public float radius { get; set; } = 0.5f;
 		public float height { get; set; } = 2f;
 		public Vector3 velocity { get; private set; }
 

@@ -1,5 +1,6 @@
-// Part of the engine stand-in: the physics queries (plain: nothing is simulated; a ray hits the nearest enabled box
-// collider of its layers in its way, as a level's ground, and the other casts hit nothing).
+// Part of the engine stand-in: the physics queries (plain: nothing is simulated; a ray hits the enabled box colliders,
+// as a level's ground, and character controllers, as the characters' capsules, of its layers in its way; the other
+// casts hit nothing).
 namespace UnityEngine
 {
 	public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1 }
@@ -27,50 +28,96 @@ namespace UnityEngine
 		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{
 			hitInfo = default(RaycastHit);
-			Vector3 d = direction.normalized;
-			float best = maxDistance;
-			// The slab test on each axis: the ray enters the box at the latest entry and leaves at the earliest exit. As in
-			// the engine, a box that the ray starts in is not hit.
-			foreach (BoxCollider c in Object.FindObjectsOfType<BoxCollider>())
-			{
-				if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0)
-					continue;
-				Bounds b = c.bounds;
-				float[] o = { origin.x, origin.y, origin.z }, dir = { d.x, d.y, d.z }, lo = { b.min.x, b.min.y, b.min.z }, hi = { b.max.x, b.max.y, b.max.z };
-				float near = 0f, far = best;
-				int face = -1;
-				for (int a = 0; a < 3 && near <= far; a++)
-				{
-					if (Mathf.Abs(dir[a]) < 1e-6f)
-					{
-						if (o[a] < lo[a] || o[a] > hi[a])
-							far = -1f;
-						continue;
-					}
-					float t0 = (lo[a] - o[a]) / dir[a], t1 = (hi[a] - o[a]) / dir[a];
-					if (Mathf.Min(t0, t1) > near)
-					{
-						near = Mathf.Min(t0, t1);
-						face = a;
-					}
-					far = Mathf.Min(far, Mathf.Max(t0, t1));
-				}
-				if (face >= 0 && near <= far)
-				{
-					best = near;
-					float side = dir[face] > 0f ? -1f : 1f;
-					hitInfo = new RaycastHit { point = origin + d * near, distance = near, normal = new Vector3(face == 0 ? side : 0f, face == 1 ? side : 0f, face == 2 ? side : 0f), collider = c };
-				}
-			}
+			foreach (RaycastHit hit in RaycastAll(origin, direction, maxDistance, layerMask))
+				if (hitInfo.collider == null || hit.distance < hitInfo.distance)
+					hitInfo = hit;
 			return hitInfo.collider != null;
 		}
 		public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 			=> Raycast(ray.origin, ray.direction, out hitInfo, maxDistance, layerMask);
 
+		// Every enabled box collider and character controller of the layers in the ray's way, in no set order.
 		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
-			=> new RaycastHit[0];
+		{
+			System.Collections.Generic.List<RaycastHit> hits = new System.Collections.Generic.List<RaycastHit>();
+			Vector3 d = direction.normalized;
+			foreach (Collider c in Object.FindObjectsOfType<Collider>())
+			{
+				float near = -1f;
+				Vector3 normal = Vector3.zero;
+				if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0)
+				{
+					if (c is BoxCollider)
+						near = HitBox(c.bounds, origin, d, ref normal);
+					else if (c is CharacterController cc)
+						near = HitCapsule(cc, origin, d, ref normal);
+				}
+				if (near >= 0f && near <= maxDistance)
+					hits.Add(new RaycastHit { point = origin + d * near, distance = near, normal = normal, collider = c });
+			}
+			return hits.ToArray();
+		}
 		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 			=> RaycastAll(ray.origin, ray.direction, maxDistance, layerMask);
+
+		// The slab test on each axis: the ray enters the box at the latest entry and leaves at the earliest exit. As in
+		// the engine, a box that the ray starts in is not hit (-1).
+		static float HitBox(Bounds b, Vector3 origin, Vector3 d, ref Vector3 normal)
+		{
+			float[] o = { origin.x, origin.y, origin.z }, dir = { d.x, d.y, d.z }, lo = { b.min.x, b.min.y, b.min.z }, hi = { b.max.x, b.max.y, b.max.z };
+			float near = 0f, far = Mathf.Infinity;
+			int face = -1;
+			for (int a = 0; a < 3 && near <= far; a++)
+			{
+				if (Mathf.Abs(dir[a]) < 1e-6f)
+				{
+					if (o[a] < lo[a] || o[a] > hi[a])
+						far = -1f;
+					continue;
+				}
+				float t0 = (lo[a] - o[a]) / dir[a], t1 = (hi[a] - o[a]) / dir[a];
+				if (Mathf.Min(t0, t1) > near)
+				{
+					near = Mathf.Min(t0, t1);
+					face = a;
+				}
+				far = Mathf.Min(far, Mathf.Max(t0, t1));
+			}
+			if (face < 0 || near > far)
+				return -1f;
+			float side = dir[face] > 0f ? -1f : 1f;
+			normal = new Vector3(face == 0 ? side : 0f, face == 1 ? side : 0f, face == 2 ? side : 0f);
+			return near;
+		}
+
+		// A character controller is an upright capsule about its centre: the ray meets its side or one of its end
+		// spheres, whichever first; one that the ray starts in is not hit (-1).
+		static float HitCapsule(CharacterController cc, Vector3 origin, Vector3 d, ref Vector3 normal)
+		{
+			Vector3 s = cc.transform.lossyScale, c = cc.transform.TransformPoint(cc.center);
+			float r = cc.radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.z)), half = Mathf.Max(cc.height * Mathf.Abs(s.y) * 0.5f - r, 0f);
+			System.Func<Vector3, Vector3> axis = p => new Vector3(c.x, Mathf.Clamp(p.y, c.y - half, c.y + half), c.z);
+			if ((origin - axis(origin)).sqrMagnitude <= r * r)
+				return -1f;
+			float best = -1f;
+			float qa = d.x * d.x + d.z * d.z, qb = (origin.x - c.x) * d.x + (origin.z - c.z) * d.z, qc = (origin.x - c.x) * (origin.x - c.x) + (origin.z - c.z) * (origin.z - c.z) - r * r;
+			if (qa > 1e-9f && qb * qb - qa * qc >= 0f)
+			{
+				float t = (-qb - Mathf.Sqrt(qb * qb - qa * qc)) / qa, y = origin.y + d.y * t;
+				if (t >= 0f && y >= c.y - half && y <= c.y + half)
+					best = t;
+			}
+			foreach (Vector3 end in new[] { c - Vector3.up * half, c + Vector3.up * half })
+			{
+				Vector3 oc = origin - end;
+				float b = Vector3.Dot(d, oc), q = b * b - oc.sqrMagnitude + r * r, t = q >= 0f ? -b - Mathf.Sqrt(q) : -1f;
+				if (t >= 0f && (best < 0f || t < best))
+					best = t;
+			}
+			if (best >= 0f)
+				normal = (origin + d * best - axis(origin + d * best)).normalized;
+			return best;
+		}
 
 		public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{
