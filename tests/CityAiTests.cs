@@ -26,7 +26,7 @@ public class CityAiTests : IDisposable
     // A compound of _group covering the level (its tiles are unpainted), on a ground, with a spawn point whose way in and
     // way out are interactions that start where it stands, and _patrols patrols of one; serialized arrays are empty as
     // the engine loads them.
-    static Compound PlaceCompound(GroupID _group, int _patrols = 0)
+    internal static Compound PlaceCompound(GroupID _group, int _patrols = 0)
     {
         GameObject ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Ground") };
         BoxCollider box = ground.AddComponent<BoxCollider>();
@@ -62,7 +62,7 @@ public class CityAiTests : IDisposable
     }
 
     // Starts the game with the level; _place puts in the rest of the level once scene 1 is in. Returns the agent.
-    static AgentAI Start(Action _place)
+    internal static AgentAI Start(Action _place)
     {
         Scenes.Runner = GameRunner.GameType.SinglePlayer;
         bool placed = false;
@@ -81,7 +81,7 @@ public class CityAiTests : IDisposable
 
     // The squad manager outlives a game: squads of an earlier game have no members left (and its recent requests are
     // of an earlier game too, so the tests' requests ignore them).
-    static Squad Reinforcements() => SquadManager.Get().m_Squads.Values.FirstOrDefault(s => s.m_IsReinforcements && SquadManager.Get().GetSquadMembers(s.m_SquadID).Count > 0);
+    internal static Squad Reinforcements() => SquadManager.Get().m_Squads.Values.FirstOrDefault(s => s.m_IsReinforcements && SquadManager.Get().GetSquadMembers(s.m_SquadID).Count > 0);
 
     [Fact]
     public void ACallForHelpBringsASquadOfTheCompoundOutOfItsSpawnPointToLookIntoThePlace()

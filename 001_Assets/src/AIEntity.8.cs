@@ -242,7 +242,9 @@ public partial class AIEntity
 
     /// <summary>
     /// Offers the message to the states, from the most important down; an event of the world (the first block of
-    /// EventMessageType) that no state takes, the server's AI answers itself as CalcSuspiciousEventResponse decides.
+    /// EventMessageType) that no state takes, the server's AI answers itself as CalcSuspiciousEventResponse decides. An
+    /// empty weapon that no state sees to (none handled it or counted it handled, as a parent reloading for its shot
+    /// does) is reloaded.
     /// </summary>
     public virtual bool HandleMessage(Message _msg)
     {
@@ -251,6 +253,10 @@ public partial class AIEntity
             return false;
         }
         bool handled = m_Stack.HandleMessage(_msg);
+        if (!handled && _msg.m_Type == EventMessageType.WEAPON_EMPTY && _msg.m_Handled == 0)
+        {
+            Reload();
+        }
         if (handled || !NetworkServer.active || _msg.m_Type > EventMessageType.FOUND_TARGET)
         {
             return handled;
