@@ -171,4 +171,27 @@ public class CityAiTests : IDisposable
         Assert.Equal((spawner.transform.position, GroupID.Corporate), (turret.transform.position, turret.m_Group));
         Assert.True(turret.IsWorking());
     }
+
+    // The corporation's compound stands on a secure area of the level's tile map (its tiles painted secure under the
+    // area's id, as a level's tile map holds them), a guard beside it: the agent sent in trespasses there, and the guard
+    // who sees it arrests it, as CalcSuspiciousEventResponse decides.
+    [Fact]
+    public void AnAgentWhoWalksIntoASecureAreaOfTheCorporationTrespassesAndAGuardWhoSeesItArrestsIt()
+    {
+        AgentAI agent = Start(() =>
+        {
+            for (int x = -4; x <= 4; x++)
+                for (int z = -4; z <= 4; z++)
+                    TileMap.Get().Set(x, z, (7 << TileMap.BitShift) | 1);
+            PlaceCompound(GroupID.Corporate);
+        });
+        AIEntity guard = SpawnManager.SpawnFromPrefab(Manager.GetNetworkManager().spawnPrefabs.First(p => p.name == "GuardPrefab").transform, new Vector3(-6f, 0f, 6f), null, 0);
+        guard.transform.rotation = Quaternion.LookRotation(new Vector3(1f, 0f, -1f));
+        Assert.True(MenuTests.Until(() => guard.m_Wardrobe.IsBuilt()));
+        Assert.False(agent.IsTrespassing());
+        Manager.GetInputControl().m_Client.IssueNewCommand(new CommandData(agent.m_UID.GetID(), CommandID.GOTO, Vector3.zero));
+        Assert.True(MenuTests.Until(() => agent.IsTrespassing()));
+        Assert.Equal(GroupID.Corporate, agent.m_CompoundAreaOwner);
+        Assert.True(MenuTests.Until(() => guard.m_Stack.Find<StateArrestSecure>() != null && agent.m_Stack.Find<StateArrested>() != null));
+    }
 }

@@ -293,7 +293,7 @@ public partial class AIEntity
         if (m_TresspassingCheckTimer > 0f)
             return;
         m_TresspassingCheckTimer = m_TimeToWaitBetweenTresspassingChecks;
-        bool trespassing = m_CompoundAreaOwner != GroupID.Unknown && m_UID != null && !m_UID.IsAlly(m_CompoundAreaOwner);
+        bool trespassing = TileMap.Get().IsTrespassing(this, out m_CompoundAreaOwner);
         if (trespassing && !m_IsTrespassingInSecureArea && m_Skills != null)
             m_Skills.StartedTresspassing();
         Networkm_IsTrespassingInSecureArea = trespassing;
