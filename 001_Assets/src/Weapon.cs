@@ -2024,7 +2024,7 @@ public class Weapon : IAmmoReciever
 
     public bool Has_target()
     {
-        // TargetNone is positive infinity in every component, so it never equals a real position.
+        // TargetNone lies beyond any real position in every component, so it never equals one.
         return m_target_position != Weapon.TargetNone || m_target_transform != null;
     }
 
