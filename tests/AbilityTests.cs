@@ -1,72 +1,11 @@
-using System;
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
 // Abilities pressed as the HUD's ability button does (InputControl.ActivateAbility), in a game started as the host
 // does, with the ability's record in the ability manager's list (scene 1's data) and the agent given it as an item
 // gives abilities (Abilities.AddAbility).
-[Collection("Engine")]
-public class AbilityTests : IDisposable
+public class AbilityTests : GameTest
 {
-    readonly System.IO.TextWriter m_Console = Console.Out;
-    readonly System.IO.StringWriter m_Log = new System.IO.StringWriter();
-
-    public AbilityTests()
-    {
-        EngineLoop.Reset();
-        Console.SetOut(m_Log);
-    }
-
-    public void Dispose()
-    {
-        Console.SetOut(m_Console);
-        Scenes.Runner = null;
-        EngineLoop.Reset();
-        UnityEngine.Networking.NetworkServer.Reset();
-        StartTests.DropHandlersOfDestroyedObjects();
-    }
-
-    // A new single player game with the level's beacon; the records go into the manager's lists before the game reads
-    // them, and the soldier that spawns is given them.
-    internal static AgentAI Game(params Ability.AbilityData[] records)
-    {
-        Scenes.Runner = GameRunner.GameType.SinglePlayer;
-        RelayBeacon beacon = null;
-        int idle = 0;
-        Scenes.Run(3000, () =>
-        {
-            if (beacon == null && Manager.Exists())
-            {
-                beacon = SceneOneTests.PlaceLevel();
-                // The level's civilian stands two metres from the soldier's spawn point.
-                GameObject.Find("CivilianSpawn").transform.position = beacon.m_SpawnPoints[1].position + new Vector3(2f, 0f, 0f);
-                AbilityManager manager = Manager.GetAbilityManager();
-                foreach (Ability.AbilityData record in records)
-                    ((System.Collections.IList)typeof(AbilityManager).GetFields().First(f => f.FieldType == typeof(System.Collections.Generic.List<>).MakeGenericType(record.GetType())).GetValue(manager)).Add(record);
-            }
-            return AgentAI.GetAgents().Count > 0 && ++idle > 30;
-        });
-        AgentAI agent = AgentAI.GetAgents()[0];
-        foreach (Ability.AbilityData record in records)
-            agent.m_Abilities.AddAbility(record.m_ID);
-        return agent;
-    }
-
-    // What the game threw while running (the engine logs it and goes on).
-    string[] Thrown() => m_Log.ToString().Split('\n').Where(l => l.StartsWith("Exception:")).ToArray();
-
-    internal static void Press(AIEntity agent, int id)
-    {
-        Manager.GetInputControl().ActivateAbility(agent.m_UID.GetID(), id);
-    }
-
-    static void Frames(int n)
-    {
-        for (int i = 0; i < n; i++)
-            Scenes.Frame();
-    }
-
     [Fact]
     public void PressingStealthCloaksTheAgentUntilItIsPressedAgain()
     {

@@ -1,54 +1,18 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 // The soldier's orders in a single-player game started as the host does, with a level's beacon where it spawns.
-[Collection("Engine")]
-public class AgentOrdersTests : IDisposable
+public class AgentOrdersTests : GameTest
 {
-    readonly TextWriter m_Console = Console.Out;
-    readonly StringWriter m_Log = new StringWriter();
-
-    public AgentOrdersTests()
-    {
-        EngineLoop.Reset();
-        Console.SetOut(m_Log);
-    }
-
-    public void Dispose()
-    {
-        Console.SetOut(m_Console);
-        Scenes.Runner = null;
-        EngineLoop.Reset();
-        UnityEngine.Networking.NetworkServer.Reset();
-        StartTests.DropHandlersOfDestroyedObjects();
-    }
-
     // _level places what else the level holds, once scene 1 is in.
     static AgentAI StartWithSoldier(Action _level = null)
     {
-        Scenes.Runner = GameRunner.GameType.SinglePlayer;
-        bool placed = false;
         int idle = 0;
-        Scenes.Run(3000, () =>
-        {
-            if (!placed && Manager.Exists())
-            {
-                placed = SceneOneTests.PlaceLevel() != null;
-                _level?.Invoke();
-            }
-            return AgentAI.GetAgents().Count > 0 && ++idle > 30;
-        });
-        return AgentAI.GetAgents()[0];
-    }
-
-    static void Frames(int _n)
-    {
-        for (int i = 0; i < _n; i++)
-            Scenes.Frame();
+        return StartWithTheLevel(beacon => _level?.Invoke(), agent => ++idle > 30);
     }
 
     // An order as the game's input sends it.
@@ -57,20 +21,38 @@ public class AgentOrdersTests : IDisposable
         Manager.GetInputControl().m_Client.IssueNewCommand(_command);
     }
 
+    // The player clicks the soldier, then right-clicks the ground where the camera looks (the pointer rests in the middle
+    // of the screen), as the scene's pointer events reach the input control.
     [Fact]
     public void AGotoOrderRunsTheAgentThereWithTheCameraFollowingAndLeavesItIdle()
     {
-        AgentAI agent = StartWithSoldier();
+        AgentAI agent = StartWithSoldier(() =>
+        {
+            GameObject ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Ground") };
+            BoxCollider box = ground.AddComponent<BoxCollider>();
+            box.size = new Vector3(200f, 1f, 200f);
+            box.center = new Vector3(0f, -0.5f, 0f);
+        });
         Vector3 to = new Vector3(20f, 0f, 10f);
+        InputControl input = Manager.GetInputControl();
+        Manager.GetCamera().RemoveFollow();
+        Manager.GetCamera().SetTargetPos(to);
+        Frames(30);
+        input.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = sCamera.main.WorldToScreenPoint(agent.transform.position + Vector3.up) });
+        Frames(2);
+        input.PointerEnter();
+        input.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right, position = Input.mousePosition });
+        // The click is taken in the input control's next update; the camera then follows the agent.
+        Frames(1);
         Manager.GetCamera().Follow(agent.transform);
-        Order(new CommandData(agent.m_UID.GetID(), CommandID.GOTO, to));
         Frames(10);
         Assert.True(agent.transform.position.x > 12.3f);
         Frames(300);
         Assert.InRange(Vector3.Distance(agent.transform.position, to), 0f, agent.m_StoppingDistanceRun + 0.5f);
         Assert.True(agent.m_Stack.IsEmpty());
         Assert.True(Manager.GetCamera().IsFollowing(agent.transform));
-        Assert.Equal(agent.transform.position, Manager.GetCamera().GetTargetPos());
+        // The camera's target sits on the ground, the agent a little above it.
+        Assert.Equal((agent.transform.position.x, agent.transform.position.z), (Manager.GetCamera().GetTargetPos().x, Manager.GetCamera().GetTargetPos().z));
         Assert.DoesNotContain("Exception: System.", m_Log.ToString());
     }
 

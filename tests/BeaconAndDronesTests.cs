@@ -1,47 +1,28 @@
-using System;
 using UnityEngine;
 using Xunit;
 
 // A relay beacon, an agent's drones and its talk, in a single-player game started as the host does (the game's runner,
 // the level's beacon), driven through the game's own entry points.
-[Collection("Engine")]
-public class BeaconAndDronesTests : IDisposable
+public class BeaconAndDronesTests : GameTest
 {
-    public BeaconAndDronesTests()
-    {
-        EngineLoop.Reset();
-    }
-
-    public void Dispose()
-    {
-        SceneOneTests.EndGame();
-    }
-
-    static bool Frames(Func<bool> _done, int _max)
-    {
-        for (int n = 0; n < _max && !_done(); n++)
-            Scenes.Frame();
-        return _done();
-    }
-
     [Fact]
     public void AnAgentActivatingABeaconAutoSavesBeforeTheBeaconTurnsOn()
     {
-        AgentAI agent = AbilityTests.Game();
-        RelayBeacon beacon = WorldTests.Place("Beacon", agent.transform.position + Vector3.forward * 2f, b =>
+        AgentAI agent = Game();
+        RelayBeacon beacon = Place("Beacon", agent.transform.position + Vector3.forward * 2f, b =>
         {
             RelayBeacon r = b.GetComponent<RelayBeacon>();
             r.m_InactiveMesh = new GameObject("InactiveMesh").transform;
             r.m_ActiveMesh = new GameObject("ActiveMesh").transform;
             r.m_Animation = b.GetComponent<Animation>();
             r.m_SpawnPoints = new Transform[0];
-            WorldTests.Point(b.GetComponent<BasicInteractable>(), agent.transform.position);
+            Point(b.GetComponent<BasicInteractable>(), agent.transform.position);
         }, typeof(UID), typeof(Animation), typeof(RelayBeacon), typeof(BasicInteractable)).GetComponent<RelayBeacon>();
         Scenes.Frame();
         Assert.False(beacon.IsActive());
 
         agent.PushStateBasicInteract(beacon.GetComponent<BasicInteractable>(), true, false, MoveType.RUN);
-        Assert.True(Frames(() => RelayBeaconManager.Get().RespawnBeacon == beacon, 600), "the beacon stays off");
+        Assert.True(Until(() => RelayBeaconManager.Get().RespawnBeacon == beacon, 600), "the beacon stays off");
         Assert.True(beacon.m_ActiveMesh.gameObject.activeSelf);
         Assert.Contains(UnityEngine.Object.FindObjectsOfType<Assets.Scripts.ui.EventPopUp.EventPopUpListElementUi>(), row => row.m_MessageText.text.Contains("AUTOSAVE"));
     }
@@ -51,7 +32,7 @@ public class BeaconAndDronesTests : IDisposable
     [Fact]
     public void AnAgentsDroneGearGivesItADroneThatDeploysWhenTheAbilityIsPressed()
     {
-        AgentAI agent = AbilityTests.Game(new AbilityDeployDrones.AbilityData { m_ID = 1399, m_delay = AbilityDelayType.instant, m_ActiveTime = -1f });
+        AgentAI agent = Game(new AbilityDeployDrones.AbilityData { m_ID = 1399, m_delay = AbilityDelayType.instant, m_ActiveTime = -1f });
         Manager.GetItemManager().GetAllItems().Add(new ItemManager.ItemData { m_ID = 901, m_Slot = ItemSlotTypes.Gear, m_GearSubCategory = ItemSubCategories.Drone,
             m_Modifiers = new[] { new ModifierData5L { m_Type = ModifierType.DroneCountIncrease, m_Ammount = 1f } }, m_AbilityIDs = new System.Collections.Generic.List<int> { 1399 } });
         agent.GetItems().Add(901, -1, true, -1);
@@ -59,11 +40,11 @@ public class BeaconAndDronesTests : IDisposable
         FlyingSimpleDroneAI drone = Assert.Single(UnityEngine.Object.FindObjectsOfType<FlyingSimpleDroneAI>());
         Assert.Equal(agent.netId, drone.m_OwnerNetId);
         // It flies in, then rides on its agent's back.
-        Assert.True(Frames(() => !drone.IsDeployed, 600), "the drone stays out");
+        Assert.True(Until(() => !drone.IsDeployed, 600), "the drone stays out");
 
-        AbilityTests.Press(agent, 1399);
+        Press(agent, 1399);
         Assert.True(agent.m_Abilities.GetAbility(1399).IsActive());
-        Assert.True(Frames(() => drone.IsDeployed, 300), "the drone stays with its agent");
+        Assert.True(Until(() => drone.IsDeployed, 300), "the drone stays with its agent");
     }
 
     // The level's civilian is a scientist, found by the world scan: talked to, the agent's bribe brings him in as a
@@ -71,7 +52,7 @@ public class BeaconAndDronesTests : IDisposable
     [Fact]
     public void AnAgentTalkingToAScannedScientistGainsAResearcher()
     {
-        AgentAI agent = AbilityTests.Game(new AbilityTalk.AbilityData { m_ID = 1, m_delay = AbilityDelayType.waitForTarget });
+        AgentAI agent = Game(new AbilityTalk.AbilityData { m_ID = 1, m_delay = AbilityDelayType.waitForTarget });
         CivilianAI civilian = UnityEngine.Object.FindObjectOfType<CivilianAI>();
         // Made a VIP as the spawn manager makes one.
         civilian.gameObject.NotifyAddComponent<VIP>(false, false).Networkm_VIPType = VIPType.Scientist;
@@ -80,11 +61,11 @@ public class BeaconAndDronesTests : IDisposable
         int researchers = ProgressionManager.Get().GetResearcherCount();
         Ability talk = agent.m_Abilities.GetAbility(1);
 
-        AbilityTests.Press(agent, 1);
+        Press(agent, 1);
         talk.AdvanceAbility(civilian.transform);
         // He waits for the agent, who walks up to him.
-        Assert.True(Frames(() => civilian.m_Stack.Find<StateTalk>(true)?.TalkTargetAi == agent, 60), "he doesn't wait for the agent");
-        Assert.True(Frames(() => ProgressionManager.Get().GetResearcherCount() > researchers, 1200), "no researcher");
+        Assert.True(Until(() => civilian.m_Stack.Find<StateTalk>(true)?.TalkTargetAi == agent, 60), "he doesn't wait for the agent");
+        Assert.True(Until(() => ProgressionManager.Get().GetResearcherCount() > researchers, 1200), "no researcher");
         Assert.NotNull(civilian.m_Stack.Find<StateReturnToBase>(true));
     }
 }

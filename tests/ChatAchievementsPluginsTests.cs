@@ -19,28 +19,8 @@ public class TestModPlugin : ISrPlugin
 }
 
 // The chat, the achievements and the add-ons in a game started as the host does.
-[Collection("Engine")]
-public class ChatAchievementsPluginsTests : IDisposable
+public class ChatAchievementsPluginsTests : GameTest
 {
-    public ChatAchievementsPluginsTests()
-    {
-        EngineLoop.Reset();
-    }
-
-    public void Dispose()
-    {
-        SceneOneTests.EndGame();
-    }
-
-    static bool PlayerUp() => Manager.Exists() && Manager.ptr.GameInProgress && Manager.LocalPlayer != null && Manager.LocalPlayer.IsReady();
-
-    static bool Frames(Func<bool> _done, int _max = 600)
-    {
-        for (int n = 0; n < _max && !_done(); n++)
-            Scenes.Frame();
-        return _done();
-    }
-
     static void PressReturn()
     {
         Input.SetKey(KeyCode.Return, true);
@@ -60,7 +40,7 @@ public class ChatAchievementsPluginsTests : IDisposable
         Assert.True(SRChat.IsChatting && SRChat.Get().m_InputField.text == "hello all");
         PressReturn();
         SRChatElement line = null;
-        Assert.True(Frames(() => (line = SRChat.Get().m_ChatPanel.GetComponentInChildren<SRChatElement>(true)) != null), "nothing in the chat log");
+        Assert.True(Until(() => (line = SRChat.Get().m_ChatPanel.GetComponentInChildren<SRChatElement>(true)) != null, 600), "nothing in the chat log");
         Assert.False(SRChat.IsChatting);
         Assert.Equal("\thello all", line.m_Chat.text);
         Assert.Contains(Manager.LocalPlayer.PlayerName + " : ", line.m_Label.text);
@@ -69,9 +49,9 @@ public class ChatAchievementsPluginsTests : IDisposable
         TextInputEvent terminal = UnityEngine.Object.FindObjectOfType<TextInputEvent>();
         EventSystem.current.SetSelectedGameObject(terminal.gameObject);
         Input.Type("help\r");
-        Assert.True(Frames(() => terminal.m_Text.text.Contains("help\nhelp     lists the commands\nwhoami   shows the user\n")), terminal.m_Text.text);
+        Assert.True(Until(() => terminal.m_Text.text.Contains("help\nhelp     lists the commands\nwhoami   shows the user\n"), 600), terminal.m_Text.text);
         Input.Type("whoami\r");
-        Assert.True(Frames(() => terminal.m_Text.text.Contains("whoami\nuser\n")), terminal.m_Text.text);
+        Assert.True(Until(() => terminal.m_Text.text.Contains("whoami\nuser\n"), 600), terminal.m_Text.text);
     }
 
     [Fact]
@@ -79,35 +59,17 @@ public class ChatAchievementsPluginsTests : IDisposable
     {
         // The achievements live as long as the program: this test starts with none unlocked.
         typeof(Manager).GetField("ms_Achievements", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-        Scenes.Runner = GameRunner.GameType.SinglePlayer;
-        RelayBeacon beacon = null;
-        Scenes.Run(3000, () =>
-        {
-            if (beacon == null && Manager.Exists())
-                beacon = SceneOneTests.PlaceLevel();
-            return AgentAI.GetAgents().Count > 0 && AgentAI.GetAgents()[0].m_Stack.IsEmpty();
-        });
-        AgentAI agent = AgentAI.GetAgents()[0];
-        ATM atm = WorldTests.Place("ATM", agent.transform.position + Vector3.forward, a =>
+        AgentAI agent = StartWithTheLevel(null, a => a.m_Stack.IsEmpty());
+        ATM atm = Place("ATM", agent.transform.position + Vector3.forward, a =>
         {
             a.GetComponent<Hackable>().m_hackerLevelRequired = 0;
-            WorldTests.Point(a.GetComponent<BasicInteractable>(), agent.transform.position);
+            Point(a.GetComponent<BasicInteractable>(), agent.transform.position);
         }, typeof(UID), typeof(Hackable), typeof(BasicInteractable), typeof(ATM)).GetComponent<ATM>();
-        TextWriter console = Console.Out;
-        StringWriter log = new StringWriter();
-        Console.SetOut(log);
-        try
-        {
-            agent.PushStateBasicInteract(atm.GetComponent<BasicInteractable>(), true, false, MoveType.RUN);
-            Assert.True(Frames(() => atm.m_IsHacked), "the ATM is not hacked");
-            // The money manager checks them all again, as on loading a game.
-            Manager.GetMoneyManager().AwardAchievements();
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        Assert.Single(log.ToString().Split('\n'), l => l.Contains("GOG:  UnlockAchievemnet ALL_ATMS_GAME"));
+        agent.PushStateBasicInteract(atm.GetComponent<BasicInteractable>(), true, false, MoveType.RUN);
+        Assert.True(Until(() => atm.m_IsHacked, 600), "the ATM is not hacked");
+        // The money manager checks them all again, as on loading a game.
+        Manager.GetMoneyManager().AwardAchievements();
+        Assert.Single(m_Log.ToString().Split('\n'), l => l.Contains("GOG:  UnlockAchievemnet ALL_ATMS_GAME"));
         Assert.Equal(" Achievements unlocked: 1", Manager.GetAchievements().GetDebug());
     }
 

@@ -7,21 +7,10 @@ using Object = UnityEngine.Object;
 // The city's AI in a game started as the host does (single player), with what a level holds beside the beacon where
 // the agent spawns: a ground, a compound with the spawn point its squads come out of and a patrol route, a turret
 // spawner.
-[Collection("Engine")]
-public class CityAiTests : IDisposable
+public class CityAiTests : GameTest
 {
     // Some twenty metres from the beacon's spawn points.
     static readonly Vector3 ms_SpawnPoint = new Vector3(12f, 0f, -8f);
-
-    public CityAiTests()
-    {
-        EngineLoop.Reset();
-    }
-
-    public void Dispose()
-    {
-        SceneOneTests.EndGame();
-    }
 
     // A compound of _group covering the level (its tiles are unpainted), on a ground, with a spawn point whose way in and
     // way out are interactions that start where it stands, and _patrols patrols of one; serialized arrays are empty as

@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -7,28 +6,12 @@ using Xunit;
 // Combat in a single-player game started as the host does, with the level's beacon where the soldier spawns: the
 // soldier takes the rifle of scene 1's data through the loadout's call; enemies come from their prefabs through the
 // spawn manager (alone, or as a compound's squad), a turret from a level's turret spawner on a powered network.
-[Collection("Engine")]
-public class CombatTests : IDisposable
+public class CombatTests : GameTest
 {
-    readonly TextWriter m_Console = Console.Out;
-    readonly StringWriter m_Log = new StringWriter();
-
-    public CombatTests()
-    {
-        EngineLoop.Reset();
-        Console.SetOut(m_Log);
-    }
-
-    public void Dispose()
-    {
-        Console.SetOut(m_Console);
-        SceneOneTests.EndGame();
-    }
-
     // The soldier, once dressed, takes the rifle.
     static AgentAI Armed(AgentAI _agent)
     {
-        Assert.True(MenuTests.Until(() => _agent.m_Wardrobe.IsBuilt()));
+        Assert.True(Until(() => _agent.m_Wardrobe.IsBuilt()));
         Manager.LocalPlayer.ClientAquireItem(_agent.GetClass(), Manager.GetItemManager().GetItemIDFromWeaponType(0), 0);
         return _agent;
     }
@@ -38,14 +21,12 @@ public class CombatTests : IDisposable
     {
         AIEntity enemy = SpawnManager.SpawnFromPrefab(Manager.GetNetworkManager().spawnPrefabs.First(p => p.name == _prefab).transform, _pos, null, 0);
         enemy.transform.rotation = Quaternion.LookRotation(_facing);
-        Assert.True(MenuTests.Until(() => enemy.m_Wardrobe.IsBuilt()));
+        Assert.True(Until(() => enemy.m_Wardrobe.IsBuilt()));
         return enemy;
     }
 
     // Runs frames until the agent's health has dipped (it regenerates).
-    static bool Hurt(AgentAI _agent) => MenuTests.Until(() => _agent.m_Health.GetHealth() < 100f);
-
-    string[] Thrown() => m_Log.ToString().Split('\n').Where(l => l.StartsWith("Exception:")).ToArray();
+    static bool Hurt(AgentAI _agent) => Until(() => _agent.m_Health.GetHealth() < 100f);
 
     [Fact]
     public void AnAgentOrderedToAttackAGuardShootsItDownReloadingBetweenClips()
@@ -55,10 +36,10 @@ public class CombatTests : IDisposable
         for (int clip = 0; clip < 15 && guard.m_Health.is_alive; clip++)
         {
             Manager.GetInputControl().SendShootCommand(guard.m_UID, agent.m_UID);
-            Assert.True(MenuTests.Until(() => agent.m_Stack.Find<StateReload>() != null || !guard.m_Health.is_alive));
+            Assert.True(Until(() => agent.m_Stack.Find<StateReload>() != null || !guard.m_Health.is_alive));
             // The reload animation's end.
             agent.AnimEvent("ReloadFinished");
-            Assert.True(MenuTests.Until(() => agent.m_Stack.IsEmpty()));
+            Assert.True(Until(() => agent.m_Stack.IsEmpty()));
         }
         Assert.False(guard.m_Health.is_alive);
         Assert.Empty(Thrown());
@@ -72,31 +53,28 @@ public class CombatTests : IDisposable
         AgentAI agent = Armed(CityAiTests.Start(() => { }));
         AIEntity guard = Enemy("GuardPrefab", agent.transform.position + Vector3.forward * 8f, Vector3.forward);
         Manager.GetInputControl().SendShootCommand(guard.m_UID, agent.m_UID);
-        Assert.True(MenuTests.Until(() => agent.m_Stack.Find<StateReload>() != null));
+        Assert.True(Until(() => agent.m_Stack.Find<StateReload>() != null));
         Weapon rifle = agent.GetWeapon();
         Assert.Equal(0, rifle.Get_current_bullets());
         Assert.True(guard.m_Health.GetHealth() < 100f);
         agent.AnimEvent("ReloadFinished");
-        for (int i = 0; i < 60; i++)
-            Scenes.Frame();
+        Frames(60);
         Assert.True(agent.m_Stack.IsEmpty());
         Assert.Equal(rifle.Get_max_bullets(), rifle.Get_current_bullets());
         Assert.False(rifle.IsShooting());
     }
 
-    // The police's squad comes out of its compound to look into the agent's place. The city AI's response to seeing an
-    // agent is not in the game yet: the officer looks (its own sight check records where the agent is) and attacks as
-    // that response would have it.
+    // The police's squad comes out of its compound to look into the agent's place, where the agent opens fire on a guard
+    // before it: the officer answers the agent's shooting by attacking it.
     [Fact]
     public void APoliceOfficerOfASquadWhoSeesTheAgentAttacksItWithItsOwnRifle()
     {
-        AgentAI agent = CityAiTests.Start(() => CityAiTests.PlaceCompound(GroupID.Police));
+        AgentAI agent = Armed(CityAiTests.Start(() => CityAiTests.PlaceCompound(GroupID.Police)));
         SquadManager.Get().RequestSquadsToLocation(agent.transform.position, 0.9f, 40f, 1f, GroupID.Police, true, true);
-        Assert.True(MenuTests.Until(() => CityAiTests.Reinforcements() != null && CityAiTests.Reinforcements().GetLeader().m_Stack.Find<StateBasicInteraction>() == null));
+        Assert.True(Until(() => CityAiTests.Reinforcements() != null && CityAiTests.Reinforcements().GetLeader().m_Stack.Find<StateBasicInteraction>() == null));
         AIEntity officer = CityAiTests.Reinforcements().GetLeader();
         Assert.NotNull(officer.GetBestWeapon());
-        Assert.True(officer.HasLOS(agent.transform, 30f, Mathf.PI, true, false, true));
-        Assert.True(officer.AIAttack(agent));
+        Manager.GetInputControl().SendShootCommand(Enemy("GuardPrefab", agent.transform.position + Vector3.forward * 8f, Vector3.forward).m_UID, agent.m_UID);
         Assert.True(Hurt(agent));
         Assert.True(officer.GetBestWeapon().BulletsHit > 0);
     }
@@ -129,8 +107,8 @@ public class CombatTests : IDisposable
         Assert.True(Hurt(agent));
         Assert.Same(agent, turret.m_Stack.Find<StateTurretGunManager>().m_Target);
         Weapon gun = turret.GetWeapon();
-        Assert.True(MenuTests.Until(() => gun.Get_current_bullets() == 0));
-        Assert.True(MenuTests.Until(() => gun.HasFullClip()));
+        Assert.True(Until(() => gun.Get_current_bullets() == 0));
+        Assert.True(Until(() => gun.HasFullClip()));
     }
 
     // The HUD's press (InputControl.ActivateAbility), then the click on the ground or on a character as the click
@@ -139,20 +117,20 @@ public class CombatTests : IDisposable
     {
         Armed(_agent);
         Manager.LocalPlayer.ClientToggleWeapon(_agent.GetNID());
-        Assert.True(MenuTests.Until(() => _agent.GetWeapon() != null && _agent.GetWeapon().IsOut));
+        Assert.True(Until(() => _agent.GetWeapon() != null && _agent.GetWeapon().IsOut));
         return Enemy("PolicePrefab", _agent.transform.position + Vector3.forward * 10f, Vector3.forward);
     }
 
     [Fact]
     public void SuppressionFiresIntoTheClickedAreaAndSuppressesTheEnemiesThere()
     {
-        AgentAI agent = AbilityTests.Game(new AbilitySuppression.AbilityData { m_ID = 1, m_delay = AbilityDelayType.waitForPosition, m_RequiresWeaponCheck = true, m_WeaponCheckMask = -1, m_ActiveTime = 5f, m_TargetRange = 4f });
+        AgentAI agent = Game(new AbilitySuppression.AbilityData { m_ID = 1, m_delay = AbilityDelayType.waitForPosition, m_RequiresWeaponCheck = true, m_WeaponCheckMask = -1, m_ActiveTime = 5f, m_TargetRange = 4f });
         AIEntity officer = DrawnRifleBeforeAnOfficer(agent);
         Ability suppression = agent.m_Abilities.GetAbility(1);
         Manager.GetInputControl().ActivateAbility(agent.m_UID.GetID(), 1);
         Assert.True(suppression.IsPrepped());
         suppression.AdvanceAbility(officer.transform.position + Vector3.right);
-        Assert.True(MenuTests.Until(() => officer.IsSuppressed()));
+        Assert.True(Until(() => officer.IsSuppressed()));
         Assert.True(suppression.IsActive() && agent.GetWeapon().IsShooting());
         Assert.NotNull(agent.m_Stack.Find<StateSuppress>());
         Assert.Empty(Thrown());
@@ -161,12 +139,12 @@ public class CombatTests : IDisposable
     [Fact]
     public void AWeaponModificationFiresItsOneShotAtTheClickedEnemyAndIsDone()
     {
-        AgentAI agent = AbilityTests.Game(new AbilityWeaponModification.AbilityData { m_ID = 1, m_delay = AbilityDelayType.waitForTarget, m_RequiresWeaponCheck = true, m_WeaponCheckMask = -1, m_ShotCount = 1, m_StopAfterShooting = true });
+        AgentAI agent = Game(new AbilityWeaponModification.AbilityData { m_ID = 1, m_delay = AbilityDelayType.waitForTarget, m_RequiresWeaponCheck = true, m_WeaponCheckMask = -1, m_ShotCount = 1, m_StopAfterShooting = true });
         AIEntity officer = DrawnRifleBeforeAnOfficer(agent);
         Ability modification = agent.m_Abilities.GetAbility(1);
         Manager.GetInputControl().ActivateAbility(agent.m_UID.GetID(), 1);
         modification.AdvanceAbility(officer.transform);
-        Assert.True(MenuTests.Until(() => modification.IsReady() && agent.m_Stack.IsEmpty()));
+        Assert.True(Until(() => modification.IsReady() && agent.m_Stack.IsEmpty()));
         Assert.Equal(agent.GetWeapon().Get_max_bullets() - 1, agent.GetWeapon().Get_current_bullets());
         Assert.True(officer.m_Health.GetHealth() < 100f);
     }

@@ -315,16 +315,6 @@ public class GameplayTests : IDisposable
         Assert.DoesNotContain(outside.m_UID, world.FindMask(Message.AllGroups, new Vector3(30f, 0f, 0f), 5f));
     }
 
-    internal static T Step<T>(string _name, Transform _parent, int _id, bool _active) where T : QBase
-    {
-        GameObject go = new GameObject(_name);
-        go.SetActive(_active);
-        go.transform.SetParent(_parent, false);
-        T q = go.AddComponent<T>();
-        q.m_ID = _id;
-        return q;
-    }
-
     [Fact]
     public void AStartedQuestWaitsThenItsCompleteStepCompletesItAndGetQuestBitFindsTheRunningCopy()
     {
@@ -340,9 +330,9 @@ public class GameplayTests : IDisposable
         done.SetActive(false);
         done.transform.SetParent(template.transform, false);
         quest.m_CompleteElements.Add(done.transform);
-        QWait wait = Step<QWait>("Wait", template.transform, 2, true);
+        QWait wait = GameTest.Step<QWait>("Wait", template.transform, 2, true);
         wait.m_WaitTime = 1f;
-        Step<QCompleteQuest>("Complete", wait.transform, 3, false);
+        GameTest.Step<QCompleteQuest>("Complete", wait.transform, 3, false);
         QuestManager manager = Make<QuestManager>(m => m.m_BaseQuestTemplate = quest);
         QuestElement running = manager.GetQuestElement(1);
         Assert.NotSame(quest, running);

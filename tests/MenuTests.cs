@@ -2,38 +2,15 @@ using System;
 using System.Linq;
 using Assets.Scripts.ui.MainMenu;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
-[Collection("Engine")]
-public class MenuTests : IDisposable
+public class MenuTests : GameTest
 {
-    public MenuTests()
+    public override void Dispose()
     {
-        EngineLoop.Reset();
-    }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        StartTests.DropHandlersOfDestroyedObjects();
-        UnityEngine.Networking.NetworkServer.Reset();
+        base.Dispose();
         LoginPanelUi.MultiPlayer = false;
-    }
-
-    internal static MainMenuUi Menu => Manager.Exists() ? Manager.GetUIManager().GetMainMenuUi() : null;
-
-    internal static bool Until(Func<bool> done)
-    {
-        for (int n = 0; n < 1200 && !done(); n++)
-            Scenes.Frame();
-        return done();
-    }
-
-    internal static void Click(Button button)
-    {
-        button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
     }
 
     static ListElementUi<UserData> Row(string userName) =>
@@ -67,7 +44,7 @@ public class MenuTests : IDisposable
         Menu.UserLoginUi.OnItemSelected(user, Menu.UserLoginUi.SelectUserPanel.LoginUserListUi);
         Assert.True(Until(() => Menu.UserLoginUi.LoadMpPanelUi.IsVisible()));
         Click(Menu.UserLoginUi.LoadMpPanelUi.m_LoadButton.Button);
-        Assert.True(Until(() => Manager.ptr.GameInProgress && Manager.GetUIManager().GameUiVisible()));
+        Assert.True(Until(GameUp));
         Assert.True(Manager.GetNetworkManager().IsMultiplayerServer());
         Assert.False(Menu.IsVisible());
     }
@@ -86,14 +63,7 @@ public class MenuTests : IDisposable
     public void TheHudShowsAnAutoSaveNoticeAndTheFundsThatFailed()
     {
         Scenes.Runner = GameRunner.GameType.SinglePlayer;
-        try
-        {
-            Scenes.Run(3000, () => Manager.Exists() && Manager.ptr.GameInProgress && Manager.GetUIManager().GameUiVisible());
-        }
-        finally
-        {
-            Scenes.Runner = null;
-        }
+        Scenes.Run(3000, GameUp);
         Manager.ptr.AutoSave();
         Assert.False(Manager.GetMoneyManager().OffsetFunds(-1e9f));
         Scenes.Frame();

@@ -3,38 +3,20 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.Networking;
 using Xunit;
 
-[Collection("Engine")]
-public class MultiplayerTests : IDisposable
+public class MultiplayerTests : GameTest
 {
-    public MultiplayerTests()
+    public override void Dispose()
     {
-        EngineLoop.Reset();
-    }
-
-    public void Dispose()
-    {
+        base.Dispose();
         // A player joining pauses the AI and the teleport dumps for a while of level time, which starts again.
         AIEntity.ms_PauseForNewConnection = 0f;
         AIEntity.ms_NextTeleportDump = 10f;
-        Scenes.Runner = null;
-        EngineLoop.Reset();
-        NetworkServer.Reset();
-        StartTests.DropHandlersOfDestroyedObjects();
     }
 
     static SrNetworkManager Network => Manager.GetNetworkManager();
-
-    static bool PlayerUp() => Manager.Exists() && Manager.ptr.GameInProgress && Manager.LocalPlayer != null && Manager.LocalPlayer.IsReady();
-
-    static void Frames(int n)
-    {
-        for (int i = 0; i < n; i++)
-            Scenes.Frame();
-    }
 
     [Fact]
     public void AHostedLanGameIsBroadcastAndARemotePlayerKickedByTheHostLeavesThePlayersList()
@@ -63,33 +45,10 @@ public class MultiplayerTests : IDisposable
         // a row's kick button, confirmed in its message box.
         Manager.Get().DoKickPlayer(player);
         Frames(2);
-        InputBoxUi box = UnityEngine.Object.FindObjectOfType<InputBoxUi>();
-        box.OkButton.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        Click(UnityEngine.Object.FindObjectOfType<InputBoxUi>().OkButton);
         Frames(2);
         Assert.Empty(Network.PlayerManager.RemotePlayers);
         Assert.DoesNotContain(remote, NetworkServer.connections);
-    }
-
-    [Fact]
-    public void FundsChangeOnTheHostWhenAQuestGivesCashAndWhenAnItemIsBought()
-    {
-        Scenes.Runner = GameRunner.GameType.SinglePlayer;
-        int frames = Scenes.Run(3000, PlayerUp);
-        Assert.True(PlayerUp(), "no hosted game with its local player after " + frames + " frames");
-        MoneyManager money = Manager.GetMoneyManager();
-        float funds = money.GetCurrentFunds();
-
-        // A quest's reward step, switched on as the quest reaches it.
-        GameObject reward = new GameObject("Reward");
-        reward.SetActive(false);
-        reward.AddComponent<QGiveCash>().m_Cash = 5000f;
-        reward.SetActive(true);
-        Assert.Equal(funds + 5000f, money.GetCurrentFunds());
-
-        ItemManager.ItemData item = new ItemManager.ItemData { m_ID = 900 };
-        Manager.GetItemManager().GetAllItems().Add(item);
-        Assert.True(Manager.GetItemManager().PurchaseItem(900));
-        Assert.Equal(funds + 5000f - item.GetCost(), money.GetCurrentFunds());
     }
 
     [Fact]

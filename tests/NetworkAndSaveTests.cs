@@ -23,9 +23,6 @@ public class NetworkAndSaveTests : IDisposable
 
     public void Dispose()
     {
-        if (NetworkManager.singleton != null)
-            NetworkManager.singleton.StopHost();
-        NetworkManager.singleton = null;
         NetworkServer.Reset();
         SaveGame.CurrentUser = null;
         EngineLoop.Reset();
@@ -123,52 +120,6 @@ public class NetworkAndSaveTests : IDisposable
         back.Knockback = Vector3.zero;
         Assert.Equal(0u, back.m_KnockBackValue);
         Assert.Equal(Vector3.zero, back.Knockback);
-    }
-
-    // ---- a host run ----
-
-    static NetworkGameManager SpawnGameManager()
-    {
-        GameObject go = new GameObject("NetworkGameManager");
-        go.AddComponent<NetworkIdentity>();
-        NetworkGameManager manager = go.AddComponent<NetworkGameManager>();
-        NetworkServer.Spawn(go);
-        return manager;
-    }
-
-    [Fact]
-    public void AHostsClientRpcReachesItsHandlerThroughTheWriterAndReader()
-    {
-        NetworkManager networkManager = new GameObject("NetworkManager").AddComponent<NetworkManager>();
-        networkManager.autoCreatePlayer = false;
-        NetworkClient client = networkManager.StartHost();
-        Assert.NotNull(client);
-        Assert.True(client.isConnected);
-        Assert.True(NetworkServer.localClientActive);
-
-        MapPing mapPing = new GameObject("MapPing").AddComponent<MapPing>();
-        mapPing.m_GroundCircle = UIGroundCircle.Create();
-        mapPing.m_GroundCircle.m_Material = new Material((Shader)null);
-        Transform pinged = null;
-        mapPing.PingAdded = t => pinged = t;
-        NetworkGameManager gameManager = SpawnGameManager();
-        Assert.True(gameManager.isServer && gameManager.isClient);
-
-        // The host's own client handles the RPC in its update, once a frame.
-        gameManager.CallRpcCreateCustomPing(new Vector3(3, -4, 5.5f));
-        Assert.Null(mapPing.CustomPing);
-        Scenes.Frame();
-        Assert.NotNull(mapPing.CustomPing);
-        Assert.Equal(new Vector3(3, -4, 5.5f), mapPing.CustomPing.transform.position);
-        Assert.Same(mapPing.CustomPing.transform, pinged);
-
-        // A command's goto icon travels as its network object and comes back as the local Transform.
-        NetworkWriter writer = new NetworkWriter();
-        GeneratedNetworkCode._WriteCommandData_None(writer, new CommandData { m_GotoIcon = gameManager.transform });
-        Assert.Same(gameManager.transform, GeneratedNetworkCode._ReadCommandData_None(ReaderOf(writer)).m_GotoIcon);
-
-        networkManager.StopHost();
-        Assert.False(NetworkServer.active);
     }
 
     [Fact]

@@ -2,12 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using UnityEngine.EventSystems;
-using UnityEngine.UI;
 using Xunit;
 
-[Collection("Engine")]
-public class SaveLoadTests : IDisposable
+public class SaveLoadTests : GameTest
 {
     // The saves go to a folder of this test, not to the user's own data folder.
     readonly DirectoryInfo m_DataHome = Directory.CreateTempSubdirectory("testsave-");
@@ -16,27 +13,15 @@ public class SaveLoadTests : IDisposable
     public SaveLoadTests()
     {
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", m_DataHome.FullName);
-        EngineLoop.Reset();
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
-        Scenes.Runner = null;
-        UnityEngine.Networking.NetworkServer.Reset();
+        base.Dispose();
         SaveGame.CurrentUser = null;
-        EngineLoop.Reset();
-        StartTests.DropHandlersOfDestroyedObjects();
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", m_OldDataHome);
         m_DataHome.Delete(true);
     }
-
-    static void Frames(int n)
-    {
-        for (int i = 0; i < n; i++)
-            Scenes.Frame();
-    }
-
-    static void Click(Button button) => button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
 
     // A relay beacon placed as a level places one (with its static id).
     static RelayBeacon Beacon()
@@ -68,8 +53,8 @@ public class SaveLoadTests : IDisposable
     public void TheGameSavedToASlotOnTheSavePageComesBackFromTheLoadPage()
     {
         Scenes.Runner = GameRunner.GameType.SinglePlayer;
-        Scenes.Run(3000, StartTests.GameUp);
-        Assert.True(StartTests.GameUp());
+        Scenes.Run(3000, GameUp);
+        Assert.True(GameUp());
         // The runner's cheats (every skill level) come in first.
         Frames(3);
         SystemMenuPanelUi system = Manager.GetUIManager().GetMainMenuUi().SystemPanelUi;
@@ -130,7 +115,7 @@ public class SaveLoadTests : IDisposable
         // An empty slot loads nothing and the game goes on.
         Manager.ptr.DoLoadGame(5);
         Frames(10);
-        Assert.True(StartTests.GameUp());
+        Assert.True(GameUp());
         Assert.False(Manager.ptr.IsLoading());
         Assert.True(progression.HasKey(SecurityKey.Checkpoint_to_GRID));
     }

@@ -6,46 +6,20 @@ using Assets.Scripts.ui.LoadOut.Gear;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using static GameplayTests;
-using static MenuTests;
 
 // More of the game's screens (quests, loadout, cloning, wardrobe) and the progression and price rules, in a game
 // started as the host does with an agent at a level's beacon.
-[Collection("Engine")]
-public class ScreensMoreTests : IDisposable
+public class ScreensMoreTests : GameTest
 {
-    public ScreensMoreTests()
-    {
-        EngineLoop.Reset();
-        // The pause of a menu left open when an earlier game was torn down outlives it (the count is static).
-        while (Manager.IsPaused())
-            Manager.UnPause();
-    }
-
-    public void Dispose()
-    {
-        Scenes.Runner = null;
-        Scenes.BaseQuest = null;
-        EngineLoop.Reset();
-        StartTests.DropHandlersOfDestroyedObjects();
-        UnityEngine.Networking.NetworkServer.Reset();
-    }
-
     static MoneyManager Money => Manager.GetMoneyManager();
 
     // A single-player game whose agent stands at the level's beacon, in range of it.
     static AgentAI StartWithAnAgent(QuestElement quests = null)
     {
-        Scenes.Runner = GameRunner.GameType.SinglePlayer;
         Scenes.BaseQuest = quests;
-        bool placed = false;
-        Scenes.Run(3000, () =>
-        {
-            placed = placed || (Manager.Exists() && SceneOneTests.PlaceLevel() != null);
-            return StartTests.GameUp() && AgentAI.GetAgents().Count > 0 && AgentAI.GetAgents()[0].IsInRangeOfRelay();
-        });
-        Assert.True(AgentAI.GetAgents()[0].IsInRangeOfRelay());
-        return AgentAI.GetAgents()[0];
+        AgentAI agent = StartWithTheLevel(null, a => GameUp() && a.IsInRangeOfRelay());
+        Assert.True(agent.IsInRangeOfRelay());
+        return agent;
     }
 
     static ListElementUi<T> Row<T>(T data) where T : class

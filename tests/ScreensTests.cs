@@ -5,35 +5,18 @@ using System.Linq;
 using System.Reflection;
 using Assets.Scripts.ui.EventPopUp;
 using Assets.Scripts.ui.Mail;
-using Assets.Scripts.ui.MainMenu;
 using UnityEngine;
-using UnityEngine.UI;
 using Messaging;
 using Xunit;
 
 // The game's screens, started as the host does and driven through their own buttons and calls.
-[Collection("Engine")]
-public class ScreensTests : IDisposable
+public class ScreensTests : GameTest
 {
     public ScreensTests()
     {
-        EngineLoop.Reset();
         // The default keys are taken once a run, from the first options loaded: let them be the scene's DebugOptions'.
         typeof(DebugOptions).GetField("m_DefaultKeys", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
-
-    public void Dispose()
-    {
-        EngineLoop.Reset();
-        StartTests.DropHandlersOfDestroyedObjects();
-        UnityEngine.Networking.NetworkServer.Reset();
-    }
-
-    static MainMenuUi Menu => MenuTests.Menu;
-
-    static bool Until(Func<bool> done) => MenuTests.Until(done);
-
-    static void Click(Button button) => MenuTests.Click(button);
 
     [Fact]
     public void ANewUsersColourAndLogoPickedOnTheConfigurePageLetInitializeStartAGame()
@@ -72,14 +55,7 @@ public class ScreensTests : IDisposable
     static void StartSinglePlayer()
     {
         Scenes.Runner = GameRunner.GameType.SinglePlayer;
-        try
-        {
-            Scenes.Run(3000, () => Manager.Exists() && Manager.ptr.GameInProgress && Manager.GetUIManager().GameUiVisible());
-        }
-        finally
-        {
-            Scenes.Runner = null;
-        }
+        Scenes.Run(3000, GameUp);
         // The runner hands out every blueprint in the frame after the game starts.
         Scenes.Frame();
         Scenes.Frame();

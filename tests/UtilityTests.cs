@@ -43,14 +43,4 @@ public class UtilityTests : IDisposable
         Press(KeyCode.B);
         Assert.Equal(1, fired);
     }
-
-    [Fact]
-    public void PGuidWithABadIdGeneratesANewOne()
-    {
-        PGuid pguid = new GameObject("guid").AddComponent<PGuid>();
-        typeof(PGuid).GetField("m_Id", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(pguid, "not-a-guid");
-        Guid guid = pguid.Guid;
-        Assert.NotEqual(Guid.Empty, guid);
-        Assert.Equal(guid, pguid.Guid);
-    }
 }

@@ -6,78 +6,17 @@ using Xunit;
 // The world's objects in a game started as the host does: the level's objects (a relay beacon, a generator, a
 // security hub, a door, an ATM, cameras, terminals...) are placed as a level holds them, and driven through the
 // game's own entry points.
-[Collection("Engine")]
-public class WorldTests : IDisposable
+public class WorldTests : GameTest
 {
-    static uint ms_NextId = 9000;
     RelayBeacon m_Beacon;
 
-    public WorldTests()
-    {
-        EngineLoop.Reset();
-    }
-
-    public void Dispose()
-    {
-        Scenes.Runner = null;
-        Scenes.BaseQuest = null;
-        EngineLoop.Reset();
-        UnityEngine.Networking.NetworkServer.Reset();
-        StartTests.DropHandlersOfDestroyedObjects();
-    }
-
     // A single-player game started by the game runner, with a level's beacon, until the owned agent stands there.
-    AgentAI StartGame()
-    {
-        Scenes.Runner = GameRunner.GameType.SinglePlayer;
-        Scenes.Run(3000, () =>
-        {
-            if (m_Beacon == null && Manager.Exists())
-                m_Beacon = SceneOneTests.PlaceLevel();
-            return AgentAI.GetAgents().Count > 0 && AgentAI.GetAgents()[0].m_Stack.IsEmpty();
-        });
-        Assert.NotEmpty(AgentAI.GetAgents());
-        return AgentAI.GetAgents()[0];
-    }
-
-    // A level's object: its components, set up as the level saved them, then woken.
-    internal static GameObject Place(string _name, Vector3 _pos, Action<GameObject> _setup, params Type[] _has)
-    {
-        GameObject go = new GameObject(_name);
-        go.SetActive(false);
-        go.transform.position = _pos;
-        foreach (Type t in _has)
-            go.AddComponent(t);
-        UID uid = go.GetComponent<UID>();
-        if (uid != null)
-            uid.m_StaticUniqueID = ++ms_NextId;
-        _setup?.Invoke(go);
-        go.SetActive(true);
-        return go;
-    }
-
-    // One walk-up point, where the agent stands.
-    internal static void Point(BasicInteractable _bi, Vector3 _at)
-    {
-        Transform start = new GameObject("StartPoint").transform;
-        start.SetParent(_bi.transform, false);
-        start.position = _at;
-        _bi.m_InteractionData.Add(new BasicInteractable.InteractionData { m_StartPoint = start });
-        _bi.m_StartAnimTriggers = _bi.m_Anims = _bi.m_EndAnimTriggers = new string[0];
-        _bi.m_ListStartedInteraction = new System.Collections.Generic.List<uint>();
-    }
+    AgentAI StartGame() => StartWithTheLevel(beacon => m_Beacon = beacon, agent => agent.m_Stack.IsEmpty());
 
     static void Link(GameObject _parent, GameObject _child)
     {
         _parent.GetComponent<NetworkedNode>().m_Children.Add(_child.GetComponent<NetworkedNode>());
         _child.GetComponent<NetworkedNode>().m_Parents.Add(_parent.GetComponent<NetworkedNode>());
-    }
-
-    static bool Frames(Func<bool> _done, int _max = 3000)
-    {
-        for (int n = 0; n < _max && !_done(); n++)
-            Scenes.Frame();
-        return _done();
     }
 
     [Fact]
@@ -104,14 +43,14 @@ public class WorldTests : IDisposable
         Assert.True(theDoor.IsSecure && theDoor.Powered);
 
         agent.PushStateBasicInteract(hub.GetComponent<BasicInteractable>(), true, false, MoveType.RUN);
-        Assert.True(Frames(() => !theDoor.IsSecure, 600), "the door is still locked");
+        Assert.True(Until(() => !theDoor.IsSecure, 600), "the door is still locked");
         Assert.True(hub.GetComponent<Hackable>().IsHacked());
         // The hub's tracker shows it hacked, the door's shows the time the hack has left.
         EntityTrackerUi hubTracker = hub.GetComponent<UIEntityInterface>().EntityTrackerUi, doorTracker = door.GetComponent<UIEntityInterface>().EntityTrackerUi;
-        Assert.True(Frames(() => doorTracker.gameObject.activeSelf && doorTracker.m_ActivityTimer.m_TimerImage.fillAmount > 0f, 30), "no countdown on the door");
+        Assert.True(Until(() => doorTracker.gameObject.activeSelf && doorTracker.m_ActivityTimer.m_TimerImage.fillAmount > 0f, 30), "no countdown on the door");
         Assert.Equal("HackDepleting", doorTracker.m_ActivityTimer.m_ActivityIconImage.sprite.name);
         Assert.Equal("Hacked", hubTracker.m_TrackerIcon.m_IconImage.sprite.name);
-        Assert.True(Frames(() => theDoor.IsSecure, 600), "the door stays unlocked");
+        Assert.True(Until(() => theDoor.IsSecure, 600), "the door stays unlocked");
         Assert.False(hub.GetComponent<Hackable>().IsHacked());
         Assert.Null(doorTracker.m_ActivityTimer.m_ActivityIconImage.sprite);
     }
@@ -122,10 +61,10 @@ public class WorldTests : IDisposable
         // The story: a quest that pings a relay beacon, and a later step that takes the ping away.
         GameObject story = new GameObject("Story");
         story.SetActive(false);
-        QuestElement quest = GameplayTests.Step<QuestElement>("Quest", GameplayTests.Step<QuestElement>("BaseQuest", story.transform, 1, true).transform, 2, true);
+        QuestElement quest = Step<QuestElement>("Quest", Step<QuestElement>("BaseQuest", story.transform, 1, true).transform, 2, true);
         QRelayBeaconPings beaconPing = new GameObject("BeaconPing").AddComponent<QRelayBeaconPings>();
         beaconPing.transform.SetParent(quest.transform, false);
-        GameplayTests.Step<QRemovePings>("RemovePings", quest.transform, 3, false).m_Targets.Add(beaconPing.transform);
+        Step<QRemovePings>("RemovePings", quest.transform, 3, false).m_Targets.Add(beaconPing.transform);
         Scenes.BaseQuest = story.GetComponentInChildren<QuestElement>(true);
         StartGame();
 
@@ -160,10 +99,10 @@ public class WorldTests : IDisposable
         Assert.Equal(0f, money.CurrentBankSiphonTotal);
 
         agent.PushStateBasicInteract(atm.GetComponent<BasicInteractable>(), true, false, MoveType.RUN);
-        Assert.True(Frames(() => atm.GetComponent<ATM>().m_IsHacked, 600));
+        Assert.True(Until(() => atm.GetComponent<ATM>().m_IsHacked, 600));
         Assert.True(money.CurrentBankSiphonTotal > 0f);
         float funds = money.GetCurrentFunds();
-        Assert.True(Frames(() => money.GetCurrentFunds() > funds, 1200), "no income");
+        Assert.True(Until(() => money.GetCurrentFunds() > funds, 1200), "no income");
     }
 
     [Fact]
@@ -193,12 +132,12 @@ public class WorldTests : IDisposable
         // Switched on, it flickers a moment before it watches (its state comes by the host's RPC, which the host's own
         // client handles in the frame's network update).
         Scenes.Frame();
-        Assert.True(Frames(() => cctv.State == CctvCamera.CCTVState.idle && cctv.m_SpotLight.enabled, 300));
+        Assert.True(Until(() => cctv.State == CctvCamera.CCTVState.idle && cctv.m_SpotLight.enabled, 300));
 
         agent.PushStateBasicInteract(terminal.GetComponent<BasicInteractable>(), true, false, MoveType.RUN);
-        Assert.True(Frames(() => !cctv.m_SpotLight.enabled, 600), "the camera stays on");
-        Assert.True(Frames(() => cam.GetComponent<CCTVNetwork>().ShouldTrackerBeVisible(), 30), "no countdown on the camera");
-        Assert.True(Frames(() => cctv.m_SpotLight.enabled && cctv.State == CctvCamera.CCTVState.idle, 900), "the camera stays off");
+        Assert.True(Until(() => !cctv.m_SpotLight.enabled, 600), "the camera stays on");
+        Assert.True(Until(() => cam.GetComponent<CCTVNetwork>().ShouldTrackerBeVisible(), 30), "no countdown on the camera");
+        Assert.True(Until(() => cctv.m_SpotLight.enabled && cctv.State == CctvCamera.CCTVState.idle, 900), "the camera stays off");
     }
 
     [Fact]
@@ -213,7 +152,7 @@ public class WorldTests : IDisposable
 
         Assert.False(story.m_Purchased);
         agent.PushStateBasicInteract(terminal.GetComponent<BasicInteractable>(), true, false, MoveType.RUN);
-        Assert.True(Frames(() => story.m_Purchased, 600));
+        Assert.True(Until(() => story.m_Purchased, 600));
     }
 
     [Fact]
@@ -233,7 +172,7 @@ public class WorldTests : IDisposable
         Scenes.Frame();
         RelayBeaconUi ui = Manager.GetUIManager().m_EntityInfoPanelUi.GetComponentInChildren<RelayBeaconUi>();
         Assert.Same(far, ui.RelayBeacon);
-        MenuTests.Click(ui.m_TeleportAllButton);
+        Click(ui.m_TeleportAllButton);
         Assert.Contains(agent.transform.position, far.m_SpawnPoints.Select(p => p.position));
         Assert.True(far.AtSpawnPoint(agent));
         Assert.True(Manager.GetMessageManager().Delivered(tutorial));
@@ -246,7 +185,7 @@ public class WorldTests : IDisposable
         int mapLayer = LayerMask.NameToLayer(DMMap.DmMapLayerName);
         Func<Component, string, bool> onMap = (c, icon) => c != null && c.GetComponentsInChildren<Transform>().Any(t => t.name == icon + "(Clone)" && t.gameObject.layer == mapLayer);
         Func<DMMapIcon> beaconIcon = () => m_Beacon.GetComponentInChildren<DMMapIcon>();
-        Assert.True(Frames(() => onMap(agent, "MapIconAgentOP") && onMap(UnityEngine.Object.FindObjectOfType<CivilianAI>(), "MapIconCivOP") && beaconIcon() != null, 300));
+        Assert.True(Until(() => onMap(agent, "MapIconAgentOP") && onMap(UnityEngine.Object.FindObjectOfType<CivilianAI>(), "MapIconCivOP") && beaconIcon() != null, 300));
         Scenes.Frame();
         Assert.Same(DMMap.instance.iconContainer.transform, beaconIcon().iconGO.transform.parent);
     }

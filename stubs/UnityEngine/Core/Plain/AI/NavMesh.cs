@@ -1,5 +1,5 @@
 // Part of the engine stand-in: the navigation mesh (plain: with no baked mesh the ground, the colliders that rays hit,
-// counts as walkable everywhere: a position samples to the ground above or below it within reach, a path is the
+// counts as walkable everywhere: a position samples to the ground (not a character's capsule) above or below it within reach, a path is the
 // straight way between its ends, a ray along the mesh meets no edge and there are no edges to find; an agent keeps
 // its settings and, given a destination or asked for a path, holds that way there as its path, without moving
 // itself). These are the pre-5.5 types of namespace UnityEngine that the code names.
@@ -36,8 +36,12 @@ namespace UnityEngine
 	{
 		public static bool SamplePosition(Vector3 sourcePosition, out NavMeshHit hit, float maxDistance, int areaMask)
 		{
-			RaycastHit ground;
-			bool found = Physics.Raycast(sourcePosition + Vector3.up * maxDistance, Vector3.down, out ground, 2f * maxDistance) && Vector3.Distance(ground.point, sourcePosition) <= maxDistance;
+			// The characters' capsules are no ground.
+			RaycastHit ground = default(RaycastHit);
+			foreach (RaycastHit h in Physics.RaycastAll(sourcePosition + Vector3.up * maxDistance, Vector3.down, 2f * maxDistance))
+				if (!(h.collider is CharacterController) && (ground.collider == null || h.distance < ground.distance))
+					ground = h;
+			bool found = ground.collider != null && Vector3.Distance(ground.point, sourcePosition) <= maxDistance;
 			hit = found ? new NavMeshHit { position = ground.point, normal = ground.normal, distance = Vector3.Distance(ground.point, sourcePosition) } : new NavMeshHit { position = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity), distance = float.PositiveInfinity };
 			return found;
 		}

@@ -1,0 +1,206 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Assets.Scripts.ui.MainMenu;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+
+// The fixture of the tests that start the game as the host does (Scenes.Run from host/Scenes.cs), and what they share:
+// each test starts on a fresh engine with the console's output kept in m_Log (the engine logs what the game throws and
+// goes on), and its game is torn down after it.
+[Collection("Engine")]
+public abstract class GameTest : IDisposable
+{
+    protected static uint ms_NextId = 9000;
+    readonly TextWriter m_Console = Console.Out;
+    protected readonly StringWriter m_Log = new StringWriter();
+
+    protected GameTest()
+    {
+        EngineLoop.Reset();
+        Console.SetOut(m_Log);
+    }
+
+    public virtual void Dispose()
+    {
+        Console.SetOut(m_Console);
+        Scenes.Runner = null;
+        Scenes.BaseQuest = null;
+        EngineLoop.Reset();
+        UnityEngine.Networking.NetworkServer.Reset();
+        DropHandlersOfDestroyedObjects();
+        // The pause of a menu left open when the game was torn down outlives it (the count is static).
+        while (Manager.IsPaused())
+            Manager.UnPause();
+    }
+
+    // The game's static events outlive the objects that subscribed to them (some never unsubscribe, as they live
+    // as long as the game): the next test must not call the objects that the start made and Reset destroyed.
+    internal static void DropHandlersOfDestroyedObjects()
+    {
+        foreach (Type type in typeof(Manager).Assembly.GetTypes())
+        {
+            if (type.ContainsGenericParameters)
+                continue;
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                if (field.IsInitOnly || field.IsLiteral || !typeof(Delegate).IsAssignableFrom(field.FieldType))
+                    continue;
+                Delegate handlers;
+                try
+                {
+                    handlers = (Delegate)field.GetValue(null);
+                }
+                catch (TypeInitializationException)
+                {
+                    break;
+                }
+                if (handlers == null)
+                    continue;
+                foreach (Delegate handler in handlers.GetInvocationList())
+                    if (handler.Target is UnityEngine.Object target && target == null)
+                        handlers = Delegate.Remove(handlers, handler);
+                field.SetValue(null, handlers);
+            }
+        }
+    }
+
+    // What the game threw while running.
+    protected string[] Thrown() => m_Log.ToString().Split('\n').Where(l => l.StartsWith("Exception:")).ToArray();
+
+    internal static bool GameUp() => Manager.Exists() && Manager.ptr.GameInProgress && Manager.GetUIManager().GameUiVisible();
+
+    internal static bool PlayerUp() => Manager.Exists() && Manager.ptr.GameInProgress && Manager.LocalPlayer != null && Manager.LocalPlayer.IsReady();
+
+    internal static MainMenuUi Menu => Manager.Exists() ? Manager.GetUIManager().GetMainMenuUi() : null;
+
+    // Runs frames until _done holds, _max at the most; tells whether it holds.
+    internal static bool Until(Func<bool> _done, int _max = 1200)
+    {
+        for (int n = 0; n < _max && !_done(); n++)
+            Scenes.Frame();
+        return _done();
+    }
+
+    internal static void Frames(int _n)
+    {
+        for (int i = 0; i < _n; i++)
+            Scenes.Frame();
+    }
+
+    internal static void Click(Button button)
+    {
+        button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+    }
+
+    // What a level holds besides scene 1's managers: an active relay beacon with its spawn points, and a point that
+    // spawns a civilian at the start of a game.
+    internal static RelayBeacon PlaceLevel()
+    {
+        GameObject go = new GameObject("RelayBeacon");
+        go.SetActive(false);
+        go.transform.position = new Vector3(10f, 0f, 10f);
+        go.AddComponent<UID>();
+        RelayBeacon beacon = go.AddComponent<RelayBeacon>();
+        beacon.m_StartActivated = true;
+        beacon.m_InactiveMesh = new GameObject("InactiveMesh").transform;
+        beacon.m_ActiveMesh = new GameObject("ActiveMesh").transform;
+        beacon.m_Animation = go.AddComponent<Animation>();
+        beacon.m_SpawnPoints = new Transform[3];
+        for (int i = 0; i < beacon.m_SpawnPoints.Length; i++)
+        {
+            beacon.m_SpawnPoints[i] = new GameObject("SpawnPoint").transform;
+            beacon.m_SpawnPoints[i].SetParent(go.transform, false);
+            beacon.m_SpawnPoints[i].localPosition = new Vector3(i * 2f, 0f, 2f);
+        }
+        go.SetActive(true);
+        SpawnPrefabAtStart civilian = new GameObject("CivilianSpawn").AddComponent<SpawnPrefabAtStart>();
+        civilian.m_Prefab = Manager.GetAIWorld().m_CivTemplate[0].gameObject;
+        civilian.m_NetworkSpawn = true;
+        return beacon;
+    }
+
+    // A single-player game started by the game runner with the level's beacon (_place puts in the rest of the level once
+    // scene 1 is in), run until the owned agent stands there and _ready holds for it; returns the agent.
+    internal static AgentAI StartWithTheLevel(Action<RelayBeacon> _place, Func<AgentAI, bool> _ready)
+    {
+        Scenes.Runner = GameRunner.GameType.SinglePlayer;
+        bool placed = false;
+        Scenes.Run(3000, () =>
+        {
+            if (!placed && Manager.Exists())
+            {
+                RelayBeacon beacon = PlaceLevel();
+                placed = true;
+                _place?.Invoke(beacon);
+            }
+            return AgentAI.GetAgents().Count > 0 && _ready(AgentAI.GetAgents()[0]);
+        });
+        return AgentAI.GetAgents()[0];
+    }
+
+    // A new single player game with the level's beacon; the ability records go into the manager's lists before the game
+    // reads them, and the soldier that spawns is given them as an item gives abilities (Abilities.AddAbility).
+    internal static AgentAI Game(params Ability.AbilityData[] records)
+    {
+        int idle = 0;
+        AgentAI agent = StartWithTheLevel(beacon =>
+        {
+            // The level's civilian stands two metres from the soldier's spawn point.
+            GameObject.Find("CivilianSpawn").transform.position = beacon.m_SpawnPoints[1].position + new Vector3(2f, 0f, 0f);
+            AbilityManager manager = Manager.GetAbilityManager();
+            foreach (Ability.AbilityData record in records)
+                ((System.Collections.IList)typeof(AbilityManager).GetFields().First(f => f.FieldType == typeof(System.Collections.Generic.List<>).MakeGenericType(record.GetType())).GetValue(manager)).Add(record);
+        }, a => ++idle > 30);
+        foreach (Ability.AbilityData record in records)
+            agent.m_Abilities.AddAbility(record.m_ID);
+        return agent;
+    }
+
+    // An ability pressed as the HUD's ability button does.
+    internal static void Press(AIEntity agent, int id)
+    {
+        Manager.GetInputControl().ActivateAbility(agent.m_UID.GetID(), id);
+    }
+
+    // A level's object: its components, set up as the level saved them, then woken.
+    internal static GameObject Place(string _name, Vector3 _pos, Action<GameObject> _setup, params Type[] _has)
+    {
+        GameObject go = new GameObject(_name);
+        go.SetActive(false);
+        go.transform.position = _pos;
+        foreach (Type t in _has)
+            go.AddComponent(t);
+        UID uid = go.GetComponent<UID>();
+        if (uid != null)
+            uid.m_StaticUniqueID = ++ms_NextId;
+        _setup?.Invoke(go);
+        go.SetActive(true);
+        return go;
+    }
+
+    // One walk-up point, where the agent stands.
+    internal static void Point(BasicInteractable _bi, Vector3 _at)
+    {
+        Transform start = new GameObject("StartPoint").transform;
+        start.SetParent(_bi.transform, false);
+        start.position = _at;
+        _bi.m_InteractionData.Add(new BasicInteractable.InteractionData { m_StartPoint = start });
+        _bi.m_StartAnimTriggers = _bi.m_Anims = _bi.m_EndAnimTriggers = new string[0];
+        _bi.m_ListStartedInteraction = new System.Collections.Generic.List<uint>();
+    }
+
+    // A step of a quest, under _parent.
+    internal static T Step<T>(string _name, Transform _parent, int _id, bool _active) where T : QBase
+    {
+        GameObject go = new GameObject(_name);
+        go.SetActive(_active);
+        go.transform.SetParent(_parent, false);
+        T q = go.AddComponent<T>();
+        q.m_ID = _id;
+        return q;
+    }
+}
