@@ -94,8 +94,7 @@ public class AbilityTests : GameTest
         Assert.True(recharge.IsActive());
         Assert.Equal(70f, energy.EnergyValue);
         // The game's runner makes cooldowns 20 times faster: 0.1 s here.
-        for (int n = 0; n < 60 && !recharge.IsCoolingDown(); n++)
-            Scenes.Frame();
+        Until(() => recharge.IsCoolingDown(), 60);
         Assert.True(recharge.IsReady() && recharge.IsCoolingDown());
         Press(agent, 1);
         Assert.True(recharge.IsReady());

@@ -24,8 +24,7 @@ public class ChatAchievementsPluginsTests : GameTest
     static void PressReturn()
     {
         Input.SetKey(KeyCode.Return, true);
-        Scenes.Frame();
-        Scenes.Frame();
+        Frames(2);
         Input.SetKey(KeyCode.Return, false);
     }
 

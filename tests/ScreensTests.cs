@@ -41,8 +41,7 @@ public class ScreensTests : GameTest
         Click(zoomIn.m_KeyCodeButton.Button);
         // The new key must have a name: the empty localisation sheet names none but "=".
         Input.SetKey(KeyCode.Equals, true);
-        Scenes.Frame();
-        Scenes.Frame();
+        Frames(2);
         Input.SetKey(KeyCode.Equals, false);
         Click(zoomIn.GetComponentInParent<KeyboardMappingListUi>().m_SaveButton.Button);
 
@@ -57,8 +56,7 @@ public class ScreensTests : GameTest
         Scenes.Runner = GameRunner.GameType.SinglePlayer;
         Scenes.Run(3000, GameUp);
         // The runner hands out every blueprint in the frame after the game starts.
-        Scenes.Frame();
-        Scenes.Frame();
+        Frames(2);
     }
 
     [Fact]
