@@ -26,8 +26,8 @@ public class AbilityTests : GameTest
         Assert.Empty(Thrown());
     }
 
-    // The stand-in's physics casts hit nothing, so a click on a target is given as the click handler gives it
-    // (HandleMouseClickPrepped: AdvanceAbility with the clicked transform).
+    // The targets here carry no collider for the pointer's ray, so a click on one is given as the click handler
+    // gives it (HandleMouseClickPrepped: AdvanceAbility with the clicked transform).
     static void Click(Ability ability, Transform target)
     {
         ability.AdvanceAbility(target);

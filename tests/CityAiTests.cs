@@ -60,7 +60,7 @@ public class CityAiTests : GameTest
             if (!placed && Manager.Exists())
             {
                 placed = true;
-                SceneOneTests.PlaceLevel();
+                PlaceLevel();
                 _place();
             }
             return AgentAI.GetAgents().Count > 0;
@@ -78,7 +78,7 @@ public class CityAiTests : GameTest
         AgentAI agent = Start(() => PlaceCompound(GroupID.Corporate));
         Vector3 place = agent.transform.position;
         SquadManager.Get().RequestSquadsToLocation(place, 0.9f, 40f, 60f, GroupID.Corporate, true, true);
-        Assert.True(MenuTests.Until(() => Reinforcements() != null));
+        Assert.True(Until(() => Reinforcements() != null));
         Squad squad = Reinforcements();
         AIEntity leader = squad.GetLeader();
         Assert.Equal((GroupID.Corporate, 2), (squad.m_GroupID, squad.m_SquadMembers.Count));
@@ -86,7 +86,7 @@ public class CityAiTests : GameTest
         Assert.Equal(place, leader.m_Stack.Find<StateInvestigateSuspect>().m_InvestigatePos);
         Assert.Equal(leader.transform, squad.m_SquadMembers[1].GetComponent<AIEntity>().m_Stack.Find<FollowState>().m_Follow);
         // The squad goes there (a drone flies over the ground).
-        Assert.True(MenuTests.Until(() => squad.m_SquadMembers.All(m => new Vector2(m.transform.position.x - place.x, m.transform.position.z - place.z).magnitude < 6f)));
+        Assert.True(Until(() => squad.m_SquadMembers.All(m => new Vector2(m.transform.position.x - place.x, m.transform.position.z - place.z).magnitude < 6f)));
     }
 
     // Graph nodes, each linked to the next and the last to the first.
@@ -106,23 +106,23 @@ public class CityAiTests : GameTest
         Compound compound = PlaceCompound(GroupID.Police, 1);
         PlaceRoute(Vector3.zero, new Vector3(20f, 0f, 20f));
         AIEntity officer = null;
-        Assert.True(MenuTests.Until(() => (officer = Object.FindObjectsOfType<AIEntity>().FirstOrDefault(a => a.m_Group == GroupID.Police)) != null));
+        Assert.True(Until(() => (officer = Object.FindObjectsOfType<AIEntity>().FirstOrDefault(a => a.m_Group == GroupID.Police)) != null));
         Vector3 spawned = officer.transform.position;
-        Assert.True(MenuTests.Until(() => (officer.transform.position - spawned).magnitude > 2f));
+        Assert.True(Until(() => (officer.transform.position - spawned).magnitude > 2f));
         BasicInteractable hack = Interaction("Hack", agent.transform);
         hack.m_InteractingSuspicion = 30f;
         hack.m_MinTime = hack.m_MaxTime = 10f;
         agent.PushStateBasicInteract(hack, true, false, MoveType.RUN);
-        Assert.True(MenuTests.Until(() => officer.m_Stack.Find<StateInvestigateSuspect>(true) != null));
+        Assert.True(Until(() => officer.m_Stack.Find<StateInvestigateSuspect>(true) != null));
         // Arrested: the agent stands, hands up, in an arrest group of the compound, which the officer escorts.
-        Assert.True(MenuTests.Until(() => agent.m_Stack.Find<StateArrested>() != null));
+        Assert.True(Until(() => agent.m_Stack.Find<StateArrested>() != null));
         Assert.True(compound.m_ArrestGroups.Single().ContainsPerp(agent.transform) && agent.IsBeingArrested());
         Assert.Same(compound.m_ArrestGroups.Single(), officer.m_ArrestGroup);
-        Assert.True(MenuTests.Until(() => officer.m_Stack.Find<FollowState>(true)?.m_Follow == agent.transform));
+        Assert.True(Until(() => officer.m_Stack.Find<FollowState>(true)?.m_Follow == agent.transform));
         // The arrest ends: the agent is let go, the group leaves the world and the officer patrols on.
-        Assert.True(MenuTests.Until(() => officer.m_Stack.Find<StateArrestSecure>() == null));
+        Assert.True(Until(() => officer.m_Stack.Find<StateArrestSecure>() == null));
         Assert.Equal((null, null, false), (agent.m_Stack.Find<StateArrested>(), agent.m_ArrestGroup, agent.IsBeingArrested()));
-        Assert.True(MenuTests.Until(() => compound.m_ArrestGroups.Count == 0));
+        Assert.True(Until(() => compound.m_ArrestGroups.Count == 0));
         Assert.NotNull(officer.m_Stack.Find<StatePatrolGraph>());
     }
 
@@ -133,10 +133,10 @@ public class CityAiTests : GameTest
     {
         AgentAI agent = Start(() => PlaceCompound(GroupID.Corporate));
         CivilianAI civilian = Object.FindObjectOfType<CivilianAI>();
-        Assert.True(MenuTests.Until(() => civilian.m_Stack.Find<StatePatrolGraph>() != null));
+        Assert.True(Until(() => civilian.m_Stack.Find<StatePatrolGraph>() != null));
         float away = (civilian.transform.position - agent.transform.position).magnitude;
         AIWorld.Get().AddMessage(Message.CreateMessageCause(EventMessageType.SHOT_FIRED, agent.transform, agent.transform, 30f, ActionPriority.MsgGunFired, Message.AllGroups, false));
-        Assert.True(MenuTests.Until(() => civilian.m_Stack.Find<StateFlee>() != null && (civilian.transform.position - agent.transform.position).magnitude > away + 10f));
+        Assert.True(Until(() => civilian.m_Stack.Find<StateFlee>() != null && (civilian.transform.position - agent.transform.position).magnitude > away + 10f));
     }
 
     [Fact]
@@ -155,7 +155,7 @@ public class CityAiTests : GameTest
             spawner.m_TurretPrefab = Manager.GetNetworkManager().spawnPrefabs.Select(p => p.GetComponent<TurretAI>()).Single(t => t != null);
             go.SetActive(true);
         });
-        Assert.True(MenuTests.Until(() => Object.FindObjectOfType<TurretAI>() != null));
+        Assert.True(Until(() => Object.FindObjectOfType<TurretAI>() != null));
         TurretAI turret = Object.FindObjectOfType<TurretAI>();
         Assert.Equal((spawner.transform.position, GroupID.Corporate), (turret.transform.position, turret.m_Group));
         Assert.True(turret.IsWorking());
@@ -176,11 +176,11 @@ public class CityAiTests : GameTest
         });
         AIEntity guard = SpawnManager.SpawnFromPrefab(Manager.GetNetworkManager().spawnPrefabs.First(p => p.name == "GuardPrefab").transform, new Vector3(-6f, 0f, 6f), null, 0);
         guard.transform.rotation = Quaternion.LookRotation(new Vector3(1f, 0f, -1f));
-        Assert.True(MenuTests.Until(() => guard.m_Wardrobe.IsBuilt()));
+        Assert.True(Until(() => guard.m_Wardrobe.IsBuilt()));
         Assert.False(agent.IsTrespassing());
         Manager.GetInputControl().m_Client.IssueNewCommand(new CommandData(agent.m_UID.GetID(), CommandID.GOTO, Vector3.zero));
-        Assert.True(MenuTests.Until(() => agent.IsTrespassing()));
+        Assert.True(Until(() => agent.IsTrespassing()));
         Assert.Equal(GroupID.Corporate, agent.m_CompoundAreaOwner);
-        Assert.True(MenuTests.Until(() => guard.m_Stack.Find<StateArrestSecure>() != null && agent.m_Stack.Find<StateArrested>() != null));
+        Assert.True(Until(() => guard.m_Stack.Find<StateArrestSecure>() != null && agent.m_Stack.Find<StateArrested>() != null));
     }
 }

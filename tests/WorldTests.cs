@@ -167,7 +167,7 @@ public class WorldTests : GameTest
         tutorial.MessageId = 1;
         Scenes.Frame();
 
-        // A click on the beacon selects it (the input control's ray casts hit nothing here).
+        // A click on the beacon selects it (it carries no collider for the input control's ray here).
         far.gameObject.AddComponent<Selectable>().SetSelected(true);
         Scenes.Frame();
         RelayBeaconUi ui = Manager.GetUIManager().m_EntityInfoPanelUi.GetComponentInChildren<RelayBeaconUi>();
