@@ -22,7 +22,7 @@ namespace UnityEngine
 		public static bool isEditor => false;
 		public static RuntimePlatform platform => OperatingSystem.IsWindows() ? RuntimePlatform.WindowsPlayer : OperatingSystem.IsMacOS() ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
 		public static SystemLanguage systemLanguage => SystemLanguage.English;
-		public static ThreadPriority backgroundLoadingPriority { get; set; } = ThreadPriority.BelowNormal;
+		public static ThreadPriority backgroundLoadingPriority { get; set; }
 
 		public static void Quit() => EngineLoop.Quit();
 

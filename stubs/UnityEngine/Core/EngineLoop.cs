@@ -1,6 +1,5 @@
 // Part of the engine stand-in: the frame loop that a host (or a test) drives; it does the engine's part of a frame.
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -72,11 +71,7 @@ namespace UnityEngine
 		{
 			foreach (MonoBehaviour b in ms_behaviours.ToArray())
 				if (b.m_started && b.m_enableSent && !b.m_destroyed)
-				{
-					MethodInfo m = Messages.Find(b.GetType(), message);
-					if (m != null)
-						Messages.Invoke(b, m, null);
-				}
+					Messages.Send(b, message);
 		}
 
 		static void Resume(bool endOfFrame)
@@ -102,10 +97,7 @@ namespace UnityEngine
 				ms_invokes.Remove(p);
 				if (p.m_owner.m_destroyed)
 					continue;
-				MethodInfo m = Messages.Find(p.m_owner.GetType(), p.m_method);
-				if (m != null)
-					Messages.Invoke(p.m_owner, m, null);
-				else
+				if (!Messages.Send(p.m_owner, p.m_method))
 					Debug.LogError("Trying to Invoke method: " + p.m_owner.GetType().Name + "." + p.m_method + " couldn't be called.");
 			}
 		}

@@ -44,11 +44,7 @@ namespace UnityEngine
 
 		public bool activeSelf => m_activeSelf;
 
-		public bool active
-		{
-			get { return activeInHierarchy; }
-			set { SetActive(value); }
-		}
+		public bool active => activeInHierarchy;
 
 		public bool activeInHierarchy
 		{

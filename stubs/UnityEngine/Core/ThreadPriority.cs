@@ -3,7 +3,6 @@ namespace UnityEngine
 {
 	public enum ThreadPriority
 	{
-		Low = 0,
-		BelowNormal = 1
+		Low = 0
 	}
 }

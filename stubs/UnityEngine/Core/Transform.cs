@@ -66,11 +66,7 @@ namespace UnityEngine
 			set { rotation = Quaternion.FromToRotation(Vector3.right, value); }
 		}
 
-		public Vector3 up
-		{
-			get { return rotation * Vector3.up; }
-			set { rotation = Quaternion.FromToRotation(Vector3.up, value); }
-		}
+		public Vector3 up => rotation * Vector3.up;
 
 		public Matrix4x4 localToWorldMatrix
 		{

@@ -10,15 +10,10 @@ namespace UnityEngine.EventSystems
 			m_EventSystem = eventSystem;
 		}
 
-		// The event system's selection, read and set through it.
+		// The event system's selection.
 		public GameObject selectedObject
 		{
 			get { return m_EventSystem != null ? m_EventSystem.currentSelectedGameObject : null; }
-			set
-			{
-				if (m_EventSystem != null)
-					m_EventSystem.SetSelectedGameObject(value, this);
-			}
 		}
 	}
 }

@@ -168,7 +168,7 @@ namespace UnityEngine.Networking
 				return;
 			}
 			writer.FinishMessage();
-			NetworkServer.SendWriterToReady(gameObject, writer, channelId, true);
+			NetworkServer.SendWriterToReady(writer, channelId, true);
 		}
 
 		// The receiving side of a command, RPC or sync-list message: the registered handler of the given

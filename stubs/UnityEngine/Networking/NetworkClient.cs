@@ -75,7 +75,7 @@ namespace UnityEngine.Networking
 			}
 			Debug.LogWarningFormat("NetworkClient: cannot connect to {0}:{1}, there is no network transport", m_ServerIp, m_ServerPort);
 			m_Connection = NewConnection(m_ServerIp, -1);
-			m_Connection.InvokeHandler(MsgType.Disconnect, new NetworkReader(new byte[0]), Channels.DefaultReliable);
+			m_Connection.InvokeEvent(MsgType.Disconnect);
 		}
 
 		// The host's own client: its connection is paired with one on the server of this process.
@@ -97,7 +97,7 @@ namespace UnityEngine.Networking
 				return;
 			}
 			m_Connected = true;
-			m_Connection.InvokeHandler(MsgType.Connect, new NetworkReader(new byte[0]), Channels.DefaultReliable);
+			m_Connection.InvokeEvent(MsgType.Connect);
 		}
 
 		// Once a frame, between the scripts' Update and LateUpdate as in the engine, each client handles what reached it.

@@ -151,6 +151,12 @@ namespace UnityEngine.Networking
 			return true;
 		}
 
+		// A connect or disconnect, which carries no content.
+		internal void InvokeEvent(short msgType)
+		{
+			InvokeHandler(msgType, new NetworkReader(new byte[0]), Channels.DefaultReliable);
+		}
+
 		// Ends the connection: its own disconnect handler runs, as on the transport's disconnect event, and the
 		// other end of an in-process pair is told too.
 		public void Disconnect()
@@ -160,11 +166,11 @@ namespace UnityEngine.Networking
 			Drop();
 			if (peer != null)
 			{
-				peer.InvokeHandler(MsgType.Disconnect, new NetworkReader(new byte[0]), Channels.DefaultReliable);
+				peer.InvokeEvent(MsgType.Disconnect);
 			}
 			if (peer != null || connected)
 			{
-				InvokeHandler(MsgType.Disconnect, new NetworkReader(new byte[0]), Channels.DefaultReliable);
+				InvokeEvent(MsgType.Disconnect);
 			}
 		}
 

@@ -55,7 +55,7 @@ namespace UnityEngine.Networking
 			}
 			conn.SetHandlers(ms_MessageHandlers);
 			ms_Connections.Add(conn);
-			conn.InvokeHandler(MsgType.Connect, new NetworkReader(new byte[0]), Channels.DefaultReliable);
+			conn.InvokeEvent(MsgType.Connect);
 			return true;
 		}
 
@@ -194,8 +194,8 @@ namespace UnityEngine.Networking
 			}
 		}
 
-		// Sends a finished message to every ready client that watches the object's world (all of them).
-		internal static void SendWriterToReady(GameObject contextObj, NetworkWriter writer, int channelId, bool includeLocalClient)
+		// Sends a finished message to every ready client.
+		internal static void SendWriterToReady(NetworkWriter writer, int channelId, bool includeLocalClient)
 		{
 			foreach (NetworkConnection conn in ms_Connections.ToArray())
 			{

@@ -55,7 +55,7 @@ namespace UnityEngine.Networking
 			SerializeItem(writer, item);
 			writer.FinishMessage();
 			// The host's own client shares the server's list, so only remote clients get the message.
-			NetworkServer.SendWriterToReady(m_Behaviour.gameObject, writer, m_Behaviour.GetNetworkChannel(), false);
+			NetworkServer.SendWriterToReady(writer, m_Behaviour.GetNetworkChannel(), false);
 			if (m_Behaviour.isClient && Callback != null)
 			{
 				Callback(op, itemIndex);

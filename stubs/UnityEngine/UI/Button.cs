@@ -13,12 +13,11 @@ namespace UnityEngine.UI
 		{
 		}
 
-		ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+		readonly ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
 		public ButtonClickedEvent onClick
 		{
 			get { return m_OnClick; }
-			set { m_OnClick = value; }
 		}
 
 		public virtual void OnPointerClick(PointerEventData eventData)

@@ -22,8 +22,8 @@ namespace UnityEngine.UI
 		int m_CharacterLimit;
 		bool m_Focused;
 		Graphic m_Placeholder;
-		OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-		SubmitEvent m_OnEndEdit = new SubmitEvent();
+		readonly OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+		readonly SubmitEvent m_OnEndEdit = new SubmitEvent();
 
 		public string text
 		{
@@ -56,13 +56,11 @@ namespace UnityEngine.UI
 		public OnChangeEvent onValueChange
 		{
 			get { return m_OnValueChanged; }
-			set { m_OnValueChanged = value; }
 		}
 
 		public SubmitEvent onEndEdit
 		{
 			get { return m_OnEndEdit; }
-			set { m_OnEndEdit = value; }
 		}
 
 		public bool isFocused

@@ -1,21 +1,11 @@
-// Part of the engine stand-in: UnityEngine.UI.Scrollbar; the handle size is held (layout is plain).
+// Part of the engine stand-in: UnityEngine.UI.Scrollbar. Layout is plain: the handle keeps its default size and no
+// handle is laid out.
 namespace UnityEngine.UI
 {
 	public class Scrollbar : Selectable
 	{
-		float m_Size = 0.2f;
-		RectTransform m_HandleRect;
+		public float size { get; } = 0.2f;
 
-		public float size
-		{
-			get { return m_Size; }
-			set { m_Size = Mathf.Clamp01(value); }
-		}
-
-		public RectTransform handleRect
-		{
-			get { return m_HandleRect; }
-			set { m_HandleRect = value; }
-		}
+		public RectTransform handleRect { get; }
 	}
 }

@@ -7,17 +7,9 @@ namespace UnityEngine.UI
 	public class Selectable : UIBehaviour
 	{
 		bool m_Interactable = true;
-		ColorBlock m_Colors = new ColorBlock
-		{
-			normalColor = Color.white,
-			highlightedColor = new Color(0.9607843f, 0.9607843f, 0.9607843f, 1f),
-			pressedColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 1f),
-			disabledColor = new Color(0.78431374f, 0.78431374f, 0.78431374f, 0.5f),
-			colorMultiplier = 1f,
-			fadeDuration = 0.1f
-		};
+		ColorBlock m_Colors;
 		Graphic m_TargetGraphic;
-		Navigation m_Navigation = new Navigation { mode = Navigation.Mode.Automatic };
+		Navigation m_Navigation;
 
 		public bool interactable
 		{

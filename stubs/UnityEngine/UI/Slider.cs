@@ -16,12 +16,11 @@ namespace UnityEngine.UI
 		float m_MaxValue = 1f;
 		bool m_WholeNumbers;
 		float m_Value;
-		SliderEvent m_OnValueChanged = new SliderEvent();
+		readonly SliderEvent m_OnValueChanged = new SliderEvent();
 
 		public SliderEvent onValueChanged
 		{
 			get { return m_OnValueChanged; }
-			set { m_OnValueChanged = value; }
 		}
 
 		public float minValue

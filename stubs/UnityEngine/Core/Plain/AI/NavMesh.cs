@@ -6,14 +6,13 @@
 namespace UnityEngine
 {
 	public enum NavMeshPathStatus { PathComplete, PathPartial, PathInvalid }
-	public enum ObstacleAvoidanceType { NoObstacleAvoidance, LowQualityObstacleAvoidance, MedQualityObstacleAvoidance, GoodQualityObstacleAvoidance, HighQualityObstacleAvoidance }
-	public enum NavMeshObstacleShape { Capsule, Box }
+	public enum ObstacleAvoidanceType { NoObstacleAvoidance }
+	public enum NavMeshObstacleShape { Box = 1 }
 
 	public struct NavMeshHit
 	{
 		public Vector3 position { get; set; }
 		public Vector3 normal { get; set; }
-		public float distance { get; set; }
 	}
 
 	public sealed class NavMeshPath
@@ -24,12 +23,6 @@ namespace UnityEngine
 		public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
 
 		internal NavMeshPath Copy() => new NavMeshPath { m_corners = (Vector3[])m_corners.Clone(), status = status };
-
-		public void ClearCorners()
-		{
-			m_corners = new Vector3[0];
-			status = NavMeshPathStatus.PathInvalid;
-		}
 	}
 
 	public static class NavMesh
@@ -42,7 +35,7 @@ namespace UnityEngine
 				if (!(h.collider is CharacterController) && (ground.collider == null || h.distance < ground.distance))
 					ground = h;
 			bool found = ground.collider != null && Vector3.Distance(ground.point, sourcePosition) <= maxDistance;
-			hit = found ? new NavMeshHit { position = ground.point, normal = ground.normal, distance = Vector3.Distance(ground.point, sourcePosition) } : new NavMeshHit { position = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity), distance = float.PositiveInfinity };
+			hit = found ? new NavMeshHit { position = ground.point, normal = ground.normal } : NoHit;
 			return found;
 		}
 
@@ -54,9 +47,11 @@ namespace UnityEngine
 
 		public static bool FindClosestEdge(Vector3 sourcePosition, out NavMeshHit hit, int areaMask)
 		{
-			hit = new NavMeshHit { position = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity), distance = float.PositiveInfinity };
+			hit = NoHit;
 			return false;
 		}
+
+		static NavMeshHit NoHit => new NavMeshHit { position = new Vector3(float.PositiveInfinity, float.PositiveInfinity, float.PositiveInfinity) };
 
 		public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
 		{
@@ -83,7 +78,7 @@ namespace UnityEngine
 		public bool updatePosition { get; set; } = true;
 		public bool updateRotation { get; set; } = true;
 		public int areaMask { get; set; } = -1;
-		public ObstacleAvoidanceType obstacleAvoidanceType { get; set; } = ObstacleAvoidanceType.HighQualityObstacleAvoidance;
+		public ObstacleAvoidanceType obstacleAvoidanceType { get; set; }
 		bool m_stopped;
 		public Vector3 velocity { get; set; }
 
@@ -132,7 +127,7 @@ namespace UnityEngine
 
 	public sealed class NavMeshObstacle : Behaviour
 	{
-		public NavMeshObstacleShape shape { get; set; } = NavMeshObstacleShape.Box;
+		public NavMeshObstacleShape shape { get; set; }
 		public bool carving { get; set; }
 		public bool carveOnlyStationary { get; set; } = true;
 		public float carvingMoveThreshold { get; set; } = 0.1f;
@@ -152,10 +147,10 @@ namespace UnityEngine
 
 	public struct OffMeshLinkData
 	{
-		public bool valid { get; internal set; }
-		public Vector3 startPos { get; internal set; }
-		public Vector3 endPos { get; internal set; }
-		public OffMeshLink offMeshLink { get; internal set; }
+		public bool valid { get; }
+		public Vector3 startPos { get; }
+		public Vector3 endPos { get; }
+		public OffMeshLink offMeshLink { get; }
 	}
 }
 

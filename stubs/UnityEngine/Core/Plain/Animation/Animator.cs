@@ -6,7 +6,7 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
 	public enum AnimatorCullingMode { AlwaysAnimate, CullUpdateTransforms, CullCompletely }
-	public enum AnimatorUpdateMode { Normal, AnimatePhysics, UnscaledTime }
+	public enum AnimatorUpdateMode { Normal, UnscaledTime = 2 }
 	public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
 
 	public sealed class AnimatorControllerParameter
@@ -30,8 +30,8 @@ namespace UnityEngine
 
 	public struct AnimatorClipInfo
 	{
-		public AnimationClip clip { get; internal set; }
-		public float weight { get; internal set; }
+		public AnimationClip clip { get; }
+		public float weight { get; }
 	}
 
 	public sealed class Animator : Behaviour

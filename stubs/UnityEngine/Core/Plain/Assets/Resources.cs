@@ -17,7 +17,7 @@ namespace UnityEngine
 
 	public sealed class AssetBundleCreateRequest : AsyncOperation
 	{
-		public AssetBundle assetBundle { get; internal set; }
+		public AssetBundle assetBundle { get; }
 	}
 
 	public sealed class AssetBundle : Object

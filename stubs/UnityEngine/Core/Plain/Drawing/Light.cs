@@ -1,7 +1,7 @@
 // Part of the engine stand-in: lights and lens flares (plain: nothing is lit; the settings are kept).
 namespace UnityEngine
 {
-	public enum LightType { Spot, Directional, Point, Area }
+	public enum LightType { Directional = 1, Point = 2 }
 	public enum LightShadows { None, Hard, Soft }
 
 	public sealed class Light : Behaviour

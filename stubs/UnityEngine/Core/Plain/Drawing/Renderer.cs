@@ -21,11 +21,7 @@ namespace UnityEngine
 			get => m_shared.Length > 0 ? m_shared[0] : null;
 			set { m_shared = new Material[] { value }; m_instanced = false; }
 		}
-		public Material[] sharedMaterials
-		{
-			get => (Material[])m_shared.Clone();
-			set { m_shared = (Material[])value.Clone(); m_instanced = false; }
-		}
+		public Material[] sharedMaterials => (Material[])m_shared.Clone();
 		public Material material
 		{
 			get => materials.Length > 0 ? m_shared[0] : null;

@@ -3,19 +3,19 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-	public enum FilterMode { Point, Bilinear, Trilinear }
-	public enum TextureWrapMode { Repeat, Clamp }
+	public enum FilterMode { Point, Trilinear = 2 }
+	public enum TextureWrapMode { Clamp = 1 }
 	public enum TextureFormat { RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
 	public enum RenderTextureFormat { ARGB32 = 0, ARGBHalf = 2, Default = 7, ARGBFloat = 11, RGHalf = 13, DefaultHDR = 9 }
-	public enum RenderTextureReadWrite { Default, Linear, sRGB }
+	public enum RenderTextureReadWrite { Default, Linear }
 
 	public class Texture : Object
 	{
 		internal int m_width, m_height;
 
-		public virtual int width { get => m_width; set => m_width = value; }
-		public virtual int height { get => m_height; set => m_height = value; }
-		public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+		public int width => m_width;
+		public int height => m_height;
+		public FilterMode filterMode { get; set; }
 		public TextureWrapMode wrapMode { get; set; }
 	}
 

@@ -2,7 +2,8 @@
 // clicked).
 namespace UnityEngine
 {
-	public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+	// The type of a field that the code keeps; no style is named.
+	public enum FontStyle { }
 
 	public static class GUI
 	{
@@ -22,6 +23,6 @@ namespace UnityEngine
 
 		public string text { get; set; }
 		public int fontSize { get; set; }
-		public Material material { get => m_material ?? (m_material = new Material((Shader)null)); set => m_material = value; }
+		public Material material => m_material ?? (m_material = new Material((Shader)null));
 	}
 }

@@ -65,8 +65,8 @@ namespace UnityEngine
 		}
 	}
 
-	public enum CursorMode { Auto, ForceSoftware }
-	public enum CursorLockMode { None, Locked, Confined }
+	public enum CursorMode { Auto }
+	public enum CursorLockMode { None, Locked }
 
 	// The pointer's look and lock (plain: kept as set).
 	public static class Cursor

@@ -1,6 +1,8 @@
 // Part of the engine stand-in: the physics queries (plain: nothing is simulated; a ray hits the enabled box colliders,
 // as a level's ground, and character controllers, as the characters' capsules, of its layers in its way; the other
 // casts hit nothing).
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
 	public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1 }
@@ -16,7 +18,7 @@ namespace UnityEngine
 
 	public sealed class Collision
 	{
-		public Vector3 relativeVelocity { get; internal set; }
+		public Vector3 relativeVelocity { get; }
 	}
 
 	public static class Physics
@@ -39,7 +41,7 @@ namespace UnityEngine
 		// Every enabled box collider and character controller of the layers in the ray's way, in no set order.
 		public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{
-			System.Collections.Generic.List<RaycastHit> hits = new System.Collections.Generic.List<RaycastHit>();
+			List<RaycastHit> hits = new List<RaycastHit>();
 			Vector3 d = direction.normalized;
 			foreach (Collider c in Object.FindObjectsOfType<Collider>())
 			{
