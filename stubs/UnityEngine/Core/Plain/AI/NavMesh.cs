@@ -39,9 +39,10 @@ namespace UnityEngine
 			return found;
 		}
 
+		// Nothing blocks the way: the cast ends at the target.
 		public static bool Raycast(Vector3 sourcePosition, Vector3 targetPosition, out NavMeshHit hit, int areaMask)
 		{
-			hit = new NavMeshHit { position = sourcePosition };
+			hit = new NavMeshHit { position = targetPosition };
 			return false;
 		}
 

@@ -51,6 +51,24 @@ namespace UnityEngine
 		public float height { get; set; } = 2f;
 		public Vector3 velocity { get; private set; }
 
+		// The upright capsule in the world: its centre, radius and half the length of its straight part.
+		internal void Capsule(out Vector3 centre, out float r, out float half)
+		{
+			Vector3 s = transform.lossyScale;
+			centre = transform.TransformPoint(center);
+			r = radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.z));
+			half = Mathf.Max(height * Mathf.Abs(s.y) * 0.5f - r, 0f);
+		}
+
+		public override Bounds bounds
+		{
+			get
+			{
+				Capsule(out Vector3 c, out float r, out float half);
+				return new Bounds(c, new Vector3(2f * r, 2f * (half + r), 2f * r));
+			}
+		}
+
 		// Nothing blocks the way in the stand-in: the controller goes the whole offset.
 		public void Move(Vector3 motion)
 		{

@@ -96,8 +96,7 @@ namespace UnityEngine
 		// spheres, whichever first; one that the ray starts in is not hit (-1).
 		static float HitCapsule(CharacterController cc, Vector3 origin, Vector3 d, ref Vector3 normal)
 		{
-			Vector3 s = cc.transform.lossyScale, c = cc.transform.TransformPoint(cc.center);
-			float r = cc.radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.z)), half = Mathf.Max(cc.height * Mathf.Abs(s.y) * 0.5f - r, 0f);
+			cc.Capsule(out Vector3 c, out float r, out float half);
 			System.Func<Vector3, Vector3> axis = p => new Vector3(c.x, Mathf.Clamp(p.y, c.y - half, c.y + half), c.z);
 			if ((origin - axis(origin)).sqrMagnitude <= r * r)
 				return -1f;
