@@ -185,10 +185,9 @@ public partial class AIEntity
     public virtual void InitSpawnedEntity(int enemyDataUID, List<uint> patrolAreaIDs, int newSquadID)
     {
         Networkm_EnemyDataID = enemyDataUID;
-        m_PatrolAreaIDs = patrolAreaIDs ?? new List<uint>();
+        m_PatrolAreaIDs = patrolAreaIDs;
         m_SquadID = newSquadID;
         SquadManager.Get().AddSquadMember(newSquadID, m_UID);
-        Networkm_SpawnCount = m_SpawnCount + 1;
         if (m_Items != null)
             m_Items.Respawned(false);
     }
@@ -227,7 +226,6 @@ public partial class AIEntity
         NotifyRemove();
         if (m_Stack != null)
             m_Stack.Destroy();
-        ClearQueuedCommandIcons();
         m_DidCleanup = true;
     }
 

@@ -9,8 +9,6 @@ using UnityEngine.Networking;
 /// </summary>
 public partial class AIEntity
 {
-    static bool HostCopy { get { return NetworkServer.active; } }
-
     /// <summary>
     /// Gives a state made from an RPC the server's network id and records it, so that later RPCs
     /// for that id (push, add child, pop, replace, updates) find it.
@@ -94,14 +92,14 @@ public partial class AIEntity
 
     public void RpcPushNewState(int childID, bool _dropInAndOut)
     {
-        State state = HostCopy ? null : FindNetState(childID);
+        State state = NetworkServer.active ? null : FindNetState(childID);
         if (state != null)
             m_Stack.Push(state);
     }
 
     public void RpcAddChildState(int parentID, int childID, bool _dropInAndOut)
     {
-        if (HostCopy)
+        if (NetworkServer.active)
             return;
         State parent = FindNetState(parentID), child = FindNetState(childID);
         if (parent != null && child != null)
@@ -110,7 +108,7 @@ public partial class AIEntity
 
     public void RpcReplaceState(int oldStateID, int newStateID)
     {
-        if (HostCopy)
+        if (NetworkServer.active)
             return;
         State old = FindNetState(oldStateID), replacement = FindNetState(newStateID);
         if (old != null && replacement != null)
@@ -119,7 +117,7 @@ public partial class AIEntity
 
     public void RpcPopState(int childID, ExtraExitInfo _exitInfo)
     {
-        State state = HostCopy ? null : FindNetState(childID);
+        State state = NetworkServer.active ? null : FindNetState(childID);
         if (state == null)
             return;
         state.UseExitInfo(_exitInfo);
@@ -129,41 +127,41 @@ public partial class AIEntity
 
     public void RpcSetStateFloat(int stateID, float f)
     {
-        StateBasicInteraction bi = HostCopy ? null : FindNetState<StateBasicInteraction>(stateID);
+        StateBasicInteraction bi = NetworkServer.active ? null : FindNetState<StateBasicInteraction>(stateID);
         if (bi != null)
             bi.DoSetInteractionStartTime(f);
     }
 
     public void RpcIDStateNetworkDummy(int ID)
     {
-        if (!HostCopy) NetState(ID, new StateNetworkDummy(this));
+        if (!NetworkServer.active) NetState(ID, new StateNetworkDummy(this));
     }
 
     // ---- states made on the client ----
 
     public void RpcIDStateInvestigateSuspect(int ID, Vector3 _pos, bool _extended, bool _causedByNoise)
     {
-        if (!HostCopy) NetState(ID, new StateInvestigateSuspect(transform, _pos, _extended, _causedByNoise));
+        if (!NetworkServer.active) NetState(ID, new StateInvestigateSuspect(transform, _pos, _extended, _causedByNoise));
     }
 
     public void RpcIDStateInvestigateSuspectPosList(int ID, Vector3[] _positions)
     {
-        if (!HostCopy) NetState(ID, new StateInvestigateSuspect(transform, new List<Vector3>(_positions ?? new Vector3[0])));
+        if (!NetworkServer.active) NetState(ID, new StateInvestigateSuspect(transform, new List<Vector3>(_positions ?? new Vector3[0])));
     }
 
     public void RpcIDStateInvestigateSuspectTarget(int ID, uint _causeNID, bool _extended, bool _causedByNoise)
     {
-        if (!HostCopy) NetState(ID, new StateInvestigateSuspect(transform, NidComponent<AIEntity>(_causeNID), _extended, _causedByNoise));
+        if (!NetworkServer.active) NetState(ID, new StateInvestigateSuspect(transform, NidComponent<AIEntity>(_causeNID), _extended, _causedByNoise));
     }
 
     public void RpcIDStateTerminateDownedTarget(int ID, uint _targetNID, bool _sprint)
     {
-        if (!HostCopy) NetState(ID, new StateTerminateDownedTarget(transform, NidComponent<Health>(_targetNID), _sprint));
+        if (!NetworkServer.active) NetState(ID, new StateTerminateDownedTarget(transform, NidComponent<Health>(_targetNID), _sprint));
     }
 
     public void RpcIDStateInvestigateTarget(int ID, uint _targetSUID)
     {
-        if (HostCopy)
+        if (NetworkServer.active)
             return;
         UID target = SuidUID(_targetSUID);
         NetState(ID, target == null ? new StateInvestigateTarget(transform) : new StateInvestigateTarget(transform, target));
@@ -171,7 +169,7 @@ public partial class AIEntity
 
     public void RpcIDRunToCover(int ID, bool _fromCover, MoveType _mt, bool _unused, int _coverID)
     {
-        if (HostCopy)
+        if (NetworkServer.active)
             return;
         m_CoverNode = CoverFromID(_coverID);
         NetState(ID, new StateRunToCover(this, _fromCover, _mt));
@@ -179,7 +177,7 @@ public partial class AIEntity
 
     public void RpcIDGotoPoint(int ID, Vector3Compressed5cm _delta, int _rangeCompressed, byte _moveTypeAndIgnore, byte _canSeeFail, Vector3 _startPos, byte _eulerY, int _energy)
     {
-        if (HostCopy)
+        if (NetworkServer.active)
             return;
         SyncStart(_startPos, Utils.UintCompressedBitsToDegrees(_eulerY, 8));
         m_RandomFailValue = _canSeeFail / 255f;
@@ -189,21 +187,21 @@ public partial class AIEntity
 
     public void RpcIDGotoPointEndFacing(int ID, Vector3 _dir)
     {
-        GoToPoint gp = HostCopy ? null : FindNetState<GoToPoint>(ID);
+        GoToPoint gp = NetworkServer.active ? null : FindNetState<GoToPoint>(ID);
         if (gp != null)
             gp.EndFacing(_dir);
     }
 
     public void RpcIDGotoPointUpdateDestCheap(int ID, Vector3Compressed5cm _delta)
     {
-        GoToPoint gp = HostCopy ? null : FindNetState<GoToPoint>(ID);
+        GoToPoint gp = NetworkServer.active ? null : FindNetState<GoToPoint>(ID);
         if (gp != null)
             gp.UpdateDestination(gp.m_Dest + (Vector3)_delta, true);
     }
 
     public void RpcIDGotoPointUpdateDest(int ID, Vector3 _newDest, Vector3 _pos, float _eulerY, float _energy)
     {
-        GoToPoint gp = HostCopy ? null : FindNetState<GoToPoint>(ID);
+        GoToPoint gp = NetworkServer.active ? null : FindNetState<GoToPoint>(ID);
         if (gp == null)
             return;
         SyncStart(_pos, _eulerY);
@@ -212,7 +210,7 @@ public partial class AIEntity
 
     public void RpcIDUpdateGotoPoint(int oldStateID, Vector3Compressed5cm _posCompressed, MoveType _speed, int _rangeCompressed, Vector3 _startPos, byte _eulerYCompressed)
     {
-        GoToPoint gp = HostCopy ? null : FindNetState<GoToPoint>(oldStateID);
+        GoToPoint gp = NetworkServer.active ? null : FindNetState<GoToPoint>(oldStateID);
         if (gp == null)
             return;
         SyncStart(_startPos, Utils.UintCompressedBitsToDegrees(_eulerYCompressed, 8));
@@ -223,12 +221,12 @@ public partial class AIEntity
 
     public void RpcIDStateLerpToPoint(int ID, Vector3 _pos, float _initSpeed, float _accel)
     {
-        if (!HostCopy) NetState(ID, new StateLerpToPoint(transform, m_Locomotion, _pos, _initSpeed, _accel, false));
+        if (!NetworkServer.active) NetState(ID, new StateLerpToPoint(transform, m_Locomotion, _pos, _initSpeed, _accel, false));
     }
 
     public void RpcIDGoToTransform(int ID, uint _targetNID, float _range, float _renavDiff, Vector3 _offset, MoveType _moveType, bool _pauseWhenTargetTurns, float _runIfFurther, Vector3 _pos, float _eulerY, float _energy, float _unused)
     {
-        if (HostCopy)
+        if (NetworkServer.active)
             return;
         SyncStart(_pos, _eulerY);
         NetState(ID, new GoToTransform(transform, m_Locomotion, NidComponent<Transform>(_targetNID), _range, _renavDiff, _offset, _moveType, _pauseWhenTargetTurns, false, _runIfFurther));
@@ -236,7 +234,7 @@ public partial class AIEntity
 
     public void RpcIDGoToTransformP(int ID, uint _targetNID, float _range, float _renavDiff, MoveType _moveType, bool _pauseWhenTargetTurns, Vector3 _pos, float _eulerY, float _energy)
     {
-        if (HostCopy)
+        if (NetworkServer.active)
             return;
         SyncStart(_pos, _eulerY);
         NetState(ID, new GoToTransform(transform, m_Locomotion, NidComponent<Transform>(_targetNID), _range, _renavDiff, Vector3.zero, _moveType, _pauseWhenTargetTurns, false));
@@ -244,7 +242,7 @@ public partial class AIEntity
 
     public void RpcIDUpdateGotoTransform(int oldStateID, Vector3 _dest, Vector3 _startPos, float _eulerY)
     {
-        GoToTransform gt = HostCopy ? null : FindNetState<GoToTransform>(oldStateID);
+        GoToTransform gt = NetworkServer.active ? null : FindNetState<GoToTransform>(oldStateID);
         if (gt == null)
             return;
         SyncStart(_startPos, _eulerY);
@@ -253,79 +251,79 @@ public partial class AIEntity
 
     public void RpcIDStateDroneFollow(int ID, uint _followNID)
     {
-        if (!HostCopy) NetState(ID, new StateDroneFollow(transform, NidComponent<AIEntity>(_followNID)));
+        if (!NetworkServer.active) NetState(ID, new StateDroneFollow(transform, NidComponent<AIEntity>(_followNID)));
     }
 
     public void RpcIDStateGotoAndHeadShot(int ID, uint _targetNID)
     {
-        if (!HostCopy) NetState(ID, new StateGotoAndHeadShot(transform, NidUID(_targetNID)));
+        if (!NetworkServer.active) NetState(ID, new StateGotoAndHeadShot(transform, NidUID(_targetNID)));
     }
 
     public void RpcIDStateDroneTransitionInOut(int ID, uint _followNID)
     {
-        if (!HostCopy) NetState(ID, new StateDroneTransitionInOut(transform, NidComponent<AIEntity>(_followNID)));
+        if (!NetworkServer.active) NetState(ID, new StateDroneTransitionInOut(transform, NidComponent<AIEntity>(_followNID)));
     }
 
     public void RpcIDStatePatrolGraph(int ID, uint _destID, uint _prevID, bool _canInvestigate, bool _civ, bool _startInWaitState)
     {
-        if (!HostCopy) NetState(ID, new StatePatrolGraph(transform, SuidComponent<GraphNode>(_destID), SuidComponent<GraphNode>(_prevID), _canInvestigate, _civ, _startInWaitState));
+        if (!NetworkServer.active) NetState(ID, new StatePatrolGraph(transform, SuidComponent<GraphNode>(_destID), SuidComponent<GraphNode>(_prevID), _canInvestigate, _civ, _startInWaitState));
     }
 
     public void RpcIDSStateCoverCombat(int ID, GroupID _group, Vector3 _lastPos, int _coverID, bool _sprint, uint _enemyNID, bool _prepare)
     {
-        if (!HostCopy) NetState(ID, new StateCoverCombat(_group, this, _lastPos, CoverFromID(_coverID), _sprint, NidUID(_enemyNID), _prepare));
+        if (!NetworkServer.active) NetState(ID, new StateCoverCombat(_group, this, _lastPos, CoverFromID(_coverID), _sprint, NidUID(_enemyNID), _prepare));
     }
 
     public void RpcIDStateDowned(int ID, float _reviveAmount)
     {
-        if (!HostCopy) NetState(ID, new StateDowned(transform));
+        if (!NetworkServer.active) NetState(ID, new StateDowned(transform));
     }
 
     public void RpcIDStateStunned(int ID, float _time)
     {
-        if (!HostCopy) NetState(ID, new StateStunned(transform, _time));
+        if (!NetworkServer.active) NetState(ID, new StateStunned(transform, _time));
     }
 
     public void RpcIDStateCall(int ID, CallType _ct)
     {
-        if (!HostCopy) NetState(ID, new StateCall(this, _ct));
+        if (!NetworkServer.active) NetState(ID, new StateCall(this, _ct));
     }
 
     public void RpcIDStateCheckSmoke(int ID, Vector3 _pos, float _radius, float _timer, bool _isSmoke)
     {
-        if (!HostCopy) NetState(ID, new StateCheckSmoke(this, _pos, _radius, _timer, _isSmoke));
+        if (!NetworkServer.active) NetState(ID, new StateCheckSmoke(this, _pos, _radius, _timer, _isSmoke));
     }
 
     public void RpcIDSquadMemberState(int ID)
     {
-        if (!HostCopy) NetState(ID, new SquadMemberState(transform));
+        if (!NetworkServer.active) NetState(ID, new SquadMemberState(transform));
     }
 
     public void RpcIDStateGotoAndKill(int ID, long _targetSNID, bool _onlyThisTarget, bool _canMove)
     {
-        if (!HostCopy) NetState(ID, new StateGotoAndKill(transform, SnidUID(_targetSNID), _onlyThisTarget, _canMove));
+        if (!NetworkServer.active) NetState(ID, new StateGotoAndKill(transform, SnidUID(_targetSNID), _onlyThisTarget, _canMove));
     }
 
     public void RpcIDUpdateStateGotoAndKill(int oldStateID, bool _canMove, long _targetSNID)
     {
-        StateGotoAndKill gk = HostCopy ? null : FindNetState<StateGotoAndKill>(oldStateID);
+        StateGotoAndKill gk = NetworkServer.active ? null : FindNetState<StateGotoAndKill>(oldStateID);
         if (gk != null)
             gk.SetCanMove(_canMove, SnidUID(_targetSNID), true);
     }
 
     public void RpcIDStateValrafenGotoAndKill(int ID, uint _targetNID)
     {
-        if (!HostCopy) NetState(ID, new StateValrafenGotoAndKill(transform, NidUID(_targetNID)));
+        if (!NetworkServer.active) NetState(ID, new StateValrafenGotoAndKill(transform, NidUID(_targetNID)));
     }
 
     public void RpcIDStateMeleeAttack(int ID, uint _targetNID, float _damage)
     {
-        if (!HostCopy) NetState(ID, new StateMeleeAttack(transform, NidComponent<AIEntity>(_targetNID), _damage));
+        if (!NetworkServer.active) NetState(ID, new StateMeleeAttack(transform, NidComponent<AIEntity>(_targetNID), _damage));
     }
 
     public void RpcStateMeleeAttackDoAttack(int oldStateID, bool _networked, Vector3 _startPos, byte _eulerYCompressed, uint _targetNID, Vector3 _targetPos, byte _eulerYCompressedTarget)
     {
-        StateMeleeAttack melee = HostCopy ? null : FindNetState<StateMeleeAttack>(oldStateID);
+        StateMeleeAttack melee = NetworkServer.active ? null : FindNetState<StateMeleeAttack>(oldStateID);
         if (melee == null)
             return;
         SyncStart(_startPos, Utils.UintCompressedBitsToDegrees(_eulerYCompressed, 8));
@@ -337,49 +335,49 @@ public partial class AIEntity
 
     public void RpcIDStateEscortToPoint(int ID, uint _targetNID, float _radius)
     {
-        if (!HostCopy) NetState(ID, new StateEscortToPoint(this, NidComponent<AIEntity>(_targetNID), _radius, null));
+        if (!NetworkServer.active) NetState(ID, new StateEscortToPoint(this, NidComponent<AIEntity>(_targetNID), _radius, null));
     }
 
     public void RpcIDUpdateStateEscortToPointWithAttack(int oldStateID, Vector3 _pos, byte _eulerYCompressed)
     {
-        if (!HostCopy && FindNetState(oldStateID) != null)
+        if (!NetworkServer.active && FindNetState(oldStateID) != null)
             SyncStart(_pos, Utils.UintCompressedBitsToDegrees(_eulerYCompressed, 8));
     }
 
     public void RpcIDStateArrested(int ID, Vector3 _pos, float _range, uint _copNID, bool _wait, bool _andClearCommands)
     {
-        if (!HostCopy) NetState(ID, new StateArrestedDummy(transform, m_Locomotion, _pos, _range, null, NidComponent<AIEntity>(_copNID), _wait, null, _andClearCommands));
+        if (!NetworkServer.active) NetState(ID, new StateArrestedDummy(transform, m_Locomotion, _pos, _range, null, NidComponent<AIEntity>(_copNID), _wait, null, _andClearCommands));
     }
 
     public void RpcIDStateArrestSecure(int ID, uint _followNID)
     {
-        if (!HostCopy) NetState(ID, new StateArrestSecure(transform, null, NidComponent<AIEntity>(_followNID)));
+        if (!NetworkServer.active) NetState(ID, new StateArrestSecure(transform, null, NidComponent<AIEntity>(_followNID)));
     }
 
     public void RpcIDStateAttackedByMiniMech(int ID, uint _mechNID)
     {
-        if (!HostCopy) NetState(ID, new StateAttackedByMiniMech(transform, NidComponent<AIEntity>(_mechNID)));
+        if (!NetworkServer.active) NetState(ID, new StateAttackedByMiniMech(transform, NidComponent<AIEntity>(_mechNID)));
     }
 
     public void RpcIDStateMiniMechAttack(int ID, uint _targetNID)
     {
-        if (!HostCopy) NetState(ID, new StateMiniMechAttack(transform, m_Locomotion, NidComponent<Transform>(_targetNID)));
+        if (!NetworkServer.active) NetState(ID, new StateMiniMechAttack(transform, m_Locomotion, NidComponent<Transform>(_targetNID)));
     }
 
     public void RpcIDUpdateMiniMechAttackStartAttack(int oldStateID, Vector3 _pos)
     {
-        if (!HostCopy && FindNetState<StateMiniMechAttack>(oldStateID) != null)
+        if (!NetworkServer.active && FindNetState<StateMiniMechAttack>(oldStateID) != null)
             LerpToPos(_pos, 0.1f, false);
     }
 
     public void RpcIDStateMiniMechExplosiveAttack(int ID, uint _targetNID)
     {
-        if (!HostCopy) NetState(ID, new StateMiniMechExplosiveAttack(transform, m_Locomotion, NidComponent<Transform>(_targetNID), GetComponent<ExplodeOnDeath>()));
+        if (!NetworkServer.active) NetState(ID, new StateMiniMechExplosiveAttack(transform, m_Locomotion, NidComponent<Transform>(_targetNID), GetComponent<ExplodeOnDeath>()));
     }
 
     public void RpcIDStateCoverShoot(int ID, long _targetSNID, int _coverID)
     {
-        if (HostCopy)
+        if (NetworkServer.active)
             return;
         m_CoverNode = CoverFromID(_coverID);
         UID target = SnidUID(_targetSNID);
@@ -388,7 +386,7 @@ public partial class AIEntity
 
     public void RpcIDStateCoverShootPos(int ID, uint _targetNID, Vector3 _targetPos, bool _targetIsPos, int _coverID)
     {
-        if (HostCopy)
+        if (NetworkServer.active)
             return;
         m_CoverNode = CoverFromID(_coverID);
         NetState(ID, new StateCoverShoot(this, NidComponent<Transform>(_targetNID), _targetPos, _targetIsPos));
@@ -397,14 +395,14 @@ public partial class AIEntity
     public void RpcIDThrowProjectilePos(int ID, Vector3 _pos, int _abilityID, float _range)
     {
         AbilityThrowProjectile ability = m_Abilities == null ? null : m_Abilities.GetAbility(_abilityID) as AbilityThrowProjectile;
-        if (!HostCopy && ability != null)
+        if (!NetworkServer.active && ability != null)
             NetState(ID, new ThrowProjectile(transform, _pos, ProjectileTemplate(_abilityID), _range, ability));
     }
 
     public void RpcIDThrowProjectileTransform(int ID, uint _targetNID, int _abilityID, float _range)
     {
         AbilityThrowProjectile ability = m_Abilities == null ? null : m_Abilities.GetAbility(_abilityID) as AbilityThrowProjectile;
-        if (!HostCopy && ability != null)
+        if (!NetworkServer.active && ability != null)
             NetState(ID, new ThrowProjectile(transform, NidComponent<Transform>(_targetNID), ProjectileTemplate(_abilityID), _range, ability));
     }
 
@@ -416,39 +414,39 @@ public partial class AIEntity
 
     public void RpcIDStateFlee(int ID, uint _targetNID, float _minDistToFlee)
     {
-        if (!HostCopy) NetState(ID, new StateFlee(transform, NidUID(_targetNID), _minDistToFlee));
+        if (!NetworkServer.active) NetState(ID, new StateFlee(transform, NidUID(_targetNID), _minDistToFlee));
     }
 
     public void RpcIDStateFleePos(int ID, Vector3 _pos, float _forTime, float _minDistToFlee)
     {
-        if (!HostCopy) NetState(ID, new StateFlee(transform, _pos, _forTime, _minDistToFlee));
+        if (!NetworkServer.active) NetState(ID, new StateFlee(transform, _pos, _forTime, _minDistToFlee));
     }
 
     public void RpcIDStateTalk(int ID, uint _targetNID, bool conversationStarter)
     {
         UID target = NidUID(_targetNID);
-        if (!HostCopy && target != null)
+        if (!NetworkServer.active && target != null)
             NetState(ID, new StateTalk(transform, target.GetComponent<Talkable>(), conversationStarter));
     }
 
     public void RpcIDFollowState(int ID, uint _followNID, Vector3 _offset, bool _alwaysWalk, bool _addToParentsSPG)
     {
-        if (!HostCopy) NetState(ID, new FollowState(transform, NidComponent<Transform>(_followNID), _offset, _alwaysWalk, _addToParentsSPG));
+        if (!NetworkServer.active) NetState(ID, new FollowState(transform, NidComponent<Transform>(_followNID), _offset, _alwaysWalk, _addToParentsSPG));
     }
 
     public void RpcIDStateAquireTarget(int ID, bool _stayLockedOnTargetWhenShooting, WeaponType _weaponType)
     {
-        if (!HostCopy) NetState(ID, new StateAquireTarget(transform, GetWeapon(_weaponType), _stayLockedOnTargetWhenShooting));
+        if (!NetworkServer.active) NetState(ID, new StateAquireTarget(transform, GetWeapon(_weaponType), _stayLockedOnTargetWhenShooting));
     }
 
     public void RpcIDStateAttackMove(int ID)
     {
-        if (!HostCopy) NetState(ID, new StateAttackMove(transform, m_Locomotion));
+        if (!NetworkServer.active) NetState(ID, new StateAttackMove(transform, m_Locomotion));
     }
 
     public void RpcIDStateBasicInteraction(int ID, uint _targetSUID, bool _teleportToStart, MoveType _moveType, StateBasicInteraction.NetworkData _data, Vector3 _pos, float _eulerY)
     {
-        if (HostCopy)
+        if (NetworkServer.active)
             return;
         SyncStart(_pos, _eulerY);
         StateBasicInteraction bi = new StateBasicInteraction(transform, SuidComponent<BasicInteractable>(_targetSUID), _teleportToStart, _moveType, null, false);
@@ -458,14 +456,14 @@ public partial class AIEntity
 
     public void RpcIDStateBasicInteractUpdateMoveType(int ID, MoveType _moveType)
     {
-        StateBasicInteraction bi = HostCopy ? null : FindNetState<StateBasicInteraction>(ID);
+        StateBasicInteraction bi = NetworkServer.active ? null : FindNetState<StateBasicInteraction>(ID);
         if (bi != null)
             bi.SetMoveType(_moveType, true);
     }
 
     public void RpcStartInteractionForBasicInteract(uint _targetSUID)
     {
-        if (HostCopy)
+        if (NetworkServer.active)
             return;
         BasicInteractable bi = SuidComponent<BasicInteractable>(_targetSUID);
         if (bi != null)
@@ -474,29 +472,29 @@ public partial class AIEntity
 
     public void RpcIDStateDoJob(int ID, uint _jobSUID)
     {
-        if (!HostCopy) NetState(ID, new StateDoJob(transform, SuidComponent<JobAddOn>(_jobSUID)));
+        if (!NetworkServer.active) NetState(ID, new StateDoJob(transform, SuidComponent<JobAddOn>(_jobSUID)));
     }
 
     public void RpcIDStateGiantMechAI(int ID)
     {
         GiantMechAI mech = this as GiantMechAI;
-        if (!HostCopy && mech != null)
+        if (!NetworkServer.active && mech != null)
             NetState(ID, new StateGiantMechAI(mech));
     }
 
     public void RpcIDStateGuard(int ID, uint _guardSUID, int _hash, float _animTime, bool _animValue)
     {
-        if (!HostCopy) NetState(ID, new StateGuard(transform, SuidComponent<GuardNode>(_guardSUID), _hash, _animTime, _animValue));
+        if (!NetworkServer.active) NetState(ID, new StateGuard(transform, SuidComponent<GuardNode>(_guardSUID), _hash, _animTime, _animValue));
     }
 
     public void RpcIDStateHackTarget(int ID, uint _targetNID, int _hackerLevel, float _hackTimeMultiplier)
     {
-        if (!HostCopy) NetState(ID, new StateHackTarget(transform, NidComponent<Hackable>(_targetNID), _hackerLevel, _hackTimeMultiplier));
+        if (!NetworkServer.active) NetState(ID, new StateHackTarget(transform, NidComponent<Hackable>(_targetNID), _hackerLevel, _hackTimeMultiplier));
     }
 
     public void RpcIDStateInCover(int ID, AIAbilities _abilities, int _coverID, bool _liveUpdate)
     {
-        if (HostCopy)
+        if (NetworkServer.active)
             return;
         m_CoverNode = CoverFromID(_coverID);
         NetState(ID, new StateInCover(this, _abilities, _liveUpdate));
@@ -504,28 +502,28 @@ public partial class AIEntity
 
     public void RpcIDStateKnockBack(int ID, Vector3 _dir, float _downTime)
     {
-        if (!HostCopy) NetState(ID, new StateKnockBack(transform, _dir, _downTime));
+        if (!NetworkServer.active) NetState(ID, new StateKnockBack(transform, _dir, _downTime));
     }
 
     public void RpcIDStateLookAt(int ID, uint _targetNID, float _time, bool _thenFlee)
     {
-        if (!HostCopy) NetState(ID, new StateLookAt(transform, NidUID(_targetNID), _time, _thenFlee));
+        if (!NetworkServer.active) NetState(ID, new StateLookAt(transform, NidUID(_targetNID), _time, _thenFlee));
     }
 
     public void RpcIDStateLookAtPos(int ID, Vector3 _pos, float _time, bool _thenFlee)
     {
-        if (!HostCopy) NetState(ID, new StateLookAt(transform, _pos, _time, _thenFlee));
+        if (!NetworkServer.active) NetState(ID, new StateLookAt(transform, _pos, _time, _thenFlee));
     }
 
     public void RpcIDStatePickupItem(int ID, uint _targetNID)
     {
         GameObject target = _targetNID == 0 ? null : ClientScene.FindLocalObject(new NetworkInstanceId(_targetNID));
-        if (!HostCopy) NetState(ID, new StatePickupItem(transform, target == null ? null : target.transform));
+        if (!NetworkServer.active) NetState(ID, new StatePickupItem(transform, target == null ? null : target.transform));
     }
 
     public void RpcIDStatePopBackToCover(int ID, int _coverID)
     {
-        if (HostCopy)
+        if (NetworkServer.active)
             return;
         m_CoverNode = CoverFromID(_coverID);
         NetState(ID, new StatePopBackToCover(this));
@@ -533,7 +531,7 @@ public partial class AIEntity
 
     public void RpcIDStatePopOutOfCover(int ID, bool _aimAtPos, Vector3 _targetPos, int _coverID)
     {
-        if (HostCopy)
+        if (NetworkServer.active)
             return;
         m_CoverNode = CoverFromID(_coverID);
         NetState(ID, new StatePopOutOfCover(this, _aimAtPos, _targetPos));
@@ -541,42 +539,42 @@ public partial class AIEntity
 
     public void RpcIDStateReload(int ID, WeaponType _weaponType)
     {
-        if (!HostCopy) NetState(ID, new StateReload(transform, GetWeapon(_weaponType)));
+        if (!NetworkServer.active) NetState(ID, new StateReload(transform, GetWeapon(_weaponType)));
     }
 
     public void RpcIDStateReturnToBase(int ID, uint _targetSUID, MoveType _moveType, StateReturnToBase.Why _why)
     {
-        if (!HostCopy) NetState(ID, new StateReturnToBase(transform, SuidComponent<SpawnData>(_targetSUID), _moveType, _why));
+        if (!NetworkServer.active) NetState(ID, new StateReturnToBase(transform, SuidComponent<SpawnData>(_targetSUID), _moveType, _why));
     }
 
     public void RpcIDStateReviveTarget(int ID, uint _targetNID, bool _sprint)
     {
-        if (!HostCopy) NetState(ID, new StateReviveTarget(transform, NidComponent<Health>(_targetNID), _sprint));
+        if (!NetworkServer.active) NetState(ID, new StateReviveTarget(transform, NidComponent<Health>(_targetNID), _sprint));
     }
 
     public void RpcIDStateRevived(int ID)
     {
-        if (!HostCopy) NetState(ID, new StateRevived(transform));
+        if (!NetworkServer.active) NetState(ID, new StateRevived(transform));
     }
 
     public void RpcIDStateScrambled(int ID)
     {
-        if (!HostCopy) NetState(ID, new StateScrambled(transform));
+        if (!NetworkServer.active) NetState(ID, new StateScrambled(transform));
     }
 
     public void RpcIDStateSearch(int ID, float _howLong)
     {
-        if (!HostCopy) NetState(ID, new StateSearch(this, _howLong));
+        if (!NetworkServer.active) NetState(ID, new StateSearch(this, _howLong));
     }
 
     public void RpcIDStateZipWire(int ID, uint _zipSUID, bool _getWeaponOut, bool _forceFall)
     {
-        if (!HostCopy) NetState(ID, new StateZipwire(transform, SuidComponent<zipwire>(_zipSUID), _getWeaponOut, _forceFall, false));
+        if (!NetworkServer.active) NetState(ID, new StateZipwire(transform, SuidComponent<zipwire>(_zipSUID), _getWeaponOut, _forceFall, false));
     }
 
     public void RpcIDShootTransform(int ID, long _targetSNID, WeaponType _weaponType, bool _stopOnDeath, float _stopOnWeaponAccuracy, float _maxTime, int _stopOnShotCount, bool _addSquadAction, Vector3 _position, float _eulerY, float _bulletCount, float weaponChargeTime)
     {
-        if (HostCopy)
+        if (NetworkServer.active)
             return;
         SyncStart(_position, _eulerY);
         UID target = SnidUID(_targetSNID);
@@ -585,7 +583,7 @@ public partial class AIEntity
 
     public void RpcIDShootPos(int ID, Vector3 _pos, WeaponType _weaponType, bool _stopOnDeath, float _stopOnWeaponAccuracy, float _maxTime, int _stopOnShotCount, bool _addSquadAction, float _suppressionRadius, Vector3 _position, float _eulerY, float _bulletCount, float weaponChargeTime)
     {
-        if (HostCopy)
+        if (NetworkServer.active)
             return;
         SyncStart(_position, _eulerY);
         NetState(ID, new Shoot(transform, _pos, GetWeapon(_weaponType), _stopOnDeath, _stopOnWeaponAccuracy, _maxTime, _stopOnShotCount, _addSquadAction, _suppressionRadius, _bulletCount));
@@ -595,21 +593,21 @@ public partial class AIEntity
 
     public void RpcStopShooting(WeaponType _weaponType, float _ammoCount)
     {
-        Weapon weapon = HostCopy ? null : GetWeapon(_weaponType);
+        Weapon weapon = NetworkServer.active ? null : GetWeapon(_weaponType);
         if (weapon != null)
             weapon.StopShooting();
     }
 
     public void RpcStartShootingPos(WeaponType _weaponType, Vector3 _pos, int _bulCount, float _ammoCount, byte _randomSeed)
     {
-        Weapon weapon = HostCopy ? null : GetWeapon(_weaponType);
+        Weapon weapon = NetworkServer.active ? null : GetWeapon(_weaponType);
         if (weapon != null)
             weapon.Start_shootingInternal(_pos, _bulCount, _randomSeed);
     }
 
     public void RpcStartShootingTransform(WeaponType _weaponType, long _targetSNID, int _bulCount, float _ammoCount, byte _randomSeed)
     {
-        Weapon weapon = HostCopy ? null : GetWeapon(_weaponType);
+        Weapon weapon = NetworkServer.active ? null : GetWeapon(_weaponType);
         UID target = SnidUID(_targetSNID);
         if (weapon != null && target != null)
             weapon.Start_shootingInternal(target.transform, _bulCount, _randomSeed);
@@ -617,7 +615,7 @@ public partial class AIEntity
 
     public void RpcSetWeaponTarget(WeaponType _weaponType, long _targetSNID)
     {
-        Weapon weapon = HostCopy ? null : GetWeapon(_weaponType);
+        Weapon weapon = NetworkServer.active ? null : GetWeapon(_weaponType);
         UID target = SnidUID(_targetSNID);
         if (weapon != null)
             weapon.SetTargetInternal(target == null ? null : target.transform);
@@ -641,7 +639,7 @@ public partial class AIEntity
 
     public void RpcOutOfAmmo()
     {
-        if (!HostCopy)
+        if (!NetworkServer.active)
             OnOutOfAmmo();
     }
 
@@ -649,7 +647,7 @@ public partial class AIEntity
     {
         AbilityPlaceItem ability = m_Abilities == null ? null : m_Abilities.GetAbility(abilityId) as AbilityPlaceItem;
         GameObject item = ClientScene.FindLocalObject(itemNetworkId);
-        if (!HostCopy && ability != null && item != null)
+        if (!NetworkServer.active && ability != null && item != null)
             ability.ItemPlaced(item.transform);
     }
 
@@ -657,7 +655,7 @@ public partial class AIEntity
 
     public void RpcSetAnimNormalizedFloat(int nameHash, byte _animFloatAsByte)
     {
-        if (!HostCopy && m_Animator != null)
+        if (!NetworkServer.active && m_Animator != null)
             m_Animator.SetFloat(nameHash, _animFloatAsByte / 255f);
     }
 
@@ -668,55 +666,55 @@ public partial class AIEntity
 
     public void RpcSetAnimFloat(int nameHash, float _animValue)
     {
-        if (!HostCopy && m_Animator != null)
+        if (!NetworkServer.active && m_Animator != null)
             m_Animator.SetFloat(nameHash, _animValue);
     }
 
     public void RpcSetAnimInt(int nameHash, int _value)
     {
-        if (!HostCopy && m_Animator != null)
+        if (!NetworkServer.active && m_Animator != null)
             m_Animator.SetInteger(nameHash, _value);
     }
 
     public void RpcSetAnimBool(int nameHash, bool _value)
     {
-        if (!HostCopy && m_Animator != null)
+        if (!NetworkServer.active && m_Animator != null)
             m_Animator.SetBool(nameHash, _value);
     }
 
     public void RpcSetAnimTrigger(int nameHash)
     {
-        if (!HostCopy && m_Animator != null)
+        if (!NetworkServer.active && m_Animator != null)
             m_Animator.SetTrigger(nameHash);
     }
 
     public void RpcResetAnimTrigger(int nameHash)
     {
-        if (!HostCopy && m_Animator != null)
-            m_Animator.SetBool(nameHash, false);
+        if (!NetworkServer.active && m_Animator != null)
+            m_Animator.ResetTrigger(nameHash);
     }
 
     public void RpcSetRootMotion(bool _enable)
     {
-        if (!HostCopy)
+        if (!NetworkServer.active)
             SetRootMotion(_enable, true);
     }
 
     public void RpcSetMoveSpeed(float _speed)
     {
-        if (!HostCopy)
+        if (!NetworkServer.active)
             SetMoveSpeed(_speed, false);
     }
 
     public void RpcLerpTo(Vector3 _pos, float _time)
     {
-        if (!HostCopy)
+        if (!NetworkServer.active)
             LerpToPos(_pos, _time, false);
     }
 
     public void RpcFaceDirectionInstant(Vector3 _dir, Vector3 _pos)
     {
-        if (HostCopy)
+        if (NetworkServer.active)
             return;
         transform.position = _pos;
         FaceDirectionInstant(_dir, false);
@@ -724,19 +722,19 @@ public partial class AIEntity
 
     public void RpcSetForceFaceDir(Vector3 _dir, float _turnRate)
     {
-        if (!HostCopy)
+        if (!NetworkServer.active)
             SetForceFaceDir(_dir, _turnRate, false);
     }
 
     public void RpcSetForceFacePos(Vector3 _pos)
     {
-        if (!HostCopy)
+        if (!NetworkServer.active)
             SetForceFacePos(_pos, false);
     }
 
     public void RpcSetPosAndYaw(Vector3 _pos, float _yaw)
     {
-        if (HostCopy)
+        if (NetworkServer.active)
             return;
         ImplementTeleport(_pos, false);
         transform.rotation = Quaternion.Euler(0f, _yaw, 0f);
@@ -744,13 +742,13 @@ public partial class AIEntity
 
     public void RpcLocomotionStop()
     {
-        if (!HostCopy && m_Locomotion != null)
+        if (!NetworkServer.active && m_Locomotion != null)
             m_Locomotion.ForceStop();
     }
 
     public void RpcTeleport(Vector3 _pos, bool _clearStack)
     {
-        if (!HostCopy)
+        if (!NetworkServer.active)
             Teleport(_pos, _clearStack, false);
     }
 
@@ -765,31 +763,31 @@ public partial class AIEntity
 
     public void RpcRequestDespawn()
     {
-        if (!HostCopy)
+        if (!NetworkServer.active)
             RequestDespawn();
     }
 
     public void RpcChangeCoverNode(int _coverID)
     {
-        if (!HostCopy)
+        if (!NetworkServer.active)
             ChangeCoverNode(CoverFromID(_coverID), false);
     }
 
     public void RpcClearCommands()
     {
-        if (!HostCopy)
+        if (!NetworkServer.active)
             ClearCommands(false);
     }
 
     public void RpcClearCommandsExceptGoto()
     {
-        if (!HostCopy)
+        if (!NetworkServer.active)
             ClearCommands(true);
     }
 
     public void RpcStartHijacking(Vector3 _from, Vector3 _to)
     {
-        if (HostCopy)
+        if (NetworkServer.active)
             return;
         transform.position = _from;
         FacePositionInstant(_to);
@@ -797,7 +795,7 @@ public partial class AIEntity
 
     public void RpcStartSelfExplodeFuse()
     {
-        ExplodeOnDeath explode = HostCopy ? null : GetComponent<ExplodeOnDeath>();
+        ExplodeOnDeath explode = NetworkServer.active ? null : GetComponent<ExplodeOnDeath>();
         if (explode != null)
             explode.StartFuse();
     }

@@ -593,12 +593,15 @@ public partial class AIEntity
         return Time.time < m_SuppressedUntil;
     }
 
+    /// <summary>
+    /// Fire into an area suppresses the enemies in it.
+    /// </summary>
     public void SuppressArea(Vector3 _pos, float _radius, float _minTime)
     {
-        foreach (UID uid in GetMyEnemiesNearby(_radius + ApproxViewRadius, false, null, false))
+        foreach (UID uid in m_AIWorld.FindMask(FactionManager.Get().GetEnemiesMask(m_Group), _pos, _radius))
         {
             AIEntity other = uid.GetComponent<AIEntity>();
-            if (other != null && (uid.transform.position - _pos).sqrMagnitude <= _radius * _radius)
+            if (other != null)
                 other.BecomeSuppressed(_minTime);
         }
     }
@@ -653,16 +656,12 @@ public partial class AIEntity
     {
         Log("Death");
         if (m_Stack != null)
-        {
-            // The states check for Die on the stack; it stays until the stack is cleared.
             m_Stack.Clear();
-            m_Stack.Push(new Die(transform));
-        }
         if (m_Locomotion != null)
             m_Locomotion.ForceStop();
         ChangeCoverNode(null, false);
         ClearAim();
-        ClearCommands(false);
+        ClearQueue();
         if (m_Abilities != null)
             m_Abilities.Death(val);
         if (m_UIEntityInterface != null)
@@ -672,6 +671,10 @@ public partial class AIEntity
             Networkm_HealthState = 2;
         if (m_UID != null && m_UID.m_IsHijacked)
             Unhijack();
+        // The states check for Die on the stack; it stays until the stack is cleared, so it goes on
+        // after everything here that clears the stack (unhijacking does).
+        if (m_Stack != null)
+            m_Stack.Push(new Die(transform));
         CallBackAIEvents(AIEventNotification.Killed);
         SetTrackerDirty();
     }

@@ -87,7 +87,7 @@ public partial class AIEntity
 
     public bool IsForcingAction()
     {
-        return m_CurrentTaskImportance >= 9999999f;
+        return m_CurrentTaskImportance >= ActionPriority.IgnoreAllElse;
     }
 
     // ---- hijacking ----
@@ -516,21 +516,14 @@ public partial class AIEntity
     public string GetAlertReason(ref string _text, bool _includeWanted)
     {
         if (IsBeingArrested())
-            AddLine(ref _text, TextManager.GetLoc("ALERT_BEING_ARRESTED"));
+            Utils.AddUniqueLine(ref _text, TextManager.GetLoc("ALERT_BEING_ARRESTED"));
         if (IsTrespassing())
-            AddLine(ref _text, TextManager.GetLoc("ALERT_TRESPASSING"));
+            Utils.AddUniqueLine(ref _text, TextManager.GetLoc("ALERT_TRESPASSING"));
         if (IsInDanger)
-            AddLine(ref _text, TextManager.GetLoc("ALERT_IN_DANGER"));
+            Utils.AddUniqueLine(ref _text, TextManager.GetLoc("ALERT_IN_DANGER"));
         if (_includeWanted && IsWanted())
-            AddLine(ref _text, TextManager.GetLoc("ALERT_WANTED"));
+            Utils.AddUniqueLine(ref _text, TextManager.GetLoc("ALERT_WANTED"));
         return _text;
-    }
-
-    static void AddLine(ref string _text, string _line)
-    {
-        if (_text.Contains(_line))
-            return;
-        _text = string.IsNullOrEmpty(_text) ? _line : _text + "\n" + _line;
     }
 
     // ---- cover ----
@@ -736,17 +729,39 @@ public partial class AIEntity
             m_DisabledRenderer = new List<MeshRenderer>();
             m_DisabledSkinnedRenderer = new List<SkinnedMeshRenderer>();
             foreach (MeshRenderer r in GetComponentsInChildren<MeshRenderer>())
-                if (r.enabled) { r.enabled = false; m_DisabledRenderer.Add(r); }
+            {
+                if (r.enabled)
+                {
+                    r.enabled = false;
+                    m_DisabledRenderer.Add(r);
+                }
+            }
             foreach (SkinnedMeshRenderer r in GetComponentsInChildren<SkinnedMeshRenderer>())
-                if (r.enabled) { r.enabled = false; m_DisabledSkinnedRenderer.Add(r); }
+            {
+                if (r.enabled)
+                {
+                    r.enabled = false;
+                    m_DisabledSkinnedRenderer.Add(r);
+                }
+            }
             return;
         }
         if (m_DisabledRenderer != null)
+        {
             foreach (MeshRenderer r in m_DisabledRenderer)
-                if (r != null) r.enabled = true;
+            {
+                if (r != null)
+                    r.enabled = true;
+            }
+        }
         if (m_DisabledSkinnedRenderer != null)
+        {
             foreach (SkinnedMeshRenderer r in m_DisabledSkinnedRenderer)
-                if (r != null) r.enabled = true;
+            {
+                if (r != null)
+                    r.enabled = true;
+            }
+        }
         m_DisabledRenderer = null;
         m_DisabledSkinnedRenderer = null;
     }
@@ -877,14 +892,6 @@ public partial class AIEntity
         foreach (Transform icon in m_QueuedCommandDisplayIcons)
             if (icon != null)
                 icon.gameObject.SetActive(_show);
-    }
-
-    void ClearQueuedCommandIcons()
-    {
-        foreach (Transform icon in m_QueuedCommandDisplayIcons)
-            if (icon != null)
-                Destroy(icon.gameObject);
-        m_QueuedCommandDisplayIcons.Clear();
     }
 
     public int CountArrester()

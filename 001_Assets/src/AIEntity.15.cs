@@ -242,13 +242,8 @@ public partial class AIEntity
             SetRenderEnable(RenderDisable.Fog);
         else
             SetRenderDisable(RenderDisable.Fog);
-        SetSyncedFlagLocal(InvisibleForWonkaIdx, !_vis);
-    }
-
-    void SetSyncedFlagLocal(int _idx, bool _value)
-    {
         if (NetworkServer.active)
-            SetSyncedFlag(_idx, _value);
+            SetSyncedFlag(InvisibleForWonkaIdx, !_vis);
     }
 
     protected virtual void BecomeVisible()
@@ -421,15 +416,12 @@ public partial class AIEntity
             m_Stack.Clear();
         ClearQueue();
         ClearAim();
-        m_WantedTotal = 0f;
+        WantedTotal = 0f;
         m_BaseSuspicious = 0f;
         SetAnimValue(m_APDead, false);
         SetAnimValue(m_APDowned, false);
         if (NetworkServer.active)
-        {
             Networkm_HealthState = 0;
-            Networkm_WantedTotalSynced = 0;
-        }
         m_SpawnTime = Time.time;
         AddBaseState();
         SetTrackerDirty();

@@ -82,6 +82,7 @@ namespace UnityEngine
 		public bool GetBool(int id) => GetParam(id) != 0f;
 		public void SetTrigger(string name) => SetParam(StringToHash(name), AnimatorControllerParameterType.Trigger, 1f);
 		public void SetTrigger(int id) => SetParam(id, AnimatorControllerParameterType.Trigger, 1f);
+		public void ResetTrigger(int id) => SetParam(id, AnimatorControllerParameterType.Trigger, 0f);
 
 		// The parameters this animator has been given.
 		public AnimatorControllerParameter[] parameters
