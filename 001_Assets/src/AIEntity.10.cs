@@ -112,7 +112,7 @@ public partial class AIEntity
         m_RandomSeed = m_InitialRandomSeed;
         CommonSetup();
         AddBaseState();
-        if (NetworkClient.active && !NetworkServer.active)
+        if (SrNetworkManager.RemoteClient)
             StartCoroutine(ClientSpawnRoutine());
         m_HasStarted = true;
     }
@@ -138,7 +138,7 @@ public partial class AIEntity
     /// </summary>
     protected virtual void AddBaseState()
     {
-        if ((NetworkClient.active && !NetworkServer.active) || m_IsControllable || !m_Stack.IsEmpty())
+        if (SrNetworkManager.RemoteClient || m_IsControllable || !m_Stack.IsEmpty())
             return;
         m_Stack.Push(new StatePatrolGraph(transform, null, null, true, this is CivilianAI));
     }
@@ -252,7 +252,7 @@ public partial class AIEntity
         UpdateWanted(dt);
         UpdateTrespassing(dt);
         UpdateSuspicionPing(dt);
-        if (m_DirtyAbilities && NetworkServer.active)
+        if (m_DirtyAbilities && SrNetworkManager.RemoteClient)
             SyncActiveAbilities();
         if ((transform.position - m_PrevPos).sqrMagnitude > 0.0001f)
             UpdateAIWorldPosition();

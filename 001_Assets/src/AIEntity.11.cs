@@ -67,6 +67,15 @@ public partial class AIEntity
         m_SyncedAbilities.InitializeBehaviour(this, kListm_SyncedAbilities);
         m_QueuedCommandDisplay.InitializeBehaviour(this, kListm_QueuedCommandDisplay);
         m_AbilityStates.InitializeBehaviour(this, kListm_AbilityStates);
+        GetSyncedAbilities().Callback = OnSyncedAbilitiesChanged;
+    }
+
+    /// <summary>
+    /// A client brings its abilities in line with the synced list on its next update.
+    /// </summary>
+    void OnSyncedAbilitiesChanged(SyncList<int>.Operation _op, int _index)
+    {
+        m_DirtyAbilities = true;
     }
 
     // ---- sync var hooks: each reacts to the new value before it is stored (the field still holds
