@@ -102,7 +102,9 @@ public class ATMNetwork : MonoBehaviour
 
     public void MSG_Hacked(bool val)
     {
+        var prev = CurrentSiphonAmount();
         m_IsHacked = val;
+        UpdateSiphonAmount(prev);
     }
 
     public void SetPowered(int _flags)

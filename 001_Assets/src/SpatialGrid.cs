@@ -6,37 +6,18 @@ using UnityEngine;
 /// point are found without looking at all of them. The grid is centred on _mid; positions outside
 /// it go to the edge cells.
 /// </summary>
-public class SpatialGrid<T> where T : class, IPosition
+public class SpatialGrid<T> : SpatialGridCells<T> where T : class, IPosition
 {
     /// <summary>
     /// Filter for Find: return true to keep the item.
     /// </summary>
     public delegate bool CheckValid(T _item);
 
-    private List<T>[,] m_Grid;
-    private Dictionary<T, int> m_CellOf = new Dictionary<T, int>();
-    private int m_Width;
-    private int m_Depth;
-    private float m_CellSize;
-    private Vector3 m_Mid;
+    private Dictionary<T, List<T>> m_CellOf = new Dictionary<T, List<T>>();
 
     public SpatialGrid(int _gridWidth, int _gridDepth, float _cellSize, Vector3 _mid)
+        : base(_gridWidth, _gridDepth, _cellSize, _mid)
     {
-        m_Width = _gridWidth;
-        m_Depth = _gridDepth;
-        m_CellSize = _cellSize;
-        m_Mid = _mid;
-        m_Grid = new List<T>[m_Width, m_Depth];
-    }
-
-    private int CellX(Vector3 _pos)
-    {
-        return Mathf.Clamp(Mathf.FloorToInt((_pos.x - m_Mid.x) / m_CellSize + m_Width * 0.5f), 0, m_Width - 1);
-    }
-
-    private int CellZ(Vector3 _pos)
-    {
-        return Mathf.Clamp(Mathf.FloorToInt((_pos.z - m_Mid.z) / m_CellSize + m_Depth * 0.5f), 0, m_Depth - 1);
     }
 
     /// <summary>
@@ -52,15 +33,9 @@ public class SpatialGrid<T> where T : class, IPosition
             }
             Remove(_item, false);
         }
-        Vector3 pos = _item.GetPos();
-        int x = CellX(pos);
-        int z = CellZ(pos);
-        if (m_Grid[x, z] == null)
-        {
-            m_Grid[x, z] = new List<T>();
-        }
-        m_Grid[x, z].Add(_item);
-        m_CellOf[_item] = x * m_Depth + z;
+        List<T> cell = CellAt(_item.GetPos());
+        cell.Add(_item);
+        m_CellOf[_item] = cell;
     }
 
     /// <summary>
@@ -68,7 +43,7 @@ public class SpatialGrid<T> where T : class, IPosition
     /// </summary>
     public void Remove(T _item, bool _validate = true)
     {
-        int cell;
+        List<T> cell;
         if (!m_CellOf.TryGetValue(_item, out cell))
         {
             if (_validate)
@@ -78,7 +53,7 @@ public class SpatialGrid<T> where T : class, IPosition
             return;
         }
         m_CellOf.Remove(_item);
-        m_Grid[cell / m_Depth, cell % m_Depth].Remove(_item);
+        cell.Remove(_item);
     }
 
     /// <summary>
@@ -108,27 +83,14 @@ public class SpatialGrid<T> where T : class, IPosition
         }
         float rad2 = _radius * _radius;
         float min2 = _minDist * _minDist;
-        Vector3 corner = new Vector3(_radius, 0f, _radius);
-        int x0 = CellX(_pos - corner);
-        int x1 = CellX(_pos + corner);
-        int z0 = CellZ(_pos - corner);
-        int z1 = CellZ(_pos + corner);
-        for (int x = x0; x <= x1; x++)
+        foreach (List<T> cell in CellsAround(_pos, _radius))
         {
-            for (int z = z0; z <= z1; z++)
+            foreach (T item in cell)
             {
-                List<T> cell = m_Grid[x, z];
-                if (cell == null)
+                float d2 = item.SqrDistToPoint(ref _pos);
+                if (d2 < rad2 && d2 >= min2 && (_validate == null || _validate(item)))
                 {
-                    continue;
-                }
-                foreach (T item in cell)
-                {
-                    float d2 = item.SqrDistToPoint(ref _pos);
-                    if (d2 < rad2 && d2 >= min2 && (_validate == null || _validate(item)))
-                    {
-                        _result.Add(item);
-                    }
+                    _result.Add(item);
                 }
             }
         }

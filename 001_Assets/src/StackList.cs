@@ -11,7 +11,7 @@ public class StackList<T> : LinkedList<T>
     }
 
     /// <summary>
-    /// Throws on an empty stack, as Stack does; callers check Count first.
+    /// Callers check Count first: an empty stack has no top.
     /// </summary>
     public T Pop()
     {
@@ -22,10 +22,6 @@ public class StackList<T> : LinkedList<T>
 
     public T Peek()
     {
-        if (Count == 0)
-        {
-            throw new System.InvalidOperationException("StackList is empty");
-        }
         return First.Value;
     }
 }

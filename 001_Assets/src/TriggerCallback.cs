@@ -26,7 +26,7 @@ public class TriggerCallback : MonoBehaviour
     private void Forward(string message, Collider other)
     {
         GameObject target = Target;
-        if (target != null && target != gameObject)
+        if (target != null)
         {
             target.SendMessage(message, other, SendMessageOptions.DontRequireReceiver);
         }

@@ -22,12 +22,11 @@ public class UiPrefabContainer : PrefabContainer
     }
 
     /// <summary>
-    /// First component of the type on the instance or its children; null without an instance.
+    /// PrefabContainer's lookup, under the parameter name that the panels pass.
     /// </summary>
-    public new T GetComponentInInstance<T>(bool includeInactive = false) where T : Component
+    public new T GetComponentInInstance<T>(bool includeInactive = false) where T : MonoBehaviour
     {
-        GameObject instance = UiPrefabInstance;
-        return instance == null ? null : instance.GetComponentInChildren<T>(includeInactive);
+        return base.GetComponentInInstance<T>(includeInactive);
     }
 
     public T[] GetComponentsInInstance<T>(bool includeInactive) where T : Component
