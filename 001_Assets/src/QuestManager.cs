@@ -165,10 +165,6 @@ public class QuestManager : MonoBehaviour, ILoadSave
 	/// </summary>
 	public QuestElement GetQuestElement(UID uid)
 	{
-		if (uid == null)
-		{
-			return null;
-		}
 		IQuestElement questElement = uid.GetComponent<IQuestElement>();
 		return questElement != null ? questElement.GetQuestElement() : null;
 	}
