@@ -1062,7 +1062,7 @@ public class AgentAI : AIEntity
 	}
 
 	/// <summary>
-	/// In joypad mode, messages with a type below FreeMove are treated as handled and dropped, so
+	/// In joypad mode, messages with a type below FUNCTIONAL are treated as handled and dropped, so
 	/// they do not reach the base handler.
 	/// </summary>
 	public override bool HandleMessage( Message _msg )

@@ -45,8 +45,8 @@ public class StateLookAt : State
     {
         if ( m_ThenFlee )
         {
-            // Message types ordered before the combat type trigger an immediate flee from the look
-            // point.
+            // Message types ordered before FUNCTIONAL (the world's events) trigger an immediate
+            // flee from the look point.
             if ( (int)_msg.m_Type < (int)EventMessageType.FUNCTIONAL ) 
             {
                 ReplaceState( new StateFlee( m_Owner, m_LookAtPos, 0.0f, 30.0f ) );
