@@ -17,10 +17,6 @@ public class AbilityHijack : Ability
 		/// </summary>
 		public List<int> m_HijackedAbilityIDs = new List<int>();
 
-		public AbilityData()
-		{
-		}
-
 		public override Ability Create(UID owner)
 		{
 			return new AbilityHijack(this, owner);

@@ -10,7 +10,7 @@ public class BinaryHeapM<T> where T : class, IScore
 
     public BinaryHeapM(int _capacity)
     {
-        m_Items = new T[_capacity > 0 ? _capacity : 1];
+        m_Items = new T[_capacity];
     }
 
     /// <summary>
@@ -49,14 +49,10 @@ public class BinaryHeapM<T> where T : class, IScore
     }
 
     /// <summary>
-    /// Takes out and returns the lowest scoring item, or null when the heap is empty.
+    /// Takes out and returns the lowest scoring item; the callers check numberOfItems first.
     /// </summary>
     public T Remove()
     {
-        if (m_Count == 0)
-        {
-            return null;
-        }
         T top = m_Items[0];
         T last = m_Items[--m_Count];
         m_Items[m_Count] = null;

@@ -25,9 +25,17 @@ public static class FX_VolumeDecal
             normals[i] = corners[i].normalized;
         }
 
+        // Two clockwise triangles a face: back, front, left, right, top, bottom.
+        int[] triangles =
+        {
+            0, 3, 2, 0, 2, 1, 5, 6, 7, 5, 7, 4, 4, 7, 3, 4, 3, 0,
+            1, 2, 6, 1, 6, 5, 3, 7, 6, 3, 6, 2, 4, 0, 1, 4, 1, 5
+        };
+
         Mesh mesh = new Mesh();
         mesh.vertices = corners;
         mesh.normals = normals;
+        mesh.triangles = triangles;
         mesh.RecalculateBounds();
         return mesh;
     }

@@ -6,21 +6,11 @@ using System.Collections.Generic;
 /// </summary>
 public class LRUCache<K, V>
 {
-    public const int DefaultCapacity = 32;
+    private const int Capacity = 32;
 
-    private readonly int m_Capacity;
     private readonly Dictionary<K, LinkedListNode<KeyValuePair<K, V>>> m_Entries = new Dictionary<K, LinkedListNode<KeyValuePair<K, V>>>();
     // Most recently used first.
     private readonly LinkedList<KeyValuePair<K, V>> m_Order = new LinkedList<KeyValuePair<K, V>>();
-
-    public LRUCache() : this(DefaultCapacity)
-    {
-    }
-
-    public LRUCache(int capacity)
-    {
-        m_Capacity = capacity;
-    }
 
     public V this[K key]
     {
@@ -48,7 +38,7 @@ public class LRUCache<K, V>
         {
             m_Order.Remove(node);
         }
-        else if (m_Entries.Count >= m_Capacity)
+        else if (m_Entries.Count >= Capacity)
         {
             m_Entries.Remove(m_Order.Last.Value.Key);
             m_Order.RemoveLast();

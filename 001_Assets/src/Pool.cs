@@ -30,15 +30,10 @@ public class Pool<T> where T : class, new()
         return item;
     }
 
-    /// <summary>
-    /// An object that is not in use (freed twice, or never from this pool) is left alone.
-    /// </summary>
     public void Free(T item)
     {
-        if (m_Used.Remove(item))
-        {
-            m_PoolFree.Push(item);
-            m_InUse = m_Used.Count;
-        }
+        m_Used.Remove(item);
+        m_PoolFree.Push(item);
+        m_InUse = m_Used.Count;
     }
 }

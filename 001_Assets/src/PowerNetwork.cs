@@ -8,8 +8,6 @@ using UnityEngine;
 [RequireComponent(typeof(NetworkedNode))]
 public class PowerNetwork : MonoBehaviour, NetworkedNode.INetworkedNode
 {
-	private const int MaxDepth = 20;
-
 	public bool m_GeneratesPower;
 
 	private NetworkedNode m_NetworkedNode;
@@ -39,28 +37,11 @@ public class PowerNetwork : MonoBehaviour, NetworkedNode.INetworkedNode
 
 	public bool IsPowered()
 	{
-		return IsPowered(0);
-	}
-
-	private bool IsPowered(int depth)
-	{
 		if (m_GeneratesPower)
 		{
-			return (m_Health == null || m_Health.is_alive) && !(m_Stunable != null && m_Stunable.IsStunned);
+			return (m_Health == null || m_Health.is_alive) && !IsStunned;
 		}
-
-		if (depth < MaxDepth && m_NetworkedNode != null)
-		{
-			foreach (NetworkedNode parent in m_NetworkedNode.m_Parents)
-			{
-				PowerNetwork power = parent != null ? parent.GetComponent<PowerNetwork>() : null;
-				if (power != null && power.IsPowered(depth + 1))
-				{
-					return true;
-				}
-			}
-		}
-		return false;
+		return AnyParent(p => p.IsPowered());
 	}
 
 	/// <summary>
@@ -68,25 +49,24 @@ public class PowerNetwork : MonoBehaviour, NetworkedNode.INetworkedNode
 	/// </summary>
 	public bool IsStunned
 	{
-		get { return GetStunned(0); }
+		get
+		{
+			if (m_GeneratesPower)
+			{
+				return m_Stunable != null && m_Stunable.IsStunned;
+			}
+			return AnyParent(p => p.IsStunned);
+		}
 	}
 
-	private bool GetStunned(int depth)
+	private bool AnyParent(System.Predicate<PowerNetwork> _test)
 	{
-		if (m_GeneratesPower)
+		foreach (NetworkedNode parent in m_NetworkedNode.m_Parents)
 		{
-			return m_Stunable != null && m_Stunable.IsStunned;
-		}
-
-		if (depth < MaxDepth && m_NetworkedNode != null)
-		{
-			foreach (NetworkedNode parent in m_NetworkedNode.m_Parents)
+			PowerNetwork power = parent.GetComponent<PowerNetwork>();
+			if (power != null && _test(power))
 			{
-				PowerNetwork power = parent != null ? parent.GetComponent<PowerNetwork>() : null;
-				if (power != null && power.GetStunned(depth + 1))
-				{
-					return true;
-				}
+				return true;
 			}
 		}
 		return false;

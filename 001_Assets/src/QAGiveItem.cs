@@ -30,10 +30,7 @@ public class QAGiveItem : QuestAction
 
 	public override void Perform()
 	{
-		if (!m_ItemAwarder.m_RandomItemsSet)
-		{
-			Manager.GetItemManager().AssignItems(m_ItemAwarder);
-		}
+		// AwardLoot draws the items first unless they were drawn already (a loaded game).
 		Manager.GetItemManager().AwardLoot(m_ItemAwarder);
 	}
 
