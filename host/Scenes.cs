@@ -107,8 +107,9 @@ public static class Scenes
 	// A class of the game's that is not public.
 	static Type Game(string name) => typeof(Manager).Assembly.GetType(name, true);
 
-	// Scene 1's managers: the ones that Manager and the others look up in the scene; a reference to one points at it.
-	static readonly Type[] ms_SceneManagers = { typeof(DebugOptions), typeof(TextManager), typeof(SrNetworkManager), typeof(AudioManager), typeof(ColorLibrary), typeof(SrColors), typeof(LightingManager), typeof(ItemManager), typeof(AbilityManager), typeof(InfoManager), typeof(WeaponManager), typeof(WardrobeManager), typeof(IdentityManager), typeof(FactionManager), typeof(MapPing), typeof(DMMap), typeof(ProgressionManager), typeof(QuestManager), typeof(MessageManager), typeof(LocationManager), typeof(EffectManager), typeof(SpawnManager), typeof(FakeCivManager), typeof(NavListManager), typeof(AIWorld), typeof(sCamera), typeof(InputControl), typeof(FontStyleLibrary), typeof(CallbackManager), typeof(MoneyManager), typeof(TileMap), typeof(Manager), typeof(UIManager) };
+	// Scene 1's managers: the ones that Manager and the others look up in the scene (a reference to one points at it),
+	// and the game's sequence that runs splash, login and the game.
+	static readonly Type[] ms_SceneManagers = { typeof(DebugOptions), typeof(TextManager), typeof(SrNetworkManager), typeof(AudioManager), typeof(ColorLibrary), typeof(SrColors), typeof(LightingManager), typeof(ItemManager), typeof(AbilityManager), typeof(InfoManager), typeof(WeaponManager), typeof(WardrobeManager), typeof(IdentityManager), typeof(FactionManager), typeof(MapPing), typeof(DMMap), typeof(ProgressionManager), typeof(QuestManager), typeof(MessageManager), typeof(LocationManager), typeof(EffectManager), typeof(SpawnManager), typeof(FakeCivManager), typeof(NavListManager), typeof(AIWorld), typeof(sCamera), typeof(InputControl), typeof(FontStyleLibrary), typeof(CallbackManager), typeof(MoneyManager), typeof(TileMap), typeof(Manager), typeof(UIManager), typeof(GameSequence) };
 	// The components that a character's code looks up on itself (UID before Abilities) and its minimap icon, an
 	// agent's and a civilian's own, and the prefabs that characters point at (the wardrobe's rigs, whose configurations
 	// the wardrobe manager gathers), by the name of the field.

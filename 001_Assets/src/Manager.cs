@@ -1273,14 +1273,10 @@ public class Manager : MonoBehaviour
     /// <summary>
     /// The game's start, once every object has woken: reads the command line into the debug
     /// options, then counts as loading until the UI is up; GameSequence then runs splash, login,
-    /// main menu and the game. A scene without the options or the sequence gets them here.
+    /// main menu and the game.
     /// </summary>
     void Start()
     {
-        if (DebugOptions.Get() == null && FindObjectOfType<DebugOptions>() == null)
-        {
-            new GameObject("DebugOptions").AddComponent<DebugOptions>();
-        }
         // The saved options first, so that the command line can override them.
         DebugOptions.LoadOptions();
         DebugOptions.ReadCommandLine();
@@ -1288,10 +1284,6 @@ public class Manager : MonoBehaviour
         // The level's relay beacons register with their manager, which follows the progression's districts.
         GetProgressionManager();
         RelayBeaconManager.Init();
-        if (FindObjectOfType<GameSequence>() == null)
-        {
-            new GameObject("GameSequence").AddComponent<GameSequence>();
-        }
         StartCoroutine(StartRoutine());
     }
 
