@@ -81,7 +81,7 @@ public class ArrestGroup
 
     public bool ContainsPerp(Transform _perp)
     {
-        return _perp != null && m_Perps.Exists(p => p.m_AIEntity != null && p.m_AIEntity.transform == _perp);
+        return m_Perps.Exists(p => p.m_AIEntity != null && p.m_AIEntity.transform == _perp);
     }
 
     public void RemovePerp(Transform _perp)

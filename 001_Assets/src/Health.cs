@@ -385,10 +385,6 @@ public class Health : NetworkBehaviour, IDamageReciever, ILoadSave, ICallback
 
 	private static IDamageReciever GetReceiver(Transform t)
 	{
-		if (t == null)
-		{
-			return null;
-		}
 		DamageReciever receiver = t.GetComponent<DamageReciever>();
 		if (receiver != null)
 		{
