@@ -2,8 +2,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
-/// Quest reaction that pings its relay beacons on the map, until the pings are removed; the ping
-/// flag is saved.
+/// Quest reaction that pings its relay beacons on the map, until the pings are removed.
 /// </summary>
 public class QRelayBeaconPings : QuestReaction, QRemovePings.IQ_GetPings
 {
@@ -12,17 +11,6 @@ public class QRelayBeaconPings : QuestReaction, QRemovePings.IQ_GetPings
 
 	public class SaveQRelayBeaconPings : SaveQuestReaction
 	{
-		public bool m_AddToPingList = true;
-
-		public SaveQRelayBeaconPings()
-		{
-		}
-
-		public SaveQRelayBeaconPings(int id, QRelayBeaconPings r)
-			: base(id, r.GetSavedActions())
-		{
-			m_AddToPingList = r.m_AddToPingList;
-		}
 	}
 
 	public List<Transform> GetPings()
@@ -55,20 +43,5 @@ public class QRelayBeaconPings : QuestReaction, QRemovePings.IQ_GetPings
 	public void RemovePings()
 	{
 		m_AddToPingList = false;
-	}
-
-	public override SaveQuestReaction ToSave(int id)
-	{
-		return new SaveQRelayBeaconPings(id, this);
-	}
-
-	public override void FromSave(SaveQuestReaction a)
-	{
-		base.FromSave(a);
-		SaveQRelayBeaconPings save = a as SaveQRelayBeaconPings;
-		if (save != null)
-		{
-			m_AddToPingList = save.m_AddToPingList;
-		}
 	}
 }

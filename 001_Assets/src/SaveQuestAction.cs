@@ -1,16 +1,6 @@
 /// <summary>
-/// Saved state of a quest action; m_ID is the index of the action within its reaction.
+/// Saved state of a quest action (a type of the saved game, SaveUIDDictionary).
 /// </summary>
 public class SaveQuestAction
 {
-	public int m_ID;
-
-	public SaveQuestAction()
-	{
-	}
-
-	public SaveQuestAction(int id)
-	{
-		m_ID = id;
-	}
 }
