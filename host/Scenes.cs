@@ -32,6 +32,7 @@ public static class Scenes
 		{ "m_LoginButtonContainer", new[] { typeof(Button), typeof(Text) } },
 		{ "m_InitializeButtonContainer", new[] { typeof(Button), typeof(Text) } },
 		{ "LightingManager", new[] { typeof(LogicUpdater) } },
+		{ "NavListManager", new[] { typeof(NavMeshAgent) } },
 		{ "sCamera", new[] { typeof(Camera), typeof(Fx_Ping) } },
 		{ "m_AmmoBox", new[] { typeof(UnityEngine.Networking.NetworkIdentity) } },
 		{ "PrefabButton", new[] { typeof(Button), typeof(Text), typeof(Image) } },
@@ -143,7 +144,7 @@ public static class Scenes
 	public static QuestElement BaseQuest;
 
 	// Scene 0: the loader with its canvas, texts, progress bar and the (inactive) event system.
-	public static void LoadFirst()
+	static void LoadFirst()
 	{
 		GameObject holder = new GameObject("Prefabs");
 		holder.SetActive(false);
@@ -174,8 +175,6 @@ public static class Scenes
 		ms_Characters.Clear();
 		foreach (Type t in ms_SceneManagers)
 			ms_Managers.Add(Child(t, t.Name, root.transform));
-		// The nav list manager scores its paths with an agent of its own.
-		root.GetComponentInChildren<NavListManager>(true).gameObject.AddComponent<NavMeshAgent>();
 		// The agents' prefabs, one a class, also the manager's by prefab index, and a civilian's.
 		AIWorld world = root.GetComponentInChildren<AIWorld>(true);
 		AgentAI[] agents = Array.ConvertAll(AgentAI.AgentClasses.ToArray(), c => Character<AgentAI>(c + "Prefab", GroupID.Resistance, WardrobeManager.WardrobeTypeGroups.StandardAgents[(int)c], ms_Agent));
@@ -206,7 +205,7 @@ public static class Scenes
 		turret.m_Light = Child<Light>("Light", turret.transform);
 		turret.m_LightShaft = Child<MeshRenderer>("LightShaft", turret.transform);
 		turret.m_LightShaft.sharedMaterial = new Material((Shader)null);
-		turret.m_MainBodyTurret = (TurretTracker)Fill(Child<TurretTracker>("MainBody", turret.transform), null, new List<Component>());
+		turret.m_MainBodyTurret = (TurretTracker)Fill(Child<TurretTracker>("MainBody", turret.transform));
 		turret.GetComponent<Weapons>().m_WeaponNodeRight = Child<Transform>("GunNode", turret.m_MainBodyTurret.transform);
 		// The agents' support drone, which their drone gear gives them.
 		FlyingSimpleDroneAI drone = Character<FlyingSimpleDroneAI>("SupportDronePrefab", GroupID.Resistance, WardrobeManager.WardrobeType.PlayerDroneAttack, new[] { typeof(FlyingSimpleDroneAI) });
@@ -244,8 +243,6 @@ public static class Scenes
 		root.GetComponentInChildren<ItemManager>(true).m_ItemDefinitions.Add(rifle);
 		foreach (Component armed in new Component[] { enemies[0].m_Prefab, enemies[1].m_Prefab, turret })
 			armed.GetComponent<Items>().m_DefaultItemIDs = new[] { rifle.m_ID };
-		// The effects' templates, one of each kind, blank.
-		root.GetComponentInChildren<EffectManager>(true).m_effectTemplates = Array.ConvertAll(Enum.GetNames(typeof(EffectManager.EffectID)), n => Prefab<Transform>(n));
 		// The names sheet is a data asset that is not here: plain names, the first five men's (the ones the game
 		// picks now and then for a man), the next five women's.
 		root.GetComponentInChildren<IdentityManager>(true).m_NamesXML = new TextAsset("<table><sheet name=\"FullNames\">" + string.Concat(Enumerable.Range(0, 10).Select(i => string.Format("<row name=\"{0}\"><cell name=\"first\">First{0}</cell><cell name=\"last\">Last{0}</cell><cell name=\"gender\">{1}</cell></row>", i, i < 5 ? "M" : "F"))) + "</sheet></table>");
@@ -253,7 +250,7 @@ public static class Scenes
 		root.GetComponentInChildren<EffectManager>(true).m_effectTemplates = Enumerable.Range(0, (int)EffectManager.EffectID.MAX).Select(i => Child<Transform>(((EffectManager.EffectID)i).ToString(), ms_Prefabs)).ToArray();
 		// The lighting of each district (blank values).
 		for (District d = District.RedLight; d < District.COUNT; d++)
-			((LightingSettings)Fill(Child<LightingSettings>(d.ToString(), root.GetComponentInChildren<LightingManager>(true).transform), null, new List<Component>())).m_District = d;
+			((LightingSettings)Fill(Child<LightingSettings>(d.ToString(), root.GetComponentInChildren<LightingManager>(true).transform))).m_District = d;
 		// The localisation sheet is a data asset that is not here: an empty sheet, so every text shows its token.
 		root.GetComponentInChildren<TextManager>(true).m_LocalisationXML = new TextAsset("<table/>");
 		UIManager ui = root.GetComponentInChildren<UIManager>(true);
@@ -287,9 +284,9 @@ public static class Scenes
 		// The loadout pages' slot panels; the gear panel holds a slot for each gear slot an agent may have, each one an
 		// item slot with its button.
 		MainLoadoutMenuUi loadout = ui.m_MainMenuUi.m_MainLoadOutMenuUi;
-		Fill(loadout.m_AugmentationPanelUi.m_SlotsContainer.m_Prefab.AddComponent<Assets.Scripts.ui.LoadOut.Augmentation.AugmentationSlotsPanelUi>(), null, new List<Component>());
+		Fill(loadout.m_AugmentationPanelUi.m_SlotsContainer.m_Prefab.AddComponent<Assets.Scripts.ui.LoadOut.Augmentation.AugmentationSlotsPanelUi>());
 		loadout.m_WeaponsPanelUi.m_SlotsContainer.m_Prefab.AddComponent<Assets.Scripts.ui.LoadOut.Weapons.WeaponSlotsPanelUi>();
-		Transform gear = Fill(loadout.m_GearPanelUi.m_SlotsContainer.m_Prefab.AddComponent<GearSlotPanelUi>(), null, new List<Component>()).transform;
+		Transform gear = Fill(loadout.m_GearPanelUi.m_SlotsContainer.m_Prefab.AddComponent<GearSlotPanelUi>()).transform;
 		ItemSlotUi itemSlot = Prefab<ItemSlotUi>("ItemSlotUi");
 		itemSlot.m_ButtonContainer.m_Prefab.AddComponent<Button>();
 		itemSlot.m_ButtonHighlightContainer.m_Prefab.AddComponent<Image>();
@@ -303,27 +300,27 @@ public static class Scenes
 		// prefab).
 		Transform map = ui.m_MainMenuUi.m_MapPanelUi.transform;
 		QuestListUi quests = Child<QuestListUi>("QuestListUi", map);
-		Dress(Fill(quests, null, new List<Component>()), quests.name);
+		Dress(Fill(quests), quests.name);
 		Serve(quests, quests);
-		Dress(Fill(Child<QuestDetailsUi>("QuestDetailsUi", map), null, new List<Component>()), "QuestDetailsUi");
+		Dress(Fill(Child<QuestDetailsUi>("QuestDetailsUi", map)), "QuestDetailsUi");
 		Fill(Child<QuestTrailUi>("QuestTrailUi", map), ms_Prefabs, new List<Component>());
 		// The model preview's default model: a body with its wardrobe.
 		ui.m_ModelPreviewManager.m_DefaultPreviewModelTemplate = Template("PreviewModel", new[] { typeof(Animator), typeof(Wardrobe) }).transform;
 		// The options page holds the key remapping list.
 		KeyboardMappingListUi keys = Child<KeyboardMappingListUi>("KeyboardMappingListUi", ui.m_MainMenuUi.m_SystemPanelUi.m_OptionsMenuPanelUi.transform);
-		Dress(Fill(keys, null, new List<Component>()), keys.name);
+		Dress(Fill(keys), keys.name);
 		Serve(keys, keys);
 		// The network manager's player prefab (fields of the engine's own types are not filled above).
 		GameObject player = Prefab<UnityEngine.Networking.NetworkIdentity>("SrGamePlayer").gameObject;
 		foreach (Type t in new[] { typeof(SrGamePlayer), typeof(Client), typeof(SrQuestManagerPlayer), typeof(SRChatNetworkPlayer) })
-			Fill(player.AddComponent(t), null, new List<Component>());
+			Fill(player.AddComponent(t));
 		network.playerPrefab = player;
 		// The chat of the game's screen, which the player's chat looks up, and the terminal window, whose commands the chat's
 		// command handler answers; the window takes the keys while it is selected.
-		Fill(Child<SRChat>("SRChat", root.transform), null, new List<Component>());
+		Fill(Child<SRChat>("SRChat", root.transform));
 		TextInputEvent terminal = Child<TextInputEvent>("TextInputEvent", root.transform);
 		terminal.m_HandleKeysWhenHasFocus = terminal.gameObject.AddComponent<WindowSelect>().gameObject;
-		Fill(terminal, null, new List<Component>());
+		Fill(terminal);
 		if (Runner != null)
 			Child<GameRunner>("GameRunner", root.transform).m_GameType = Runner.Value;
 		root.GetComponentInChildren<QuestManager>(true).m_BaseQuestTemplate = BaseQuest;
@@ -450,14 +447,14 @@ public static class Scenes
 		foreach (Type t in has)
 			go.AddComponent(t);
 		foreach (Component c in go.GetComponents<Component>())
-			Fill(c, null, new List<Component>());
+			Fill(c);
 		return go;
 	}
 
 	static T Prefab<T>(string name) where T : Component
 	{
 		T c = Child<T>(name, ms_Prefabs);
-		Fill(c, null, new List<Component>());
+		Fill(c);
 		return c;
 	}
 
@@ -469,7 +466,7 @@ public static class Scenes
 		{
 			if (ms_Has.TryGetValue(key, out Type[] has))
 				foreach (Type h in has)
-					Dress(Fill(content.AddComponent(h), null, new List<Component>()), h.Name);
+					Dress(Fill(content.AddComponent(h)), h.Name);
 			if (ms_Holds.TryGetValue(key, out Type[] holds))
 				foreach (Type h in holds)
 					Value(h, h.Name, c.transform, new List<Component> { c });
@@ -477,7 +474,7 @@ public static class Scenes
 			{
 				RectTransform template = ((ScrollListUi)Value(typeof(ScrollListUi), "ScrollListUi", content.transform, new List<Component>())).m_ListElement;
 				template.SetParent(ms_Prefabs, false);
-				Dress(Fill(template.gameObject.AddComponent(row), null, new List<Component>()), row.Name);
+				Dress(Fill(template.gameObject.AddComponent(row)), row.Name);
 			}
 		}
 		// The engine's own references that the game reads: a scroll view's content, an input field's placeholder.
@@ -486,6 +483,8 @@ public static class Scenes
 		if (c is InputField field)
 			field.placeholder = Child<Text>("Placeholder", c.transform);
 	}
+
+	static Component Fill(Component c) => Fill(c, null, new List<Component>());
 
 	// Fills the serialized fields left empty: references go to new objects under parent (null: under the component
 	// itself), to the component above that has the type or to the scene's manager of that type.

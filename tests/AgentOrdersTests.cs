@@ -26,13 +26,7 @@ public class AgentOrdersTests : GameTest
     [Fact]
     public void AGotoOrderRunsTheAgentThereWithTheCameraFollowingAndLeavesItIdle()
     {
-        AgentAI agent = StartWithSoldier(() =>
-        {
-            GameObject ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Ground") };
-            BoxCollider box = ground.AddComponent<BoxCollider>();
-            box.size = new Vector3(200f, 1f, 200f);
-            box.center = new Vector3(0f, -0.5f, 0f);
-        });
+        AgentAI agent = StartWithSoldier(PlaceGround);
         Vector3 to = new Vector3(20f, 0f, 10f);
         InputControl input = Manager.GetInputControl();
         Manager.GetCamera().RemoveFollow();
@@ -53,7 +47,7 @@ public class AgentOrdersTests : GameTest
         Assert.True(Manager.GetCamera().IsFollowing(agent.transform));
         // The camera's target sits on the ground, the agent a little above it.
         Assert.Equal((agent.transform.position.x, agent.transform.position.z), (Manager.GetCamera().GetTargetPos().x, Manager.GetCamera().GetTargetPos().z));
-        Assert.DoesNotContain("Exception: System.", m_Log.ToString());
+        Assert.Empty(Thrown());
     }
 
     [Fact]
@@ -126,6 +120,6 @@ public class AgentOrdersTests : GameTest
         Assert.Equal(1, skills.GetSkillData(7).CurrentLevel);
         Assert.Equal(0, skills.GetAgentSkillData(AgentAI.AgentClass.Soldier).m_AvailableSkillPoints);
         Assert.Equal(125f, agent.m_Health.GetMaxHealth(agent.m_Modifiers));
-        Assert.DoesNotContain("Exception: System.", m_Log.ToString());
+        Assert.Empty(Thrown());
     }
 }

@@ -11,11 +11,7 @@ public class BeaconAndDronesTests : GameTest
         AgentAI agent = Game();
         RelayBeacon beacon = Place("Beacon", agent.transform.position + Vector3.forward * 2f, b =>
         {
-            RelayBeacon r = b.GetComponent<RelayBeacon>();
-            r.m_InactiveMesh = new GameObject("InactiveMesh").transform;
-            r.m_ActiveMesh = new GameObject("ActiveMesh").transform;
-            r.m_Animation = b.GetComponent<Animation>();
-            r.m_SpawnPoints = new Transform[0];
+            Beacon(b, 0);
             Point(b.GetComponent<BasicInteractable>(), agent.transform.position);
         }, typeof(UID), typeof(Animation), typeof(RelayBeacon), typeof(BasicInteractable)).GetComponent<RelayBeacon>();
         Scenes.Frame();

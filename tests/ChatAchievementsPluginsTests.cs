@@ -21,13 +21,6 @@ public class TestModPlugin : ISrPlugin
 // The chat, the achievements and the add-ons in a game started as the host does.
 public class ChatAchievementsPluginsTests : GameTest
 {
-    static void PressReturn()
-    {
-        Input.SetKey(KeyCode.Return, true);
-        Frames(2);
-        Input.SetKey(KeyCode.Return, false);
-    }
-
     [Fact]
     public void AMessageTypedInTheChatReachesTheHostsChatLogAndTheTerminalAnswersItsCommands()
     {
@@ -35,9 +28,9 @@ public class ChatAchievementsPluginsTests : GameTest
         Scenes.Runner = GameRunner.GameType.MpLanHost;
         Scenes.Run(3000, PlayerUp, new string[0], new[] { "hello all" });
         Assert.True(PlayerUp());
-        PressReturn();
+        PressKey(KeyCode.Return);
         Assert.True(SRChat.IsChatting && SRChat.Get().m_InputField.text == "hello all");
-        PressReturn();
+        PressKey(KeyCode.Return);
         SRChatElement line = null;
         Assert.True(Until(() => (line = SRChat.Get().m_ChatPanel.GetComponentInChildren<SRChatElement>(true)) != null, 600), "nothing in the chat log");
         Assert.False(SRChat.IsChatting);
@@ -54,7 +47,7 @@ public class ChatAchievementsPluginsTests : GameTest
     }
 
     [Fact]
-    public void HackingTheOnlyAtmAwardsItsAchievementOnceOnThePlatformsService()
+    public void AnAgentHacksTheOnlyAtmWhichPaysIntoTheFundsAndAwardsItsAchievementOnceOnThePlatformsService()
     {
         // The achievements live as long as the program: this test starts with none unlocked.
         typeof(Manager).GetField("ms_Achievements", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
@@ -62,14 +55,22 @@ public class ChatAchievementsPluginsTests : GameTest
         ATM atm = Place("ATM", agent.transform.position + Vector3.forward, a =>
         {
             a.GetComponent<Hackable>().m_hackerLevelRequired = 0;
+            a.GetComponent<Hackable>().m_TimeToRemainHacked = -1f;
+            a.GetComponent<ATM>().m_ID = (int)ms_NextId;
             Point(a.GetComponent<BasicInteractable>(), agent.transform.position);
         }, typeof(UID), typeof(Hackable), typeof(BasicInteractable), typeof(ATM)).GetComponent<ATM>();
+        MoneyManager money = Manager.GetMoneyManager();
+        Assert.Equal(0f, money.CurrentBankSiphonTotal);
+
         agent.PushStateBasicInteract(atm.GetComponent<BasicInteractable>(), true, false, MoveType.RUN);
         Assert.True(Until(() => atm.m_IsHacked, 600), "the ATM is not hacked");
+        Assert.True(money.CurrentBankSiphonTotal > 0f);
         // The money manager checks them all again, as on loading a game.
-        Manager.GetMoneyManager().AwardAchievements();
+        money.AwardAchievements();
         Assert.Single(m_Log.ToString().Split('\n'), l => l.Contains("GOG:  UnlockAchievemnet ALL_ATMS_GAME"));
         Assert.Equal(" Achievements unlocked: 1", Manager.GetAchievements().GetDebug());
+        float funds = money.GetCurrentFunds();
+        Assert.True(Until(() => money.GetCurrentFunds() > funds, 1200), "no income");
     }
 
     [Fact]

@@ -1,4 +1,3 @@
-using System;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -17,10 +16,7 @@ public class CityAiTests : GameTest
     // the engine loads them.
     internal static Compound PlaceCompound(GroupID _group, int _patrols = 0)
     {
-        GameObject ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Ground") };
-        BoxCollider box = ground.AddComponent<BoxCollider>();
-        box.size = new Vector3(200f, 1f, 200f);
-        box.center = new Vector3(0f, -0.5f, 0f);
+        PlaceGround();
         GameObject compound = new GameObject("Compound");
         compound.SetActive(false);
         Compound c = compound.AddComponent<Compound>();
@@ -44,28 +40,8 @@ public class CityAiTests : GameTest
         go.transform.SetParent(_parent, false);
         go.AddComponent<UID>();
         BasicInteractable interaction = go.AddComponent<BasicInteractable>();
-        interaction.m_StartAnimTriggers = interaction.m_Anims = interaction.m_EndAnimTriggers = new string[0];
-        interaction.m_ListStartedInteraction = new System.Collections.Generic.List<uint>();
-        interaction.m_InteractionData.Add(new BasicInteractable.InteractionData { m_StartPoint = go.transform });
+        Point(interaction, go.transform.position);
         return interaction;
-    }
-
-    // Starts the game with the level; _place puts in the rest of the level once scene 1 is in. Returns the agent.
-    internal static AgentAI Start(Action _place)
-    {
-        Scenes.Runner = GameRunner.GameType.SinglePlayer;
-        bool placed = false;
-        Scenes.Run(3000, () =>
-        {
-            if (!placed && Manager.Exists())
-            {
-                placed = true;
-                PlaceLevel();
-                _place();
-            }
-            return AgentAI.GetAgents().Count > 0;
-        });
-        return AgentAI.GetAgents()[0];
     }
 
     // The squad manager outlives a game: squads of an earlier game have no members left (and its recent requests are
@@ -75,7 +51,7 @@ public class CityAiTests : GameTest
     [Fact]
     public void ACallForHelpBringsASquadOfTheCompoundOutOfItsSpawnPointToLookIntoThePlace()
     {
-        AgentAI agent = Start(() => PlaceCompound(GroupID.Corporate));
+        AgentAI agent = StartWithTheLevel(_ => PlaceCompound(GroupID.Corporate));
         Vector3 place = agent.transform.position;
         SquadManager.Get().RequestSquadsToLocation(place, 0.9f, 40f, 60f, GroupID.Corporate, true, true);
         Assert.True(Until(() => Reinforcements() != null));
@@ -102,7 +78,7 @@ public class CityAiTests : GameTest
     [Fact]
     public void APatrollingOfficerWhoSeesAnAgentHackLooksIntoItArrestsEscortsAndLetsTheAgentGo()
     {
-        AgentAI agent = Start(() => { });
+        AgentAI agent = StartWithTheLevel(null);
         Compound compound = PlaceCompound(GroupID.Police, 1);
         PlaceRoute(Vector3.zero, new Vector3(20f, 0f, 20f));
         AIEntity officer = null;
@@ -131,7 +107,7 @@ public class CityAiTests : GameTest
     [Fact]
     public void ACivilianWhoHearsAShotRunsFromIt()
     {
-        AgentAI agent = Start(() => PlaceCompound(GroupID.Corporate));
+        AgentAI agent = StartWithTheLevel(_ => PlaceCompound(GroupID.Corporate));
         CivilianAI civilian = Object.FindObjectOfType<CivilianAI>();
         Assert.True(Until(() => civilian.m_Stack.Find<StatePatrolGraph>() != null));
         float away = (civilian.transform.position - agent.transform.position).magnitude;
@@ -143,7 +119,7 @@ public class CityAiTests : GameTest
     public void ALevelsTurretSpawnerPlacesItsTurretOnceTheGameIsHosted()
     {
         TurretSpawner spawner = null;
-        Start(() =>
+        StartWithTheLevel(_ =>
         {
             PlaceCompound(GroupID.Corporate);
             GameObject go = new GameObject("TurretSpawner");
@@ -167,7 +143,7 @@ public class CityAiTests : GameTest
     [Fact]
     public void AnAgentWhoWalksIntoASecureAreaOfTheCorporationTrespassesAndAGuardWhoSeesItArrestsIt()
     {
-        AgentAI agent = Start(() =>
+        AgentAI agent = StartWithTheLevel(_ =>
         {
             for (int x = -4; x <= 4; x++)
                 for (int z = -4; z <= 4; z++)

@@ -28,16 +28,29 @@ public class CombatTests : GameTest
     // Runs frames until the agent's health has dipped (it regenerates).
     static bool Hurt(AgentAI _agent) => Until(() => _agent.m_Health.GetHealth() < 100f);
 
+    // The clip runs out mid-order: the agent reloads it, and the weapon, its target gone with the order, stays quiet
+    // after the reload (a target of "none" is none). Ordered again clip after clip, the agent shoots the guard down.
     [Fact]
-    public void AnAgentOrderedToAttackAGuardShootsItDownReloadingBetweenClips()
+    public void AnAgentOrderedToAttackAGuardReloadsItsEmptiedClipAndShootsTheGuardDownClipByClip()
     {
-        AgentAI agent = Armed(CityAiTests.Start(() => { }));
+        AgentAI agent = Armed(StartWithTheLevel(null));
         AIEntity guard = Enemy("GuardPrefab", agent.transform.position + Vector3.forward * 8f, Vector3.forward);
-        for (int clip = 0; clip < 15 && guard.m_Health.is_alive; clip++)
+        Manager.GetInputControl().SendShootCommand(guard.m_UID, agent.m_UID);
+        Assert.True(Until(() => agent.m_Stack.Find<StateReload>() != null));
+        Weapon rifle = agent.GetWeapon();
+        Assert.Equal(0, rifle.Get_current_bullets());
+        Assert.True(guard.m_Health.GetHealth() < 100f);
+        // The reload animation's end.
+        agent.AnimEvent("ReloadFinished");
+        Frames(60);
+        Assert.True(agent.m_Stack.IsEmpty());
+        Assert.Equal(rifle.Get_max_bullets(), rifle.Get_current_bullets());
+        Assert.False(rifle.IsShooting());
+
+        for (int clip = 1; clip < 15 && guard.m_Health.is_alive; clip++)
         {
             Manager.GetInputControl().SendShootCommand(guard.m_UID, agent.m_UID);
             Assert.True(Until(() => agent.m_Stack.Find<StateReload>() != null || !guard.m_Health.is_alive));
-            // The reload animation's end.
             agent.AnimEvent("ReloadFinished");
             Assert.True(Until(() => agent.m_Stack.IsEmpty()));
         }
@@ -45,31 +58,12 @@ public class CombatTests : GameTest
         Assert.Empty(Thrown());
     }
 
-    // The clip runs out mid-order: the agent reloads it, and the weapon, its target gone with the
-    // order, stays quiet after the reload (a target of "none" is none).
-    [Fact]
-    public void AnEmptiedClipIsReloadedAndTheWeaponThenStaysQuiet()
-    {
-        AgentAI agent = Armed(CityAiTests.Start(() => { }));
-        AIEntity guard = Enemy("GuardPrefab", agent.transform.position + Vector3.forward * 8f, Vector3.forward);
-        Manager.GetInputControl().SendShootCommand(guard.m_UID, agent.m_UID);
-        Assert.True(Until(() => agent.m_Stack.Find<StateReload>() != null));
-        Weapon rifle = agent.GetWeapon();
-        Assert.Equal(0, rifle.Get_current_bullets());
-        Assert.True(guard.m_Health.GetHealth() < 100f);
-        agent.AnimEvent("ReloadFinished");
-        Frames(60);
-        Assert.True(agent.m_Stack.IsEmpty());
-        Assert.Equal(rifle.Get_max_bullets(), rifle.Get_current_bullets());
-        Assert.False(rifle.IsShooting());
-    }
-
     // The police's squad comes out of its compound to look into the agent's place, where the agent opens fire on a guard
     // before it: the officer answers the agent's shooting by attacking it.
     [Fact]
     public void APoliceOfficerOfASquadWhoSeesTheAgentAttacksItWithItsOwnRifle()
     {
-        AgentAI agent = Armed(CityAiTests.Start(() => CityAiTests.PlaceCompound(GroupID.Police)));
+        AgentAI agent = Armed(StartWithTheLevel(_ => CityAiTests.PlaceCompound(GroupID.Police)));
         SquadManager.Get().RequestSquadsToLocation(agent.transform.position, 0.9f, 40f, 1f, GroupID.Police, true, true);
         Assert.True(Until(() => CityAiTests.Reinforcements() != null && CityAiTests.Reinforcements().GetLeader().m_Stack.Find<StateBasicInteraction>() == null));
         AIEntity officer = CityAiTests.Reinforcements().GetLeader();
@@ -82,7 +76,7 @@ public class CombatTests : GameTest
     [Fact]
     public void APoweredTurretShootsBackAtAnAgentThatFiresAtItAndReloads()
     {
-        AgentAI agent = Armed(CityAiTests.Start(() =>
+        AgentAI agent = Armed(StartWithTheLevel(_ =>
         {
             CityAiTests.PlaceCompound(GroupID.Corporate);
             GameObject generator = new GameObject("Generator");

@@ -39,7 +39,7 @@ public abstract class GameTest : IDisposable
 
     // The game's static events outlive the objects that subscribed to them (some never unsubscribe, as they live
     // as long as the game): the next test must not call the objects that the start made and Reset destroyed.
-    internal static void DropHandlersOfDestroyedObjects()
+    static void DropHandlersOfDestroyedObjects()
     {
         foreach (Type type in typeof(Manager).Assembly.GetTypes())
         {
@@ -91,6 +91,14 @@ public abstract class GameTest : IDisposable
             Scenes.Frame();
     }
 
+    // A key held over two frames, then let go.
+    internal static void PressKey(KeyCode _key)
+    {
+        Input.SetKey(_key, true);
+        Frames(2);
+        Input.SetKey(_key, false);
+    }
+
     internal static void Click(Button button)
     {
         button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
@@ -100,32 +108,46 @@ public abstract class GameTest : IDisposable
     // spawns a civilian at the start of a game.
     internal static RelayBeacon PlaceLevel()
     {
-        GameObject go = new GameObject("RelayBeacon");
-        go.SetActive(false);
-        go.transform.position = new Vector3(10f, 0f, 10f);
-        go.AddComponent<UID>();
-        RelayBeacon beacon = go.AddComponent<RelayBeacon>();
-        beacon.m_StartActivated = true;
-        beacon.m_InactiveMesh = new GameObject("InactiveMesh").transform;
-        beacon.m_ActiveMesh = new GameObject("ActiveMesh").transform;
-        beacon.m_Animation = go.AddComponent<Animation>();
-        beacon.m_SpawnPoints = new Transform[3];
-        for (int i = 0; i < beacon.m_SpawnPoints.Length; i++)
+        RelayBeacon beacon = Place("RelayBeacon", new Vector3(10f, 0f, 10f), go =>
         {
-            beacon.m_SpawnPoints[i] = new GameObject("SpawnPoint").transform;
-            beacon.m_SpawnPoints[i].SetParent(go.transform, false);
-            beacon.m_SpawnPoints[i].localPosition = new Vector3(i * 2f, 0f, 2f);
-        }
-        go.SetActive(true);
+            Beacon(go, 3);
+            go.GetComponent<RelayBeacon>().m_StartActivated = true;
+        }, typeof(UID), typeof(Animation), typeof(RelayBeacon)).GetComponent<RelayBeacon>();
         SpawnPrefabAtStart civilian = new GameObject("CivilianSpawn").AddComponent<SpawnPrefabAtStart>();
         civilian.m_Prefab = Manager.GetAIWorld().m_CivTemplate[0].gameObject;
         civilian.m_NetworkSpawn = true;
         return beacon;
     }
 
+    // What a level's relay beacon (on _go, with its animation) holds: its meshes and _spawnPoints spawn points in a row
+    // before it.
+    internal static void Beacon(GameObject _go, int _spawnPoints)
+    {
+        RelayBeacon beacon = _go.GetComponent<RelayBeacon>();
+        beacon.m_InactiveMesh = new GameObject("InactiveMesh").transform;
+        beacon.m_ActiveMesh = new GameObject("ActiveMesh").transform;
+        beacon.m_Animation = _go.GetComponent<Animation>();
+        beacon.m_SpawnPoints = new Transform[_spawnPoints];
+        for (int i = 0; i < _spawnPoints; i++)
+        {
+            beacon.m_SpawnPoints[i] = new GameObject("SpawnPoint").transform;
+            beacon.m_SpawnPoints[i].SetParent(_go.transform, false);
+            beacon.m_SpawnPoints[i].localPosition = new Vector3(i * 2f, 0f, 2f);
+        }
+    }
+
+    // A level's ground: a box collider on the ground layer whose top is at height 0.
+    internal static void PlaceGround()
+    {
+        GameObject ground = new GameObject("Ground") { layer = LayerMask.NameToLayer("Ground") };
+        BoxCollider box = ground.AddComponent<BoxCollider>();
+        box.size = new Vector3(200f, 1f, 200f);
+        box.center = new Vector3(0f, -0.5f, 0f);
+    }
+
     // A single-player game started by the game runner with the level's beacon (_place puts in the rest of the level once
-    // scene 1 is in), run until the owned agent stands there and _ready holds for it; returns the agent.
-    internal static AgentAI StartWithTheLevel(Action<RelayBeacon> _place, Func<AgentAI, bool> _ready)
+    // scene 1 is in), run until the owned agent stands there and _ready, if given, holds for it; returns the agent.
+    internal static AgentAI StartWithTheLevel(Action<RelayBeacon> _place, Func<AgentAI, bool> _ready = null)
     {
         Scenes.Runner = GameRunner.GameType.SinglePlayer;
         bool placed = false;
@@ -137,7 +159,7 @@ public abstract class GameTest : IDisposable
                 placed = true;
                 _place?.Invoke(beacon);
             }
-            return AgentAI.GetAgents().Count > 0 && _ready(AgentAI.GetAgents()[0]);
+            return AgentAI.GetAgents().Count > 0 && (_ready == null || _ready(AgentAI.GetAgents()[0]));
         });
         return AgentAI.GetAgents()[0];
     }

@@ -6,10 +6,8 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
-// Drives the game's AI, damage, item, quest, time and faction rules on the engine stand-in. Scene
-// content the stand-in cannot give (prefabs, nav mesh, effect materials) is left out: DamageSphere
-// (needs its effect manager's materials and the global decal object), Weapons/WeaponManager ammo and
-// reload (need weapon prefabs), ItemManager.AquireItem (needs the player's agents).
+// The rules that the game's AI, damage, items, quests and factions rest on (the state stack, events, damage and
+// modifiers, quests, squads, the cover grid), each driven with the few managers it needs, set up as a level's objects.
 [Collection("Engine")]
 public class GameplayTests : IDisposable
 {

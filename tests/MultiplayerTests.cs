@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.Networking;
+using UnityEngine.UI;
 using Xunit;
 
 public class MultiplayerTests : GameTest
@@ -39,11 +40,12 @@ public class MultiplayerTests : GameTest
         Assert.True(NetworkServer.AddExternalConnection(remote));
         Network.OnServerReady(remote);
         Network.OnServerAddPlayer(remote, 0);
-        IGamePlayer player = Network.PlayerManager.RemotePlayers.Single();
+        Assert.Single(Network.PlayerManager.RemotePlayers);
 
-        // The players list has no rows yet in the host's scene: the kick goes through the game's own call behind
-        // a row's kick button, confirmed in its message box.
-        Manager.Get().DoKickPlayer(player);
+        // The host kicks the player from its row of the players list, and confirms in the message box.
+        Manager.GetUIManager().ShowPlayersUi();
+        Frames(2);
+        Click(Manager.GetUIManager().m_PlayersUi.GetComponentsInChildren<Button>().Single(b => b.GetComponentInChildren<Text>().text.Contains("MP_KICK")));
         Frames(2);
         Click(UnityEngine.Object.FindObjectOfType<InputBoxUi>().OkButton);
         Frames(2);

@@ -270,6 +270,7 @@ public class NetworkAndSaveTests : IDisposable
         // Without a user every slot is the one save file from before user folders.
         Assert.True(new SaveGame(new List<InputControl.PlayerEntity>(), 0f, 0, 0).Save(5));
         Assert.True(File.Exists(Path.Combine(Application.persistentDataPath, "savegame.xml")));
+        Assert.Equal(SaveGame.LegacySlot, Assert.Single(SaveGame.GetSaveSlots()).SlotId);
 
         SaveGame.CurrentUser = SaveGame.CreateUser("alice");
         Assert.Null(SaveGame.Load(3));

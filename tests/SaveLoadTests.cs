@@ -23,21 +23,6 @@ public class SaveLoadTests : GameTest
         m_DataHome.Delete(true);
     }
 
-    // A relay beacon placed as a level places one (with its static id).
-    static RelayBeacon Beacon()
-    {
-        GameObject go = new GameObject("RelayBeacon");
-        go.SetActive(false);
-        go.AddComponent<UID>().m_StaticUniqueID = 4242;
-        RelayBeacon beacon = go.AddComponent<RelayBeacon>();
-        beacon.m_ActiveMesh = new GameObject("ActiveMesh").transform;
-        beacon.m_InactiveMesh = new GameObject("InactiveMesh").transform;
-        beacon.m_Animation = go.AddComponent<Animation>();
-        beacon.m_SpawnPoints = new Transform[0];
-        go.SetActive(true);
-        return beacon;
-    }
-
     static SaveGameListElementUi Row(LoadSavePanelUi page, int slot)
     {
         for (int i = 0; i < page.SaveGameListUi.ItemCount; i++)
@@ -76,9 +61,9 @@ public class SaveLoadTests : GameTest
         items.AddResearcher(500);
         Assert.True(skills.SpendSkillPoints(AgentAI.AgentClass.Soldier, 3));
         int skillPoints = skills.GetAgentSkillData(AgentAI.AgentClass.Soldier).m_AvailableSkillPoints;
-        // A clone (made from a character, it needs the characters' prefabs and names that scene 1 doesn't hold yet).
+        // A clone in the clone manager's list.
         clones.m_Cloneables.Add(new CloneableData(7));
-        RelayBeacon beacon = Beacon();
+        RelayBeacon beacon = Place("RelayBeacon", Vector3.zero, go => Beacon(go, 0), typeof(UID), typeof(Animation), typeof(RelayBeacon)).GetComponent<RelayBeacon>();
         Frames(1);
         beacon.InteractionEnd(null);
         Assert.True(beacon.IsActive());
@@ -118,12 +103,5 @@ public class SaveLoadTests : GameTest
         Assert.True(GameUp());
         Assert.False(Manager.ptr.IsLoading());
         Assert.True(progression.HasKey(SecurityKey.Checkpoint_to_GRID));
-    }
-
-    [Fact]
-    public void WithoutAUserTheOneSaveFileIsTheOnlySlot()
-    {
-        SaveGame.CurrentUser = null;
-        Assert.Equal(SaveGame.LegacySlot, Assert.Single(SaveGame.GetSaveSlots()).SlotId);
     }
 }

@@ -40,9 +40,7 @@ public class ScreensTests : GameTest
         Assert.True(Until(() => (zoomIn = UnityEngine.Object.FindObjectsOfType<KeyboardMappingListElementUi>().FirstOrDefault(row => row.KeyRemap.m_ID == "ZoomIn")) != null));
         Click(zoomIn.m_KeyCodeButton.Button);
         // The new key must have a name: the empty localisation sheet names none but "=".
-        Input.SetKey(KeyCode.Equals, true);
-        Frames(2);
-        Input.SetKey(KeyCode.Equals, false);
+        PressKey(KeyCode.Equals);
         Click(zoomIn.GetComponentInParent<KeyboardMappingListUi>().m_SaveButton.Button);
 
         DebugOptions.LoadOptions();

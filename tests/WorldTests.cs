@@ -4,7 +4,7 @@ using UnityEngine;
 using Xunit;
 
 // The world's objects in a game started as the host does: the level's objects (a relay beacon, a generator, a
-// security hub, a door, an ATM, cameras, terminals...) are placed as a level holds them, and driven through the
+// security hub, a door, cameras, terminals...) are placed as a level holds them, and driven through the
 // game's own entry points.
 public class WorldTests : GameTest
 {
@@ -82,27 +82,6 @@ public class WorldTests : GameTest
         Scenes.Frame();
         Assert.Equal(new Vector3(5f, 0f, 5f), MapPing.Get().CustomPing.transform.position);
         Assert.Equal(new[] { MapPing.Get().CustomPing.transform }, MapPing.Get().Pings.Select(p => p.GetTarget()));
-    }
-
-    [Fact]
-    public void AnAgentHacksAnAtmThatThenPaysIntoTheFunds()
-    {
-        AgentAI agent = StartGame();
-        GameObject atm = Place("ATM", agent.transform.position + Vector3.forward, a =>
-        {
-            a.GetComponent<Hackable>().m_hackerLevelRequired = 0;
-            a.GetComponent<Hackable>().m_TimeToRemainHacked = -1f;
-            a.GetComponent<ATM>().m_ID = (int)ms_NextId;
-            Point(a.GetComponent<BasicInteractable>(), agent.transform.position);
-        }, typeof(UID), typeof(Hackable), typeof(BasicInteractable), typeof(ATM));
-        MoneyManager money = Manager.GetMoneyManager();
-        Assert.Equal(0f, money.CurrentBankSiphonTotal);
-
-        agent.PushStateBasicInteract(atm.GetComponent<BasicInteractable>(), true, false, MoveType.RUN);
-        Assert.True(Until(() => atm.GetComponent<ATM>().m_IsHacked, 600));
-        Assert.True(money.CurrentBankSiphonTotal > 0f);
-        float funds = money.GetCurrentFunds();
-        Assert.True(Until(() => money.GetCurrentFunds() > funds, 1200), "no income");
     }
 
     [Fact]

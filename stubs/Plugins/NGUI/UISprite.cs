@@ -10,17 +10,12 @@ public class UISprite : MonoBehaviour
     public enum Type
     {
         Simple,
-        Sliced,
-        Tiled,
         Filled
     }
 
     public enum FillDirection
     {
         Horizontal,
-        Vertical,
-        Radial90,
-        Radial180,
         Radial360
     }
 
