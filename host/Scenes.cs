@@ -69,6 +69,10 @@ public static class Scenes
 		{ "m_QuestDescriptionDataContainer", new[] { typeof(QuestDescriptionDataListUi) } },
 		{ "m_BreadCrumbButton", new[] { typeof(Text) } },
 		{ "m_PointerText", new[] { typeof(Text) } },
+		{ "m_CurrentSkillInfoUi", new[] { typeof(Assets.Scripts.ui.LoadOut.Skills.SkillInfoUi) } },
+		{ "m_NextSkillInfoUi", new[] { typeof(Assets.Scripts.ui.LoadOut.Skills.SkillInfoUi) } },
+		{ "m_SkillsListContainer", new[] { typeof(Assets.Scripts.ui.LoadOut.Skills.SkillsListUi), typeof(Assets.Scripts.ui.LoadOut.Skills.AvailableSkillsDataSource) } },
+		{ "m_AvailableSkillPointsContainer", new[] { typeof(AvailableSkillPointsUi) } },
 	};
 	static readonly Dictionary<string, Type[]> ms_Holds = new Dictionary<string, Type[]>
 	{
@@ -96,6 +100,7 @@ public static class Scenes
 		{ "ColorPalletListUi", Game("ClothingColorPaletteElementUi") },
 		{ "WardrobeTypeListUi", typeof(WardrobeTypeListElementUi) },
 		{ "QuestListUi", typeof(QuestListItemUi) },
+		{ "m_SkillsListContainer", Game("Assets.Scripts.ui.LoadOut.Skills.SkillsElementUi") },
 	};
 
 	// Fields whose object in the scene is of a type under the one declared, by the field's name.
@@ -322,10 +327,36 @@ public static class Scenes
 		TextInputEvent terminal = Child<TextInputEvent>("TextInputEvent", root.transform);
 		terminal.m_HandleKeysWhenHasFocus = terminal.gameObject.AddComponent<WindowSelect>().gameObject;
 		Fill(terminal);
+		SkillAndStoryRecords(root.transform);
 		if (Runner != null)
 			Child<GameRunner>("GameRunner", root.transform).m_GameType = Runner.Value;
 		root.GetComponentInChildren<QuestManager>(true).m_BaseQuestTemplate = BaseQuest;
 		root.SetActive(true);
+	}
+
+	// The plainest skill, stories and messages: one skill of the soldier's, of one level that adds to its health, which
+	// the skills page lists beside its data source; one story of the district a level without compounds lies in (none),
+	// unlocked only on reaching the boss fight, so that a data terminal releases it; one story line under the message
+	// manager (where the manager looks for its messages) with one message, the tutorial that fast travel delivers.
+	static void SkillAndStoryRecords(Transform root)
+	{
+		SkillManager.SkillData skill = new SkillManager.SkillData { m_ID = 1, m_Name = "Toughness", m_Description = "TOUGHNESS", m_AgentClass = AgentAI.AgentClass.Soldier, m_AvailableFor_ALPHA_BETA_EARLYACCESS = true };
+		skill.m_PersistantData = new SkillManager.SkillLevelData { m_Modifiers = new ModifierData5L[0], m_AbilityIDs = new List<int>() };
+		skill.m_LevelData = new[] { new SkillManager.SkillLevelData { m_Modifiers = new[] { new ModifierData5L { m_Type = ModifierType.HealthOffset, m_Ammount = 25f } }, m_AbilityIDs = new List<int>() } };
+		root.GetComponentInChildren<SrNetworkManager>(true).m_SkillManagerTemplate.m_SkillDefinitions.Add(skill);
+		GameObject skills = root.GetComponentInChildren<UIManager>(true).m_MainMenuUi.m_MainLoadOutMenuUi.m_SkillsPanelUi.m_SkillsListContainer.m_Prefab;
+		skills.GetComponent<Assets.Scripts.ui.LoadOut.Skills.SkillsListUi>().m_DataSourceGameObject = skills;
+		InfoManager info = root.GetComponentInChildren<InfoManager>(true);
+		info.m_InfoData.Add(new InfoManager.InfoData(1) { m_Type = InfoManager.InfoType.Story, m_Name = "STORY", m_Text = "STORY_TEXT", m_PreReq_DistrictToEnter = District.BossFight, m_InfoIDsToUnlock = new List<int>() });
+		info.m_NextStoryIDs[(int)District.NONE] = 1;
+		MessageManager messages = root.GetComponentInChildren<MessageManager>(true);
+		messages.m_Stories.transform.SetParent(messages.transform, false);
+		StoryLine story = Child<StoryLine>("Tutorial", messages.m_Stories.transform);
+		story.m_StoryLineTitleToken = "STORY_TUTE_TITLE";
+		Messaging.GameMessage tutorial = Child<Messaging.GameMessage>("FastTravelTutorial", story.transform);
+		tutorial.m_MessageHeadingToken = "STORY_TUTE_FAST_TRAVEL_TITLE";
+		tutorial.m_MessageToken = "STORY_TUTE_FAST_TRAVEL_TEXT";
+		tutorial.MessageId = 1;
 	}
 
 	// A list that is its own data source, and the object that takes its events.

@@ -99,25 +99,27 @@ public class AgentOrdersTests : GameTest
     }
 
     [Fact]
-    public void XpFromTheAgentGivesAPointThatASkillSpendsOnItsHealthModifier()
+    public void XpFromTheAgentGivesAPointThatASkillBoughtOnTheSkillsPageSpendsOnItsHealthModifier()
     {
-        AgentAI agent = StartWithSoldier(() =>
-        {
-            // The runner's cheat would award every skill: here the player earns them.
-            UnityEngine.Object.FindObjectOfType<GameRunner>().m_AwardAllSkills = false;
-            SkillManager.SkillData toughness = new SkillManager.SkillData { m_ID = 7, m_AgentClass = AgentAI.AgentClass.Soldier };
-            toughness.m_PersistantData = new SkillManager.SkillLevelData { m_Modifiers = new ModifierData5L[0], m_AbilityIDs = new List<int>() };
-            toughness.m_LevelData = new[] { new SkillManager.SkillLevelData { m_Modifiers = new[] { new ModifierData5L { m_Type = ModifierType.HealthOffset, m_Ammount = 25f } }, m_AbilityIDs = new List<int>() } };
-            Manager.GetNetworkManager().m_SkillManagerTemplate.m_SkillDefinitions.Add(toughness);
-        });
+        // The runner's cheat would award every skill: here the player earns them.
+        AgentAI agent = StartWithSoldier(() => UnityEngine.Object.FindObjectOfType<GameRunner>().m_AwardAllSkills = false);
         SkillManager skills = Manager.GetSkillManager();
         Assert.Equal(100f, agent.m_Health.GetMaxHealth(agent.m_Modifiers));
         agent.GetComponent<Skills>().AddXP(skills.GetXPRequired(0));
         Frames(5);
         Assert.Equal(1, skills.GetAgentSkillData(AgentAI.AgentClass.Soldier).m_AvailableSkillPoints);
-        Manager.LocalPlayer.ClientAddSkillLevel(7);
+
+        Manager.GetUIManager().DoToggleMainMenu();
+        Assert.True(Until(() => GameTest.Menu.IsVisible()));
+        GameTest.Menu.ShowLoadOut();
+        GameTest.Menu.MainLoadOutMenuUi.ShowSkills();
+        Assets.Scripts.ui.LoadOut.Skills.SkillsPanelUi page = GameTest.Menu.MainLoadOutMenuUi.m_SkillsPanelUi;
+        ListElementUi<SkillManager.SkillData> row = null;
+        Assert.True(Until(() => (row = page.GetComponentInChildren<ListElementUi<SkillManager.SkillData>>()) != null));
+        Click(row.m_Button);
+        Click(page.AssignButton);
         Frames(1);
-        Assert.Equal(1, skills.GetSkillData(7).CurrentLevel);
+        Assert.Equal(1, skills.GetSkillData(1).CurrentLevel);
         Assert.Equal(0, skills.GetAgentSkillData(AgentAI.AgentClass.Soldier).m_AvailableSkillPoints);
         Assert.Equal(125f, agent.m_Health.GetMaxHealth(agent.m_Modifiers));
         Assert.Empty(Thrown());

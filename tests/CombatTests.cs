@@ -25,8 +25,9 @@ public class CombatTests : GameTest
         return enemy;
     }
 
-    // Runs frames until the agent's health has dipped (it regenerates).
-    static bool Hurt(AgentAI _agent) => Until(() => _agent.m_Health.GetHealth() < 100f);
+    // Runs frames until the agent's health has dipped below its full health (it regenerates; the runner's cheat gives the
+    // soldier scene 1's skill, which adds to it).
+    static bool Hurt(AgentAI _agent) => Until(() => _agent.m_Health.GetHealth() < _agent.m_Health.GetMaxHealth(_agent.m_Modifiers));
 
     // The clip runs out mid-order: the agent reloads it, and the weapon, its target gone with the order, stays quiet
     // after the reload (a target of "none" is none). Ordered again clip after clip, the agent shoots the guard down.

@@ -85,18 +85,8 @@ public class ScreensTests : GameTest
     public void ADeliveredMessageIsListedOnTheMailPageAndOpensFromItsRow()
     {
         StartSinglePlayer();
-        // A level's story line with one message, under the message manager.
-        GameObject stories = new GameObject("Stories");
-        stories.transform.SetParent(Manager.GetMessageManager().transform);
-        StoryLine story = new GameObject("Story").AddComponent<StoryLine>();
-        story.transform.SetParent(stories.transform);
-        story.m_StoryLineTitleToken = "STORY_TITLE";
-        GameMessage message = new GameObject("Message").AddComponent<GameMessage>();
-        message.transform.SetParent(story.transform);
-        message.m_MessageHeadingToken = "MESSAGE_HEADING";
-        message.m_MessageToken = "MESSAGE_TEXT";
-        message.MessageId = 1;
-        Manager.GetMessageManager().m_Stories = stories;
+        // Scene 1's story message, delivered.
+        GameMessage message = Manager.GetMessageManager().AllMessages().Single();
         Manager.GetMessageManager().DeliverMessage(message);
 
         Manager.GetUIManager().ShowMail();
@@ -104,7 +94,8 @@ public class ScreensTests : GameTest
         ListElementUi<GameMessageData> row = null;
         Assert.True(Until(() => (row = UnityEngine.Object.FindObjectsOfType<ListElementUi<GameMessageData>>().FirstOrDefault()) != null));
         Click(row.m_Button);
-        Assert.Contains("MESSAGE_HEADING", mail.MailMessageUi.m_MessageHeading.text);
-        Assert.True(Manager.GetMessageManager().GetMessageData(1).IsRead());
+        Assert.Contains(message.m_MessageHeadingToken, mail.MailMessageUi.m_MessageHeading.text);
+        Assert.True(Manager.GetMessageManager().GetMessageData(message.MessageId).IsRead());
+        Assert.Empty(Thrown());
     }
 }

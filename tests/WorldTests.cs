@@ -123,15 +123,14 @@ public class WorldTests : GameTest
     public void AnAgentUsingADataTerminalReleasesTheDistrictsNextStory()
     {
         AgentAI agent = StartGame();
-        InfoManager.InfoData story = new InfoManager.InfoData(700) { m_Type = InfoManager.InfoType.Story, m_PreReq_DistrictToEnter = District.BossFight };
-        Manager.GetInfoManager().m_InfoData.Add(story);
-        Manager.GetInfoManager().m_NextStoryIDs[(int)TileMap.Get().GetDistrict(agent.transform.position)] = story.m_ID;
+        InfoManager.InfoData story = Manager.GetInfoManager().GetInfoData(1);
         GameObject terminal = Place("DataTerminal", agent.transform.position + Vector3.forward,
             t => Point(t.GetComponent<BasicInteractable>(), agent.transform.position), typeof(UID), typeof(BasicInteractable), typeof(InformationTerminal));
 
         Assert.False(story.m_Purchased);
         agent.PushStateBasicInteract(terminal.GetComponent<BasicInteractable>(), true, false, MoveType.RUN);
         Assert.True(Until(() => story.m_Purchased, 600));
+        Assert.Empty(Thrown());
     }
 
     [Fact]
@@ -139,11 +138,6 @@ public class WorldTests : GameTest
     {
         AgentAI agent = StartGame();
         RelayBeacon far = UnityEngine.Object.Instantiate(m_Beacon.gameObject, new Vector3(200f, 0f, 200f), Quaternion.identity).GetComponent<RelayBeacon>();
-        // The story's message that explains fast travel the first time.
-        Messaging.GameMessage tutorial = new GameObject("FastTravelTutorial").AddComponent<Messaging.GameMessage>();
-        tutorial.transform.SetParent(Manager.GetMessageManager().m_Stories.transform, false);
-        tutorial.m_MessageHeadingToken = "STORY_TUTE_FAST_TRAVEL_TITLE";
-        tutorial.MessageId = 1;
         Scenes.Frame();
 
         // A click on the beacon selects it (it carries no collider for the input control's ray here).
@@ -154,7 +148,9 @@ public class WorldTests : GameTest
         Click(ui.m_TeleportAllButton);
         Assert.Contains(agent.transform.position, far.m_SpawnPoints.Select(p => p.position));
         Assert.True(far.AtSpawnPoint(agent));
-        Assert.True(Manager.GetMessageManager().Delivered(tutorial));
+        // The story's message that explains fast travel the first time.
+        Assert.True(Manager.GetMessageManager().Delivered(Manager.GetMessageManager().FindMessageWithHeadingToken("STORY_TUTE_FAST_TRAVEL_TITLE")));
+        Assert.Empty(Thrown());
     }
 
     [Fact]
