@@ -110,10 +110,10 @@ public class AgentOrdersTests : GameTest
         Assert.Equal(1, skills.GetAgentSkillData(AgentAI.AgentClass.Soldier).m_AvailableSkillPoints);
 
         Manager.GetUIManager().DoToggleMainMenu();
-        Assert.True(Until(() => GameTest.Menu.IsVisible()));
-        GameTest.Menu.ShowLoadOut();
-        GameTest.Menu.MainLoadOutMenuUi.ShowSkills();
-        Assets.Scripts.ui.LoadOut.Skills.SkillsPanelUi page = GameTest.Menu.MainLoadOutMenuUi.m_SkillsPanelUi;
+        Assert.True(Until(() => Menu.IsVisible()));
+        Menu.ShowLoadOut();
+        Menu.MainLoadOutMenuUi.ShowSkills();
+        Assets.Scripts.ui.LoadOut.Skills.SkillsPanelUi page = Menu.MainLoadOutMenuUi.m_SkillsPanelUi;
         ListElementUi<SkillManager.SkillData> row = null;
         Assert.True(Until(() => (row = page.GetComponentInChildren<ListElementUi<SkillManager.SkillData>>()) != null));
         Click(row.m_Button);
