@@ -75,8 +75,8 @@ public static class Scenes
 		{ "m_CameraAssemblyTemplate", new[] { typeof(Camera) } },
 		{ "m_HudLayout", new[] { typeof(AgentsHudUi), typeof(Popup) } },
 	};
-	// Objects that hold a scroll list, with the component that the game looks for on the list's rows (on its row
-	// template, a prefab).
+	// Objects that hold a scroll list, or are a list that does not scroll, with the component that the game looks for
+	// on the list's rows (on its row template, a prefab).
 	static readonly Dictionary<string, Type> ms_Rows = new Dictionary<string, Type>
 	{
 		{ "ColorListUi", typeof(ColorListElementUi) },
@@ -96,6 +96,7 @@ public static class Scenes
 		{ "ColorPalletListUi", Game("ClothingColorPaletteElementUi") },
 		{ "WardrobeTypeListUi", typeof(WardrobeTypeListElementUi) },
 		{ "QuestListUi", typeof(QuestListItemUi) },
+		{ "m_ServerListUiContainer", Game("Assets.Scripts.ui.MainMenu.Multiplayer.GameServerListElementUi") },
 	};
 
 	// Fields whose object in the scene is of a type under the one declared, by the field's name.
@@ -473,7 +474,7 @@ public static class Scenes
 					Value(h, h.Name, c.transform, new List<Component> { c });
 			if (ms_Rows.TryGetValue(key, out Type row))
 			{
-				RectTransform template = ((ScrollListUi)Value(typeof(ScrollListUi), "ScrollListUi", content.transform, new List<Component>())).m_ListElement;
+				RectTransform template = c is NonScrollListUi rows ? rows.m_ListElement : ((ScrollListUi)Value(typeof(ScrollListUi), "ScrollListUi", content.transform, new List<Component>())).m_ListElement;
 				template.SetParent(ms_Prefabs, false);
 				Dress(Fill(template.gameObject.AddComponent(row)), row.Name);
 			}

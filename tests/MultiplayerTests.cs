@@ -70,4 +70,22 @@ public class MultiplayerTests : GameTest
             ((List<string>)typeof(Utils).GetField("ms_ExtraCommandLineArgs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         }
     }
+
+    [Fact]
+    public void ARelayHostsGameIsListedOnItsOwnServerListsInternetScope()
+    {
+        // The relay match is made, and the game goes on, once the relay's ping times out (five seconds of real time).
+        Scenes.Runner = GameRunner.GameType.MpRsHost;
+        int frames = Scenes.Run(200000, PlayerUp);
+        Assert.True(PlayerUp(), "no hosted game with its local player after " + frames + " frames");
+
+        // The host opens the server list, on its Internet scope.
+        Manager.GetUIManager().DoShowMainMenu(true);
+        Menu.ShowLoginPanel();
+        Menu.UserLoginUi.ShowGameServerPanel();
+        NonScrollListUi rows = Menu.UserLoginUi.GameServerPanelUi.ServerListUi;
+        Assert.True(Until(() => rows.Count() > 0), "no row");
+        Assert.Equal(DebugOptions.GetUser().m_MPServerName, rows.GetElement(0).GetComponentInChildren<Text>().text);
+        Assert.Empty(Thrown());
+    }
 }

@@ -5,9 +5,12 @@ namespace UnityEngine.Networking
 	{
 		public enum FilterLevel
 		{
+			Developer = 0,
 			Debug = 1,
 			Info = 2,
 			Warn = 3,
+			Error = 4,
+			Fatal = 5,
 		}
 
 		public static int currentLogLevel = (int)FilterLevel.Info;

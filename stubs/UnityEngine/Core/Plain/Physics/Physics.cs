@@ -1,6 +1,6 @@
 // Part of the engine stand-in: the physics queries (plain: nothing is simulated; a ray hits the enabled box colliders,
-// as a level's ground, and character controllers, as the characters' capsules, of its layers in its way; the other
-// casts hit nothing).
+// as a level's ground, and character controllers, as the characters' capsules, of its layers in its way, and an
+// overlap sphere finds those of its layers that it touches; the other casts hit nothing).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -43,17 +43,10 @@ namespace UnityEngine
 		{
 			List<RaycastHit> hits = new List<RaycastHit>();
 			Vector3 d = direction.normalized;
-			foreach (Collider c in Object.FindObjectsOfType<Collider>())
+			foreach (Collider c in Solids(layerMask))
 			{
-				float near = -1f;
 				Vector3 normal = Vector3.zero;
-				if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0)
-				{
-					if (c is BoxCollider)
-						near = HitBox(c.bounds, origin, d, ref normal);
-					else if (c is CharacterController cc)
-						near = HitCapsule(cc, origin, d, ref normal);
-				}
+				float near = c is CharacterController cc ? HitCapsule(cc, origin, d, ref normal) : HitBox(c.bounds, origin, d, ref normal);
 				if (near >= 0f && near <= maxDistance)
 					hits.Add(new RaycastHit { point = origin + d * near, distance = near, normal = normal, collider = c });
 			}
@@ -61,6 +54,17 @@ namespace UnityEngine
 		}
 		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 			=> RaycastAll(ray.origin, ray.direction, maxDistance, layerMask);
+
+		// The enabled box colliders and character controllers of the layers, the solids that queries find.
+		static IEnumerable<Collider> Solids(int layerMask)
+		{
+			foreach (Collider c in Object.FindObjectsOfType<Collider>())
+				if (c.enabled && (layerMask & (1 << c.gameObject.layer)) != 0 && (c is BoxCollider || c is CharacterController))
+					yield return c;
+		}
+
+		// The point of a capsule's axis (about its centre c, half the length of its side up and down) nearest to p.
+		static Vector3 OnAxis(Vector3 c, float half, Vector3 p) => new Vector3(c.x, Mathf.Clamp(p.y, c.y - half, c.y + half), c.z);
 
 		// The slab test on each axis: the ray enters the box at the latest entry and leaves at the earliest exit. As in
 		// the engine, a box that the ray starts in is not hit (-1).
@@ -97,8 +101,7 @@ namespace UnityEngine
 		static float HitCapsule(CharacterController cc, Vector3 origin, Vector3 d, ref Vector3 normal)
 		{
 			cc.Capsule(out Vector3 c, out float r, out float half);
-			System.Func<Vector3, Vector3> axis = p => new Vector3(c.x, Mathf.Clamp(p.y, c.y - half, c.y + half), c.z);
-			if ((origin - axis(origin)).sqrMagnitude <= r * r)
+			if ((origin - OnAxis(c, half, origin)).sqrMagnitude <= r * r)
 				return -1f;
 			float best = -1f;
 			float qa = d.x * d.x + d.z * d.z, qb = (origin.x - c.x) * d.x + (origin.z - c.z) * d.z, qc = (origin.x - c.x) * (origin.x - c.x) + (origin.z - c.z) * (origin.z - c.z) - r * r;
@@ -116,7 +119,7 @@ namespace UnityEngine
 					best = t;
 			}
 			if (best >= 0f)
-				normal = (origin + d * best - axis(origin + d * best)).normalized;
+				normal = (origin + d * best - OnAxis(c, half, origin + d * best)).normalized;
 			return best;
 		}
 
@@ -128,8 +131,24 @@ namespace UnityEngine
 		public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 			=> SphereCast(ray.origin, radius, ray.direction, out hitInfo, maxDistance, layerMask);
 
+		// Every enabled box collider and character controller of the layers that the sphere touches, in no set order.
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = -1)
-			=> new Collider[0];
+		{
+			List<Collider> found = new List<Collider>();
+			foreach (Collider c in Solids(layerMask))
+			{
+				float r = 0f;
+				Vector3 nearest = c.bounds.ClosestPoint(position);
+				if (c is CharacterController cc)
+				{
+					cc.Capsule(out Vector3 centre, out r, out float half);
+					nearest = OnAxis(centre, half, position);
+				}
+				if ((position - nearest).sqrMagnitude <= (radius + r) * (radius + r))
+					found.Add(c);
+			}
+			return found.ToArray();
+		}
 	}
 
 	// The layers by name: the engine's built-in ones and the project's own, as its layer settings would hold them.
