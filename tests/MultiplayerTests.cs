@@ -54,18 +54,20 @@ public class MultiplayerTests : GameTest
     }
 
     [Fact]
-    public void ThePlayerNameOnTheCommandLineNamesTheLocalPlayer()
+    public void ThePlayerNameOnTheCommandLineNamesTheLocalPlayerAndTheNetworkLogLevelIsTaken()
     {
-        Utils.AddCommandLineArgs("+player_name Bob");
+        Utils.AddCommandLineArgs("+player_name Bob -net_log_level Error");
         try
         {
             Scenes.Runner = GameRunner.GameType.SinglePlayer;
             int frames = Scenes.Run(3000, PlayerUp);
             Assert.True(PlayerUp(), "no hosted game with its local player after " + frames + " frames");
             Assert.Equal("Bob", Manager.LocalPlayer.PlayerName);
+            Assert.Equal(LogFilter.FilterLevel.Error, Network.logLevel);
         }
         finally
         {
+            LogFilter.currentLogLevel = (int)LogFilter.FilterLevel.Info;
             // The added switches are static: put them back for the other tests.
             ((List<string>)typeof(Utils).GetField("ms_ExtraCommandLineArgs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         }

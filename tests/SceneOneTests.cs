@@ -22,6 +22,8 @@ public class SceneOneTests : GameTest
         Assert.Equal(_game == GameRunner.GameType.SinglePlayer ? 1 : 4, owned.Length);
         AgentAI[] agents = UnityEngine.Object.FindObjectsOfType<AgentAI>();
         Assert.Equal(owned.OrderBy(c => c), agents.Select(a => a.GetClass()).OrderBy(c => c));
+        // Each stands on a spawn point of its own while there are free ones (the beacon has three).
+        Assert.Equal(System.Math.Min(agents.Length, beacon.m_SpawnPoints.Length), agents.Select(a => a.transform.position).Distinct().Count());
         foreach (AgentAI agent in agents)
         {
             Assert.Contains(agent.transform.position, beacon.m_SpawnPoints.Select(p => p.position));
