@@ -323,10 +323,23 @@ public static class Scenes
 		TextInputEvent terminal = Child<TextInputEvent>("TextInputEvent", root.transform);
 		terminal.m_HandleKeysWhenHasFocus = terminal.gameObject.AddComponent<WindowSelect>().gameObject;
 		Fill(terminal);
+		AmmunitionRecords(root.transform);
 		if (Runner != null)
 			Child<GameRunner>("GameRunner", root.transform).m_GameType = Runner.Value;
 		root.GetComponentInChildren<QuestManager>(true).m_BaseQuestTemplate = BaseQuest;
 		root.SetActive(true);
+	}
+
+	// The rifle's further ammunition: explosive rounds, whose blast has a radius, ten times as strong as the standard
+	// ones. The rifle gives whoever carries it the ability that loads them (the change-ammo ability, id 30), as a weapon
+	// gives its abilities; it works with the rifle (weapon type 0) in hand.
+	static void AmmunitionRecords(Transform root)
+	{
+		WeaponData rifle = root.GetComponentInChildren<WeaponManager>(true).m_WeaponData[0];
+		rifle.m_Ammo = rifle.m_Ammo.Append(new WeaponAttachmentAmmo { m_Type = WeaponAmmoType.explosive, m_DamageRadius = 2f, m_damage_min = 10f, m_damage_max = 20f, m_Effect = rifle.m_Ammo[0].m_Effect }).ToArray();
+		root.GetComponentInChildren<AbilityManager>(true).m_AbilityChangeAmmo.Add(new AbilityChangeAmmo.AbilityData { m_ID = 30, m_delay = AbilityDelayType.instant, m_RequiresWeaponCheck = true, m_WeaponCheckMask = 1, m_AmmoType = WeaponAmmoType.explosive });
+		rifle.m_Abilities = new[] { 30 };
+		rifle.m_AbilityMasks = new[] { -1 };
 	}
 
 	// A list that is its own data source, and the object that takes its events.

@@ -105,6 +105,23 @@ public class CombatTests : GameTest
         Assert.True(Until(() => gun.HasFullClip()));
     }
 
+    // The rifle's change-ammo ability, pressed with the rifle drawn, loads it with explosive rounds: the next hit on a
+    // guard takes at least the ten points of an explosive round (a standard one takes two at the most).
+    [Fact]
+    public void AChangeAmmoPressLoadsTheDrawnRifleWithExplosiveRoundsThatHitHarder()
+    {
+        AgentAI agent = Armed(StartWithTheLevel(null));
+        Manager.LocalPlayer.ClientToggleWeapon(agent.GetNID());
+        Assert.True(Until(() => agent.GetWeapon() != null && agent.GetWeapon().IsOut));
+        AIEntity guard = Enemy("GuardPrefab", agent.transform.position + Vector3.forward * 8f, Vector3.forward);
+        Press(agent, 30);
+        Assert.Equal(WeaponAmmoType.explosive, agent.GetWeapon().GetAmmoType());
+        Manager.GetInputControl().SendShootCommand(guard.m_UID, agent.m_UID);
+        Assert.True(Until(() => guard.m_Health.GetHealth() < 100f));
+        Assert.True(guard.m_Health.GetHealth() <= 90f);
+        Assert.Empty(Thrown());
+    }
+
     // The HUD's press (InputControl.ActivateAbility), then the click on the ground or on a character as the click
     // handler gives it (AdvanceAbility).
     static AIEntity DrawnRifleBeforeAnOfficer(AgentAI _agent)

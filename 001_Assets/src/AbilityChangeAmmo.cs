@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Ability that only carries an ammo type; the switch itself is done by code reading m_AmmoType.
+/// Ability that carries an ammo type and, when it goes active, loads the owner's weapon with it.
 /// </summary>
 public class AbilityChangeAmmo : Ability
 {
@@ -32,5 +32,11 @@ public class AbilityChangeAmmo : Ability
 	{
 		AbilityData abilityData = (AbilityData)_data;
 		m_AmmoType = abilityData.m_AmmoType;
+	}
+
+	protected override void ActiveStart()
+	{
+		base.ActiveStart();
+		m_AIEntity.GetWeapon().SetAmmo(m_AmmoType);
 	}
 }
