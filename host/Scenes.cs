@@ -79,8 +79,8 @@ public static class Scenes
 		{ "m_CameraAssemblyTemplate", new[] { typeof(Camera) } },
 		{ "m_HudLayout", new[] { typeof(AgentsHudUi), typeof(Popup) } },
 	};
-	// Objects that hold a scroll list, with the component that the game looks for on the list's rows (on its row
-	// template, a prefab).
+	// Objects that hold a scroll list, or are a list that does not scroll, with the component that the game looks for
+	// on the list's rows (on its row template, a prefab).
 	static readonly Dictionary<string, Type> ms_Rows = new Dictionary<string, Type>
 	{
 		{ "ColorListUi", typeof(ColorListElementUi) },
@@ -101,6 +101,7 @@ public static class Scenes
 		{ "WardrobeTypeListUi", typeof(WardrobeTypeListElementUi) },
 		{ "QuestListUi", typeof(QuestListItemUi) },
 		{ "m_SkillsListContainer", Game("Assets.Scripts.ui.LoadOut.Skills.SkillsElementUi") },
+		{ "m_ServerListUiContainer", Game("Assets.Scripts.ui.MainMenu.Multiplayer.GameServerListElementUi") },
 	};
 
 	// Fields whose object in the scene is of a type under the one declared, by the field's name.
@@ -328,6 +329,7 @@ public static class Scenes
 		terminal.m_HandleKeysWhenHasFocus = terminal.gameObject.AddComponent<WindowSelect>().gameObject;
 		Fill(terminal);
 		SkillAndStoryRecords(root.transform);
+		AmmunitionRecords(root.transform);
 		if (Runner != null)
 			Child<GameRunner>("GameRunner", root.transform).m_GameType = Runner.Value;
 		root.GetComponentInChildren<QuestManager>(true).m_BaseQuestTemplate = BaseQuest;
@@ -357,6 +359,18 @@ public static class Scenes
 		tutorial.m_MessageHeadingToken = "STORY_TUTE_FAST_TRAVEL_TITLE";
 		tutorial.m_MessageToken = "STORY_TUTE_FAST_TRAVEL_TEXT";
 		tutorial.MessageId = 1;
+	}
+
+	// The rifle's further ammunition: explosive rounds, whose blast has a radius, ten times as strong as the standard
+	// ones. The rifle gives whoever carries it the ability that loads them (the change-ammo ability, id 30), as a weapon
+	// gives its abilities; it works with the rifle (weapon type 0) in hand.
+	static void AmmunitionRecords(Transform root)
+	{
+		WeaponData rifle = root.GetComponentInChildren<WeaponManager>(true).m_WeaponData[0];
+		rifle.m_Ammo = rifle.m_Ammo.Append(new WeaponAttachmentAmmo { m_Type = WeaponAmmoType.explosive, m_DamageRadius = 2f, m_damage_min = 10f, m_damage_max = 20f, m_Effect = rifle.m_Ammo[0].m_Effect }).ToArray();
+		root.GetComponentInChildren<AbilityManager>(true).m_AbilityChangeAmmo.Add(new AbilityChangeAmmo.AbilityData { m_ID = 30, m_delay = AbilityDelayType.instant, m_RequiresWeaponCheck = true, m_WeaponCheckMask = 1, m_AmmoType = WeaponAmmoType.explosive });
+		rifle.m_Abilities = new[] { 30 };
+		rifle.m_AbilityMasks = new[] { -1 };
 	}
 
 	// A list that is its own data source, and the object that takes its events.
@@ -504,7 +518,7 @@ public static class Scenes
 					Value(h, h.Name, c.transform, new List<Component> { c });
 			if (ms_Rows.TryGetValue(key, out Type row))
 			{
-				RectTransform template = ((ScrollListUi)Value(typeof(ScrollListUi), "ScrollListUi", content.transform, new List<Component>())).m_ListElement;
+				RectTransform template = c is NonScrollListUi rows ? rows.m_ListElement : ((ScrollListUi)Value(typeof(ScrollListUi), "ScrollListUi", content.transform, new List<Component>())).m_ListElement;
 				template.SetParent(ms_Prefabs, false);
 				Dress(Fill(template.gameObject.AddComponent(row)), row.Name);
 			}
