@@ -237,10 +237,10 @@ public static class Scenes
 		weapons.m_BaseShieldDamageMultiplier = weapons.m_BaseArmorDamageMultiplier = weapons.m_BaseEMPMultiplier = everyAmmo;
 		weapons.m_BaseDamageMultiplier = Array.ConvertAll(Enum.GetNames(typeof(Assets.Scripts.SlotMachine.SlotMachineDefinition.SpecCategory)), n => new WeaponManager.ListOfFloats { m_Values = everyAmmo });
 		// One weapon (type 0), a rifle: a blank model with its barrel, firing standard rounds, each shot a bullet with blank
-		// effects. The item that carries it, whose blueprint and prototype the player starts with, is what guards, police
-		// officers and turrets come with.
+		// effects. The item that carries it, whose blueprint the player starts with (bought at the lowest price), is what
+		// guards, police officers and turrets come with.
 		weapons.m_WeaponData = new[] { new WeaponData { m_Name = "Rifle", m_Class = WeaponClass.TwoHand, m_Template = Prefab<WeaponPrefab>("Rifle"), m_Ammo = new[] { new WeaponAttachmentAmmo { m_Effect = Prefab<BulletWeapon>("Bullet").transform } } } };
-		ItemManager.ItemData rifle = new ItemManager.ItemData { m_ID = 1, m_Slot = ItemSlotTypes.Weapon, m_WeaponType = 0, m_PlayerStartsWithBlueprints = true, m_PlayerStartsWithPrototype = true, m_AbilityIDs = new List<int>(), m_ResearchDataPoints = new List<ResearchDataPoint>() };
+		ItemManager.ItemData rifle = new ItemManager.ItemData { m_ID = 1, m_Slot = ItemSlotTypes.Weapon, m_WeaponType = 0, m_PlayerStartsWithBlueprints = true, m_Progression = 0f, m_AbilityIDs = new List<int>(), m_ResearchDataPoints = new List<ResearchDataPoint>() };
 		root.GetComponentInChildren<ItemManager>(true).m_ItemDefinitions.Add(rifle);
 		foreach (Component armed in new Component[] { enemies[0].m_Prefab, enemies[1].m_Prefab, turret })
 			armed.GetComponent<Items>().m_DefaultItemIDs = new[] { rifle.m_ID };
@@ -322,10 +322,26 @@ public static class Scenes
 		TextInputEvent terminal = Child<TextInputEvent>("TextInputEvent", root.transform);
 		terminal.m_HandleKeysWhenHasFocus = terminal.gameObject.AddComponent<WindowSelect>().gameObject;
 		Fill(terminal);
+		ItemRecords(root.transform);
 		if (Runner != null)
 			Child<GameRunner>("GameRunner", root.transform).m_GameType = Runner.Value;
 		root.GetComponentInChildren<QuestManager>(true).m_BaseQuestTemplate = BaseQuest;
 		root.SetActive(true);
+	}
+
+	// The items beside the rifle: gear whose blueprint the player starts with, bought at the lowest price, that adds to its
+	// wearer's health, and a prototype of gear that the player does not own at the start but can research. The
+	// progression's elements: the tutorial's, which a finished tutorial awards. The weapons page's slot panel holds a
+	// slot for the agent's weapon, an item slot as the gear slots are.
+	static void ItemRecords(Transform root)
+	{
+		ItemManager items = root.GetComponentInChildren<ItemManager>(true);
+		foreach (int id in new[] { 2, 3 })
+			items.m_ItemDefinitions.Add(new ItemManager.ItemData { m_ID = id, m_Slot = ItemSlotTypes.Gear, m_PlayerStartsWithBlueprints = id == 2, m_PlayerCanResearchFromStart = id == 3, m_Progression = 0f, m_Modifiers = new[] { new ModifierData5L { m_Type = ModifierType.HealthOffset, m_Ammount = 50f } }, m_AbilityIDs = new List<int>(), m_AbilityMasks = new List<int>(), m_ResearchDataPoints = new List<ResearchDataPoint>() });
+		root.GetComponentInChildren<ProgressionManager>(true).m_ProgressionData.Add(new ProgressionManager.ProgressionDataElement { m_ID = ProgressionManager.TutorialElement, m_Name = "Tutorial" });
+		MainLoadoutMenuUi loadout = root.GetComponentInChildren<UIManager>(true).m_MainMenuUi.m_MainLoadOutMenuUi;
+		Assets.Scripts.ui.LoadOut.Weapons.WeaponSlot slot = Child<Assets.Scripts.ui.LoadOut.Weapons.WeaponSlot>("WeaponSlot", loadout.m_WeaponsPanelUi.m_SlotsContainer.m_Prefab.transform);
+		slot.m_Prefab = loadout.m_GearPanelUi.m_SlotsContainer.m_Prefab.GetComponentInChildren<GearSlot>(true).m_Prefab;
 	}
 
 	// A list that is its own data source, and the object that takes its events.

@@ -1,6 +1,6 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -46,19 +46,17 @@ public class SaveLoadTests : GameTest
         LoadSavePanelUi savePage = (LoadSavePanelUi)system.m_SaveGameMenuPanelUi;
         LoadSavePanelUi loadPage = (LoadSavePanelUi)system.m_LoadGameMenuPanelUi;
 
-        // Saving waits for the tutorial's progression element, which the level's data (not here) holds.
-        DebugOptions.Get().m_AlwaysSave = true;
         MoneyManager money = Manager.GetMoneyManager();
         ProgressionManager progression = ProgressionManager.Get();
-        // An item of the level's data to research.
+        // Scene 1's item to research.
         ItemManager items = Manager.GetItemManager();
-        items.m_ItemDefinitions.Add(new ItemManager.ItemData { m_ID = 500, m_ResearchDataPoints = new List<ResearchDataPoint>() });
+        int research = items.GetAllItems().Single(i => i.CanBeResearch()).m_ID;
         SkillManager skills = SkillManager.Get();
         CloneManager clones = CloneManager.Get();
 
         money.SetCurrentFunds(5000);
         progression.AddKey(SecurityKey.Checkpoint_to_GRID);
-        items.AddResearcher(500);
+        items.AddResearcher(research);
         Assert.True(skills.SpendSkillPoints(AgentAI.AgentClass.Soldier, 3));
         int skillPoints = skills.GetAgentSkillData(AgentAI.AgentClass.Soldier).m_AvailableSkillPoints;
         // A clone in the clone manager's list.
@@ -68,17 +66,23 @@ public class SaveLoadTests : GameTest
         beacon.InteractionEnd(null);
         Assert.True(beacon.IsActive());
 
+        // Saving waits until the tutorial is finished, as a step of the level's story finishes it.
         Manager.GetUIManager().ShowSaveGames();
         Frames(3);
         Assert.True(savePage.IsVisible());
+        string save = Path.Combine(SaveGame.GetUserFolder(SaveGame.CurrentUser.UserName), "save2.xml");
         Click(Row(savePage, 2).m_Button);
         Click(savePage.LoadSaveButton);
         Frames(3);
-        Assert.True(File.Exists(Path.Combine(SaveGame.GetUserFolder(SaveGame.CurrentUser.UserName), "save2.xml")));
+        Assert.False(File.Exists(save));
+        Place("TutorialDone", Vector3.zero, go => go.GetComponent<AwardProgression>().m_ProgressionDataElement = ProgressionManager.TutorialElement, typeof(AwardProgression));
+        Click(savePage.LoadSaveButton);
+        Frames(3);
+        Assert.True(File.Exists(save));
 
         Assert.True(money.OffsetFunds(-1000));
         progression.RemoveKey(SecurityKey.Checkpoint_to_GRID);
-        items.StopResearch(500);
+        items.StopResearch(research);
         Assert.True(skills.SpendSkillPoints(AgentAI.AgentClass.Soldier, 1));
         clones.DeleteCloneable(clones.GetCloneableData(7));
 
@@ -92,7 +96,8 @@ public class SaveLoadTests : GameTest
         Assert.False(Manager.ptr.IsLoading());
         Assert.Equal(5000, money.GetCurrentFunds());
         Assert.True(progression.HasKey(SecurityKey.Checkpoint_to_GRID));
-        Assert.True(items.IsResearchingItem(500));
+        Assert.True(progression.HasFinishedTutorial());
+        Assert.True(items.IsResearchingItem(research));
         Assert.Equal(skillPoints, skills.GetAgentSkillData(AgentAI.AgentClass.Soldier).m_AvailableSkillPoints);
         Assert.Equal(7, clones.GetCloneableData(7).Id);
         Assert.True(beacon.IsActive());

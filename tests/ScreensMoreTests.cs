@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Assets.Scripts.ui.LoadOut;
 using Assets.Scripts.ui.LoadOut.Gear;
@@ -20,6 +19,14 @@ public class ScreensMoreTests : GameTest
         AgentAI agent = StartWithTheLevel(null, a => GameUp() && a.IsInRangeOfRelay());
         Assert.True(agent.IsInRangeOfRelay());
         return agent;
+    }
+
+    static void OpenLoadout()
+    {
+        Manager.GetUIManager().DoToggleMainMenu();
+        Assert.True(Until(() => Menu.IsVisible()));
+        Menu.ShowLoadOut();
+        Assert.True(Until(() => Menu.MainLoadOutMenuUi.IsVisible()));
     }
 
     static ListElementUi<T> Row<T>(T data) where T : class
@@ -66,15 +73,12 @@ public class ScreensMoreTests : GameTest
     [Fact]
     public void GearBoughtOnTheLoadoutPageTakesItsPriceAndIsEquippedThenRemovedIntoStockAndNoAgentBuysNothing()
     {
-        Items items = StartWithAnAgent().GetItems();
-        // The level's item definitions: gear whose blueprint the player has, at the lowest price.
-        ItemManager.ItemData gear = new ItemManager.ItemData { m_ID = 902, m_Slot = ItemSlotTypes.Gear, m_PlayerHasBlueprints = true, m_Progression = 0f, m_AbilityIDs = new List<int>() };
-        Manager.GetItemManager().GetAllItems().Add(gear);
+        AgentAI agent = StartWithAnAgent();
+        Items items = agent.GetItems();
+        // Scene 1's gear, which adds to its wearer's health.
+        ItemManager.ItemData gear = Manager.GetItemManager().GetAllItems().First(i => i.m_Slot == ItemSlotTypes.Gear);
         float funds = Money.GetCurrentFunds();
-        Manager.GetUIManager().DoToggleMainMenu();
-        Assert.True(Until(() => Menu.IsVisible()));
-        Menu.ShowLoadOut();
-        Assert.True(Until(() => Menu.MainLoadOutMenuUi.IsVisible()));
+        OpenLoadout();
         Menu.MainLoadOutMenuUi.ShowGear();
         GearPanelUi page = Menu.MainLoadOutMenuUi.m_GearPanelUi;
         Assert.True(Until(() => page.IsVisible()));
@@ -83,6 +87,7 @@ public class ScreensMoreTests : GameTest
         Click(page.ActionButton);
         Assert.True(Until(() => items.GetEquippedItem(ItemSlotTypes.Gear, 0) == gear));
         Assert.Equal(funds - gear.GetCost(), Money.GetCurrentFunds());
+        Assert.Equal(150f, agent.m_Health.GetMaxHealth(agent.m_Modifiers));
 
         // Its slot shows it equipped, and the button now takes it off, into stock.
         Click(page.GetComponentsInChildren<ItemSlotUi>().First(slot => slot.ItemSlotIndex == 0).m_ButtonContainer.UiPrefabInstance.GetComponent<Button>());
@@ -94,6 +99,23 @@ public class ScreensMoreTests : GameTest
         Assert.False(page.ActionButton.interactable);
         Assert.False(Manager.GetUIManager().GetMainMenuManager().GetLoadoutMenuManager().AquireItem(gear));
         Assert.Equal(funds - gear.GetCost(), Money.GetCurrentFunds());
+    }
+
+    [Fact]
+    public void TheRifleIsBoughtAndEquippedOnTheWeaponsPage()
+    {
+        Items items = StartWithAnAgent().GetItems();
+        ItemManager.ItemData rifle = Manager.GetItemManager().GetAllItems().First(i => i.m_Slot == ItemSlotTypes.Weapon);
+        float funds = Money.GetCurrentFunds();
+        OpenLoadout();
+        Menu.MainLoadOutMenuUi.ShowWeapons();
+        Assets.Scripts.ui.LoadOut.Weapons.WeaponsPanelUi page = Menu.MainLoadOutMenuUi.m_WeaponsPanelUi;
+        Assert.True(Until(() => page.IsVisible()));
+
+        Click(Row(rifle).m_Button);
+        Click(page.ActionButton);
+        Assert.True(Until(() => items.GetEquippedItem(ItemSlotTypes.Weapon, 0) == rifle));
+        Assert.Equal(funds - rifle.GetCost(), Money.GetCurrentFunds());
     }
 
     [Fact]
@@ -142,10 +164,12 @@ public class ScreensMoreTests : GameTest
     public void ProgressionIsTheShareEarnedBonusesOnTheLastBitReadBackAndARespawnNeedsItsPriceInFunds()
     {
         AgentAI agent = StartWithAnAgent();
-        // The runner gives each agent every level; the XP that trickles between agents reaches no agent class NONE,
-        // so with no items to find the progression is complete, not past it.
+        // The runner gives each agent every level and every blueprint; the XP that trickles between agents reaches no
+        // agent class NONE. The total is taken at the start, before the skills come with the game: the items' prototypes
+        // and blueprints not owned then (50), of which the researchable prototype's blueprint (20) is now earned, with
+        // the four agents' levels (4 x 20 x 50).
         Assert.Equal(0, Manager.GetSkillManager().GetAgentSkillData(AgentAI.AgentClass.NONE).m_CurrentLevel);
-        Assert.Equal(1f, ProgressionManager.progression);
+        Assert.Equal((20f + 4 * 20 * 50) / 50f, ProgressionManager.progression);
 
         ProgressionManager progression = Manager.GetProgressionManager();
         ProgressionManager.BonusType last = ProgressionManager.BonusType.COUNT - 1;

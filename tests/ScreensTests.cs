@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -18,16 +17,53 @@ public class ScreensTests : GameTest
         typeof(DebugOptions).GetField("m_DefaultKeys", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
     }
 
+    public override void Dispose()
+    {
+        base.Dispose();
+        if (m_User != null)
+            Directory.Delete(SaveGame.GetUserFolder(m_User), true);
+    }
+
+    // A new user's new game, started on the login and configure pages as a player starts one (no runner hands anything
+    // out), with the level's beacon; returns the agent that spawns there. The user's folder goes with the test.
+    string m_User;
+
+    AgentAI StartNewGame()
+    {
+        m_User = "Screens " + Guid.NewGuid().ToString("N").Substring(0, 6);
+        bool placed = false;
+        Scenes.Run(3000, () =>
+        {
+            placed = placed || (Manager.Exists() && PlaceLevel() != null);
+            return AgentAI.GetAgents().Count > 0 && GameUp();
+        }, new[] { "LOGIN", "SINGLE", "NEW_USER", "CONFIRM", "COLOR", "LOGO", "INITIALIZE" }, new[] { m_User });
+        return AgentAI.GetAgents()[0];
+    }
+
     [Fact]
     public void ANewUsersColourAndLogoPickedOnTheConfigurePageLetInitializeStartAGame()
     {
-        string name = "Screens " + Guid.NewGuid().ToString("N").Substring(0, 6);
-        Scenes.Run(3000, () => Manager.Exists() && Manager.ptr.GameInProgress, new[] { "LOGIN", "SINGLE", "NEW_USER", "CONFIRM", "COLOR", "LOGO", "INITIALIZE" }, new[] { name });
+        StartNewGame();
         Assert.True(Manager.ptr.GameInProgress);
-        UserConfiguration saved = SaveGame.GetUser(name).UserConfiguration;
+        UserConfiguration saved = SaveGame.GetUser(m_User).UserConfiguration;
         Assert.Contains(saved.UserColor, SrColors.CompanyColors);
         Assert.Equal("Blank", saved.Logo);
-        Directory.Delete(SaveGame.GetUserFolder(name), true);
+    }
+
+    // A level's terminal whose use earns XP, more as the game progresses: in a new game, with none, the agent who uses it
+    // earns XP.
+    [Fact]
+    public void AnAgentUsingATerminalInANewGameEarnsItsXP()
+    {
+        AgentAI agent = StartNewGame();
+        BasicInteractable terminal = Place("Terminal", agent.transform.position + Vector3.forward * 2f, t =>
+        {
+            Point(t.GetComponent<BasicInteractable>(), agent.transform.position);
+            t.GetComponent<BI_XP>().m_XPProgression0 = 100f;
+            t.GetComponent<BI_XP>().m_XPProgression1 = 200f;
+        }, typeof(UID), typeof(BasicInteractable), typeof(BI_XP)).GetComponent<BasicInteractable>();
+        agent.PushStateBasicInteract(terminal, true, false, MoveType.RUN);
+        Assert.True(Until(() => Manager.GetSkillManager().GetAgentSkillData(agent.GetClass()).m_XP > 0f));
     }
 
     [Fact]
@@ -49,20 +85,13 @@ public class ScreensTests : GameTest
         Assert.Equal(KeyCode.PageDown, Manager.GetKeyRemapper().m_KeyLookup["ZoomOut"].m_Key);
     }
 
-    static void StartSinglePlayer()
-    {
-        Scenes.Runner = GameRunner.GameType.SinglePlayer;
-        Scenes.Run(3000, GameUp);
-        // The runner hands out every blueprint in the frame after the game starts.
-        Frames(2);
-    }
-
     [Fact]
     public void AResearchStartedOnTheResearchPageAwardsItsBlueprintAndItsMessageBringsThePageBack()
     {
-        StartSinglePlayer();
-        ItemManager.ItemData item = new ItemManager.ItemData { m_ID = 901, m_Slot = ItemSlotTypes.Gear, m_PlayerHasPrototype = true, m_AbilityIDs = new List<int>() };
-        Manager.GetItemManager().GetAllItems().Add(item);
+        StartNewGame();
+        // Scene 1's prototype, which the player can research from the start.
+        ItemManager.ItemData item = Manager.GetItemManager().GetAllItems().Single(i => i.CanBeResearch());
+        Assert.False(item.PlayerHasBlueprints);
         Manager.Command(Manager.ManagerCommands.ShowResearch, null);
         Assert.True(Until(() => Menu.ItemResearchUi.IsVisible()));
         Click(Menu.ItemResearchUi.ResearchButton);
@@ -84,7 +113,7 @@ public class ScreensTests : GameTest
     [Fact]
     public void ADeliveredMessageIsListedOnTheMailPageAndOpensFromItsRow()
     {
-        StartSinglePlayer();
+        StartNewGame();
         // A level's story line with one message, under the message manager.
         GameObject stories = new GameObject("Stories");
         stories.transform.SetParent(Manager.GetMessageManager().transform);
