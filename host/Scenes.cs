@@ -69,6 +69,10 @@ public static class Scenes
 		{ "m_QuestDescriptionDataContainer", new[] { typeof(QuestDescriptionDataListUi) } },
 		{ "m_BreadCrumbButton", new[] { typeof(Text) } },
 		{ "m_PointerText", new[] { typeof(Text) } },
+		{ "m_OptionDataListContainer", new[] { typeof(OptionDataListUi) } },
+		{ "m_SubMenuListUiContainer", new[] { typeof(OptionDataListUi) } },
+		{ "m_OptionsDataListUiContainer", new[] { typeof(OptionDataListUi) } },
+		{ "m_Outro", new[] { typeof(Intro) } },
 	};
 	static readonly Dictionary<string, Type[]> ms_Holds = new Dictionary<string, Type[]>
 	{
@@ -96,6 +100,8 @@ public static class Scenes
 		{ "ColorPalletListUi", Game("ClothingColorPaletteElementUi") },
 		{ "WardrobeTypeListUi", typeof(WardrobeTypeListElementUi) },
 		{ "QuestListUi", typeof(QuestListItemUi) },
+		{ "OptionDataListUi", typeof(OptionDataListElementUi) },
+		{ "LanguageListUi", typeof(LanguageListElementUi) },
 	};
 
 	// Fields whose object in the scene is of a type under the one declared, by the field's name.
@@ -103,6 +109,8 @@ public static class Scenes
 	{
 		{ "m_LoadGameMenuPanelUi", typeof(LoadSavePanelUi) },
 		{ "m_SaveGameMenuPanelUi", typeof(LoadSavePanelUi) },
+		{ "m_OptionsMenuPanelUi", typeof(MultiLayerOptionsMenuPanelUi) },
+		{ "m_SettingsPanelUi", typeof(OptionsMenuPanelUi) },
 	};
 
 	// A class of the game's that is not public.
@@ -322,10 +330,25 @@ public static class Scenes
 		TextInputEvent terminal = Child<TextInputEvent>("TextInputEvent", root.transform);
 		terminal.m_HandleKeysWhenHasFocus = terminal.gameObject.AddComponent<WindowSelect>().gameObject;
 		Fill(terminal);
+		MenuPages(ui);
 		if (Runner != null)
 			Child<GameRunner>("GameRunner", root.transform).m_GameType = Runner.Value;
 		root.GetComponentInChildren<QuestManager>(true).m_BaseQuestTemplate = BaseQuest;
 		root.SetActive(true);
+	}
+
+	// The system menu's option pages: the options page lists the general options (whose subtitles open in its
+	// sub-menu list) and the languages, the settings page the audio options (the volumes).
+	static void MenuPages(UIManager ui)
+	{
+		SystemMenuPanelUi system = ui.m_MainMenuUi.m_SystemPanelUi;
+		((MultiLayerOptionsMenuPanelUi)system.m_OptionsMenuPanelUi).m_OptionGroup = OptionGroup.General;
+		((OptionsMenuPanelUi)system.m_SettingsPanelUi).m_OptionsGroup = OptionGroup.Audio;
+		foreach (UiPrefabContainer options in new[] { ((MultiLayerOptionsMenuPanelUi)system.m_OptionsMenuPanelUi).m_OptionDataListContainer, ((MultiLayerOptionsMenuPanelUi)system.m_OptionsMenuPanelUi).m_SubMenuListUiContainer, ((OptionsMenuPanelUi)system.m_SettingsPanelUi).m_OptionsDataListUiContainer })
+			options.m_Prefab.GetComponent<OptionDataListUi>().m_DataSourceGameObject = options.m_Prefab;
+		LanguageListUi languages = Child<LanguageListUi>("LanguageListUi", system.m_OptionsMenuPanelUi.transform);
+		Dress(Fill(languages), languages.name);
+		Serve(languages, languages);
 	}
 
 	// A list that is its own data source, and the object that takes its events.

@@ -107,4 +107,41 @@ public class ScreensTests : GameTest
         Assert.Contains("MESSAGE_HEADING", mail.MailMessageUi.m_MessageHeading.text);
         Assert.True(Manager.GetMessageManager().GetMessageData(1).IsRead());
     }
+
+    static T Row<T>(Func<T, bool> which) where T : Component => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(which);
+
+    [Fact]
+    public void SubtitlesAndTheLanguagePickedOnTheOptionsPageAreSavedAndReadBackAtTheNextStart()
+    {
+        try
+        {
+            Scenes.Run(3000, () => Menu != null && Menu.UserLoginUi.gameObject.activeInHierarchy, "LOGIN");
+            Menu.ShowSystem();
+            Menu.SystemPanelUi.ShowOptions();
+            OptionDataListElementUi row = null;
+            Assert.True(Until(() => (row = Row<OptionDataListElementUi>(r => r.GetItemData() is SubMenuOptionData sub && sub.OptionGroup == OptionGroup.Subtitles)) != null));
+            Click(row.m_Button);
+            Assert.True(Until(() => (row = Row<OptionDataListElementUi>(r => r.GetItemData().OptionName.EndsWith("SubtitlesOn"))) != null));
+            Click(row.m_Button);
+            Click(Row<LanguageListElementUi>(r => r.GetItemData() == TextManager.Language.GE).m_Button);
+            Assert.Equal(TextManager.Language.GE, TextManager.GetLanguage());
+            // Leaving the page saves the options.
+            Menu.SystemPanelUi.ShowSettings();
+            Frames(2);
+
+            // The user quits and starts the game again (in a new process, whose statics start afresh).
+            Application.Quit();
+            EngineLoop.Reset();
+            Manager.ApplicationQuitting = false;
+            Scenes.Run(3000, () => Menu != null);
+            Assert.Equal(1, DebugOptions.GetUser().m_Subtitles);
+            Assert.Equal(TextManager.Language.GE, TextManager.GetLanguage());
+            Assert.Empty(Thrown());
+        }
+        finally
+        {
+            // The next tests start in the system's language.
+            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SatelliteReign", DebugOptions.OptionsFileName));
+        }
+    }
 }

@@ -408,6 +408,10 @@ public class DebugOptions : MonoBehaviour
 	{
 		m_DebugTimeScaler = TimeManager.AddTimeScaler(1.0f);
 		ConfigureForRelease();
+        _ptr = this;
+        // The saved options before anything reads them (the text manager wakes next and takes the
+        // saved language).
+        LoadOptions();
         // The VSync option is taken from the current quality settings, not the saved file, so
         // Update does not toggle it on the first frame.
         m_UserOptions.m_SSREnabled = false;
@@ -428,7 +432,6 @@ public class DebugOptions : MonoBehaviour
         ms_DebugEnabled = m_DebugEnabled;
         ms_DebugNetEnabled = m_DebugNetEnabled;
         ms_DebugNavEnabled = m_DebugNavEnabled;
-        _ptr = this;
 
 		DEBUG_text.ms_CurrentPageIndex = (int)m_DEBUG_DebugTextStartPage;
 		DEBUG_text.ms_DebugTextPriority = m_DEBUG_DebugTextStartPriority;

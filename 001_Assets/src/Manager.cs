@@ -1277,8 +1277,7 @@ public class Manager : MonoBehaviour
     /// </summary>
     void Start()
     {
-        // The saved options first, so that the command line can override them.
-        DebugOptions.LoadOptions();
+        // The command line overrides the saved options (DebugOptions loaded them as it woke).
         DebugOptions.ReadCommandLine();
         m_DevModeEnabled = DebugOptions.Get().m_DebugEnabled;
         // The level's relay beacons register with their manager, which follows the progression's districts.
