@@ -349,6 +349,10 @@ public static class Scenes
 		LanguageListUi languages = Child<LanguageListUi>("LanguageListUi", system.m_OptionsMenuPanelUi.transform);
 		Dress(Fill(languages), languages.name);
 		Serve(languages, languages);
+		// The outro (blank art) is a sequence of a second that then switches itself off.
+		ui.m_Outro.GetComponent<Intro>().m_Length = 1f;
+		// The login opens on its first page (the choice of game mode) each time, after a logout too.
+		ui.m_MainMenuUi.m_UserLoginUi.m_RememberLastPage = false;
 	}
 
 	// A list that is its own data source, and the object that takes its events.

@@ -71,4 +71,22 @@ public class MenuTests : GameTest
         Assert.Contains(UnityEngine.Object.FindObjectsOfType<UIHitText>(), hit => hit.GetComponent<Text>().text == "-1000000000.00");
         System.IO.Directory.Delete(SaveGame.GetUserFolder(SaveGame.CurrentUser.UserName), true);
     }
+
+    [Fact]
+    public void ACompletedGameRunsTheOutroAndTheCreditsAndLogsOutToTheLoginWhoseUsersAreListed()
+    {
+        string name = "Outro " + Guid.NewGuid().ToString("N").Substring(0, 6);
+        Scenes.Run(3000, GameUp, new[] { "LOGIN", "SINGLE", "NEW_USER", "CONFIRM", "COLOR", "LOGO", "INITIALIZE" }, new[] { name });
+        // The story's last quest ends the game as complete (QBossBattleEnd).
+        Manager.ptr.GameOver(true, true);
+        bool outro = false, credits = false;
+        Assert.True(Until(() => (outro |= GameObject.Find("Outro(Clone)") != null) & (credits |= UnityEngine.Object.FindObjectOfType<CreditsUi>() != null) & Menu.UserLoginUi.GameModePanelUi.IsVisible(), 6000));
+        Assert.True(outro && credits);
+        Assert.Null(SaveGame.CurrentUser);
+        // The login is back on its first page, from which the user list opens.
+        Click(Menu.UserLoginUi.GameModePanelUi.SinglePlayerButton);
+        Assert.True(Until(() => Row(name) != null));
+        Assert.Empty(Thrown());
+        System.IO.Directory.Delete(SaveGame.GetUserFolder(name), true);
+    }
 }
