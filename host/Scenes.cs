@@ -349,6 +349,8 @@ public static class Scenes
 		LanguageListUi languages = Child<LanguageListUi>("LanguageListUi", system.m_OptionsMenuPanelUi.transform);
 		Dress(Fill(languages), languages.name);
 		Serve(languages, languages);
+		// The main menu's label that tells a modded game.
+		Child<Text>("ModInfoUi", ui.m_MainMenuUi.transform).gameObject.AddComponent<ModInfoUi>();
 		// The outro (blank art) is a sequence of a second that then switches itself off.
 		ui.m_Outro.GetComponent<Intro>().m_Length = 1f;
 		// The login opens on its first page (the choice of game mode) each time, after a logout too.

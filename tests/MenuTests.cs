@@ -89,4 +89,21 @@ public class MenuTests : GameTest
         Assert.Empty(Thrown());
         System.IO.Directory.Delete(SaveGame.GetUserFolder(name), true);
     }
+
+    [Fact]
+    public void AModdedGameShowsItsLabelOnTheMainMenu()
+    {
+        string mod = System.IO.Path.Combine(PluginManager.ModsFolder, "TestMod.dll");
+        System.IO.Directory.CreateDirectory(PluginManager.ModsFolder);
+        System.IO.File.Copy(typeof(TestModPlugin).Assembly.Location, mod, true);
+        try
+        {
+            Scenes.Run(3000, () => Menu != null && Menu.UserLoginUi.gameObject.activeInHierarchy, "LOGIN");
+            Assert.Equal("(MODDED)", Menu.GetComponentInChildren<ModInfoUi>().GetComponent<Text>().text);
+        }
+        finally
+        {
+            System.IO.File.Delete(mod);
+        }
+    }
 }
