@@ -14,6 +14,7 @@ using UnityEngine.UI;
 using Assets.Scripts.ui.MainMenu;
 using Assets.Scripts.ui.LoadOut;
 using Assets.Scripts.ui.LoadOut.Gear;
+using Assets.Scripts.ui.Map;
 using Object = UnityEngine.Object;
 
 public static class Scenes
@@ -349,6 +350,12 @@ public static class Scenes
 		LanguageListUi languages = Child<LanguageListUi>("LanguageListUi", system.m_OptionsMenuPanelUi.transform);
 		Dress(Fill(languages), languages.name);
 		Serve(languages, languages);
+		// The map page's camera looks straight down on the level from above it, orthographic, and a click on the map view
+		// selects what lies on the ground or is a map icon.
+		MapCameraViewUi map = ui.m_MainMenuUi.m_MapPanelUi.m_MissionMapUiContainer.m_Prefab.GetComponent<MissionMapUi>().m_MapCameraViewUi;
+		map.m_SelectionMask = (1 << LayerMask.NameToLayer("Ground")) | (1 << LayerMask.NameToLayer(DMMap.DmMapLayerName));
+		map.m_MapViewCamera.orthographic = true;
+		map.m_MapViewCamera.transform.SetPositionAndRotation(new Vector3(0f, 500f, 0f), Quaternion.Euler(90f, 0f, 0f));
 		// The main menu's label that tells a modded game.
 		Child<Text>("ModInfoUi", ui.m_MainMenuUi.transform).gameObject.AddComponent<ModInfoUi>();
 		// The outro (blank art) is a sequence of a second that then switches itself off.

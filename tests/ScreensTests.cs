@@ -6,6 +6,7 @@ using System.Reflection;
 using Assets.Scripts.ui.EventPopUp;
 using Assets.Scripts.ui.Mail;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Messaging;
 using Xunit;
 
@@ -143,5 +144,21 @@ public class ScreensTests : GameTest
             // The next tests start in the system's language.
             File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SatelliteReign", DebugOptions.OptionsFileName));
         }
+    }
+
+    [Fact]
+    public void AClickOnTheMapPageWithThePingToggledOnPlacesACustomPingOnTheGround()
+    {
+        StartWithTheLevel(beacon => PlaceGround());
+        Manager.GetUIManager().ShowMissionScreen();
+        Assert.True(Until(() => Menu.MapPanelUi.IsVisible()));
+        Menu.MapPanelUi.SetCustomPingToggle.Toggle.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        // A click at the middle of the map view, where the map camera looks down on the game camera's target.
+        Vector2 middle = Menu.MapPanelUi.MapCameraViewUi.transform.position;
+        Menu.MapPanelUi.MapCameraViewUi.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = middle, pressPosition = middle });
+        Assert.True(Until(() => MapPing.Get().CustomPing != null, 10));
+        Vector3 target = Manager.GetCamera().m_target;
+        Assert.Equal(new Vector3(target.x, 0f, target.z), MapPing.Get().CustomPing.transform.position);
+        Assert.Empty(Thrown());
     }
 }
