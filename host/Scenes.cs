@@ -14,6 +14,7 @@ using UnityEngine.UI;
 using Assets.Scripts.ui.MainMenu;
 using Assets.Scripts.ui.LoadOut;
 using Assets.Scripts.ui.LoadOut.Gear;
+using Assets.Scripts.ui;
 using Assets.Scripts.ui.Map;
 using Object = UnityEngine.Object;
 
@@ -74,6 +75,8 @@ public static class Scenes
 		{ "m_SubMenuListUiContainer", new[] { typeof(OptionDataListUi) } },
 		{ "m_OptionsDataListUiContainer", new[] { typeof(OptionDataListUi) } },
 		{ "m_Outro", new[] { typeof(Intro) } },
+		{ "m_IngameControlsUi", new[] { typeof(BugReportingUi) } },
+		{ "m_BugReportingUiContainer", new[] { typeof(BugReportingUi) } },
 	};
 	static readonly Dictionary<string, Type[]> ms_Holds = new Dictionary<string, Type[]>
 	{
@@ -356,6 +359,17 @@ public static class Scenes
 		map.m_SelectionMask = (1 << LayerMask.NameToLayer("Ground")) | (1 << LayerMask.NameToLayer(DMMap.DmMapLayerName));
 		map.m_MapViewCamera.orthographic = true;
 		map.m_MapViewCamera.transform.SetPositionAndRotation(new Vector3(0f, 500f, 0f), Quaternion.Euler(90f, 0f, 0f));
+		// The bug reporting panels of the game's screen and of the main menu hold the report and screenshot buttons, which
+		// call ReportBugButton.ButtonPressed with their ButtonType.
+		foreach (UiPrefabContainer panel in new[] { ui.m_IngameControlsUi, ui.m_MainMenuUi.m_BugReportingUiContainer })
+		{
+			ReportBugButton report = (ReportBugButton)Fill(Child<ReportBugButton>("ReportBugButton", panel.m_Prefab.transform));
+			foreach (Transform button in new[] { report.m_ReportBugButton, report.m_ScreeShotButton })
+			{
+				Child<Text>("Text", button).text = button == report.m_ReportBugButton ? "REPORT BUG" : "SCREENSHOT";
+				UnityEditor.Events.UnityEventTools.AddIntPersistentListener(button.gameObject.AddComponent<Button>().onClick, report.ButtonPressed, (int)(button == report.m_ReportBugButton ? ReportBugButton.ButtonType.reportBug : ReportBugButton.ButtonType.screenShot));
+			}
+		}
 		// The main menu's label that tells a modded game.
 		Child<Text>("ModInfoUi", ui.m_MainMenuUi.transform).gameObject.AddComponent<ModInfoUi>();
 		// The outro (blank art) is a sequence of a second that then switches itself off.

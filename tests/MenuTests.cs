@@ -106,4 +106,17 @@ public class MenuTests : GameTest
             System.IO.File.Delete(mod);
         }
     }
+
+    [Fact]
+    public void TheReportBugAndScreenshotButtonsOfTheGameScreenAct()
+    {
+        Scenes.Runner = GameRunner.GameType.SinglePlayer;
+        Func<string[]> shots = () => System.IO.Directory.GetFiles(Application.persistentDataPath, "*_ScreenCapture_*.jpg");
+        Scenes.Run(3000, () => shots().Length > 0 && m_Log.ToString().Contains("Opening http"), "SCREENSHOT", "REPORT BUG");
+        Assert.Single(shots());
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<Assets.Scripts.ui.EventPopUp.EventPopUpListElementUi>(), row => row.m_MessageText.text.Contains("Screenshot taken"));
+        Assert.Contains("Opening http", m_Log.ToString());
+        Assert.Empty(Thrown());
+        System.IO.File.Delete(shots()[0]);
+    }
 }

@@ -1,6 +1,8 @@
-// Part of the engine stand-in: UnityEngine.Events, events that scripts add listeners to and invoke.
+// Part of the engine stand-in: UnityEngine.Events, events that scripts add listeners to and invoke, and the calls
+// that the inspector sets on them (persistent calls).
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 
 namespace UnityEngine.Events
 {
@@ -8,11 +10,30 @@ namespace UnityEngine.Events
 	public delegate void UnityAction<T0>(T0 arg0);
 
 	// The listeners added at run time, called in the order they were added; a listener may remove itself while called.
+	// The calls that the inspector set come first; they are serialized with the event, so a copy of the object that holds
+	// it calls the copy of their target.
 	[Serializable]
 	public abstract class UnityEventBase
 	{
+		[Serializable]
+		internal class PersistentCall
+		{
+			[SerializeField] internal Object m_Target;
+			[SerializeField] internal string m_MethodName;
+			[SerializeField] internal int m_IntArgument;
+		}
+
+		[SerializeField]
+		internal List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
 		[NonSerialized]
 		List<Delegate> m_listeners = new List<Delegate>();
+
+		internal void InvokePersistent()
+		{
+			foreach (PersistentCall call in m_PersistentCalls.ToArray())
+				call.m_Target.GetType().GetMethod(call.m_MethodName, BindingFlags.Instance | BindingFlags.Public, null, new[] { typeof(int) }, null).Invoke(call.m_Target, new object[] { call.m_IntArgument });
+		}
 
 		List<Delegate> Listeners => m_listeners ?? (m_listeners = new List<Delegate>());
 
@@ -35,6 +56,7 @@ namespace UnityEngine.Events
 
 		public void Invoke()
 		{
+			InvokePersistent();
 			foreach (Delegate d in Current)
 				((UnityAction)d)();
 		}
