@@ -350,6 +350,13 @@ public static class Scenes
 		((OptionsMenuPanelUi)system.m_SettingsPanelUi).m_OptionsGroup = OptionGroup.Audio;
 		foreach (UiPrefabContainer options in new[] { ((MultiLayerOptionsMenuPanelUi)system.m_OptionsMenuPanelUi).m_OptionDataListContainer, ((MultiLayerOptionsMenuPanelUi)system.m_OptionsMenuPanelUi).m_SubMenuListUiContainer, ((OptionsMenuPanelUi)system.m_SettingsPanelUi).m_OptionsDataListUiContainer })
 			options.m_Prefab.GetComponent<OptionDataListUi>().m_DataSourceGameObject = options.m_Prefab;
+		// A selection button for each of the system menu's pages, whose label the menu's sub-title shows.
+		foreach (KeyValuePair<string, MenuPanelUi> page in new Dictionary<string, MenuPanelUi> { { "OPTIONS", system.m_OptionsMenuPanelUi }, { "SETTINGS", system.m_SettingsPanelUi }, { "LOAD GAME", system.m_LoadGameMenuPanelUi }, { "SAVE GAME", system.m_SaveGameMenuPanelUi }, { "MULTIPLAYER OPTIONS", system.m_MultiplayerOptionsPanelUi } })
+		{
+			Button button = Child<Button>(page.Key, system.m_MenuSelectionButtonPanelTransform);
+			Child<Text>("Text", button.transform).text = page.Key;
+			button.gameObject.AddComponent<MenuSelectionButton>().m_MenuPanel = page.Value;
+		}
 		LanguageListUi languages = Child<LanguageListUi>("LanguageListUi", system.m_OptionsMenuPanelUi.transform);
 		Dress(Fill(languages), languages.name);
 		Serve(languages, languages);

@@ -109,6 +109,8 @@ public class ScreensTests : GameTest
         Assert.True(Manager.GetMessageManager().GetMessageData(1).IsRead());
     }
 
+    static UnityEngine.UI.Button SystemPage(string label) => Menu.SystemPanelUi.MenuSelectionButtons.First(b => b.MenuButtonText.text == label).GetComponent<UnityEngine.UI.Button>();
+
     static T Row<T>(Func<T, bool> which) where T : Component => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(which);
 
     [Fact]
@@ -118,7 +120,8 @@ public class ScreensTests : GameTest
         {
             Scenes.Run(3000, () => Menu != null && Menu.UserLoginUi.gameObject.activeInHierarchy, "LOGIN");
             Menu.ShowSystem();
-            Menu.SystemPanelUi.ShowOptions();
+            Assert.True(Until(() => Menu.SystemPanelUi.IsVisible()));
+            Click(SystemPage("OPTIONS"));
             OptionDataListElementUi row = null;
             Assert.True(Until(() => (row = Row<OptionDataListElementUi>(r => r.GetItemData() is SubMenuOptionData sub && sub.OptionGroup == OptionGroup.Subtitles)) != null));
             Click(row.m_Button);
@@ -127,8 +130,9 @@ public class ScreensTests : GameTest
             Click(Row<LanguageListElementUi>(r => r.GetItemData() == TextManager.Language.GE).m_Button);
             Assert.Equal(TextManager.Language.GE, TextManager.GetLanguage());
             // Leaving the page saves the options.
-            Menu.SystemPanelUi.ShowSettings();
-            Frames(2);
+            Click(SystemPage("SETTINGS"));
+            Assert.True(Until(() => Menu.SystemPanelUi.SettingsPanelUi.IsVisible()));
+            Assert.Equal("SETTINGS", Menu.SystemPanelUi.m_SubSystemTitle.text);
 
             // The user quits and starts the game again (in a new process, whose statics start afresh).
             Application.Quit();
