@@ -334,16 +334,17 @@ public static class Scenes
 		TextInputEvent terminal = Child<TextInputEvent>("TextInputEvent", root.transform);
 		terminal.m_HandleKeysWhenHasFocus = terminal.gameObject.AddComponent<WindowSelect>().gameObject;
 		Fill(terminal);
-		MenuPages(ui);
+		PagesAndPrefabs(ui);
 		if (Runner != null)
 			Child<GameRunner>("GameRunner", root.transform).m_GameType = Runner.Value;
 		root.GetComponentInChildren<QuestManager>(true).m_BaseQuestTemplate = BaseQuest;
 		root.SetActive(true);
 	}
 
-	// The system menu's option pages: the options page lists the general options (whose subtitles open in its
-	// sub-menu list) and the languages, the settings page the audio options (the volumes).
-	static void MenuPages(UIManager ui)
+	// What the menu's pages and the UI's prefabs hold beyond their references. The system menu's option pages: the
+	// options page lists the general options (whose subtitles open in its sub-menu list) and the languages, the settings
+	// page the audio options (the volumes).
+	static void PagesAndPrefabs(UIManager ui)
 	{
 		SystemMenuPanelUi system = ui.m_MainMenuUi.m_SystemPanelUi;
 		((MultiLayerOptionsMenuPanelUi)system.m_OptionsMenuPanelUi).m_OptionGroup = OptionGroup.General;

@@ -100,6 +100,7 @@ public class MenuTests : GameTest
         {
             Scenes.Run(3000, () => Menu != null && Menu.UserLoginUi.gameObject.activeInHierarchy, "LOGIN");
             Assert.Equal("(MODDED)", Menu.GetComponentInChildren<ModInfoUi>().GetComponent<Text>().text);
+            Assert.Empty(Thrown());
         }
         finally
         {

@@ -157,12 +157,15 @@ public class ScreensTests : GameTest
         Manager.GetUIManager().ShowMissionScreen();
         Assert.True(Until(() => Menu.MapPanelUi.IsVisible()));
         Menu.MapPanelUi.SetCustomPingToggle.Toggle.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
-        // A click at the middle of the map view, where the map camera looks down on the game camera's target.
-        Vector2 middle = Menu.MapPanelUi.MapCameraViewUi.transform.position;
-        Menu.MapPanelUi.MapCameraViewUi.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = middle, pressPosition = middle });
+        // A click right of the middle of the map view, whose camera looks down on the game camera's target: the ping is on
+        // the ground east of it.
+        Vector2 at = (Vector2)Menu.MapPanelUi.MapCameraViewUi.transform.position + new Vector2(10f, 0f);
+        Menu.MapPanelUi.MapCameraViewUi.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = at, pressPosition = at });
         Assert.True(Until(() => MapPing.Get().CustomPing != null, 10));
-        Vector3 target = Manager.GetCamera().m_target;
-        Assert.Equal(new Vector3(target.x, 0f, target.z), MapPing.Get().CustomPing.transform.position);
+        Vector3 target = Manager.GetCamera().m_target, ping = MapPing.Get().CustomPing.transform.position;
+        Assert.True(ping.x > target.x);
+        Assert.Equal(target.z, ping.z, 3);
+        Assert.Equal(0f, ping.y, 3);
         Assert.Empty(Thrown());
     }
 }
