@@ -115,6 +115,7 @@ public static class Scenes
 		{ "m_SaveGameMenuPanelUi", typeof(LoadSavePanelUi) },
 		{ "m_OptionsMenuPanelUi", typeof(MultiLayerOptionsMenuPanelUi) },
 		{ "m_SettingsPanelUi", typeof(OptionsMenuPanelUi) },
+		{ "m_MultiplayerOptionsPanelUi", typeof(OptionsMenuPanelUi) },
 	};
 
 	// A class of the game's that is not public.
@@ -343,13 +344,14 @@ public static class Scenes
 
 	// What the menu's pages and the UI's prefabs hold beyond their references. The system menu's option pages: the
 	// options page lists the general options (whose subtitles open in its sub-menu list) and the languages, the settings
-	// page the audio options (the volumes).
+	// page the audio options (the volumes), the multiplayer page the options of a multiplayer game.
 	static void PagesAndPrefabs(UIManager ui)
 	{
 		SystemMenuPanelUi system = ui.m_MainMenuUi.m_SystemPanelUi;
 		((MultiLayerOptionsMenuPanelUi)system.m_OptionsMenuPanelUi).m_OptionGroup = OptionGroup.General;
 		((OptionsMenuPanelUi)system.m_SettingsPanelUi).m_OptionsGroup = OptionGroup.Audio;
-		foreach (UiPrefabContainer options in new[] { ((MultiLayerOptionsMenuPanelUi)system.m_OptionsMenuPanelUi).m_OptionDataListContainer, ((MultiLayerOptionsMenuPanelUi)system.m_OptionsMenuPanelUi).m_SubMenuListUiContainer, ((OptionsMenuPanelUi)system.m_SettingsPanelUi).m_OptionsDataListUiContainer })
+		((OptionsMenuPanelUi)system.m_MultiplayerOptionsPanelUi).m_OptionsGroup = OptionGroup.MultiplayerOptions;
+		foreach (UiPrefabContainer options in new[] { ((MultiLayerOptionsMenuPanelUi)system.m_OptionsMenuPanelUi).m_OptionDataListContainer, ((MultiLayerOptionsMenuPanelUi)system.m_OptionsMenuPanelUi).m_SubMenuListUiContainer, ((OptionsMenuPanelUi)system.m_SettingsPanelUi).m_OptionsDataListUiContainer, ((OptionsMenuPanelUi)system.m_MultiplayerOptionsPanelUi).m_OptionsDataListUiContainer })
 			options.m_Prefab.GetComponent<OptionDataListUi>().m_DataSourceGameObject = options.m_Prefab;
 		// A selection button for each of the system menu's pages, whose label the menu's sub-title shows.
 		foreach (KeyValuePair<string, MenuPanelUi> page in new Dictionary<string, MenuPanelUi> { { "OPTIONS", system.m_OptionsMenuPanelUi }, { "SETTINGS", system.m_SettingsPanelUi }, { "LOAD GAME", system.m_LoadGameMenuPanelUi }, { "SAVE GAME", system.m_SaveGameMenuPanelUi }, { "MULTIPLAYER OPTIONS", system.m_MultiplayerOptionsPanelUi } })
