@@ -14,6 +14,8 @@ using UnityEngine.UI;
 using Assets.Scripts.ui.MainMenu;
 using Assets.Scripts.ui.LoadOut;
 using Assets.Scripts.ui.LoadOut.Gear;
+using Assets.Scripts.ui;
+using Assets.Scripts.ui.Map;
 using Object = UnityEngine.Object;
 
 public static class Scenes
@@ -73,6 +75,12 @@ public static class Scenes
 		{ "m_NextSkillInfoUi", new[] { typeof(Assets.Scripts.ui.LoadOut.Skills.SkillInfoUi) } },
 		{ "m_SkillsListContainer", new[] { typeof(Assets.Scripts.ui.LoadOut.Skills.SkillsListUi), typeof(Assets.Scripts.ui.LoadOut.Skills.AvailableSkillsDataSource) } },
 		{ "m_AvailableSkillPointsContainer", new[] { typeof(AvailableSkillPointsUi) } },
+		{ "m_OptionDataListContainer", new[] { typeof(OptionDataListUi) } },
+		{ "m_SubMenuListUiContainer", new[] { typeof(OptionDataListUi) } },
+		{ "m_OptionsDataListUiContainer", new[] { typeof(OptionDataListUi) } },
+		{ "m_Outro", new[] { typeof(Intro) } },
+		{ "m_IngameControlsUi", new[] { typeof(BugReportingUi) } },
+		{ "m_BugReportingUiContainer", new[] { typeof(BugReportingUi) } },
 	};
 	static readonly Dictionary<string, Type[]> ms_Holds = new Dictionary<string, Type[]>
 	{
@@ -102,6 +110,8 @@ public static class Scenes
 		{ "QuestListUi", typeof(QuestListItemUi) },
 		{ "m_SkillsListContainer", Game("Assets.Scripts.ui.LoadOut.Skills.SkillsElementUi") },
 		{ "m_ServerListUiContainer", Game("Assets.Scripts.ui.MainMenu.Multiplayer.GameServerListElementUi") },
+		{ "OptionDataListUi", typeof(OptionDataListElementUi) },
+		{ "LanguageListUi", typeof(LanguageListElementUi) },
 	};
 
 	// Fields whose object in the scene is of a type under the one declared, by the field's name.
@@ -109,6 +119,9 @@ public static class Scenes
 	{
 		{ "m_LoadGameMenuPanelUi", typeof(LoadSavePanelUi) },
 		{ "m_SaveGameMenuPanelUi", typeof(LoadSavePanelUi) },
+		{ "m_OptionsMenuPanelUi", typeof(MultiLayerOptionsMenuPanelUi) },
+		{ "m_SettingsPanelUi", typeof(OptionsMenuPanelUi) },
+		{ "m_MultiplayerOptionsPanelUi", typeof(OptionsMenuPanelUi) },
 	};
 
 	// A class of the game's that is not public.
@@ -331,6 +344,7 @@ public static class Scenes
 		SkillAndStoryRecords(root.transform);
 		AmmunitionRecords(root.transform);
 		ItemRecords(root.transform);
+		PagesAndPrefabs(ui);
 		if (Runner != null)
 			Child<GameRunner>("GameRunner", root.transform).m_GameType = Runner.Value;
 		root.GetComponentInChildren<QuestManager>(true).m_BaseQuestTemplate = BaseQuest;
@@ -387,6 +401,52 @@ public static class Scenes
 		MainLoadoutMenuUi loadout = root.GetComponentInChildren<UIManager>(true).m_MainMenuUi.m_MainLoadOutMenuUi;
 		Assets.Scripts.ui.LoadOut.Weapons.WeaponSlot slot = Child<Assets.Scripts.ui.LoadOut.Weapons.WeaponSlot>("WeaponSlot", loadout.m_WeaponsPanelUi.m_SlotsContainer.m_Prefab.transform);
 		slot.m_Prefab = loadout.m_GearPanelUi.m_SlotsContainer.m_Prefab.GetComponentInChildren<GearSlot>(true).m_Prefab;
+	}
+
+	// What the menu's pages and the UI's prefabs hold beyond their references. The system menu's option pages: the
+	// options page lists the general options (whose subtitles open in its sub-menu list) and the languages, the settings
+	// page the audio options (the volumes), the multiplayer page the options of a multiplayer game.
+	static void PagesAndPrefabs(UIManager ui)
+	{
+		SystemMenuPanelUi system = ui.m_MainMenuUi.m_SystemPanelUi;
+		((MultiLayerOptionsMenuPanelUi)system.m_OptionsMenuPanelUi).m_OptionGroup = OptionGroup.General;
+		((OptionsMenuPanelUi)system.m_SettingsPanelUi).m_OptionsGroup = OptionGroup.Audio;
+		((OptionsMenuPanelUi)system.m_MultiplayerOptionsPanelUi).m_OptionsGroup = OptionGroup.MultiplayerOptions;
+		foreach (UiPrefabContainer options in new[] { ((MultiLayerOptionsMenuPanelUi)system.m_OptionsMenuPanelUi).m_OptionDataListContainer, ((MultiLayerOptionsMenuPanelUi)system.m_OptionsMenuPanelUi).m_SubMenuListUiContainer, ((OptionsMenuPanelUi)system.m_SettingsPanelUi).m_OptionsDataListUiContainer, ((OptionsMenuPanelUi)system.m_MultiplayerOptionsPanelUi).m_OptionsDataListUiContainer })
+			options.m_Prefab.GetComponent<OptionDataListUi>().m_DataSourceGameObject = options.m_Prefab;
+		// A selection button for each of the system menu's pages, whose label the menu's sub-title shows.
+		foreach (KeyValuePair<string, MenuPanelUi> page in new Dictionary<string, MenuPanelUi> { { "OPTIONS", system.m_OptionsMenuPanelUi }, { "SETTINGS", system.m_SettingsPanelUi }, { "LOAD GAME", system.m_LoadGameMenuPanelUi }, { "SAVE GAME", system.m_SaveGameMenuPanelUi }, { "MULTIPLAYER OPTIONS", system.m_MultiplayerOptionsPanelUi } })
+		{
+			Button button = Child<Button>(page.Key, system.m_MenuSelectionButtonPanelTransform);
+			Child<Text>("Text", button.transform).text = page.Key;
+			button.gameObject.AddComponent<MenuSelectionButton>().m_MenuPanel = page.Value;
+		}
+		LanguageListUi languages = Child<LanguageListUi>("LanguageListUi", system.m_OptionsMenuPanelUi.transform);
+		Dress(Fill(languages), languages.name);
+		Serve(languages, languages);
+		// The map page's camera looks straight down on the level from above it, orthographic, and a click on the map view
+		// selects what lies on the ground or is a map icon.
+		MapCameraViewUi map = ui.m_MainMenuUi.m_MapPanelUi.m_MissionMapUiContainer.m_Prefab.GetComponent<MissionMapUi>().m_MapCameraViewUi;
+		map.m_SelectionMask = (1 << LayerMask.NameToLayer("Ground")) | (1 << LayerMask.NameToLayer(DMMap.DmMapLayerName));
+		map.m_MapViewCamera.orthographic = true;
+		map.m_MapViewCamera.transform.SetPositionAndRotation(new Vector3(0f, 500f, 0f), Quaternion.Euler(90f, 0f, 0f));
+		// The bug reporting panels of the game's screen and of the main menu hold the report and screenshot buttons, which
+		// call ReportBugButton.ButtonPressed with their ButtonType.
+		foreach (UiPrefabContainer panel in new[] { ui.m_IngameControlsUi, ui.m_MainMenuUi.m_BugReportingUiContainer })
+		{
+			ReportBugButton report = (ReportBugButton)Fill(Child<ReportBugButton>("ReportBugButton", panel.m_Prefab.transform));
+			foreach (Transform button in new[] { report.m_ReportBugButton, report.m_ScreeShotButton })
+			{
+				Child<Text>("Text", button).text = button == report.m_ReportBugButton ? "REPORT BUG" : "SCREENSHOT";
+				UnityEditor.Events.UnityEventTools.AddIntPersistentListener(button.gameObject.AddComponent<Button>().onClick, report.ButtonPressed, (int)(button == report.m_ReportBugButton ? ReportBugButton.ButtonType.reportBug : ReportBugButton.ButtonType.screenShot));
+			}
+		}
+		// The main menu's label that tells a modded game.
+		Child<Text>("ModInfoUi", ui.m_MainMenuUi.transform).gameObject.AddComponent<ModInfoUi>();
+		// The outro (blank art) is a sequence of a second that then switches itself off.
+		ui.m_Outro.GetComponent<Intro>().m_Length = 1f;
+		// The login opens on its first page (the choice of game mode) each time, after a logout too.
+		ui.m_MainMenuUi.m_UserLoginUi.m_RememberLastPage = false;
 	}
 
 	// A list that is its own data source, and the object that takes its events.

@@ -71,4 +71,53 @@ public class MenuTests : GameTest
         Assert.Contains(UnityEngine.Object.FindObjectsOfType<UIHitText>(), hit => hit.GetComponent<Text>().text == "-1000000000.00");
         System.IO.Directory.Delete(SaveGame.GetUserFolder(SaveGame.CurrentUser.UserName), true);
     }
+
+    [Fact]
+    public void ACompletedGameRunsTheOutroAndTheCreditsAndLogsOutToTheLoginWhoseUsersAreListed()
+    {
+        string name = "Outro " + Guid.NewGuid().ToString("N").Substring(0, 6);
+        Scenes.Run(3000, GameUp, new[] { "LOGIN", "SINGLE", "NEW_USER", "CONFIRM", "COLOR", "LOGO", "INITIALIZE" }, new[] { name });
+        // The story's last quest ends the game as complete (QBossBattleEnd).
+        Manager.ptr.GameOver(true, true);
+        bool outro = false, credits = false;
+        Assert.True(Until(() => (outro |= GameObject.Find("Outro(Clone)") != null) & (credits |= UnityEngine.Object.FindObjectOfType<CreditsUi>() != null) & Menu.UserLoginUi.GameModePanelUi.IsVisible(), 6000));
+        Assert.True(outro && credits);
+        Assert.Null(SaveGame.CurrentUser);
+        // The login is back on its first page, from which the user list opens.
+        Click(Menu.UserLoginUi.GameModePanelUi.SinglePlayerButton);
+        Assert.True(Until(() => Row(name) != null));
+        Assert.Empty(Thrown());
+        System.IO.Directory.Delete(SaveGame.GetUserFolder(name), true);
+    }
+
+    [Fact]
+    public void AModdedGameShowsItsLabelOnTheMainMenu()
+    {
+        string mod = System.IO.Path.Combine(PluginManager.ModsFolder, "TestMod.dll");
+        System.IO.Directory.CreateDirectory(PluginManager.ModsFolder);
+        System.IO.File.Copy(typeof(TestModPlugin).Assembly.Location, mod, true);
+        try
+        {
+            Scenes.Run(3000, () => Menu != null && Menu.UserLoginUi.gameObject.activeInHierarchy, "LOGIN");
+            Assert.Equal("(MODDED)", Menu.GetComponentInChildren<ModInfoUi>().GetComponent<Text>().text);
+            Assert.Empty(Thrown());
+        }
+        finally
+        {
+            System.IO.File.Delete(mod);
+        }
+    }
+
+    [Fact]
+    public void TheReportBugAndScreenshotButtonsOfTheGameScreenAct()
+    {
+        Scenes.Runner = GameRunner.GameType.SinglePlayer;
+        Func<string[]> shots = () => System.IO.Directory.GetFiles(Application.persistentDataPath, "*_ScreenCapture_*.jpg");
+        Scenes.Run(3000, () => shots().Length > 0 && m_Log.ToString().Contains("Opening http"), "SCREENSHOT", "REPORT BUG");
+        Assert.Single(shots());
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<Assets.Scripts.ui.EventPopUp.EventPopUpListElementUi>(), row => row.m_MessageText.text.Contains("Screenshot taken"));
+        Assert.Contains("Opening http", m_Log.ToString());
+        Assert.Empty(Thrown());
+        System.IO.File.Delete(shots()[0]);
+    }
 }

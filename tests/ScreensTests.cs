@@ -5,6 +5,7 @@ using System.Reflection;
 using Assets.Scripts.ui.EventPopUp;
 using Assets.Scripts.ui.Mail;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Messaging;
 using Xunit;
 
@@ -125,6 +126,66 @@ public class ScreensTests : GameTest
         Click(row.m_Button);
         Assert.Contains(message.m_MessageHeadingToken, mail.MailMessageUi.m_MessageHeading.text);
         Assert.True(Manager.GetMessageManager().GetMessageData(message.MessageId).IsRead());
+        Assert.Empty(Thrown());
+    }
+
+    static UnityEngine.UI.Button SystemPage(string label) => Menu.SystemPanelUi.MenuSelectionButtons.First(b => b.MenuButtonText.text == label).GetComponent<UnityEngine.UI.Button>();
+
+    static T Row<T>(Func<T, bool> which) where T : Component => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(which);
+
+    [Fact]
+    public void SubtitlesAndTheLanguagePickedOnTheOptionsPageAreSavedAndReadBackAtTheNextStart()
+    {
+        try
+        {
+            Scenes.Run(3000, () => Menu != null && Menu.UserLoginUi.gameObject.activeInHierarchy, "LOGIN");
+            Menu.ShowSystem();
+            Assert.True(Until(() => Menu.SystemPanelUi.IsVisible()));
+            Click(SystemPage("OPTIONS"));
+            OptionDataListElementUi row = null;
+            Assert.True(Until(() => (row = Row<OptionDataListElementUi>(r => r.GetItemData() is SubMenuOptionData sub && sub.OptionGroup == OptionGroup.Subtitles)) != null));
+            Click(row.m_Button);
+            Assert.True(Until(() => (row = Row<OptionDataListElementUi>(r => r.GetItemData().OptionName.EndsWith("SubtitlesOn"))) != null));
+            Click(row.m_Button);
+            Click(Row<LanguageListElementUi>(r => r.GetItemData() == TextManager.Language.GE).m_Button);
+            Assert.Equal(TextManager.Language.GE, TextManager.GetLanguage());
+            // Leaving the page saves the options.
+            Click(SystemPage("SETTINGS"));
+            Assert.True(Until(() => Menu.SystemPanelUi.SettingsPanelUi.IsVisible()));
+            Assert.Equal("SETTINGS", Menu.SystemPanelUi.m_SubSystemTitle.text);
+
+            // The user quits and starts the game again (in a new process, whose statics start afresh).
+            Application.Quit();
+            EngineLoop.Reset();
+            Manager.ApplicationQuitting = false;
+            Scenes.Run(3000, () => Menu != null);
+            Assert.Equal(1, DebugOptions.GetUser().m_Subtitles);
+            Assert.Equal(TextManager.Language.GE, TextManager.GetLanguage());
+            Assert.Empty(Thrown());
+        }
+        finally
+        {
+            // The next tests start in the system's language.
+            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SatelliteReign", DebugOptions.OptionsFileName));
+        }
+    }
+
+    [Fact]
+    public void AClickOnTheMapPageWithThePingToggledOnPlacesACustomPingOnTheGround()
+    {
+        StartWithTheLevel(beacon => PlaceGround());
+        Manager.GetUIManager().ShowMissionScreen();
+        Assert.True(Until(() => Menu.MapPanelUi.IsVisible()));
+        Menu.MapPanelUi.SetCustomPingToggle.Toggle.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        // A click right of the middle of the map view, whose camera looks down on the game camera's target: the ping is on
+        // the ground east of it.
+        Vector2 at = (Vector2)Menu.MapPanelUi.MapCameraViewUi.transform.position + new Vector2(10f, 0f);
+        Menu.MapPanelUi.MapCameraViewUi.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = at, pressPosition = at });
+        Assert.True(Until(() => MapPing.Get().CustomPing != null, 10));
+        Vector3 target = Manager.GetCamera().m_target, ping = MapPing.Get().CustomPing.transform.position;
+        Assert.True(ping.x > target.x);
+        Assert.Equal(target.z, ping.z, 3);
+        Assert.Equal(0f, ping.y, 3);
         Assert.Empty(Thrown());
     }
 }
