@@ -69,6 +69,11 @@ public static class Scenes
 		{ "m_QuestDescriptionDataContainer", new[] { typeof(QuestDescriptionDataListUi) } },
 		{ "m_BreadCrumbButton", new[] { typeof(Text) } },
 		{ "m_PointerText", new[] { typeof(Text) } },
+		{ "m_ShortCutKeyRect", new[] { typeof(Text) } },
+		{ "m_AgentPortrait", new[] { typeof(AgentPortraitUi) } },
+		{ "m_SkillPointsIndicator", new[] { typeof(Button) } },
+		{ "m_WeaponHud", new[] { typeof(AgentHudWeaponUi) } },
+		{ "m_WeaponFoldout", new[] { typeof(WeaponFoldoutUi) } },
 	};
 	static readonly Dictionary<string, Type[]> ms_Holds = new Dictionary<string, Type[]>
 	{
@@ -322,10 +327,119 @@ public static class Scenes
 		TextInputEvent terminal = Child<TextInputEvent>("TextInputEvent", root.transform);
 		terminal.m_HandleKeysWhenHasFocus = terminal.gameObject.AddComponent<WindowSelect>().gameObject;
 		Fill(terminal);
+		AbilityRecordsAndHud(root.transform, agents, ui);
 		if (Runner != null)
 			Child<GameRunner>("GameRunner", root.transform).m_GameType = Runner.Value;
 		root.GetComponentInChildren<QuestManager>(true).m_BaseQuestTemplate = BaseQuest;
 		root.SetActive(true);
+	}
+
+	// The ability manager's records, one of each type, by the ids that the code names (the generic interact 1348, the
+	// drones' deploy 1399), each shown on the HUD with a blank icon. Every agent class starts with the agents' own
+	// abilities; the rifle gives those that need a weapon, a hijack gives the hijacked their release and info, placing
+	// a mine its trigger, and the drone gear the deploy. The HUD layout holds an agent's HUD for each class, with its
+	// portrait (its click pays a dead agent's respawn), status bars and an ability button for each record.
+	static void AbilityRecordsAndHud(Transform root, AgentAI[] agents, UIManager ui)
+	{
+		AbilityManager m = root.GetComponentInChildren<AbilityManager>(true);
+		Sprite icon = new Sprite { name = "Ability" };
+		List<int> ids = new List<int>();
+		T Record<T>(List<T> list, AbilityDelayType delay, int id = 0) where T : Ability.AbilityData, new()
+		{
+			T record = new T { m_ID = id > 0 ? id : 1301 + ids.Count, m_delay = delay, m_ShowUI = true, m_IdleImageSprite = icon };
+			list.Add(record);
+			ids.Add(record.m_ID);
+			return record;
+		}
+		// A grenade that explodes where it lands, and a mine that explodes when triggered.
+		Projectile grenade = Prefab<Projectile>("Grenade");
+		grenade.gameObject.AddComponent<Rigidbody>();
+		grenade.gameObject.AddComponent<SphereCollider>();
+		grenade.m_ExplosionRadius = 5f;
+		grenade.m_Damage = 50f;
+		Explosive mine = Prefab<Explosive>("Mine");
+		mine.gameObject.AddComponent<UnityEngine.Networking.NetworkIdentity>();
+		root.GetComponentInChildren<SrNetworkManager>(true).spawnPrefabs.Add(mine.gameObject);
+		Record(m.m_AbilityThrowProjectile, AbilityDelayType.waitForPosition).m_ProjectileTemplate = grenade.transform;
+		Record(m.m_AbilityTriggerItem, AbilityDelayType.instant);
+		Record(m.m_AbilityPlaceItem, AbilityDelayType.waitForPosition).m_ItemTemplate = mine.transform;
+		m.m_AbilityPlaceItem[0].m_TriggerAbilityID = m.m_AbilityTriggerItem[0].m_ID;
+		m.m_AbilityThrowProjectile[0].m_Range = m.m_AbilityPlaceItem[0].m_Range = 20f;
+		AbilityWeaponModification.AbilityData modification = Record(m.m_AbilityWeaponModification, AbilityDelayType.waitForTarget);
+		modification.m_RequiresWeaponCheck = true;
+		modification.m_WeaponCheckMask = -1;
+		modification.m_ShotCount = 1;
+		modification.m_StopAfterShooting = true;
+		AbilitySuppression.AbilityData suppression = Record(m.m_AbilitySuppression, AbilityDelayType.waitForPosition);
+		suppression.m_RequiresWeaponCheck = true;
+		suppression.m_WeaponCheckMask = -1;
+		suppression.m_ActiveTime = 5f;
+		suppression.m_TargetRange = 4f;
+		Record(m.m_AbilityChangeAmmo, AbilityDelayType.instant);
+		Record(m.m_AbilityHackTarget, AbilityDelayType.waitForTarget);
+		Record(m.m_AbilityStealth, AbilityDelayType.instant).m_ActiveTime = -1f;
+		Record(m.m_AbilityWorldScan, AbilityDelayType.instant).m_ActiveTime = 5f;
+		Record(m.m_AbilityMeleeAttack, AbilityDelayType.waitForTarget);
+		Record(m.m_AbilitySelfDestruct, AbilityDelayType.passive).m_Explosive = grenade.transform;
+		Record(m.m_AbilitySlowTime, AbilityDelayType.instant).m_ActiveTime = 5f;
+		Record(m.m_AbilityBuff, AbilityDelayType.instant).m_ActiveTime = 5f;
+		Record(m.m_AbilityApplyMods, AbilityDelayType.waitForTarget);
+		Record(m.m_AbilityBasicInteract, AbilityDelayType.waitForTarget, 1348);
+		Record(m.m_AbilityFacilityInteract, AbilityDelayType.waitForTarget);
+		Record(m.m_AbilityHardwire, AbilityDelayType.waitForTarget);
+		Record(m.m_AbilityTalk, AbilityDelayType.waitForTarget);
+		Record(m.m_AbilityEquippedWeaponMods, AbilityDelayType.passive);
+		Record(m.m_AbilityNanobotHeal, AbilityDelayType.instant).m_ActiveTime = 5f;
+		Record(m.m_AbilityEvacuateBuilding, AbilityDelayType.instant);
+		Record(m.m_AbilityDrawFire, AbilityDelayType.instant).m_ActiveTime = -1f;
+		Record(m.m_AbilitySniperSetup, AbilityDelayType.toggle).m_ActiveTime = -1f;
+		m.m_AbilitySniperSetup[0].m_AbilitiesToAllow = new[] { m.m_AbilityDrawFire[0].m_ID };
+		AbilityShieldRecharge.AbilityData recharge = Record(m.m_AbilityShieldRecharge, AbilityDelayType.instant);
+		recharge.m_ActiveTime = 0.5f;
+		recharge.m_EnergyCost = 30f;
+		recharge.m_CooldownTime = 2f;
+		Record(m.m_AbilityDecoy, AbilityDelayType.instant).m_ActiveTime = 5f;
+		Record(m.m_AbilityScrambler, AbilityDelayType.waitForTarget);
+		Record(m.m_AbilityReturnToBase, AbilityDelayType.instant);
+		// The sky drop's target marker, which plays its animations.
+		Transform marker = Prefab<Animation>("SkyDropTarget").transform;
+		Record(m.m_AbilitySkyDrop, AbilityDelayType.waitForPosition).m_AnimatedTargetTemplate = marker;
+		Record(m.m_AbilitySkyDropDesignate, AbilityDelayType.waitForPosition).m_AnimatedTargetTemplate = marker;
+		m.m_AbilitySkyDropDesignate[0].m_ChargeFXTemplate = marker;
+		Record(m.m_AbilityDeployDrones, AbilityDelayType.instant, 1399).m_ActiveTime = -1f;
+		Record(m.m_AbilityHijackRelease, AbilityDelayType.instant);
+		Record(m.m_AbilityShowInfo, AbilityDelayType.instant).m_ActiveTime = -1f;
+		AbilityHijack.AbilityData hijack = Record(m.m_AbilityHijack, AbilityDelayType.waitForTarget);
+		hijack.m_Range = 5f;
+		hijack.m_HijackedAbilityIDs = new List<int> { m.m_AbilityHijackRelease[0].m_ID, m.m_AbilityShowInfo[0].m_ID };
+		WeaponData rifle = root.GetComponentInChildren<WeaponManager>(true).m_WeaponData[0];
+		rifle.m_Abilities = new[] { modification.m_ID, suppression.m_ID, m.m_AbilityChangeAmmo[0].m_ID };
+		rifle.m_AbilityMasks = new[] { -1, -1, -1 };
+		int[] given = rifle.m_Abilities.Concat(hijack.m_HijackedAbilityIDs).Append(m.m_AbilityTriggerItem[0].m_ID).Append(m.m_AbilitySelfDestruct[0].m_ID).Append(1399).ToArray();
+		foreach (AgentAI agent in agents)
+			agent.GetComponent<Abilities>().m_DefaultAbilityIds = ids.Except(given).ToList();
+		// The HUD.
+		AgentHudAbilityUi button = Prefab<AgentHudAbilityUi>("AgentHudAbilityUi");
+		UnityEditor.Events.UnityEventTools.AddPersistentListener(Child<Button>("Button", button.transform).onClick, button.OnClick);
+		AgentHudUi hud = Prefab<AgentHudUi>("AgentHudUi");
+		UnityEditor.Events.UnityEventTools.AddPersistentListener(hud.m_SelectorButton.m_LeftClickEvent, hud.OnLeftSelect);
+		HijackedHudUi hijacked = Prefab<HijackedHudUi>("HijackedHudUi");
+		foreach (UiPrefabContainer bars in new[] { hud.m_StatusBarContainer, hijacked.m_StatusBarContainer })
+		{
+			for (StatusBarUi.StatusBarType t = StatusBarUi.StatusBarType.Energy; t <= StatusBarUi.StatusBarType.Armor; t++)
+				((StatusBarUi)Fill(Child<StatusBarUi>(t.ToString(), bars.m_Prefab.transform))).m_StatusBarType = t;
+			Transform slots = Child<AgentHudAbilitiesUi>("AgentHudAbilitiesUi", bars.transform.parent).transform;
+			for (int i = 0; i < ids.Count; i++)
+				Child<UiPrefabContainer>("AbilitySlot", slots).m_Prefab = button.gameObject;
+		}
+		Transform huds = ui.m_HudLayout.GetComponentInChildren<AgentsHudUi>(true).transform;
+		foreach (AgentAI agent in agents)
+		{
+			Assets.Scripts.ui.Hud.AgentHudUiContainer container = Child<Assets.Scripts.ui.Hud.AgentHudUiContainer>(agent.m_Class + "Hud", huds);
+			container.m_Agent = agent.m_Class;
+			container.m_Prefab = hud.gameObject;
+		}
+		Child<HijackedHudUiContainer>("HijackedHud", huds).m_Prefab = hijacked.gameObject;
 	}
 
 	// A list that is its own data source, and the object that takes its events.

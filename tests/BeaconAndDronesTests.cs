@@ -28,7 +28,7 @@ public class BeaconAndDronesTests : GameTest
     [Fact]
     public void AnAgentsDroneGearGivesItADroneThatDeploysWhenTheAbilityIsPressed()
     {
-        AgentAI agent = Game(new AbilityDeployDrones.AbilityData { m_ID = 1399, m_delay = AbilityDelayType.instant, m_ActiveTime = -1f });
+        AgentAI agent = Game();
         Manager.GetItemManager().GetAllItems().Add(new ItemManager.ItemData { m_ID = 901, m_Slot = ItemSlotTypes.Gear, m_GearSubCategory = ItemSubCategories.Drone,
             m_Modifiers = new[] { new ModifierData5L { m_Type = ModifierType.DroneCountIncrease, m_Ammount = 1f } }, m_AbilityIDs = new System.Collections.Generic.List<int> { 1399 } });
         agent.GetItems().Add(901, -1, true, -1);
@@ -48,16 +48,17 @@ public class BeaconAndDronesTests : GameTest
     [Fact]
     public void AnAgentTalkingToAScannedScientistGainsAResearcher()
     {
-        AgentAI agent = Game(new AbilityTalk.AbilityData { m_ID = 1, m_delay = AbilityDelayType.waitForTarget });
+        AgentAI agent = Game();
+        int id = Manager.GetAbilityManager().m_AbilityTalk[0].m_ID;
         CivilianAI civilian = UnityEngine.Object.FindObjectOfType<CivilianAI>();
         // Made a VIP as the spawn manager makes one.
         civilian.gameObject.NotifyAddComponent<VIP>(false, false).Networkm_VIPType = VIPType.Scientist;
         civilian.HasBeenScanned = true;
         Assert.True(civilian.GetComponent<Talkable>().IsAvailableToTalk(agent));
         int researchers = ProgressionManager.Get().GetResearcherCount();
-        Ability talk = agent.m_Abilities.GetAbility(1);
+        Ability talk = agent.m_Abilities.GetAbility(id);
 
-        Press(agent, 1);
+        Press(agent, id);
         talk.AdvanceAbility(civilian.transform);
         // He waits for the agent, who walks up to him.
         Assert.True(Until(() => civilian.m_Stack.Find<StateTalk>(true)?.TalkTargetAi == agent, 60), "he doesn't wait for the agent");

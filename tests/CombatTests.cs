@@ -105,8 +105,8 @@ public class CombatTests : GameTest
         Assert.True(Until(() => gun.HasFullClip()));
     }
 
-    // The HUD's press (InputControl.ActivateAbility), then the click on the ground or on a character as the click
-    // handler gives it (AdvanceAbility).
+    // The rifle's abilities: the HUD's press, then the click on the ground or on a character as the click handler gives
+    // it (AdvanceAbility).
     static AIEntity DrawnRifleBeforeAnOfficer(AgentAI _agent)
     {
         Armed(_agent);
@@ -118,10 +118,11 @@ public class CombatTests : GameTest
     [Fact]
     public void SuppressionFiresIntoTheClickedAreaAndSuppressesTheEnemiesThere()
     {
-        AgentAI agent = Game(new AbilitySuppression.AbilityData { m_ID = 1, m_delay = AbilityDelayType.waitForPosition, m_RequiresWeaponCheck = true, m_WeaponCheckMask = -1, m_ActiveTime = 5f, m_TargetRange = 4f });
+        AgentAI agent = Game();
         AIEntity officer = DrawnRifleBeforeAnOfficer(agent);
-        Ability suppression = agent.m_Abilities.GetAbility(1);
-        Manager.GetInputControl().ActivateAbility(agent.m_UID.GetID(), 1);
+        int id = Manager.GetAbilityManager().m_AbilitySuppression[0].m_ID;
+        Ability suppression = agent.m_Abilities.GetAbility(id);
+        Press(agent, id);
         Assert.True(suppression.IsPrepped());
         suppression.AdvanceAbility(officer.transform.position + Vector3.right);
         Assert.True(Until(() => officer.IsSuppressed()));
@@ -133,10 +134,11 @@ public class CombatTests : GameTest
     [Fact]
     public void AWeaponModificationFiresItsOneShotAtTheClickedEnemyAndIsDone()
     {
-        AgentAI agent = Game(new AbilityWeaponModification.AbilityData { m_ID = 1, m_delay = AbilityDelayType.waitForTarget, m_RequiresWeaponCheck = true, m_WeaponCheckMask = -1, m_ShotCount = 1, m_StopAfterShooting = true });
+        AgentAI agent = Game();
         AIEntity officer = DrawnRifleBeforeAnOfficer(agent);
-        Ability modification = agent.m_Abilities.GetAbility(1);
-        Manager.GetInputControl().ActivateAbility(agent.m_UID.GetID(), 1);
+        int id = Manager.GetAbilityManager().m_AbilityWeaponModification[0].m_ID;
+        Ability modification = agent.m_Abilities.GetAbility(id);
+        Press(agent, id);
         modification.AdvanceAbility(officer.transform);
         Assert.True(Until(() => modification.IsReady() && agent.m_Stack.IsEmpty()));
         Assert.Equal(agent.GetWeapon().Get_max_bullets() - 1, agent.GetWeapon().Get_current_bullets());

@@ -164,28 +164,18 @@ public abstract class GameTest : IDisposable
         return AgentAI.GetAgents()[0];
     }
 
-    // A new single player game with the level's beacon; the ability records go into the manager's lists before the game
-    // reads them, and the soldier that spawns is given them as an item gives abilities (Abilities.AddAbility).
-    internal static AgentAI Game(params Ability.AbilityData[] records)
+    // A new single player game with the level's beacon, its civilian two metres from the soldier's spawn point; returns
+    // the soldier once its HUD is up.
+    internal static AgentAI Game()
     {
         int idle = 0;
-        AgentAI agent = StartWithTheLevel(beacon =>
-        {
-            // The level's civilian stands two metres from the soldier's spawn point.
-            GameObject.Find("CivilianSpawn").transform.position = beacon.m_SpawnPoints[1].position + new Vector3(2f, 0f, 0f);
-            AbilityManager manager = Manager.GetAbilityManager();
-            foreach (Ability.AbilityData record in records)
-                ((System.Collections.IList)typeof(AbilityManager).GetFields().First(f => f.FieldType == typeof(System.Collections.Generic.List<>).MakeGenericType(record.GetType())).GetValue(manager)).Add(record);
-        }, a => ++idle > 30);
-        foreach (Ability.AbilityData record in records)
-            agent.m_Abilities.AddAbility(record.m_ID);
-        return agent;
+        return StartWithTheLevel(beacon => GameObject.Find("CivilianSpawn").transform.position = beacon.m_SpawnPoints[1].position + new Vector3(2f, 0f, 0f), a => ++idle > 30);
     }
 
-    // An ability pressed as the HUD's ability button does.
-    internal static void Press(AIEntity agent, int id)
+    // The HUD's button of the entity's ability, clicked.
+    internal static void Press(AIEntity entity, int id)
     {
-        Manager.GetInputControl().ActivateAbility(agent.m_UID.GetID(), id);
+        Click(Manager.GetUIManager().UiCanvas.GetComponentsInChildren<AgentHudAbilityUi>().First(b => b.AIEntity == entity && b.Ability.GetID() == id).AbilityButton);
     }
 
     // A level's object: its components, set up as the level saved them, then woken.

@@ -1,4 +1,5 @@
-// Part of the engine stand-in: UnityEngine.Events, events that scripts add listeners to and invoke.
+// Part of the engine stand-in: UnityEngine.Events, events that scripts add listeners to and invoke, with the calls that
+// the inspector sets (UnityEditor.Events.UnityEventTools), which are serialized with their event.
 using System;
 using System.Collections.Generic;
 
@@ -25,6 +26,24 @@ namespace UnityEngine.Events
 		internal void Remove(Delegate d) => Listeners.Remove(d);
 
 		internal Delegate[] Current => Listeners.ToArray();
+
+		// The inspector's calls: an object and the name of its method, called before the listeners added at run time.
+		[SerializeField]
+		internal List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
+
+		internal void InvokePersistent()
+		{
+			foreach (PersistentCall call in m_PersistentCalls.ToArray())
+				if (call.m_Target != null)
+					((UnityAction)Delegate.CreateDelegate(typeof(UnityAction), call.m_Target, call.m_MethodName))();
+		}
+	}
+
+	[Serializable]
+	internal class PersistentCall
+	{
+		public Object m_Target;
+		public string m_MethodName;
 	}
 
 	[Serializable]
@@ -35,6 +54,7 @@ namespace UnityEngine.Events
 
 		public void Invoke()
 		{
+			InvokePersistent();
 			foreach (Delegate d in Current)
 				((UnityAction)d)();
 		}
@@ -50,6 +70,18 @@ namespace UnityEngine.Events
 		{
 			foreach (Delegate d in Current)
 				((UnityAction<T0>)d)(arg0);
+		}
+	}
+}
+
+namespace UnityEditor.Events
+{
+	// The editor's setting of an event's inspector calls.
+	public static class UnityEventTools
+	{
+		public static void AddPersistentListener(UnityEngine.Events.UnityEventBase unityEvent, UnityEngine.Events.UnityAction call)
+		{
+			unityEvent.m_PersistentCalls.Add(new UnityEngine.Events.PersistentCall { m_Target = (UnityEngine.Object)call.Target, m_MethodName = call.Method.Name });
 		}
 	}
 }

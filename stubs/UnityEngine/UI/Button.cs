@@ -13,7 +13,8 @@ namespace UnityEngine.UI
 		{
 		}
 
-		readonly ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+		[SerializeField]
+		ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
 		public ButtonClickedEvent onClick
 		{
