@@ -74,6 +74,7 @@ public static class Scenes
 		{ "m_SkillPointsIndicator", new[] { typeof(Button) } },
 		{ "m_WeaponHud", new[] { typeof(AgentHudWeaponUi) } },
 		{ "m_WeaponFoldout", new[] { typeof(WeaponFoldoutUi) } },
+		{ "m_TrailFx", new[] { typeof(TrailArc) } },
 	};
 	static readonly Dictionary<string, Type[]> ms_Holds = new Dictionary<string, Type[]>
 	{
@@ -378,7 +379,14 @@ public static class Scenes
 		Record(m.m_AbilityChangeAmmo, AbilityDelayType.instant);
 		Record(m.m_AbilityHackTarget, AbilityDelayType.waitForTarget);
 		Record(m.m_AbilityStealth, AbilityDelayType.instant).m_ActiveTime = -1f;
-		Record(m.m_AbilityWorldScan, AbilityDelayType.instant).m_ActiveTime = 5f;
+		// The world scan's face scan, which follows a scanned face on the screen (its face is given it then).
+		FaceScan scan = Child<FaceScan>("FaceScan", ms_Prefabs);
+		scan.gameObject.AddComponent<Image>();
+		scan.gameObject.AddComponent<UIFollower>();
+		Record(m.m_AbilityWorldScan, AbilityDelayType.instant).m_ScanImage = scan;
+		m.m_AbilityWorldScan[0].m_ActiveTime = 5f;
+		// Its reach, 1 m, grows by its own modifier while it is up: 20 m.
+		m.m_AbilityWorldScan[0].m_Modifiers = new[] { new ModifierData5L { m_Type = ModifierType.WorldScanRadiusMultiplier, m_Ammount = 20f } };
 		Record(m.m_AbilityMeleeAttack, AbilityDelayType.waitForTarget);
 		Record(m.m_AbilitySelfDestruct, AbilityDelayType.passive).m_Explosive = grenade.transform;
 		Record(m.m_AbilitySlowTime, AbilityDelayType.instant).m_ActiveTime = 5f;

@@ -135,4 +135,47 @@ public class AbilityTests : GameTest
         Frames(2);
         Assert.True(agent.m_UID.m_IsCloaked);
     }
+
+    [Fact]
+    public void AGrenadeThrownAtTheClickedCivilianExplodesWhereItLandsAndHurtsHim()
+    {
+        AgentAI agent = Game();
+        CivilianAI civilian = Object.FindObjectOfType<CivilianAI>();
+        int id = Records.m_AbilityThrowProjectile[0].m_ID;
+
+        Press(agent, id);
+        Click(agent.m_Abilities.GetAbility(id), civilian.transform);
+        Frames(2);
+        // The throw animation's event lets the grenade go.
+        agent.AnimEvent("GrenadeThrown");
+        Assert.True(Until(() => civilian.m_Health.GetHealth() < 100f, 600), "no blast");
+        Assert.Empty(Thrown());
+    }
+
+    [Fact]
+    public void ReturnToBaseSendsTheAgentBackToItsBeacon()
+    {
+        AgentAI agent = Game();
+        Press(agent, Records.m_AbilityReturnToBase[0].m_ID);
+        Assert.NotNull(agent.m_Stack.Find<StateReturnToBase>(true));
+        Assert.Empty(Thrown());
+    }
+
+    // A dead agent's portrait on the HUD shows its respawn's price; clicked, it pays it and the agent is back.
+    [Fact]
+    public void ClickingADeadAgentsPortraitPaysItsRespawn()
+    {
+        AgentAI agent = Game();
+        agent.m_Health.ForceKill();
+        Assert.True(Until(() => agent.ShouldShowRespawnButton(), 60));
+        MoneyManager money = Manager.GetMoneyManager();
+        money.OffsetFunds(5000f);
+        Frames(1);
+        float funds = money.GetCurrentFunds(), price = agent.GetCurrentRespawnCost();
+
+        AgentHudUi.GetAgentHudUi(agent.GetClass()).m_SelectorButton.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
+        Assert.True(Until(() => !AgentAI.GetAgent(agent.GetClass()).m_Dead, 600), "the agent stays dead");
+        Assert.Equal(funds - price, money.GetCurrentFunds());
+        Assert.Empty(Thrown());
+    }
 }

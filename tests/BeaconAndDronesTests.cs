@@ -17,7 +17,9 @@ public class BeaconAndDronesTests : GameTest
         Scenes.Frame();
         Assert.False(beacon.IsActive());
 
-        agent.PushStateBasicInteract(beacon.GetComponent<BasicInteractable>(), true, false, MoveType.RUN);
+        // The agent's generic interact, pressed on the HUD, then the beacon clicked.
+        Press(agent, 1348);
+        agent.m_Abilities.GetAbility(1348).AdvanceAbility(beacon.transform);
         Assert.True(Until(() => RelayBeaconManager.Get().RespawnBeacon == beacon, 600), "the beacon stays off");
         Assert.True(beacon.m_ActiveMesh.gameObject.activeSelf);
         Assert.Contains(UnityEngine.Object.FindObjectsOfType<Assets.Scripts.ui.EventPopUp.EventPopUpListElementUi>(), row => row.m_MessageText.text.Contains("AUTOSAVE"));
@@ -43,8 +45,8 @@ public class BeaconAndDronesTests : GameTest
         Assert.True(Until(() => drone.IsDeployed, 300), "the drone stays with its agent");
     }
 
-    // The level's civilian is a scientist, found by the world scan: talked to, the agent's bribe brings him in as a
-    // researcher.
+    // The level's civilian is a scientist, found by the agent's world scan: talked to, the agent's bribe brings him in as
+    // a researcher.
     [Fact]
     public void AnAgentTalkingToAScannedScientistGainsAResearcher()
     {
@@ -53,7 +55,8 @@ public class BeaconAndDronesTests : GameTest
         CivilianAI civilian = UnityEngine.Object.FindObjectOfType<CivilianAI>();
         // Made a VIP as the spawn manager makes one.
         civilian.gameObject.NotifyAddComponent<VIP>(false, false).Networkm_VIPType = VIPType.Scientist;
-        civilian.HasBeenScanned = true;
+        Press(agent, Manager.GetAbilityManager().m_AbilityWorldScan[0].m_ID);
+        Assert.True(Until(() => civilian.HasBeenScanned, 600), "the scan doesn't find him");
         Assert.True(civilian.GetComponent<Talkable>().IsAvailableToTalk(agent));
         int researchers = ProgressionManager.Get().GetResearcherCount();
         Ability talk = agent.m_Abilities.GetAbility(id);
