@@ -152,12 +152,15 @@ public class AbilityTests : GameTest
         Assert.Empty(Thrown());
     }
 
+    // A compound's spawn point, a node of the level's graph, is where the agent leaves the streets.
     [Fact]
-    public void ReturnToBaseSendsTheAgentBackToItsBeacon()
+    public void ReturnToBaseTakesTheAgentOutThroughTheNearestSpawnPoint()
     {
-        AgentAI agent = Game();
+        AgentAI agent = Game(_ => CityAiTests.PlaceCompound(GroupID.Corporate));
+        Object.FindObjectOfType<SpawnData>().gameObject.AddComponent<GraphNode>();
         Press(agent, Records.m_AbilityReturnToBase[0].m_ID);
         Assert.NotNull(agent.m_Stack.Find<StateReturnToBase>(true));
+        Assert.True(Until(() => agent == null, 1200), "the agent stays out");
         Assert.Empty(Thrown());
     }
 
@@ -176,6 +179,24 @@ public class AbilityTests : GameTest
         AgentHudUi.GetAgentHudUi(agent.GetClass()).m_SelectorButton.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left });
         Assert.True(Until(() => !AgentAI.GetAgent(agent.GetClass()).m_Dead, 600), "the agent stays dead");
         Assert.Equal(funds - price, money.GetCurrentFunds());
+        Assert.Empty(Thrown());
+    }
+
+    // A level's hardwireable device beside the agent, which any agent may wire.
+    [Fact]
+    public void HardwiringTheClickedDeviceWiresItOnceTheInteractionIsDone()
+    {
+        AgentAI agent = Game();
+        Hardwireable device = Place("Device", agent.transform.position + Vector3.forward * 2f, d =>
+        {
+            d.GetComponent<Hardwireable>().m_SkillLevelRequired = 0;
+            Point(d.GetComponent<BasicInteractable>(), agent.transform.position);
+        }, typeof(UID), typeof(BasicInteractable), typeof(Hardwireable)).GetComponent<Hardwireable>();
+        int id = Records.m_AbilityHardwire[0].m_ID;
+
+        Press(agent, id);
+        Click(agent.m_Abilities.GetAbility(id), device.transform);
+        Assert.True(Until(() => device.IsHardwired, 900), "the device isn't wired");
         Assert.Empty(Thrown());
     }
 }

@@ -164,12 +164,16 @@ public abstract class GameTest : IDisposable
         return AgentAI.GetAgents()[0];
     }
 
-    // A new single player game with the level's beacon, its civilian two metres from the soldier's spawn point; returns
-    // the soldier once its HUD is up.
-    internal static AgentAI Game()
+    // A new single player game with the level's beacon, its civilian two metres from the soldier's spawn point (_place
+    // puts in the rest of the level); returns the soldier once its HUD is up.
+    internal static AgentAI Game(Action<RelayBeacon> _place = null)
     {
         int idle = 0;
-        return StartWithTheLevel(beacon => GameObject.Find("CivilianSpawn").transform.position = beacon.m_SpawnPoints[1].position + new Vector3(2f, 0f, 0f), a => ++idle > 30);
+        return StartWithTheLevel(beacon =>
+        {
+            GameObject.Find("CivilianSpawn").transform.position = beacon.m_SpawnPoints[1].position + new Vector3(2f, 0f, 0f);
+            _place?.Invoke(beacon);
+        }, a => ++idle > 30);
     }
 
     // The HUD's button of the entity's ability, clicked.
