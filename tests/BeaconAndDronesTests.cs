@@ -17,7 +17,9 @@ public class BeaconAndDronesTests : GameTest
         Scenes.Frame();
         Assert.False(beacon.IsActive());
 
-        agent.PushStateBasicInteract(beacon.GetComponent<BasicInteractable>(), true, false, MoveType.RUN);
+        // The agent's generic interact, pressed on the HUD, then the beacon clicked.
+        Press(agent, 1348);
+        agent.m_Abilities.GetAbility(1348).AdvanceAbility(beacon.transform);
         Assert.True(Until(() => RelayBeaconManager.Get().RespawnBeacon == beacon, 600), "the beacon stays off");
         Assert.True(beacon.m_ActiveMesh.gameObject.activeSelf);
         Assert.Contains(UnityEngine.Object.FindObjectsOfType<Assets.Scripts.ui.EventPopUp.EventPopUpListElementUi>(), row => row.m_MessageText.text.Contains("AUTOSAVE"));
@@ -28,7 +30,7 @@ public class BeaconAndDronesTests : GameTest
     [Fact]
     public void AnAgentsDroneGearGivesItADroneThatDeploysWhenTheAbilityIsPressed()
     {
-        AgentAI agent = Game(new AbilityDeployDrones.AbilityData { m_ID = 1399, m_delay = AbilityDelayType.instant, m_ActiveTime = -1f });
+        AgentAI agent = Game();
         Manager.GetItemManager().GetAllItems().Add(new ItemManager.ItemData { m_ID = 901, m_Slot = ItemSlotTypes.Gear, m_GearSubCategory = ItemSubCategories.Drone,
             m_Modifiers = new[] { new ModifierData5L { m_Type = ModifierType.DroneCountIncrease, m_Ammount = 1f } }, m_AbilityIDs = new System.Collections.Generic.List<int> { 1399 } });
         agent.GetItems().Add(901, -1, true, -1);
@@ -43,21 +45,23 @@ public class BeaconAndDronesTests : GameTest
         Assert.True(Until(() => drone.IsDeployed, 300), "the drone stays with its agent");
     }
 
-    // The level's civilian is a scientist, found by the world scan: talked to, the agent's bribe brings him in as a
-    // researcher.
+    // The level's civilian is a scientist, found by the agent's world scan: talked to, the agent's bribe brings him in as
+    // a researcher.
     [Fact]
     public void AnAgentTalkingToAScannedScientistGainsAResearcher()
     {
-        AgentAI agent = Game(new AbilityTalk.AbilityData { m_ID = 1, m_delay = AbilityDelayType.waitForTarget });
+        AgentAI agent = Game();
+        int id = Manager.GetAbilityManager().m_AbilityTalk[0].m_ID;
         CivilianAI civilian = UnityEngine.Object.FindObjectOfType<CivilianAI>();
         // Made a VIP as the spawn manager makes one.
         civilian.gameObject.NotifyAddComponent<VIP>(false, false).Networkm_VIPType = VIPType.Scientist;
-        civilian.HasBeenScanned = true;
+        Press(agent, Manager.GetAbilityManager().m_AbilityWorldScan[0].m_ID);
+        Assert.True(Until(() => civilian.HasBeenScanned, 600), "the scan doesn't find him");
         Assert.True(civilian.GetComponent<Talkable>().IsAvailableToTalk(agent));
         int researchers = ProgressionManager.Get().GetResearcherCount();
-        Ability talk = agent.m_Abilities.GetAbility(1);
+        Ability talk = agent.m_Abilities.GetAbility(id);
 
-        Press(agent, 1);
+        Press(agent, id);
         talk.AdvanceAbility(civilian.transform);
         // He waits for the agent, who walks up to him.
         Assert.True(Until(() => civilian.m_Stack.Find<StateTalk>(true)?.TalkTargetAi == agent, 60), "he doesn't wait for the agent");

@@ -21,6 +21,7 @@ namespace UnityEngine.Events
 			[SerializeField] internal Object m_Target;
 			[SerializeField] internal string m_MethodName;
 			[SerializeField] internal int m_IntArgument;
+			[SerializeField] internal bool m_HasIntArgument;
 		}
 
 		[SerializeField]
@@ -32,7 +33,8 @@ namespace UnityEngine.Events
 		internal void InvokePersistent()
 		{
 			foreach (PersistentCall call in m_PersistentCalls.ToArray())
-				call.m_Target.GetType().GetMethod(call.m_MethodName, BindingFlags.Instance | BindingFlags.Public, null, new[] { typeof(int) }, null).Invoke(call.m_Target, new object[] { call.m_IntArgument });
+				if (call.m_Target != null)
+					call.m_Target.GetType().GetMethod(call.m_MethodName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, call.m_HasIntArgument ? new[] { typeof(int) } : Type.EmptyTypes, null).Invoke(call.m_Target, call.m_HasIntArgument ? new object[] { call.m_IntArgument } : null);
 		}
 
 		List<Delegate> Listeners => m_listeners ?? (m_listeners = new List<Delegate>());

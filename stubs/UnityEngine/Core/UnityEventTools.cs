@@ -6,10 +6,16 @@ namespace UnityEditor.Events
 {
 	public static class UnityEventTools
 	{
+		// A call of the target's method.
+		public static void AddPersistentListener(UnityEventBase unityEvent, UnityAction call)
+		{
+			unityEvent.m_PersistentCalls.Add(new UnityEventBase.PersistentCall { m_Target = (UnityEngine.Object)call.Target, m_MethodName = call.Method.Name });
+		}
+
 		// A call of the target's method with an int argument.
 		public static void AddIntPersistentListener(UnityEventBase unityEvent, UnityAction<int> call, int argument)
 		{
-			unityEvent.m_PersistentCalls.Add(new UnityEventBase.PersistentCall { m_Target = (UnityEngine.Object)call.Target, m_MethodName = call.Method.Name, m_IntArgument = argument });
+			unityEvent.m_PersistentCalls.Add(new UnityEventBase.PersistentCall { m_Target = (UnityEngine.Object)call.Target, m_MethodName = call.Method.Name, m_IntArgument = argument, m_HasIntArgument = true });
 		}
 	}
 }
