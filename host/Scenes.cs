@@ -188,13 +188,13 @@ public static class Scenes
 		world.m_HackerPrefab = agents[(int)AgentAI.AgentClass.Hacker];
 		world.m_CivTemplate = new[] { Character<CivilianAI>("CivilianPrefab", GroupID.Civs, WardrobeManager.WardrobeType.Civilian, ms_Civilian) };
 		// The enemies that the spawn manager deals out to the squads of the corporation and of the police (guards and
-		// police officers arrest), and the turret that a level's turret spawners place.
+		// police officers arrest and call reinforcements), and the turret that a level's turret spawners place.
 		List<SpawnManager_EnemyEntry> enemies = root.GetComponentInChildren<SpawnManager>(true).m_EnemyDefinitions;
 		enemies.Add(Enemy(1, Character<AIEntity>("GuardPrefab", GroupID.Corporate, WardrobeManager.WardrobeType.CorpSoldier, ms_Guard)));
 		enemies.Add(Enemy(2, Character<AIEntity>("PolicePrefab", GroupID.Police, WardrobeManager.WardrobeType.Police, ms_Guard)));
 		enemies.Add(Enemy(3, Character<FlyingDroneAI>("DronePrefab", GroupID.Corporate, WardrobeManager.WardrobeType.DroneAttack, ms_Drone)));
 		enemies.Add(Enemy(4, Character<MiniMechAI>("MechPrefab", GroupID.Corporate, WardrobeManager.WardrobeType.MechMini, ms_Mech)));
-		enemies[0].m_Prefab.GetComponent<AIEntity>().m_AIAbilities = enemies[1].m_Prefab.GetComponent<AIEntity>().m_AIAbilities = AIAbilities.CanArrest;
+		enemies[0].m_Prefab.GetComponent<AIEntity>().m_AIAbilities = enemies[1].m_Prefab.GetComponent<AIEntity>().m_AIAbilities = AIAbilities.CanArrest | AIAbilities.CallReinforcements;
 		// A drone hovers over the nav agent that steers it, a part of its own that it keeps on the ground below it.
 		Object.DestroyImmediate(enemies[2].m_Prefab.GetComponent<NavMeshAgent>());
 		Child<NavMeshAgent>("NavAgent", enemies[2].m_Prefab);
@@ -322,10 +322,35 @@ public static class Scenes
 		TextInputEvent terminal = Child<TextInputEvent>("TextInputEvent", root.transform);
 		terminal.m_HandleKeysWhenHasFocus = terminal.gameObject.AddComponent<WindowSelect>().gameObject;
 		Fill(terminal);
+		CharacterRecords(root.transform, ui);
 		if (Runner != null)
 			Child<GameRunner>("GameRunner", root.transform).m_GameType = Runner.Value;
 		root.GetComponentInChildren<QuestManager>(true).m_BaseQuestTemplate = BaseQuest;
 		root.SetActive(true);
+	}
+
+	// What the characters' kinds do: agents are knocked out (and revived) before they die, police officers and guards call
+	// reinforcements, the corporation's drone carries the rifle; each character has a click target, a box on the target
+	// layer (which the input ray sees) over its capsule, that stands for it. A second clothes palette to choose from on
+	// the outfit page, whose style list is its own data source.
+	static void CharacterRecords(Transform root, UIManager ui)
+	{
+		foreach (AgentAI agent in root.GetComponentInChildren<Manager>(true).m_Agents)
+			agent.GetComponent<Health>().m_CanBeKnockedOut = true;
+		List<SpawnManager_EnemyEntry> enemies = root.GetComponentInChildren<SpawnManager>(true).m_EnemyDefinitions;
+		enemies[2].m_Prefab.GetComponent<Items>().m_DefaultItemIDs = enemies[0].m_Prefab.GetComponent<Items>().m_DefaultItemIDs;
+		enemies[2].m_Prefab.GetComponent<CharacterController>().center = Vector3.zero;
+		foreach (AIEntity character in ms_Prefabs.GetComponentsInChildren<AIEntity>(true))
+		{
+			BoxCollider target = Child<BoxCollider>("ClickTarget", character.transform);
+			target.gameObject.layer = LayerMask.NameToLayer("Target");
+			target.center = Vector3.up;
+			target.size = new Vector3(1f, 2f, 1f);
+		}
+		WardrobeManager wardrobe = root.GetComponentInChildren<WardrobeManager>(true);
+		wardrobe.m_ClothesColorPallets.Add(new WardrobeManager.ColorPallet { m_Name = "Red", m_Weights = wardrobe.m_ClothesColorPallets[0].m_Weights, m_Colors = Enumerable.Repeat(Color.red, 5).ToArray() });
+		ClonePanelUi outfit = ui.m_MainMenuUi.m_MainLoadOutMenuUi.m_ClonePanelUi;
+		Serve(outfit.m_OutfitConfigurationContainer.m_Prefab.GetComponent<OutfitConfigurationUi>().m_AccessoryItemsListUi, outfit);
 	}
 
 	// A list that is its own data source, and the object that takes its events.

@@ -482,7 +482,7 @@ public partial class AIEntity
     {
         _importance = _msg.m_Importance;
         Transform about = _msg.m_Cause != null ? _msg.m_Cause : _msg.m_Source;
-        if (m_IsControllable || !IsHuman() || m_Dead || !m_Concious || about == null || about == transform)
+        if (m_IsControllable || m_Dead || !m_Concious || about == null || about == transform)
             return EventResponse.Ignore;
         bool danger = _msg.m_Type < EventMessageType.DRAW_FIRE || _msg.m_Type == EventMessageType.TRESSPASS_SHOOT_ON_SIGHT;
         if (this is CivilianAI)

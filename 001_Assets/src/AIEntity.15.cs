@@ -48,7 +48,7 @@ public partial class AIEntity
             return null;
         if ((m_AIAbilities & AIAbilities.FindBetterCover) != 0)
             return new StateCoverCombat(enemy.m_UID.m_Group, this, enemy.transform.position, null, false, enemy.m_UID, false);
-        return new StateGotoAndKill(transform, enemy.m_UID, false, true);
+        return new StateGotoAndKill(transform, enemy.m_UID, true, true);
     }
 
     public virtual bool AIAttack(AIEntity enemy)
