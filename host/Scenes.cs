@@ -110,7 +110,7 @@ public static class Scenes
 
 	// Scene 1's managers: the ones that Manager and the others look up in the scene (a reference to one points at it),
 	// and the game's sequence that runs splash, login and the game.
-	static readonly Type[] ms_SceneManagers = { typeof(DebugOptions), typeof(TextManager), typeof(SrNetworkManager), typeof(AudioManager), typeof(ColorLibrary), typeof(SrColors), typeof(LightingManager), typeof(ItemManager), typeof(AbilityManager), typeof(InfoManager), typeof(WeaponManager), typeof(WardrobeManager), typeof(IdentityManager), typeof(FactionManager), typeof(MapPing), typeof(DMMap), typeof(ProgressionManager), typeof(QuestManager), typeof(MessageManager), typeof(LocationManager), typeof(EffectManager), typeof(SpawnManager), typeof(FakeCivManager), typeof(NavListManager), typeof(AIWorld), typeof(sCamera), typeof(InputControl), typeof(FontStyleLibrary), typeof(CallbackManager), typeof(MoneyManager), typeof(TileMap), typeof(Manager), typeof(UIManager), typeof(GameSequence) };
+	static readonly Type[] ms_SceneManagers = { typeof(DebugOptions), typeof(TextManager), typeof(SrNetworkManager), typeof(AudioManager), typeof(ColorLibrary), typeof(SrColors), typeof(LightingManager), typeof(ItemManager), typeof(AbilityManager), typeof(InfoManager), typeof(WeaponManager), typeof(WardrobeManager), typeof(IdentityManager), typeof(FactionManager), typeof(MapPing), typeof(DMMap), typeof(ProgressionManager), typeof(MessageManager), typeof(LocationManager), typeof(EffectManager), typeof(SpawnManager), typeof(FakeCivManager), typeof(NavListManager), typeof(AIWorld), typeof(sCamera), typeof(InputControl), typeof(FontStyleLibrary), typeof(CallbackManager), typeof(MoneyManager), typeof(TileMap), typeof(Manager), typeof(QuestManager), typeof(UIManager), typeof(GameSequence) };
 	// The components that a character's code looks up on itself (UID before Abilities) and its minimap icon, an
 	// agent's and a civilian's own, and the prefabs that characters point at (the wardrobe's rigs, whose configurations
 	// the wardrobe manager gathers), by the name of the field.
@@ -338,6 +338,7 @@ public static class Scenes
 		foreach (AgentAI agent in root.GetComponentInChildren<Manager>(true).m_Agents)
 			agent.GetComponent<Health>().m_CanBeKnockedOut = true;
 		List<SpawnManager_EnemyEntry> enemies = root.GetComponentInChildren<SpawnManager>(true).m_EnemyDefinitions;
+		root.GetComponentInChildren<ItemManager>(true).m_ItemDefinitions[0].m_StealthVsCombat = 1f;
 		enemies[2].m_Prefab.GetComponent<Items>().m_DefaultItemIDs = enemies[0].m_Prefab.GetComponent<Items>().m_DefaultItemIDs;
 		enemies[2].m_Prefab.GetComponent<CharacterController>().center = Vector3.zero;
 		foreach (AIEntity character in ms_Prefabs.GetComponentsInChildren<AIEntity>(true))

@@ -38,8 +38,8 @@ public partial class AIEntity
     }
 
     /// <summary>
-    /// The state this entity fights the enemy with; null with allreadyFighting set when it is
-    /// already fighting it.
+    /// The state this entity fights the enemy with, keeping its own sight of that enemy; null with
+    /// allreadyFighting set when it is already fighting it.
     /// </summary>
     public virtual State CreateAIAttackState(AIEntity enemy, out bool allreadyFighting)
     {

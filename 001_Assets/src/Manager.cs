@@ -1262,6 +1262,9 @@ public class Manager : MonoBehaviour
             m_MapTitles.SetParent(transform, false);
         }
         SaveGame.OnReset += OnReset;
+        // The level's relay beacons register with their manager, which follows the progression's districts.
+        GetProgressionManager();
+        RelayBeaconManager.Init();
         GetPluginManager();
         SrNetworkManager networkManager = GetNetworkManager();
         if (networkManager.m_PlayerManager != null)
@@ -1281,9 +1284,6 @@ public class Manager : MonoBehaviour
         DebugOptions.LoadOptions();
         DebugOptions.ReadCommandLine();
         m_DevModeEnabled = DebugOptions.Get().m_DebugEnabled;
-        // The level's relay beacons register with their manager, which follows the progression's districts.
-        GetProgressionManager();
-        RelayBeaconManager.Init();
         StartCoroutine(StartRoutine());
     }
 

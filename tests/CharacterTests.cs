@@ -1,0 +1,117 @@
+using System.Linq;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+
+// Scene 1's characters doing what their kind does, in a single-player game started as the host does with the level's
+// beacon where the soldier spawns, and a police compound (the level's ground and its tile map's areas).
+public class CharacterTests : GameTest
+{
+    static AgentAI Armed(AgentAI _agent)
+    {
+        Assert.True(Until(() => _agent.m_Wardrobe.IsBuilt()));
+        Manager.LocalPlayer.ClientAquireItem(_agent.GetClass(), Manager.GetItemManager().GetItemIDFromWeaponType(0), 0);
+        return _agent;
+    }
+
+    static AIEntity Enemy(string _prefab, Vector3 _pos, Vector3 _facing)
+    {
+        AIEntity enemy = SpawnManager.SpawnFromPrefab(Manager.GetNetworkManager().spawnPrefabs.First(p => p.name == _prefab).transform, _pos, null, 0);
+        enemy.transform.rotation = Quaternion.LookRotation(_facing);
+        Assert.True(Until(() => enemy.m_Wardrobe.IsBuilt()));
+        return enemy;
+    }
+
+    // The corporation's drone, hovering at its height before the soldier, is shot at and shoots back with its rifle.
+    [Fact]
+    public void ADroneShotAtByAnAgentShootsBack()
+    {
+        AgentAI agent = Armed(StartWithTheLevel(_ => CityAiTests.PlaceCompound(GroupID.Police)));
+        AIEntity drone = Enemy("DronePrefab", agent.transform.position + Vector3.forward * 16f, Vector3.back);
+        drone.transform.position += Vector3.up * 3f;
+        Manager.GetInputControl().SendShootCommand(drone.m_UID, agent.m_UID);
+        Assert.True(Until(() => agent.m_Health.GetHealth() < 100f));
+        Assert.True(drone.GetWeapon().BulletsHit > 0);
+        Assert.Empty(Thrown());
+    }
+
+    // A second agent brought to the beacon revives the soldier, knocked out by a blow past its health.
+    [Fact]
+    public void AnAgentKnockedOutIsRevivedByAnother()
+    {
+        RelayBeacon beacon = null;
+        AgentAI agent = StartWithTheLevel(b => beacon = b);
+        AIWorld.Get().SpawnAgentsAt(new[] { AgentAI.AgentClass.Support }, beacon);
+        AgentAI support = AgentAI.GetAgent(AgentAI.AgentClass.Support);
+        Frames(2);
+        agent.m_Health.Do_damage(new Damage_data(WeaponAmmoType.standard, 500f, 0f, null, 0f, 0f, Vector3.zero, null), true);
+        Assert.True(agent.m_Health.is_alive && !agent.m_Health.is_concious);
+        Manager.GetInputControl().m_Client.IssueNewCommand(new CommandData(support.m_UID.GetID(), CommandID.REVIVE, agent.m_UID.GetID()));
+        Scenes.Frame();
+        Assert.NotNull(support.m_Stack.Find<StateReviveTarget>());
+        Assert.True(Until(() => agent.m_Health.is_concious));
+        Assert.Empty(Thrown());
+    }
+
+    // The police's squad comes out of its compound to the soldier (the level's civilian, whom the police count on, far
+    // away), who opens fire on a guard before it: the officer who sees it calls reinforcements, and the soldier is wanted.
+    [Fact]
+    public void APoliceOfficerWhoSeesTheAgentFightCallsReinforcementsAndTheAgentIsWanted()
+    {
+        AgentAI agent = Armed(StartWithTheLevel(_ =>
+        {
+            CityAiTests.PlaceCompound(GroupID.Police);
+            GameObject.Find("CivilianSpawn").transform.position = new Vector3(-80f, 0f, -80f);
+        }));
+        SquadManager.Get().RequestSquadsToLocation(agent.transform.position, 0.9f, 40f, 1f, GroupID.Police, true, true);
+        Assert.True(Until(() => CityAiTests.Reinforcements() != null && CityAiTests.Reinforcements().GetLeader().m_Stack.Find<StateBasicInteraction>() == null));
+        AIEntity officer = CityAiTests.Reinforcements().GetLeader();
+        Manager.GetInputControl().SendShootCommand(Enemy("GuardPrefab", agent.transform.position + Vector3.forward * 8f, Vector3.forward).m_UID, agent.m_UID);
+        Assert.True(Until(() => officer.m_Stack.Find<StateCall>(true) != null, 4000));
+        Assert.True(Until(() => agent.IsWanted()));
+        Assert.Empty(Thrown());
+    }
+
+    // The player selects the drawn-rifled soldier, looks at a guard and right-clicks it, as the pointer events reach the
+    // input control: the soldier is ordered to shoot the guard.
+    [Fact]
+    public void ARightClickOnAGuardOrdersTheSelectedAgentToAttackIt()
+    {
+        AgentAI agent = Armed(StartWithTheLevel(_ => CityAiTests.PlaceCompound(GroupID.Police)));
+        Manager.LocalPlayer.ClientToggleWeapon(agent.GetNID());
+        Assert.True(Until(() => agent.GetWeapon() != null && agent.GetWeapon().IsOut));
+        AIEntity guard = Enemy("GuardPrefab", agent.transform.position + Vector3.forward * 10f, Vector3.forward);
+        InputControl input = Manager.GetInputControl();
+        Manager.GetCamera().RemoveFollow();
+        Manager.GetCamera().SetTargetPos(guard.transform.position);
+        Frames(30);
+        input.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = sCamera.main.WorldToScreenPoint(agent.transform.position + Vector3.up) });
+        Frames(2);
+        input.PointerEnter();
+        input.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right, position = Input.mousePosition });
+        Assert.True(Until(() => guard.m_Health.GetHealth() < 100f, 300));
+        Assert.Empty(Thrown());
+    }
+
+    // A level's story whose first steps are a timed wait and a relay beacon's activation (each turning its step on).
+    [Fact]
+    public void AStoryWhoseFirstStepsAreAWaitAndABeaconsActivationRuns()
+    {
+        GameObject level = new GameObject("Quests");
+        level.SetActive(false);
+        QuestElement story = Step<QuestElement>("Story", level.transform, 1, true);
+        QWait wait = Step<QWait>("Wait", story.transform, 2, true);
+        wait.m_WaitTime = 1f;
+        Step<QBase>("Waited", wait.transform, 3, false);
+        QRelayBeaconActivated activated = Step<QRelayBeaconActivated>("BeaconActivated", story.transform, 4, true);
+        activated.m_ReactAfterAll = true;
+        Step<QBase>("Activated", activated.transform, 5, false);
+        Scenes.BaseQuest = story;
+        RelayBeacon second = null;
+        StartWithTheLevel(_ => second = Place("RelayBeacon", new Vector3(-10f, 0f, 10f), go => Beacon(go, 1), typeof(UID), typeof(Animation), typeof(RelayBeacon)).GetComponent<RelayBeacon>());
+        Assert.True(Until(() => QuestManager.Get().GetQuestBit(3).gameObject.activeSelf));
+        second.Activated = true;
+        Assert.True(Until(() => QuestManager.Get().GetQuestBit(5).gameObject.activeSelf, 10));
+        Assert.Empty(Thrown());
+    }
+}
