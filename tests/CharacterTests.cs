@@ -7,27 +7,12 @@ using Xunit;
 // beacon where the soldier spawns, and a police compound (the level's ground and its tile map's areas).
 public class CharacterTests : GameTest
 {
-    static AgentAI Armed(AgentAI _agent)
-    {
-        Assert.True(Until(() => _agent.m_Wardrobe.IsBuilt()));
-        Manager.LocalPlayer.ClientAquireItem(_agent.GetClass(), Manager.GetItemManager().GetItemIDFromWeaponType(0), 0);
-        return _agent;
-    }
-
-    static AIEntity Enemy(string _prefab, Vector3 _pos, Vector3 _facing)
-    {
-        AIEntity enemy = SpawnManager.SpawnFromPrefab(Manager.GetNetworkManager().spawnPrefabs.First(p => p.name == _prefab).transform, _pos, null, 0);
-        enemy.transform.rotation = Quaternion.LookRotation(_facing);
-        Assert.True(Until(() => enemy.m_Wardrobe.IsBuilt()));
-        return enemy;
-    }
-
     // The corporation's drone, hovering at its height before the soldier, is shot at and shoots back with its rifle.
     [Fact]
     public void ADroneShotAtByAnAgentShootsBack()
     {
-        AgentAI agent = Armed(StartWithTheLevel(_ => CityAiTests.PlaceCompound(GroupID.Police)));
-        AIEntity drone = Enemy("DronePrefab", agent.transform.position + Vector3.forward * 16f, Vector3.back);
+        AgentAI agent = CombatTests.Armed(StartWithTheLevel(_ => CityAiTests.PlaceCompound(GroupID.Police)));
+        AIEntity drone = CombatTests.Enemy("DronePrefab", agent.transform.position + Vector3.forward * 16f, Vector3.back);
         drone.transform.position += Vector3.up * 3f;
         Manager.GetInputControl().SendShootCommand(drone.m_UID, agent.m_UID);
         Assert.True(Until(() => agent.m_Health.GetHealth() < 100f));
@@ -43,6 +28,7 @@ public class CharacterTests : GameTest
         AgentAI agent = StartWithTheLevel(b => beacon = b);
         AIWorld.Get().SpawnAgentsAt(new[] { AgentAI.AgentClass.Support }, beacon);
         AgentAI support = AgentAI.GetAgent(AgentAI.AgentClass.Support);
+        // It joins the network in the next frames (the player's commands name it by its network id).
         Frames(2);
         agent.m_Health.Do_damage(new Damage_data(WeaponAmmoType.standard, 500f, 0f, null, 0f, 0f, Vector3.zero, null), true);
         Assert.True(agent.m_Health.is_alive && !agent.m_Health.is_concious);
@@ -54,11 +40,12 @@ public class CharacterTests : GameTest
     }
 
     // The police's squad comes out of its compound to the soldier (the level's civilian, whom the police count on, far
-    // away), who opens fire on a guard before it: the officer who sees it calls reinforcements, and the soldier is wanted.
+    // away), who opens fire on a guard before it: the officer who sees it calls reinforcements (once the police's last call
+    // is old enough, a minute into the game), and at the end of the call the soldier is wanted.
     [Fact]
     public void APoliceOfficerWhoSeesTheAgentFightCallsReinforcementsAndTheAgentIsWanted()
     {
-        AgentAI agent = Armed(StartWithTheLevel(_ =>
+        AgentAI agent = CombatTests.Armed(StartWithTheLevel(_ =>
         {
             CityAiTests.PlaceCompound(GroupID.Police);
             GameObject.Find("CivilianSpawn").transform.position = new Vector3(-80f, 0f, -80f);
@@ -66,7 +53,7 @@ public class CharacterTests : GameTest
         SquadManager.Get().RequestSquadsToLocation(agent.transform.position, 0.9f, 40f, 1f, GroupID.Police, true, true);
         Assert.True(Until(() => CityAiTests.Reinforcements() != null && CityAiTests.Reinforcements().GetLeader().m_Stack.Find<StateBasicInteraction>() == null));
         AIEntity officer = CityAiTests.Reinforcements().GetLeader();
-        Manager.GetInputControl().SendShootCommand(Enemy("GuardPrefab", agent.transform.position + Vector3.forward * 8f, Vector3.forward).m_UID, agent.m_UID);
+        Manager.GetInputControl().SendShootCommand(CombatTests.Enemy("GuardPrefab", agent.transform.position + Vector3.forward * 8f, Vector3.forward).m_UID, agent.m_UID);
         Assert.True(Until(() => officer.m_Stack.Find<StateCall>(true) != null, 4000));
         Assert.True(Until(() => agent.IsWanted()));
         Assert.Empty(Thrown());
@@ -77,10 +64,10 @@ public class CharacterTests : GameTest
     [Fact]
     public void ARightClickOnAGuardOrdersTheSelectedAgentToAttackIt()
     {
-        AgentAI agent = Armed(StartWithTheLevel(_ => CityAiTests.PlaceCompound(GroupID.Police)));
+        AgentAI agent = CombatTests.Armed(StartWithTheLevel(_ => CityAiTests.PlaceCompound(GroupID.Police)));
         Manager.LocalPlayer.ClientToggleWeapon(agent.GetNID());
         Assert.True(Until(() => agent.GetWeapon() != null && agent.GetWeapon().IsOut));
-        AIEntity guard = Enemy("GuardPrefab", agent.transform.position + Vector3.forward * 10f, Vector3.forward);
+        AIEntity guard = CombatTests.Enemy("GuardPrefab", agent.transform.position + Vector3.forward * 10f, Vector3.forward);
         InputControl input = Manager.GetInputControl();
         Manager.GetCamera().RemoveFollow();
         Manager.GetCamera().SetTargetPos(guard.transform.position);

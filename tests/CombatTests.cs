@@ -9,7 +9,7 @@ using Xunit;
 public class CombatTests : GameTest
 {
     // The soldier, once dressed, takes the rifle.
-    static AgentAI Armed(AgentAI _agent)
+    internal static AgentAI Armed(AgentAI _agent)
     {
         Assert.True(Until(() => _agent.m_Wardrobe.IsBuilt()));
         Manager.LocalPlayer.ClientAquireItem(_agent.GetClass(), Manager.GetItemManager().GetItemIDFromWeaponType(0), 0);
@@ -17,7 +17,7 @@ public class CombatTests : GameTest
     }
 
     // An enemy spawned from its prefab, facing the way given, once dressed.
-    static AIEntity Enemy(string _prefab, Vector3 _pos, Vector3 _facing)
+    internal static AIEntity Enemy(string _prefab, Vector3 _pos, Vector3 _facing)
     {
         AIEntity enemy = SpawnManager.SpawnFromPrefab(Manager.GetNetworkManager().spawnPrefabs.First(p => p.name == _prefab).transform, _pos, null, 0);
         enemy.transform.rotation = Quaternion.LookRotation(_facing);

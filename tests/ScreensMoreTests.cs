@@ -115,17 +115,21 @@ public class ScreensMoreTests : GameTest
         Assert.False(Menu.IsVisible());
     }
 
+    // The page lists its styles and shows the one chosen; scene 1's second clothes palette, applied, dresses the agent.
     [Fact]
     public void AColourPaletteAppliedOnTheOutfitPageDressesTheAgentInItOnceTheScreenCloses()
     {
         AgentAI agent = StartWithAnAgent();
-        // The scene's wardrobe data holds a second clothes palette.
         WardrobeManager wardrobes = Manager.GetWardrobeManager();
-        WardrobeManager.ColorPallet red = new WardrobeManager.ColorPallet { m_Name = "Red", m_Weights = wardrobes.m_ClothesColorPallets[0].m_Weights, m_Colors = Enumerable.Repeat(Color.red, 5).ToArray() };
-        wardrobes.m_ClothesColorPallets.Add(red);
+        WardrobeManager.ColorPallet red = wardrobes.m_ClothesColorPallets[1];
         Manager.GetUIManager().ShowCloneScreen();
         ClonePanelUi page = Menu.MainLoadOutMenuUi.m_ClonePanelUi;
         Assert.True(Until(() => page.IsVisible()));
+        string none = ClonePanelUi.StyleName(WardrobeManager.AccessoryOptions.None);
+        ListElementUi<string>[] styles = null;
+        Assert.True(Until(() => (styles = page.AccessoryItemsListUi.GetComponentsInChildren<ListElementUi<string>>()).Length == 3));
+        Click(styles.Single(row => row.GetItemData() == none).m_Button);
+        Assert.Equal(none, page.SelectedStyleText.text);
 
         Click(Row(red).m_Button);
         Assert.Equal(Color.red, page.SelectedPrimaryColor.color);
