@@ -109,7 +109,8 @@ public static class Scenes
 	static Type Game(string name) => typeof(Manager).Assembly.GetType(name, true);
 
 	// Scene 1's managers: the ones that Manager and the others look up in the scene (a reference to one points at it),
-	// and the game's sequence that runs splash, login and the game.
+	// and the game's sequence that runs splash, login and the game. The quest manager, which copies the story as it wakes,
+	// wakes after the callback manager and Manager (which makes the relay beacon manager), whom its first steps call.
 	static readonly Type[] ms_SceneManagers = { typeof(DebugOptions), typeof(TextManager), typeof(SrNetworkManager), typeof(AudioManager), typeof(ColorLibrary), typeof(SrColors), typeof(LightingManager), typeof(ItemManager), typeof(AbilityManager), typeof(InfoManager), typeof(WeaponManager), typeof(WardrobeManager), typeof(IdentityManager), typeof(FactionManager), typeof(MapPing), typeof(DMMap), typeof(ProgressionManager), typeof(MessageManager), typeof(LocationManager), typeof(EffectManager), typeof(SpawnManager), typeof(FakeCivManager), typeof(NavListManager), typeof(AIWorld), typeof(sCamera), typeof(InputControl), typeof(FontStyleLibrary), typeof(CallbackManager), typeof(MoneyManager), typeof(TileMap), typeof(Manager), typeof(QuestManager), typeof(UIManager), typeof(GameSequence) };
 	// The components that a character's code looks up on itself (UID before Abilities) and its minimap icon, an
 	// agent's and a civilian's own, and the prefabs that characters point at (the wardrobe's rigs, whose configurations
@@ -329,23 +330,24 @@ public static class Scenes
 		root.SetActive(true);
 	}
 
-	// What the characters' kinds do: agents are knocked out (and revived) before they die, police officers and guards call
-	// reinforcements, the corporation's drone carries the rifle; each character has a click target, a box on the target
-	// layer (which the input ray sees) over its capsule, that stands for it. A second clothes palette to choose from on
-	// the outfit page, whose style list is its own data source.
+	// What the characters' kinds do: agents are knocked out (and revived) before they die; the corporation's drone carries
+	// the rifle, its capsule about its hovering body; the rifle leans to combat (the player's lean weighs with a witness
+	// who calls reinforcements). Each character has a click target that stands for it, a box on the target layer (which
+	// the input ray sees) over its capsule. A second clothes palette to choose from on the outfit page, whose style list
+	// is its own data source.
 	static void CharacterRecords(Transform root, UIManager ui)
 	{
 		foreach (AgentAI agent in root.GetComponentInChildren<Manager>(true).m_Agents)
 			agent.GetComponent<Health>().m_CanBeKnockedOut = true;
 		List<SpawnManager_EnemyEntry> enemies = root.GetComponentInChildren<SpawnManager>(true).m_EnemyDefinitions;
-		root.GetComponentInChildren<ItemManager>(true).m_ItemDefinitions[0].m_StealthVsCombat = 1f;
 		enemies[2].m_Prefab.GetComponent<Items>().m_DefaultItemIDs = enemies[0].m_Prefab.GetComponent<Items>().m_DefaultItemIDs;
 		enemies[2].m_Prefab.GetComponent<CharacterController>().center = Vector3.zero;
+		root.GetComponentInChildren<ItemManager>(true).m_ItemDefinitions[0].m_StealthVsCombat = 1f;
 		foreach (AIEntity character in ms_Prefabs.GetComponentsInChildren<AIEntity>(true))
 		{
 			BoxCollider target = Child<BoxCollider>("ClickTarget", character.transform);
 			target.gameObject.layer = LayerMask.NameToLayer("Target");
-			target.center = Vector3.up;
+			target.center = character.GetComponent<CharacterController>().center;
 			target.size = new Vector3(1f, 2f, 1f);
 		}
 		WardrobeManager wardrobe = root.GetComponentInChildren<WardrobeManager>(true);
