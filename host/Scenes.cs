@@ -342,7 +342,7 @@ public static class Scenes
 		List<SpawnManager_EnemyEntry> enemies = root.GetComponentInChildren<SpawnManager>(true).m_EnemyDefinitions;
 		enemies[2].m_Prefab.GetComponent<Items>().m_DefaultItemIDs = enemies[0].m_Prefab.GetComponent<Items>().m_DefaultItemIDs;
 		enemies[2].m_Prefab.GetComponent<CharacterController>().center = Vector3.zero;
-		root.GetComponentInChildren<ItemManager>(true).m_ItemDefinitions[0].m_StealthVsCombat = 1f;
+		root.GetComponentInChildren<ItemManager>(true).m_ItemDefinitions.Find(i => i.m_Slot == ItemSlotTypes.Weapon).m_StealthVsCombat = 1f;
 		foreach (AIEntity character in ms_Prefabs.GetComponentsInChildren<AIEntity>(true))
 		{
 			BoxCollider target = Child<BoxCollider>("ClickTarget", character.transform);

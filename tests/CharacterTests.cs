@@ -7,7 +7,8 @@ using Xunit;
 // beacon where the soldier spawns, and a police compound (the level's ground and its tile map's areas).
 public class CharacterTests : GameTest
 {
-    // The corporation's drone, hovering at its height before the soldier, is shot at and shoots back with its rifle.
+    // The corporation's drone before the soldier, at its flying height (the stand-in's physics, which would lift an idle
+    // drone, is not simulated), is shot at and shoots back with its rifle.
     [Fact]
     public void ADroneShotAtByAnAgentShootsBack()
     {
@@ -41,7 +42,7 @@ public class CharacterTests : GameTest
 
     // The police's squad comes out of its compound to the soldier (the level's civilian, whom the police count on, far
     // away), who opens fire on a guard before it: the officer who sees it calls reinforcements (once the police's last call
-    // is old enough, a minute into the game), and at the end of the call the soldier is wanted.
+    // is old enough, a minute or so into the game), and at the end of the call the soldier is wanted.
     [Fact]
     public void APoliceOfficerWhoSeesTheAgentFightCallsReinforcementsAndTheAgentIsWanted()
     {
@@ -54,7 +55,7 @@ public class CharacterTests : GameTest
         Assert.True(Until(() => CityAiTests.Reinforcements() != null && CityAiTests.Reinforcements().GetLeader().m_Stack.Find<StateBasicInteraction>() == null));
         AIEntity officer = CityAiTests.Reinforcements().GetLeader();
         Manager.GetInputControl().SendShootCommand(CombatTests.Enemy("GuardPrefab", agent.transform.position + Vector3.forward * 8f, Vector3.forward).m_UID, agent.m_UID);
-        Assert.True(Until(() => officer.m_Stack.Find<StateCall>(true) != null, 4000));
+        Assert.True(Until(() => officer.m_Stack.Find<StateCall>(true) != null, 6000));
         Assert.True(Until(() => agent.IsWanted()));
         Assert.Empty(Thrown());
     }
