@@ -134,8 +134,9 @@ public static class Scenes
 	static Type Game(string name) => typeof(Manager).Assembly.GetType(name, true);
 
 	// Scene 1's managers: the ones that Manager and the others look up in the scene (a reference to one points at it),
-	// and the game's sequence that runs splash, login and the game.
-	static readonly Type[] ms_SceneManagers = { typeof(DebugOptions), typeof(TextManager), typeof(SrNetworkManager), typeof(AudioManager), typeof(ColorLibrary), typeof(SrColors), typeof(LightingManager), typeof(ItemManager), typeof(AbilityManager), typeof(InfoManager), typeof(WeaponManager), typeof(WardrobeManager), typeof(IdentityManager), typeof(FactionManager), typeof(MapPing), typeof(DMMap), typeof(ProgressionManager), typeof(QuestManager), typeof(MessageManager), typeof(LocationManager), typeof(EffectManager), typeof(SpawnManager), typeof(FakeCivManager), typeof(NavListManager), typeof(AIWorld), typeof(sCamera), typeof(InputControl), typeof(FontStyleLibrary), typeof(CallbackManager), typeof(MoneyManager), typeof(TileMap), typeof(Manager), typeof(UIManager), typeof(GameSequence) };
+	// and the game's sequence that runs splash, login and the game. The quest manager, which copies the story as it wakes,
+	// wakes after the callback manager and Manager (which makes the relay beacon manager), whom its first steps call.
+	static readonly Type[] ms_SceneManagers = { typeof(DebugOptions), typeof(TextManager), typeof(SrNetworkManager), typeof(AudioManager), typeof(ColorLibrary), typeof(SrColors), typeof(LightingManager), typeof(ItemManager), typeof(AbilityManager), typeof(InfoManager), typeof(WeaponManager), typeof(WardrobeManager), typeof(IdentityManager), typeof(FactionManager), typeof(MapPing), typeof(DMMap), typeof(ProgressionManager), typeof(MessageManager), typeof(LocationManager), typeof(EffectManager), typeof(SpawnManager), typeof(FakeCivManager), typeof(NavListManager), typeof(AIWorld), typeof(sCamera), typeof(InputControl), typeof(FontStyleLibrary), typeof(CallbackManager), typeof(MoneyManager), typeof(TileMap), typeof(Manager), typeof(QuestManager), typeof(UIManager), typeof(GameSequence) };
 	// The components that a character's code looks up on itself (UID before Abilities) and its minimap icon, an
 	// agent's and a civilian's own, and the prefabs that characters point at (the wardrobe's rigs, whose configurations
 	// the wardrobe manager gathers), by the name of the field.
@@ -213,13 +214,13 @@ public static class Scenes
 		world.m_HackerPrefab = agents[(int)AgentAI.AgentClass.Hacker];
 		world.m_CivTemplate = new[] { Character<CivilianAI>("CivilianPrefab", GroupID.Civs, WardrobeManager.WardrobeType.Civilian, ms_Civilian) };
 		// The enemies that the spawn manager deals out to the squads of the corporation and of the police (guards and
-		// police officers arrest), and the turret that a level's turret spawners place.
+		// police officers arrest and call reinforcements), and the turret that a level's turret spawners place.
 		List<SpawnManager_EnemyEntry> enemies = root.GetComponentInChildren<SpawnManager>(true).m_EnemyDefinitions;
 		enemies.Add(Enemy(1, Character<AIEntity>("GuardPrefab", GroupID.Corporate, WardrobeManager.WardrobeType.CorpSoldier, ms_Guard)));
 		enemies.Add(Enemy(2, Character<AIEntity>("PolicePrefab", GroupID.Police, WardrobeManager.WardrobeType.Police, ms_Guard)));
 		enemies.Add(Enemy(3, Character<FlyingDroneAI>("DronePrefab", GroupID.Corporate, WardrobeManager.WardrobeType.DroneAttack, ms_Drone)));
 		enemies.Add(Enemy(4, Character<MiniMechAI>("MechPrefab", GroupID.Corporate, WardrobeManager.WardrobeType.MechMini, ms_Mech)));
-		enemies[0].m_Prefab.GetComponent<AIEntity>().m_AIAbilities = enemies[1].m_Prefab.GetComponent<AIEntity>().m_AIAbilities = AIAbilities.CanArrest;
+		enemies[0].m_Prefab.GetComponent<AIEntity>().m_AIAbilities = enemies[1].m_Prefab.GetComponent<AIEntity>().m_AIAbilities = AIAbilities.CanArrest | AIAbilities.CallReinforcements;
 		// A drone hovers over the nav agent that steers it, a part of its own that it keeps on the ground below it.
 		Object.DestroyImmediate(enemies[2].m_Prefab.GetComponent<NavMeshAgent>());
 		Child<NavMeshAgent>("NavAgent", enemies[2].m_Prefab);
@@ -352,6 +353,7 @@ public static class Scenes
 		ItemRecords(root.transform);
 		PagesAndPrefabs(ui);
 		AbilityRecordsAndHud(root.transform, agents, ui);
+		CharacterRecords(root.transform, ui);
 		if (Runner != null)
 			Child<GameRunner>("GameRunner", root.transform).m_GameType = Runner.Value;
 		root.GetComponentInChildren<QuestManager>(true).m_BaseQuestTemplate = BaseQuest;
@@ -568,6 +570,32 @@ public static class Scenes
 			container.m_Prefab = hud.gameObject;
 		}
 		Child<HijackedHudUiContainer>("HijackedHud", huds).m_Prefab = hijacked.gameObject;
+	}
+
+	// What the characters' kinds do: agents are knocked out (and revived) before they die; the corporation's drone carries
+	// the rifle, its capsule about its hovering body; the rifle leans to combat (the player's lean weighs with a witness
+	// who calls reinforcements). Each character has a click target that stands for it, a box on the target layer (which
+	// the input ray sees) over its capsule. A second clothes palette to choose from on the outfit page, whose style list
+	// is its own data source.
+	static void CharacterRecords(Transform root, UIManager ui)
+	{
+		foreach (AgentAI agent in root.GetComponentInChildren<Manager>(true).m_Agents)
+			agent.GetComponent<Health>().m_CanBeKnockedOut = true;
+		List<SpawnManager_EnemyEntry> enemies = root.GetComponentInChildren<SpawnManager>(true).m_EnemyDefinitions;
+		enemies[2].m_Prefab.GetComponent<Items>().m_DefaultItemIDs = enemies[0].m_Prefab.GetComponent<Items>().m_DefaultItemIDs;
+		enemies[2].m_Prefab.GetComponent<CharacterController>().center = Vector3.zero;
+		root.GetComponentInChildren<ItemManager>(true).m_ItemDefinitions.Find(i => i.m_Slot == ItemSlotTypes.Weapon).m_StealthVsCombat = 1f;
+		foreach (AIEntity character in ms_Prefabs.GetComponentsInChildren<AIEntity>(true))
+		{
+			BoxCollider target = Child<BoxCollider>("ClickTarget", character.transform);
+			target.gameObject.layer = LayerMask.NameToLayer("Target");
+			target.center = character.GetComponent<CharacterController>().center;
+			target.size = new Vector3(1f, 2f, 1f);
+		}
+		WardrobeManager wardrobe = root.GetComponentInChildren<WardrobeManager>(true);
+		wardrobe.m_ClothesColorPallets.Add(new WardrobeManager.ColorPallet { m_Name = "Red", m_Weights = wardrobe.m_ClothesColorPallets[0].m_Weights, m_Colors = Enumerable.Repeat(Color.red, 5).ToArray() });
+		ClonePanelUi outfit = ui.m_MainMenuUi.m_MainLoadOutMenuUi.m_ClonePanelUi;
+		Serve(outfit.m_OutfitConfigurationContainer.m_Prefab.GetComponent<OutfitConfigurationUi>().m_AccessoryItemsListUi, outfit);
 	}
 
 	// A list that is its own data source, and the object that takes its events.

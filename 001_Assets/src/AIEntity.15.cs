@@ -38,8 +38,8 @@ public partial class AIEntity
     }
 
     /// <summary>
-    /// The state this entity fights the enemy with; null with allreadyFighting set when it is
-    /// already fighting it.
+    /// The state this entity fights the enemy with, keeping its own sight of that enemy; null with
+    /// allreadyFighting set when it is already fighting it.
     /// </summary>
     public virtual State CreateAIAttackState(AIEntity enemy, out bool allreadyFighting)
     {
@@ -48,7 +48,7 @@ public partial class AIEntity
             return null;
         if ((m_AIAbilities & AIAbilities.FindBetterCover) != 0)
             return new StateCoverCombat(enemy.m_UID.m_Group, this, enemy.transform.position, null, false, enemy.m_UID, false);
-        return new StateGotoAndKill(transform, enemy.m_UID, false, true);
+        return new StateGotoAndKill(transform, enemy.m_UID, true, true);
     }
 
     public virtual bool AIAttack(AIEntity enemy)
