@@ -1,3 +1,4 @@
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -25,15 +26,13 @@ public class BeaconAndDronesTests : GameTest
         Assert.Contains(UnityEngine.Object.FindObjectsOfType<Assets.Scripts.ui.EventPopUp.EventPopUpListElementUi>(), row => row.m_MessageText.text.Contains("AUTOSAVE"));
     }
 
-    // The drone gear (an item of the level's data) gives the agent a drone and the ability that deploys its drones,
-    // which looks for the fixed id 1399.
+    // Scene 1's drone gear gives the agent a drone and the ability that deploys its drones, which looks for the fixed id
+    // 1399.
     [Fact]
     public void AnAgentsDroneGearGivesItADroneThatDeploysWhenTheAbilityIsPressed()
     {
         AgentAI agent = Game();
-        Manager.GetItemManager().GetAllItems().Add(new ItemManager.ItemData { m_ID = 901, m_Slot = ItemSlotTypes.Gear, m_GearSubCategory = ItemSubCategories.Drone,
-            m_Modifiers = new[] { new ModifierData5L { m_Type = ModifierType.DroneCountIncrease, m_Ammount = 1f } }, m_AbilityIDs = new System.Collections.Generic.List<int> { 1399 } });
-        agent.GetItems().Add(901, -1, true, -1);
+        agent.GetItems().Add(Manager.GetItemManager().GetAllItems().Single(i => i.m_GearSubCategory == ItemSubCategories.Drone).m_ID, -1, true, -1);
         Scenes.Frame();
         FlyingSimpleDroneAI drone = Assert.Single(UnityEngine.Object.FindObjectsOfType<FlyingSimpleDroneAI>());
         Assert.Equal(agent.netId, drone.m_OwnerNetId);

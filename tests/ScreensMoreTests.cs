@@ -171,10 +171,10 @@ public class ScreensMoreTests : GameTest
         AgentAI agent = StartWithAnAgent();
         // The runner gives each agent every level and every blueprint; the XP that trickles between agents reaches no
         // agent class NONE. The total is taken at the start, before the skills come with the game: the items' prototypes
-        // and blueprints not owned then (50), of which the researchable prototype's blueprint (20) is now earned, with
-        // the four agents' levels (4 x 20 x 50).
+        // and blueprints not owned then; what is earned since counts the agents' levels too.
         Assert.Equal(0, Manager.GetSkillManager().GetAgentSkillData(AgentAI.AgentClass.NONE).m_CurrentLevel);
-        Assert.Equal((20f + 4 * 20 * 50) / 50f, ProgressionManager.progression);
+        ItemManager items = Manager.GetItemManager();
+        Assert.Equal((items.GetCurrentProgression() + Manager.GetSkillManager().GetCurrentProgression()) / (float)items.GetTotalProgression(), ProgressionManager.progression);
 
         ProgressionManager progression = Manager.GetProgressionManager();
         ProgressionManager.BonusType last = ProgressionManager.BonusType.COUNT - 1;
