@@ -87,6 +87,7 @@ public static class Scenes
 		{ "m_WeaponHud", new[] { typeof(AgentHudWeaponUi) } },
 		{ "m_WeaponFoldout", new[] { typeof(WeaponFoldoutUi) } },
 		{ "m_TrailFx", new[] { typeof(TrailArc) } },
+		{ "m_ResourcesUi", new[] { typeof(ResourcesUi) } },
 	};
 	static readonly Dictionary<string, Type[]> ms_Holds = new Dictionary<string, Type[]>
 	{
@@ -354,6 +355,7 @@ public static class Scenes
 		PagesAndPrefabs(ui);
 		AbilityRecordsAndHud(root.transform, agents, ui);
 		CharacterRecords(root.transform, ui);
+		MainMenuPages(ui);
 		if (Runner != null)
 			Child<GameRunner>("GameRunner", root.transform).m_GameType = Runner.Value;
 		root.GetComponentInChildren<QuestManager>(true).m_BaseQuestTemplate = BaseQuest;
@@ -454,6 +456,38 @@ public static class Scenes
 		ui.m_Outro.GetComponent<Intro>().m_Length = 1f;
 		// The login opens on its first page (the choice of game mode) each time, after a logout too.
 		ui.m_MainMenuUi.m_UserLoginUi.m_RememberLastPage = false;
+	}
+
+	// The main menu's selection buttons, one for each page that a user picks (the login before a game; the map, research,
+	// loadout and mail pages in a game; the system menu in both), the menu's own buttons where it has one for the page,
+	// and the loadout menu's, one for each of its pages. The resource bars of the game's screen and of the main menu hold
+	// the button that opens and closes the main menu (MENU).
+	static void MainMenuPages(UIManager ui)
+	{
+		MainMenuUi menu = ui.m_MainMenuUi;
+		MainLoadoutMenuUi loadout = menu.m_MainLoadOutMenuUi;
+		Selection(menu, "LOGIN", menu.m_UserLoginUi, null);
+		Selection(menu, "MAP", menu.m_MapPanelUi, menu.m_MapButton);
+		Selection(menu, "RESEARCH", menu.m_ItemResearchUi, menu.m_ResearchButton);
+		Selection(menu, "LOADOUT", loadout, menu.m_LoadoutButton);
+		Selection(menu, "MAIL", menu.m_MailPanelUi, null);
+		Selection(menu, "SYSTEM", menu.m_SystemPanelUi, null);
+		Selection(loadout, "AUGMENTATION", loadout.m_AugmentationPanelUi, null);
+		Selection(loadout, "GEAR", loadout.m_GearPanelUi, null);
+		Selection(loadout, "WEAPONS", loadout.m_WeaponsPanelUi, menu.m_WeaponsButton);
+		Selection(loadout, "CLONES", loadout.m_ClonePanelUi, menu.m_ClonesButton);
+		Selection(loadout, "SKILLS", loadout.m_SkillsPanelUi, menu.m_SkillsButton);
+		foreach (ResourcesUi bar in new[] { ui.m_ResourcesAndMessagesPanel.GetComponent<ResourcesUi>(), menu.m_ResourcesUi.m_Prefab.GetComponent<ResourcesUi>() })
+			Child<Text>("Text", bar.m_ToggleMainMenuButton.transform).text = "MENU";
+	}
+
+	// A menu's selection button (a new one where none is given) for its page, labelled.
+	static void Selection(ParentMenuPanelUi menu, string label, MenuPanelUi page, Button button)
+	{
+		button = button ?? Child<Button>(label, menu.m_MenuSelectionButtonPanelTransform);
+		button.transform.SetParent(menu.m_MenuSelectionButtonPanelTransform, false);
+		Child<Text>("Text", button.transform).text = label;
+		button.gameObject.AddComponent<MenuSelectionButton>().m_MenuPanel = page;
 	}
 
 	// The ability manager's records, one of each type, by the ids that the code names (the generic interact 1348, the
@@ -615,8 +649,8 @@ public static class Scenes
 		row.m_PrefabButton.m_Prefab.GetComponent<Text>().text = label;
 	}
 
-	// One frame of the engine; scene 1 comes in once loaded, the clicks asked for go to buttons that show them (once they
-	// can be clicked) and the texts asked for are typed, one at a time, into the input field that has the focus.
+	// One frame of the engine; scene 1 comes in once loaded, the clicks asked for go, in their order, to buttons that show
+	// them (once they can be clicked) and the texts asked for are typed, one at a time, into the input field that has the focus.
 	public static void Frame()
 	{
 		EngineLoop.Frame(1f / 60f);
@@ -629,7 +663,7 @@ public static class Scenes
 		foreach (Button button in Object.FindObjectsOfType<Button>())
 		{
 			Text label = button.gameObject.GetComponentInChildren<Text>();
-			string click = label == null ? null : ms_Clicks.Find(label.text.Contains);
+			string click = label == null ? null : ms_Clicks.Take(1).FirstOrDefault(label.text.Contains);
 			if (click != null && button.IsInteractable() && ms_Clicks.Remove(click))
 			{
 				Debug.LogFormat("Clicking {0}", label.text);

@@ -70,9 +70,7 @@ public class ScreensTests : GameTest
     [Fact]
     public void AKeyRemappedOnTheOptionsPageIsSavedAndLoadedBack()
     {
-        Scenes.Run(3000, () => Menu != null && Menu.UserLoginUi.gameObject.activeInHierarchy, "LOGIN");
-        Menu.ShowSystem();
-        Menu.SystemPanelUi.ShowOptions();
+        Scenes.Run(3000, () => Menu != null && Menu.SystemPanelUi.OptionsMenuPanelUi.IsVisible(), "LOGIN", "SYSTEM", "OPTIONS");
         KeyboardMappingListElementUi zoomIn = null;
         Assert.True(Until(() => (zoomIn = UnityEngine.Object.FindObjectsOfType<KeyboardMappingListElementUi>().FirstOrDefault(row => row.KeyRemap.m_ID == "ZoomIn")) != null));
         Click(zoomIn.m_KeyCodeButton.Button);
@@ -129,7 +127,13 @@ public class ScreensTests : GameTest
         Assert.Empty(Thrown());
     }
 
-    static UnityEngine.UI.Button SystemPage(string label) => Menu.SystemPanelUi.MenuSelectionButtons.First(b => b.MenuButtonText.text == label).GetComponent<UnityEngine.UI.Button>();
+    // A menu's selection button for its page that shows the label, once it is up.
+    static UnityEngine.UI.Button Page(Assets.Scripts.ui.MainMenu.ParentMenuPanelUi menu, string label)
+    {
+        MenuSelectionButton button = null;
+        Assert.True(Until(() => (button = menu.MenuSelectionButtons.FirstOrDefault(b => b.MenuButtonText.text == label && b.gameObject.activeInHierarchy)) != null));
+        return button.GetComponent<UnityEngine.UI.Button>();
+    }
 
     static T Row<T>(Func<T, bool> which) where T : Component => UnityEngine.Object.FindObjectsOfType<T>().FirstOrDefault(which);
 
@@ -138,10 +142,11 @@ public class ScreensTests : GameTest
     {
         try
         {
-            Scenes.Run(3000, () => Menu != null && Menu.UserLoginUi.gameObject.activeInHierarchy, "LOGIN");
-            Menu.ShowSystem();
-            Assert.True(Until(() => Menu.SystemPanelUi.IsVisible()));
-            Click(SystemPage("OPTIONS"));
+            // From a running game, by clicks alone: the HUD's button that opens the main menu, its system page, the options.
+            StartNewGame();
+            Click(Manager.GetUIManager().GetToggleMainMenuButton());
+            Click(Page(Menu, "SYSTEM"));
+            Click(Page(Menu.SystemPanelUi, "OPTIONS"));
             OptionDataListElementUi row = null;
             Assert.True(Until(() => (row = Row<OptionDataListElementUi>(r => r.GetItemData() is SubMenuOptionData sub && sub.OptionGroup == OptionGroup.Subtitles)) != null));
             Click(row.m_Button);
@@ -150,13 +155,16 @@ public class ScreensTests : GameTest
             Click(Row<LanguageListElementUi>(r => r.GetItemData() == TextManager.Language.GE).m_Button);
             Assert.Equal(TextManager.Language.GE, TextManager.GetLanguage());
             // Leaving the page saves the options.
-            Click(SystemPage("SETTINGS"));
+            Click(Page(Menu.SystemPanelUi, "SETTINGS"));
             Assert.True(Until(() => Menu.SystemPanelUi.SettingsPanelUi.IsVisible()));
             Assert.Equal("SETTINGS", Menu.SystemPanelUi.m_SubSystemTitle.text);
 
-            // The user quits and starts the game again (in a new process, whose statics start afresh).
+            Assert.Empty(Thrown());
+            // The user quits and starts the game again (in a new process, whose statics start afresh; the torn down game's
+            // log goes with the old process).
             Application.Quit();
             EngineLoop.Reset();
+            m_Log.GetStringBuilder().Clear();
             Manager.ApplicationQuitting = false;
             Scenes.Run(3000, () => Menu != null);
             Assert.Equal(1, DebugOptions.GetUser().m_Subtitles);
