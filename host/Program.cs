@@ -1,8 +1,8 @@
 // The start: does the engine's part and no more. The game reads the command line itself (as in the engine); the
 // host's own options are "--frames N" (stop after N frames; default: run until the game quits) and "--click LABEL"
-// (the user clicks the button that shows LABEL once it is up, after the clicks before it; there is no mouse in a console), "--type TEXT" (the user
-// types TEXT into the input field that has the focus; there is no keyboard either) and "--runner TYPE" (scene 1 holds
-// the game's GameRunner, set to play the GameRunner.GameType TYPE).
+// (the user clicks the button that shows LABEL once it is up, after the clicks before it, one a frame; there is no mouse
+// in a console), "--type TEXT" (the user types TEXT into the input field that has the focus; there is no keyboard
+// either) and "--runner TYPE" (scene 1 holds the game's GameRunner, set to play the GameRunner.GameType TYPE).
 using System;
 using System.Collections.Generic;
 using UnityEngine;

@@ -649,8 +649,9 @@ public static class Scenes
 		row.m_PrefabButton.m_Prefab.GetComponent<Text>().text = label;
 	}
 
-	// One frame of the engine; scene 1 comes in once loaded, the clicks asked for go, in their order, to buttons that show
-	// them (once they can be clicked) and the texts asked for are typed, one at a time, into the input field that has the focus.
+	// One frame of the engine; scene 1 comes in once loaded, the clicks asked for go, one a frame in their order, to buttons
+	// that show them (once they can be clicked) and the texts asked for are typed, one at a time, into the input field
+	// that has the focus.
 	public static void Frame()
 	{
 		EngineLoop.Frame(1f / 60f);
@@ -668,6 +669,7 @@ public static class Scenes
 			{
 				Debug.LogFormat("Clicking {0}", label.text);
 				button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+				break;
 			}
 		}
 		InputField focused = Object.FindObjectsOfType<InputField>().FirstOrDefault(f => f.isFocused);
