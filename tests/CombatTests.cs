@@ -70,8 +70,9 @@ public class CombatTests : GameTest
         AIEntity officer = CityAiTests.Reinforcements().GetLeader();
         Assert.NotNull(officer.GetBestWeapon());
         Manager.GetInputControl().SendShootCommand(Enemy("GuardPrefab", agent.transform.position + Vector3.forward * 8f, Vector3.forward).m_UID, agent.m_UID);
+        // The guard fires back too: the officer's own rounds are the ones that count.
+        Assert.True(Until(() => officer.GetBestWeapon().BulletsHit > 0));
         Assert.True(Hurt(agent));
-        Assert.True(officer.GetBestWeapon().BulletsHit > 0);
     }
 
     [Fact]
