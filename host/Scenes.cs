@@ -264,12 +264,13 @@ public static class Scenes
 		weapons.m_BaseShieldDamageMultiplier = weapons.m_BaseArmorDamageMultiplier = weapons.m_BaseEMPMultiplier = everyAmmo;
 		weapons.m_BaseDamageMultiplier = Array.ConvertAll(Enum.GetNames(typeof(Assets.Scripts.SlotMachine.SlotMachineDefinition.SpecCategory)), n => new WeaponManager.ListOfFloats { m_Values = everyAmmo });
 		// One weapon (type 0), a rifle: a blank model with its barrel, firing standard rounds, each shot a bullet with blank
-		// effects. The item that carries it, whose blueprint the player starts with (bought at the lowest price), is what
-		// guards, police officers and turrets come with.
+		// effects. The item that carries it, whose blueprint the player starts with (bought at the lowest price) and which
+		// leans to combat (the player's lean weighs with a witness who calls reinforcements), is what guards, police
+		// officers, the corporation's drone and turrets come with.
 		weapons.m_WeaponData = new[] { new WeaponData { m_Name = "Rifle", m_Class = WeaponClass.TwoHand, m_Template = Prefab<WeaponPrefab>("Rifle"), m_Ammo = new[] { new WeaponAttachmentAmmo { m_Effect = Prefab<BulletWeapon>("Bullet").transform } } } };
-		ItemManager.ItemData rifle = new ItemManager.ItemData { m_ID = 1, m_Slot = ItemSlotTypes.Weapon, m_WeaponType = 0, m_PlayerStartsWithBlueprints = true, m_Progression = 0f, m_AbilityIDs = new List<int>(), m_ResearchDataPoints = new List<ResearchDataPoint>() };
+		ItemManager.ItemData rifle = new ItemManager.ItemData { m_ID = 1, m_Slot = ItemSlotTypes.Weapon, m_WeaponType = 0, m_PlayerStartsWithBlueprints = true, m_Progression = 0f, m_StealthVsCombat = 1f, m_AbilityIDs = new List<int>(), m_ResearchDataPoints = new List<ResearchDataPoint>() };
 		root.GetComponentInChildren<ItemManager>(true).m_ItemDefinitions.Add(rifle);
-		foreach (Component armed in new Component[] { enemies[0].m_Prefab, enemies[1].m_Prefab, turret })
+		foreach (Component armed in new Component[] { enemies[0].m_Prefab, enemies[1].m_Prefab, enemies[2].m_Prefab, turret })
 			armed.GetComponent<Items>().m_DefaultItemIDs = new[] { rifle.m_ID };
 		// The names sheet is a data asset that is not here: plain names, the first five men's (the ones the game
 		// picks now and then for a man), the next five women's.
@@ -425,11 +426,7 @@ public static class Scenes
 			options.m_Prefab.GetComponent<OptionDataListUi>().m_DataSourceGameObject = options.m_Prefab;
 		// A selection button for each of the system menu's pages, whose label the menu's sub-title shows.
 		foreach (KeyValuePair<string, MenuPanelUi> page in new Dictionary<string, MenuPanelUi> { { "OPTIONS", system.m_OptionsMenuPanelUi }, { "SETTINGS", system.m_SettingsPanelUi }, { "LOAD GAME", system.m_LoadGameMenuPanelUi }, { "SAVE GAME", system.m_SaveGameMenuPanelUi }, { "MULTIPLAYER OPTIONS", system.m_MultiplayerOptionsPanelUi } })
-		{
-			Button button = Child<Button>(page.Key, system.m_MenuSelectionButtonPanelTransform);
-			Child<Text>("Text", button.transform).text = page.Key;
-			button.gameObject.AddComponent<MenuSelectionButton>().m_MenuPanel = page.Value;
-		}
+			Selection(system, page.Key, page.Value, null);
 		LanguageListUi languages = Child<LanguageListUi>("LanguageListUi", system.m_OptionsMenuPanelUi.transform);
 		Dress(Fill(languages), languages.name);
 		Serve(languages, languages);
@@ -608,19 +605,15 @@ public static class Scenes
 		Child<HijackedHudUiContainer>("HijackedHud", huds).m_Prefab = hijacked.gameObject;
 	}
 
-	// What the characters' kinds do: agents are knocked out (and revived) before they die; the corporation's drone carries
-	// the rifle, its capsule about its hovering body; the rifle leans to combat (the player's lean weighs with a witness
-	// who calls reinforcements). Each character has a click target that stands for it, a box on the target layer (which
-	// the input ray sees) over its capsule. A second clothes palette to choose from on the outfit page, whose style list
-	// is its own data source.
+	// What the characters' kinds do: agents are knocked out (and revived) before they die; the corporation's drone has
+	// its capsule about its hovering body. Each character has a click target that stands for it, a box on the target
+	// layer (which the input ray sees) over its capsule. A second clothes palette to choose from on the outfit page,
+	// whose style list is its own data source.
 	static void CharacterRecords(Transform root, UIManager ui)
 	{
 		foreach (AgentAI agent in root.GetComponentInChildren<Manager>(true).m_Agents)
 			agent.GetComponent<Health>().m_CanBeKnockedOut = true;
-		List<SpawnManager_EnemyEntry> enemies = root.GetComponentInChildren<SpawnManager>(true).m_EnemyDefinitions;
-		enemies[2].m_Prefab.GetComponent<Items>().m_DefaultItemIDs = enemies[0].m_Prefab.GetComponent<Items>().m_DefaultItemIDs;
-		enemies[2].m_Prefab.GetComponent<CharacterController>().center = Vector3.zero;
-		root.GetComponentInChildren<ItemManager>(true).m_ItemDefinitions.Find(i => i.m_Slot == ItemSlotTypes.Weapon).m_StealthVsCombat = 1f;
+		root.GetComponentInChildren<SpawnManager>(true).m_EnemyDefinitions[2].m_Prefab.GetComponent<CharacterController>().center = Vector3.zero;
 		foreach (AIEntity character in ms_Prefabs.GetComponentsInChildren<AIEntity>(true))
 		{
 			BoxCollider target = Child<BoxCollider>("ClickTarget", character.transform);
