@@ -470,13 +470,13 @@ public partial class AIEntity
     /// <summary>
     /// How the AI answers an event of the world that it sees or hears, and the priority of that answer. Danger is a
     /// gun out, shots, a loud noise, someone shot, killed or resisting arrest (the events before DRAW_FIRE) and a
-    /// trespasser to shoot on sight. A civilian flees danger. Any other (a guard, a mech, a drone) looks into an event of
-    /// nobody's making and into danger raised by its own side, and lets the side's other doings be. Anyone else it judges by the
-    /// danger they raise and how suspicious they look to its side: it fights who raises danger, looks dangerous (100
-    /// and over) or stands where its side kills on sight; it arrests a suspect (50 and over) if it may arrest and they
-    /// stand in a compound area of its side, else fights them; it looks into a lesser suspicion. Who is dead, and who
-    /// raises no danger but is already arrested or not suspicious, it lets be; an entity that a player controls
-    /// answers nothing by itself.
+    /// trespasser to shoot on sight. A civilian flees danger. Any other (a guard, a mech, a drone) looks into an
+    /// event of nobody's making and into danger raised by its own side, and lets the side's other doings be. Anyone
+    /// else it judges by the danger they raise and how suspicious they look to its side: it fights who raises danger,
+    /// looks dangerous (100 and over) or stands where its side kills on sight; it arrests a suspect (50 and over) if
+    /// it may arrest and they stand in a compound area of its side, else fights them; it looks into a lesser
+    /// suspicion. Who is dead, and who raises no danger but is already arrested or not suspicious, it lets be; an
+    /// entity that a player controls answers nothing by itself.
     /// </summary>
     public EventResponse CalcSuspiciousEventResponse(Message _msg, out float _importance, bool _checkRecent)
     {
