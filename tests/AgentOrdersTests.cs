@@ -109,9 +109,7 @@ public class AgentOrdersTests : GameTest
         Frames(5);
         Assert.Equal(1, skills.GetAgentSkillData(AgentAI.AgentClass.Soldier).m_AvailableSkillPoints);
 
-        Manager.GetUIManager().DoToggleMainMenu();
-        Assert.True(Until(() => Menu.IsVisible()));
-        Menu.ShowLoadOut();
+        ScreensMoreTests.OpenLoadout();
         Menu.MainLoadOutMenuUi.ShowSkills();
         Assets.Scripts.ui.LoadOut.Skills.SkillsPanelUi page = Menu.MainLoadOutMenuUi.m_SkillsPanelUi;
         ListElementUi<SkillManager.SkillData> row = null;

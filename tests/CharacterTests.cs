@@ -4,7 +4,8 @@ using UnityEngine.EventSystems;
 using Xunit;
 
 // Scene 1's characters doing what their kind does, in a single-player game started as the host does with the level's
-// beacon where the soldier spawns, and a police compound (the level's ground and its tile map's areas).
+// beacon where the soldier spawns and, where a test needs one, a police compound (the level's ground and its tile map's
+// areas).
 public class CharacterTests : GameTest
 {
     // The corporation's drone before the soldier, at its flying height (the stand-in's physics, which would lift an idle
@@ -80,28 +81,6 @@ public class CharacterTests : GameTest
         input.PointerEnter();
         input.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right, position = Input.mousePosition });
         Assert.True(Until(() => guard.m_Health.GetHealth() < 100f, 300));
-        Assert.Empty(Thrown());
-    }
-
-    // A level's story whose first steps are a timed wait and a relay beacon's activation (each turning its step on).
-    [Fact]
-    public void AStoryWhoseFirstStepsAreAWaitAndABeaconsActivationRuns()
-    {
-        GameObject level = new GameObject("Quests");
-        level.SetActive(false);
-        QuestElement story = Step<QuestElement>("Story", level.transform, 1, true);
-        QWait wait = Step<QWait>("Wait", story.transform, 2, true);
-        wait.m_WaitTime = 1f;
-        Step<QBase>("Waited", wait.transform, 3, false);
-        QRelayBeaconActivated activated = Step<QRelayBeaconActivated>("BeaconActivated", story.transform, 4, true);
-        activated.m_ReactAfterAll = true;
-        Step<QBase>("Activated", activated.transform, 5, false);
-        Scenes.BaseQuest = story;
-        RelayBeacon second = null;
-        StartWithTheLevel(_ => second = Place("RelayBeacon", new Vector3(-10f, 0f, 10f), go => Beacon(go, 1), typeof(UID), typeof(Animation), typeof(RelayBeacon)).GetComponent<RelayBeacon>());
-        Assert.True(Until(() => QuestManager.Get().GetQuestBit(3).gameObject.activeSelf));
-        second.Activated = true;
-        Assert.True(Until(() => QuestManager.Get().GetQuestBit(5).gameObject.activeSelf, 10));
         Assert.Empty(Thrown());
     }
 }

@@ -21,7 +21,8 @@ public class ScreensMoreTests : GameTest
         return agent;
     }
 
-    static void OpenLoadout()
+    // The main menu opened from the game, on its loadout page.
+    internal static void OpenLoadout()
     {
         Manager.GetUIManager().DoToggleMainMenu();
         Assert.True(Until(() => Menu.IsVisible()));

@@ -164,4 +164,26 @@ public class WorldTests : GameTest
         Scenes.Frame();
         Assert.Same(DMMap.instance.iconContainer.transform, beaconIcon().iconGO.transform.parent);
     }
+
+    // A level's story whose first steps are a timed wait and a relay beacon's activation (each turning its step on).
+    [Fact]
+    public void AStoryWhoseFirstStepsAreAWaitAndABeaconsActivationRuns()
+    {
+        GameObject level = new GameObject("Quests");
+        level.SetActive(false);
+        QuestElement story = Step<QuestElement>("Story", level.transform, 1, true);
+        QWait wait = Step<QWait>("Wait", story.transform, 2, true);
+        wait.m_WaitTime = 1f;
+        Step<QBase>("Waited", wait.transform, 3, false);
+        QRelayBeaconActivated activated = Step<QRelayBeaconActivated>("BeaconActivated", story.transform, 4, true);
+        activated.m_ReactAfterAll = true;
+        Step<QBase>("Activated", activated.transform, 5, false);
+        Scenes.BaseQuest = story;
+        RelayBeacon second = null;
+        StartWithTheLevel(_ => second = Place("RelayBeacon", new Vector3(-10f, 0f, 10f), go => Beacon(go, 1), typeof(UID), typeof(Animation), typeof(RelayBeacon)).GetComponent<RelayBeacon>());
+        Assert.True(Until(() => QuestManager.Get().GetQuestBit(3).gameObject.activeSelf));
+        second.Activated = true;
+        Assert.True(Until(() => QuestManager.Get().GetQuestBit(5).gameObject.activeSelf, 10));
+        Assert.Empty(Thrown());
+    }
 }
