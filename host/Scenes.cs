@@ -405,7 +405,7 @@ public static class Scenes
 	{
 		ItemManager items = root.GetComponentInChildren<ItemManager>(true);
 		foreach (int id in new[] { 2, 3 })
-			items.m_ItemDefinitions.Add(new ItemManager.ItemData { m_ID = id, m_Slot = ItemSlotTypes.Gear, m_PlayerStartsWithBlueprints = id == 2, m_PlayerCanResearchFromStart = id == 3, m_Progression = 0f, m_Modifiers = new[] { new ModifierData5L { m_Type = ModifierType.HealthOffset, m_Ammount = 50f } }, m_AbilityIDs = new List<int>(), m_AbilityMasks = new List<int>(), m_ResearchDataPoints = new List<ResearchDataPoint>() });
+			items.m_ItemDefinitions.Add(new ItemManager.ItemData { m_ID = id, m_Slot = ItemSlotTypes.Gear, m_PlayerStartsWithBlueprints = id == 2, m_PlayerCanResearchFromStart = id == 3, m_Progression = 0f, m_Modifiers = new[] { new ModifierData5L { m_Type = ModifierType.HealthOffset, m_Ammount = 50f } }, m_AbilityIDs = new List<int>(), m_ResearchDataPoints = new List<ResearchDataPoint>() });
 		items.m_ItemDefinitions.Add(new ItemManager.ItemData { m_ID = 4, m_Slot = ItemSlotTypes.Gear, m_GearSubCategory = ItemSubCategories.Drone, m_PlayerStartsWithBlueprints = true, m_Progression = 0f, m_Modifiers = new[] { new ModifierData5L { m_Type = ModifierType.DroneCountIncrease, m_Ammount = 1f } }, m_AbilityIDs = new List<int> { 1399 }, m_AbilityMasks = new List<int> { -1 }, m_ResearchDataPoints = new List<ResearchDataPoint>() });
 		root.GetComponentInChildren<ProgressionManager>(true).m_ProgressionData.Add(new ProgressionManager.ProgressionDataElement { m_ID = ProgressionManager.TutorialElement, m_Name = "Tutorial" });
 		MainLoadoutMenuUi loadout = root.GetComponentInChildren<UIManager>(true).m_MainMenuUi.m_MainLoadOutMenuUi;
