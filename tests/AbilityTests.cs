@@ -1,8 +1,8 @@
 using UnityEngine;
 using Xunit;
 
-// Abilities of scene 1's records, which the agents start with, pressed through their buttons on the HUD in a game
-// started as the host does.
+// Abilities of scene 1's records, which the agents start with, pressed through their buttons on the HUD (and the HUD's
+// agent portrait) in a game started as the host does.
 public class AbilityTests : GameTest
 {
     static AbilityManager Records => Manager.GetAbilityManager();

@@ -12,6 +12,9 @@ using Xunit;
 // The game's screens, started as the host does and driven through their own buttons and calls.
 public class ScreensTests : GameTest
 {
+    // The user that the test made, whose folder goes with it.
+    string m_User;
+
     public ScreensTests()
     {
         // The default keys are taken once a run, from the first options loaded: let them be the scene's DebugOptions'.
@@ -26,9 +29,7 @@ public class ScreensTests : GameTest
     }
 
     // A new user's new game, started on the login and configure pages as a player starts one (no runner hands anything
-    // out), with the level's beacon; returns the agent that spawns there. The user's folder goes with the test.
-    string m_User;
-
+    // out), with the level's beacon; returns the agent that spawns there.
     AgentAI StartNewGame()
     {
         m_User = "Screens " + Guid.NewGuid().ToString("N").Substring(0, 6);
