@@ -141,6 +141,9 @@ public class ScreensTests : GameTest
     [Fact]
     public void SubtitlesAndTheLanguagePickedOnTheOptionsPageAreSavedAndReadBackAtTheNextStart()
     {
+        // The options (and the user) go to a data folder of this test, not to the user's own.
+        string dataHome = Directory.CreateTempSubdirectory("testoptions-").FullName, oldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
         try
         {
             // From a running game, by clicks alone: the HUD's button that opens the main menu, its system page, the options.
@@ -174,8 +177,10 @@ public class ScreensTests : GameTest
         }
         finally
         {
-            // The next tests start in the system's language.
-            File.Delete(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "SatelliteReign", DebugOptions.OptionsFileName));
+            // The next tests start in the system's language, with the folder gone.
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldDataHome);
+            Directory.Delete(dataHome, true);
+            m_User = null;
         }
     }
 
