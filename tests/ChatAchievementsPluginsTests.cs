@@ -74,7 +74,7 @@ public class ChatAchievementsPluginsTests : GameTest
     }
 
     [Fact]
-    public void TheGamesOwnAddOnAndAModsAreLoadedAndUpdatedAndTheGameCountsAsModded()
+    public void TheGamesOwnAddOnAndAModsAreLoadedAndUpdatedAndTheGameCountsAsModdedOnTheMainMenu()
     {
         string mod = Path.Combine(PluginManager.ModsFolder, "TestMod.dll");
         Directory.CreateDirectory(PluginManager.ModsFolder);
@@ -92,6 +92,11 @@ public class ChatAchievementsPluginsTests : GameTest
             Scenes.Frame();
             Assert.Equal(updates + 1, TestModPlugin.ms_Updates);
             Assert.True(Manager.Modded);
+            // The main menu's label tells it.
+            Manager.GetUIManager().DoToggleMainMenu();
+            Assert.True(Until(() => Menu.IsVisible()));
+            Assert.Equal("(MODDED)", Menu.GetComponentInChildren<ModInfoUi>().GetComponent<UnityEngine.UI.Text>().text);
+            Assert.Empty(Thrown());
         }
         finally
         {

@@ -91,24 +91,6 @@ public class MenuTests : GameTest
     }
 
     [Fact]
-    public void AModdedGameShowsItsLabelOnTheMainMenu()
-    {
-        string mod = System.IO.Path.Combine(PluginManager.ModsFolder, "TestMod.dll");
-        System.IO.Directory.CreateDirectory(PluginManager.ModsFolder);
-        System.IO.File.Copy(typeof(TestModPlugin).Assembly.Location, mod, true);
-        try
-        {
-            Scenes.Run(3000, () => Menu != null && Menu.UserLoginUi.gameObject.activeInHierarchy, "LOGIN");
-            Assert.Equal("(MODDED)", Menu.GetComponentInChildren<ModInfoUi>().GetComponent<Text>().text);
-            Assert.Empty(Thrown());
-        }
-        finally
-        {
-            System.IO.File.Delete(mod);
-        }
-    }
-
-    [Fact]
     public void TheReportBugAndScreenshotButtonsOfTheGameScreenAct()
     {
         Scenes.Runner = GameRunner.GameType.SinglePlayer;
