@@ -41,28 +41,6 @@ public class CharacterTests : GameTest
         Assert.Empty(Thrown());
     }
 
-    // The police's squad comes out of its compound to the soldier (the level's civilian, whom the police count on, far
-    // away), who opens fire on a guard before it: the officer who sees it calls reinforcements (once the police's last call
-    // is old enough, a minute or so into the game), and at the end of the call the soldier is wanted.
-    [Fact]
-    public void APoliceOfficerWhoSeesTheAgentFightCallsReinforcementsAndTheAgentIsWanted()
-    {
-        AgentAI agent = CombatTests.Armed(StartWithTheLevel(_ =>
-        {
-            CityAiTests.PlaceCompound(GroupID.Police);
-            GameObject.Find("CivilianSpawn").transform.position = new Vector3(-80f, 0f, -80f);
-            // The runner's cheat would give every skill level, a progression far past the whole that makes the police wait.
-            Object.FindObjectOfType<GameRunner>().m_AwardAllSkills = false;
-        }));
-        SquadManager.Get().RequestSquadsToLocation(agent.transform.position, 0.9f, 40f, 1f, GroupID.Police, true, true);
-        Assert.True(Until(() => CityAiTests.Reinforcements() != null && CityAiTests.Reinforcements().GetLeader().m_Stack.Find<StateBasicInteraction>() == null));
-        AIEntity officer = CityAiTests.Reinforcements().GetLeader();
-        Manager.GetInputControl().SendShootCommand(CombatTests.Enemy("GuardPrefab", agent.transform.position + Vector3.forward * 8f, Vector3.forward).m_UID, agent.m_UID);
-        Assert.True(Until(() => officer.m_Stack.Find<StateCall>(true) != null, 6000));
-        Assert.True(Until(() => agent.IsWanted()));
-        Assert.Empty(Thrown());
-    }
-
     // The player selects the drawn-rifled soldier, looks at a guard and right-clicks it, as the pointer events reach the
     // input control: the soldier is ordered to shoot the guard.
     [Fact]

@@ -59,12 +59,20 @@ public class CombatTests : GameTest
         Assert.Empty(Thrown());
     }
 
-    // The police's squad comes out of its compound to look into the agent's place, where the agent opens fire on a guard
-    // before it: the officer answers the agent's shooting by attacking it.
+    // The police's squad comes out of its compound to look into the agent's place (the level's civilian, whom the police
+    // count on, far away), where the agent opens fire on a guard before it: the officer answers the agent's shooting by
+    // attacking it, and calls reinforcements (once the police's last call is old enough, a minute or so into the game),
+    // at the end of which the agent is wanted.
     [Fact]
-    public void APoliceOfficerOfASquadWhoSeesTheAgentAttacksItWithItsOwnRifle()
+    public void APoliceOfficerOfASquadWhoSeesTheAgentFightAttacksItWithItsOwnRifleAndCallsReinforcements()
     {
-        AgentAI agent = Armed(StartWithTheLevel(_ => CityAiTests.PlaceCompound(GroupID.Police)));
+        AgentAI agent = Armed(StartWithTheLevel(_ =>
+        {
+            CityAiTests.PlaceCompound(GroupID.Police);
+            GameObject.Find("CivilianSpawn").transform.position = new Vector3(-80f, 0f, -80f);
+            // The runner's cheat would give every skill level, a progression far past the whole that makes the police wait.
+            UnityEngine.Object.FindObjectOfType<GameRunner>().m_AwardAllSkills = false;
+        }));
         SquadManager.Get().RequestSquadsToLocation(agent.transform.position, 0.9f, 40f, 1f, GroupID.Police, true, true);
         Assert.True(Until(() => CityAiTests.Reinforcements() != null && CityAiTests.Reinforcements().GetLeader().m_Stack.Find<StateBasicInteraction>() == null));
         AIEntity officer = CityAiTests.Reinforcements().GetLeader();
@@ -73,6 +81,9 @@ public class CombatTests : GameTest
         // The guard fires back too: the officer's own rounds are the ones that count.
         Assert.True(Until(() => officer.GetBestWeapon().BulletsHit > 0));
         Assert.True(Hurt(agent));
+        Assert.True(Until(() => officer.m_Stack.Find<StateCall>(true) != null, 6000));
+        Assert.True(Until(() => agent.IsWanted()));
+        Assert.Empty(Thrown());
     }
 
     [Fact]
