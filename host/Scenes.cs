@@ -419,15 +419,20 @@ public static class Scenes
 	static void PagesAndPrefabs(UIManager ui)
 	{
 		SystemMenuPanelUi system = ui.m_MainMenuUi.m_SystemPanelUi;
-		((MultiLayerOptionsMenuPanelUi)system.m_OptionsMenuPanelUi).m_OptionGroup = OptionGroup.General;
-		((OptionsMenuPanelUi)system.m_SettingsPanelUi).m_OptionsGroup = OptionGroup.Audio;
-		((OptionsMenuPanelUi)system.m_MultiplayerOptionsPanelUi).m_OptionsGroup = OptionGroup.MultiplayerOptions;
-		foreach (UiPrefabContainer options in new[] { ((MultiLayerOptionsMenuPanelUi)system.m_OptionsMenuPanelUi).m_OptionDataListContainer, ((MultiLayerOptionsMenuPanelUi)system.m_OptionsMenuPanelUi).m_SubMenuListUiContainer, ((OptionsMenuPanelUi)system.m_SettingsPanelUi).m_OptionsDataListUiContainer, ((OptionsMenuPanelUi)system.m_MultiplayerOptionsPanelUi).m_OptionsDataListUiContainer })
-			options.m_Prefab.GetComponent<OptionDataListUi>().m_DataSourceGameObject = options.m_Prefab;
+		MultiLayerOptionsMenuPanelUi options = (MultiLayerOptionsMenuPanelUi)system.m_OptionsMenuPanelUi;
+		OptionsMenuPanelUi settings = (OptionsMenuPanelUi)system.m_SettingsPanelUi, multiplayer = (OptionsMenuPanelUi)system.m_MultiplayerOptionsPanelUi;
+		options.m_OptionGroup = OptionGroup.General;
+		settings.m_OptionsGroup = OptionGroup.Audio;
+		multiplayer.m_OptionsGroup = OptionGroup.MultiplayerOptions;
+		foreach (UiPrefabContainer list in new[] { options.m_OptionDataListContainer, options.m_SubMenuListUiContainer, settings.m_OptionsDataListUiContainer, multiplayer.m_OptionsDataListUiContainer })
+			list.m_Prefab.GetComponent<OptionDataListUi>().m_DataSourceGameObject = list.m_Prefab;
 		// A selection button for each of the system menu's pages, whose label the menu's sub-title shows.
-		foreach (KeyValuePair<string, MenuPanelUi> page in new Dictionary<string, MenuPanelUi> { { "OPTIONS", system.m_OptionsMenuPanelUi }, { "SETTINGS", system.m_SettingsPanelUi }, { "LOAD GAME", system.m_LoadGameMenuPanelUi }, { "SAVE GAME", system.m_SaveGameMenuPanelUi }, { "MULTIPLAYER OPTIONS", system.m_MultiplayerOptionsPanelUi } })
-			Selection(system, page.Key, page.Value, null);
-		LanguageListUi languages = Child<LanguageListUi>("LanguageListUi", system.m_OptionsMenuPanelUi.transform);
+		Selection(system, "OPTIONS", options, null);
+		Selection(system, "SETTINGS", settings, null);
+		Selection(system, "LOAD GAME", system.m_LoadGameMenuPanelUi, null);
+		Selection(system, "SAVE GAME", system.m_SaveGameMenuPanelUi, null);
+		Selection(system, "MULTIPLAYER OPTIONS", multiplayer, null);
+		LanguageListUi languages = Child<LanguageListUi>("LanguageListUi", options.transform);
 		Dress(Fill(languages), languages.name);
 		Serve(languages, languages);
 		// The map page's camera looks straight down on the level from above it, orthographic, and a click on the map view
