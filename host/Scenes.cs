@@ -357,6 +357,7 @@ public static class Scenes
 		AbilityRecordsAndHud(root.transform, agents, ui);
 		CharacterRecords(root.transform, ui);
 		MainMenuPages(ui);
+		CloneAndDistrictRecords(root.transform);
 		if (Runner != null)
 			Child<GameRunner>("GameRunner", root.transform).m_GameType = Runner.Value;
 		root.GetComponentInChildren<QuestManager>(true).m_BaseQuestTemplate = BaseQuest;
@@ -386,6 +387,36 @@ public static class Scenes
 		tutorial.m_MessageHeadingToken = "STORY_TUTE_FAST_TRAVEL_TITLE";
 		tutorial.m_MessageToken = "STORY_TUTE_FAST_TRAVEL_TEXT";
 		tutorial.MessageId = 1;
+	}
+
+	// A hijacked entity's return to base as a cloneable (the one way in play to add a clone), beside its release and info,
+	// by an id past the ones that the code names.
+	// Under the message manager, the districts' mail: the district a level without compounds lies in (none) delivers
+	// from a story line of two messages, one a terminal, by a link to that story for each message (a link, with its
+	// guid, delivers once).
+	static void CloneAndDistrictRecords(Transform root)
+	{
+		AbilityManager m = root.GetComponentInChildren<AbilityManager>(true);
+		AbilityReturnToBase.AbilityData back = m.m_AbilityReturnToBase[0];
+		AbilityReturnToBase.AbilityData clone = new AbilityReturnToBase.AbilityData { m_ID = 1400, m_delay = back.m_delay, m_ShowUI = true, m_IdleImageSprite = back.m_IdleImageSprite, m_ReturnAsCloneable = true };
+		m.m_AbilityReturnToBase.Add(clone);
+		m.m_AbilityHijack[0].m_HijackedAbilityIDs.Add(clone.m_ID);
+		MessageManager messages = root.GetComponentInChildren<MessageManager>(true);
+		StoryLine story = Child<StoryLine>("DistrictStory", messages.m_Stories.transform);
+		story.m_StoryLineTitleToken = "STORY_DISTRICT_TITLE";
+		messages.m_Districts.transform.SetParent(messages.transform, false);
+		// The group's district is left as it is, none.
+		Component district = Child(Game("Assets.Scripts.Messaging.DistrictGroup"), District.NONE.ToString(), messages.m_Districts.transform);
+		for (int i = 1; i <= 2; i++)
+		{
+			Messaging.GameMessage message = Child<Messaging.GameMessage>("DistrictMessage" + i, story.transform);
+			message.m_MessageHeadingToken = "STORY_DISTRICT_TITLE_" + i;
+			message.m_MessageToken = "STORY_DISTRICT_TEXT_" + i;
+			message.MessageId = 1 + i;
+			GameObjectReference link = Child<GameObjectReference>("StoryLink", district.transform);
+			link.m_OtherGameObject = story.gameObject;
+			link.gameObject.AddComponent<PGuid>().Generate();
+		}
 	}
 
 	// The rifle's further ammunition: explosive rounds, whose blast has a radius, ten times as strong as the standard

@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// More of the game's screens (quests, loadout, cloning, wardrobe) and the progression and price rules, in a game
+// More of the game's screens (quests, loadout, cloning, wardrobe, district mail) and the progression and price rules, in a game
 // started as the host does with an agent at a level's beacon.
 public class ScreensMoreTests : GameTest
 {
@@ -191,5 +191,61 @@ public class ScreensMoreTests : GameTest
         Assert.False(agent.CanRespawnWithCost());
         Money.OffsetFunds(agent.GetCurrentRespawnCost());
         Assert.True(agent.CanRespawnWithCost());
+    }
+
+    // The hijack gives the civilian a return to base as a cloneable, pressed on its HUD.
+    [Fact]
+    public void AHijackedCivilianReturnedToBaseBecomesACloneThatTheCloneScreenOffers()
+    {
+        AgentAI agent = Game();
+        CivilianAI civilian = UnityEngine.Object.FindObjectOfType<CivilianAI>();
+        AbilityHijack.AbilityData record = Manager.GetAbilityManager().m_AbilityHijack[0];
+        Press(agent, record.m_ID);
+        agent.m_Abilities.GetAbility(record.m_ID).AdvanceAbility(civilian.transform);
+        Assert.True(Until(() => civilian.m_UID.m_IsHijacked, 600));
+        Frames(2);
+        int clones = Manager.GetCloneManager().GetCloneablesCount();
+
+        Press(civilian, Manager.GetAbilityManager().m_AbilityReturnToBase.Single(r => r.m_ReturnAsCloneable).m_ID);
+        Assert.Equal(clones + 1, Manager.GetCloneManager().GetCloneablesCount());
+        CloneableData clone = Manager.GetCloneManager().GetCloneableDataList().Last();
+        Assert.False(civilian.m_UID.m_IsHijacked);
+        // The message that tells of it opens the clone screen, which lists the clone.
+        Assets.Scripts.ui.EventPopUp.EventPopUpListElementUi message = null;
+        Assert.True(Until(() => (message = UnityEngine.Object.FindObjectsOfType<Assets.Scripts.ui.EventPopUp.EventPopUpListElementUi>().FirstOrDefault(m => m.m_MessageText.text.Contains("CLONE_ADDED"))) != null));
+        Click(message.m_Button);
+        Assert.True(Until(() => Menu.MainLoadOutMenuUi.m_ClonePanelUi.IsVisible()));
+        Row(clone);
+        Assert.Empty(Thrown());
+    }
+
+    // Two terminals of the level's district (none, without compounds): each delivers the district's next message once
+    // used, and no sooner is the district's mail all delivered.
+    [Fact]
+    public void EachDistrictTerminalUsedDeliversTheDistrictsNextMessageWhichTheMailPageLists()
+    {
+        AgentAI agent = StartWithAnAgent();
+        MessageManager messages = Manager.GetMessageManager();
+        BasicInteractable[] terminals = new BasicInteractable[2];
+        for (int i = 0; i < 2; i++)
+            terminals[i] = Place("DistrictTerminal", agent.transform.position + Vector3.forward * (i + 1), t =>
+            {
+                t.GetComponent<PGuid>().Generate();
+                Point(t.GetComponent<BasicInteractable>(), agent.transform.position);
+            }, typeof(UID), typeof(PGuid), typeof(BasicInteractable), typeof(Manager).Assembly.GetType("BI_DeliverDistrictMessage")).GetComponent<BasicInteractable>();
+        Assert.False(messages.AllDistrictMessagesDelivered(District.NONE));
+
+        for (int i = 0; i < 2; i++)
+        {
+            int delivered = messages.GetDeliveredMessages().Count;
+            agent.PushStateBasicInteract(terminals[i], true, false, MoveType.RUN);
+            Assert.True(Until(() => messages.GetDeliveredMessages().Count > delivered, 600));
+            Assert.Equal(delivered + 1, messages.GetDeliveredMessages().Count);
+        }
+        Assert.True(messages.AllDistrictMessagesDelivered(District.NONE));
+        // Both on the mail page, under their story line (the tutorial's message, id 1, is not delivered).
+        Manager.GetUIManager().ShowMail();
+        Assert.True(Until(() => UnityEngine.Object.FindObjectsOfType<ListElementUi<GameMessageData>>().Count(r => r.GetItemData().m_GameMessageId > 1) == 2));
+        Assert.Empty(Thrown());
     }
 }
