@@ -6,8 +6,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// More of the game's screens (quests, loadout, cloning, wardrobe, district mail) and the progression and price rules, in a game
-// started as the host does with an agent at a level's beacon.
+// More of the game's screens (quests, loadout, cloning, wardrobe, district mail) and the progression and price rules, in
+// a game started as the host does with an agent at a level's beacon.
 public class ScreensMoreTests : GameTest
 {
     static MoneyManager Money => Manager.GetMoneyManager();
