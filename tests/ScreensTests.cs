@@ -115,7 +115,7 @@ public class ScreensTests : GameTest
     {
         StartNewGame();
         // Scene 1's story message, delivered.
-        GameMessage message = Manager.GetMessageManager().AllMessages().Single();
+        GameMessage message = Manager.GetMessageManager().FindMessageWithHeadingToken("STORY_TUTE_FAST_TRAVEL_TITLE");
         Manager.GetMessageManager().DeliverMessage(message);
 
         Manager.GetUIManager().ShowMail();
