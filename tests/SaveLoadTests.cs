@@ -109,4 +109,25 @@ public class SaveLoadTests : GameTest
         Assert.False(Manager.ptr.IsLoading());
         Assert.True(progression.HasKey(SecurityKey.Checkpoint_to_GRID));
     }
+
+    // Scene 1's drone gear (item 4) gives the agent a drone, docked on its back, which the save leaves out: the gear comes
+    // back from the save and the drone from the gear, as the game makes it, also when the drone was gone before the load.
+    [Fact]
+    public void AnAgentSavedWithItsDroneDockedComesBackWithItsDroneGearAndADockedDrone()
+    {
+        AgentAI agent = Game();
+        Items items = agent.GetItems();
+        items.Add(4, -1, true, -1);
+        Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<FlyingSimpleDroneAI>()?.transform.parent != null, 900), "the drone doesn't dock");
+        Assert.True(Manager.GetInputControl().DoSaveGame(2));
+        items.Remove(ItemSlotTypes.Gear, 0, true);
+        Assert.True(Until(() => UnityEngine.Object.FindObjectOfType<FlyingSimpleDroneAI>() == null, 600));
+
+        Manager.ptr.DoLoadGame(2);
+        Assert.True(Until(() => !Manager.ptr.IsLoading()));
+        Assert.Equal(4, items.GetEquippedItem(ItemSlotTypes.Gear, 0)?.m_ID);
+        Assert.True(Until(() => UnityEngine.Object.FindObjectsOfType<FlyingSimpleDroneAI>().SingleOrDefault()?.GetComponentInParent<AgentAI>() == agent, 900), "no drone docks on the agent");
+        Assert.DoesNotContain("Error: SaveGame", m_Log.ToString());
+        Assert.DoesNotContain("failed to find UID", m_Log.ToString());
+    }
 }

@@ -53,6 +53,12 @@ public class SaveComponentsNoUID
 					continue;
 				}
 			
+				// A support drone, docked on its owner's bone, is not saved with it: the owner's drone gear makes it again (as UID.SaveStateUID skips it).
+				if(c.GetComponent<FlyingSimpleDroneAI>() != null)
+				{
+					continue;
+				}
+			
 				//ignore monobehaviours that aren't enabled, probably useful debug too
 				if(c is MonoBehaviour && (c as MonoBehaviour).enabled == false)
 				{

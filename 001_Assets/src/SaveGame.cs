@@ -71,7 +71,7 @@ public class SaveGame
 
     /// <summary>
     /// Collects the save of the player's entities (also those out of the scene) and of every other
-    /// object with a UID now in the scene, and the managers' saves.
+    /// object with a UID now in the scene but the support drones, and the managers' saves.
     /// </summary>
     public SaveGame(List<InputControl.PlayerEntity> playerEntities, float timeTotal, int agentDeaths, int facilitiesInfiltrated)
     {
@@ -83,7 +83,8 @@ public class SaveGame
         IEnumerable<UID> playerUids = playerEntities.Where(p => p != null && p.m_Selectable != null).Select(p => p.m_Selectable.m_UID);
         foreach (UID uid in playerUids.Concat(UnityEngine.Object.FindObjectsOfType<UID>()))
         {
-            if (uid != null && !uid.m_Despawned && !entities.ContainsKey(uid))
+            // A support drone has nothing to save (SaveComponentsNoUID skips it): its owner's drone gear makes it again.
+            if (uid != null && !uid.m_Despawned && uid.GetComponent<FlyingSimpleDroneAI>() == null && !entities.ContainsKey(uid))
             {
                 entities.Add(uid, new SaveComponentsNoUID(uid.gameObject));
             }
