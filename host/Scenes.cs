@@ -357,6 +357,7 @@ public static class Scenes
 		AbilityRecordsAndHud(root.transform, agents, ui);
 		CharacterRecords(root.transform, ui);
 		MainMenuPages(ui);
+		SystemExitAndIntro(ui);
 		if (Runner != null)
 			Child<GameRunner>("GameRunner", root.transform).m_GameType = Runner.Value;
 		root.GetComponentInChildren<QuestManager>(true).m_BaseQuestTemplate = BaseQuest;
@@ -481,6 +482,19 @@ public static class Scenes
 		Selection(loadout, "SKILLS", loadout.m_SkillsPanelUi, menu.m_SkillsButton);
 		foreach (ResourcesUi bar in new[] { ui.m_ResourcesAndMessagesPanel.GetComponent<ResourcesUi>(), menu.m_ResourcesUi.m_Prefab.GetComponent<ResourcesUi>() })
 			Child<Text>("Text", bar.m_ToggleMainMenuButton.transform).text = "MENU";
+	}
+
+	// The system page's exit to the main menu (shown in a game), which asks first and then logs out to the login, and its
+	// button that quits the game; the intro (blank art), a sequence of a second as the outro is.
+	static void SystemExitAndIntro(UIManager ui)
+	{
+		SystemMenuPanelUi system = ui.m_MainMenuUi.m_SystemPanelUi;
+		Child<Text>("Text", system.m_ExitToMainMenuButton.transform).text = "MAIN MENU";
+		UnityEditor.Events.UnityEventTools.AddPersistentListener(system.m_ExitToMainMenuButton.onClick, system.OnMainMenu);
+		Button quit = Child<Button>("QuitButton", system.transform);
+		Child<Text>("Text", quit.transform).text = "QUIT";
+		UnityEditor.Events.UnityEventTools.AddPersistentListener(quit.onClick, system.OnExitApplication);
+		ui.m_Intro.GetComponent<Intro>().m_Length = 1f;
 	}
 
 	// A menu's selection button (a new one where none is given) for its page, labelled.

@@ -14,6 +14,8 @@ public class ScreensTests : GameTest
 {
     // The user that the test made, whose folder goes with it.
     string m_User;
+    // The frames that the intro of its new game was up.
+    int m_Intro;
 
     public ScreensTests()
     {
@@ -37,16 +39,19 @@ public class ScreensTests : GameTest
         Scenes.Run(3000, () =>
         {
             placed = placed || (Manager.Exists() && PlaceLevel() != null);
+            m_Intro += GameObject.Find("Intro(Clone)") != null ? 1 : 0;
             return AgentAI.GetAgents().Count > 0 && GameUp();
         }, new[] { "LOGIN", "SINGLE", "NEW_USER", "CONFIRM", "COLOR", "LOGO", "INITIALIZE" }, new[] { m_User });
         return AgentAI.GetAgents()[0];
     }
 
     [Fact]
-    public void ANewUsersColourAndLogoPickedOnTheConfigurePageLetInitializeStartAGame()
+    public void ANewUsersColourAndLogoPickedOnTheConfigurePageLetInitializeStartAGameAfterTheIntro()
     {
         StartNewGame();
         Assert.True(Manager.ptr.GameInProgress);
+        // The intro, of a second, is up for its length (60 frames).
+        Assert.InRange(m_Intro, 60, 62);
         UserConfiguration saved = SaveGame.GetUser(m_User).UserConfiguration;
         Assert.Contains(saved.UserColor, SrColors.CompanyColors);
         Assert.Equal("Blank", saved.Logo);
@@ -125,6 +130,22 @@ public class ScreensTests : GameTest
         Click(row.m_Button);
         Assert.Contains(message.m_MessageHeadingToken, mail.MailMessageUi.m_MessageHeading.text);
         Assert.True(Manager.GetMessageManager().GetMessageData(message.MessageId).IsRead());
+        Assert.Empty(Thrown());
+    }
+
+    [Fact]
+    public void TheSystemPagesExitInAGameAsksFirstThenLogsOutToTheLogin()
+    {
+        StartNewGame();
+        Click(Manager.GetUIManager().GetToggleMainMenuButton());
+        Click(Page(Menu, "SYSTEM"));
+        Assert.True(Until(() => Menu.SystemPanelUi.m_ExitToMainMenuButton.gameObject.activeInHierarchy));
+        Click(Menu.SystemPanelUi.m_ExitToMainMenuButton);
+        Assert.True(Until(() => Manager.GetUIManager().InputBoxUi.isActiveAndEnabled));
+        Assert.True(Manager.ptr.GameInProgress);
+        Click(Manager.GetUIManager().InputBoxUi.OkButton);
+        Assert.True(Until(() => Menu.UserLoginUi.GameModePanelUi.IsVisible(), 3000));
+        Assert.Null(SaveGame.CurrentUser);
         Assert.Empty(Thrown());
     }
 

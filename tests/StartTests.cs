@@ -15,4 +15,15 @@ public class StartTests : GameTest
         Assert.Null(GameObject.Find("SplashSequence(Clone)"));
         Assert.True(Menu.UserLoginUi.GameModePanelUi.IsVisible());
     }
+
+    [Fact]
+    public void TheSystemPagesQuitInAGameEndsTheProgram()
+    {
+        Scenes.Runner = GameRunner.GameType.SinglePlayer;
+        Scenes.Run(6000, () => false, "MENU", "SYSTEM", "QUIT", "BUTTON_OK");
+        // The next test is a new start, whose statics start afresh.
+        Manager.ApplicationQuitting = false;
+        Assert.True(EngineLoop.QuitRequested);
+        Assert.Empty(Thrown());
+    }
 }
