@@ -496,7 +496,8 @@ public static class Scenes
 	// drones' deploy 1399), each shown on the HUD with a blank icon. Every agent class starts with the agents' own
 	// abilities; the rifle gives those that need a weapon, a hijack gives the hijacked their release and info, placing
 	// a mine its trigger, and the drone gear the deploy. The HUD layout holds an agent's HUD for each class, with its
-	// portrait (its click pays a dead agent's respawn), status bars and an ability button for each record.
+	// portrait (its click pays a dead agent's respawn), status bars and an ability button for each record. A record is
+	// aimed by the left click, the player's targeting click.
 	static void AbilityRecordsAndHud(Transform root, AgentAI[] agents, UIManager ui)
 	{
 		AbilityManager m = root.GetComponentInChildren<AbilityManager>(true);
@@ -504,7 +505,7 @@ public static class Scenes
 		List<int> ids = new List<int>();
 		T Record<T>(List<T> list, AbilityDelayType delay, int id = 0) where T : Ability.AbilityData, new()
 		{
-			T record = new T { m_ID = id > 0 ? id : 1301 + ids.Count, m_delay = delay, m_ShowUI = true, m_IdleImageSprite = icon };
+			T record = new T { m_ID = id > 0 ? id : 1301 + ids.Count, m_delay = delay, m_ShowUI = true, m_IdleImageSprite = icon, m_TriggerMouseButton = MouseButton.LEFT };
 			list.Add(record);
 			ids.Add(record.m_ID);
 			return record;
@@ -612,8 +613,8 @@ public static class Scenes
 
 	// What the characters' kinds do: agents are knocked out (and revived) before they die; the corporation's drone has
 	// its capsule about its hovering body. Each character has a click target that stands for it, a box on the target
-	// layer (which the input ray sees) over its capsule. A second clothes palette to choose from on the outfit page,
-	// whose style list is its own data source.
+	// layer (which the input ray sees) over its capsule, with a selectable whose owner is the character. A second clothes
+	// palette to choose from on the outfit page, whose style list is its own data source.
 	static void CharacterRecords(Transform root, UIManager ui)
 	{
 		foreach (AgentAI agent in root.GetComponentInChildren<Manager>(true).m_Agents)
@@ -625,6 +626,7 @@ public static class Scenes
 			target.gameObject.layer = LayerMask.NameToLayer("Target");
 			target.center = character.GetComponent<CharacterController>().center;
 			target.size = new Vector3(1f, 2f, 1f);
+			target.gameObject.AddComponent<Selectable>();
 		}
 		WardrobeManager wardrobe = root.GetComponentInChildren<WardrobeManager>(true);
 		wardrobe.m_ClothesColorPallets.Add(new WardrobeManager.ColorPallet { m_Name = "Red", m_Weights = wardrobe.m_ClothesColorPallets[0].m_Weights, m_Colors = Enumerable.Repeat(Color.red, 5).ToArray() });

@@ -28,12 +28,6 @@ public class AbilityTests : GameTest
         Assert.Empty(Thrown());
     }
 
-    // The targets here carry no collider for the pointer's ray, so a click on one is given as the click handler
-    // gives it (HandleMouseClickPrepped: AdvanceAbility with the clicked transform).
-    static void Click(Ability ability, Transform target)
-    {
-        ability.AdvanceAbility(target);
-    }
 
     [Fact]
     public void AMeleeBlowOnTheClickedCivilianLandsOnTheAnimationsEvent()
@@ -45,7 +39,7 @@ public class AbilityTests : GameTest
 
         Press(agent, id);
         Assert.True(melee.IsPrepped());
-        Click(melee, civilian.transform);
+        ClickAt(civilian.transform.position);
         Frames(10);
         Assert.Equal(100f, civilian.m_Health.GetHealth());
         agent.AnimEvent("Melee");
@@ -61,11 +55,11 @@ public class AbilityTests : GameTest
         Ability hijack = agent.m_Abilities.GetAbility(record.m_ID);
 
         Press(agent, record.m_ID);
-        Click(hijack, agent.transform);
+        ClickAt(agent.transform.position);
         Assert.True(hijack.IsReady());
 
         Press(agent, record.m_ID);
-        Click(hijack, civilian.transform);
+        ClickAt(civilian.transform.position);
         // The hijack takes 3 s, and 2 s more for each level that the civilian needs above the soldier's.
         float time = AbilityHijack.GetHijackTime(civilian.HijackLevelRequired, agent.GetHijackerLevel());
         Frames((int)(time * 60f) - 30);
@@ -136,15 +130,16 @@ public class AbilityTests : GameTest
         Assert.True(agent.m_UID.m_IsCloaked);
     }
 
+    // The grenade thrown on the ground beside the civilian.
     [Fact]
-    public void AGrenadeThrownAtTheClickedCivilianExplodesWhereItLandsAndHurtsHim()
+    public void AGrenadeThrownOnTheClickedGroundExplodesWhereItLandsAndHurtsTheCivilianBeside()
     {
-        AgentAI agent = Game();
+        AgentAI agent = Game(_ => PlaceGround());
         CivilianAI civilian = Object.FindObjectOfType<CivilianAI>();
         int id = Records.m_AbilityThrowProjectile[0].m_ID;
 
         Press(agent, id);
-        Click(agent.m_Abilities.GetAbility(id), civilian.transform);
+        ClickAt(civilian.transform.position + Vector3.right * 2f);
         Frames(2);
         // The throw animation's event lets the grenade go.
         agent.AnimEvent("GrenadeThrown");
@@ -182,7 +177,7 @@ public class AbilityTests : GameTest
         Assert.Empty(Thrown());
     }
 
-    // A level's hardwireable device beside the agent, which any agent may wire.
+    // A level's hardwireable device beside the agent (a box that the pointer's ray meets), which any agent may wire.
     [Fact]
     public void HardwiringTheClickedDeviceWiresItOnceTheInteractionIsDone()
     {
@@ -191,12 +186,31 @@ public class AbilityTests : GameTest
         {
             d.GetComponent<Hardwireable>().m_SkillLevelRequired = 0;
             Point(d.GetComponent<BasicInteractable>(), agent.transform.position);
-        }, typeof(UID), typeof(BasicInteractable), typeof(Hardwireable)).GetComponent<Hardwireable>();
+        }, typeof(UID), typeof(BoxCollider), typeof(BasicInteractable), typeof(Hardwireable)).GetComponent<Hardwireable>();
         int id = Records.m_AbilityHardwire[0].m_ID;
 
         Press(agent, id);
-        Click(agent.m_Abilities.GetAbility(id), device.transform);
+        ClickAt(device.transform.position);
         Assert.True(Until(() => device.IsHardwired, 900), "the device isn't wired");
+        Assert.Empty(Thrown());
+    }
+
+    // A level's ATM before the agent, a box that the pointer's ray meets, which any agent may hack: the generic interact,
+    // pressed on the HUD, then the ATM clicked.
+    [Fact]
+    public void TheGenericInteractClickedOnAnAtmHacksIt()
+    {
+        AgentAI agent = Game();
+        ATM atm = Place("ATM", agent.transform.position + Vector3.forward * 2f, a =>
+        {
+            a.GetComponent<Hackable>().m_hackerLevelRequired = 0;
+            a.GetComponent<ATM>().m_ID = (int)ms_NextId;
+            Point(a.GetComponent<BasicInteractable>(), agent.transform.position);
+        }, typeof(UID), typeof(BoxCollider), typeof(Hackable), typeof(BasicInteractable), typeof(ATM)).GetComponent<ATM>();
+
+        Press(agent, 1348);
+        ClickAt(atm.transform.position);
+        Assert.True(Until(() => atm.m_IsHacked, 600), "the ATM is not hacked");
         Assert.Empty(Thrown());
     }
 }

@@ -14,13 +14,13 @@ public class BeaconAndDronesTests : GameTest
         {
             Beacon(b, 0);
             Point(b.GetComponent<BasicInteractable>(), agent.transform.position);
-        }, typeof(UID), typeof(Animation), typeof(RelayBeacon), typeof(BasicInteractable)).GetComponent<RelayBeacon>();
+        }, typeof(UID), typeof(Animation), typeof(BoxCollider), typeof(RelayBeacon), typeof(BasicInteractable)).GetComponent<RelayBeacon>();
         Scenes.Frame();
         Assert.False(beacon.IsActive());
 
-        // The agent's generic interact, pressed on the HUD, then the beacon clicked.
+        // The agent's generic interact, pressed on the HUD, then the beacon (a box that the pointer's ray meets) clicked.
         Press(agent, 1348);
-        agent.m_Abilities.GetAbility(1348).AdvanceAbility(beacon.transform);
+        ClickAt(beacon.transform.position);
         Assert.True(Until(() => RelayBeaconManager.Get().RespawnBeacon == beacon, 600), "the beacon stays off");
         Assert.True(beacon.m_ActiveMesh.gameObject.activeSelf);
         Assert.Contains(UnityEngine.Object.FindObjectsOfType<Assets.Scripts.ui.EventPopUp.EventPopUpListElementUi>(), row => row.m_MessageText.text.Contains("AUTOSAVE"));
@@ -58,10 +58,9 @@ public class BeaconAndDronesTests : GameTest
         Assert.True(Until(() => civilian.HasBeenScanned, 600), "the scan doesn't find him");
         Assert.True(civilian.GetComponent<Talkable>().IsAvailableToTalk(agent));
         int researchers = ProgressionManager.Get().GetResearcherCount();
-        Ability talk = agent.m_Abilities.GetAbility(id);
 
         Press(agent, id);
-        talk.AdvanceAbility(civilian.transform);
+        ClickAt(civilian.transform.position);
         // He waits for the agent, who walks up to him.
         Assert.True(Until(() => civilian.m_Stack.Find<StateTalk>(true)?.TalkTargetAi == agent, 60), "he doesn't wait for the agent");
         Assert.True(Until(() => ProgressionManager.Get().GetResearcherCount() > researchers, 1200), "no researcher");

@@ -21,9 +21,10 @@ public class CharacterTests : GameTest
         Assert.Empty(Thrown());
     }
 
-    // A second agent brought to the beacon revives the soldier, knocked out by a blow past its health.
+    // A second agent brought to the beacon revives the soldier, knocked out by a blow past its health: the player selects
+    // it by its portrait on the HUD and right-clicks the soldier.
     [Fact]
-    public void AnAgentKnockedOutIsRevivedByAnother()
+    public void AnAgentKnockedOutIsRevivedByAnotherOnARightClick()
     {
         RelayBeacon beacon = null;
         AgentAI agent = StartWithTheLevel(b => beacon = b);
@@ -33,8 +34,8 @@ public class CharacterTests : GameTest
         Frames(2);
         agent.m_Health.Do_damage(new Damage_data(WeaponAmmoType.standard, 500f, 0f, null, 0f, 0f, Vector3.zero, null), true);
         Assert.True(agent.m_Health.is_alive && !agent.m_Health.is_concious);
-        Manager.GetInputControl().m_Client.IssueNewCommand(new CommandData(support.m_UID.GetID(), CommandID.REVIVE, agent.m_UID.GetID()));
-        Scenes.Frame();
+        AgentHudUi.GetAgentHudUi(support.GetClass()).m_SelectorButton.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        ClickAt(agent.transform.position, PointerEventData.InputButton.Right);
         Assert.NotNull(support.m_Stack.Find<StateReviveTarget>());
         Assert.True(Until(() => agent.m_Health.is_concious));
         Assert.Empty(Thrown());

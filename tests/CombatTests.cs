@@ -135,43 +135,46 @@ public class CombatTests : GameTest
         Assert.Empty(Thrown());
     }
 
-    // The rifle's abilities: the HUD's press, then the click on the ground or on a character as the click handler gives
-    // it (AdvanceAbility).
-    static AIEntity DrawnRifleBeforeAnOfficer(AgentAI _agent)
+    // The rifle's abilities: the HUD's press, then the player's click on the ground or on a character.
+    static AIEntity DrawnRifleBefore(AgentAI _agent, string _enemy, float _distance)
     {
         Armed(_agent);
         Manager.LocalPlayer.ClientToggleWeapon(_agent.GetNID());
         Assert.True(Until(() => _agent.GetWeapon() != null && _agent.GetWeapon().IsOut));
-        return Enemy("PolicePrefab", _agent.transform.position + Vector3.forward * 10f, Vector3.forward);
+        return Enemy(_enemy, _agent.transform.position + Vector3.forward * _distance, Vector3.forward);
     }
 
     [Fact]
     public void SuppressionFiresIntoTheClickedAreaAndSuppressesTheEnemiesThere()
     {
-        AgentAI agent = Game();
-        AIEntity officer = DrawnRifleBeforeAnOfficer(agent);
+        AgentAI agent = Game(_ => PlaceGround());
+        AIEntity officer = DrawnRifleBefore(agent, "PolicePrefab", 10f);
         int id = Manager.GetAbilityManager().m_AbilitySuppression[0].m_ID;
         Ability suppression = agent.m_Abilities.GetAbility(id);
         Press(agent, id);
         Assert.True(suppression.IsPrepped());
-        suppression.AdvanceAbility(officer.transform.position + Vector3.right);
+        ClickAt(officer.transform.position + Vector3.right * 2f);
         Assert.True(Until(() => officer.IsSuppressed()));
         Assert.True(suppression.IsActive() && agent.GetWeapon().IsShooting());
         Assert.NotNull(agent.m_Stack.Find<StateSuppress>());
         Assert.Empty(Thrown());
     }
 
+    // A guard attacking the agent walks up from afar over the level's ground until the agent is in his reach.
     [Fact]
-    public void AWeaponModificationFiresItsOneShotAtTheClickedEnemyAndIsDone()
+    public void AWeaponModificationClickedOnAGuardClosingInFiresItsOneShotAtHimAndIsDone()
     {
-        AgentAI agent = Game();
-        AIEntity officer = DrawnRifleBeforeAnOfficer(agent);
+        AgentAI agent = Game(_ => PlaceGround());
+        AIEntity guard = DrawnRifleBefore(agent, "GuardPrefab", 60f);
+        guard.AIAttack(agent);
+        Assert.True(Until(() => Vector3.Distance(guard.transform.position, agent.transform.position) < 27f));
         int id = Manager.GetAbilityManager().m_AbilityWeaponModification[0].m_ID;
         Ability modification = agent.m_Abilities.GetAbility(id);
         Press(agent, id);
-        modification.AdvanceAbility(officer.transform);
+        ClickAt(guard.transform.position);
         Assert.True(Until(() => modification.IsReady() && agent.m_Stack.IsEmpty()));
         Assert.Equal(agent.GetWeapon().Get_max_bullets() - 1, agent.GetWeapon().Get_current_bullets());
-        Assert.True(officer.m_Health.GetHealth() < 100f);
+        Assert.True(guard.m_Health.GetHealth() < 100f);
+        Assert.Empty(Thrown());
     }
 }

@@ -104,6 +104,19 @@ public abstract class GameTest : IDisposable
         button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
     }
 
+    // The player's click in the world at _at, as the scene's pointer events reach the input control: the camera looks
+    // there (the pointer rests in the middle of the screen), then the pointer, over the world, goes down; the input
+    // control takes the click in its next update.
+    internal static void ClickAt(Vector3 _at, PointerEventData.InputButton _button = PointerEventData.InputButton.Left)
+    {
+        Manager.GetCamera().RemoveFollow();
+        Manager.GetCamera().SetTargetPos(_at);
+        Frames(30);
+        Manager.GetInputControl().PointerEnter();
+        Manager.GetInputControl().OnPointerDown(new PointerEventData(EventSystem.current) { button = _button, position = Input.mousePosition });
+        Frames(1);
+    }
+
     // What a level holds besides scene 1's managers: an active relay beacon with its spawn points, and a point that
     // spawns a civilian at the start of a game.
     internal static RelayBeacon PlaceLevel()

@@ -1,6 +1,7 @@
 // Part of the engine stand-in: the physics queries (plain: nothing is simulated; a ray hits the enabled box colliders,
 // as a level's ground, and character controllers, as the characters' capsules, of its layers in its way, and an
-// overlap sphere finds those of its layers that it touches; the other casts hit nothing).
+// overlap sphere finds those of its layers that it touches, a sphere cast those that the sphere meets on its way; the
+// other casts hit nothing).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -98,9 +99,10 @@ namespace UnityEngine
 
 		// A character controller is an upright capsule about its centre: the ray meets its side or one of its end
 		// spheres, whichever first; one that the ray starts in is not hit (-1).
-		static float HitCapsule(CharacterController cc, Vector3 origin, Vector3 d, ref Vector3 normal)
+		static float HitCapsule(CharacterController cc, Vector3 origin, Vector3 d, ref Vector3 normal, float grow = 0f)
 		{
 			cc.Capsule(out Vector3 c, out float r, out float half);
+			r += grow;
 			if ((origin - OnAxis(c, half, origin)).sqrMagnitude <= r * r)
 				return -1f;
 			float best = -1f;
@@ -123,10 +125,20 @@ namespace UnityEngine
 			return best;
 		}
 
+		// A sphere cast is its centre's ray against the solids grown by its radius (a box's edges grown square): it hits
+		// the nearest where the sphere first touches.
 		public static bool SphereCast(Vector3 origin, float radius, Vector3 direction, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 		{
 			hitInfo = default(RaycastHit);
-			return false;
+			Vector3 d = direction.normalized;
+			foreach (Collider c in Solids(layerMask))
+			{
+				Vector3 normal = Vector3.zero;
+				float near = c is CharacterController cc ? HitCapsule(cc, origin, d, ref normal, radius) : HitBox(new Bounds(c.bounds.center, c.bounds.size + Vector3.one * 2f * radius), origin, d, ref normal);
+				if (near >= 0f && near <= maxDistance && (hitInfo.collider == null || near < hitInfo.distance))
+					hitInfo = new RaycastHit { point = origin + d * near - normal * radius, distance = near, normal = normal, collider = c };
+			}
+			return hitInfo.collider != null;
 		}
 		public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = Mathf.Infinity, int layerMask = DefaultRaycastLayers)
 			=> SphereCast(ray.origin, radius, ray.direction, out hitInfo, maxDistance, layerMask);
