@@ -613,8 +613,9 @@ public static class Scenes
 
 	// What the characters' kinds do: agents are knocked out (and revived) before they die; the corporation's drone has
 	// its capsule about its hovering body. Each character has a click target that stands for it, a box on the target
-	// layer (which the input ray sees) over its capsule, with a selectable whose owner is the character. A second clothes
-	// palette to choose from on the outfit page, whose style list is its own data source.
+	// layer (which the input ray sees) over its capsule, with a selectable whose owner is the character, who is a rigid
+	// body (moved by its controller), so that a ray's hit on the box is a hit on the character and selects it. A second
+	// clothes palette to choose from on the outfit page, whose style list is its own data source.
 	static void CharacterRecords(Transform root, UIManager ui)
 	{
 		foreach (AgentAI agent in root.GetComponentInChildren<Manager>(true).m_Agents)
@@ -627,6 +628,8 @@ public static class Scenes
 			target.center = character.GetComponent<CharacterController>().center;
 			target.size = new Vector3(1f, 2f, 1f);
 			target.gameObject.AddComponent<Selectable>();
+			if (character.GetComponent<Rigidbody>() == null)
+				character.gameObject.AddComponent<Rigidbody>().isKinematic = true;
 		}
 		WardrobeManager wardrobe = root.GetComponentInChildren<WardrobeManager>(true);
 		wardrobe.m_ClothesColorPallets.Add(new WardrobeManager.ColorPallet { m_Name = "Red", m_Weights = wardrobe.m_ClothesColorPallets[0].m_Weights, m_Colors = Enumerable.Repeat(Color.red, 5).ToArray() });

@@ -22,7 +22,7 @@ public class CharacterTests : GameTest
     }
 
     // A second agent brought to the beacon revives the soldier, knocked out by a blow past its health: the player selects
-    // it by its portrait on the HUD and right-clicks the soldier.
+    // it with a click and right-clicks the soldier.
     [Fact]
     public void AnAgentKnockedOutIsRevivedByAnotherOnARightClick()
     {
@@ -34,7 +34,7 @@ public class CharacterTests : GameTest
         Frames(2);
         agent.m_Health.Do_damage(new Damage_data(WeaponAmmoType.standard, 500f, 0f, null, 0f, 0f, Vector3.zero, null), true);
         Assert.True(agent.m_Health.is_alive && !agent.m_Health.is_concious);
-        AgentHudUi.GetAgentHudUi(support.GetClass()).m_SelectorButton.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
+        ClickAt(support.transform.position);
         ClickAt(agent.transform.position, PointerEventData.InputButton.Right);
         Assert.NotNull(support.m_Stack.Find<StateReviveTarget>());
         Assert.True(Until(() => agent.m_Health.is_concious));

@@ -7,6 +7,8 @@ namespace UnityEngine
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
 		public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
+		// The rigid body on the collider's object or above it, which the collider moves with.
+		public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
 
 		public Vector3 ClosestPointOnBounds(Vector3 position) => bounds.ClosestPoint(position);
 	}

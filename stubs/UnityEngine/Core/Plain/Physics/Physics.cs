@@ -14,7 +14,8 @@ namespace UnityEngine
 		public Vector3 normal { get; set; }
 		public float distance { get; set; }
 		public Collider collider { get; internal set; }
-		public Transform transform => collider != null ? collider.transform : null;
+		// As in the engine, the transform of the rigid body that the collider is attached to, else the collider's own.
+		public Transform transform => collider == null ? null : collider.attachedRigidbody != null ? collider.attachedRigidbody.transform : collider.transform;
 	}
 
 	public sealed class Collision
