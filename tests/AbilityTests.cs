@@ -2,7 +2,7 @@ using UnityEngine;
 using Xunit;
 
 // Abilities of scene 1's records, which the agents start with, pressed through their buttons on the HUD (and the HUD's
-// agent portrait) in a game started as the host does.
+// agent portrait) and aimed by the player's click in the world, in a game started as the host does.
 public class AbilityTests : GameTest
 {
     static AbilityManager Records => Manager.GetAbilityManager();
@@ -27,7 +27,6 @@ public class AbilityTests : GameTest
         Assert.False(agent.m_UID.m_IsCloaked);
         Assert.Empty(Thrown());
     }
-
 
     [Fact]
     public void AMeleeBlowOnTheClickedCivilianLandsOnTheAnimationsEvent()
