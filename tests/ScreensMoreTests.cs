@@ -201,7 +201,7 @@ public class ScreensMoreTests : GameTest
         CivilianAI civilian = UnityEngine.Object.FindObjectOfType<CivilianAI>();
         AbilityHijack.AbilityData record = Manager.GetAbilityManager().m_AbilityHijack[0];
         Press(agent, record.m_ID);
-        agent.m_Abilities.GetAbility(record.m_ID).AdvanceAbility(civilian.transform);
+        ClickAt(civilian.transform.position);
         Assert.True(Until(() => civilian.m_UID.m_IsHijacked, 600));
         Frames(2);
         int clones = Manager.GetCloneManager().GetCloneablesCount();
