@@ -359,7 +359,6 @@ public static class Scenes
 		MainMenuPages(ui);
 		CloneAndDistrictRecords(root.transform);
 		SystemExitAndIntro(ui);
-		WeaponHitRecords();
 		if (Runner != null)
 			Child<GameRunner>("GameRunner", root.transform).m_GameType = Runner.Value;
 		root.GetComponentInChildren<QuestManager>(true).m_BaseQuestTemplate = BaseQuest;
@@ -676,19 +675,14 @@ public static class Scenes
 			target.gameObject.AddComponent<Selectable>();
 			if (character.GetComponent<Rigidbody>() == null)
 				character.gameObject.AddComponent<Rigidbody>().isKinematic = true;
+			// Shots at it aim at its chest bone, in the middle of its capsule (a blank bone would sit at its feet, under the
+			// capsule's rounded bottom, where a round's spread misses it).
+			character.m_BoneChest.localPosition = target.center;
 		}
 		WardrobeManager wardrobe = root.GetComponentInChildren<WardrobeManager>(true);
 		wardrobe.m_ClothesColorPallets.Add(new WardrobeManager.ColorPallet { m_Name = "Red", m_Weights = wardrobe.m_ClothesColorPallets[0].m_Weights, m_Colors = Enumerable.Repeat(Color.red, 5).ToArray() });
 		ClonePanelUi outfit = ui.m_MainMenuUi.m_MainLoadOutMenuUi.m_ClonePanelUi;
 		Serve(outfit.m_OutfitConfigurationContainer.m_Prefab.GetComponent<OutfitConfigurationUi>().m_AccessoryItemsListUi, outfit);
-	}
-
-	// Where shots at a character aim: its chest bone, which sits in the middle of its physics capsule (a blank bone would
-	// sit at its feet, under the capsule's rounded bottom, where a round's spread misses it).
-	static void WeaponHitRecords()
-	{
-		foreach (AIEntity character in ms_Prefabs.GetComponentsInChildren<AIEntity>(true))
-			character.m_BoneChest.localPosition = character.GetComponent<CharacterController>().center;
 	}
 
 	// A list that is its own data source, and the object that takes its events.

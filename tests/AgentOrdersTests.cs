@@ -28,16 +28,9 @@ public class AgentOrdersTests : GameTest
     {
         AgentAI agent = StartWithSoldier(PlaceGround);
         Vector3 to = new Vector3(20f, 0f, 10f);
-        InputControl input = Manager.GetInputControl();
-        Manager.GetCamera().RemoveFollow();
-        Manager.GetCamera().SetTargetPos(to);
-        Frames(30);
-        input.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = sCamera.main.WorldToScreenPoint(agent.transform.position + Vector3.up) });
-        Frames(2);
-        input.PointerEnter();
-        input.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right, position = Input.mousePosition });
-        // The click is taken in the input control's next update; the camera then follows the agent.
-        Frames(1);
+        ClickAt(agent.transform.position);
+        ClickAt(to, PointerEventData.InputButton.Right);
+        // The camera then follows the agent.
         Manager.GetCamera().Follow(agent.transform);
         Frames(10);
         Assert.True(agent.transform.position.x > 12.3f);

@@ -50,14 +50,8 @@ public class CharacterTests : GameTest
         Manager.LocalPlayer.ClientToggleWeapon(agent.GetNID());
         Assert.True(Until(() => agent.GetWeapon() != null && agent.GetWeapon().IsOut));
         AIEntity guard = CombatTests.Enemy("GuardPrefab", agent.transform.position + Vector3.forward * 10f, Vector3.forward);
-        InputControl input = Manager.GetInputControl();
-        Manager.GetCamera().RemoveFollow();
-        Manager.GetCamera().SetTargetPos(guard.transform.position);
-        Frames(30);
-        input.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = sCamera.main.WorldToScreenPoint(agent.transform.position + Vector3.up) });
-        Frames(2);
-        input.PointerEnter();
-        input.OnPointerDown(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Right, position = Input.mousePosition });
+        ClickAt(agent.transform.position);
+        ClickAt(guard.transform.position, PointerEventData.InputButton.Right);
         Assert.True(Until(() => guard.m_Health.GetHealth() < 100f, 300));
         Assert.Empty(Thrown());
     }
