@@ -542,7 +542,8 @@ public static class Scenes
 	// abilities; the rifle gives those that need a weapon, a hijack gives the hijacked their release and info, placing
 	// a mine its trigger, and the drone gear the deploy. The HUD layout holds an agent's HUD for each class, with its
 	// portrait (its click pays a dead agent's respawn), status bars and an ability button for each record. A record is
-	// aimed by the left click, the player's targeting click.
+	// aimed by the left click, the player's targeting click, but for the uses of what the pointer rests on (the interact,
+	// the hack and the hardwire), which the input control leaves to the right click.
 	static void AbilityRecordsAndHud(Transform root, AgentAI[] agents, UIManager ui)
 	{
 		AbilityManager m = root.GetComponentInChildren<AbilityManager>(true);
@@ -583,7 +584,8 @@ public static class Scenes
 		ammo.m_RequiresWeaponCheck = true;
 		ammo.m_WeaponCheckMask = -1;
 		ammo.m_AmmoType = WeaponAmmoType.explosive;
-		Record(m.m_AbilityHackTarget, AbilityDelayType.waitForTarget);
+		// The obsolete hack, which no agent carries: the game hacks through the generic interact.
+		Record(m.m_AbilityHackTarget, AbilityDelayType.waitForTarget).m_TriggerMouseButton = MouseButton.RIGHT;
 		Record(m.m_AbilityStealth, AbilityDelayType.instant).m_ActiveTime = -1f;
 		// The world scan's face scan, which follows a scanned face on the screen (its face is given it then).
 		FaceScan scan = Child<FaceScan>("FaceScan", ms_Prefabs);
@@ -598,9 +600,9 @@ public static class Scenes
 		Record(m.m_AbilitySlowTime, AbilityDelayType.instant).m_ActiveTime = 5f;
 		Record(m.m_AbilityBuff, AbilityDelayType.instant).m_ActiveTime = 5f;
 		Record(m.m_AbilityApplyMods, AbilityDelayType.waitForTarget);
-		Record(m.m_AbilityBasicInteract, AbilityDelayType.waitForTarget, 1348);
+		Record(m.m_AbilityBasicInteract, AbilityDelayType.waitForTarget, 1348).m_TriggerMouseButton = MouseButton.RIGHT;
 		Record(m.m_AbilityFacilityInteract, AbilityDelayType.waitForTarget);
-		Record(m.m_AbilityHardwire, AbilityDelayType.waitForTarget);
+		Record(m.m_AbilityHardwire, AbilityDelayType.waitForTarget).m_TriggerMouseButton = MouseButton.RIGHT;
 		Record(m.m_AbilityTalk, AbilityDelayType.waitForTarget);
 		Record(m.m_AbilityEquippedWeaponMods, AbilityDelayType.passive);
 		Record(m.m_AbilityNanobotHeal, AbilityDelayType.instant).m_ActiveTime = 5f;
@@ -629,7 +631,7 @@ public static class Scenes
 		WeaponData rifle = root.GetComponentInChildren<WeaponManager>(true).m_WeaponData[0];
 		rifle.m_Abilities = new[] { modification.m_ID, suppression.m_ID, ammo.m_ID };
 		rifle.m_AbilityMasks = new[] { -1, -1, -1 };
-		int[] given = rifle.m_Abilities.Concat(hijack.m_HijackedAbilityIDs).Append(m.m_AbilityTriggerItem[0].m_ID).Append(m.m_AbilitySelfDestruct[0].m_ID).Append(1399).ToArray();
+		int[] given = rifle.m_Abilities.Concat(hijack.m_HijackedAbilityIDs).Append(m.m_AbilityTriggerItem[0].m_ID).Append(m.m_AbilitySelfDestruct[0].m_ID).Append(1399).Append(m.m_AbilityHackTarget[0].m_ID).ToArray();
 		foreach (AgentAI agent in agents)
 			agent.GetComponent<Abilities>().m_DefaultAbilityIds = ids.Except(given).ToList();
 		// The HUD.
