@@ -1,11 +1,15 @@
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 // A relay beacon, an agent's drones and its talk, in a single-player game started as the host does (the game's runner,
 // the level's beacon), driven through the game's own entry points.
 public class BeaconAndDronesTests : GameTest
 {
+    // A level's beacon, off, two metres before the soldier (a box that the pointer's ray meets): the soldier selected by a
+    // click on it, the pointer resting on the beacon and a right click send it to activate the beacon, which saves the
+    // game first.
     [Fact]
     public void AnAgentActivatingABeaconAutoSavesBeforeTheBeaconTurnsOn()
     {
@@ -18,12 +22,12 @@ public class BeaconAndDronesTests : GameTest
         Scenes.Frame();
         Assert.False(beacon.IsActive());
 
-        // The agent's generic interact, pressed on the HUD, then the beacon (a box that the pointer's ray meets) clicked.
-        Press(agent, 1348);
-        ClickAt(beacon.transform.position);
+        ClickAt(agent.transform.position);
+        ClickAt(beacon.transform.position, PointerEventData.InputButton.Right);
         Assert.True(Until(() => RelayBeaconManager.Get().RespawnBeacon == beacon, 600), "the beacon stays off");
         Assert.True(beacon.m_ActiveMesh.gameObject.activeSelf);
         Assert.Contains(UnityEngine.Object.FindObjectsOfType<Assets.Scripts.ui.EventPopUp.EventPopUpListElementUi>(), row => row.m_MessageText.text.Contains("AUTOSAVE"));
+        Assert.Empty(Thrown());
     }
 
     // Scene 1's drone gear gives the agent a drone and the ability that deploys its drones, which looks for the fixed id

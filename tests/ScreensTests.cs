@@ -57,8 +57,9 @@ public class ScreensTests : GameTest
         Assert.Equal("Blank", saved.Logo);
     }
 
-    // A level's terminal whose use earns XP, more as the game progresses: in a new game, with none, the agent who uses it
-    // earns XP.
+    // A level's terminal whose use earns XP, more as the game progresses, two metres before the soldier (a box that the
+    // pointer's ray meets): in a new game, with none, the soldier selected by a click on it, the pointer resting on the
+    // terminal and a right click send it to use the terminal, and it earns XP.
     [Fact]
     public void AnAgentUsingATerminalInANewGameEarnsItsXP()
     {
@@ -68,9 +69,11 @@ public class ScreensTests : GameTest
             Point(t.GetComponent<BasicInteractable>(), agent.transform.position);
             t.GetComponent<BI_XP>().m_XPProgression0 = 100f;
             t.GetComponent<BI_XP>().m_XPProgression1 = 200f;
-        }, typeof(UID), typeof(BasicInteractable), typeof(BI_XP)).GetComponent<BasicInteractable>();
-        agent.PushStateBasicInteract(terminal, true, false, MoveType.RUN);
+        }, typeof(UID), typeof(BoxCollider), typeof(BasicInteractable), typeof(BI_XP)).GetComponent<BasicInteractable>();
+        ClickAt(agent.transform.position);
+        ClickAt(terminal.transform.position, PointerEventData.InputButton.Right);
         Assert.True(Until(() => Manager.GetSkillManager().GetAgentSkillData(agent.GetClass()).m_XP > 0f));
+        Assert.Empty(Thrown());
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 // The world's objects in a game started as the host does: the level's objects (a relay beacon, a generator, a
@@ -19,18 +20,21 @@ public class WorldTests : GameTest
         _child.GetComponent<NetworkedNode>().m_Parents.Add(_parent.GetComponent<NetworkedNode>());
     }
 
+    // A powered, locked door, and two metres before the soldier the security hub that secures it (a box that the pointer's
+    // ray meets): the soldier selected by a click on it, the pointer resting on the hub and a right click send it to hack
+    // the hub, which unlocks the door until the hack runs out.
     [Fact]
     public void AHackedHubUnlocksItsDoorUntilTheHackRunsOut()
     {
         AgentAI agent = StartGame();
         GameObject generator = Place("Generator", new Vector3(20f, 0f, 0f), g => g.GetComponent<PowerNetwork>().m_GeneratesPower = true, typeof(NetworkedNode), typeof(PowerNetwork));
-        GameObject hub = Place("SecurityHub", agent.transform.position, h =>
+        GameObject hub = Place("SecurityHub", agent.transform.position + Vector3.forward * 2f, h =>
         {
             Hackable hack = h.GetComponent<Hackable>();
             hack.m_hackerLevelRequired = 0;
             hack.m_TimeToRemainHacked = 2f;
             Point(h.GetComponent<BasicInteractable>(), agent.transform.position);
-        }, typeof(UID), typeof(NetworkedNode), typeof(SecurityNetwork), typeof(Hackable), typeof(BasicInteractable), typeof(UIEntityInterface));
+        }, typeof(UID), typeof(BoxCollider), typeof(NetworkedNode), typeof(SecurityNetwork), typeof(Hackable), typeof(BasicInteractable), typeof(UIEntityInterface));
         GameObject door = Place("Door", new Vector3(30f, 0f, 0f), d =>
         {
             Link(generator, d);
@@ -42,7 +46,8 @@ public class WorldTests : GameTest
         Door theDoor = door.GetComponent<Door>();
         Assert.True(theDoor.IsSecure && theDoor.Powered);
 
-        agent.PushStateBasicInteract(hub.GetComponent<BasicInteractable>(), true, false, MoveType.RUN);
+        ClickAt(agent.transform.position);
+        ClickAt(hub.transform.position, PointerEventData.InputButton.Right);
         Assert.True(Until(() => !theDoor.IsSecure, 600), "the door is still locked");
         Assert.True(hub.GetComponent<Hackable>().IsHacked());
         // The hub's tracker shows it hacked, the door's shows the time the hack has left.
@@ -53,6 +58,7 @@ public class WorldTests : GameTest
         Assert.True(Until(() => theDoor.IsSecure, 600), "the door stays unlocked");
         Assert.False(hub.GetComponent<Hackable>().IsHacked());
         Assert.Null(doorTracker.m_ActivityTimer.m_ActivityIconImage.sprite);
+        Assert.Empty(Thrown());
     }
 
     [Fact]
