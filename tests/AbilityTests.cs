@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 // Abilities of scene 1's records, which the agents start with, pressed through their buttons on the HUD (and the HUD's
@@ -176,39 +177,75 @@ public class AbilityTests : GameTest
         Assert.Empty(Thrown());
     }
 
-    // A level's hardwireable device beside the agent (a box that the pointer's ray meets), which any agent may wire.
+    // A level's hardwireable device before the agent (a box that the pointer's ray meets), of the lowest level, which is
+    // above the soldier's: the soldier, selected by a click, wires it when the pointer rests on it with Alt held (the
+    // player forcing the action, held till the device is wired) and the right click comes.
     [Fact]
     public void HardwiringTheClickedDeviceWiresItOnceTheInteractionIsDone()
     {
         AgentAI agent = Game();
         Hardwireable device = Place("Device", agent.transform.position + Vector3.forward * 2f, d =>
-        {
-            d.GetComponent<Hardwireable>().m_SkillLevelRequired = 0;
-            Point(d.GetComponent<BasicInteractable>(), agent.transform.position);
-        }, typeof(UID), typeof(BoxCollider), typeof(BasicInteractable), typeof(Hardwireable)).GetComponent<Hardwireable>();
-        int id = Records.m_AbilityHardwire[0].m_ID;
+            Point(d.GetComponent<BasicInteractable>(), agent.transform.position),
+            typeof(UID), typeof(BoxCollider), typeof(BasicInteractable), typeof(Hardwireable)).GetComponent<Hardwireable>();
 
-        Press(agent, id);
-        ClickAt(device.transform.position);
-        Assert.True(Until(() => device.IsHardwired, 900), "the device isn't wired");
+        ClickAt(agent.transform.position);
+        Input.SetKey(KeyCode.LeftAlt, true);
+        ClickAt(device.transform.position, PointerEventData.InputButton.Right);
+        bool wired = Until(() => device.IsHardwired, 900);
+        Input.SetKey(KeyCode.LeftAlt, false);
+        Assert.True(wired, "the device isn't wired");
         Assert.Empty(Thrown());
     }
 
-    // A level's ATM before the agent, a box that the pointer's ray meets, which any agent may hack: the generic interact,
-    // pressed on the HUD, then the ATM clicked.
+    // A level's ATM before the agent, a box that the pointer's ray meets, which any agent may hack.
+    static ATM PlaceAtm(AgentAI agent) => Place("ATM", agent.transform.position + Vector3.forward * 2f, a =>
+    {
+        a.GetComponent<Hackable>().m_hackerLevelRequired = 0;
+        a.GetComponent<ATM>().m_ID = (int)ms_NextId;
+        Point(a.GetComponent<BasicInteractable>(), agent.transform.position);
+    }, typeof(UID), typeof(BoxCollider), typeof(Hackable), typeof(BasicInteractable), typeof(ATM)).GetComponent<ATM>();
+
+    // The soldier selected by a click, the pointer resting on the ATM: a left click there selects as anywhere (nothing
+    // is there to select) and uses nothing; the right click hacks it, through the generic interact, since no agent's HUD
+    // carries the obsolete hack.
     [Fact]
     public void TheGenericInteractClickedOnAnAtmHacksIt()
     {
         AgentAI agent = Game();
-        ATM atm = Place("ATM", agent.transform.position + Vector3.forward * 2f, a =>
-        {
-            a.GetComponent<Hackable>().m_hackerLevelRequired = 0;
-            a.GetComponent<ATM>().m_ID = (int)ms_NextId;
-            Point(a.GetComponent<BasicInteractable>(), agent.transform.position);
-        }, typeof(UID), typeof(BoxCollider), typeof(Hackable), typeof(BasicInteractable), typeof(ATM)).GetComponent<ATM>();
+        ATM atm = PlaceAtm(agent);
+        AgentHudAbilityUi[] buttons = Manager.GetUIManager().UiCanvas.GetComponentsInChildren<AgentHudAbilityUi>(true);
+        Assert.Contains(buttons, b => b.Ability is AbilityBasicInteract);
+        Assert.DoesNotContain(buttons, b => b.Ability is AbilityHackTarget);
 
-        Press(agent, 1348);
+        ClickAt(agent.transform.position);
+        Assert.True(agent.IsSelected());
         ClickAt(atm.transform.position);
+        Frames(60);
+        Assert.False(agent.IsSelected());
+        Assert.True(agent.m_Abilities.GetAbility(1348).IsReady());
+        Assert.False(atm.m_IsHacked);
+
+        ClickAt(agent.transform.position);
+        ClickAt(atm.transform.position, PointerEventData.InputButton.Right);
+        Assert.True(Until(() => atm.m_IsHacked, 600), "the ATM is not hacked");
+        Assert.Empty(Thrown());
+    }
+
+    // The soldier selected by a click, the generic interact pressed on the HUD, then the pointer crossing bare ground
+    // (which lets the interact go) to the ATM, where it rests (which takes it up again), and the right click.
+    [Fact]
+    public void TheInteractPressedOnTheHudLetGoOverTheGroundHacksTheAtmOnTheRightClick()
+    {
+        AgentAI agent = Game(_ => PlaceGround());
+        ATM atm = PlaceAtm(agent);
+        Ability interact = agent.m_Abilities.GetAbility(1348);
+
+        ClickAt(agent.transform.position);
+        Press(agent, 1348);
+        Assert.True(interact.IsPrepped());
+        PointAt(atm.transform.position + Vector3.left * 4f);
+        Assert.True(interact.IsReady());
+        ClickAt(atm.transform.position, PointerEventData.InputButton.Right);
         Assert.True(Until(() => atm.m_IsHacked, 600), "the ATM is not hacked");
         Assert.Empty(Thrown());
     }

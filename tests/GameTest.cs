@@ -104,6 +104,16 @@ public abstract class GameTest : IDisposable
         button.OnPointerClick(new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left });
     }
 
+    // The player's pointer come to rest on the world at _at, without a click: the pointer is over the world while the
+    // camera turns to look there (the pointer rests in the middle of the screen); the input control sees what it rests on.
+    internal static void PointAt(Vector3 _at)
+    {
+        Manager.GetInputControl().PointerEnter();
+        Manager.GetCamera().RemoveFollow();
+        Manager.GetCamera().SetTargetPos(_at);
+        Frames(30);
+    }
+
     // The player's click in the world at _at, as the scene's pointer events reach the input control: the camera looks
     // there (the pointer rests in the middle of the screen), then the pointer, over the world, goes down; the input
     // control takes the click in its next update.
