@@ -623,6 +623,9 @@ public static class Scenes
 		Record(m.m_AbilitySkyDropDesignate, AbilityDelayType.waitForPosition).m_AnimatedTargetTemplate = marker;
 		m.m_AbilitySkyDropDesignate[0].m_ChargeFXTemplate = marker;
 		Record(m.m_AbilityDeployDrones, AbilityDelayType.instant, 1399).m_ActiveTime = -1f;
+		// The deploy, which no click aims, stays up through the player's orders (a record aimed by one button is cancelled
+		// by a click of the other).
+		m.m_AbilityDeployDrones[0].m_TriggerMouseButton = MouseButton.NONE;
 		Record(m.m_AbilityHijackRelease, AbilityDelayType.instant);
 		Record(m.m_AbilityShowInfo, AbilityDelayType.instant).m_ActiveTime = -1f;
 		AbilityHijack.AbilityData hijack = Record(m.m_AbilityHijack, AbilityDelayType.waitForTarget);
