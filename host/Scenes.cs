@@ -266,11 +266,11 @@ public static class Scenes
 		// One weapon (type 0), a rifle: a blank model with its barrel, firing standard rounds, each shot a bullet with blank
 		// effects. The item that carries it, whose blueprint the player starts with (bought at the lowest price) and which
 		// leans to combat (the player's lean weighs with a witness who calls reinforcements), is what guards, police
-		// officers, the corporation's drone and turrets come with.
+		// officers, the corporation's drone, turrets and the agents' support drone come with.
 		weapons.m_WeaponData = new[] { new WeaponData { m_Name = "Rifle", m_Class = WeaponClass.TwoHand, m_Template = Prefab<WeaponPrefab>("Rifle"), m_Ammo = new[] { new WeaponAttachmentAmmo { m_Effect = Prefab<BulletWeapon>("Bullet").transform } } } };
 		ItemManager.ItemData rifle = new ItemManager.ItemData { m_ID = 1, m_Slot = ItemSlotTypes.Weapon, m_WeaponType = 0, m_PlayerStartsWithBlueprints = true, m_Progression = 0f, m_StealthVsCombat = 1f, m_AbilityIDs = new List<int>(), m_ResearchDataPoints = new List<ResearchDataPoint>() };
 		root.GetComponentInChildren<ItemManager>(true).m_ItemDefinitions.Add(rifle);
-		foreach (Component armed in new Component[] { enemies[0].m_Prefab, enemies[1].m_Prefab, enemies[2].m_Prefab, turret })
+		foreach (Component armed in new Component[] { enemies[0].m_Prefab, enemies[1].m_Prefab, enemies[2].m_Prefab, turret, drone })
 			armed.GetComponent<Items>().m_DefaultItemIDs = new[] { rifle.m_ID };
 		// The names sheet is a data asset that is not here: plain names, the first five men's (the ones the game
 		// picks now and then for a man), the next five women's.

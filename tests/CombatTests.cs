@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 // Combat in a single-player game started as the host does, with the level's beacon where the soldier spawns: the
@@ -175,6 +176,40 @@ public class CombatTests : GameTest
         Assert.True(Until(() => modification.IsReady() && agent.m_Stack.IsEmpty()));
         Assert.Equal(agent.GetWeapon().Get_max_bullets() - 1, agent.GetWeapon().Get_current_bullets());
         Assert.True(guard.m_Health.GetHealth() < 100f);
+        Assert.Empty(Thrown());
+    }
+
+    // What hurt a guard: a damage mod of his that changes nothing and notes each hit's source.
+    class HitBy : MonoBehaviour, Health.IDamageReceivedMod
+    {
+        public readonly System.Collections.Generic.List<UID> m_Sources = new System.Collections.Generic.List<UID>();
+        public void ModDamage(Damage_data _dd) => m_Sources.Add(_dd.m_Perp);
+        public bool IsValid(Transform _perp) => false;
+    }
+
+    // The soldier's drone gear gives it its support drone, which comes with the rifle. Docked on the soldier's back, then
+    // deployed by the HUD's press, it fires with the soldier, its rifle drawn, at the guard that the player attacks:
+    // selects the soldier by a click and right-clicks the guard.
+    [Fact]
+    public void ADeployedSupportDroneFiresItsRifleAtTheGuardThatItsAgentAttacks()
+    {
+        AgentAI agent = Armed(Game(_ => PlaceGround()));
+        agent.GetItems().Add(Manager.GetItemManager().GetAllItems().Single(i => i.m_GearSubCategory == ItemSubCategories.Drone).m_ID, -1, true, -1);
+        Scenes.Frame();
+        FlyingSimpleDroneAI drone = UnityEngine.Object.FindObjectOfType<FlyingSimpleDroneAI>();
+        Manager.LocalPlayer.ClientToggleWeapon(agent.GetNID());
+        Assert.True(Until(() => agent.GetWeapon() != null && agent.GetWeapon().IsOut && !drone.IsDeployed));
+        Press(agent, 1399);
+        Assert.True(Until(() => drone.GetWeapon() != null && drone.GetWeapon().IsOut, 300));
+        AIEntity guard = Enemy("GuardPrefab", agent.transform.position + Vector3.forward * 10f, Vector3.forward);
+        HitBy hits = guard.gameObject.AddComponent<HitBy>();
+        guard.m_Health.UpdateDamageReceivedMods();
+        ClickAt(agent.transform.position);
+        ClickAt(guard.transform.position, PointerEventData.InputButton.Right);
+        // Round after round, not one parting shot: the drone stays out through the player's clicks.
+        Assert.True(Until(() => hits.m_Sources.Count(s => s == drone.m_UID) >= 3, 300));
+        Assert.Contains(agent.m_UID, hits.m_Sources);
+        Assert.DoesNotContain("cant get weapon out", m_Log.ToString());
         Assert.Empty(Thrown());
     }
 }
