@@ -600,7 +600,11 @@ public static class Scenes
 		Record(m.m_AbilitySlowTime, AbilityDelayType.instant).m_ActiveTime = 5f;
 		Record(m.m_AbilityBuff, AbilityDelayType.instant).m_ActiveTime = 5f;
 		Record(m.m_AbilityApplyMods, AbilityDelayType.waitForTarget);
-		Record(m.m_AbilityBasicInteract, AbilityDelayType.waitForTarget, 1348).m_TriggerMouseButton = MouseButton.RIGHT;
+		// The generic interact takes what a level marks as a generic player action (a vent only while its poison is off or
+		// harmless), not the objects left to another ability, such as a device that only the hardwire wires.
+		AbilityBasicInteract.AbilityData interact = Record(m.m_AbilityBasicInteract, AbilityDelayType.waitForTarget, 1348);
+		interact.m_TriggerMouseButton = MouseButton.RIGHT;
+		interact.m_TargetRequiresIsGenericPlayerAction = true;
 		Record(m.m_AbilityFacilityInteract, AbilityDelayType.waitForTarget);
 		Record(m.m_AbilityHardwire, AbilityDelayType.waitForTarget).m_TriggerMouseButton = MouseButton.RIGHT;
 		Record(m.m_AbilityTalk, AbilityDelayType.waitForTarget);

@@ -178,22 +178,23 @@ public class AbilityTests : GameTest
     }
 
     // A level's hardwireable device before the agent (a box that the pointer's ray meets), of the lowest level, which is
-    // above the soldier's: the soldier, selected by a click, wires it when the pointer rests on it with Alt held (the
-    // player forcing the action, held till the device is wired) and the right click comes.
+    // above the soldier's, and no generic player action: the soldier, selected by a click, wires it when the pointer
+    // rests on it with Alt held (the player forcing the action) and the right click comes.
     [Fact]
     public void HardwiringTheClickedDeviceWiresItOnceTheInteractionIsDone()
     {
         AgentAI agent = Game();
         Hardwireable device = Place("Device", agent.transform.position + Vector3.forward * 2f, d =>
-            Point(d.GetComponent<BasicInteractable>(), agent.transform.position),
-            typeof(UID), typeof(BoxCollider), typeof(BasicInteractable), typeof(Hardwireable)).GetComponent<Hardwireable>();
+        {
+            d.GetComponent<BasicInteractable>().m_IsGenericPlayerAction = false;
+            Point(d.GetComponent<BasicInteractable>(), agent.transform.position);
+        }, typeof(UID), typeof(BoxCollider), typeof(BasicInteractable), typeof(Hardwireable)).GetComponent<Hardwireable>();
 
         ClickAt(agent.transform.position);
         Input.SetKey(KeyCode.LeftAlt, true);
         ClickAt(device.transform.position, PointerEventData.InputButton.Right);
-        bool wired = Until(() => device.IsHardwired, 900);
         Input.SetKey(KeyCode.LeftAlt, false);
-        Assert.True(wired, "the device isn't wired");
+        Assert.True(Until(() => device.IsHardwired, 900), "the device isn't wired");
         Assert.Empty(Thrown());
     }
 
