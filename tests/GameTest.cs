@@ -114,15 +114,11 @@ public abstract class GameTest : IDisposable
         Frames(30);
     }
 
-    // The player's click in the world at _at, as the scene's pointer events reach the input control: the camera looks
-    // there (the pointer rests in the middle of the screen), then the pointer, over the world, goes down; the input
-    // control takes the click in its next update.
+    // The player's click in the world at _at, as the scene's pointer events reach the input control: the pointer comes to
+    // rest there, then goes down; the input control takes the click in its next update.
     internal static void ClickAt(Vector3 _at, PointerEventData.InputButton _button = PointerEventData.InputButton.Left)
     {
-        Manager.GetCamera().RemoveFollow();
-        Manager.GetCamera().SetTargetPos(_at);
-        Frames(30);
-        Manager.GetInputControl().PointerEnter();
+        PointAt(_at);
         Manager.GetInputControl().OnPointerDown(new PointerEventData(EventSystem.current) { button = _button, position = Input.mousePosition });
         Frames(1);
     }
