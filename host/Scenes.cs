@@ -541,9 +541,11 @@ public static class Scenes
 	// drones' deploy 1399), each shown on the HUD with a blank icon. Every agent class starts with the agents' own
 	// abilities; the rifle gives those that need a weapon, a hijack gives the hijacked their release and info, placing
 	// a mine its trigger, and the drone gear the deploy. The HUD layout holds an agent's HUD for each class, with its
-	// portrait (its click pays a dead agent's respawn), status bars and an ability button for each record. A record is
-	// aimed by the left click, the player's targeting click, but for the uses of what the pointer rests on (the interact,
-	// the hack and the hardwire), which the input control leaves to the right click.
+	// portrait (its click pays a dead agent's respawn), status bars and an ability button for each record. A record that
+	// waits for a target or a position is aimed by the left click, the player's targeting click, but for the uses of what
+	// the pointer rests on (the interact, the hack and the hardwire), which the input control leaves to the right click;
+	// the others no click aims, so that they stay up through the player's orders (a record aimed by one button is
+	// cancelled by a click of the other).
 	static void AbilityRecordsAndHud(Transform root, AgentAI[] agents, UIManager ui)
 	{
 		AbilityManager m = root.GetComponentInChildren<AbilityManager>(true);
@@ -551,7 +553,9 @@ public static class Scenes
 		List<int> ids = new List<int>();
 		T Record<T>(List<T> list, AbilityDelayType delay, int id = 0) where T : Ability.AbilityData, new()
 		{
-			T record = new T { m_ID = id > 0 ? id : 1301 + ids.Count, m_delay = delay, m_ShowUI = true, m_IdleImageSprite = icon, m_TriggerMouseButton = MouseButton.LEFT };
+			T record = new T { m_ID = id > 0 ? id : 1301 + ids.Count, m_delay = delay, m_ShowUI = true, m_IdleImageSprite = icon };
+			if (delay == AbilityDelayType.waitForTarget || delay == AbilityDelayType.waitForPosition)
+				record.m_TriggerMouseButton = MouseButton.LEFT;
 			list.Add(record);
 			ids.Add(record.m_ID);
 			return record;
@@ -627,9 +631,6 @@ public static class Scenes
 		Record(m.m_AbilitySkyDropDesignate, AbilityDelayType.waitForPosition).m_AnimatedTargetTemplate = marker;
 		m.m_AbilitySkyDropDesignate[0].m_ChargeFXTemplate = marker;
 		Record(m.m_AbilityDeployDrones, AbilityDelayType.instant, 1399).m_ActiveTime = -1f;
-		// The deploy, which no click aims, stays up through the player's orders (a record aimed by one button is cancelled
-		// by a click of the other).
-		m.m_AbilityDeployDrones[0].m_TriggerMouseButton = MouseButton.NONE;
 		Record(m.m_AbilityHijackRelease, AbilityDelayType.instant);
 		Record(m.m_AbilityShowInfo, AbilityDelayType.instant).m_ActiveTime = -1f;
 		AbilityHijack.AbilityData hijack = Record(m.m_AbilityHijack, AbilityDelayType.waitForTarget);

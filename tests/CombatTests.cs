@@ -193,15 +193,13 @@ public class CombatTests : GameTest
     [Fact]
     public void ADeployedSupportDroneFiresItsRifleAtTheGuardThatItsAgentAttacks()
     {
-        AgentAI agent = Armed(Game(_ => PlaceGround()));
+        AgentAI agent = Game(_ => PlaceGround());
         agent.GetItems().Add(Manager.GetItemManager().GetAllItems().Single(i => i.m_GearSubCategory == ItemSubCategories.Drone).m_ID, -1, true, -1);
-        Scenes.Frame();
+        AIEntity guard = DrawnRifleBefore(agent, "GuardPrefab", 10f);
         FlyingSimpleDroneAI drone = UnityEngine.Object.FindObjectOfType<FlyingSimpleDroneAI>();
-        Manager.LocalPlayer.ClientToggleWeapon(agent.GetNID());
-        Assert.True(Until(() => agent.GetWeapon() != null && agent.GetWeapon().IsOut && !drone.IsDeployed));
+        Assert.True(Until(() => !drone.IsDeployed));
         Press(agent, 1399);
         Assert.True(Until(() => drone.GetWeapon() != null && drone.GetWeapon().IsOut, 300));
-        AIEntity guard = Enemy("GuardPrefab", agent.transform.position + Vector3.forward * 10f, Vector3.forward);
         HitBy hits = guard.gameObject.AddComponent<HitBy>();
         guard.m_Health.UpdateDamageReceivedMods();
         ClickAt(agent.transform.position);
