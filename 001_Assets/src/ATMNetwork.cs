@@ -19,6 +19,7 @@ public class ATMNetwork : MonoBehaviour
     {
         m_NetworkedNode = GetComponent<NetworkedNode>();
         m_Light = GetComponentInChildren<Light>();
+        SaveGame.OnReset += OnReset;
     }
 
     private void OnDestroy()
@@ -111,9 +112,10 @@ public class ATMNetwork : MonoBehaviour
     {
         // Only bit 0 of the flags means powered.
         var powered = (_flags & 1) == 1;
-        // Changing power does not push a siphon update here, so parents keep the old amount until
-        // the next alive or child change.
+        // Changing power pushes a siphon update so parents and bank see the new amount.
+        var prev = CurrentSiphonAmount();
         m_IsPowered = powered;
+        UpdateSiphonAmount(prev);
 
         m_Light.enabled = m_IsPowered;
     }
