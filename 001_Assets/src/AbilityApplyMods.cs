@@ -111,7 +111,7 @@ public class AbilityApplyMods : Ability
 		{
 			result = false;
 		}
-		if (result && m_RequiresEnemy && !m_Owner.IsEnemy(transform) && component != null && component.Hijacked)
+		if (result && m_RequiresEnemy && !m_Owner.IsEnemy(transform) && component != null)
 		{
 			result = false;
 		}
