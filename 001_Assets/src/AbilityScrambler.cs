@@ -166,7 +166,7 @@ public class AbilityScrambler : Ability
             if (component != null && this.PossibleScrambleTarget(component))
             {
                 int hijackLevelRequired = component.HijackLevelRequired;
-                if (hijackLevelRequired >= 0 && !component.IsReturningToBase())
+                if (hijackLevelRequired < 0 || component.IsReturningToBase())
                 {
                     return string.Format(TextManager.GetLoc("SCRAMBLE_TOOLTIP_IMMUNE", true, false), hijackLevelRequired);
                 }
