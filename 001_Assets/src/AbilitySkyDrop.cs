@@ -129,6 +129,7 @@ public class AbilitySkyDrop : Ability
             this.m_IsDesignating = true;
             this.m_ChargeTimer = 0f;
             this.m_IsCharged = false;
+            this.m_SkyDropState = AbilitySkyDrop.SkyDropState.designateIntro;
             this.m_AIEntity.SetAnimValue(AIEntity.m_APPDAInteract, true, false);
             if (this.m_AnimatedTarget == null)
             {
