@@ -429,6 +429,20 @@ public class UiAndUtilityTests : IDisposable
         Enter(agent); Assert.True(door.activeSelf);
     }
 
+    // A trigger whose target is its own object's component, disabled at the start: the reset leaves the object active.
+    [Fact]
+    public void ActivateTriggerResetKeepsTheObjectOfADisabledComponentTargetActive()
+    {
+        GameObject go = Inactive("Trigger");
+        ActivateTrigger trigger = go.AddComponent<ActivateTrigger>();
+        Animation animation = go.AddComponent<Animation>();
+        animation.enabled = false;
+        trigger.target = animation;
+        go.SetActive(true);
+        trigger.OnReset(0, false);
+        Assert.Equal((true, false), (go.activeSelf, animation.enabled));
+    }
+
     [Fact]
     public void DebugOptionsReadTheCommandLineSwitchesWhateverTheirCase()
     {

@@ -38,6 +38,7 @@ public class ActivateTrigger : MonoBehaviour
     public FilterDelegate filterDelegate = null;
     protected GameObject m_ReplacementObjectInstance = null;
     protected bool m_TargetWasActive = false;
+    protected bool m_TargetGameObjectWasActive = false;
 
     public interface IActiveTriggerFilter
     {
@@ -56,6 +57,7 @@ public class ActivateTrigger : MonoBehaviour
     void SaveTargetState()
     {
         m_TargetWasActive = TargetActive;
+        m_TargetGameObjectWasActive = TargetGameObject != null && TargetGameObject.activeSelf;
     }
 
     /// <summary>
@@ -264,14 +266,14 @@ public class ActivateTrigger : MonoBehaviour
 
     void RestoreTargetState()
     {
-        // For a Behaviour target both the component and its GameObject are set to the saved state.
+        // For a Behaviour target both the component and its GameObject are set to their own saved states.
         if (TargetBehaviour != null)
         {
             TargetBehaviour.enabled = m_TargetWasActive;
         }
         if (TargetGameObject != null)
         {
-            TargetGameObject.SetActive(m_TargetWasActive);
+            TargetGameObject.SetActive(m_TargetGameObjectWasActive);
         }
     }
 }
