@@ -944,7 +944,7 @@ public class AgentAI : AIEntity
 		// ground is then looked up from the current position.
 		if (NavMesh.SamplePosition(pos, out hit, 5.0f, 0xFFFF))
 		{
-			Vector3 safeFloorCheck = pos;
+			Vector3 safeFloorCheck = hit.position;
 			if (GetFloorPos(ref safeFloorCheck))
 				pos = safeFloorCheck;
 			else
