@@ -111,6 +111,13 @@ public class AgentHudWeaponUi : MonoBehaviour, IToolTipQuery
         UpdateWeaponsButtons();
     }
 
+    private void OnDestroy()
+    {
+        // The network manager is not looked up while quitting.
+        if (!Manager.ApplicationQuitting)
+            DeregisterForEvents();
+    }
+
 
     /// <summary>
     /// Both buttons are disabled for entities another player controls, so only the controller can
