@@ -185,7 +185,7 @@ public class AgentPortraitUi : MonoBehaviour, IToolTipQuery, IAgentClass
 
         return m_LoadOutSelection
             ? GetLoadoutMenuManager().GetSelectedAgentClass() == AgentClass
-            : AgentAI.IsSelected();
+            : AgentAI && AgentAI.IsSelected();
     }
 
     protected Assets.Scripts.ui.LoadOut.LoadoutMenuManager GetLoadoutMenuManager()
