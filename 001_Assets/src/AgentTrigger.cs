@@ -26,10 +26,15 @@ public class AgentTrigger : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Called Destroy rather than OnDestroy, so Unity never calls it and the reset subscription
-	/// stays in place.
+	/// Called Destroy rather than OnDestroy, so Unity never calls it; OnDestroy below removes the
+	/// reset subscription.
 	/// </summary>
 	void Destroy()
+	{
+		OnTriggerDestroyed();
+	}
+
+	void OnDestroy()
 	{
 		OnTriggerDestroyed();
 	}
