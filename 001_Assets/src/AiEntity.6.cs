@@ -92,6 +92,7 @@ public class StateLerpToPoint : State {
 				m_Arrived = true;
 				if( m_WantFace ){
 					m_WantFaceActive = true;
+					m_NavMeshAgent.Warp(m_Dest);//update nav agent position for next time it gets fired up
 				}
 				else{		
 					m_NavMeshAgent.Warp(m_Dest);//update nav agent position for next time it gets fired up
