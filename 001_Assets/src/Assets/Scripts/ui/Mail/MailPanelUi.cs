@@ -322,6 +322,7 @@ namespace Assets.Scripts.ui.Mail
                 return;
             }
             SetFilter( lStoryLine );
+            OnFilterChanged();
             ReadMessage( MessageManager.GetMessageData( _messageId ) );
         }
 
