@@ -239,11 +239,12 @@ namespace Assets.Scripts.ui.MainMenu
                 Manager.GetAudioManager().MuteSFX(false);
             }
 
-            // m_Paused is not cleared after unpausing, so every later disable unpauses again, even
-            // after an enable that skipped the pause in multiplayer.
+            // m_Paused is cleared after unpausing, so a later disable only unpauses when the matching
+            // enable paused.
             if (m_Paused)
             {
                 Manager.UnPause();
+                m_Paused = false;
             }
 
             // The game camera is not turned back on while the application quits or when no game is
