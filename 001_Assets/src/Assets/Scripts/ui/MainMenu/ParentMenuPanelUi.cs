@@ -256,11 +256,12 @@ namespace Assets.Scripts.ui.MainMenu
             {
                 if (childMenuPanelUi.IsVisible())
                 {
-                    // These children are not deactivated here, only their close routines are
+                    // These children are deactivated after their close routines are
                     // awaited.
                     Coroutine closeChildRoutine = childMenuPanelUi.DoCloseRoutine();
                     if (closeChildRoutine != null)
                         yield return closeChildRoutine;
+                    childMenuPanelUi.gameObject.SetActive(false);
                 }
             }
             
