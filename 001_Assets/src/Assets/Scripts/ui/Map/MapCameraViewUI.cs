@@ -376,6 +376,10 @@ namespace Assets.Scripts.ui.Map
             {
                 stepsize = Math.Min(MapViewCamera.orthographicSize + stepsize, m_MaxZoomLevel);
             }
+            else
+            {
+                return;
+            }
 
             SetZoom(stepsize);
         }
