@@ -904,7 +904,7 @@ public class AudioManager : MonoBehaviour
         m_ToMusicVolume = DebugOptions.Get().m_UserOptions.m_MusicVolumeNew;
         m_ToSFXVolume = DebugOptions.Get().m_UserOptions.m_SfxVolumeNew;
 
-        m_RevertVolume = false;
+        m_RevertVolume = true;
 
         SetIFadeVolumeCallback( callback );
 
