@@ -30,14 +30,14 @@ public class AutoHideUIScrollbar : MonoBehaviour
 
         if (m_ScrollRect.verticalScrollbar != null)
         {
-            // Both bars start marked active, so the first update hides any bar that has nothing to
-            // scroll.
-            m_ScrollbarVertical = new ScrollbarClass { m_Bar = m_ScrollRect.verticalScrollbar, m_Active = true };
+            // Each bar starts marked with its current visibility, so the first update hides any bar
+            // that has nothing to scroll and shows any hidden bar that does.
+            m_ScrollbarVertical = new ScrollbarClass { m_Bar = m_ScrollRect.verticalScrollbar, m_Active = m_ScrollRect.verticalScrollbar.gameObject.activeSelf };
         }
 
         if (m_ScrollRect.horizontalScrollbar != null)
         {
-            m_ScrollbarHorizontal = new ScrollbarClass { m_Bar = m_ScrollRect.horizontalScrollbar, m_Active = true };
+            m_ScrollbarHorizontal = new ScrollbarClass { m_Bar = m_ScrollRect.horizontalScrollbar, m_Active = m_ScrollRect.horizontalScrollbar.gameObject.activeSelf };
         }
 
         if(m_ScrollbarVertical == null && m_ScrollbarHorizontal == null)
