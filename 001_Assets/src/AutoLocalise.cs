@@ -108,7 +108,12 @@ class AutoLocalise : MonoBehaviour
 
     string Localise(MonoBehaviour monoBehaviour)
     {
-        string str = m_OriginalText[monoBehaviour];
+        string str;
+        if (!m_OriginalText.TryGetValue(monoBehaviour, out str))
+        {
+            str = monoBehaviour.GetType().GetProperty(m_TextPropertyName).GetValue(monoBehaviour, null) as string;
+            m_OriginalText[monoBehaviour] = str;
+        }
         // Tag mode translates only tagged tokens inside the text; otherwise the whole original
         // string is the localisation key.
         return m_TagTranslate ? TextManager.TranslateText(str) : TextManager.GetLoc(str);
