@@ -14,6 +14,11 @@ public class AwardProgression : MonoBehaviour
 		SaveGame.OnReset += OnReset;
 	}
 
+	void OnDestroy ()
+	{
+		SaveGame.OnReset -= OnReset;
+	}
+
 	void OnEnable ()
 	{
 		Manager.GetProgressionManager().AwardProgressionDataElement(m_ProgressionDataElement);
