@@ -126,6 +126,7 @@ public class BI_Modifiers : MonoBehaviour, BasicInteractable.IBasicInteractableE
 			{
 				modEntry.m_Mods.RemoveModifier(m_Modifiers[i].m_Type, m_uid);
 			}
+			m_ModTimers.Remove(aie);
 		}
 	}
 
