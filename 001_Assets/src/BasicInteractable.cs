@@ -639,7 +639,7 @@ public class BasicInteractable : MonoBehaviour {
 		{
 			SECTR_AudioSystem.Play(m_AudioCueOnEnd, aie.transform.position, false);
 		}
-		if(m_MultipleSimultaneousUsers && m_ApplyDelayAtInteract)
+		if(m_MultipleSimultaneousUsers && m_ApplyDelayAtInteract && iData != null)
 		{
 			// Undoes the increment made in StartInteraction for multi-user points with
 			// interact-time delay.
@@ -985,7 +985,7 @@ public class BasicInteractable : MonoBehaviour {
 			{
 				EndInteraction(m_InteractionData[ii], m_InteractionData[ii].m_AIEntity, false);
 			}
-			for(int jj = 0; jj < m_InteractionData[ii].m_EntitiesAttemptingToInteract.Count; ++jj)
+			for(int jj = m_InteractionData[ii].m_EntitiesAttemptingToInteract.Count - 1; jj >= 0; --jj)
 			{
 				if(m_InteractionData[ii].m_EntitiesAttemptingToInteract[jj] != null)
 				{
