@@ -991,7 +991,12 @@ public class AbilityWorldScan : Ability
 
     public override float GetCooldownMultiplier()
     {
-        return base.GetCooldownMultiplier() * m_Mods.GetModifier(ModifierType.WorldScanCooldownMultiplier);
+        float num = base.GetCooldownMultiplier();
+        if (m_Mods != null)
+        {
+            num *= m_Mods.GetModifier(ModifierType.WorldScanCooldownMultiplier);
+        }
+        return num;
     }
 
     private void Start()
