@@ -850,7 +850,13 @@ public partial class Client : NetworkBehaviour {
 		else if( cd.m_TargetSUID != 0 && (cd.m_Flags & CommandFlags.TARGET_IS_INDEX) == 0 )
 		{
 			UID targetSUIDObj = GetSUID(cd.m_TargetSUID);
-			cd.m_TargetUID = targetSUIDObj.GetID();
+			if( targetSUIDObj == null )
+			{
+				Debug.LogError( " Failed to find SUID "+cd.m_TargetSUID+" for command "+cd.m_Command);
+				cd.m_TargetUID = 0;
+			}
+			else
+				cd.m_TargetUID = targetSUIDObj.GetID();
 		}
 
 		if ( (cd.m_Flags & CommandFlags.QUEUED ) != 0)
