@@ -366,6 +366,7 @@ public class ClonePanelUi : LoadOutPanelUi, IListEvents<CloneableData>, IListDat
         m_SelectedWardrobeType = CurrentAgent.NextWardrobeType;
         m_SelectedAccessoryOptions = CurrentAgent.NextAccessoryOptions;
 
+        UpdateAvailableClothingColorPalettes();
         UpdateSelectedPaletteColors();
         UpdateSelectedStyle();
         UpdateSelectedOutfit();
@@ -377,12 +378,12 @@ public class ClonePanelUi : LoadOutPanelUi, IListEvents<CloneableData>, IListDat
     }
 
     /// <summary>
-    /// Falls back to the agent's pending clone when the selection no longer exists. This
-    /// dereferences CurrentAgent, so it needs a selected agent.
+    /// Falls back to the agent's pending clone when the selection no longer exists. Nothing is
+    /// changed when no agent is selected.
     /// </summary>
     private void ValidateSelectedCloneable()
     {
-        if (SelectedCloneable == null || !Manager.GetCloneManager().CloneableExists(SelectedCloneable))
+        if (CurrentAgent != null && (SelectedCloneable == null || !Manager.GetCloneManager().CloneableExists(SelectedCloneable)))
         {
             m_SelectedCloneableId = CurrentAgent.NextCloneableId;
             UpdatePreviewModel();
