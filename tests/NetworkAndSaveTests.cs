@@ -313,4 +313,22 @@ public class NetworkAndSaveTests : IDisposable
         Assert.False(SaveGame.IsActive(7));
         Assert.Equal(7, SaveGame.GetFirstUserSaveSlot());
     }
+
+    // A compound's debuffs, switched on when it was saved, are on again once the save is loaded.
+    [Fact]
+    public void ACompoundsDebuffsComeBackFromASave()
+    {
+        NewAIWorld();
+        GameObject go = new GameObject("Compound");
+        go.AddComponent<UID>();
+        Compound compound = go.AddComponent<Compound>();
+        compound.m_HealthDebuffEnabled = true;
+        Assert.True(new SaveGame(new List<InputControl.PlayerEntity>(), 0f, 0, 0).Save(1));
+        compound.m_HealthDebuffEnabled = false;
+
+        SaveGame loaded = SaveGame.Load(1);
+        for (int phase = loaded.RestoreFromSave(0), i = 0; phase != 0 && i < 10; i++)
+            phase = loaded.RestoreFromSave(phase);
+        Assert.True(compound.m_HealthDebuffEnabled);
+    }
 }

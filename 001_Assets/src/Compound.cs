@@ -133,11 +133,10 @@ public class Compound : CompoundArea, ILoadSave
             return;
         }
 
-        // These assignments copy from this compound into the save object, so the three debuff
-        // flags in the save are overwritten and the component's own flags stay as they were.
-        sc.m_BonusPatrolSizeEnabled = m_BonusPatrolSizeEnabled;
-        sc.m_HealthDebuffEnabled = m_HealthDebuffEnabled;
-        sc.m_DebuffedCCTVSuspiciousTime = m_DebuffedCCTVSuspiciousTime;
+        // These assignments copy the three debuff flags from the save object into this compound.
+        m_BonusPatrolSizeEnabled = sc.m_BonusPatrolSizeEnabled;
+        m_HealthDebuffEnabled = sc.m_HealthDebuffEnabled;
+        m_DebuffedCCTVSuspiciousTime = sc.m_DebuffedCCTVSuspiciousTime;
     }
 
     public override SaveComponentBase CreateSave()
