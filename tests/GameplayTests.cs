@@ -460,4 +460,17 @@ public class GameplayTests : IDisposable
         near.BreakableRepaired();
         Assert.Equal(2, CoverManager.m_Spatial.Find(Vector3.zero, 0f, 7f).Count);
     }
+
+    // Cover nodes that the server adds on a client and later removes are gone from the client's grid.
+    [Fact]
+    public void CoverNodesTheServerRemovesOnAClientAreGoneFromItsGrid()
+    {
+        Make<CoverManager>(m => m.m_CoverNodes = new List<CoverNode> { Cover(30f, 0f) });
+        Frames(1);
+        Client client = new GameObject("Client").AddComponent<Client>();
+        client.RpcCreateNewCoverNode(new[] { 900 }, 7, new[] { Cover(5f, 0f).transform });
+        Assert.Single(CoverManager.m_Spatial.Find(Vector3.zero, 0f, 7f));
+        client.RpcRemoveCoverNodes(new[] { 900 });
+        Assert.Empty(CoverManager.m_Spatial.Find(Vector3.zero, 0f, 7f));
+    }
 }

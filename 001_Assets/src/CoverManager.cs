@@ -427,6 +427,8 @@ public class CoverManager : MonoBehaviour {
             {
                 // Assumes the node's group is still present; after ClearGroups this lookup throws.
                 m_Groups[cn.m_GroupIndex].Remove(cn);
+                m_Spatial.Remove(cn, false);
+                m_CoverNodeByID.Remove(_firstIndex[i]);
             }
         }
     }
