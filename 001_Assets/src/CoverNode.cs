@@ -138,7 +138,7 @@ public class CoverNode : IPosition, IScore
     {
         transform = _other.transform;
         // The copy is always marked FAKE.
-        m_CoverFlags =  _other.m_CoverFlags | (int)CoverFlags.FAKE | (m_CoverFlags & kCopyKeepFlagsMask);
+        m_CoverFlags =  (_other.m_CoverFlags & ~kCopyKeepFlagsMask) | (int)CoverFlags.FAKE | (m_CoverFlags & kCopyKeepFlagsMask);
         m_StepOut = _other.m_StepOut;
         m_Valid = _other.m_Valid;
         
