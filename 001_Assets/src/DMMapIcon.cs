@@ -114,8 +114,11 @@ public class DMMapIcon : MonoBehaviour
 		mat.SetColor("_Tint", tint);
 		mat.SetTexture("_Icon", icon);
 		iconGO.GetComponent<Renderer>().material = mat;
-		Vector3 position = base.transform.position;
-		position.y = 10f;
+		Vector3 position = iconGO.transform.position;
+		if (DMMap.instance.orientation == MapOrientation.XZ)
+		{
+			position.y = 10f;
+		}
 		iconGO.transform.position = position;
 	}
 
