@@ -103,15 +103,15 @@ public class DamageDirectionMod : MonoBehaviour, Health.IDamageReceivedMod
 				return;
 			}
 		}
-		Vector3 knockback = dd.m_Knockback;
+		Vector3 knockback = -dd.m_Knockback;
 		// With no knockback, the direction toward the attacker is used instead.
 		if (dd.m_Knockback.magnitude == 0f && dd.m_Perp != null)
 		{
 			Vector3 vector = dd.m_Perp.transform.position - base.transform.position;
 			knockback = vector.normalized;
 		}
-		// Maps the dot product from -1..1 to 0..1, where 1 means knockback along the facing and 0
-		// means opposite. A perpendicular hit gives 0.5.
+		// Maps the dot product from -1..1 to 0..1, where 1 means the hit comes from along the facing
+		// and 0 means from behind. A perpendicular hit gives 0.5.
 		float num = Vector3.Dot(Foward(), knockback) / 2f + 0.5f;
 		float num2 = GetModAmount(num);
 		if (m_UseRanges)
