@@ -208,6 +208,27 @@ public class ScreensTests : GameTest
         }
     }
 
+    // The player's earlier choice of quality, 1, stored; 3 chosen live, then 1 again: the quality goes back to 1.
+    [Fact]
+    public void AQualityLevelChosenLiveThenTheFormerOneAgainGoesBackToIt()
+    {
+        Scenes.Run(3000, () => Menu != null);
+        int was = QualitySettings.GetQualityLevel(), stored = DebugOptions.GetConfiguredQualityLevel();
+        PlayerPrefs.SetInt(DebugOptions.GraphicsQualityKey, 1);
+        try
+        {
+            DebugOptions.DoSetQualityLevel(3);
+            DebugOptions.DoSetQualityLevel(1);
+            Frames(1);
+            Assert.Equal((1, 1), (QualitySettings.GetQualityLevel(), DebugOptions.GetConfiguredQualityLevel()));
+        }
+        finally
+        {
+            QualitySettings.SetQualityLevel(was);
+            PlayerPrefs.SetInt(DebugOptions.GraphicsQualityKey, stored);
+        }
+    }
+
     [Fact]
     public void AClickOnTheMapPageWithThePingToggledOnPlacesACustomPingOnTheGround()
     {

@@ -821,7 +821,10 @@ public class DebugOptions : MonoBehaviour
 				{
 					foreach (MeshRenderer rend in m_DisabledLightGlows)
 					{
-						rend.enabled = true;
+						if (rend != null)
+						{
+							rend.enabled = true;
+						}
 					}
 					m_DisabledLightGlows.Clear();
 				}
@@ -891,13 +894,19 @@ public class DebugOptions : MonoBehaviour
             {
                 foreach (Light l in m_LightsWithHardShadows)
                 {
-                    l.shadows = LightShadows.Hard;
+                    if (l != null)
+                    {
+                        l.shadows = LightShadows.Hard;
+                    }
                 }
                 m_LightsWithHardShadows.Clear();
 
                 foreach (Light l in m_LightsWithSoftShadows)
                 {
-                    l.shadows = LightShadows.Soft;
+                    if (l != null)
+                    {
+                        l.shadows = LightShadows.Soft;
+                    }
                 }
                 m_LightsWithSoftShadows.Clear();
             }
@@ -1897,6 +1906,7 @@ public class DebugOptions : MonoBehaviour
         else
         {
             SetQualityLevel(_level);
+            PlayerPrefs.SetInt(GraphicsQualityKey, _level);
         }
     }
 
