@@ -44,7 +44,7 @@ public class DeferNavItemPos : IDeferNavItem
             if (m_UseNav)
             {
                 // Warp and destination start the path query whose status ScoreItem checks.
-                _navAgent.Warp(m_LastPos);
+                _navAgent.Warp(m_StartPos);
                 _navAgent.SetDestination(m_LastPos);
             }
             m_PosList.RemoveAt(m_PosList.Count - 1);
@@ -64,6 +64,8 @@ public class DeferNavItemPos : IDeferNavItem
         // If we don't need to use pathfinding do predefined behaviour.
         if (m_UseNav == true)
         {
+            if (_navAgent.pathPending)
+                return false;
             switch (_navAgent.pathStatus)
             {
                 case NavMeshPathStatus.PathPartial:
