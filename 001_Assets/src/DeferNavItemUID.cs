@@ -44,9 +44,9 @@ public class DeferNavItemUID : IDeferNavItem
                 m_LastUID = m_ItemList[m_ItemList.Count - 1];
                 if (m_UseNav)
                 {
-                    // Warping the agent to the target and then setting that as destination starts
+                    // Warping the agent to the start and then setting the target as destination starts
                     // the path query; ScoreItem reads its status.
-                    _navAgent.Warp(m_LastUID.transform.position);
+                    _navAgent.Warp(m_StartPos);
                     _navAgent.SetDestination(m_LastUID.transform.position);
                 }
             }
@@ -68,6 +68,8 @@ public class DeferNavItemUID : IDeferNavItem
         // If we don't need to use pathfinding do predefined behaviour.
         if (m_UseNav == true)
         {
+            if (_navAgent.pathPending)
+                return false;
             switch (_navAgent.pathStatus)
             {
                 // A partial or invalid path counts as handled but gives no score.
