@@ -235,6 +235,10 @@ public class Door : MonoBehaviour, BasicInteractable.IBasicInteractableExtension
 	{
 		Utils.SafeInvoke(DoorDestroy, this);
 		SaveGame.OnReset -= OnReset;
+		if (m_RequiredSecurityPass != 0 && m_RequiredSecurityPass != SecurityKey.AlwaysLocked && m_RequiredSecurityPass != SecurityKey.COUNT)
+		{
+			ProgressionManager.Get().OnSecurityKeyChange -= OnSecurityKeyChange;
+		}
 	}
 
 	/// <summary>
