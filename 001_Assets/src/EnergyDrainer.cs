@@ -51,12 +51,27 @@ public class EnergyDrainer : MonoBehaviour
     {
         // Nothing
     }
+
+    void OnDestroy()
+    {
+        if (m_DrainTarget != null)
+        {
+            AIEntity aie = m_DrainTarget.GetComponent<AIEntity>();
+            if (aie)
+            {
+                aie.UnRegisterEventCallback(AIEventNotification.Killed, NotifyDeath);
+            }
+        }
+    }
     
     public void Death()
     {
-        // Assumes the target still has an AIEntity; a target without one never registered the
-        // death callback.
-        m_DrainTarget.GetComponent<AIEntity>().UnRegisterEventCallback(AIEventNotification.Killed, NotifyDeath);
+        // A target without an AIEntity never registered the death callback.
+        AIEntity aie = m_DrainTarget.GetComponent<AIEntity>();
+        if (aie)
+        {
+            aie.UnRegisterEventCallback(AIEventNotification.Killed, NotifyDeath);
+        }
         m_DrainTarget = null;
         m_EnergyTarget = null;
         m_ModsTarget = null;
@@ -87,8 +102,8 @@ public class EnergyDrainer : MonoBehaviour
 
         float f = m_DrainPerSecond; 
 
-        // DrainEnergy returning false means the target has run dry, which ends the drain. The
-        // per-frame amount is not scaled by Time.deltaTime.
+        // DrainEnergy returning false means the target has run dry, which ends the drain. It
+        // scales the per-second amount by Time.deltaTime itself.
         if (m_EnergyTarget.DrainEnergy(f * multi) == false)
         {
             if (m_EnergyTarget != null)
