@@ -50,6 +50,8 @@ public class FX_Xray : MonoBehaviour {
 				// Pass 1 takes its input from _MainTex, which is why the source is bound to it by
 				// hand just above.
 				Graphics.Blit(null, destination, xrayCameraMaterial, 1);
+				} else {
+					Graphics.Blit(source, destination);
 				}
 		} else {
 				Graphics.Blit(source, destination);
