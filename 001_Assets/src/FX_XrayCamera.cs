@@ -27,6 +27,8 @@ public class FX_XrayCamera : MonoBehaviour {
 
 	FX_Xray m_Xray;
 
+	bool texturesHeld;
+
 	void Start() {
 
 		initialise();
@@ -64,11 +66,13 @@ public class FX_XrayCamera : MonoBehaviour {
 			// main camera's image.
 			xRayCamera.fieldOfView = mainCam.fieldOfView;
 
-		// Both textures are taken from the pool on each cull and returned in OnRenderImage, so
-		// they are valid only during this camera's own render.
+		// Both textures are taken from the pool on each cull and returned on the next cull, so
+		// they stay valid for the rest of the frame.
+		ReleaseTextures();
 		xRayCameraRendertexture = RenderTexture.GetTemporary(Screen.width,	Screen.height, 24 , RenderTextureFormat.Default);
 
 				xRayCameraDepthtexture= RenderTexture.GetTemporary(Screen.width, Screen.height, 0, RenderTextureFormat.Default);
+				texturesHeld = true;
 				xRayCamera.clearFlags = CameraClearFlags.SolidColor;
 
 				xRayCamera.backgroundColor = new Color(0,0,0,0);
@@ -97,7 +101,7 @@ public class FX_XrayCamera : MonoBehaviour {
 	{
 
 		// Pass 0 of the material fills the depth texture; this has to run before the textures are
-		// released below.
+		// bound below.
 		Graphics.Blit(null, xRayCameraDepthtexture, xrayCameraMaterial, 0);
 
 		Graphics.Blit(src, dest);
@@ -105,10 +109,23 @@ public class FX_XrayCamera : MonoBehaviour {
 		Shader.SetGlobalTexture("_XrayColor", xRayCameraRendertexture);
 		Shader.SetGlobalTexture("_XrayDepth", xRayCameraDepthtexture);
 
-		// The textures go back to the pool once they have been bound globally, so later readers
-		// within the same frame depend on the pool not reusing them.
+		// The textures go back to the pool on the next cull or when this component is disabled.
+	}
+
+	void OnDisable()
+	{
+		if (texturesHeld && xRayCamera != null)
+			xRayCamera.targetTexture = null;
+		ReleaseTextures();
+	}
+
+	private void ReleaseTextures()
+	{
+		if (!texturesHeld)
+			return;
 		RenderTexture.ReleaseTemporary(xRayCameraDepthtexture);
 		RenderTexture.ReleaseTemporary(xRayCameraRendertexture);
+		texturesHeld = false;
 	}
 
 
