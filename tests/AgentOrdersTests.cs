@@ -64,6 +64,18 @@ public class AgentOrdersTests : GameTest
         Assert.DoesNotContain("goto origin", m_Log.ToString());
     }
 
+    // Leaving cover, the agent turns by a fixed rotation to face out (here one degree, less than a frame's turn): it ends
+    // facing that way, not turned past it.
+    [Fact]
+    public void AFixedRotationTurnsTheAgentByItsAngleAndNoFurther()
+    {
+        AgentAI agent = StartWithSoldier();
+        Vector3 dir = Quaternion.AngleAxis(1f, Vector3.up) * agent.transform.forward;
+        agent.SetFixedRotationTo(dir);
+        Frames(10);
+        Assert.InRange(Vector3.Angle(agent.transform.forward, dir), 0f, 0.1f);
+    }
+
     [Fact]
     public void ARiderIsCarriedAlongTheZipwireToItsBottom()
     {

@@ -214,7 +214,7 @@ public class FaceDirection : MonoBehaviour
 
         if (m_RotAngle != 0.0f && m_RotAngleDelay <= 0.0f)
         {
-            float turn = m_RotAngle;
+            float turn = m_RotAngle - m_RotAngleTotal;
 
             float maxTurn = m_MaxTurnPerSecond / 180.0f * Mathf.PI * Time.deltaTime;
 
@@ -235,9 +235,8 @@ public class FaceDirection : MonoBehaviour
             }
             transform.rotation = transform.rotation * q;
 
-            // Ends only after the total exceeds the target, so the last frame can overshoot by up
-            // to one clamped step.
-            if (Mathf.Abs(m_RotAngleTotal) > Mathf.Abs(m_RotAngle))
+            // Ends once the total reaches the target; each step is limited to the remaining angle.
+            if (Mathf.Abs(m_RotAngleTotal) >= Mathf.Abs(m_RotAngle))
             {
                 m_RotAngle = 0.0f;
             }
