@@ -261,7 +261,7 @@ public class Facility : MonoBehaviour, BasicInteractable.IBasicInteractableExten
 
     public bool IsInteractable(AIEntity aie)
     {
-        return m_Door.IsInteractable(aie);
+        return m_Door == null || m_Door.IsInteractable(aie);
     }
 
     public void InteractionStart(AIEntity aie)
