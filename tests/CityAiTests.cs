@@ -102,6 +102,18 @@ public class CityAiTests : GameTest
         Assert.NotNull(officer.m_Stack.Find<StatePatrolGraph>());
     }
 
+    // The city's civilians far off the agent stay fake and walk the level's route, laid out with the level.
+    [Fact]
+    public void AFakeCivilianFarOffWalksItsRoute()
+    {
+        StartWithTheLevel(_ => PlaceRoute(new Vector3(200f, 0f, 200f), new Vector3(240f, 0f, 200f)));
+        FakeCiv civ = FakeCivManager.Get().m_FakeCivs[0];
+        Vector3 was = civ.GetPos();
+        Frames(10);
+        Assert.NotEqual(was, civ.GetPos());
+        Assert.Empty(Thrown());
+    }
+
     // A shot, raised as a weapon raises it (SHOT_FIRED from its owner, as far as it is heard), sends the civilian near
     // by running away from it.
     [Fact]

@@ -66,6 +66,7 @@ public class FakeCiv : IPosition
             count++;
         }
 
+        m_Delta = m_NextPos - m_PrevPos;
         m_LenRecip = 1 / len;
 
         m_Pos = Vector3.Lerp(m_PrevPos, m_NextPos, m_Along );
@@ -227,7 +228,8 @@ public class FakeCiv : IPosition
             List<GraphNode> nodesOn = null;
             m_Prev = m_Next;
             m_Next = m_Next.NextNode( cameFrom, GraphTypes.CivilianWander , false , null , ref nodesOn);
-            // A null next node is only logged; GetRandomPos on it follows directly.
+            // At a dead end NextNode returns cameFrom, so a null next node needs a null m_Prev; it is
+            // only logged.
             if ( m_Next == null )
             {
                 VelleZo.LogErrorSQL(" Fake Civ has Null NextNode ");
@@ -556,6 +558,7 @@ public class FakeCiv : IPosition
             count++;
         }
 
+        m_Delta = m_NextPos - m_PrevPos;
         m_LenRecip = 1 / len;
     }
 }
