@@ -95,7 +95,7 @@ public class FakeCivManager : MonoBehaviour
         m_RealJobCivs = 0;
         FakeCiv.ms_Manager = this;
 
-        if ( DebugOptions.Get().m_CivCountOverride > 0)
+        if (DebugOptions.Get() != null && DebugOptions.Get().m_CivCountOverride > 0)
         {
             m_OneCivForEveryXMetersOfGraphNode = 2;
         }
@@ -156,7 +156,7 @@ public class FakeCivManager : MonoBehaviour
         m_sw.Start();
 
         m_MaxRealCivs = AIWorld.Get().m_civsToSpawnCount;
-        if (DebugOptions.Get().m_CivCountOverride > 0)
+        if (DebugOptions.Get() != null && DebugOptions.Get().m_CivCountOverride > 0)
         {
             m_MaxRealCivs = DebugOptions.Get().m_CivCountOverride;
         }
