@@ -22,12 +22,17 @@ public class FakeMatchMakerService :  MonoBehaviour, IGameDiscoveryService
     }
 
     /// <summary>
-    /// Drops the wrapper, so StartSearching, StopSearching or IsListening after a disable would
-    /// dereference null.
+    /// Stops the search; OnEnable restarts it if a listener is still assigned.
     /// </summary>
     void OnDisable()
     {
-        m_GetServersRoutine = null;
+        m_GetServersRoutine.Stop();
+    }
+
+    void OnEnable()
+    {
+        if (m_GameServerFound != null)
+            StartSearching();
     }
     
     void Awake()
