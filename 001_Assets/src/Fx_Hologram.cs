@@ -54,7 +54,7 @@ public class Fx_Hologram : MonoBehaviour
 
 		// Bounds are widened to include the source point so the clone is not culled while the
 		// source sits outside its mesh.
-		cloneMesh.bounds = AjustBounds(cloneBoundsAtInitilisation, hologramSource.transform.position);
+		cloneMesh.bounds = AjustBounds(cloneBoundsAtInitilisation, hologramSource ? hologramSource.position : transform.position);
 	}
 
 	void Update()
@@ -81,7 +81,7 @@ public class Fx_Hologram : MonoBehaviour
 		if (animate)
 		{
 			HoloAnimate();
-			cloneMesh.bounds = AjustBounds(cloneBoundsAtInitilisation, hologramSource.transform.position);
+			cloneMesh.bounds = AjustBounds(cloneBoundsAtInitilisation, hologramSource ? hologramSource.position : transform.position);
 		}
 	}
 
