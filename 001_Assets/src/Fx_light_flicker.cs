@@ -178,7 +178,7 @@ public class Fx_light_flicker : MonoBehaviour
 		float num2 = (float)((int)(m_illumination * m_intensity_boost * 10f)) / 10f;
 		// Key mixes boost tenths and the RGBA channels into one int, so lights with the same tint
 		// and level reuse a material across all instances.
-		int num3 = (int)(num2 * 100f * 10000f + m_MeshColor.a * 255f * 255f * 255f * 255f);
+		int num3 = ((long)(num2 * 100f * 10000f) + (long)((double)m_MeshColor.a * 255.0 * 255.0 * 255.0 * 255.0)).GetHashCode();
 		num3 += (int)(m_MeshColor.r * 255f * 255f * 255f);
 		num3 += (int)(m_MeshColor.g * 255f * 255f);
 		num3 += (int)(m_MeshColor.b * 255f);
