@@ -33,9 +33,8 @@ public class GoToTransform : State, IRemoveListener
 		m_RunifDIstanceGreaterThan = _runIfDistanceGreaterThan;
 		m_Layer = StateLayer.MOVEMENT;
 		m_Target = _target;
-		// This dereferences _target before the null check below, so a null target throws here
-		// rather than reaching the ForceStop path.
-		m_TargetAIE = _target.GetComponent<AIEntity>();
+		// A null target leaves m_TargetAIE null so the null check below reaches the ForceStop path.
+		m_TargetAIE = (_target != null) ? _target.GetComponent<AIEntity>() : null;
 		m_Offset = _offset;
 		// The layer mask is static and built once per process on first construction; zero is the
 		// "not built yet" marker.
@@ -51,7 +50,7 @@ public class GoToTransform : State, IRemoveListener
 
 		m_PauseWhenTargetTurns = _PauseWhenTargetTurns;
 		m_BlendTime = 1.0f;
-		m_TargetWasAt = m_Target.transform.TransformPoint(m_Offset);
+		m_TargetWasAt = (m_Target != null) ? m_Target.transform.TransformPoint(m_Offset) : Vector3.zero;
 
 		m_NavMeshAgent = _agent;
 		m_NavMeshAgent.Stop(true);
@@ -119,7 +118,7 @@ public class GoToTransform : State, IRemoveListener
 	/// </summary>
 	void ChangeOffset()
 	{
-		if (m_BlendTime < 1.0f)
+		if (m_BlendTime < 1.0f && m_Target != null)
 		{
 			VelleZo.DrawLine(m_Target.transform.TransformPoint(m_OffsetWas), m_Target.transform.TransformPoint(m_NextOffset), Color.green, DebugLineType.StateGotoTransform);
 
