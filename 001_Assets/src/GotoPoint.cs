@@ -31,10 +31,10 @@ public class GoToPoint :State, ILoadSaveState
 
 		public override State CreateState( AIEntity _aie )
 		{
-			// m_EndOnStopping is saved but not passed to the new state, so a restored state starts
-			// with its default of false.
+			// m_EndOnStopping is saved and copied into the new state after construction.
 			GoToPoint gotoPoint = new GoToPoint( _aie.transform, _aie.m_Locomotion, m_Dest, m_DestRange, m_MoveType, m_ignoreNavMesh );
 			gotoPoint.m_StopOnExit = m_StopOnExit;
+			gotoPoint.m_EndOnStopping = m_EndOnStopping;
 			return gotoPoint;
 		}
 	}
@@ -139,11 +139,11 @@ public class GoToPoint :State, ILoadSaveState
 	{
 		if( NetworkServer.active && !_fromNet )
 		{
-			// Despite its name, this branch runs when more than TimePeriodForCheapUpdateDest (3 s)
-			// has passed since the last full update, and sends only a 5cm-compressed delta from
-			// the old destination. The full update below resets the timer, so rapid updates within
-			// 3 s each go out as full messages.
-			if( Time.timeSinceLevelLoad - m_LastUpdateDest > TimePeriodForCheapUpdateDest )
+			// This branch runs when less than TimePeriodForCheapUpdateDest (3 s) has passed since
+			// the last full update, and sends only a 5cm-compressed delta from the old destination.
+			// The full update below resets the timer, so a full message goes out at least every
+			// 3 s while updates continue.
+			if( Time.timeSinceLevelLoad - m_LastUpdateDest < TimePeriodForCheapUpdateDest )
 			{
 				// The destination is snapped to the compressed delta before it is used locally, so
 				// the server ends up at exactly the point clients rebuild from the old m_Dest plus
