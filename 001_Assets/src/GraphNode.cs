@@ -325,8 +325,8 @@ public class GraphNode : MonoBehaviour, IPosition, IScore
         // insert into our member lists
         if (!m_NodeBySecureID.ContainsKey(m_SecureID))
             m_NodeBySecureID.Add(m_SecureID, new List<GraphNode>());
-        // The lookup is static and shared by every node. Nodes add themselves here but are not
-        // removed on destroy, so entries can outlive their nodes.
+        // The lookup is static and shared by every node. Nodes add themselves here and remove
+        // themselves on destroy.
         m_NodeBySecureID[m_SecureID].Add(this);
     }
 
@@ -372,6 +372,9 @@ public class GraphNode : MonoBehaviour, IPosition, IScore
     public void OnDestroy()
     {
         deleteNodeAndPatch();        
+        List<GraphNode> secureNodes;
+        if (m_NodeBySecureID.TryGetValue(m_SecureID, out secureNodes))
+            secureNodes.Remove(this);
     }
 
     /// <summary>
