@@ -171,4 +171,25 @@ public class CityAiTests : GameTest
         Assert.Equal(GroupID.Corporate, agent.m_CompoundAreaOwner);
         Assert.True(Until(() => guard.m_Stack.Find<StateArrestSecure>() != null && agent.m_Stack.Find<StateArrested>() != null));
     }
+
+    // A guard post of the corporation (one guard point) held by a guard for a while, then left: a guard looking for a post
+    // (StateGuard asks the guard node manager) passes it over until it has stood empty for its unguarded time.
+    [Fact]
+    public void AGuardPostLeftByItsGuardIsSoughtOnlyOnceItHasStoodEmptyForItsUnguardedTime()
+    {
+        StartWithTheLevel(_ => PlaceCompound(GroupID.Corporate));
+        AIEntity guard = SpawnManager.SpawnFromPrefab(Manager.GetNetworkManager().spawnPrefabs.First(p => p.name == "GuardPrefab").transform, new Vector3(-6f, 0f, 6f), null, 0);
+        GuardNode post = Place("GuardNode", new Vector3(-6f, 0f, 6f), go =>
+        {
+            go.GetComponent<GuardNode>().m_UnguardedTime = 1f;
+            GameObject point = new GameObject("GuardPoint");
+            point.transform.SetParent(go.transform, false);
+            go.GetComponent<GuardNode>().m_GuardPoints.Add(point.AddComponent<GuardPoint>());
+        }, typeof(GuardNode)).GetComponent<GuardNode>();
+        GuardPoint held = post.AssignGuardToPoint(guard);
+        Frames(120);
+        held.RemoveGuard(guard);
+        Assert.Null(GuardNodeManager.Get().FindBestGuardNode(post.transform.position, 50f, GroupID.Corporate));
+        Assert.True(Until(() => GuardNodeManager.Get().FindBestGuardNode(post.transform.position, 50f, GroupID.Corporate) == post, 120));
+    }
 }

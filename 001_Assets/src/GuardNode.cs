@@ -60,12 +60,18 @@ public class GuardNode : MonoBehaviour, IPosition
         return Mathf.Max(0, Time.time - m_LastTimeGuarded - m_UnguardedTime);
     }
 
+    void Update()
+    {
+        IsGuarded();
+    }
+
     public bool IsGuarded()
     {
         for(int i =0; i < m_GuardPoints.Count; i++)
         {
             if (m_GuardPoints[i].GetGuard() != null)
             {
+                m_LastTimeGuarded = Time.time;
                 return true;
             }
         }
