@@ -259,7 +259,8 @@ public class InfoManager : MonoBehaviour, ValueListener
 			return false;
 		}
 
-		return info.GetCost() <= 0.0f || Manager.GetMoneyManager().OffsetFunds(-info.GetCost(), true, true);
+		// Only asks whether the funds suffice; nothing is spent by this check.
+		return info.GetCost() <= 0.0f || Manager.GetMoneyManager().CanAfford(info.GetCost());
 	}
 
 	public void UnlockInfo(int id)
