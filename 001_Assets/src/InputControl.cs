@@ -3504,6 +3504,9 @@ protected IEnumerable<PlayerEntity> LocalPlayerEntitiesOnScreen()
                         }
                     }
 
+                    if (minIndex < 0)
+                        continue;
+
                     Debug.LogError(s + " go to door  " + minIndex);
                     m_Client.IssueNewCommand(new CommandData(s.GetUID(), CommandID.USE_CAR, targetUid.GetID(), minIndex));
                     AIWorld.Get().DrawGameLine(s.transform.position, enterCarPos[minIndex], 0.2f, Color.white, 5f);
