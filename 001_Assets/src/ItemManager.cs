@@ -540,7 +540,7 @@ public class ItemManager : MonoBehaviour
 	private IEnumerator ResearchItemRoutine()
 	{
 		// Progress uses the real time elapsed between ticks, not the nominal second. Paused time
-		// is skipped because lastTime isn't advanced while paused.
+		// is skipped because lastTime is moved to the current time while paused.
 		float lastTime = Time.time;
 		while (true)
 		{
@@ -554,6 +554,10 @@ public class ItemManager : MonoBehaviour
 					this.DoResearch(iData.m_ID, currentTime - lastTime);
 				}
 				lastTime = currentTime;
+			}
+			else
+			{
+				lastTime = Time.time;
 			}
 			yield return this.WaitForSeconds(1f, true);
 		}
@@ -730,9 +734,8 @@ public class ItemManager : MonoBehaviour
 		ItemManager.ItemData itemData = this.GetItemData(id);
 		if (itemData != null)
 		{
-			// Quotes the external price once this item's researchers already match or exceed the
-			// progression researcher count.
-			return (this.m_ProgressionManager.GetResearcherCount() <= this.GetResearcherCount(id)) ? (this.m_CostPerResearcher * this.m_ExternalResearchMultiplier) : this.m_CostPerResearcher;
+			// Quotes the external price once no in-house researchers are free on any item.
+			return (this.GetAvailableInHouseResearchers() <= 0) ? (this.m_CostPerResearcher * this.m_ExternalResearchMultiplier) : this.m_CostPerResearcher;
 		}
 		return 0f;
 	}
