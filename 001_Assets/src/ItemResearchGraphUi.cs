@@ -79,7 +79,7 @@ public class ItemResearchGraphUi : MonoBehaviour
     /// </summary>
     void InitializeLineSegements( int requiredSegments )
     {
-        int linesToAdd = requiredSegments - m_Lines.Count;
+        int linesToAdd = Math.Max( 0, requiredSegments ) - m_Lines.Count;
 
         if( linesToAdd > 0 )
         {
