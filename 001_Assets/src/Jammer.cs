@@ -156,8 +156,9 @@ public class Jammer : MonoBehaviour, Hardwireable.IHardwireListeners, InfoManage
             return;
 
         iBreak.m_working_visuals.gameObject.SetActive(_enabled);
-        // Needs a Hardwireable, since the mesh is only found in Start when one is assigned.
-        m_HardwireMesh.enabled                  = _enabled;
+        // The mesh is only found in Start when a Hardwireable is assigned.
+        if (m_HardwireMesh != null)
+            m_HardwireMesh.enabled              = _enabled;
     }
 
     void ChangeStatus()
@@ -305,5 +306,11 @@ public class Jammer : MonoBehaviour, Hardwireable.IHardwireListeners, InfoManage
     void OnDestroy()
     {
         Debug.Log(" On Destroy of Jammer " + Utils.fullname(transform));
+        if (m_Stunable != null)
+            m_Stunable.OnStunnedChange -= OnStunnedChange;
+        ProgressionManager pm = ProgressionManager.Get();
+        if (pm != null)
+            pm.OnDistrictChange -= OnDistrictChange;
+        SaveGame.OnReset -= OnReset;
     }
 }
