@@ -101,6 +101,7 @@ public class LeaderboardListUi : ItemScrollListUi<LeaderboardData>, IListDataSou
 	/// Sorting here keeps rows in rank order whatever order the achievements source returns.
 	/// </summary>
 	public void RefreshData () {
-		m_ScoreList = Manager.GetAchievements().GetLeaderboardDataForUI(m_LeaderBoardType).OrderBy(x => x.m_Rank).ToList();
+		var data = Manager.GetAchievements().GetLeaderboardDataForUI(m_LeaderBoardType);
+		m_ScoreList = data == null ? null : data.OrderBy(x => x.m_Rank).ToList();
 	}
 }
