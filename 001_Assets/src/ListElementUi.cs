@@ -131,11 +131,12 @@ public abstract class ListElementUi<T> : MonoBehaviour, ISelectHandler
             m_Highlight.transform.SetAsFirstSibling();
 
             var highlightGraphic = m_Highlight.GetComponent<Graphic>();
-            if (highlightGraphic != null)
+            if (highlightGraphic != null && m_Button != null)
             {
                 // if the highlight gameObject has a graphic we instantiate a 
                 // secondary highlight for the button itself so you see color 
-                // change for button on item selection change
+                // change for button on item selection change; with no button
+                // there is nothing to tint, so no secondary highlight
                 m_ButtonHighlight = UnityEngine.Object.Instantiate<GameObject>(m_Highlight);
                 if (m_ButtonHighlight != null)
                 {
@@ -145,8 +146,6 @@ public abstract class ListElementUi<T> : MonoBehaviour, ISelectHandler
 
                     m_ButtonHighlight.transform.SetAsFirstSibling();
 
-                    // Throws when no button was found, because this is reached with a null
-                    // m_Button.
                     m_Button.targetGraphic = m_ButtonHighlight.GetComponent<Graphic>(true);
                 }
             }
