@@ -51,6 +51,13 @@ public class MapText : MonoBehaviour {
         TextManager.LanguageChangedEvent += UpdateText;
     }
 
+    void OnDestroy() {
+        if (m_MapCameraViewUi != null) {
+            m_MapCameraViewUi.OnZoomChangedEvent -= OnZoomChangedEvent;
+        }
+        TextManager.LanguageChangedEvent -= UpdateText;
+    }
+
     private void UpdateText() {
         if(m_Text != null) {
             m_Text.text = TextManager.GetLoc(m_Token);
