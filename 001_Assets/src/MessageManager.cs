@@ -523,7 +523,7 @@ public class MessageManager : MonoBehaviour
         var districtGroupList = this.GetComponentsInChildren<DistrictGroup>();
         foreach (var districtGroup in districtGroupList)
         {
-            var gameMessageList = districtGroup.GetComponentsInChildren<GameMessage>();
+            var gameMessageList = districtGroup.GetComponentsInChildren<GameObjectReference>().Where(x => x.m_OtherGameObject != null).SelectMany(x => x.m_OtherGameObject.GetComponentsInChildren<GameMessage>());
             foreach (var gameMessage in gameMessageList)
             {
                 if (gameMessage.MessageId == gameMessageData.m_GameMessageId)
