@@ -84,7 +84,8 @@ public class ModelPreviewManager : MonoBehaviour
 			if (m_ModelPreviewTemplatesParent == null)
 			{
 				// Created lazily under this object, so destroying the manager also destroys the
-				// cached templates. The static dictionary, however, keeps its references.
+				// cached templates. The static dictionary keeps its references, and a destroyed
+				// template is made again on its next use.
 				m_ModelPreviewTemplatesParent = new GameObject("ModelPreviewTemplates").transform;
 				m_ModelPreviewTemplatesParent.SetParent(transform);
 			}
@@ -267,13 +268,15 @@ public class ModelPreviewManager : MonoBehaviour
                 Weapons.AnimateWeaponAway(m_Weapon.GetClass(), animator, false);
             }
             DestroyWeaponModel();
+            // The old weapon's renderers leave the list, so DoRender no longer toggles them.
+            m_Renderers = GetComponentsInChildren<Renderer>(true).ToList();
         }
 
         if (weaponId != -1)
         {
             // The weapon attaches to bones, so it waits for the body, and then for one frame for
             // the animator to settle.
-            yield return this.WaitForBool(m_Wardrobe.IsBuilt, true);
+            yield return this.WaitForBool(m_PreviewModel.GetComponent<Wardrobe>().IsBuilt, true);
             yield return new WaitForEndOfFrame();
 
             m_WeaponId = weaponId;
@@ -292,6 +295,9 @@ public class ModelPreviewManager : MonoBehaviour
             yield return new WaitForEndOfFrame();
 
             m_Weapon.Show(false, true);
+            // The weapon's renderers join the list, so they are shown only during DoRender.
+            m_Renderers = GetComponentsInChildren<Renderer>(true).ToList();
+            SetVisible(false);
         }
     }
 
@@ -328,12 +334,16 @@ public class ModelPreviewManager : MonoBehaviour
 		}
 
 		Wardrobe wardrobeInstance = m_PreviewModel.GetComponent<Wardrobe>();
-		wardrobeInstance.Networkm_WardrobeType = m_Wardrobe.m_WardrobeType;
-		wardrobeInstance.RandomSeed = m_Wardrobe.RandomSeed;
-	    wardrobeInstance.Networkm_Sex = m_Wardrobe.m_Sex;
+		if (m_Wardrobe != null)
+		{
+			wardrobeInstance.Networkm_WardrobeType = m_Wardrobe.m_WardrobeType;
+			wardrobeInstance.RandomSeed = m_Wardrobe.RandomSeed;
+			wardrobeInstance.Networkm_Sex = m_Wardrobe.m_Sex;
+		}
 		// Runs before CopyFrom, matching the order used in the prefab path.
 		ConfigAnimAndTransform(wardrobeInstance);
-		wardrobeInstance.CopyFrom(m_Wardrobe);
+		if (m_Wardrobe != null)
+			wardrobeInstance.CopyFrom(m_Wardrobe);
 
 		gameObject.SetActive(true);
 
@@ -474,7 +484,7 @@ public class ModelPreviewManager : MonoBehaviour
 		Transform ModelPreviewTemplate;
 		int prefabKey = prefab.GetInstanceID();
 
-		if (ModelPreviewTemplates.TryGetValue(prefabKey, out ModelPreviewTemplate))
+		if (ModelPreviewTemplates.TryGetValue(prefabKey, out ModelPreviewTemplate) && ModelPreviewTemplate != null)
 		{
 			return ModelPreviewTemplate;
 		}
