@@ -28,6 +28,8 @@ public class NetworkCloneableData : NetworkBehaviour {
     }
 
     void OnCloneableDataSynced( CloneableData._CloneableData _cloneableData ) {
+        // Stored through Data, so that on a host the sync var is still marked dirty for the clients.
+        Data = _cloneableData;
         OnClonableDataChanged.SafeInvoke( this );
     }
 
