@@ -174,6 +174,10 @@ public static class Scenes
 	// Scene 0: the loader with its canvas, texts, progress bar and the (inactive) event system.
 	static void LoadFirst()
 	{
+		// The engine's start: the game's static methods marked to run before the first scene loads.
+		foreach (MethodInfo m in typeof(Manager).Assembly.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)))
+			if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()?.loadType == RuntimeInitializeLoadType.BeforeSceneLoad)
+				m.Invoke(null, null);
 		GameObject holder = new GameObject("Prefabs");
 		holder.SetActive(false);
 		ms_Prefabs = holder.transform;

@@ -62,6 +62,12 @@ public partial class NetworkDoorManager : NetworkBehaviour
         Door.DoorDestroy += OnDoorDestroy;
     }
 
+    // Runs before the first scene loads, which makes the static constructor run before any door wakes.
+    [RuntimeInitializeOnLoadMethod(RuntimeInitializeLoadType.BeforeSceneLoad)]
+    private static void HookDoorEvents()
+    {
+    }
+
     public static void AddDoor(Door _door)
     {
         Doors.Add(_door);

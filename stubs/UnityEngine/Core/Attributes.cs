@@ -57,4 +57,15 @@ namespace UnityEngine
 
 	[AttributeUsage(AttributeTargets.Method)]
 	public sealed class ImageEffectOpaque : Attribute { }
+
+	public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
+
+	// The start calls the static methods that carry it once, before the first scene loads (the host does the engine's part).
+	[AttributeUsage(AttributeTargets.Method)]
+	public sealed class RuntimeInitializeOnLoadMethodAttribute : Attribute
+	{
+		public RuntimeInitializeLoadType loadType;
+		public RuntimeInitializeOnLoadMethodAttribute() { loadType = RuntimeInitializeLoadType.AfterSceneLoad; }
+		public RuntimeInitializeOnLoadMethodAttribute(RuntimeInitializeLoadType loadType) { this.loadType = loadType; }
+	}
 }
