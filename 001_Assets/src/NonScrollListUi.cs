@@ -62,12 +62,13 @@ public class NonScrollListUi : MonoBehaviour, IListUi
         Manager.Destroy(m_ListElements[elementIndex].gameObject);
         m_ListElements.RemoveAt(elementIndex);
 
-        // Divider i goes with element i. When no divider has that index, only the element is
-        // removed.
-        if (elementIndex < m_ListElementDividers.Count)
+        // Divider i goes with element i. When no divider has that index, the divider before the
+        // element is removed instead.
+        int dividerIndex = elementIndex < m_ListElementDividers.Count ? elementIndex : elementIndex - 1;
+        if (dividerIndex >= 0 && dividerIndex < m_ListElementDividers.Count)
         {
-            Manager.Destroy(m_ListElementDividers[elementIndex].gameObject);
-            m_ListElementDividers.RemoveAt(elementIndex);
+            Manager.Destroy(m_ListElementDividers[dividerIndex].gameObject);
+            m_ListElementDividers.RemoveAt(dividerIndex);
         }
     }
 
