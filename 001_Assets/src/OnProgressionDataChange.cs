@@ -19,6 +19,16 @@ public class OnProgressionDataChange : MonoBehaviour
 		ProgressionManager.Get().OnBonusChange += OnBonusChange;
 	}
 
+	private void OnDestroy()
+	{
+		ProgressionManager manager = ProgressionManager.Get();
+		if (manager != null)
+		{
+			manager.OnProgressDataChanged -= OnProgressDataChanged;
+			manager.OnBonusChange -= OnBonusChange;
+		}
+	}
+
 	private void OnBonusChange(ProgressionManager.BonusType b)
 	{
 		if (b == ProgressionManager.BonusType.ShutDownPoisonGas)
