@@ -89,9 +89,8 @@ public class OptionDataListElementUi : ListElementUi<OptionData>, Assets.Scripts
         m_Slider.gameObject.SetActive(IsSliderType(OptionData.GetValueType()));
         if (m_Slider.gameObject.activeSelf)
         {
-            // Unboxing to float requires a float value; a double-typed option passes IsSliderType
-            // but this cast would throw.
-            m_Slider.value = (float)OptionData.GetValue();
+            // Convert handles both float and double values accepted by IsSliderType.
+            m_Slider.value = Convert.ToSingle(OptionData.GetValue());
         }
         // String options show as plain text when read-only and as an input field otherwise, never
         // both.
@@ -168,9 +167,9 @@ public class OptionDataListElementUi : ListElementUi<OptionData>, Assets.Scripts
 
     void UpdateDisplayedValue()
     {
-        // Any change in value, or a null cached value, rebuilds the whole row; Equals avoids a
+        // Any change in value rebuilds the whole row; Equals avoids a
         // reference comparison of boxed values.
-        if (m_DisplayedValue == null || !m_ListElementData.GetValue().Equals(m_DisplayedValue))
+        if (m_ListElementData != null && !object.Equals(m_ListElementData.GetValue(), m_DisplayedValue))
         {
             PopulateFields();
         }
