@@ -62,6 +62,8 @@ public class Projectile : MonoBehaviour
 
 	private float m_ThrowTime = 0.07f;
 	private float m_ThrowHeight = 0.6f;
+	private readonly float m_BaseThrowTime = 0.07f;
+	private readonly float m_BaseThrowHeight = 0.6f;
 	private SECTR_AudioCueInstance m_CueInstanceBlock;
 
 	/// <summary>
@@ -208,8 +210,8 @@ public class Projectile : MonoBehaviour
 		m_EndPos = targetPosition;
 		// Scales flight time and arc height by distance, once per throw; e.g. 10 units gives 0.7 s
 		// and a peak factor of 3.
-		m_ThrowTime *= (m_StartPos - m_EndPos).magnitude;
-		m_ThrowHeight *= (m_StartPos - m_EndPos).magnitude * 0.5f;
+		m_ThrowTime = m_BaseThrowTime * (m_StartPos - m_EndPos).magnitude;
+		m_ThrowHeight = m_BaseThrowHeight * (m_StartPos - m_EndPos).magnitude * 0.5f;
 		m_HasExploded = false;
 
 		if(m_SmokeRadius > 0 || m_ExplosionRadius > 0)
