@@ -449,6 +449,11 @@ public class QSpawnVIP : QBase, IQ_GetAIEntity, IQ_Destructable, QRemovePings.IQ
 
         m_TargetUID = uid;
         aie = uid.GetComponent<AIEntity>();
+        if (aie != null)
+        {
+            aie.RegisterEventCallback( AIEventNotification.Killed, EventCallback );
+            aie.RegisterEventCallback( AIEventNotification.Despawn, EventCallback );
+        }
 
         Wardrobe wr = uid.GetComponent<Wardrobe>();
         // The body is rebuilt when a saved or chosen sex differs from the spawned rig, so the look
