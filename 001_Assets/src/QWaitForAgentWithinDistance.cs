@@ -66,11 +66,11 @@ public class QWaitForAgentWithinDistance : QBase
         {
             Transform parent = this.transform;
             // The loop ends once a location is found or the next parent is a QuestElement; each
-            // pass reads transform.parent, not parent.
+            // pass reads the current object in the walk.
             while (parent != null && m_QSelectLocation == null)
             {
                 if (m_QSelectLocation == null)
-                    m_QSelectLocation = transform.parent.GetComponent<QSelectLocation>();
+                    m_QSelectLocation = parent.GetComponent<QSelectLocation>();
                 if (parent.parent != null && parent.parent.GetComponent<QuestElement>())
                     parent = null;
                 else parent = parent.parent;
