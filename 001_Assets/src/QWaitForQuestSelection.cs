@@ -23,9 +23,9 @@ public class QWaitForQuestSelection : QBase
         if (m_Quest != null)
         {
             QuestElement quest = Manager.GetQuestManager().GetCurrentDisplayQuestElement();
-            // Assumes a quest is always on display; the returned element is not checked.
-            if ((m_WaitForSelected && quest.m_ID == m_Quest.m_ID) ||
-                (!m_WaitForSelected && quest.m_ID != m_Quest.m_ID))
+            // No quest on display counts as a mismatch.
+            if ((m_WaitForSelected && quest != null && quest.m_ID == m_Quest.m_ID) ||
+                (!m_WaitForSelected && (quest == null || quest.m_ID != m_Quest.m_ID)))
             {
                 foreach (Transform child in transform)
                 {
