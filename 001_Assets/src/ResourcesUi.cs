@@ -44,6 +44,15 @@ public class ResourcesUi : MonoBehaviour, ValueListener, IToolTipQuery {
         TextManager.LanguageChangedEvent -= OnLanguageChanged;
     }
 
+    void OnDestroy(){
+        ValueBroadcaster._RemoveListener(ValueBroadcaster.GetIDIndex("PLAYER_CURRENT_FUNDS"), this);
+        // The managers may already be gone while quitting.
+        if (!Manager.ApplicationQuitting){
+            Manager.GetProgressionManager().OnResourcesChanged -= OnResourcesChanged;
+            Manager.GetItemManager().OnResearchedItemsChanged -= OnResourcesChanged;
+        }
+    }
+
     void OnLanguageChanged(){
         UpdateValues();
     }
