@@ -17,6 +17,7 @@ public class SceneViewUi : MonoBehaviour
     protected SplashScene m_SplashScene;
     protected Color m_RawImageColor;
     protected Material m_SplashMaterialInstance;
+    private GameObject m_SceneInstance;
 
     private void CreateSplashMaterial()
     {
@@ -51,6 +52,7 @@ public class SceneViewUi : MonoBehaviour
         }
 
         sceneGameObject = Instantiate(sceneGameObject);
+        m_SceneInstance = sceneGameObject;
 
         m_SplashScene = sceneGameObject.GetComponentInChildren<SplashScene>(true);
 
@@ -137,9 +139,10 @@ public class SceneViewUi : MonoBehaviour
 
     private void DestroySplashScene()
     {
-        if (m_SplashScene != null)
+        if (m_SceneInstance != null)
         {
-            Manager.Destroy(m_SplashScene.gameObject);
+            Manager.Destroy(m_SceneInstance);
+            m_SceneInstance = null;
         }
     }
 }
