@@ -223,6 +223,18 @@ public class Shoot : State
             // The start and continue thresholds differ, giving hysteresis. Firing starts above
             // startAccuracy and only stops below continueAccuracy, so aim noise near one value
             // does not toggle the weapon every frame.
+            if (res > startAccuracy && m_ChangedTarget && m_Shooting)
+            {
+                m_ChangedTarget = false;
+                // The sweep below moved the weapon off the target while changing; aim it back.
+                if (m_Weapon.m_ShootWhileChangeTarget)
+                {
+                    if (m_Target != null)
+                        m_Weapon.SetTargetInternal(m_Target);
+                    else
+                        m_Weapon.UpdateShootPos(m_TargetPos);
+                }
+            }
             if (res > startAccuracy && !m_Shooting )
             {
                 m_ChangedTarget = false;
