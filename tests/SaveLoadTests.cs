@@ -110,6 +110,25 @@ public class SaveLoadTests : GameTest
         Assert.True(progression.HasKey(SecurityKey.Checkpoint_to_GRID));
     }
 
+    // Scene 1's skill, bought after the save (its one level adds 25 to the soldier's health), is gone after the load,
+    // and so is its health.
+    [Fact]
+    public void ASkillLevelBoughtAfterTheSaveIsGoneWithItsHealthAfterTheLoad()
+    {
+        AgentAI agent = Game(b => UnityEngine.Object.FindObjectOfType<GameRunner>().m_AwardAllSkills = false);
+        SkillManager skills = Manager.GetSkillManager();
+        Assert.True(Manager.GetInputControl().DoSaveGame(2));
+        agent.GetComponent<Skills>().AddXP(skills.GetXPRequired(0));
+        Frames(5);
+        Assert.True(skills.AddLevel(1));
+        Assert.Equal(125f, agent.m_Health.GetMaxHealth(agent.m_Modifiers));
+
+        Manager.ptr.DoLoadGame(2);
+        Assert.True(Until(() => !Manager.ptr.IsLoading()));
+        Assert.Equal(0, skills.GetSkillData(1).CurrentLevel);
+        Assert.Equal(100f, agent.m_Health.GetMaxHealth(agent.m_Modifiers));
+    }
+
     // Scene 1's drone gear (item 4) gives the agent a drone, docked on its back, which the save leaves out: the gear comes
     // back from the save and the drone from the gear, as the game makes it, also when the drone was gone before the load.
     [Fact]

@@ -75,9 +75,8 @@ public class SkillManager : NetworkBehaviour
                 // and abilities reapplied.
                 if (initialize || sd.CurrentLevel != ssd.m_Level)
                 {
-                    // Both CurrentLevel and SetSkillLevel take the saved level, so the level
-                    // SetSkillLevel removes is the one just written.
-                    sd.CurrentLevel = ssd.m_Level;
+                    // SetSkillLevel removes the effects of the level still stored, then writes
+                    // and applies the saved level.
                     SetSkillLevel(ssd.m_ID, ssd.m_Level);
                 }
             }
@@ -276,8 +275,8 @@ public class SkillManager : NetworkBehaviour
         // The state right after initialization becomes what OnReset restores.
         m_DefaultState = new SaveSkillManager(this);
 
-        // Sets the flag directly, so OnInitialized is raised only through SetInitialized.
-        m_Initialized = true;
+        // Sets the flag and raises OnInitialized through SetInitialized.
+        SetInitialized();
         base.OnStartServer();
     }
 
