@@ -144,7 +144,7 @@ public class SpawnManager : MonoBehaviour
 				// The start index is checked after the advance, so a full lap returns to it. The
 				// card found there is returned even if it is invalid, which ends the loop instead
 				// of spinning forever.
-				if (num == num2)
+				if (num == num2 && spawnCard == null)
 				{
 					Debug.LogError("Somehow managed to cycle through all of the cards in the deck and not find any valid cards. progression: " + progression);
 					spawnCard = list[num2];
