@@ -24,6 +24,7 @@ public class SplashSequenceUi : MonoBehaviour
 
     protected TimeManager.TimeScaler m_TimeScaler;
     protected Material m_SplashMaterialInstance = null;
+    private SplashScene m_SplashSceneTemplate = null;
 
     private Button LoginButton
     {
@@ -33,6 +34,7 @@ public class SplashSequenceUi : MonoBehaviour
     private void Awake()
     {
         m_RawImage.enabled = false;
+        m_SplashSceneTemplate = m_SplashScene;
         CreateSplashMaterial();
         // The scaler is released only in OnDestroy; disabling just resets it.
         m_TimeScaler = TimeManager.AddTimeScaler(1.0f);
@@ -158,9 +160,9 @@ public class SplashSequenceUi : MonoBehaviour
 
     private void CreateSplashScene()
     {
-        // Replaces the field with a clone, so the original reference is lost; re-enabling clones
-        // whatever this field then holds.
-        m_SplashScene = Instantiate(m_SplashScene) as SplashScene;
+        // Replaces the field with a clone of the template kept from Awake, so re-enabling clones
+        // the original again.
+        m_SplashScene = Instantiate(m_SplashSceneTemplate) as SplashScene;
         m_SplashScene.gameObject.SetActive(true);
     }
 
