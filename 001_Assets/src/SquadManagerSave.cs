@@ -23,10 +23,10 @@ public class SquadSave
 				Debug.LogError(" group id out of range" + m_Squad.m_GroupID);
 			}
 
-			// Stores the combat time relative to level start so it survives a reload; CreateSquad
-			// adds the new level time back, e.g. 100 at save time 130 is stored as -30. Reading
+			// Stores the combat time relative to the save time so it survives a reload; CreateSquad
+			// adds the current time back, e.g. 100 at save time 130 is stored as -30. Reading
 			// this property while any member is in combat first resets it to Time.time.
-			m_Squad.m_LastTimeSquadWasInCombat -=  Time.timeSinceLevelLoad;
+			m_Squad.m_LastTimeSquadWasInCombat -=  Time.time;
 
 			//The ints
 			foreach (UID u  in _squad.m_SquadMembers)
@@ -66,7 +66,7 @@ public class SquadSave
 	{
 		Squad copy = m_Squad.ShallowCopy();
 
-		copy.m_LastTimeSquadWasInCombat += Time.timeSinceLevelLoad ;
+		copy.m_LastTimeSquadWasInCombat += Time.time ;
 		// With no members in combat, the property getter returns the restored time instead of
 		// overwriting it with Time.time.
 		copy.m_MembersInCombat = 0;
