@@ -241,9 +241,9 @@ public class SrGameServerPanelUi : MenuPanelUi, IListElementEvents<GameMatchInfo
 
     private void UpdateJoinButton()
     {
-        // Join is left interactable when nothing is selected and disabled only for a selected
-        // match that SrNetworkManager reports as incompatible.
-        m_JoinGame.Button.interactable = m_SelectedServer == null ||
+        // Join is interactable only for a selected match that SrNetworkManager reports as
+        // compatible.
+        m_JoinGame.Button.interactable = m_SelectedServer != null &&
                                          SrNetworkManager.Compatible(m_SelectedServer.GameMatch);
     }
 
