@@ -603,6 +603,7 @@ public partial class SrNetworkManager : NATTraversal.NetworkManager, IGameMatch,
         RemoveNetworkedManager(ref m_NetworkItemManager);
         RemoveNetworkedManager(ref m_NetworkProgressionManager);
         RemoveNetworkedManager(ref m_NetworkGameManager);
+        RemoveNetworkedManager(ref m_NetworkDoorManager);
         RemoveNetworkedManager(ref m_NetworkMessageManager);
         RemoveNetworkedManager(ref m_NetworkEventPopupManager);
         RemoveNetworkedManager(ref m_SkillManager);
