@@ -127,7 +127,7 @@ public class StateAttackedByMiniMech : State
          m_State = AttackedState.mechKnockedOff;
          m_AIEntity.SetRootMotion( true, false );
          m_AIEntity.SetAnimTrigger( AIEntity.m_APMechDestroy, false );
-         m_NeedsExit = true;
+         m_NeedsExit = false;
       }
    }
 
