@@ -76,6 +76,24 @@ public class ScreensTests : GameTest
         Assert.Empty(Thrown());
     }
 
+    // A terminal that skips to the next one when that one is free: the agent uses the next one, which alone counts it as
+    // its user while it does, and neither counts it once done.
+    [Fact]
+    public void AnAgentSentToATerminalThatSkipsToAFreeNextOneUsesThatOneAndLeavesBothUnused()
+    {
+        AgentAI agent = StartWithTheLevel(null, a => a.m_Stack.IsEmpty());
+        BasicInteractable[] terminals = Enumerable.Range(1, 2).Select(i => Place("Terminal", agent.transform.position + Vector3.forward * i,
+            t => Point(t.GetComponent<BasicInteractable>(), agent.transform.position), typeof(UID), typeof(BasicInteractable)).GetComponent<BasicInteractable>()).ToArray();
+        terminals[0].m_Next = terminals[1];
+        terminals[0].m_SkipToNextIfAvailable = true;
+        agent.PushStateBasicInteract(terminals[0], true, false, MoveType.RUN);
+        Assert.Same(terminals[1], agent.m_Stack.Find<StateBasicInteraction>().m_Target);
+        Assert.Equal((0, 1), (terminals[0].m_Using, terminals[1].m_Using));
+        Assert.True(Until(() => agent.m_Stack.Find<StateBasicInteraction>() == null, 600));
+        Assert.Equal((0, 0), (terminals[0].m_Using, terminals[1].m_Using));
+        Assert.Empty(Thrown());
+    }
+
     [Fact]
     public void AKeyRemappedOnTheOptionsPageIsSavedAndLoadedBack()
     {

@@ -80,7 +80,6 @@ public class StateBasicInteraction : State, Abilities.IAbilitiesToAllowQuery, UI
         // The using count is incremented once per state. EndInteraction is the only place it is
         // decremented, so every path that ends this state must reach EndInteraction exactly once.
         // m_Ended guards that.
-        m_Target.m_Using++;
 		m_TeleportToStart = teleportToStart;
 		m_MoveType = moveType;
 
@@ -88,9 +87,10 @@ public class StateBasicInteraction : State, Abilities.IAbilitiesToAllowQuery, UI
 		// chained one.
 		if(m_Target.m_ForceWalk) m_MoveType = MoveType.WALK;
 
-		// CheckNext runs after m_Using was incremented on the first target. If it skips ahead, the
-		// increment stays on the first target and the decrement later lands on the final one.
+		// m_Using is incremented after CheckNext, so the increment and the later decrement land on
+		// the same final target.
 		CheckNext();
+		m_Target.m_Using++;
 
 		m_WasPreviouslyIgnoringInput = m_AIEntity.m_IsIgnoringInput;
 
@@ -612,7 +612,8 @@ public class StateBasicInteraction : State, Abilities.IAbilitiesToAllowQuery, UI
         // The client keeps waiting until the server confirmation has arrived and an iData has been
         // allocated. It polls every 0.1 seconds and retries allocation while the target accepts
         // it.
-        while (!m_Target.CheckNIDHasStartedInteractionAndRemove(m_AIEntity.m_UID.m_NetID.Value, _completed)
+        bool serverStarted = false;
+        while (!(serverStarted = serverStarted || m_Target.CheckNIDHasStartedInteractionAndRemove(m_AIEntity.m_UID.m_NetID.Value, _completed))
                || m_iData == null)
         {
             yield return new WaitForSeconds(0.1f);
@@ -640,10 +641,10 @@ public class StateBasicInteraction : State, Abilities.IAbilitiesToAllowQuery, UI
     public bool m_DidStartInteraction = false;
     bool StartInteraction(bool _checkNetStatus = true, State _completed = null)
 	{
-        if (m_Target != null)
+        if (m_Target != null && !_checkNetStatus)
         {
-            // Any confirmation record for this entity is removed on entry, even when the check
-            // further down has not yet consumed it.
+            // When the net status is not checked here, any leftover confirmation record for this
+            // entity is removed on entry.
             m_Target.RemoveNIDHasStartedInteraction(m_AIEntity.m_UID.m_NetID.Value);
         }
 
@@ -1221,6 +1222,10 @@ public class StateBasicInteraction : State, Abilities.IAbilitiesToAllowQuery, UI
 			if(m_Target.GetNext() != null)
 			{
 				EndAndGotoNextBI();
+			}
+			else
+			{
+				m_AIEntity.m_IsIgnoringInput = m_WasPreviouslyIgnoringInput;
 			}
 		}
 	}
