@@ -306,15 +306,19 @@ public class StateEscortToPoint : State
 		// logic.
 		if (this.m_WaitMelee > 0f)
 		{
-			this.m_AIEntity.SetForceFacePos(this.m_Target.transform.position, false);
+			if (this.m_Target != null)
+			{
+				this.m_AIEntity.SetForceFacePos(this.m_Target.transform.position, false);
+			}
 			this.m_WaitMelee -= Time.deltaTime;
 			return true;
 		}
-		// ForceStop does not return here, so the lines below still run this frame and need a
+		// ForceStop does not return here, so return straight away; the lines below need a
 		// non-null target.
 		if (this.m_Target == null || this.m_Target.m_Dead || !this.m_Target.m_Concious)
 		{
 			this.ForceStop(false);
+			return true;
 		}
 		// No StateArrested on the target means it is resisting; resist time accumulates and the
 		// follow is dropped.
@@ -339,7 +343,7 @@ public class StateEscortToPoint : State
 				return false;
 			}
 		}
-		else if (!this.m_DidFollow && this.m_GotoForFinalAttack == null)
+		else if (!this.m_DidFollow && this.m_GotoForFinalAttack == null && this.m_ArrestGroup != null)
 		{
 			if (this.m_FollowState == null)
 			{
