@@ -15,21 +15,23 @@ public class StateFlee : State
 		{
 			_owner,
 			" adds state flee target ",
-			_target.name,
+			(!(_target == null)) ? _target.name : "null",
 			" SID:",
 			this.m_NID
 		}));
 		if (NetworkServer.active)
 		{
-			// Mirrors this state to clients; a null target is sent as id 0, although _target is
-			// used unguarded just above.
+			// Mirrors this state to clients; a null target is sent as id 0.
 			this.m_AIEntity.CallRpcIDStateFlee(this.m_NID, (!(_target == null)) ? ((uint)_target.GetComponent<UID>().GetNID()) : 0u, _minDistToFlee);
 			this.m_Networked = true;
 		}
 		this.m_MinDistToFlee = _minDistToFlee;
 		this.m_fleeTarget = _target;
 		// The position is refreshed from the target each time a new flee route is chosen.
-		this.m_fleePos = this.m_fleeTarget.transform.position;
+		if (this.m_fleeTarget != null)
+		{
+			this.m_fleePos = this.m_fleeTarget.transform.position;
+		}
 		this.ResetTimer();
 		if (this.m_AIEntity.m_Stack.Find(typeof(StateFlee), false) != null)
 		{
