@@ -185,7 +185,15 @@ public class StateGotoAndKill : State
                     {
                         m_GotoPoint.ForceStop(false);
                     }
+                    if (m_GotoAndKillTarget != null && m_GotoAndKillTarget.GetComponent<AIEntity>() != null)
+                    {
+                        m_GotoAndKillTarget.GetComponent<AIEntity>().m_AttackersCount--;
+                    }
                     m_GotoAndKillTarget = _msg.m_Source.GetComponent<UID>();
+                    if (m_GotoAndKillTarget.GetComponent<AIEntity>() != null)
+                    {
+                        m_GotoAndKillTarget.GetComponent<AIEntity>().m_AttackersCount++;
+                    }
                     if (m_GotoAndKillTarget.transform == m_Owner)
                     {
                         Debug.LogError("trying to shoot self b");
@@ -423,7 +431,10 @@ public class StateGotoAndKill : State
         // second, and gives up after 10 seconds in total without a record.
         if (m_LastSeen == null && !m_OnlyCurrentTarget)
         {
-            m_LastSeen = FactionManager.GetFaction(m_AIEntity.m_Group).GetLastSeenInfoForID(m_GotoAndKillTarget.GetID());
+            if (m_GotoAndKillTarget != null)
+            {
+                m_LastSeen = FactionManager.GetFaction(m_AIEntity.m_Group).GetLastSeenInfoForID(m_GotoAndKillTarget.GetID());
+            }
             if (DebugOptions.ms_DebugEnabled && m_LastSeen != null)
             {
                 Log("null StateGotoAndKill target " + m_GotoAndKillTarget + " last seen pos " + m_LastSeen.m_LastSeenPos + " age " + (Time.timeSinceLevelLoad - m_LastSeen.m_LastSeenTime));
@@ -745,7 +756,7 @@ public class StateGotoAndKill : State
             {
                 m_CheckForCoverTimer = 0f;
              
-                if (m_AIEntity.m_Group != GroupID.Civs && (m_AIEntity.m_EditorFlags & EntityEditorFlags.NoCoverSupport) == 0 && (m_AIEntity.m_AIAbilities & AIAbilities.FindBetterCover) != 0)
+                if (m_GotoAndKillTarget != null && m_AIEntity.m_Group != GroupID.Civs && (m_AIEntity.m_EditorFlags & EntityEditorFlags.NoCoverSupport) == 0 && (m_AIEntity.m_AIAbilities & AIAbilities.FindBetterCover) != 0)
                 {
                     m_FindCoverCount++;
                     CoverNode _bestNode = StateCoverCombat.FindCover(m_AIEntity,m_GotoAndKillTarget.GetComponent<AIEntity>());
