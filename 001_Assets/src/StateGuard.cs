@@ -32,15 +32,6 @@ public class StateGuard : State
 	public StateGuard(Transform _owner, GuardNode _guardTarget = null, int hash = 0, float animTime = 0.0f, bool _animValue = false) : base(_owner) 
     {
 
-        if (NetworkServer.active)
-        {
-            // Dereferences _guardTarget before the null fallback below, so a server-side
-            // construction must always pass a non-null target. The RPC sends hash 0 and false
-            // because the anim state is only resent from RecreateState.
-            m_AIEntity.CallRpcIDStateGuard(m_NID, _guardTarget.GetComponent<UID>().GetSUID(), 0, animTime, false);
-            m_Networked = true;
-        }
-
         if (DebugOptions.ms_DebugEnabled)
         {
             m_AIEntity.Log(" State Guard  anim hash " + hash + " time:  " + animTime + " _animValue " + _animValue);
@@ -63,6 +54,15 @@ public class StateGuard : State
             // Searches within 50 units for a node of this entity's group; the result can still be
             // null, and OnPush then stops the state.
             m_GuardTarget = GuardNodeManager.Get().FindBestGuardNode(_owner.position, 50.0f, m_AIEntity.m_Group);
+        }
+
+        if (NetworkServer.active && m_GuardTarget != null)
+        {
+            // Sent after the fallback so the resolved target is announced; with no target the
+            // state stops in OnPush and is not networked. The RPC sends hash 0 and false
+            // because the anim state is only resent from RecreateState.
+            m_AIEntity.CallRpcIDStateGuard(m_NID, m_GuardTarget.GetComponent<UID>().GetSUID(), 0, animTime, false);
+            m_Networked = true;
         }
 	}
 
