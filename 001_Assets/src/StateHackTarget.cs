@@ -40,7 +40,10 @@ public class StateHackTarget : State
 
     public override void OnPush()
     {
-        PushGoto(null);
+        if (!PushGoto(null))
+        {
+            StartHacking();
+        }
     }
 
     protected override void  DoPop()
@@ -88,14 +91,14 @@ public class StateHackTarget : State
 		// child completing starts hacking.
 		if( _state == null || ( _state != null && _state.GetType() == typeof( GoToPoint ) && !( (GoToPoint)_state ).IsInRange() ) ){
 			// Case 0: We're on the target
-			Vector2 toTarget = m_Target.transform.position - m_Owner.position;
+			Vector3 toTarget = m_Target.transform.position - m_Owner.position;
             float range = 2.0f;
             // Cars use a 5 unit radius instead of 2.
             if (m_Target.GetComponent<CarAI>() != null)
                 range = 5.0f;
-			// A new goto is pushed only when already inside the radius; an interaction point, if
+			// A new goto is pushed only when outside the radius; an interaction point, if
 			// present, gives the exact spot.
-			if( toTarget.magnitude < range )
+			if( toTarget.magnitude > range )
 			{
 				InteractionPoint	ip = m_Target.GetComponent<InteractionPoint>();
 				Vector3	targetPoint = m_Target.transform.position;
