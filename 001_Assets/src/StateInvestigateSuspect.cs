@@ -36,6 +36,7 @@ public class StateInvestigateSuspect : State
     float m_NoNoiseDistrationUntil = 0f;
 
     int m_NavRetry = 0;
+    float m_TimeDestinationRefreshed = 0f;
 
     public StateInvestigateSuspect(Transform _owner, AIEntity _cause, bool _extended, bool _causedByNoise = false) : base(_owner, false)
 	{
@@ -209,11 +210,14 @@ public class StateInvestigateSuspect : State
 
 			m_InvestigatePos = _cause.transform.position + _cause.transform.forward;
 
-			float timeSinceLastRefresh = Time.timeSinceLevelLoad - m_TimeSuspiciousEventSeen;
+			float timeSinceLastRefresh = Time.timeSinceLevelLoad - m_TimeDestinationRefreshed;
 			// Updating the path at most once every half second while the target stays in view
 			// keeps GoToPoint from repathing on every frame.
 			if ( m_GotoInvestigate != null && timeSinceLastRefresh > 0.5f)
+			{
 				m_GotoInvestigate.UpdateDestination( m_InvestigatePos );
+				m_TimeDestinationRefreshed = Time.timeSinceLevelLoad;
+			}
 		}
 		m_TimeSuspiciousEventSeen = Time.timeSinceLevelLoad;
 	}
