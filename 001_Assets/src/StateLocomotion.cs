@@ -2563,7 +2563,7 @@ public class StateLocomotion : INavAgent
                 length = 2.5f;
                 }
             left.Normalize();
-            sCamera.main.transform.InverseTransformDirection(left);
+            left = Quaternion.Euler(0, sCamera.main.transform.eulerAngles.y, 0) * left;
             left.y = 0;
             left.Normalize();
             m_AIEntity.SetForceFaceDir(left, 600);
