@@ -50,11 +50,11 @@ public class StateLocomotionBiped : StateLocomotion
 
         const float distanceToTarget = 4.0f;
 
-		// Within 4 units the cap is scaled by (4 - dist): at dist 3.5 the cap halves, at dist 2 it
-		// doubles, letting the entity swing onto the waypoint instead of circling it.
+		// Within 4 units the cap is scaled by 1 + (4 - dist): at dist 3 the cap doubles, at dist 2 it
+		// triples, letting the entity swing onto the waypoint instead of circling it.
 		if( dist < distanceToTarget )
 		{
-			closeToTargetFactor = distanceToTarget - dist;
+			closeToTargetFactor = 1.0f + ( distanceToTarget - dist );
 			maxTurn *= closeToTargetFactor;
 		}
 	    
