@@ -221,7 +221,7 @@ public class StateLocomotionFlyingDrone : StateLocomotion
         float sideAmount = Vector3.Dot(right, velocity);
         // Extra impulse against sideways drift, scaled by how much of the velocity runs along the
         // right axis.
-        m_AIEntity.GetComponent<Rigidbody>().AddForce(-velocity * sideAmount * m_Drone.m_DragLateral, ForceMode.Impulse);
+        m_AIEntity.GetComponent<Rigidbody>().AddForce(-right * sideAmount * m_Drone.m_DragLateral, ForceMode.Impulse);
 
         if (velInDir < flySpeed && dist > 0.3f && heightY>0.0f)
         {
