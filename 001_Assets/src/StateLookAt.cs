@@ -24,7 +24,10 @@ public class StateLookAt : State
         m_ThenFlee = _thenFlee;
         m_LookAtTarget = _target;
         // The target's position is captured once; a moving target is not followed later.
-        m_LookAtPos = m_LookAtTarget.transform.position;
+        if ( m_LookAtTarget != null )
+        {
+            m_LookAtPos = m_LookAtTarget.transform.position;
+        }
         m_Time = _time;
     }
 
