@@ -79,7 +79,7 @@ public class StateGiantMechAI : State
 					if((Time.timeSinceLevelLoad - m_MeleeTime) > 11.7f)
 					{
 						m_MeleeTime = Time.timeSinceLevelLoad;
-						AddChild( new StateMeleeAttack( m_Owner, target, 300.0f ), true );
+						AddChild( m_Melee = new StateMeleeAttack( m_Owner, target, 300.0f ), true );
 					}
 
 					return true;
@@ -399,9 +399,12 @@ public class StateGotoAndHeadShot : State
 	protected override void DoPop()
 	{
 		// Played before despawn, with a 2 second delay so the exit animation can finish.
-		m_TargetUI.GetComponent<Animation>().Play("Exit");
+		if (m_TargetUI != null)
+		{
+			m_TargetUI.GetComponent<Animation>().Play("Exit");
 
-		TrashMan.despawnAfterDelay(m_TargetUI.gameObject, 2.0f);
+			TrashMan.despawnAfterDelay(m_TargetUI.gameObject, 2.0f);
+		}
 
 		if( m_AIEntity.GetWeapon() != null )
 		{
