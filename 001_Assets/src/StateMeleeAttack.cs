@@ -381,9 +381,9 @@ public class StateMeleeAttack : State
         RemoveEvents();
         InvokeDelegate(true);
         
-        // Index 0 is skipped along with the -1 meaning "nothing stored", so a weapon in slot 0 is
-        // not brought back out.
-        if (m_WeaponIndexWas > 0)
+        // Only the -1 meaning "nothing stored" is skipped, so a weapon in any slot, slot 0
+        // included, is brought back out.
+        if (m_WeaponIndexWas >= 0)
         {
             m_AIEntity.m_Weapons.GetSpecificWeaponOut(m_WeaponIndexWas);
         }
