@@ -70,8 +70,11 @@ public class StateMiniMechExplosiveAttack : State
 
     public override void OnChildComplete(State _state)
     {
-        // Any child finishing, including a move that never got in range, starts the fuse.
-        StartCharge();
+        // Any child finishing, including a move that never got in range, starts the fuse if it is not already lit.
+        if (!m_IsCharging)
+        {
+            StartCharge();
+        }
     }
 
     private void PushGoTo()
