@@ -29,7 +29,7 @@ public class StatePatrolGraph : State, ILoadSaveState
 		this.m_Civilian = _civ;
 		// Already inside the destination's radius, so move straight on to the next node instead of
 		// walking to a point we are standing on.
-		if (this.m_Goto != null && (this.m_Goto.transform.position - this.m_Owner.position).magnitude < this.m_Goto.m_Radius)
+		if (this.m_Goto != null && !(NetworkClient.active && !NetworkServer.active) && (this.m_Goto.transform.position - this.m_Owner.position).magnitude < this.m_Goto.m_Radius)
 		{
 			this.PickNewGraphNode();
 		}
@@ -194,6 +194,7 @@ public class StatePatrolGraph : State, ILoadSaveState
 		// Drop any node result still waiting, so it cannot steer the entity away from the
 		// investigation.
 		this.m_GotoStoredFromDefferredSearch = null;
+		this.m_HasStoredGraphNodeResult = false;
 		if (this.m_InvestigateTarget != null)
 		{
 			this.m_InvestigateTarget.ForceStop(false);
@@ -518,6 +519,7 @@ public class StatePatrolGraph : State, ILoadSaveState
 			base.LogError(" failed to find a graph node to visit " + this.GetName());
 		}
 		this.m_GotoStoredFromDefferredSearch = _uid;
+		this.m_HasStoredGraphNodeResult = true;
 		this.m_DeferNavItem = null;
 	}
 
@@ -532,6 +534,7 @@ public class StatePatrolGraph : State, ILoadSaveState
 		{
 			return;
 		}
+		this.m_HasStoredGraphNodeResult = false;
 		if ((this.m_AIEntity.m_AIAbilities & AIAbilities.RestrictedAnims) == 0)
 		{
 			this.m_AIEntity.SetAnimValue(AIEntity.m_APPatrolWait, false, true);
@@ -727,7 +730,7 @@ public class StatePatrolGraph : State, ILoadSaveState
 		// Blends the in-combat animation parameter to 0 over 0.25 seconds when returning to
 		// patrol.
 		this.m_AIEntity.AddAnimBlend(AIEntity.m_APInCombat, 0f, 0.25f, 0f);
-		if (this.m_GotoStoredFromDefferredSearch != null)
+		if (this.m_GotoStoredFromDefferredSearch != null || this.m_HasStoredGraphNodeResult)
 		{
 			this.HandleStoredCallBackBestGraphNodeFound();
 		}
@@ -1220,7 +1223,7 @@ public class StatePatrolGraph : State, ILoadSaveState
 			}
 			return true;
 		}
-		if (this.m_GotoStoredFromDefferredSearch != null)
+		if (this.m_GotoStoredFromDefferredSearch != null || this.m_HasStoredGraphNodeResult)
 		{
 			this.HandleStoredCallBackBestGraphNodeFound();
 		}
@@ -1388,6 +1391,8 @@ public class StatePatrolGraph : State, ILoadSaveState
 	private Vector3 m_LastPos;
 
 	private UID m_GotoStoredFromDefferredSearch;
+
+	private bool m_HasStoredGraphNodeResult;
 
 	private float m_SearchRadius = 50f;
 
