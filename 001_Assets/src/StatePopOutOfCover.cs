@@ -31,7 +31,7 @@ public class StatePopOutOfCover : State
 
 	/// <summary>
 	/// A static pool of hit-capsule proxies shared by all instances, filled with 10 on first
-	/// construction.
+	/// construction and refilled once a scene load has destroyed them.
 	/// </summary>
 	private static Queue<GameObject> m_CollidersUnUsed;
 
@@ -46,7 +46,7 @@ public class StatePopOutOfCover : State
 			m_Networked = true;
 		}
 		m_TargetPos = _targetPos;
-		if (m_CollidersUnUsed == null)
+		if (m_CollidersUnUsed == null || (m_CollidersUnUsed.Count > 0 && m_CollidersUnUsed.Peek() == null))
 		{
 			m_CollidersUnUsed = new Queue<GameObject>();
 			for (int i = 0; i < 10; i++)
