@@ -159,6 +159,33 @@ public class AbilityTests : GameTest
         Assert.Empty(Thrown());
     }
 
+    // A node of the level's graph with a civilians' door (which the door's start links to its nearest node) lies nearer
+    // than the spawn point: the agent still leaves through the spawn point.
+    [Fact]
+    public void ReturnToBasePassesOverANearerDoorNode()
+    {
+        AgentAI agent = Game(_ => CityAiTests.PlaceCompound(GroupID.Corporate));
+        Vector3 near = new Vector3(-1f, 0f, agent.transform.position.z);
+        GameObject node = new GameObject("GraphNode");
+        node.transform.position = near;
+        node.AddComponent<GraphNode>();
+        Place("Door", near, go =>
+        {
+            Door door = go.GetComponent<Door>();
+            door.m_IsCivDoor = true;
+            door.m_Doors = new Transform[0];
+            door.m_Lights = new Light[0];
+            door.m_NeonLights = new NeonLight[0];
+        }, typeof(UID), typeof(Animation), typeof(Door));
+        Object.FindObjectOfType<SpawnData>().gameObject.AddComponent<GraphNode>();
+        Frames(2);
+        Assert.NotNull(node.GetComponent<CivDoorGraphNode>().GetDoor());
+        Press(agent, Records.m_AbilityReturnToBase[0].m_ID);
+        Assert.NotNull(agent.m_Stack.Find<StateReturnToBase>(true));
+        Assert.True(Until(() => agent == null, 1200), "the agent stays out");
+        Assert.Empty(Thrown());
+    }
+
     // A dead agent's portrait on the HUD shows its respawn's price; clicked, it pays it and the agent is back.
     [Fact]
     public void ClickingADeadAgentsPortraitPaysItsRespawn()

@@ -92,9 +92,10 @@ public class StateReturnToBase : State
 
         for (int i = 0; i < uids.Count; ++i)
         {
-            // The filter also admits door nodes, so spawnData can be null here, and CanSpawn would
-            // then throw.
+            // The filter also admits door nodes, which have no spawnData and are skipped here.
             var spawnData = uids[i].GetComponent<SpawnData>();
+            if (spawnData == null)
+                continue;
 
             float distSqr = (uids[i].transform.position - m_Owner.position).sqrMagnitude;
             if(distSqr < bestDistSqr)
