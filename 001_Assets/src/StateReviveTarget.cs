@@ -55,6 +55,14 @@ public class StateReviveTarget : State
             {
                 m_Goto.UpdateDestination(_target.transform.position);
             }
+            else if (!HasChildren())
+            {
+                // Already crouched at the previous target: stand up and move to the new one.
+                m_AIEntity.ResetPhysicsCapsule();
+                m_AIEntity.SetAnimValue(AIEntity.m_APCrouch, false);
+                m_AIEntity.SetAnimValue(AIEntity.m_APPDAInteract, false);
+                PushGoto();
+            }
         }
     }
 
