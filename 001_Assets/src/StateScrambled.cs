@@ -141,14 +141,15 @@ public class StateScrambled : State, ICallback
             m_Timer -= Time.deltaTime;
             if (m_Timer <= 0.0f)
             {
-                if (m_IsFleeing)
+                bool wasFleeing = m_IsFleeing;
+                if (wasFleeing)
                 {
                     FindEnemies();
                 }
 
                 // After a shooting phase it always flees again; while fleeing it picks a fresh
                 // flee spot 15% of the time, even after a target is found.
-                if (!m_IsFleeing || Random.value < 0.15f)
+                if (!wasFleeing || Random.value < 0.15f)
                 {
                     m_IsFleeing = true;
 
