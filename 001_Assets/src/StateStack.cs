@@ -459,9 +459,9 @@ public class StateStack
 
                         moved = true;
 
-                        // Short-circuit evaluation: once this is true, later deferred states in
-                        // the batch are not checked for eviction.
-                        movementstateswereadded = movementstateswereadded || PerformEviction(s);
+                        // Eviction runs for every deferred state in the batch, whatever earlier
+                        // states returned.
+                        movementstateswereadded = PerformEviction(s) || movementstateswereadded;
 
                         if (m_States[(int)s.m_Layer].Count > 0)
                         {
