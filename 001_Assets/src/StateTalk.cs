@@ -217,7 +217,7 @@ public class StateTalk : State
         {
 			m_AIEntity.SetAnimValueInt(AIEntity.m_APTalk, 0);
 
-			if (m_ConversationStarter)
+			if (m_ConversationStarter && m_TargetTalkable != null)
             {
 				AIEntity other = m_TargetTalkable.GetComponent<AIEntity>();
 				if (other != null)
