@@ -14,6 +14,7 @@ public class StateUseCar : State
 	private Vector3 m_DoorPos;
 	private GoToPoint m_Goto = null;
 	private int m_WaitCoRoutine = 0;
+	private Coroutine m_UseCarDoorRoutine = null;
 	private bool m_WaitPark = false;
 	public bool m_GettingInorOutCar = false;
 	
@@ -87,6 +88,7 @@ public class StateUseCar : State
 			}
 			return false;
 		case EventMessageType.ACTION_YOUR_CAR_EXPLODED:
+			StopUseCarDoor();
 			m_Car.RemoveOccupant(m_AIEntity,m_Owner.position);
 			m_AIEntity.SetAnimValue(AIEntity.m_APEnterCarL,false);
 			m_AIEntity.SetAnimValue(AIEntity.m_APEnterCarR,false);
@@ -120,7 +122,7 @@ public class StateUseCar : State
 			m_AIEntity.LogError(
 								m_AIEntity + " popping use car but we are still an occupant "    + m_Car);
 		}
-		m_AIEntity.StopCoroutine(UseCarDoor());
+		StopUseCarDoor();
 		if((m_Door & 1) != 0)
 		{
 			m_Car.SetAnimTrigger(AIEntity.m_APCarDoorCloseL);
@@ -211,9 +213,24 @@ public class StateUseCar : State
 			faceDirection = -m_Target.transform.right;
 		}
 		m_AIEntity.SetForceFaceDir( faceDirection, 720f,false );
-		m_AIEntity.StartCoroutine(UseCarDoor());
+		m_UseCarDoorRoutine = m_AIEntity.StartCoroutine(UseCarDoor());
 		m_WaitCoRoutine = 1;
 		m_Timer = 1f;
+	}
+
+	// Stops an entry still running and undoes what it began: the door count that holds the car,
+	// the root motion and the character's controller and car link.
+	private void StopUseCarDoor()
+	{
+		if(m_UseCarDoorRoutine == null)
+		{
+			return;
+		}
+		m_AIEntity.StopCoroutine(m_UseCarDoorRoutine);
+		m_UseCarDoorRoutine = null;
+		m_Car.m_DoorsInUse--;
+		m_AIEntity.SetRootMotion(false);
+		m_AIEntity.ChangeCarUse(false, m_Car);
 	}
 
 	public override bool Update()
@@ -320,6 +337,7 @@ public class StateUseCar : State
 		m_AIEntity.SetRootMotion(false);
 		m_Car.FinishEnterVehicle();
 		m_WaitCoRoutine = 2;		
+		m_UseCarDoorRoutine = null;
 		m_Car.m_DoorsInUse--;
 		m_GettingInorOutCar = false;
 		if(DebugOptions.ms_DebugEnabled) Log("UseCarDoor coRoutine End");
