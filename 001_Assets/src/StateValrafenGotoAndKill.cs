@@ -244,6 +244,10 @@ public class StateValrafenGotoAndKill : State
                         this.Log(" end GotoAndKill target dead set timeout " + this.m_TimeOutIn);
                     }
                 }
+                if (this.m_Target == null)
+                {
+                    return true;
+                }
             }
             else
             {
