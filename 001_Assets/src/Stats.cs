@@ -54,9 +54,9 @@ public class Stats
 		if(sb==null)
 		{
 			InitRandom();
-			return;
 		}
-
+		else
+		{
 		m_Bravery = UnityEngine.Random.Range(sb.m_BraveryMin,sb.m_BraveryMax);
 		m_Grit = UnityEngine.Random.Range(sb.m_GritMin,sb.m_GritMax);
 		m_Strategic = UnityEngine.Random.Range(sb.m_StrategicMin,sb.m_StrategicMax);
@@ -64,6 +64,7 @@ public class Stats
 		m_Dedication = UnityEngine.Random.Range(sb.m_DedicationMin,sb.m_DedicationMax);
 		m_Expendable = UnityEngine.Random.Range(sb.m_ExpendableMin,sb.m_ExpendableMax);
 		m_Respectability = UnityEngine.Random.Range(sb.m_RespectabilityMin,sb.m_RespectabilityMax);
+		}
 
 		float bob=300f;
 		m_ChangingStatsRateOfChange[(int)StatType.HUNGRY ] = (1f+m_Bravery+m_Grit)/bob;
@@ -247,16 +248,20 @@ public class Stats
 					foreach(Vector3 p in _bubbleMids)
 					{// if we find at least one in the group then set to false...
 						float dist=(p-u.transform.position).magnitude;
-						// A facility passes only if it lies between the inner and outer radius of
-						// every bubble midpoint; one midpoint out of range rejects it.
-						if(dist<bubbleInner||dist>bubbleOuter)
+						// A facility passes if it lies between the inner and outer radius of
+						// at least one bubble midpoint and inside the inner radius of none.
+						if(dist<bubbleInner)
 						{
-							allPointsAreNotWithinBubbleInnerAndOuter=false;// just one point not in valid range means we dead duck...
+							allPointsAreNotWithinBubbleInnerAndOuter=true;
 							break;
+						}
+						if(dist<=bubbleOuter)
+						{
+							allPointsAreNotWithinBubbleInnerAndOuter=false;// just one point in valid range is enough...
 						}
 					}
 
-					if(allPointsAreNotWithinBubbleInnerAndOuter==false)
+					if(allPointsAreNotWithinBubbleInnerAndOuter)
 					{
 						continue;// move onto the next unviewed one as this one doesnt meet the requirements...
 					}
