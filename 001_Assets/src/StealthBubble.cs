@@ -147,7 +147,7 @@ public class StealthBubble : MonoBehaviour
 			entityData.m_IsInBubble = false;
 			// Leaving while still seen pays nothing, but the entry stays until the reset window
 			// allows removal.
-			if (!HasBeenSeen())
+			if (!HasBeenSeen() && entityData.m_TimeAwarded + m_TimeToReset < Time.time)
 			{
 				AwardXP(entityData);
 			}
@@ -155,15 +155,15 @@ public class StealthBubble : MonoBehaviour
 	}
 
 	/// <summary>
-	/// On despawn or death, an enemy still inside pays its XP now, then is dropped so its callbacks
-	/// are released.
+	/// On despawn or death, an enemy still inside pays its XP now, unless already paid within the
+	/// reset window, then is dropped so its callbacks are released.
 	/// </summary>
 	public void AIEntityEvent(AIEntity _target, AIEventNotification _event)
 	{
 		EntityData entityData = GetEntityData(_target);
 		if (entityData != null)
 		{
-			if (entityData.m_IsInBubble && !HasBeenSeen())
+			if (entityData.m_IsInBubble && !HasBeenSeen() && entityData.m_TimeAwarded + m_TimeToReset < Time.time)
 			{
 				AwardXP(entityData);
 			}
