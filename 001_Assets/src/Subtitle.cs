@@ -27,7 +27,7 @@ public class Subtitle : MonoBehaviour {
 
   protected Popup FindSubtitlePopup()
   {
-    return Manager.GetUIManager().SubtitlePopup;
+    return m_SubtitlePopup ? m_SubtitlePopup : Manager.GetUIManager().SubtitlePopup;
   }
 
   private string SubtitleText
