@@ -88,7 +88,7 @@ public class SuspicionBubbleCreator : MonoBehaviour, IDeathListener, IRespawnabl
 		// With zero or negative time the bubble stays until removal.
 		if (m_DeathTime > 0f)
 		{
-			this.SafeStopCoroutine(ref m_DeathTimeoutCoroutine);
+			m_DeathSuspicionBubble.SafeStopCoroutine(ref m_DeathTimeoutCoroutine);
 			// Runs on the bubble, so it continues if this object is disabled; any earlier timeout
 			// is stopped first.
 			m_DeathTimeoutCoroutine = m_DeathSuspicionBubble.StartCoroutine(DeathTimeout(m_DeathTime));
