@@ -46,6 +46,20 @@ public class ChatAchievementsPluginsTests : GameTest
         Assert.True(Until(() => terminal.m_Text.text.Contains("whoami\nuser\n"), 600), terminal.m_Text.text);
     }
 
+    // The terminal loses the focus while its blinking cursor shows: what was typed stays.
+    [Fact]
+    public void WhatIsTypedInTheTerminalStaysWhenItIsDeselected()
+    {
+        StartWithTheLevel(null);
+        TextInputEvent terminal = UnityEngine.Object.FindObjectOfType<TextInputEvent>();
+        EventSystem.current.SetSelectedGameObject(terminal.gameObject);
+        Input.Type("help");
+        Assert.True(Until(() => terminal.m_InputFieldsOutputText.text == "help_", 60), terminal.m_InputFieldsOutputText.text);
+        EventSystem.current.SetSelectedGameObject(null);
+        Frames(10);
+        Assert.Equal("help", terminal.m_InputFieldsOutputText.text);
+    }
+
     [Fact]
     public void AnAgentHacksTheOnlyAtmWhichPaysIntoTheFundsAndAwardsItsAchievementOnceOnThePlatformsService()
     {

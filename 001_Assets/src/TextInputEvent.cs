@@ -126,7 +126,11 @@ public class TextInputEvent : MonoBehaviour
 		{
 			if (m_ParentPanel.rect.height >=m_MinimizedHeight)
 			{
-				m_ParentPanel.sizeDelta -= new Vector2 (1200*Time.deltaTime*m_Ratio, 1200*Time.deltaTime); 
+				m_ParentPanel.sizeDelta -= new Vector2 (0f, 1200*Time.deltaTime); 
+			}
+			if (m_ParentPanel.rect.width >=m_MinimizedWidth)
+			{
+				m_ParentPanel.sizeDelta -= new Vector2 (1200*Time.deltaTime*m_Ratio, 0f); 
 			}
 			Debug.Log (" rect " + m_ParentPanel.rect + " anchor " + m_ParentPanel.anchoredPosition);
 
@@ -141,7 +145,7 @@ public class TextInputEvent : MonoBehaviour
 			}
 
 			// Both dimensions must be under the limits before the panel counts as minimised;
-			// height alone stops shrinking at the limit.
+			// each dimension stops shrinking at its own limit.
 			if (m_ParentPanel.rect.height < m_MinimizedHeight && m_ParentPanel.rect.width < m_MinimizedWidth)
 			{
 				m_Shrink = false;
@@ -250,6 +254,7 @@ public class TextInputEvent : MonoBehaviour
 			{
 				m_InputFieldsOutputText.text = m_InputFieldsOutputText.text.Substring (0, m_InputFieldsOutputText.text.Length - 1);
 			}
+			m_AddedCursor = false;
 		}
 
 		if (inputString.Length > 0)
