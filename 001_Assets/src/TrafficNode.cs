@@ -10,6 +10,7 @@ public class TrafficNode : MonoBehaviour, IEnumerable, IPosition, IScore
     public static Dictionary<int, TrafficNode> ms_SUIDToTrafficNode = new Dictionary<int, TrafficNode>();
 
     private static SpatialGridLine<TrafficEdge> m_Spatial;
+    private static int ms_LiveNodeCount = 0;
 
     public int m_SUID;
 
@@ -377,6 +378,7 @@ public class TrafficNode : MonoBehaviour, IEnumerable, IPosition, IScore
 
     void Awake()
     {
+        ms_LiveNodeCount++;
         if (m_Spatial == null)
         {
             m_Spatial = new SpatialGridLine<TrafficEdge>(60, 60, 50.0f, Vector3.zero);
@@ -514,6 +516,11 @@ public class TrafficNode : MonoBehaviour, IEnumerable, IPosition, IScore
     public void OnDestroy()
     {
         deleteNodeAndPatch();
+        if (--ms_LiveNodeCount <= 0)
+        {
+            ms_LiveNodeCount = 0;
+            m_Spatial = null;
+        }
     }
     /// <summary>
     /// This is the uniform Catmull-Rom spline. t=0 gives p1 and t=1 gives p2.
@@ -762,6 +769,8 @@ public class TrafficNode : MonoBehaviour, IEnumerable, IPosition, IScore
             ns.Clear();
             foreach (TrafficNode tn in current.m_Next)
             {
+                if (tn == null)
+                    continue;
                 Vector3 dirPos2 = tn.transform.position - current.transform.position;
                 dirPos2.Normalize();
                 Vector3 dir2 = current.transform.position - current.m_PreviousNav.transform.position;
@@ -775,6 +784,8 @@ public class TrafficNode : MonoBehaviour, IEnumerable, IPosition, IScore
             }
             foreach (TrafficNode tn in current.m_Previous)
             {
+                if (tn == null)
+                    continue;
                 Vector3 dirPos2 = tn.transform.position - current.transform.position;
                 dirPos2.Normalize();
                 Vector3 dir2 = current.transform.position - current.m_PreviousNav.transform.position;
@@ -868,7 +879,7 @@ public class TrafficNode : MonoBehaviour, IEnumerable, IPosition, IScore
 
     public TrafficNode GetFirstNext()
     {
-        TrafficNode nextNode = m_Next[0];
+        TrafficNode nextNode = m_Next.Count > 0 ? m_Next[0] : null;
         if (nextNode == null)
         {
             for (int j = 0; j < m_Next.Count; j++)
