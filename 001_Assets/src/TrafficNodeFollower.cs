@@ -772,8 +772,8 @@ public class TrafficNodeFollower
 					if(distToCar< distSq)
 					{
 						distSq = distToCar;
-						// The distance is measured to the Last car, but First is the one stored.
-						best = e.m_CarsOnRoad.First.Value;
+						// The distance is measured to the Last car, which is the one stored.
+						best = e.m_CarsOnRoad.Last.Value;
 					}
 					
 				}
