@@ -357,8 +357,12 @@ public class TurretTracker : MonoBehaviour
 		}
 		else
 		{
-			// With no target, returns a fixed direction at one end of the yaw limit. Its length is
-			// one, unlike the offsets above.
+			// With no target, returns a fixed direction at one end of the yaw limit, or the weapon's
+			// forward when yaw is disabled. Its length is one, unlike the offsets above.
+			if ( m_WeaponYawBase == null )
+			{
+				return m_Weapon.forward;
+			}
 			if ( m_IdleLeft )
 			{
 				return Quaternion.AngleAxis ( m_MaxYaw, m_WeaponYawBase.up ) * m_WeaponYawBase.forward;
