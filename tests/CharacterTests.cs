@@ -41,6 +41,22 @@ public class CharacterTests : GameTest
         Assert.Empty(Thrown());
     }
 
+    // The soldier goes out of view and back while its interface is switched off and on again: it shows its tracker.
+    [Fact]
+    public void AnAgentBackInViewAfterItsInterfaceWasSwitchedOffAndOnShowsItsTracker()
+    {
+        AgentAI agent = StartWithTheLevel(null);
+        UIEntityInterface ui = agent.GetComponent<UIEntityInterface>();
+        Frames(30);
+        ui.enabled = false;
+        ui.IOnBecameInvisible();
+        ui.enabled = true;
+        ui.IOnBecameVisible();
+        Frames(2);
+        Assert.Contains(Object.FindObjectsOfType<EntityTrackerUi>(), t => t.name.EndsWith("_" + agent.name));
+        Assert.Empty(Thrown());
+    }
+
     // The player selects the drawn-rifled soldier, looks at a guard and right-clicks it, as the pointer events reach the
     // input control: the soldier is ordered to shoot the guard.
     [Fact]

@@ -241,6 +241,9 @@ public class UIEntityInterface : MonoBehaviour, IComponentAddedHandler, IVisibil
 		if (ShouldTrackerBeShown())
 			ShowTracker();
 
+		if (m_TrackerDirty)
+			DoTrackerUpdate();
+
 		RegisterNetworkEventListeners();
 	}
 
