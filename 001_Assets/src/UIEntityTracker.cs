@@ -67,6 +67,16 @@ public class UIEntityTracker : UITracker, ValueListener
 		UID uid = target.GetComponent<UID>();
 		string _baseName = uid.GetID().ToString();
 
+		ValueBroadcaster._RemoveListener(m_BroadcastIDTimer_01, this);
+		ValueBroadcaster._RemoveListener(m_BroadcastIDHealth, this);
+		ValueBroadcaster._RemoveListener(m_BroadcastIDShield, this);
+		ValueBroadcaster._RemoveListener(m_BroadcastIDEnergy, this);
+		ValueBroadcaster._RemoveListener(m_BroadcastIDArmor, this);
+		m_BroadcastIDHealth = -1;
+		m_BroadcastIDShield = -1;
+		m_BroadcastIDEnergy = -1;
+		m_BroadcastIDArmor = -1;
+
 		m_BroadcastIDTimer_01 = ValueBroadcaster._AddListener(_baseName + "_Timer_01", this);
 
 		HideTimer();
@@ -362,9 +372,9 @@ public class UIEntityTracker : UITracker, ValueListener
 		}
 		else if (id == m_BroadcastIDHealth)
 		{
-			// Health and energy assume their bar was already added; an index of -1 would throw
-			// here.
-			m_Sprites[m_HealthBarIndex].fillAmount = Mathf.Clamp01(v);
+			// Health and energy bars are only filled once their bar has been added.
+			if (m_HealthBarIndex != -1)
+				m_Sprites[m_HealthBarIndex].fillAmount = Mathf.Clamp01(v);
 		}
 		else if (id == m_BroadcastIDShield)
 		{
@@ -377,7 +387,8 @@ public class UIEntityTracker : UITracker, ValueListener
 		}
 		else if (id == m_BroadcastIDEnergy)
 		{
-			m_Sprites[m_EnergyBarIndex].fillAmount = Mathf.Clamp01(v);
+			if (m_EnergyBarIndex != -1)
+				m_Sprites[m_EnergyBarIndex].fillAmount = Mathf.Clamp01(v);
 		}
 		else if (id == m_BroadcastIDArmor)
 		{
