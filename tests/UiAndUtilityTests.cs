@@ -240,6 +240,17 @@ public class UiAndUtilityTests : IDisposable
         Assert.Equal((true, false), (go2.activeSelf, fadeIn.enabled));
     }
 
+    // With its default delay of three seconds and fade of one, a fade out is half faded halfway through the fade.
+    [Fact]
+    public void UiFaderFadesOutEvenlyAfterItsDefaultDelay()
+    {
+        GameObject go = Inactive("FadeOut");
+        go.AddComponent<UiFader>().m_AutoStart = true;
+        go.SetActive(true);
+        CanvasGroup group = go.GetComponent<CanvasGroup>();
+        Frames(14); Assert.Equal((0.5f, true), (group.alpha, go.activeSelf));
+    }
+
     [Fact]
     public void UiFlasherShowsTheFirstHalfOfEachPeriodForItsDuration()
     {

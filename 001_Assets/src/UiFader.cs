@@ -107,9 +107,9 @@ public class UiFader : MonoBehaviour
             blend = Mathf.Clamp01(blend);
         }
 
-        // Example: pre-fade 3, fade 1, 3.5 s after the fade starts: blend 0.5, total 2, alpha 1 -
-        // (2-3)/1 = 2, so alpha is not limited to 0..1 here.
-        float total = blend * ((m_PreFadeTime + m_FadeTime));
+        // Example: pre-fade 3, fade 1, 3.5 s after the fade starts: blend 0.5, total 3.5, alpha 1 -
+        // (3.5-3)/1 = 0.5.
+        float total = m_PreFadeTime + blend * m_FadeTime;
 
         float alpha = (m_FadeTime != 0) ? (1 - (total - m_PreFadeTime) / m_FadeTime) : 1;
 
