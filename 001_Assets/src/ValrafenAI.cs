@@ -501,7 +501,7 @@ public class ValrafenAI : AIEntity
 			shoot.ChangeTargetPos(pos);
 			StartProjection(pos);
 		}
-		else if ((bool)m_Projection)
+		else if ((bool)m_Projection && !CannonIsCharging())
 		{
 			EndProjection();
 		}
