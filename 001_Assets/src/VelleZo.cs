@@ -484,8 +484,9 @@ public static class VelleZo
 							FakeCivManager.ms_UpdateTime);
 
 					else
-						fpsString.AppendFormat(" Civs: {0}  jobs: {2}", AIWorld.Get().GetGroupCount(GroupID.Civs),StateDoJob.ms_Count);
-					fpsString.AppendFormat(" C/P/Ru/Et: {0}/{3}/{4}/{5} fSquads {1} real {2} ", AIWorld.Get().GetGroupCountNoTurret(GroupID.Corporate),
+						fpsString.AppendFormat(" Civs: {0}  jobs: {1}", AIWorld.Get().GetGroupCount(GroupID.Civs),StateDoJob.ms_Count);
+					if (FakeCiv.ms_Manager != null)
+						fpsString.AppendFormat(" C/P/Ru/Et: {0}/{3}/{4}/{5} fSquads {1} real {2} ", AIWorld.Get().GetGroupCountNoTurret(GroupID.Corporate),
 											FakeCiv.ms_Manager.m_FakeEnemies.Count,
 											FakeCiv.ms_Manager.m_RealJobEnemies, AIWorld.Get().GetGroupCountNoTurret(GroupID.Police), AIWorld.Get().GetGroupCountNoTurret(GroupID.Russian), AIWorld.Get().GetGroupCountNoTurret(GroupID.Eternals));
 					fpsString.AppendFormat(" Res: {0}", AIWorld.Get().GetGroupCount(GroupID.Resistance));
@@ -513,14 +514,15 @@ public static class VelleZo
 				if ( RenderBubble.Get() != null)
 					RenderBubble.Get().GetInfo( ref fpsString);
 				
-				fpsString.AppendFormat(" RB count: {0}",AIWorld.Get().m_RBCount);
+				if ( AIWorld.Get() != null )
+					fpsString.AppendFormat(" RB count: {0}",AIWorld.Get().m_RBCount);
 
 
 				// Shifting right by 20 converts bytes to whole megabytes.
 				uint mem = Profiler.GetTotalAllocatedMemory() >> 20;
 				fpsString.AppendFormat(" MemUsed: {0} Meg CU: {1} ", mem, ProfileEndAll.m_ComponentUpdate);
 				fpsString.Append (CallbackManager.GetStats());
-				fpsString.Append("queued load:(" + MeshRenderStream.ms_LoadingCount + " sm: "+ MeshRenderStream.ms_LoadingSmallCount+") loaded :(" + MeshRenderStream.ms_Loaded + " sm:"+ MeshRenderStream.ms_LoadedSmall +") enabled stream: " + RenderBubble.Get().m_REnabledStreaming.Count + " delayed:("+ MeshRenderStream.ms_LoadingDelayedCount + " sm: "+ MeshRenderStream.ms_LoadingDelayedSmallCount + ")");
+				fpsString.Append("queued load:(" + MeshRenderStream.ms_LoadingCount + " sm: "+ MeshRenderStream.ms_LoadingSmallCount+") loaded :(" + MeshRenderStream.ms_Loaded + " sm:"+ MeshRenderStream.ms_LoadedSmall +") enabled stream: " + (RenderBubble.Get() != null ? RenderBubble.Get().m_REnabledStreaming.Count : 0) + " delayed:("+ MeshRenderStream.ms_LoadingDelayedCount + " sm: "+ MeshRenderStream.ms_LoadingDelayedSmallCount + ")");
 
 			}
 
