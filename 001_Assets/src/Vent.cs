@@ -26,12 +26,12 @@ public class Vent : MonoBehaviour, BasicInteractable.IBasicInteractableExtension
 		m_ModData.m_TimeOut = 3f;
 		m_ModData.m_Type = ModifierType.Poison;
 		m_ModID = GetComponent<UID>().GetID();
-		// Only one exit end is hooked, the high one first; an inactive end is skipped.
+		// Each active exit end is hooked; an inactive end is skipped.
 		if (m_EndHigh != null && m_EndHigh.gameObject.activeInHierarchy)
 		{
 			m_EndHigh.OnInteractionEnd += OnInteractionEnd;
 		}
-		else if (m_EndLow != null && m_EndLow.gameObject.activeInHierarchy)
+		if (m_EndLow != null && m_EndLow.gameObject.activeInHierarchy)
 		{
 			m_EndLow.OnInteractionEnd += OnInteractionEnd;
 		}
