@@ -73,7 +73,7 @@ public class WantedLevelIndicatorUi: MonoBehaviour
         {
             // Only the indicator whose level equals the rounded-up wanted total flashes; with a
             // total of 1.3 that is level 2.
-            return AIEntity.IsWarningActive && GetDescreteWantedLevel() == WantedLevel;
+            return AIEntity != null && AIEntity.IsWarningActive && GetDescreteWantedLevel() == WantedLevel;
         }
     }
 
