@@ -845,9 +845,9 @@ public class Wardrobe : NetworkBehaviour, ILoadSave
     {
         if (null == material)
         {
-            // A null source material gives back the shared fallback material, not a copy, so later
-            // SetColor calls and DestroyMaterials act on that shared object.
-            return AIWorld.Get().m_FallBackMaterial;
+            // A null source material gives back a copy of the shared fallback material, so later
+            // SetColor calls and DestroyMaterials act only on this body's copy.
+            return new Material(AIWorld.Get().m_FallBackMaterial);
         }
 
         Material matInstance = new Material(material);
