@@ -112,7 +112,10 @@ public class Waypoint : MonoBehaviour
 		{
 			// Calling Connect on each neighbour makes every link two-way whenever the node is
 			// selected.
-			this.m_connections[i].Connect(this);
+			if (this.m_connections[i] != null)
+			{
+				this.m_connections[i].Connect(this);
+			}
 		}
 	}
 
