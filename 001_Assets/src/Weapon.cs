@@ -1194,7 +1194,7 @@ public class Weapon : IAmmoReciever
 
     public bool CanReload()
     {
-        return m_current_bullet_count < Get_max_bullets() && (m_ammo > 0 || !DebugOptions.Get().m_DEBUG_InfiniteAmmo || Has_infinite_ammo());
+        return m_current_bullet_count < Get_max_bullets() && (m_ammo > 0 || DebugOptions.Get().m_DEBUG_InfiniteAmmo || Has_infinite_ammo());
     }
 
 
