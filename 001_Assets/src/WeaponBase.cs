@@ -128,6 +128,9 @@ public class WeaponBase : MonoBehaviour
 		if (m_ParticleSystems != null)
 			m_ParticleSystems.Clear();
 		
+		if (m_LineTrail != null)
+			m_LineTrail.Clear();
+		
 		if (m_TracerFX != null)
 		{
 			TrashMan.despawn(m_TracerFX.gameObject);		
