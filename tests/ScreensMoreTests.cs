@@ -120,6 +120,20 @@ public class ScreensMoreTests : GameTest
         Assert.Equal(funds - rifle.GetCost(), Money.GetCurrentFunds());
     }
 
+    // A level's weapon toggle tutorial, started with the soldier's rifle put away, waits for the player to draw it, and is
+    // then done.
+    [Fact]
+    public void TheWeaponToggleTutorialWaitsForThePlayerToDrawTheRifle()
+    {
+        AgentAI agent = CombatTests.Armed(StartWithAnAgent());
+        GameObject tutorial = Place("WeaponToggleTutorial", Vector3.zero, null, typeof(WeaponToggleTutorial));
+        Frames(30);
+        Assert.True(tutorial.activeSelf);
+        Manager.LocalPlayer.ClientToggleWeapon(agent.GetNID());
+        Assert.True(Until(() => !tutorial.activeSelf, 120));
+        Assert.Empty(Thrown());
+    }
+
     [Fact]
     public void AnAgentLeftOnTheCloningScreenWithANewCloneIsAskedToApplyItAndComesBackAsTheClone()
     {

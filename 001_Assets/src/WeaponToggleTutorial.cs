@@ -23,10 +23,10 @@ public class WeaponToggleTutorial : TutorialBase
             yield return null;
         }
 
-        // This tutorial assumes a weapon is already out; without one it stops but stays active.
-        if (!AgentAI.FirstAgentAi(true).HasWeaponOut())
+        // This tutorial assumes no weapon is out yet; with one out it stops but stays active.
+        if (AgentAI.FirstAgentAi(true).HasWeaponOut())
         {
-            Debug.Log("No weapon out, aborting tutorial.");
+            Debug.Log("Weapon already out, aborting tutorial.");
             yield break;
         }
 
