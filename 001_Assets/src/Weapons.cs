@@ -407,6 +407,7 @@ public class Weapons : NetworkBehaviour, IAmmoReciever, IEffectCanHazSome, IResp
                 RemoveWeapon( slotToInsertAt );
             }
 
+            int toggleIndex = WeaponToToggleTo;
             m_WeaponList.Insert( slotToInsertAt, weapon );
 
             //Adjust current weapon index, as the list has shuffled
@@ -416,9 +417,9 @@ public class Weapons : NetworkBehaviour, IAmmoReciever, IEffectCanHazSome, IResp
             }
 
             //Adjust weapon to toggle to index, as the list has shuffled
-            if (WeaponToToggleTo >= slotToInsertAt)
+            if (toggleIndex >= slotToInsertAt)
             {
-                WeaponToToggleTo = (WeaponToToggleTo + 1);
+                WeaponToToggleTo = (toggleIndex + 1);
             }
         }
         else
@@ -504,10 +505,7 @@ public class Weapons : NetworkBehaviour, IAmmoReciever, IEffectCanHazSome, IResp
             }
 
             //Makes sure the weapon to toggle is kept after removed other weapon, when moved down by one on list 
-            if (WeaponToToggleTo >= slotIndex)
-            {
-                WeaponToToggleTo = (WeaponToToggleTo - 1);
-            }
+            int toggleIndex = WeaponToToggleTo;
 
             RemoveWeaponAbilities( m_WeaponList[slotIndex] );
             m_WeaponList[slotIndex].DestroyPhysical();
@@ -515,6 +513,11 @@ public class Weapons : NetworkBehaviour, IAmmoReciever, IEffectCanHazSome, IResp
             m_WeaponList.RemoveAt( slotIndex );
             // Both lists are removed at the same slot so they stay parallel.
             m_WeaponAbilities.RemoveAt( slotIndex );
+
+            if (toggleIndex >= slotIndex)
+            {
+                WeaponToToggleTo = (toggleIndex - 1);
+            }
 
             ValidateToggleWeapon();
         }
