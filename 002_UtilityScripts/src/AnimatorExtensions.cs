@@ -13,6 +13,7 @@ public static class AnimatorExtensions
     public static IEnumerator PlayAndWaitRoutine(this Animator thisAnimator, int stateNameHash, int layer = 0)
     {
         thisAnimator.Play(stateNameHash, layer, 0f);
+        yield return null;
         // Play applies on a later update, so wait until the layer reports this state.
         while (thisAnimator.GetCurrentAnimatorStateInfo(layer).shortNameHash != stateNameHash)
         {
