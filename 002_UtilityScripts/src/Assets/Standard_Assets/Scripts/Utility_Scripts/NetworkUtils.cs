@@ -113,6 +113,7 @@ namespace Assets.Standard_Assets.Scripts.Utility_Scripts
         public static string ToDelimitedString<T>(char delim, char delimReplacement, T[] values)
         {
             var sb = new StringBuilder();
+            bool first = true;
             foreach (T item in values)
             {
                 string itemString = (item == null ? string.Empty : item.ToString());
@@ -122,8 +123,9 @@ namespace Assets.Standard_Assets.Scripts.Utility_Scripts
                     Debug.LogWarningFormat("{0} contains invalid character. Replacing {1} with {2}", itemString, delim,
                                            delimReplacement);
                 }
-                if (sb.Length > 0)
+                if (!first)
                     sb.Append(delim);
+                first = false;
                 sb.Append(itemStringSanitized);
             }
             return sb.ToString();
