@@ -60,8 +60,8 @@ public class AutoScrollRectScroller : MonoBehaviour
         // Calculate the area beyond the clipping area (in local units).
         float delta = ScrollRect.content.rect.height - scrollRectHeight;
 
-        // Time to move from beginning to end at speed.
-        float timeToEnd = scrollRectHeight / m_Speed;
+        // Time to move one normalized unit (the area beyond the clipping area) at speed.
+        float timeToEnd = delta / m_Speed;
 
         // Displacement is in share of the area beyond the content area.
         // (Instead of pixels).
