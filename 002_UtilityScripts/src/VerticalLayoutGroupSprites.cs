@@ -35,7 +35,7 @@ public class VerticalLayoutGroupSprites : MonoBehaviour
             float spriteWidth = childRenderer.bounds.size.y;
 
             // Only y is set; each child keeps its own x position.
-            childRenderer.transform.localPosition = new Vector2(childRenderer.transform.localPosition.x, currY);
+            childRenderer.transform.localPosition = new Vector2(childRenderer.transform.localPosition.x, currY - spriteWidth / 2);
 
             // Each later child is placed one full height lower, so the first child in hierarchy
             // order sits on top.
