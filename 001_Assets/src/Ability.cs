@@ -1589,9 +1589,9 @@ public class Ability : IAmmoReciever, IEffectCanHazSome
     {
         // The global cooldown speed and the optional per-ability speed multiply together. For
         // example, 1.5 * 2 = 3, and the debug option multiplies that by a further 20.
-        float speed = m_Mods.GetModifier(ModifierType.AbilityCooldownSpeedMultiplier);
+        float speed = m_Mods != null ? m_Mods.GetModifier(ModifierType.AbilityCooldownSpeedMultiplier) : 1f;
         float abilitySpeed = 1f;
-        if (m_CooldownSpeedModifier != ModifierType.None)
+        if (m_CooldownSpeedModifier != ModifierType.None && m_Mods != null)
         {
             abilitySpeed = m_Mods.GetModifier(m_CooldownSpeedModifier);
         }
