@@ -65,6 +65,12 @@ public class GuardNode : MonoBehaviour, IPosition
         IsGuarded();
     }
 
+    // The manager outlives the scene, so a destroyed node leaves its grid.
+    void OnDestroy()
+    {
+        GuardNodeManager.Get().Remove(this);
+    }
+
     public bool IsGuarded()
     {
         for(int i =0; i < m_GuardPoints.Count; i++)

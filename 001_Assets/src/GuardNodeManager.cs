@@ -40,6 +40,11 @@ public class GuardNodeManager
         m_SpatialGrid.Add(gn, false);
     }
 
+    public void Remove(GuardNode gn)
+    {
+        m_SpatialGrid.Remove(gn, false);
+    }
+
     public List<GuardNode> FindGuardNodes(Vector3 _pos, float _radius)
     {
         return m_SpatialGrid.Find(
