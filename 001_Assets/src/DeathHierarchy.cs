@@ -34,6 +34,11 @@ public class DeathHierarchy : MonoBehaviour
         SaveGame.OnReset += OnReset;
     }
 
+    void OnDestroy()
+    {
+        SaveGame.OnReset -= OnReset;
+    }
+
     void OnReset(int pass,bool lastPass)
     {
         if (pass == 0)
