@@ -258,6 +258,11 @@ public class CompoundArea : MonoBehaviour, ILoadSave
 		SaveGame.OnReset += OnReset;
 	}
 
+	private void OnDestroy()
+	{
+		SaveGame.OnReset -= OnReset;
+	}
+
 	private void OnReset(int pass, bool lastPass)
 	{
 		m_ForceSpawnOnceAtStart = m_ForceSpawnOnceAtStartBackup;
