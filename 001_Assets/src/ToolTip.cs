@@ -158,6 +158,11 @@ public class ToolTip : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 	{
 		HideToolTip();
 	}
+
+	void OnDestroy()
+	{
+		TextManager.LanguageChangedEvent -= UpdateToolTipTextValue;
+	}
 	//====================================================================================
 	// HideToolTip
 	//====================================================================================
