@@ -85,10 +85,12 @@ public class ScrollListUi : MonoBehaviour, IScrollHandler, IListUi
         Manager.Destroy(m_ListElements[elementIndex].gameObject);
         m_ListElements.RemoveAt(elementIndex);
 
-        if (elementIndex < m_ListElementDividers.Count)
+        // Divider i goes with element i; the last element takes the divider before it.
+        int dividerIndex = elementIndex < m_ListElementDividers.Count ? elementIndex : elementIndex - 1;
+        if (dividerIndex >= 0 && dividerIndex < m_ListElementDividers.Count)
         {
-            Manager.Destroy(m_ListElementDividers[elementIndex].gameObject);
-            m_ListElementDividers.RemoveAt(elementIndex);
+            Manager.Destroy(m_ListElementDividers[dividerIndex].gameObject);
+            m_ListElementDividers.RemoveAt(dividerIndex);
         }
     }
 
