@@ -1,6 +1,0 @@
-using UnityEngine;
-using UnityEngine.UI;
-
-public partial class EventPopUpUi
-{
-}
