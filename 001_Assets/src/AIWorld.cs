@@ -503,7 +503,7 @@ public class AIWorld : MonoBehaviour
             CivilianAI ent = go.GetComponent<CivilianAI>();
             ent.transform.name = ent.transform.name + " " + m_SpawnCivCount++;
 
-            IRespawnable[] irespawnables = ent.gameObject.GetInterfacesgo<IRespawnable>();
+            IRespawnable[] irespawnables = ent.gameObject.GetInterfaces<IRespawnable>();
             foreach (IRespawnable irespawnable in irespawnables)
                 irespawnable.Respawned(false);
 
@@ -2500,7 +2500,7 @@ public class AIWorld : MonoBehaviour
 
         for (int i = 0; i < list.Count; i++)
         {
-            IDamageReciever id_damage_reciever =  list[i].gameObject.GetInterfacego<IDamageReciever>();
+            IDamageReciever id_damage_reciever =  list[i].gameObject.GetInterface<IDamageReciever>();
             if (id_damage_reciever != null)
             {
                 if (_damageSelf || (list[i].transform != owner))

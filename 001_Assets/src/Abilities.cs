@@ -648,7 +648,7 @@ public class Abilities : MonoBehaviour, IAmmoReciever, IEffectCanHazSome, ILoadS
     /// </summary>
     public void UpdateAbilitiesToAllow()
     {
-        IAbilitiesToAllowQuery[] interfaces = gameObject.GetInterfacesgo<IAbilitiesToAllowQuery>().ToArray();
+        IAbilitiesToAllowQuery[] interfaces = gameObject.GetInterfaces<IAbilitiesToAllowQuery>().ToArray();
 
         // Resetting to null before masking makes the first non-null query result become the list
         // itself. Each later result then intersects it, so the result never depends on a previous

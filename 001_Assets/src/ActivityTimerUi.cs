@@ -41,7 +41,7 @@ public class ActivityTimerUi : MonoBehaviour
 	private void OnTargetChanged()
 	{
 		// Target must be non-null; its queries are cached until the target changes.
-		m_TrackerActivityTimerQuery = Target.gameObject.GetInterfacesgo<ITrackerActivityTimerQuery>();
+		m_TrackerActivityTimerQuery = Target.gameObject.GetInterfaces<ITrackerActivityTimerQuery>();
 		UpdateTimerIcon();
 	}
 	/**

@@ -89,7 +89,7 @@ public class ActivityTimerUiSprite : MonoBehaviour
  */
 	private void OnTargetChanged()
 	{
-		m_TrackerActivityTimerQuery = Target.gameObject.GetInterfacesgo<ITrackerActivityTimerQuery>();
+		m_TrackerActivityTimerQuery = Target.gameObject.GetInterfaces<ITrackerActivityTimerQuery>();
 		UpdateTimerIcon();
 	}
 /**

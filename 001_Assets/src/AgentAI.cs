@@ -753,7 +753,7 @@ public class AgentAI : AIEntity
 	public uint PostSpawnSetup( bool degrade = false, AgentAI oldAgentAi = null )
 	{
 		m_RandomFailValue = m_RandomFailValueNet;
-		IRespawnable[] list = gameObject.GetInterfacesgo<IRespawnable>();
+		IRespawnable[] list = gameObject.GetInterfaces<IRespawnable>();
 
 		foreach (IRespawnable r in list)
 		{

@@ -49,7 +49,7 @@ public class BI_ChanceToFail : MonoBehaviour, BasicInteractable.IBasicInteractab
 	private void Awake()
     {
         m_bi = GetComponent<BasicInteractable>();
-        m_ChanceToFailChecks = gameObject.GetInterfacesgo<IChanceToFail>();
+        m_ChanceToFailChecks = gameObject.GetInterfaces<IChanceToFail>();
 	}
 
     /// <summary>

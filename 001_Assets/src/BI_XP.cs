@@ -39,7 +39,7 @@ public class BI_XP : MonoBehaviour, BasicInteractable.IBasicInteractableExtensio
 	{
 		// Starts far enough in the past that the first award gets the full amount.
 		m_TimeOfLastAward = 0f - m_TimeBetweenRewards - m_MinTimeBetweenRewards;
-		m_IBI_XPs = GameObjectExtensions.GetInterfacesgo<IBI_XP>(base.gameObject);
+		m_IBI_XPs = GameObjectExtensions.GetInterfaces<IBI_XP>(base.gameObject);
 	}
 
 	public bool IsInteractable(AIEntity aie)

@@ -245,9 +245,9 @@ public class BasicInteractable : MonoBehaviour {
 		}
 
 		m_Health = GetComponent<Health>();
-		m_Extensions = GameObjectExtensions.GetInterfacesgo<IBasicInteractableExtension> (this.gameObject);
+		m_Extensions = GameObjectExtensions.GetInterfaces<IBasicInteractableExtension> (this.gameObject);
 
-		m_GetNextInterfaces = GameObjectExtensions.GetInterfacesgo<IBasicInteractableGetNext> (this.gameObject);
+		m_GetNextInterfaces = GameObjectExtensions.GetInterfaces<IBasicInteractableGetNext> (this.gameObject);
 
 		// Makes sure m_MaxTime is never below m_MinTime. Example: min 3, max 1 becomes max 3.
 		m_MaxTime = Mathf.Max (m_MinTime,m_MaxTime);

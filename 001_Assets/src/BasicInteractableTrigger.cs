@@ -14,7 +14,7 @@ public class BasicInteractableTrigger : MonoBehaviour
 
 	private void Awake()
 	{
-		m_Extensions = gameObject.GetInterfacesgo<BasicInteractable.IBasicInteractableExtension>();
+		m_Extensions = gameObject.GetInterfaces<BasicInteractable.IBasicInteractableExtension>();
 		m_Trigger = GetComponent<Collider>();
 	}
 

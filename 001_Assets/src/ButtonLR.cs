@@ -138,7 +138,7 @@ public class ButtonLR : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 
     void Start()
     {
-        m_IDoubleClickHandler = gameObject.GetInterfacesgo<IDoubleClickHandler>();
+        m_IDoubleClickHandler = gameObject.GetInterfaces<IDoubleClickHandler>();
     }
 
     public void OnPointerEnter(PointerEventData eventData)

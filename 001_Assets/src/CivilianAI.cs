@@ -179,7 +179,7 @@ public class CivilianAI : AIEntity
 
     public override void InitSpawnedEntity(int enemyDataUID, List<uint> patrolAreaIDs, int newSquadID)
     {
-        IRespawnable[] listeners = GameObjectExtensions.GetInterfacesgo<IRespawnable>(transform.gameObject);
+        IRespawnable[] listeners = GameObjectExtensions.GetInterfaces<IRespawnable>(transform.gameObject);
         foreach (IRespawnable l in listeners)
             l.Respawned(false);
     }

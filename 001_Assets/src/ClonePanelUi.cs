@@ -159,7 +159,7 @@ public class ClonePanelUi : LoadOutPanelUi, IListEvents<CloneableData>, IListDat
     {
         get
         {
-            return m_CloneablesDataSource.gameObject.GetInterfacego<IListDataSource<CloneableData>>();
+            return m_CloneablesDataSource.gameObject.GetInterface<IListDataSource<CloneableData>>();
         }
     }
 

@@ -50,7 +50,7 @@ public class Cloneable : MonoBehaviour, IRespawnable {
         Utils.PushSetRandomSeed(randomSeed);
         List<CloneableModifier> clonableModifiers = new List<CloneableModifier>();
         foreach (GameObject modifierFactory in m_ModifierFactories) {
-            ICloneableModiferFactory[] modifierFactories = modifierFactory.GetInterfacesgo<ICloneableModiferFactory>();
+            ICloneableModiferFactory[] modifierFactories = modifierFactory.GetInterfaces<ICloneableModiferFactory>();
             foreach (ICloneableModiferFactory factory in modifierFactories)
                 clonableModifiers.Add(factory.NewCloneableModifer());
         }

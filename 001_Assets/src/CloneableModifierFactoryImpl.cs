@@ -19,7 +19,7 @@ public class CloneableModifierFactoryImpl : MonoBehaviour, ICloneableModiferFact
     INumberGenerator NumberGenerator {
         // The generator is looked up once and cached; a missing generator object fails on first
         // use.
-        get {return m_NumberGenerator ?? (m_NumberGenerator = m_NumberGeneratorObject.GetInterfacego<INumberGenerator>());}
+        get {return m_NumberGenerator ?? (m_NumberGenerator = m_NumberGeneratorObject.GetInterface<INumberGenerator>());}
     }
 
     public CloneableModifier NewCloneableModifer() {

@@ -131,7 +131,7 @@ public class Effects : MonoBehaviour, IRespawnable, IRenderBubble
 		}
 		m_Effects[(int)id] = TrashMan.spawn(fx, bone.position, bone.rotation);
 
-		ICanSetTargetTransform i = m_Effects[(int)id].gameObject.GetInterfacego<ICanSetTargetTransform>();
+		ICanSetTargetTransform i = m_Effects[(int)id].gameObject.GetInterface<ICanSetTargetTransform>();
 
 		if(i != null)
 		{

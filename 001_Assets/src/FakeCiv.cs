@@ -289,7 +289,7 @@ public class FakeCiv : IPosition
                 // branches; researchers only appear after the tutorial is finished.
                 e = SpawnManager.Get().SpawnVIP(13, m_Pos, VIPType.Doctor) as CivilianAI; //13 seems to be the doctor
 
-                IRespawnable[] needsRespawn = e.gameObject.GetInterfacesgo<IRespawnable>();
+                IRespawnable[] needsRespawn = e.gameObject.GetInterfaces<IRespawnable>();
                 foreach (IRespawnable i in needsRespawn)
                     i.Respawned(false);
 
@@ -314,7 +314,7 @@ public class FakeCiv : IPosition
                     u.SetPrefab(prefrabToSpawn);
                 }
 
-                IRespawnable[] needsRespawn = e.gameObject.GetInterfacesgo<IRespawnable>();
+                IRespawnable[] needsRespawn = e.gameObject.GetInterfaces<IRespawnable>();
                 foreach (IRespawnable i in needsRespawn)
                     i.Respawned(false);
 
@@ -336,7 +336,7 @@ public class FakeCiv : IPosition
                 e = (GameObject.Instantiate(AIWorld.Get().GetRandomCivTemplate().gameObject, m_Pos, Quaternion.identity) as GameObject).GetComponent<CivilianAI>();
                 if (DebugOptions.ms_DebugEnabled)
                     e.Log(" spawn from Fake Civ at pos " + m_Pos + " prev node " + m_Prev + " next " + m_Next );
-                IRespawnable[] needsRespawn = e.gameObject.GetInterfacesgo<IRespawnable>();
+                IRespawnable[] needsRespawn = e.gameObject.GetInterfaces<IRespawnable>();
                 foreach (IRespawnable i in needsRespawn)
                     i.Respawned(false);
 

@@ -42,7 +42,7 @@ public class FakeCivJob : FakeCiv
             e = (GameObject.Instantiate(AIWorld.Get().GetRandomCivTemplate().gameObject, m_Pos, Quaternion.identity) as GameObject).GetComponent<AIEntity>();
         }
         SrNetworkManager.Spawn(e.gameObject);
-        IRespawnable[] needsRespawn = e.gameObject.GetInterfacesgo<IRespawnable>();
+        IRespawnable[] needsRespawn = e.gameObject.GetInterfaces<IRespawnable>();
         foreach (IRespawnable i in needsRespawn)
             i.Respawned(false);
         return e;

@@ -258,7 +258,7 @@ public class FakeEnemy : FakeCiv
             // respawn.
             m_Spawned.RequestDespawn(0.1f);
 
-            ISleepingKiller[] Killers = m_Spawned.gameObject.GetInterfacesgo<ISleepingKiller>();
+            ISleepingKiller[] Killers = m_Spawned.gameObject.GetInterfaces<ISleepingKiller>();
             foreach (ISleepingKiller SK in Killers)
             {
                 SK.DeactivateKiller();

@@ -45,7 +45,7 @@ public class Hardwireable : MonoBehaviour, BI_ChanceToFail.IChanceToFail, BI_XP.
                     continue;
                 }
                 // Listeners are told about this device before any state changes are sent to them.
-                IHardwireListeners[] listeners = hardwireableObject.gameObject.GetInterfacesgo<IHardwireListeners>();
+                IHardwireListeners[] listeners = hardwireableObject.gameObject.GetInterfaces<IHardwireListeners>();
                 for (int i = 0; i < listeners.Length; i++)
                 {
                     listeners[i].AssignHardwireable(this);

@@ -125,7 +125,7 @@ public class InfoManager : MonoBehaviour, ValueListener
 	/// </summary>
 	public string GetMapToolTipText(UID uid)
 	{
-		IGetMapToolTipText mapIF = uid.gameObject.GetInterfacego<IGetMapToolTipText>();
+		IGetMapToolTipText mapIF = uid.gameObject.GetInterface<IGetMapToolTipText>();
 		
 		if(mapIF != null)
 		{
@@ -446,7 +446,7 @@ public class InfoManager : MonoBehaviour, ValueListener
 	public string GetMapLegendText(UID uid)
 	{
 		// Returns null when the object has no IGetMapToolTipText.
-		IGetMapToolTipText mapIF = uid.gameObject.GetInterfacego<IGetMapToolTipText>();
+		IGetMapToolTipText mapIF = uid.gameObject.GetInterface<IGetMapToolTipText>();
 		
 		if(mapIF != null)
 		{

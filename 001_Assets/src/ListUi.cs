@@ -22,7 +22,7 @@ public abstract class ListUi<T> : MonoBehaviour
             {
                 // A failed lookup leaves the field null, so the search repeats on every access
                 // until it succeeds.
-                m_DataSource = m_DataSourceGameObject == null ? null : m_DataSourceGameObject.GetInterfacego<IListDataSource<T>>();
+                m_DataSource = m_DataSourceGameObject == null ? null : m_DataSourceGameObject.GetInterface<IListDataSource<T>>();
             }
             return m_DataSource;
         }
@@ -38,7 +38,7 @@ public abstract class ListUi<T> : MonoBehaviour
         {
             if (m_ListEvents == null)
             {
-                IListEvents<T> listEvents = m_ListEventsGameObject == null ? null : m_ListEventsGameObject.GetInterfacego<IListEvents<T>>();
+                IListEvents<T> listEvents = m_ListEventsGameObject == null ? null : m_ListEventsGameObject.GetInterface<IListEvents<T>>();
                 m_ListEvents = listEvents;
             }
             return m_ListEvents;

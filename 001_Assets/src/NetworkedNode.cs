@@ -521,7 +521,7 @@ public class NetworkedNode : MonoBehaviour, ITrackerActivityTimerQuery, ITracker
 	public static Material ms_NetLineMatDarkCyan;
 	public void Awake ()
 	{
-		m_INetworkedNode = this.gameObject.GetInterfacesgo<INetworkedNode>();
+		m_INetworkedNode = this.gameObject.GetInterfaces<INetworkedNode>();
 
 		// The materials are static and shared by every node, so they are created once by the first
 		// Awake. ms_NetLineMatGreen acts as the marker for all ten.

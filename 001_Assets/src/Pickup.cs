@@ -182,7 +182,7 @@ public class Pickup : MonoBehaviour, ICallback, ILoadSave, ITrackerIconQuery, IT
 			return;
 		}
 
-		IPickupHandler[] pickupHandlers = c.gameObject.GetInterfacesgo<IPickupHandler>();
+		IPickupHandler[] pickupHandlers = c.gameObject.GetInterfaces<IPickupHandler>();
 		bool picked = false;
 		// Every handler that accepts is given the pickup, even after one has already taken it;
 		// m_DisableOnPickup only stops later trigger entries.

@@ -56,7 +56,7 @@ public class QBroadcastMessage : QBase
 			}
 			else
 			{
-				m_AIEntityOwnerInterface = parent.gameObject.GetInterfacego<IQ_GetAIEntity>();
+				m_AIEntityOwnerInterface = parent.gameObject.GetInterface<IQ_GetAIEntity>();
 				parent = parent.parent;
 			}
 		}

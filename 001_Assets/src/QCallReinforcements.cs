@@ -15,7 +15,7 @@ public class QCallReinforcements : QBase {
   void Awake() {
     if(m_AIEntityOwner != null)
     {
-      m_AIEntityOwnerInterface = m_AIEntityOwner.gameObject.GetInterfacego<IQ_GetAIEntity>();
+      m_AIEntityOwnerInterface = m_AIEntityOwner.gameObject.GetInterface<IQ_GetAIEntity>();
     }
   }
 

@@ -160,7 +160,7 @@ public class QDoCloneTutorial : QBase, IQ_Destructable {
     void Awake() {
         var t = transform;
         while (t != null && m_TargetGetAIE == null) {
-            m_TargetGetAIE = t.gameObject.GetInterfacego<IQ_GetAIEntity>();
+            m_TargetGetAIE = t.gameObject.GetInterface<IQ_GetAIEntity>();
             if (m_TargetGetAIE != null || t.GetComponent<QuestElement>() != null) {
                 t = null;
             } else {

@@ -22,7 +22,7 @@ public class QFlee : QBase
         }
         while (m_AIEObj == null && t != null)
         {
-            m_AIEObj = t.gameObject.GetInterfacego<IQ_GetAIEntity>();
+            m_AIEObj = t.gameObject.GetInterface<IQ_GetAIEntity>();
             t = t.parent;
         }
 

@@ -99,7 +99,7 @@ public class QGiveItem : QBase, IQ_RewardDescription
       parent = this.transform;
     while ((UnityEngine.Object) parent != (UnityEngine.Object) null && this.m_TargetGetAIE == null)
     {
-      this.m_TargetGetAIE = parent.gameObject.GetInterfacego<IQ_GetAIEntity>();
+      this.m_TargetGetAIE = parent.gameObject.GetInterface<IQ_GetAIEntity>();
       if (this.m_TargetGetAIE == null && !((UnityEngine.Object) parent.GetComponent<QuestElement>() != (UnityEngine.Object) null))
         parent = parent.parent;
       else

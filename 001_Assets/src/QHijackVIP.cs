@@ -25,7 +25,7 @@ public class QHijackVIP : QBase
       }
       else
       {
-        this.m_AIEntityOwnerInterface = transform.gameObject.GetInterfacego<IQ_GetAIEntity>();
+        this.m_AIEntityOwnerInterface = transform.gameObject.GetInterface<IQ_GetAIEntity>();
         transform = transform.parent;
       }
     }

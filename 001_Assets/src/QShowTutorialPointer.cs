@@ -90,7 +90,7 @@ public class QShowTutorialPointer : QBase, IQ_Destructable
         // QuestElement so it never picks up a target from an enclosing quest.
         while( parent != null && m_TargetGetAIE == null )
         {
-            m_TargetGetAIE = parent.gameObject.GetInterfacego<IQ_GetAIEntity>();
+            m_TargetGetAIE = parent.gameObject.GetInterface<IQ_GetAIEntity>();
             if( m_TargetGetAIE != null || parent.GetComponent<QuestElement>() != null)
             {
                 parent = null;

@@ -203,7 +203,7 @@ public class QSpawnVIP : QBase, IQ_GetAIEntity, IQ_Destructable, QRemovePings.IQ
 
         while (parent != null && _targetAI == null)
         {
-            _targetAI = parent.gameObject.GetInterfacego<IQ_GetAIEntity>();
+            _targetAI = parent.gameObject.GetInterface<IQ_GetAIEntity>();
             if (_targetAI != null || parent.GetComponent<QuestElement>() != null)
             {
                 parent = null;

@@ -55,7 +55,7 @@ public class QWaitForAgentWithinDistance : QBase
             Transform parent = this.transform;
             while (parent != null && m_TargetGetAIE == null)
             {
-                m_TargetGetAIE = parent.gameObject.GetInterfacego<IQ_GetAIEntity>();
+                m_TargetGetAIE = parent.gameObject.GetInterface<IQ_GetAIEntity>();
                 if (m_TargetGetAIE != null || parent.GetComponent<QuestElement>() != null)
                     parent = null;
                 else parent = parent.parent;

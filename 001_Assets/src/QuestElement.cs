@@ -103,10 +103,10 @@ public class QuestElement : QBase, EventPopUpMessage.IMessageCommandObj
             list2.RemoveAt(0);
             if (transform.GetComponent<QuestElement>() == null)
             {
-                T interfacego = transform.gameObject.GetInterfacego<T>();
-                if (interfacego != null)
+                T found = transform.gameObject.GetInterface<T>();
+                if (found != null)
                 {
-                    list.Add(interfacego);
+                    list.Add(found);
                 }
 
                 foreach (Transform item2 in transform)
@@ -409,14 +409,14 @@ public class QuestElement : QBase, EventPopUpMessage.IMessageCommandObj
                 // text.
                 if (m_DescriptionObject.gameObject.activeInHierarchy || DebugOptions.Get().m_ShowAllQuestText)
                 {
-                    IQ_GetDescriptions_NEW interfacego = m_DescriptionObject.gameObject.GetInterfacego<IQ_GetDescriptions_NEW>();
-                    if (interfacego == null)
+                    IQ_GetDescriptions_NEW descriptions = m_DescriptionObject.gameObject.GetInterface<IQ_GetDescriptions_NEW>();
+                    if (descriptions == null)
                     {
                         Debug.LogError("Trying to get description from non valid object: " + m_DescriptionObject.name, m_DescriptionObject);
                     }
                     else
                     {
-                        list.AddRange(interfacego.GetDescriptionData());
+                        list.AddRange(descriptions.GetDescriptionData());
                     }
                 }
             }
@@ -511,18 +511,18 @@ public class QuestElement : QBase, EventPopUpMessage.IMessageCommandObj
             list2.RemoveAt(0);
             if (transform.GetComponent<QuestElement>() == null)
             {
-                QRemovePings.IQ_GetPing interfacego = transform.gameObject.GetInterfacego<QRemovePings.IQ_GetPing>();
-                if (interfacego != null)
+                QRemovePings.IQ_GetPing pingSource = transform.gameObject.GetInterface<QRemovePings.IQ_GetPing>();
+                if (pingSource != null)
                 {
-                    if (interfacego is QRemovePings.IQ_GetPings)
+                    if (pingSource is QRemovePings.IQ_GetPings)
                     {
                         // Multi-ping providers add all their targets; single providers add one
                         // only if it is not null.
-                        list.AddRange((interfacego as QRemovePings.IQ_GetPings).GetPings());
+                        list.AddRange((pingSource as QRemovePings.IQ_GetPings).GetPings());
                     }
                     else
                     {
-                        Transform ping = interfacego.GetPing();
+                        Transform ping = pingSource.GetPing();
                         if (ping != null)
                         {
                             list.Add(ping);

@@ -38,7 +38,7 @@ public class SRChatNetworkPlayer : NetworkBehaviour, SRChat.IChatNetworkPlayer
 
     private string GetPlayerName()
     {
-        IGamePlayer playerBase = gameObject.GetInterfacego<IGamePlayer>();
+        IGamePlayer playerBase = gameObject.GetInterface<IGamePlayer>();
         if (playerBase != null)
         {
             return playerBase.PlayerName;

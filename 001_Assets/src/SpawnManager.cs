@@ -500,8 +500,8 @@ public class SpawnManager : MonoBehaviour
 			return null;
 		}
 		SrNetworkManager.Spawn(transform.gameObject);
-		IRespawnable[] interfacesgo = transform.gameObject.GetInterfacesgo<IRespawnable>();
-		foreach (IRespawnable respawnable in interfacesgo)
+		IRespawnable[] respawnables = transform.gameObject.GetInterfaces<IRespawnable>();
+		foreach (IRespawnable respawnable in respawnables)
 		{
 			respawnable.Respawned(false);
 		}

@@ -1400,7 +1400,7 @@ public class StateBasicInteraction : State, Abilities.IAbilitiesToAllowQuery, UI
 		int v = 0;
 		if(m_Target != null && m_State == InteractionState.interacting)
 		{
-			UID.IInputActionQuery[] inputQueries = m_Target.gameObject.GetInterfacesgo<UID.IInputActionQuery>();
+			UID.IInputActionQuery[] inputQueries = m_Target.gameObject.GetInterfaces<UID.IInputActionQuery>();
 			if(inputQueries != null)
 			{
 				for(int i = 0; i <inputQueries.Length; i++)
@@ -1423,7 +1423,7 @@ public class StateBasicInteraction : State, Abilities.IAbilitiesToAllowQuery, UI
 		List<int> v = null;
 		if(m_Target != null && m_State == InteractionState.interacting)
 		{
-			IAbilitiesToAllowQuery[] abilitiesQueries = m_Target.gameObject.GetInterfacesgo<IAbilitiesToAllowQuery>();
+			IAbilitiesToAllowQuery[] abilitiesQueries = m_Target.gameObject.GetInterfaces<IAbilitiesToAllowQuery>();
             foreach(IAbilitiesToAllowQuery iiaq in abilitiesQueries)
 			{
 				List<int> a = iiaq.GetAbilitiesToAllow();

@@ -164,9 +164,9 @@ public class Talkable : NetworkBehaviour, IRespawnable, IToolTipQuery, UIEntityI
 	internal float GetBribeAmount()
 	{
 		// The bribe amount is the sum over every provider on this object; none gives 0.
-		IGetBribeAmount[] interfacesgo = base.gameObject.GetInterfacesgo<IGetBribeAmount>();
+		IGetBribeAmount[] providers = base.gameObject.GetInterfaces<IGetBribeAmount>();
 		float num = 0f;
-		IGetBribeAmount[] array = interfacesgo;
+		IGetBribeAmount[] array = providers;
 		foreach (IGetBribeAmount getBribeAmount in array)
 		{
 			num += getBribeAmount.GetBribeAmount();

@@ -74,7 +74,7 @@ public class ToolTip : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
 	{
 		if (m_QueryObject != null)
 		{
-			m_ToolTipQuery = m_QueryObject.GetInterfacesgo<IToolTipQuery>();						// there can be multiple
+			m_ToolTipQuery = m_QueryObject.GetInterfaces<IToolTipQuery>();						// there can be multiple
 		}
 	}
 	//====================================================================================

@@ -25,7 +25,7 @@ public class TrackerIconUi : MonoBehaviour
         set
         {
             m_Target = value;
-            m_TrackerIconQueries = m_Target == null ? null : m_Target.gameObject.GetInterfacesgo<ITrackerIconQuery>();
+            m_TrackerIconQueries = m_Target == null ? null : m_Target.gameObject.GetInterfaces<ITrackerIconQuery>();
             UpdateIcon();
         }
     }

@@ -209,7 +209,7 @@ public class TurretAI : AIEntity,
 
 	void RespawnItems()
 	{
-		var respawnables = GameObjectExtensions.GetInterfacesgo<IRespawnable>(gameObject);
+		var respawnables = GameObjectExtensions.GetInterfaces<IRespawnable>(gameObject);
 		foreach (var respawnable in respawnables)
 		{
 			respawnable.Respawned(false);

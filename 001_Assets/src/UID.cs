@@ -152,7 +152,7 @@ public class UID : MonoBehaviour, ITrackerQuery
     // Starts from all actions allowed, then each query clears the bits it forbids. A query
     // returning 4 leaves -5, so bit 2 is ignored. With no queries the mask stays -1.
     m_InputActionsAvailable = -1;
-    var comps = GameObjectExtensions.GetInterfacesgo<IInputActionQuery>(this.gameObject);
+    var comps = GameObjectExtensions.GetInterfaces<IInputActionQuery>(this.gameObject);
     for (int i = 0; i < comps.Length; i++) {
       if (DebugOptions.ms_DebugEnabled && transform.GetComponent<AIEntity>() != null) {
         transform.GetComponent<AIEntity>().Log(" UpdateInputActions mask out " + comps[i].GetActionsNotAllowed() + " iq " + comps[i] + " " + Utils.GetStackTrace());
@@ -283,7 +283,7 @@ public class UID : MonoBehaviour, ITrackerQuery
   /// The flag is set if any component asks for despawn. With no such components it is cleared.
   /// </summary>
   public void UpdateDespawnInsteadOfTeleport() {
-    var comps = GameObjectExtensions.GetInterfacesgo<IDespawnInstadOfTeleport>(this.gameObject);
+    var comps = GameObjectExtensions.GetInterfaces<IDespawnInstadOfTeleport>(this.gameObject);
     if (comps.Any(i => i.ShouldDespawnInsteadOfTeleport())) {
       m_Flags |= UIDFlags.DespawnInsteadOfTeleport;
     }

@@ -24,7 +24,7 @@ public class UIEntityInfo : MonoBehaviour
 
     private IInfoProvider[] GetInfoProviders()
     {
-        IInfoProvider[] infoProviders = gameObject.GetInterfacesgo<IInfoProvider>();
+        IInfoProvider[] infoProviders = gameObject.GetInterfaces<IInfoProvider>();
         if(infoProviders != null)
         {
             // Providers are sorted by offset, lowest first, so text from several components comes

@@ -15,7 +15,7 @@ public class Visibility: MonoBehaviour
 	private void Start ()
 	{
 		m_visibilityListeners = new List<IVisibility> (gameObject.GetInterfacesInParents<IVisibility> ());
-		m_visibilityListeners.AddRange (gameObject.GetInterfacesgo<IVisibility> ());
+		m_visibilityListeners.AddRange (gameObject.GetInterfaces<IVisibility> ());
 	}
 
 	private void OnBecameInvisible ()

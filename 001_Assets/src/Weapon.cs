@@ -1075,7 +1075,7 @@ public class Weapon : IAmmoReciever
                 m_CurrentChargeEffect = TrashMan.spawn(m_ChargeEffectTemplate, m_Physical.m_BarrelNode.position, m_Physical.m_BarrelNode.rotation);
                 m_CurrentChargeEffect.parent = m_Physical.m_BarrelNode;
 
-                IFXController spawnedFXController = GameObjectExtensions.GetInterfacego<IFXController>(m_CurrentChargeEffect.gameObject);
+                IFXController spawnedFXController = GameObjectExtensions.GetInterface<IFXController>(m_CurrentChargeEffect.gameObject);
 
                 if (spawnedFXController != null)
                 {
@@ -1090,7 +1090,7 @@ public class Weapon : IAmmoReciever
     {
         if (m_CurrentChargeEffect != null && m_CurrentChargeEffect.gameObject.activeSelf)
         {
-            IFXController spawnedFXController = GameObjectExtensions.GetInterfacego<IFXController>(m_CurrentChargeEffect.gameObject);
+            IFXController spawnedFXController = GameObjectExtensions.GetInterface<IFXController>(m_CurrentChargeEffect.gameObject);
 
             if (spawnedFXController != null)
             {

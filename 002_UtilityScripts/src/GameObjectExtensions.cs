@@ -11,12 +11,12 @@ public static class GameObjectExtensions
     /// <summary>
     /// Every component on the object that is a T.
     /// </summary>
-    public static T[] GetInterfacesgo<T>(this GameObject gameObject) where T : class
+    public static T[] GetInterfaces<T>(this GameObject gameObject) where T : class
     {
         return gameObject.GetComponents<Component>().OfType<T>().ToArray();
     }
 
-    public static T GetInterfacego<T>(this GameObject gameObject) where T : class
+    public static T GetInterface<T>(this GameObject gameObject) where T : class
     {
         return gameObject.GetComponents<Component>().OfType<T>().FirstOrDefault();
     }
@@ -150,7 +150,7 @@ public static class GameObjectExtensions
     public static T NotifyAddComponent<T>(this GameObject gameObject, bool notifyChildren, bool notifyParents) where T : Component
     {
         T component = gameObject.AddComponent<T>();
-        IEnumerable<Assets.Scripts.Util.IComponentAddedHandler> handlers = gameObject.GetInterfacesgo<Assets.Scripts.Util.IComponentAddedHandler>();
+        IEnumerable<Assets.Scripts.Util.IComponentAddedHandler> handlers = gameObject.GetInterfaces<Assets.Scripts.Util.IComponentAddedHandler>();
         if (notifyChildren)
         {
             handlers = handlers.Concat(gameObject.GetInterfacesInChildren<Assets.Scripts.Util.IComponentAddedHandler>(true));

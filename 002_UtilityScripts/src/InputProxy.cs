@@ -20,7 +20,7 @@ public class InputProxy : MonoBehaviour, IDragHandler
     private void Awake()
     {
         // The handler is resolved once in Awake; changing the target later has no effect.
-        m_DragHandler = m_Target.GetInterfacego<IDragHandler>();
+        m_DragHandler = m_Target.GetInterface<IDragHandler>();
     }
 
     /// <summary>

@@ -501,7 +501,7 @@ public static class Utils
     /// </summary>
     public static T FindComponentAs<T>(this GameObject gameObject) where T : class
     {
-        return gameObject == null ? null : gameObject.GetInterfacego<T>();
+        return gameObject == null ? null : gameObject.GetInterface<T>();
     }
 
     /// <summary>
