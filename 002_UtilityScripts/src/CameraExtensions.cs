@@ -6,7 +6,7 @@ public static class CameraExtensions
     {
         // Height over width: 1920x1080 gives 0.5625, so aspectRatio 16/9 yields a windowaspect of
         // 1.
-        float screenAspect = (float)Screen.height / (float)Screen.width;
+        float screenAspect = (float)Screen.height / Screen.width;
 
         float windowaspect = aspectRatio * screenAspect;
         if (windowaspect > 1f)

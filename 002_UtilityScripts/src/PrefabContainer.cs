@@ -85,7 +85,7 @@ public class PrefabContainer : MonoBehaviour
         if (m_PrefabInstance == null)
         {
             // We are not yet instantiated...
-            GameObject prefabInstance = (GameObject)Instantiate(m_Prefab);
+            GameObject prefabInstance = Instantiate(m_Prefab);
             if (prefabInstance == null)
                 return;
 

@@ -61,7 +61,7 @@ public static class Utils
 
     public static void Set(int bit, bool value, ref byte flags)
     {
-        flags = (byte)Set(bit, value, (int)flags);
+        flags = (byte)Set(bit, value, flags);
     }
 
     public static void Set(int bit, ref int flags)

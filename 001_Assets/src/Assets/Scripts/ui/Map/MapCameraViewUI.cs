@@ -452,7 +452,7 @@ namespace Assets.Scripts.ui.Map
             // the pointer at any height above.
             Ray ray = new Ray(worldSpace, Vector3.down);
             // Hits are sorted nearest first because RaycastAll returns them in no set order.
-            return Physics.RaycastAll(ray, Mathf.Infinity, (int)m_SelectionMask).OrderBy(h => h.distance).ToArray();
+            return Physics.RaycastAll(ray, Mathf.Infinity, m_SelectionMask).OrderBy(h => h.distance).ToArray();
         }
 
         public void OnPointerClick(PointerEventData eventData)

@@ -206,7 +206,7 @@ namespace Assets.Scripts.ui.LoadOut.Skills
             IEnumerable<AgentAI.AgentClass> agentClasses = AgentAI.AgentClasses;
             foreach (AgentAI.AgentClass agentClass in agentClasses)
             {
-                SkillManager.AgentData agentData = (SkillManager.AgentData)Manager.GetSkillManager().GetAgentSkillData(agentClass);
+                SkillManager.AgentData agentData = Manager.GetSkillManager().GetAgentSkillData(agentClass);
                 if (agentData != null)
                 {
                     agentData.m_SkillPointsAcknowledged = true;
