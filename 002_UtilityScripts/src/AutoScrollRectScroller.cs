@@ -28,8 +28,7 @@ public class AutoScrollRectScroller : MonoBehaviour
     {
         get
         {
-            ScrollRect result = GetComponent<ScrollRect>();
-            return result;
+            return GetComponent<ScrollRect>();
         }
     }
 

@@ -268,8 +268,7 @@ namespace Assets.Scripts.ui.Map
         static UID GetUidFromHits(RaycastHit[] hits)
         {
             GameObject hitObj = GetGameObjectFromHits(hits);
-            UID uid = hitObj != null ? UID.FindUID(hitObj.transform) : null;
-            return uid;
+            return hitObj != null ? UID.FindUID(hitObj.transform) : null;
         }
 
         static GameObject GetGameObjectFromHits(RaycastHit[] hits)
@@ -277,8 +276,7 @@ namespace Assets.Scripts.ui.Map
             // Only hits on layers that DMMap.MapLayer accepts count. The first such hit in array
             // order is used, not necessarily the nearest one.
             System.Collections.Generic.List<RaycastHit> list = hits.ToList().FindAll(x => DMMap.MapLayer(x.collider.gameObject.layer));
-            GameObject hitObj = list.Count > 0 ? list.First().collider.gameObject : null;
-            return hitObj;
+            return list.Count > 0 ? list.First().collider.gameObject : null;
         }
 
         public void ClearAllPings()

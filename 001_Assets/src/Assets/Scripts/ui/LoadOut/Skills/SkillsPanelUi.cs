@@ -203,8 +203,7 @@ namespace Assets.Scripts.ui.LoadOut.Skills
         {
             // Marks points as seen for every agent class, not just the selected one. Classes
             // without skill data are skipped.
-            IEnumerable<AgentAI.AgentClass> agentClasses = AgentAI.AgentClasses;
-            foreach (AgentAI.AgentClass agentClass in agentClasses)
+            foreach (AgentAI.AgentClass agentClass in AgentAI.AgentClasses)
             {
                 SkillManager.AgentData agentData = Manager.GetSkillManager().GetAgentSkillData(agentClass);
                 if (agentData != null)
