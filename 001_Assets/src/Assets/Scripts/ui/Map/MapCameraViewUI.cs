@@ -278,9 +278,9 @@ namespace Assets.Scripts.ui.Map
 
             // Add manual yaw callback
             sCamera camera = MainGameCamera;
-            // Paired with the Delegate.Remove in OnDisable so repeated enable and disable cycles
+            // Paired with the -= in OnDisable so repeated enable and disable cycles
             // do not stack handlers.
-            camera.ManualYawChanged = (Action)Delegate.Combine(camera.ManualYawChanged, new Action(OnYawChanged));
+            camera.ManualYawChanged += OnYawChanged;
 
             // Enable the map camera before we setup anything.
             MapViewCamera.gameObject.SetActive(true);
@@ -327,7 +327,7 @@ namespace Assets.Scripts.ui.Map
 
             // Remove manual yaw callback
             sCamera camera = MainGameCamera;
-            camera.ManualYawChanged = (Action)Delegate.Remove(camera.ManualYawChanged, new Action(OnYawChanged));
+            camera.ManualYawChanged -= OnYawChanged;
         }
 
         private void FreeMapViewTexture()

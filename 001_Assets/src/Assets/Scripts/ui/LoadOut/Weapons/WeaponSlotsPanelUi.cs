@@ -50,13 +50,13 @@ namespace Assets.Scripts.ui.LoadOut.Weapons
             {
                 // Both slot kinds report to the same handler, so every click goes through
                 // UpdateSelection.
-                slot.OnWeaponSlotSelected = (ItemLoadOutPanelUi.SlotSelectedDelegate)System.Delegate.Combine(slot.OnWeaponSlotSelected, new ItemLoadOutPanelUi.SlotSelectedDelegate(OnWeaponSlotSelected));
+                slot.OnWeaponSlotSelected += OnWeaponSlotSelected;
             }
 
             GetComponentsInChildren(m_WeaponAugmentationSlots);
             foreach (WeaponAugmentationSlot slot in m_WeaponAugmentationSlots)
             {
-                slot.OnWeaponAugmentationSlotSelected = (ItemLoadOutPanelUi.SlotSelectedDelegate)System.Delegate.Combine(slot.OnWeaponAugmentationSlotSelected, new ItemLoadOutPanelUi.SlotSelectedDelegate(OnWeaponSlotSelected));
+                slot.OnWeaponAugmentationSlotSelected += OnWeaponSlotSelected;
             }
         }
 

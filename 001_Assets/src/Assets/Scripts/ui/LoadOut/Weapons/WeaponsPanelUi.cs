@@ -21,7 +21,7 @@ namespace Assets.Scripts.ui.LoadOut.Weapons
             // Resolved before the base awake runs, so the overrides below can use it from then on.
             m_WeaponSlotPanelUi = m_SlotsContainer.GetComponentInInstance<WeaponSlotsPanelUi>(true);
 
-            m_WeaponSlotPanelUi.OnSlotSelected = (ItemLoadOutPanelUi.SlotSelectedDelegate)System.Delegate.Combine(m_WeaponSlotPanelUi.OnSlotSelected, new ItemLoadOutPanelUi.SlotSelectedDelegate(OnWeaponSlotSelected));
+            m_WeaponSlotPanelUi.OnSlotSelected += OnWeaponSlotSelected;
 
             base.MenuPanelAwake();
         }
