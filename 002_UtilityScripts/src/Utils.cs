@@ -61,7 +61,7 @@ public static class Utils
 
     public static void Set(int bit, bool value, ref byte flags)
     {
-        flags = (byte)Set(bit, value, (int)flags);
+        flags = (byte)Set(bit, value, flags);
     }
 
     public static void Set(int bit, ref int flags)
@@ -501,7 +501,7 @@ public static class Utils
     /// </summary>
     public static T FindComponentAs<T>(this GameObject gameObject) where T : class
     {
-        return gameObject == null ? null : gameObject.GetInterfacego<T>();
+        return gameObject == null ? null : gameObject.GetInterface<T>();
     }
 
     /// <summary>

@@ -278,9 +278,9 @@ namespace Assets.Scripts.ui.Map
 
             // Add manual yaw callback
             sCamera camera = MainGameCamera;
-            // Paired with the Delegate.Remove in OnDisable so repeated enable and disable cycles
+            // Paired with the -= in OnDisable so repeated enable and disable cycles
             // do not stack handlers.
-            camera.ManualYawChanged = (Action)Delegate.Combine(camera.ManualYawChanged, new Action(OnYawChanged));
+            camera.ManualYawChanged += OnYawChanged;
 
             // Enable the map camera before we setup anything.
             MapViewCamera.gameObject.SetActive(true);
@@ -327,7 +327,7 @@ namespace Assets.Scripts.ui.Map
 
             // Remove manual yaw callback
             sCamera camera = MainGameCamera;
-            camera.ManualYawChanged = (Action)Delegate.Remove(camera.ManualYawChanged, new Action(OnYawChanged));
+            camera.ManualYawChanged -= OnYawChanged;
         }
 
         private void FreeMapViewTexture()
@@ -456,7 +456,7 @@ namespace Assets.Scripts.ui.Map
             // the pointer at any height above.
             Ray ray = new Ray(worldSpace, Vector3.down);
             // Hits are sorted nearest first because RaycastAll returns them in no set order.
-            return Physics.RaycastAll(ray, Mathf.Infinity, (int)m_SelectionMask).OrderBy(h => h.distance).ToArray();
+            return Physics.RaycastAll(ray, Mathf.Infinity, m_SelectionMask).OrderBy(h => h.distance).ToArray();
         }
 
         public void OnPointerClick(PointerEventData eventData)
