@@ -2779,7 +2779,7 @@ public class StateLocomotion : INavAgent
             return;
         }
 
-		//#issue 581 allowing us to change the move type and nav target without waiting for the unity hack to make the new path
+		// Allows us to change the move type and nav target without waiting for the unity hack to make the new path
 		m_AIEntity.SetCharacterCollisions(true);
 		
 		m_ForceFollowPath = false;
