@@ -23,7 +23,7 @@ public class QGiveItem : QBase, IQ_RewardDescription
 
   public override QBase.QSave ToSave()
   {
-    return (QBase.QSave) new QGiveItem.SaveQGiveItem((QBase) this);
+    return new QGiveItem.SaveQGiveItem(this);
   }
 
   /// <summary>
@@ -38,7 +38,7 @@ public class QGiveItem : QBase, IQ_RewardDescription
       QGiveItem.SaveQGiveItem saveQgiveItem = q as QGiveItem.SaveQGiveItem;
       if (saveQgiveItem.m_Prototypes == null || saveQgiveItem.m_Blueprints == null)
       {
-        VelleZo.LogError((object) ("QGiveItem " + (object) saveQgiveItem.m_ID + " save has invalid data. Skipping assigning data."));
+        VelleZo.LogError("QGiveItem " + saveQgiveItem.m_ID + " save has invalid data. Skipping assigning data.");
       }
       else
       {
@@ -52,7 +52,7 @@ public class QGiveItem : QBase, IQ_RewardDescription
       }
     }
     else
-      Debug.LogWarning((object) ("Trying to load SaveQGiveItem with invalid info: " + q.ToString()));
+      Debug.LogWarning("Trying to load SaveQGiveItem with invalid info: " + q.ToString());
   }
 
   /// <summary>
@@ -95,12 +95,12 @@ public class QGiveItem : QBase, IQ_RewardDescription
     if (this.m_AwardItemsInstantly)
       return;
     Transform parent = this.m_TargetObject;
-    if ((UnityEngine.Object) parent == (UnityEngine.Object) null)
+    if (parent == null)
       parent = this.transform;
-    while ((UnityEngine.Object) parent != (UnityEngine.Object) null && this.m_TargetGetAIE == null)
+    while (parent != null && this.m_TargetGetAIE == null)
     {
       this.m_TargetGetAIE = parent.gameObject.GetInterfacego<IQ_GetAIEntity>();
-      if (this.m_TargetGetAIE == null && !((UnityEngine.Object) parent.GetComponent<QuestElement>() != (UnityEngine.Object) null))
+      if (this.m_TargetGetAIE == null && !(parent.GetComponent<QuestElement>() != null))
         parent = parent.parent;
       else
         break;
@@ -118,7 +118,7 @@ public class QGiveItem : QBase, IQ_RewardDescription
     Manager.GetItemManager().AssignItems(this.m_ItemAwarder);
     if (!updateNetwork)
       return;
-    Manager.GetQuestManager().UpdateNetworkedQuestBit((QBase) this, true);
+    Manager.GetQuestManager().UpdateNetworkedQuestBit(this, true);
   }
 
   /// <summary>
@@ -136,13 +136,13 @@ public class QGiveItem : QBase, IQ_RewardDescription
     }
     else
     {
-      AIEntity aiEntity = (AIEntity) null;
+      AIEntity aiEntity = null;
       if (this.m_TargetGetAIE != null)
         aiEntity = this.m_TargetGetAIE.GetAIEntity();
-      if ((UnityEngine.Object) aiEntity != (UnityEngine.Object) null)
+      if (aiEntity != null)
       {
-        List<int> intList = new List<int>((IEnumerable<int>) this.m_ItemAwarder.m_Prototypes);
-        intList.AddRange((IEnumerable<int>) this.m_SpecificPrototypes);
+        List<int> intList = new List<int>(this.m_ItemAwarder.m_Prototypes);
+        intList.AddRange(this.m_SpecificPrototypes);
         List<int> awardingPrototypes = new List<int>();
         foreach (int protoId in intList)
         {
@@ -159,7 +159,7 @@ public class QGiveItem : QBase, IQ_RewardDescription
             ItemPrototype itemPrototype = ItemPrototype.Create(current);
             itemPrototype.OnPrototypeAwarded += new ItemPrototype.OnPrototypeAwardedDelegate(this.OnPrototypeAwarded);
             itemPrototype.OnPrototypeReturned += new ItemPrototype.OnPrototypeReturnedDelegate(this.OnPrototypeReturned);
-            itemPrototype.GiveTo(((Component) aiEntity).transform);
+            itemPrototype.GiveTo(aiEntity.transform);
           }
         }
         aiEntity.GetItems().UpdateCarryPrototypes();
@@ -176,7 +176,7 @@ public class QGiveItem : QBase, IQ_RewardDescription
       {
         // With no carrier, this falls back to the instant award and calls itself again; the flag
         // change keeps the second call from looping.
-        Debug.LogError((object) "Target not valid for giving item:", (UnityEngine.Object) this.transform);
+        Debug.LogError("Target not valid for giving item:", this.transform);
         this.m_AwardItemsInstantly = true;
         this.PerformAction();
       }
@@ -193,14 +193,14 @@ public class QGiveItem : QBase, IQ_RewardDescription
   /// </summary>
   private void OnPrototypeReturned(int id)
   {
-    if (!this.gameObject.activeInHierarchy || !((UnityEngine.Object) this.m_ItemsReturnedObj != (UnityEngine.Object) null))
+    if (!this.gameObject.activeInHierarchy || !(this.m_ItemsReturnedObj != null))
       return;
     this.m_ItemsReturnedObj.SetActive(true);
   }
 
   private void OnPrototypeAwarded(int id)
   {
-    if (!this.gameObject.activeInHierarchy || !((UnityEngine.Object) this.m_ItemsAwardedObj != (UnityEngine.Object) null))
+    if (!this.gameObject.activeInHierarchy || !(this.m_ItemsAwardedObj != null))
       return;
     this.m_ItemsAwardedObj.SetActive(true);
   }

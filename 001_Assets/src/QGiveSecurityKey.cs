@@ -26,7 +26,7 @@ public class QGiveSecurityKey : QBase, IQ_RewardDescription
   {
     string empty = string.Empty;
     ProgressionManager progressionManager = ProgressionManager.Get();
-    string str = empty + TextManager.GetLoc("SECURITYKEY_AWARD_DESC_" + (object) this.m_SecurityKey) + " : " + (!progressionManager.HasKey(this.m_SecurityKey) ? TextManager.GetLoc("NOTACQUIRED") : TextManager.GetLoc("ACQUIRED"));
+    string str = empty + TextManager.GetLoc("SECURITYKEY_AWARD_DESC_" + this.m_SecurityKey) + " : " + (!progressionManager.HasKey(this.m_SecurityKey) ? TextManager.GetLoc("NOTACQUIRED") : TextManager.GetLoc("ACQUIRED"));
     if (str.Length > 0)
       str = "\n<HIGHLIGHT>" + str + "</HIGHLIGHT>";
     return str;

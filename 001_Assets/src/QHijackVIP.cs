@@ -14,14 +14,14 @@ public class QHijackVIP : QBase
   /// </summary>
   private void Awake()
   {
-    Transform transform = ((Component) this).transform.parent;
-    if ((UnityEngine.Object) this.m_AIEntityOwner != (UnityEngine.Object) null)
+    Transform transform = this.transform.parent;
+    if (this.m_AIEntityOwner != null)
       transform = this.m_AIEntityOwner;
-    while (this.m_AIEntityOwnerInterface == null && (UnityEngine.Object) transform != (UnityEngine.Object) null)
+    while (this.m_AIEntityOwnerInterface == null && transform != null)
     {
-      if ((UnityEngine.Object) transform.GetComponent<QuestElement>() != (UnityEngine.Object) null)
+      if (transform.GetComponent<QuestElement>() != null)
       {
-        transform = (Transform) null;
+        transform = null;
       }
       else
       {
@@ -31,7 +31,7 @@ public class QHijackVIP : QBase
     }
     if (this.m_AIEntityOwnerInterface != null)
       return;
-    Debug.LogError((object) ("QHijackVIP has no reference to an entity to release.: " + ((UnityEngine.Object) this).name), (UnityEngine.Object) ((Component) this).transform);
+    Debug.LogError("QHijackVIP has no reference to an entity to release.: " + this.name, this.transform);
   }
 
   /// <summary>
@@ -53,9 +53,9 @@ public class QHijackVIP : QBase
     foreach (AgentAI agentAi in AgentAI.GetAgents())
     {
       StateTalk fromThisState = agentAi.m_Stack.Find<StateTalk>(false);
-      if (fromThisState != null && (UnityEngine.Object) fromThisState.TalkTargetAi == (UnityEngine.Object) hijackee)
-        return (AIEntity) agentAi;
+      if (fromThisState != null && fromThisState.TalkTargetAi == hijackee)
+        return agentAi;
     }
-    return (AIEntity) null;
+    return null;
   }
 }

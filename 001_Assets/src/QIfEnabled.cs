@@ -17,7 +17,7 @@ public class QIfEnabled : QBase
   /// </summary>
   protected override void PerformAction()
   {
-    if (!((UnityEngine.Object) this.m_Target != (UnityEngine.Object) null))
+    if (!(this.m_Target != null))
       return;
     bool flag = this.m_ActiveType == QIfEnabled.ActiveType.active && this.m_Target.activeSelf || this.m_ActiveType == QIfEnabled.ActiveType.activeInHierarchy && this.m_Target.activeInHierarchy;
     this.m_TrueObj.SetActive(flag);

@@ -25,7 +25,7 @@ public class QOnLoadSave : QBase
   public IEnumerator ActivateChildren()
   {
     // Waits one frame so the children are turned on after the rest of the load has run.
-    yield return (object) null;
+    yield return null;
     foreach (Component component in this.transform)
       component.gameObject.SetActive(true);
   }

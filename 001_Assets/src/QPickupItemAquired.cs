@@ -15,7 +15,7 @@ public class QPickupItemAquired : QBase, IQ_GetAIEntity, IQ_Destructable, QRemov
 
   public override QBase.QSave ToSave()
   {
-    return (QBase.QSave) new QPickupItemAquired.SaveQPickupItemAquired((QBase) this);
+    return new QPickupItemAquired.SaveQPickupItemAquired(this);
   }
 
   public override void FromSave(QBase.QSave a)
@@ -40,14 +40,14 @@ public class QPickupItemAquired : QBase, IQ_GetAIEntity, IQ_Destructable, QRemov
     // With no location set, walks up the parents for a QSelectLocation and stops at the first
     // QuestElement. If none is found, the next line throws.
     base.PerformAction();
-    if ((UnityEngine.Object) this.m_ItemLocation == (UnityEngine.Object) null)
+    if (this.m_ItemLocation == null)
     {
-      Transform transform = ((Component) this).transform.parent;
-      while ((UnityEngine.Object) transform != (UnityEngine.Object) null && (UnityEngine.Object) this.m_ItemLocation == (UnityEngine.Object) null)
+      Transform transform = this.transform.parent;
+      while (transform != null && this.m_ItemLocation == null)
       {
-        if ((UnityEngine.Object) transform.GetComponent<QuestElement>() != (UnityEngine.Object) null)
+        if (transform.GetComponent<QuestElement>() != null)
         {
-          transform = (Transform) null;
+          transform = null;
         }
         else
         {
@@ -58,7 +58,7 @@ public class QPickupItemAquired : QBase, IQ_GetAIEntity, IQ_Destructable, QRemov
     }
     BasicInteractable interactionForIndex = this.m_ItemLocation.GetPickupInteraction(this.m_ItemIndex);
     this.AssignPickup(interactionForIndex);
-    Manager.GetQuestManager().UpdateNetworkedQuestBit((QBase) this, true);
+    Manager.GetQuestManager().UpdateNetworkedQuestBit(this, true);
   }
 
   /// <summary>
@@ -68,23 +68,23 @@ public class QPickupItemAquired : QBase, IQ_GetAIEntity, IQ_Destructable, QRemov
   public void AssignPickup(BasicInteractable pickup)
   {
     this.m_Pickup = pickup;
-    if ((UnityEngine.Object) this.m_Pickup != (UnityEngine.Object) null)
+    if (this.m_Pickup != null)
     {
       this.m_Pickup.gameObject.SetActive(true);
       this.m_Pickup.InteractionEndEvent += new BasicInteractable.OnInteractionEndEventDelegate(this.OnInteractionEndEvent);
     }
-    QuestElement parentQuestElement = QuestElement.FindParentQuestElement(((Component) this).transform);
+    QuestElement parentQuestElement = QuestElement.FindParentQuestElement(this.transform);
     if (this.m_AddToPingList)
       parentQuestElement.UpdatePings();
-    if ((UnityEngine.Object) this.m_Pickup != (UnityEngine.Object) null)
+    if (this.m_Pickup != null)
     {
       QuestReference component = this.m_Pickup.GetComponent<QuestReference>();
-      if (!(bool) ((UnityEngine.Object) component))
+      if (!(bool) component)
         return;
       component.QuestElement = parentQuestElement;
     }
     else
-      Debug.LogError((object) " null m_Pickup in QPickupItemAquired");
+      Debug.LogError(" null m_Pickup in QPickupItemAquired");
   }
 
   private void OnInteractionEndEvent(BasicInteractable bi, AIEntity aie)
@@ -106,24 +106,24 @@ public class QPickupItemAquired : QBase, IQ_GetAIEntity, IQ_Destructable, QRemov
   /// </summary>
   protected virtual void Stop()
   {
-    if (!((UnityEngine.Object) this.m_Pickup != (UnityEngine.Object) null))
+    if (!(this.m_Pickup != null))
       return;
     this.m_Pickup.InteractionEndEvent -= new BasicInteractable.OnInteractionEndEventDelegate(this.OnInteractionEndEvent);
     this.m_Pickup.gameObject.SetActive(false);
-    this.m_Pickup = (BasicInteractable) null;
+    this.m_Pickup = null;
     if (this.m_AddToPingList)
     {
       this.m_AddToPingList = false;
-      QuestElement parentQuestElement = QuestElement.FindParentQuestElement(((Component) this).transform);
+      QuestElement parentQuestElement = QuestElement.FindParentQuestElement(this.transform);
       parentQuestElement.UpdatePings();
     }
   }
 
   public Transform GetPing()
   {
-    if (this.m_AddToPingList && (UnityEngine.Object) this.m_Pickup != (UnityEngine.Object) null)
-      return ((Component) this.m_Pickup).transform;
-    return (Transform) null;
+    if (this.m_AddToPingList && this.m_Pickup != null)
+      return this.m_Pickup.transform;
+    return null;
   }
 
   public void AddPings()
@@ -148,10 +148,10 @@ public class QPickupItemAquired : QBase, IQ_GetAIEntity, IQ_Destructable, QRemov
   /// </summary>
   public string FilterDescription(string str)
   {
-    if ((UnityEngine.Object) this.m_entityThatPickedUpThePackage != (UnityEngine.Object) null)
+    if (this.m_entityThatPickedUpThePackage != null)
     {
-      Identity component = ((Component) this.m_entityThatPickedUpThePackage).GetComponent<Identity>();
-      if ((UnityEngine.Object) component != (UnityEngine.Object) null)
+      Identity component = this.m_entityThatPickedUpThePackage.GetComponent<Identity>();
+      if (component != null)
         return component.FilterText(str, false);
     }
     return str;

@@ -19,12 +19,12 @@ public class QPlayAudio : QBase
 
   public IEnumerator PlayAudio()
   {
-    yield return (object) new WaitForSeconds(this.m_DelayBeforeStart);
-    if ((UnityEngine.Object) this.m_SectrAudioCue != (UnityEngine.Object) null)
+    yield return new WaitForSeconds(this.m_DelayBeforeStart);
+    if (this.m_SectrAudioCue != null)
     {
       SECTR_AudioCueInstance instance = SECTR_AudioSystem.Play(this.m_SectrAudioCue, new Vector3(), false);
       while (instance.Active)
-        yield return (object) null;
+        yield return null;
     }
     foreach (Component component in this.transform)
       component.gameObject.SetActive(true);

@@ -19,7 +19,7 @@ public class QPurchaseInfo : QBase, IQ_GetDescriptions_NEW, IQ_Purchasable
 
   public override QBase.QSave ToSave()
   {
-    return (QBase.QSave) new QPurchaseInfo.SaveQPurchaseInfo((QBase) this);
+    return new QPurchaseInfo.SaveQPurchaseInfo(this);
   }
 
   public override void FromSave(QBase.QSave a)
@@ -28,7 +28,7 @@ public class QPurchaseInfo : QBase, IQ_GetDescriptions_NEW, IQ_Purchasable
     if (a is QPurchaseInfo.SaveQPurchaseInfo)
       this.m_HasBeenPurchased = ((QPurchaseInfo.SaveQPurchaseInfo) a).m_HasBeenPurchased;
     else
-      Debug.LogWarning((object) ("Trying to load SaveQPurchaseInfo with invalid info: " + a.ToString()));
+      Debug.LogWarning("Trying to load SaveQPurchaseInfo with invalid info: " + a.ToString());
   }
 
   private void Awake()
@@ -49,7 +49,7 @@ public class QPurchaseInfo : QBase, IQ_GetDescriptions_NEW, IQ_Purchasable
   {
     if (Manager.GetNetworkManager().IsMultiplayerActive() && !Manager.GetNetworkManager().IsMultiplayerServer())
     {
-      ((Component) Manager.GetNetworkManager().PlayerManager.GetLocalPlayer()).GetComponent<SrQuestManagerPlayer>().PurchaseInfo(this);
+      Manager.GetNetworkManager().PlayerManager.GetLocalPlayer().GetComponent<SrQuestManagerPlayer>().PurchaseInfo(this);
       return false;
     }
     // Nothing changes when the funds cannot be taken.
@@ -98,9 +98,9 @@ public class QPurchaseInfo : QBase, IQ_GetDescriptions_NEW, IQ_Purchasable
   private string TranslateDescription(string token)
   {
     string str = TextManager.GetLoc(token);
-    if ((UnityEngine.Object) this.m_Location != (UnityEngine.Object) null)
+    if (this.m_Location != null)
       str = this.m_Location.FilterDescription(str, -1);
-    if ((UnityEngine.Object) this.m_VIP != (UnityEngine.Object) null)
+    if (this.m_VIP != null)
       str = this.m_VIP.FilterDescription(str);
     string input = TextManager.GenericFiltering(str);
     return input;

@@ -16,13 +16,13 @@ public class QRelayBeaconActivated : QBase, IQ_Destructable
   /// </summary>
   private void Awake()
   {
-    if ((UnityEngine.Object) this.GetComponent<Assets.Scripts.Messaging.DistrictGroup>() == (UnityEngine.Object) null)
+    if (this.GetComponent<Assets.Scripts.Messaging.DistrictGroup>() == null)
       this.m_District = Assets.Scripts.Messaging.DistrictGroup.SearchParentsForDistrict(this.transform);
     else
       this.m_District = this.GetComponent<Assets.Scripts.Messaging.DistrictGroup>().m_District;
     if (this.m_District != District.NONE)
       return;
-    Debug.LogError((object) "Quest element does not have a valid district.", (UnityEngine.Object) this.transform);
+    Debug.LogError("Quest element does not have a valid district.", this.transform);
   }
 
   protected override bool ReactivateOnLoad()
