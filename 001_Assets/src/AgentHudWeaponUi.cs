@@ -86,7 +86,7 @@ public class AgentHudWeaponUi : MonoBehaviour, IToolTipQuery
     private uint NID
     {
         // A missing entity maps to 0, so client requests are never built from a null entity.
-        get { return (uint) (Entity == null ? 0 : Entity.GetNID()); }
+        get { return Entity == null ? 0 : Entity.GetNID(); }
     }
 
 

@@ -56,7 +56,7 @@ public class BI_DistrictConnection : MonoBehaviour, BasicInteractable.IBasicInte
         bool aiThere = true;
         foreach (AgentAI aai in AgentAI.GetAgents())
         {
-            AIEntity agentAIE = (AIEntity)aai;
+            AIEntity agentAIE = aai;
             if (!m_PlayerEntities.Contains(agentAIE))
             {
                 aiThere = false;

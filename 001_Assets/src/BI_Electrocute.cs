@@ -91,7 +91,7 @@ public class BI_Electrocute : MonoBehaviour, BasicInteractable.IBasicInteractabl
         // still happen.
         if (electrocutionModifier > 0)
         {
-            Health health = ((Component)aie).GetComponent<Health>();
+            Health health = aie.GetComponent<Health>();
             if (health != null)
             {
                 UID uid = GetComponent<UID>();

@@ -983,7 +983,7 @@ public class AbilityWorldScan : Ability
     public void OnAiEntityUpdate(AIEntity aiEntityUpdate)
     {
         // Both sides are squared, so no square root is taken for each entity on each update.
-        if (ValidScanTarget(aiEntityUpdate) && ((float)m_RadiusSquared > (aiEntityUpdate.transform.position - m_Owner.transform.position).sqrMagnitude))
+        if (ValidScanTarget(aiEntityUpdate) && (m_RadiusSquared > (aiEntityUpdate.transform.position - m_Owner.transform.position).sqrMagnitude))
         {
             PerformFacialRecongition(aiEntityUpdate.m_UID);
         }

@@ -20,7 +20,7 @@ public class ColorBlockValue : MonoBehaviour {
     /// One slot per ColorNames value, indexed by the enum's integer value, so the enum values must
     /// stay 0 to 3 in order.
     /// </summary>
-    [SerializeField] [HideInInspector] protected string[] m_ColorStyleIds = new string[(int) System.Enum.GetValues(typeof (ColorNames)).Length];
+    [SerializeField] [HideInInspector] protected string[] m_ColorStyleIds = new string[System.Enum.GetValues(typeof (ColorNames)).Length];
 
     public float FadeDuration { get { return m_FadeDuration; } set { m_FadeDuration = value; } }
     public float ColorMultiplier { get { return m_ColorMultiplier; } set { m_ColorMultiplier = value; } }

@@ -163,7 +163,7 @@ public class CompoundArea : MonoBehaviour, ILoadSave
 		{
 			foreach (Transform item in base.transform)
 			{
-				if (((UnityEngine.Object)item).name.Equals("Streets_HQ"))
+				if (item.name.Equals("Streets_HQ"))
 				{
 					CompoundArea component = item.GetComponent<CompoundArea>();
 					if (!m_Areas.Contains(component))
@@ -179,7 +179,7 @@ public class CompoundArea : MonoBehaviour, ILoadSave
 		}
 		foreach (Transform item2 in base.transform)
 		{
-			if (((UnityEngine.Object)item2).name.Equals("Compound_B_facilityMain"))
+			if (item2.name.Equals("Compound_B_facilityMain"))
 			{
 				CompoundArea component2 = item2.GetComponent<CompoundArea>();
 				if (!m_Areas.Contains(component2))

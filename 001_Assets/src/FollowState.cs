@@ -115,7 +115,7 @@ public class FollowState : State , IRemoveListener ,  ILoadSaveState
 	{
 		if (UnityEngine.Networking.NetworkServer.active)
 		{
-			m_AIEntity.CallRpcIDFollowState(m_NID, (uint)(m_Follow==null?0:m_Follow.GetComponent<UID>().GetNID()), m_Offset, m_AlwaysWalk,m_AddedToParentSPG);
+			m_AIEntity.CallRpcIDFollowState(m_NID, m_Follow==null?0:m_Follow.GetComponent<UID>().GetNID(), m_Offset, m_AlwaysWalk,m_AddedToParentSPG);
 			m_Networked = true;
 		}
 	}

@@ -13,7 +13,7 @@ public class GameTime : MonoBehaviour
 		if (_ptr == null)
 		{
 			GameObject go = new GameObject("__GameTime");
-			_ptr = (GameTime)go.AddComponent<GameTime>();
+			_ptr = go.AddComponent<GameTime>();
 		}
 		return _ptr;
 	}

@@ -17,7 +17,7 @@ public class GoToTransform : State, IRemoveListener
 		if (NetworkServer.active && _networkSendToClients)
 		{
 			m_AIEntity.m_RandomFailValue = Random.value;
-			m_AIEntity.CallRpcIDGoToTransform(m_NID,(_target!=null)?(uint)_target.GetComponent<UID>().GetNID():0 , _range, _renavDiff, _offset, moveType, _PauseWhenTargetTurns, m_AIEntity.m_RandomFailValue, m_Owner.position, m_Owner.eulerAngles.y, GetOwnerEnergy(), _runIfDistanceGreaterThan);
+			m_AIEntity.CallRpcIDGoToTransform(m_NID,(_target!=null)?_target.GetComponent<UID>().GetNID():0 , _range, _renavDiff, _offset, moveType, _PauseWhenTargetTurns, m_AIEntity.m_RandomFailValue, m_Owner.position, m_Owner.eulerAngles.y, GetOwnerEnergy(), _runIfDistanceGreaterThan);
 			m_Networked = true;
 		}
 
@@ -110,7 +110,7 @@ public class GoToTransform : State, IRemoveListener
 
 			// Resends the same creation RPC with the stored arguments and the owner's current
 			// pose, so clients can rebuild this state.
-			m_AIEntity.CallRpcIDGoToTransform(m_NID, (m_Target!=null) ? (uint)m_Target.GetComponent<UID>().GetNID() : 0, m_DestRange, m_RenavError, m_Offset, m_MoveType, m_PauseWhenTargetTurns, m_AIEntity.m_RandomFailValue, m_Owner.position, m_Owner.eulerAngles.y, GetOwnerEnergy(), m_RunifDIstanceGreaterThan);
+			m_AIEntity.CallRpcIDGoToTransform(m_NID, (m_Target!=null) ? m_Target.GetComponent<UID>().GetNID() : 0, m_DestRange, m_RenavError, m_Offset, m_MoveType, m_PauseWhenTargetTurns, m_AIEntity.m_RandomFailValue, m_Owner.position, m_Owner.eulerAngles.y, GetOwnerEnergy(), m_RunifDIstanceGreaterThan);
 		}
 	}
 	/// <summary>

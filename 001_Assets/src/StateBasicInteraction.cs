@@ -67,7 +67,7 @@ public class StateBasicInteraction : State, Abilities.IAbilitiesToAllowQuery, UI
 					// The random value goes to the animator and into the RPC. This gives server
 					// and clients the same variant and the same derived duration.
 					m_AIEntity.SetAnimValueFloat(AIEntity.m_APRandom, m_LocalRand, true);
-					m_AIEntity.CallRpcIDStateBasicInteraction(m_NID, (uint)((_target != null) ? _target.GetComponent<UID>().GetSUID() : 0),
+					m_AIEntity.CallRpcIDStateBasicInteraction(m_NID, (_target != null) ? _target.GetComponent<UID>().GetSUID() : 0,
 						teleportToStart, moveType, new NetworkData(this, -1),
 						this.m_Owner.position, m_Owner.eulerAngles.y);
 					m_Networked = true;
@@ -331,7 +331,7 @@ public class StateBasicInteraction : State, Abilities.IAbilitiesToAllowQuery, UI
 			// point. -1 means none was allocated.
 			NetworkData nd = new NetworkData(this, m_iData != null ? m_iData.m_Index : -1);	
 
-			m_AIEntity.CallRpcIDStateBasicInteraction(m_NID, (uint)((m_Target != null) ? m_Target.GetComponent<UID>().GetSUID() : 0)
+			m_AIEntity.CallRpcIDStateBasicInteraction(m_NID, (m_Target != null) ? m_Target.GetComponent<UID>().GetSUID() : 0
 				                                          , m_TeleportToStart, m_MoveType, nd, m_Owner.position, m_Owner.eulerAngles.y);
 			m_Networked = true;
 		}

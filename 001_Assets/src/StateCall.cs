@@ -302,7 +302,7 @@ public class StateCall : State
         nextReinforcementsCall += m_StealthOffset * Mathf.Clamp01(pStealthVsCombat * -1.0f);
         nextReinforcementsCall -= m_CombatOffset * Mathf.Clamp01(pStealthVsCombat);
 
-        SquadManager.Get().AddSquadEventFuture(uid, (int)groupID,
+        SquadManager.Get().AddSquadEventFuture(uid, groupID,
             SquadEvents.CALLED_REINFORCEMENTS, nextReinforcementsCall);
     }
 

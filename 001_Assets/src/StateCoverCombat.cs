@@ -499,7 +499,7 @@ public class StateCoverCombat : State
 		{
 			if (DebugOptions.ms_DebugEnabled)
 			{
-				Log(((UnityEngine.Object)m_AIEntity).name + "Controllable exit cover combat no children");
+				Log(m_AIEntity.name + "Controllable exit cover combat no children");
 			}
 			return false;
 		}

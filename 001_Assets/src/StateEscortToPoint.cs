@@ -15,7 +15,7 @@ public class StateEscortToPoint : State
 		{
 			// The server mirrors this state to clients by network id; a null target is sent as id
 			// 0.
-			this.m_AIEntity.CallRpcIDStateEscortToPoint(this.m_NID, (!(_target == null)) ? ((uint)_target.m_UID.GetNID()) : 0u, _radius);
+			this.m_AIEntity.CallRpcIDStateEscortToPoint(this.m_NID, (!(_target == null)) ? _target.m_UID.GetNID() : 0u, _radius);
 			this.m_Networked = true;
 		}
 		this.m_ArrestGroup = _arrestGroup;

@@ -23,7 +23,7 @@ public class StateHackTarget : State
         if (NetworkServer.active)
         {
             // netId 0 is sent when there is no target.
-            m_AIEntity.CallRpcIDStateHackTarget(m_NID, (uint)(_target == null ? 0 : _target.GetComponent<NetworkIdentity>().netId.Value), _hackerLevel, _hackTimeMultiplier);
+            m_AIEntity.CallRpcIDStateHackTarget(m_NID, _target == null ? 0 : _target.GetComponent<NetworkIdentity>().netId.Value, _hackerLevel, _hackTimeMultiplier);
             m_Networked = true;
         }
 

@@ -102,7 +102,7 @@ public class StateInCover : State
                 {
                     if ( m_AIEntity.GetWeapon() != null )
                     {
-                        Log(((Object)m_Owner).name + " went into return shoot so force" + ((Object)_msg.m_Source).name +" "+ Time.timeSinceLevelLoad);
+                        Log(m_Owner.name + " went into return shoot so force" + _msg.m_Source.name +" "+ Time.timeSinceLevelLoad);
                         PopOut(_msg.m_Source);
                         return true;
                     }
@@ -166,7 +166,7 @@ public class StateInCover : State
                 {
                     // this means we popped out without checking direction we need to adjust our position
                     Log(GetName()+" Consider shoot at transform No Children popOut");
-                    Log(((Object)m_Owner).name + " went into FORCE shoot" + ((Object)_msg.m_Source).name +" " +Time.timeSinceLevelLoad);
+                    Log(m_Owner.name + " went into FORCE shoot" + _msg.m_Source.name +" " +Time.timeSinceLevelLoad);
                     PopOut(_msg.m_Source, true);
                 }
                 else
@@ -254,7 +254,7 @@ public class StateInCover : State
     {
         if (DebugOptions.ms_DebugEnabled)
         {
-            Log(((Object)m_Owner).name + " On Resume " + _state + " cn "+m_AIEntity.m_CoverNode );
+            Log(m_Owner.name + " On Resume " + _state + " cn "+m_AIEntity.m_CoverNode );
         }
         
         if (m_AIEntity.m_CoverNode == null) {
@@ -273,7 +273,7 @@ public class StateInCover : State
 
             if ( DebugOptions.ms_DebugEnabled )
             {
-                LogError(((Object)m_Owner).name + " Slide to " + m_AIEntity.m_CoverNode.transform.position + 
+                LogError(m_Owner.name + " Slide to " + m_AIEntity.m_CoverNode.transform.position + 
                           " from " + m_Owner.position + " dist " + dist );
             }
             
@@ -291,10 +291,10 @@ public class StateInCover : State
             return null;
 
         // debug specific
-        if ( ((Object)m_Owner).name.Contains( AIWorld.Get().m_DebugName ) == false  )
+        if ( m_Owner.name.Contains( AIWorld.Get().m_DebugName ) == false  )
             return null;
 
-        List<LastSeenInfo> lsInfo = FactionManager.GetFaction( m_AIEntity.m_Group ).GetLastSeenNearestEnemyPositionList( ((Component)m_AIEntity).transform.position, 50.0f, 180.0f );
+        List<LastSeenInfo> lsInfo = FactionManager.GetFaction( m_AIEntity.m_Group ).GetLastSeenNearestEnemyPositionList( m_AIEntity.transform.position, 50.0f, 180.0f );
 
         if ( lsInfo != null && lsInfo.Count > 0 )
         {
@@ -410,7 +410,7 @@ public class StateInCover : State
         if ( lsinfo != null )
         {
             Vector3 lastSeenPos =  lsinfo.m_LastSeenPos;
-            float distToLastInfo = ( lastSeenPos - ((Component)m_Owner).transform.position ).magnitude;  
+            float distToLastInfo = ( lastSeenPos - m_Owner.transform.position ).magnitude;  
             if ( DebugOptions.ms_DebugEnabled ) 
             {
                 Log( " in cover ID:"+m_AIEntity.m_CoverNode.m_CoverID+ " dist to nearest " + distToLastInfo );
@@ -454,7 +454,7 @@ public class StateInCover : State
                 float dist = Utils.Dist( m_Owner, m_AIEntity.m_CoverNode.transform.position );
                 if (DebugOptions.ms_DebugEnabled)
                 {
-                    LogError(((Object)m_Owner).name + " Slide to " + m_AIEntity.m_CoverNode.transform.position + 
+                    LogError(m_Owner.name + " Slide to " + m_AIEntity.m_CoverNode.transform.position + 
                               " from " + m_Owner.position + " dist " + dist );
                 }
                 ForceStop(false);
@@ -464,7 +464,7 @@ public class StateInCover : State
         }
 
         if (DebugOptions.ms_DebugEnabled) {
-            Log(((Object)m_Owner).name + " child completed " + _state );
+            Log(m_Owner.name + " child completed " + _state );
         }
 
         if ( _state is StateCoverShoot )
@@ -479,7 +479,7 @@ public class StateInCover : State
                 m_TargetIsPos = false;
             }
             if (DebugOptions.ms_DebugEnabled) {
-                Log(((Object)m_Owner).name + "return to this cover state m_AnimCoverStatePrev " +m_AnimCoverStatePrev);
+                Log(m_Owner.name + "return to this cover state m_AnimCoverStatePrev " +m_AnimCoverStatePrev);
             }
             // Restores the cover pose saved before a wrong-side shot cleared it to 0.
             m_AIEntity.SetAnimValueInt( AIEntity.m_APcoverState, m_AnimCoverStatePrev, true);

@@ -458,7 +458,7 @@ public class StateLocomotion : INavAgent
 
 		if(m_Angle > 0.01f)
 			{
-			direction = m_Angle / (float) Mathf.PI;
+			direction = m_Angle / Mathf.PI;
             if(cross.y < 0)
                 {
                 direction = -direction;
@@ -495,7 +495,7 @@ public class StateLocomotion : INavAgent
 
         if (applyTurn)
 			{
-			float maxTurnPerSecond = m_AIEntity.m_MaxTurnPerSecond/180*(float)(Mathf.PI)*Time.deltaTime;
+			float maxTurnPerSecond = m_AIEntity.m_MaxTurnPerSecond/180*Mathf.PI*Time.deltaTime;
             if(info.IsTag("walk") || info.IsTag("sprint")) //hack hard code magic number for automated aiming,why so big?
                 {
                 maxTurnPerSecond *= 200;
@@ -515,14 +515,14 @@ public class StateLocomotion : INavAgent
                 m_Angle=-m_Angle;
 				}
 
-            Quaternion rotation = Quaternion.AngleAxis(m_Angle*(180/(float) Mathf.PI),Vector3.up);
+            Quaternion rotation = Quaternion.AngleAxis(m_Angle*(180/Mathf.PI),Vector3.up);
 			{
 				transform.rotation = transform.rotation*rotation;
                 if (DebugOptions.ms_DebugEnabled)
                     {
                     DEBUG_text.SetText(DebugPage.Locomotion, transform, "SetDirectionAndTurnForDest:Fixed Rotate " + m_Angle, true);
                     }
-                m_PhysicalRotationCumlative += (m_Angle * (180 / (float)Mathf.PI));
+                m_PhysicalRotationCumlative += (m_Angle * (180 / Mathf.PI));
                 if (DebugOptions.ms_DebugNavEnabled)
                     {
 					Log("SetDirectionAndTurnForDest radians:" + m_Angle);
@@ -974,7 +974,7 @@ public class StateLocomotion : INavAgent
         // gives 0.5, and the sign comes from the y of the cross product.
         if (Mathf.Abs(m_Angle) > 0.01f)
             {
-            direction = m_Angle / (float)Mathf.PI;
+            direction = m_Angle / Mathf.PI;
             if (cross.y < 0)
                 {
                 direction = -direction;
@@ -996,7 +996,7 @@ public class StateLocomotion : INavAgent
             {
             // Converts the degrees-per-second setting into radians for this frame. For example,
             // 180 deg/s at 60 fps gives about 0.052 rad, doubled here to about 0.105.
-            float maxTurnPerSecond = m_AIEntity.m_MaxTurnPerSecond / 180 * (float)(Mathf.PI) * Time.deltaTime;
+            float maxTurnPerSecond = m_AIEntity.m_MaxTurnPerSecond / 180 * Mathf.PI * Time.deltaTime;
             //if we are allowed to turn by our anim,(just the turn counter vraible), we can turn a bit sharper
 
             maxTurnPerSecond *= 2;
@@ -1042,13 +1042,13 @@ public class StateLocomotion : INavAgent
             // deltaTime.
             if(applyLeanEnabled && _remainingDistance > 3 * Time.deltaTime  || m_UsedCachedCorner)
                 {
-                Quaternion rot = Quaternion.AngleAxis(m_Angle * (180 / (float)Mathf.PI), Vector3.up);
+                Quaternion rot = Quaternion.AngleAxis(m_Angle * (180 / Mathf.PI), Vector3.up);
                 if (DebugOptions.ms_DebugEnabled)
                     {
-                    Log(" phyical rotate (lean) (deg) " + (m_Angle *(180 / (float)Mathf.PI)));
+                    Log(" phyical rotate (lean) (deg) " + (m_Angle *(180 / Mathf.PI)));
                     }
                 transform.rotation = transform.rotation * rot;
-                m_PhysicalRotationCumlative += (m_Angle * (180 / (float)Mathf.PI));
+                m_PhysicalRotationCumlative += (m_Angle * (180 / Mathf.PI));
                 if (DebugOptions.ms_DebugEnabled && DebugOptions.ms_DebugNavEnabled && m_NavStatus == NavStatus.STOPPING)
                     {
                     Log("Stopping: SetRotationAndLean Perform a physics Rotate Delta angle " + m_Angle + " lean " + m_Lean + " steer dir " + _steerDir);
@@ -2972,7 +2972,7 @@ public class StateLocomotion : INavAgent
         if (m_NavQueued || elapsedNav < 0.2f)
         {
             //ignore height difference
-            Vector3 deltaD = m_NavDestination-((Component)m_Owner).transform.position;
+            Vector3 deltaD = m_NavDestination-m_Owner.transform.position;
             deltaD.y = 0;
 
             if (DebugOptions.ms_DebugEnabled)
@@ -2986,7 +2986,7 @@ public class StateLocomotion : INavAgent
             {
 
             //ignore height difference
-            Vector3 deltaD = m_NavDestination - ((Component)transform).transform.position;
+            Vector3 deltaD = m_NavDestination - transform.transform.position;
             deltaD.y = 0;
             return deltaD.magnitude;
             }
@@ -3025,7 +3025,7 @@ public class StateLocomotion : INavAgent
             }
         }
 
-        Vector3 deltaD2 = m_NavAgent.pathEndPosition - ((Component)transform).transform.position;
+        Vector3 deltaD2 = m_NavAgent.pathEndPosition - transform.transform.position;
         deltaD2.y = 0;
         float realDist = deltaD2.magnitude;
         if (realDist > reaminingTemp)
@@ -3154,7 +3154,7 @@ public class StateLocomotion : INavAgent
         {
             if (DebugOptions.ms_DebugEnabled)
             {
-                Log(((Component)m_AIEntity).name + "zero length delta " + dir);
+                Log(m_AIEntity.name + "zero length delta " + dir);
             }
         }
         if (DebugOptions.ms_DebugEnabled)
@@ -3240,7 +3240,7 @@ public class StateLocomotion : INavAgent
         {
             if (DebugOptions.ms_DebugEnabled)
             {
-                Log(((Component)m_AIEntity).name + "zero length delta " + dir);
+                Log(m_AIEntity.name + "zero length delta " + dir);
             }
         }
 

@@ -17,7 +17,7 @@ public class StateLookAt : State
         if( NetworkServer.active )
         {
             // The server mirrors this state to clients; a null target is sent as id 0.
-            m_AIEntity.CallRpcIDStateLookAt( m_NID, _target == null ? 0 : (uint)_target.GetComponent<UID>().GetNID(), _time, _thenFlee );
+            m_AIEntity.CallRpcIDStateLookAt( m_NID, _target == null ? 0 : _target.GetComponent<UID>().GetNID(), _time, _thenFlee );
             m_Networked = true;
         }
 

@@ -96,7 +96,7 @@ public class StateMeleeAttack : State
 		{
 			// A null target is sent to clients as NID 0. The lines after this read _target without
 			// a null check, so _target must not be null.
-			m_AIEntity.CallRpcIDStateMeleeAttack(m_NID, (uint) ((_target != null) ? _target.m_UID.GetNID() : (uint)0), _damage);
+			m_AIEntity.CallRpcIDStateMeleeAttack(m_NID, (_target != null) ? _target.m_UID.GetNID() : 0, _damage);
 			m_Networked = true;
 		}
 		m_Target = _target.m_UID;

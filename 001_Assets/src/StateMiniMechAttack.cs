@@ -42,7 +42,7 @@ public class StateMiniMechAttack : State
         {
             // A null target is sent to clients as netId 0. The lines after this read _target
             // without a null check, so _target must not be null.
-            m_AIEntity.CallRpcIDStateMiniMechAttack(m_NID, (uint) ((_target != null) ? _target.GetComponent<NetworkIdentity>().netId.Value : 0));
+            m_AIEntity.CallRpcIDStateMiniMechAttack(m_NID, (_target != null) ? _target.GetComponent<NetworkIdentity>().netId.Value : 0);
             m_Networked = true;
         }
 

@@ -23,7 +23,7 @@ public class StateMiniMechExplosiveAttack : State
     {
         if (NetworkServer.active)
         {
-            m_AIEntity.CallRpcIDStateMiniMechExplosiveAttack(m_NID, (uint) ((_target != null) ? _target.GetComponent<NetworkIdentity>().netId.Value : 0));
+            m_AIEntity.CallRpcIDStateMiniMechExplosiveAttack(m_NID, (_target != null) ? _target.GetComponent<NetworkIdentity>().netId.Value : 0);
             m_Networked = true;
         }
 

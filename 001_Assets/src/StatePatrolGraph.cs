@@ -19,7 +19,7 @@ public class StatePatrolGraph : State, ILoadSaveState
 	{
 		if (NetworkServer.active && this.m_AIEntity != null)
 		{
-			this.m_AIEntity.CallRpcIDStatePatrolGraph(this.m_NID, (uint)((_dest != null) ? _dest.m_UID.GetID() : 0U), (uint)((_prev != null) ? _prev.m_UID.GetID() : 0U), _canInvestigate, _civ, false);
+			this.m_AIEntity.CallRpcIDStatePatrolGraph(this.m_NID, (_dest != null) ? _dest.m_UID.GetID() : 0U, (_prev != null) ? _prev.m_UID.GetID() : 0U, _canInvestigate, _civ, false);
 			this.m_Networked = true;
 		}
 		this.m_Owner = _owner;
@@ -122,7 +122,7 @@ public class StatePatrolGraph : State, ILoadSaveState
 	{
 		if (NetworkServer.active && this.m_Networked)
 		{
-			this.m_AIEntity.CallRpcIDStatePatrolGraph(this.m_NID, (uint)((this.m_Goto != null) ? this.m_Goto.m_UID.GetID() : 0U), (uint)((this.m_Prev != null) ? this.m_Prev.m_UID.GetID() : 0U), this.m_CanInvestigate, this.m_Civilian, this.m_WaitForFollowers);
+			this.m_AIEntity.CallRpcIDStatePatrolGraph(this.m_NID, (this.m_Goto != null) ? this.m_Goto.m_UID.GetID() : 0U, (this.m_Prev != null) ? this.m_Prev.m_UID.GetID() : 0U, this.m_CanInvestigate, this.m_Civilian, this.m_WaitForFollowers);
 			this.m_Networked = true;
 		}
 	}

@@ -21,7 +21,7 @@ public class StateReviveTarget : State
         if (NetworkServer.active)
         {
             // A null target is sent to clients as network ID 0.
-            m_AIEntity.CallRpcIDStateReviveTarget(m_NID, (uint)(healthTarget == null ? 0 : healthTarget.GetComponent<UID>().GetNID()), _sprint);
+            m_AIEntity.CallRpcIDStateReviveTarget(m_NID, healthTarget == null ? 0 : healthTarget.GetComponent<UID>().GetNID(), _sprint);
             m_Networked = true;
         }
 

@@ -331,7 +331,7 @@ public class StateStack
         List<State> states = new List<State>();
         int layer = (int)_newState.m_Layer;
 
-        StackList<State> ss = m_States[(int)layer];
+        StackList<State> ss = m_States[layer];
         foreach (State cs in ss)
         {
             if (cs.EvictFor(_newState))

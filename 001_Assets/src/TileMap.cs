@@ -644,8 +644,8 @@ public class TileMap : MonoBehaviour
                 int _mz = z + offsetZ;
                 // Integer division truncates toward zero here, unlike the floor used elsewhere, so
                 // for negative tiles it can pick a different chunk.
-                int bx = (int)((_mx) / LumpData.Columns);
-                int bz = (int)((_mz) / LumpData.Rows);
+                int bx = _mx / LumpData.Columns;
+                int bz = _mz / LumpData.Rows;
 
 				LumpData ld = GetLumpData(bx, bz);
                 if (ld != null && !ldl.Contains(ld))
@@ -986,8 +986,8 @@ public class TileMap : MonoBehaviour
 				int _mz = z + oz;
                 // Uses truncating division and % directly, which only matches the floor-based
                 // mapping for non-negative tiles.
-                int bx = (int)((_mx) / LumpData.Columns);
-                int bz = (int)((_mz) / LumpData.Rows);
+                int bx = _mx / LumpData.Columns;
+                int bz = _mz / LumpData.Rows;
     
                 if (GetLumpData(bx, bz) == null)
                 {

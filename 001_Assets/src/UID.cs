@@ -392,10 +392,10 @@ public class UID : MonoBehaviour, ITrackerQuery
   {
     long _snid;
     if (m_NetworkIdentity != null) {
-       _snid = (long)((long)m_NetworkIdentity.netId.Value << 1);
+       _snid = (long)m_NetworkIdentity.netId.Value << 1;
        _snid |= 1;
     } else {
-      _snid = (long)((long)m_StaticUniqueID << 1);
+      _snid = (long)m_StaticUniqueID << 1;
     }
     return _snid;
   }

@@ -721,7 +721,7 @@ public class ValrafenAI : AIEntity
 	{
 		if (!NetworkServer.active)
 		{
-			Debug.LogError((object)"Command CmdSetGunMode called on client.");
+			Debug.LogError("Command CmdSetGunMode called on client.");
 		}
 		else
 		{
@@ -733,7 +733,7 @@ public class ValrafenAI : AIEntity
 	{
 		if (!NetworkClient.active)
 		{
-			Debug.LogError((object)"Command function CmdSetGunMode called on server.");
+			Debug.LogError("Command function CmdSetGunMode called on server.");
 			return;
 		}
 		if (base.isServer)
@@ -756,7 +756,7 @@ public class ValrafenAI : AIEntity
 	{
 		if (!NetworkClient.active)
 		{
-			Debug.LogError((object)"RPC RpcSetGunMode called on server.");
+			Debug.LogError("RPC RpcSetGunMode called on server.");
 		}
 		else
 		{
@@ -768,7 +768,7 @@ public class ValrafenAI : AIEntity
 	{
 		if (!NetworkServer.active)
 		{
-			Debug.LogError((object)"RPC Function RpcSetGunMode called on client.");
+			Debug.LogError("RPC Function RpcSetGunMode called on client.");
 			return;
 		}
 		NetworkWriter networkWriter = new NetworkWriter();

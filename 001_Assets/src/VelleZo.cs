@@ -437,7 +437,7 @@ public static class VelleZo
         {
 			fpsString.Length = 0;
 			// For example, 30 frames summing to 1800 gives 60 FPS, which is 16.667 ms per frame.
-			float fps = (float)accum / frames;
+			float fps = accum / frames;
 			if ( fps < 10 )
 				fpsString.Append("<color=red>");
 			else if ( fps < 30 )

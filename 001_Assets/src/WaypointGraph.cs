@@ -46,7 +46,7 @@ public class WaypointGraph : NavGraph
             counter = 0;
             foreach (GraphNode wp in gn.m_Next)
             {
-                float dist = (((Component)gn).transform.position - ((Component)wp).transform.position).magnitude;
+                float dist = (gn.transform.position - wp.transform.position).magnitude;
 
                 cons[counter] = mapping[wp];
                 // Costs are distance times 100, rounded. For example, 2.5 units gives a cost of

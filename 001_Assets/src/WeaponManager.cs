@@ -75,7 +75,7 @@ public class WeaponManager : MonoBehaviour
         // A null template is logged but still returned, so the caller's spawn will fail on it.
         if (m_WeaponData[(int)type].m_Template == null)
         {
-            Debug.LogError("Weapon prefab is has not been set for type: " + ((WeaponType)type).ToString());
+            Debug.LogError("Weapon prefab is has not been set for type: " + type.ToString());
         }
         return m_WeaponData[(int)type].m_Template;
     }
