@@ -141,8 +141,7 @@ public class AbilityScrambler : Ability
     private bool PossibleScrambleTarget(AIEntity aie)
     {
         // Hijacked, allied, already scrambled, car and turret units are never targets.
-        bool flag = aie != null && !aie.m_UID.m_IsHijacked && !this.m_Owner.IsAlly(aie.m_UID) && !(aie is CarAI) && !(aie is TurretAI) && !aie.m_UID.m_IsScrambled;
-        if (!flag)
+        if (!(aie != null && !aie.m_UID.m_IsHijacked && !this.m_Owner.IsAlly(aie.m_UID) && !(aie is CarAI) && !(aie is TurretAI) && !aie.m_UID.m_IsScrambled))
         {
             return false;
         }

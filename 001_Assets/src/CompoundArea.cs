@@ -149,8 +149,7 @@ public class CompoundArea : MonoBehaviour, ILoadSave
 
 	public virtual SaveComponentBase CreateSave()
 	{
-		SaveCompoundArea result = new SaveCompoundArea(this);
-		return result;
+		return new SaveCompoundArea(this);
 	}
 
 	/// <summary>

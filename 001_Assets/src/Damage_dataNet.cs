@@ -43,8 +43,7 @@ public struct Damage_dataNet
 			return result;
 		}
 		set {
-			bool flag = value == Vector3.zero;
-			if (flag)
+			if (value == Vector3.zero)
 			{
 				this.m_KnockBackValue = 0u;
 			}
@@ -132,8 +131,7 @@ public struct Damage_dataNet
 			// One decimal kept. The cast truncates, so 2.35 becomes 23, reads back as 2.3 and logs
 			// the warning.
 			this.m_Radius = (int)(value * 10f);
-			bool flag = this.Radius != value;
-			if (flag)
+			if (this.Radius != value)
 			{
 				Debug.LogWarning("Net damage radius data truncated.");
 			}
@@ -247,8 +245,7 @@ public struct Damage_dataNet
 			this.RicochetAndDecals = _data.m_RicochetAndDecals;
 			this.SendMessage = _data.m_SendMessage;
 			this.HasDoneXp = _data.m_HasDoneXP;
-			bool flag2 = _data.m_Perp != null;
-			if (flag2)
+			if (_data.m_Perp != null)
 			{
 				this.m_NetPerp = _data.m_Perp.GetSNID();
 			}

@@ -1184,8 +1184,7 @@ public class ItemManager : MonoBehaviour
 		}
 		else if (flag4)
 		{
-			bool flag5 = this.PurchaseItem(itemData.m_ID);
-			if (flag5)
+			if (this.PurchaseItem(itemData.m_ID))
 			{
 				list = items.Add(itemData.m_ID, slotIndex, true, -1);
 				this.RemoveItem(itemData.m_ID);

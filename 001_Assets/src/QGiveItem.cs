@@ -227,9 +227,8 @@ public class QGiveItem : QBase, IQ_RewardDescription
       {
         int current = enumerator.Current;
         ItemManager.ItemData itemData = Manager.GetItemManager().GetItemData(current);
-        string str2 = empty;
         string loc = TextManager.GetLoc(!itemData.PlayerHasBlueprints && !itemData.PlayerHasPrototype && !itemData.IsResearching() ? "NOTACQUIRED" : "ACQUIRED");
-        empty = str2 + "\n" + str1 + itemData.m_LocName + " : " + loc + "\n";
+        empty = empty + "\n" + str1 + itemData.m_LocName + " : " + loc + "\n";
       }
     }
     using (List<int>.Enumerator enumerator = this.m_SpecificPrototypes.GetEnumerator())
@@ -238,9 +237,8 @@ public class QGiveItem : QBase, IQ_RewardDescription
       {
         int current = enumerator.Current;
         ItemManager.ItemData itemData = Manager.GetItemManager().GetItemData(current);
-        string str2 = empty;
         string loc = TextManager.GetLoc(!itemData.PlayerHasBlueprints && !itemData.PlayerHasPrototype && !itemData.IsResearching() ? "NOTACQUIRED" : "ACQUIRED");
-        empty = str2 + "\n" + str1 + itemData.m_LocName + " : " + loc + "\n";
+        empty = empty + "\n" + str1 + itemData.m_LocName + " : " + loc + "\n";
       }
     }
     if (this.m_ItemAwarder.m_Blueprints.Count > 0 || this.m_SpecificBlueprints.Count > 0)
@@ -251,9 +249,8 @@ public class QGiveItem : QBase, IQ_RewardDescription
       {
         int current = enumerator.Current;
         ItemManager.ItemData itemData = Manager.GetItemManager().GetItemData(current);
-        string str2 = empty;
         string loc = TextManager.GetLoc(!itemData.PlayerHasBlueprints ? "NOTACQUIRED" : "ACQUIRED");
-        empty = str2 + "\n" + str1 + itemData.m_LocName + " : " + loc + "\n";
+        empty = empty + "\n" + str1 + itemData.m_LocName + " : " + loc + "\n";
       }
     }
     using (List<int>.Enumerator enumerator = this.m_SpecificBlueprints.GetEnumerator())
@@ -262,9 +259,8 @@ public class QGiveItem : QBase, IQ_RewardDescription
       {
         int current = enumerator.Current;
         ItemManager.ItemData itemData = Manager.GetItemManager().GetItemData(current);
-        string str2 = empty;
         string loc = TextManager.GetLoc(!itemData.PlayerHasBlueprints ? "NOTACQUIRED" : "ACQUIRED");
-        empty = str2 + "\n" + str1 + itemData.m_LocName + " : " + loc + "\n";
+        empty = empty + "\n" + str1 + itemData.m_LocName + " : " + loc + "\n";
       }
     }
     // Stays empty when there are no rewards, so no empty highlight tags are produced.

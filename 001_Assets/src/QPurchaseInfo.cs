@@ -102,8 +102,7 @@ public class QPurchaseInfo : QBase, IQ_GetDescriptions_NEW, IQ_Purchasable
       str = this.m_Location.FilterDescription(str, -1);
     if (this.m_VIP != null)
       str = this.m_VIP.FilterDescription(str);
-    string input = TextManager.GenericFiltering(str);
-    return input;
+    return TextManager.GenericFiltering(str);
   }
 
   /// <summary>

@@ -484,8 +484,7 @@ public class StateCoverCombat : State
 
 	public override string ExtraDebugInfo()
 	{
-		string text = string.Concat("timer  ", m_Timer, " prep ", m_PrepareMode);
-		return text;
+		return string.Concat("timer  ", m_Timer, " prep ", m_PrepareMode);
 	}
 
 	public override bool Update()

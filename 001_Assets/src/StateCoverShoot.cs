@@ -163,8 +163,7 @@ public class StateCoverShoot : State
 
 	public override string ExtraDebugInfo()
 	{
-		string text = string.Concat(" target ", m_ForceTarget, " target pos ", m_TargetIsPos);
-		return text;
+		return string.Concat(" target ", m_ForceTarget, " target pos ", m_TargetIsPos);
 	}
 
 	public override bool Update()

@@ -71,8 +71,7 @@ public class StateDroneFollow : State
 
 	public override string ExtraDebugInfo()
 	{
-		string str = " m_IsShooting " + this.m_IsShooting;
-		return str;
+		return " m_IsShooting " + this.m_IsShooting;
 	}
 
 	public override bool Update()

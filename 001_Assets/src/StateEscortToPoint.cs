@@ -429,8 +429,7 @@ public class StateEscortToPoint : State
 					}
 					return false;
 				}
-				bool flag = this.m_ArrestGroup.AllDone();
-				if (flag)
+				if (this.m_ArrestGroup.AllDone())
 				{
 					base.AddChild(this.m_GotoForFinalAttack = new GoToTransform(this.m_Owner, this.m_AIEntity.m_Locomotion, this.m_Target.transform, 1.8f, 3f, Vector3.zero, MoveType.WALK, false, true, 0f), true);
 				}

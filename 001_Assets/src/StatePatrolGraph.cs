@@ -96,8 +96,7 @@ public class StatePatrolGraph : State, ILoadSaveState
 
 	public SaveStatesBase CreateSave()
 	{
-		StatePatrolGraph.SaveStatePatrolGraph result = new StatePatrolGraph.SaveStatePatrolGraph(this);
-		return result;
+		return new StatePatrolGraph.SaveStatePatrolGraph(this);
 	}
 
 	public void AddFollower(AIEntity _ent, Vector3 _offset)
@@ -1489,8 +1488,7 @@ public class StatePatrolGraph : State, ILoadSaveState
 			}
 			GraphNode component = (this.m_Goto != 0U) ? AIWorld.Get().GetUID(this.m_Goto).GetComponent<GraphNode>() : null;
 			GraphNode component2 = (this.m_Prev != 0U) ? AIWorld.Get().GetUID(this.m_Prev).GetComponent<GraphNode>() : null;
-			StatePatrolGraph result = new StatePatrolGraph(_aie.transform, component, component2, this.m_CanInvestigate, this.m_Civilian, false);
-			return result;
+			return new StatePatrolGraph(_aie.transform, component, component2, this.m_CanInvestigate, this.m_Civilian, false);
 		}
 
 		public uint m_Next;

@@ -268,8 +268,7 @@ public class StateValrafenGotoAndKill : State
             // nor starts a goto.
             if (magnitude < 20f)
             {
-                bool flag = this.m_AIEntity.HasLOS(this.m_Target.transform, num2, 314.94467f, false, mainTorso, true, false);
-                if (flag)
+                if (this.m_AIEntity.HasLOS(this.m_Target.transform, num2, 314.94467f, false, mainTorso, true, false))
                 {
                     if (DebugOptions.ms_DebugEnabled)
                     {
