@@ -12,9 +12,8 @@ public struct Damage_dataNet
 	public Damage_data DamageData {
 		// A struct built from null data gives back null, so null survives the round trip.
 		get {
-			bool flag = this.IsNull;
 			Damage_data result;
-			if (flag)
+			if (this.IsNull)
 			{
 				result = null;
 			}
@@ -213,8 +212,7 @@ public struct Damage_dataNet
 	//
 	private Damage_dataNet(Damage_data _data) : this()
 	{
-		bool flag = _data == null;
-		if (flag)
+		if (_data == null)
 		{
 			// Setters write separate bits, so setting IsNull first is not undone by the other flag
 			// setters.
@@ -259,9 +257,8 @@ public struct Damage_dataNet
 
 	public static Damage_dataNet ValueOf(Damage_data _data)
 	{
-		bool flag = _data != null;
 		Damage_dataNet result;
-		if (flag)
+		if (_data != null)
 		{
 			result = new Damage_dataNet(_data);
 		}
