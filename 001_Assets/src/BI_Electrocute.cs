@@ -115,7 +115,7 @@ public class BI_Electrocute : MonoBehaviour, BasicInteractable.IBasicInteractabl
         {
             AIWorld world = AIWorld.Get();
             // Heard within 85% of standard enemy hearing range; skipped inside silent volumes.
-            Message loud_noise_msg = Message.CreateMessage(EventMessageType.NOISE_DANGER_LOUD, transform, transform.position, AIWorld.ms_StandardEnemyHearingRange * 0.85f, 0.7f, 268435455, false);
+            Message loud_noise_msg = Message.CreateMessage(EventMessageType.NOISE_DANGER_LOUD, transform, transform.position, AIWorld.ms_StandardEnemyHearingRange * 0.85f, 0.7f, Message.AllGroups, false);
             world.AddMessage(loud_noise_msg);
         }
     }

@@ -810,7 +810,7 @@ public class CctvCamera : MonoBehaviour, IStunable, IMessageHandler, ICallback, 
 
         if (forceDeath >= 0)
         {
-            AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.NOISE_DANGER_LOUD, transform, pos, AIWorld.ms_StandardEnemyHearingRange*0.85f, 0.7f, 0x0FFFFFFF));
+            AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.NOISE_DANGER_LOUD, transform, pos, AIWorld.ms_StandardEnemyHearingRange*0.85f, 0.7f, Message.AllGroups));
         }
 
 		StopAudio();

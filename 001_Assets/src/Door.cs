@@ -590,7 +590,7 @@ public class Door : MonoBehaviour, BasicInteractable.IBasicInteractableExtension
 		SetDoorObjectsActive(false);
 		EnablePhysics(false);
 		SquadManager.RegisterDestruction(0.3f, base.transform.position);
-		AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.NOISE_DANGER_LOUD, base.transform, base.transform.position, AIWorld.ms_StandardEnemyHearingRange, 0.7f, 268435455, Projectile.InSilentVolume(base.transform.position)));
+		AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.NOISE_DANGER_LOUD, base.transform, base.transform.position, AIWorld.ms_StandardEnemyHearingRange, 0.7f, Message.AllGroups, Projectile.InSilentVolume(base.transform.position)));
 	}
 
 	private void SetDoorObjectsActive(bool active)

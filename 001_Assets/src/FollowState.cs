@@ -235,7 +235,7 @@ public class FollowState : State , IRemoveListener ,  ILoadSaveState
 	{
 		// The leader is told the follower is busy. m_FollowerBusy makes sure a matching
 		// FOLOOWER_FINISHED is sent on resume or pop.
-		Message msg = Message.CreateMessage(EventMessageType.FOLLOWER_BUSY, m_Owner, m_Owner.position, 50.0f, 0.6f, 268435455 );
+		Message msg = Message.CreateMessage(EventMessageType.FOLLOWER_BUSY, m_Owner, m_Owner.position, 50.0f, 0.6f, Message.AllGroups );
 		if (m_Follow!=null)
 		{
 			
@@ -266,13 +266,13 @@ public class FollowState : State , IRemoveListener ,  ILoadSaveState
 			chleader.UnregisterARemoveReceiver(this);
 			// The leader is unregistered as a remove sender before the state pops, so it will not
 			// call back into a popped state.
-			chleader.m_Stack.HandleMessage (Message.CreateMessageCause (EventMessageType.ACTION_FOLLOWER_STOPPED_FOLLOWING, m_Owner, m_Owner, 0f, 1.0f, 268435455), true);
+			chleader.m_Stack.HandleMessage (Message.CreateMessageCause (EventMessageType.ACTION_FOLLOWER_STOPPED_FOLLOWING, m_Owner, m_Owner, 0f, 1.0f, Message.AllGroups), true);
 
         }
 
 		if (m_FollowerBusy)
 		{
-			Message msg = Message.CreateMessage(EventMessageType.FOLOOWER_FINISHED, m_Owner, m_Owner.position, 50.0f, 0.6f, 268435455 );
+			Message msg = Message.CreateMessage(EventMessageType.FOLOOWER_FINISHED, m_Owner, m_Owner.position, 50.0f, 0.6f, Message.AllGroups );
 			if (m_Follow!=null)
 			{
 				AIEntity chleader = (m_Follow.GetComponent<AIEntity>());
@@ -291,7 +291,7 @@ public class FollowState : State , IRemoveListener ,  ILoadSaveState
 	{
 		if (m_FollowerBusy)
 		{
-			Message msg = Message.CreateMessage(EventMessageType.FOLOOWER_FINISHED, m_Owner, m_Owner.position, 50.0f, 0.6f, 268435455 );
+			Message msg = Message.CreateMessage(EventMessageType.FOLOOWER_FINISHED, m_Owner, m_Owner.position, 50.0f, 0.6f, Message.AllGroups );
 			if (m_Follow!=null)
 			{
 				AIEntity chleader = (m_Follow.GetComponent<AIEntity>());

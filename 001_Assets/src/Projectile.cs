@@ -194,7 +194,7 @@ public class Projectile : MonoBehaviour
 
 		if(m_ExplosionRadius > 0)
 		{
-			AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.ACTION_GRENADE_INCOMING, owner, targetPosition, 5.0f, 9999999f, 268435455, false));
+			AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.ACTION_GRENADE_INCOMING, owner, targetPosition, 5.0f, 9999999f, Message.AllGroups, false));
 		}
 		
 		m_UID = UID.AttachUID(this.transform, m_Owner.GetComponent<UID>().m_Group);
@@ -214,7 +214,7 @@ public class Projectile : MonoBehaviour
 
 		if(m_SmokeRadius > 0 || m_ExplosionRadius > 0)
 		{
-			AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.THROW_SOMETHING, owner, owner.transform.position, AIWorld.ms_StandardEnemyVisionRange, 0.6f, 268435455, true));
+			AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.THROW_SOMETHING, owner, owner.transform.position, AIWorld.ms_StandardEnemyVisionRange, 0.6f, Message.AllGroups, true));
 		}
 
 		GetComponent<Rigidbody>().isKinematic = true;
@@ -315,7 +315,7 @@ public class Projectile : MonoBehaviour
 			// Fires once, on the frame the fuse crosses half a second.
 			if(m_Timer > 0.5f && (m_Timer - Time.deltaTime) <= 0.5f && m_ExplosionRadius > 0)
 			{
-				AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.ACTION_GRENADE_INCOMING, m_Owner, transform.position, 5.0f, 9999999f, 268435455, true));
+				AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.ACTION_GRENADE_INCOMING, m_Owner, transform.position, 5.0f, 9999999f, Message.AllGroups, true));
 			}
 
 			m_Timer -= Time.deltaTime;
@@ -380,18 +380,18 @@ public class Projectile : MonoBehaviour
 			{
 				if(m_SilenceRadius > 0f)
 				{
-					AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.ACTION_DEAF_AND_SILENT, transform, transform.position, m_SilenceRadius, 9999999f, 268435455, false));
+					AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.ACTION_DEAF_AND_SILENT, transform, transform.position, m_SilenceRadius, 9999999f, Message.AllGroups, false));
 				}
 				else if(m_SmokeRadius > 0f)
 				{
-					AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.ACTION_IN_SMOKE, transform, transform.position, m_SmokeRadius + 5.0f, 9999999f, 268435455, false));
+					AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.ACTION_IN_SMOKE, transform, transform.position, m_SmokeRadius + 5.0f, 9999999f, Message.AllGroups, false));
 				}
 				else
 				{
 					Vector3 floorPos = transform.position;
 					
 					AIEntity.GetFloorPosRayCast(ref floorPos, 5.0f);
-					AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.SUSPICIOUS_DISTRACTION, transform, floorPos, AIWorld.ms_StandardEnemyHearingRange, 0.6f, 268435455, false));
+					AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.SUSPICIOUS_DISTRACTION, transform, floorPos, AIWorld.ms_StandardEnemyHearingRange, 0.6f, Message.AllGroups, false));
 					SECTR_AudioSystem.Play(AudioManager.Get().m_GrenadeCountDownDistraction, transform, Vector3.zero);
 				}
 
@@ -463,7 +463,7 @@ public class Projectile : MonoBehaviour
 				m_DestroyDelay = m_SilenceTime;
 				m_ReSmokeMessage = 1f;
 
-				AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.ACTION_DEAF_AND_SILENT, transform, transform.position, m_SilenceRadius, 9999999f, 268435455, false));
+				AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.ACTION_DEAF_AND_SILENT, transform, transform.position, m_SilenceRadius, 9999999f, Message.AllGroups, false));
 				
 				SECTR_AudioSystem.Play(AudioManager.Get().m_GrenadeSonic, transform, Vector3.zero);
 				
@@ -484,7 +484,7 @@ public class Projectile : MonoBehaviour
 					m_Particle = TrashMan.spawn(m_ExplosionFX, transform.position, Quaternion.identity);
 				}
 								
-				AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.SUSPICIOUS_DISTRACTION, transform, floorPos, AIWorld.ms_StandardEnemyHearingRange, 0.6f, 268435455, false));
+				AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.SUSPICIOUS_DISTRACTION, transform, floorPos, AIWorld.ms_StandardEnemyHearingRange, 0.6f, Message.AllGroups, false));
 			}
 
 			if(OnExplode != null)
@@ -498,7 +498,7 @@ public class Projectile : MonoBehaviour
 	{
 		// The explosion message is flagged silent when the grenade is silent or lands in a silence
 		// volume.
-		AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.EXPLOSION, transform, floorPos, AIWorld.ms_StandardEnemyHearingRange, 0.6f, 268435455, m_IsSilent || InSilentVolume(floorPos)));
+		AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.EXPLOSION, transform, floorPos, AIWorld.ms_StandardEnemyHearingRange, 0.6f, Message.AllGroups, m_IsSilent || InSilentVolume(floorPos)));
 	}
 
 	private void OnDrawGizmosSelected()

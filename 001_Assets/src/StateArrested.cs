@@ -318,7 +318,7 @@ public class StateArrested : State
             // ACTION_ARREST_FINISHED itself.
             if (m_Cop != null && !m_CopFinished )
             {
-                m_Cop.m_Stack.HandleMessage(Message.CreateMessageCause(EventMessageType.ACTION_ARRESTED_FINISHED, m_Cop.transform, null, 0.0f, 1.0f, 268435455, false), true);
+                m_Cop.m_Stack.HandleMessage(Message.CreateMessageCause(EventMessageType.ACTION_ARRESTED_FINISHED, m_Cop.transform, null, 0.0f, 1.0f, Message.AllGroups, false), true);
             }
         }
     }

@@ -84,7 +84,7 @@ public class StateEscortToPoint : State
 			}
 			// The arrestee must react to the slap; a false return is only logged, the approach
 			// still proceeds.
-			if (!this.m_Target.m_Stack.HandleMessage(Message.CreateMessageCause(EventMessageType.ACTION_ARRESTEE_SLAPPED, this.m_Target.transform, this.m_Owner, 0f, 1f, 268435455, false), true))
+			if (!this.m_Target.m_Stack.HandleMessage(Message.CreateMessageCause(EventMessageType.ACTION_ARRESTEE_SLAPPED, this.m_Target.transform, this.m_Owner, 0f, 1f, Message.AllGroups, false), true))
 			{
 				this.LogError("Arestee ignore being slapped(after arrest) message " + this.m_Target);
 				this.m_Target.LogError(" ignored being slapped (after arrest) by " + this.m_Owner.name, 0);

@@ -1293,7 +1293,7 @@ public class StateLocomotion : INavAgent
             }
             if (_sendMessages && (m_AIEntity.m_EditorFlags & EntityEditorFlags.NoCoverSupport) == 0 && m_Animator.GetInteger(AIEntity.m_APcoverState) == 5)
             {
-                m_AIEntity.m_Stack.HandleMessage(Message.CreateMessageCause(EventMessageType.ACTION_NAVIGATION_ARRIVED, transform, null, 0, 1f, 268435455, false), true);
+                m_AIEntity.m_Stack.HandleMessage(Message.CreateMessageCause(EventMessageType.ACTION_NAVIGATION_ARRIVED, transform, null, 0, 1f, Message.AllGroups, false), true);
             }
 		}
 
@@ -2333,7 +2333,7 @@ public class StateLocomotion : INavAgent
 				debug+=" we cant open door and its not open, what now?"+transform.gameObject;
 				}
 			Stop();
-			m_AIEntity.m_Stack.HandleMessage(Message.CreateMessageCause(EventMessageType.ACTION_BLOCKED_BY_LOCKED_DOOR, transform, null, 0, 1f, 268435455, false), true);
+			m_AIEntity.m_Stack.HandleMessage(Message.CreateMessageCause(EventMessageType.ACTION_BLOCKED_BY_LOCKED_DOOR, transform, null, 0, 1f, Message.AllGroups, false), true);
 			if (DebugOptions.ms_DebugEnabled)
 				{
 				Log(debug);
@@ -2372,7 +2372,7 @@ public class StateLocomotion : INavAgent
         {
             Log(" we cant open door and its not open, what now?" + transform.gameObject);
             Stop();
-            m_AIEntity.m_Stack.HandleMessage(Message.CreateMessageCause(EventMessageType.ACTION_BLOCKED_BY_LOCKED_DOOR, transform, null, 0, 1f, 268435455, false), true);
+            m_AIEntity.m_Stack.HandleMessage(Message.CreateMessageCause(EventMessageType.ACTION_BLOCKED_BY_LOCKED_DOOR, transform, null, 0, 1f, Message.AllGroups, false), true);
             return false; //stop checking doors until we can do something
         }
 		return true;

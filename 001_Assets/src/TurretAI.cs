@@ -543,7 +543,7 @@ public class TurretAI : AIEntity,
 	{
 		base.Death( val );
 		AIWorld.Get().AddMessage( Message.CreateMessage( EventMessageType.NOISE_DANGER_LOUD, transform, transform.position, 
-		                                                AIWorld.ms_StandardEnemyHearingRange, 0.7f, 268435455, Projectile.InSilentVolume( transform.position ) ) );
+		                                                AIWorld.ms_StandardEnemyHearingRange, 0.7f, Message.AllGroups, Projectile.InSilentVolume( transform.position ) ) );
 		SquadManager.RegisterDestruction( 0.35f, transform.position, 1.0f );
 	}
 	public override bool IsHuman(){ return false; }

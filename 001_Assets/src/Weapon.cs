@@ -1997,7 +1997,7 @@ public class Weapon : IAmmoReciever
             // when the noise distance is positive.
             if (Time.timeSinceLevelLoad - entity.m_TimeLastShotMessage2 > 2f && noise > 0)
             {
-                AIWorld.Get().AddMessage(Message.CreateMessageCause(EventMessageType.SHOT_FIRED, m_Owner, m_Owner, noise, 0.7f, 268435455, m_AIEntity.m_UID.m_IsSilendAndDeaf));
+                AIWorld.Get().AddMessage(Message.CreateMessageCause(EventMessageType.SHOT_FIRED, m_Owner, m_Owner, noise, 0.7f, Message.AllGroups, m_AIEntity.m_UID.m_IsSilendAndDeaf));
                 entity.m_TimeLastShotMessage2 = Time.timeSinceLevelLoad;
                 entity.m_TimeLastShotMessage = Time.timeSinceLevelLoad + .5f;
             }
