@@ -37,7 +37,7 @@ public struct Damage_dataNet
 			{
 				// Each axis is a 10-bit field at XStart, YStart or ZStart. Bit 0 only marks that
 				// knockback is present.
-				result = new Vector3(Damage_dataNet.UnpackKnockBackComponent(Utils.GetBitsValue(Damage_dataNet.XStart, 10, this.m_KnockBackValue)), Damage_dataNet.UnpackKnockBackComponent(Utils.GetBitsValue(Damage_dataNet.YStart, 10, this.m_KnockBackValue)), Damage_dataNet.UnpackKnockBackComponent(Utils.GetBitsValue(Damage_dataNet.ZStart, 10, this.m_KnockBackValue)));
+				result = new Vector3(Damage_dataNet.UnpackKnockBackComponent(Utils.GetBitsValue(Damage_dataNet.XStart, Damage_dataNet.FieldLen, this.m_KnockBackValue)), Damage_dataNet.UnpackKnockBackComponent(Utils.GetBitsValue(Damage_dataNet.YStart, Damage_dataNet.FieldLen, this.m_KnockBackValue)), Damage_dataNet.UnpackKnockBackComponent(Utils.GetBitsValue(Damage_dataNet.ZStart, Damage_dataNet.FieldLen, this.m_KnockBackValue)));
 			}
 			return result;
 		}
@@ -51,55 +51,55 @@ public struct Damage_dataNet
 				// Bit 0 must be set, or the getter reads the vector as zero. A vector whose axes
 				// all pack to 0 still keeps this bit.
 				this.m_KnockBackValue = 1u;
-				this.m_KnockBackValue = Utils.SetBits(Damage_dataNet.XStart, 10, Damage_dataNet.ClampAndPackKnockBackComponent(value.x), this.m_KnockBackValue);
-				this.m_KnockBackValue = Utils.SetBits(Damage_dataNet.YStart, 10, Damage_dataNet.ClampAndPackKnockBackComponent(value.y), this.m_KnockBackValue);
-				this.m_KnockBackValue = Utils.SetBits(Damage_dataNet.ZStart, 10, Damage_dataNet.ClampAndPackKnockBackComponent(value.z), this.m_KnockBackValue);
+				this.m_KnockBackValue = Utils.SetBits(Damage_dataNet.XStart, Damage_dataNet.FieldLen, Damage_dataNet.ClampAndPackKnockBackComponent(value.x), this.m_KnockBackValue);
+				this.m_KnockBackValue = Utils.SetBits(Damage_dataNet.YStart, Damage_dataNet.FieldLen, Damage_dataNet.ClampAndPackKnockBackComponent(value.y), this.m_KnockBackValue);
+				this.m_KnockBackValue = Utils.SetBits(Damage_dataNet.ZStart, Damage_dataNet.FieldLen, Damage_dataNet.ClampAndPackKnockBackComponent(value.z), this.m_KnockBackValue);
 			}
 		}
 	}
 
 	public bool RicochetAndDecals {
 		get {
-			return this.IsSet(0);
+			return this.IsSet(Damage_dataNet.RicochetAndDecalsIdx);
 		}
 		set {
-			this.Set(0, value);
+			this.Set(Damage_dataNet.RicochetAndDecalsIdx, value);
 		}
 	}
 
 	public bool HasDoneXp {
 		get {
-			return this.IsSet(1);
+			return this.IsSet(Damage_dataNet.HasDoneXpIdx);
 		}
 		set {
-			this.Set(1, value);
+			this.Set(Damage_dataNet.HasDoneXpIdx, value);
 		}
 	}
 
 	public bool IsNull {
 		get {
-			return this.IsSet(2);
+			return this.IsSet(Damage_dataNet.IsNullIdx);
 		}
 		set {
-			this.Set(2, value);
+			this.Set(Damage_dataNet.IsNullIdx, value);
 		}
 	}
 
 	public bool PerfectShot {
 		get {
-			return this.IsSet(3);
+			return this.IsSet(Damage_dataNet.PerfectShotIdx);
 		}
 		set {
-			this.Set(3, value);
+			this.Set(Damage_dataNet.PerfectShotIdx, value);
 		}
 	}
 
 	public bool SendMessage {
 		get {
-			return this.IsSet(4);
+			return this.IsSet(Damage_dataNet.SendMessageIdx);
 		}
 		set {
-			this.Set(4, value);
+			this.Set(Damage_dataNet.SendMessageIdx, value);
 		}
 	}
 
@@ -124,12 +124,12 @@ public struct Damage_dataNet
 
 	public float Radius {
 		get {
-			return (float)this.m_Radius / 10f;
+			return (float)this.m_Radius / Damage_dataNet.RadiusCompressionMultiplayer;
 		}
 		set {
 			// One decimal kept. The cast truncates, so 2.35 becomes 23, reads back as 2.3 and logs
 			// the warning.
-			this.m_Radius = (int)(value * 10f);
+			this.m_Radius = (int)(value * Damage_dataNet.RadiusCompressionMultiplayer);
 			if (this.Radius != value)
 			{
 				Debug.LogWarning("Net damage radius data truncated.");
@@ -148,17 +148,17 @@ public struct Damage_dataNet
 	private static uint ClampAndPackKnockBackComponent(float _value)
 	{
 		// Only the range [-10, 10] survives. Larger values saturate.
-		float value = Mathf.Clamp(_value, -10f, 10f);
-		float num = value + 10f;
+		float value = Mathf.Clamp(_value, -Damage_dataNet.KnockBackRange, Damage_dataNet.KnockBackRange);
+		float num = value + Damage_dataNet.KnockBackRange;
 		// (x + 10) * 51 lies in 0..1020, which fits 10 bits. 2.5 gives 637.5, truncated to 637.
-		return (uint)(num * 51f);
+		return (uint)(num * Damage_dataNet.KnockBackMul);
 	}
 
 	private static float UnpackKnockBackComponent(uint _value)
 	{
 		// 637 / 51 - 10 is about 2.49. The step is about 0.02, truncated toward -10.
-		float num = (float)_value / 51f;
-		return num - 10f;
+		float num = (float)_value / Damage_dataNet.KnockBackMul;
+		return num - Damage_dataNet.KnockBackRange;
 	}
 
 	//
