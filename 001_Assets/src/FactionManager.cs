@@ -590,27 +590,26 @@ public class FactionManager : MonoBehaviour
 				float timePassed = Time.timeSinceLevelLoad - wantedInfo.m_WhenSeen;
 				if (DebugOptions.ms_DebugEnabled)
 					VelleZo.ScreenLog("FM:" + m_Factions[i].m_Group, "seen " + aiEntity.name + " when " + timePassed + " sus " + wantedInfo.m_SuspicionFade);
-				// Literals mirror TIME_BEFORE_SUSPICION_FADES and the drain constants. Example:
-				// not trespassing, safe, unarmed, near relay -> 3.75 * 1.32^3 * 2 ≈ 17.25 per
-				// second.
-				if (timePassed > 5.5f)
+				// Example: not trespassing, safe, unarmed, near relay -> 3.75 * 1.32^3 * 2 ≈ 17.25
+				// per second.
+				if (timePassed > TIME_BEFORE_SUSPICION_FADES)
 				{
-					float drainSpeed = 3.75f;
+					float drainSpeed = SUSPICION_TO_DRAIN_PER_SEC;
 					if (!aiEntity.IsTrespassing())
 					{
-						drainSpeed *= 1.32f;
+						drainSpeed *= IF_NOT_TRESSPASSING_DRAIN_MULTIPLIER;
 					}
 					if (!aiEntity.IsInDanger)
 					{
-						drainSpeed *= 1.32f;
+						drainSpeed *= IF_NOT_IN_DANGER_DRAIN_MULTIPLIER;
 					}
 					if (!aiEntity.HasWeaponOut())
 					{
-						drainSpeed *= 1.32f;
+						drainSpeed *= IF_WEAPON_NOT_OUT_DRAIN_MULTIPLIER;
 					}
 					if (aiEntity is AgentAI && ((AgentAI)aiEntity).IsInRangeOfRelay())
 					{
-						drainSpeed *= 2f;
+						drainSpeed *= IF_NEAR_RELAY_BEACON_DRAIN_MULTIPLIER;
 					}
 					wantedInfo.m_SuspicionFade -= Time.deltaTime * drainSpeed;
 					if (wantedInfo.m_SuspicionFade < 0f)
