@@ -1398,14 +1398,14 @@ public class ItemManager : MonoBehaviour
 			ItemManager itemManager = (!_manager) ? Manager.GetItemManager() : _manager;
 			// Price is lerped over 300 to 3000 by powered progression and rounded to a step of 50.
 			// Example: progression 0.5 with power 1 gives 1650.
-			return Mathf.Round(Mathf.Lerp(300f, 3000f, this.GetCostProgressionPowered(itemManager)) / 50f) * 50f;
+			return Mathf.Round(Mathf.Lerp(m_MinPurchaseCost, m_MaxPurchaseCost, this.GetCostProgressionPowered(itemManager)) / m_PurchaseCostStepSize) * m_PurchaseCostStepSize;
 		}
 
 		public float GetBlackMarketPrototypePurchaseCost(ItemManager manager)
 		{
 			float t = this.GetCostProgressionPowered(manager);
 			// Same rule over 9000 to 40000. Example: progression 0.5 gives 24500.
-			return Mathf.Round(Mathf.Lerp(9000f, 40000f, t) / 50f) * 50f;
+			return Mathf.Round(Mathf.Lerp(m_MinBlackMarketPrototypePurchaseCost, m_MaxBlackMarketPrototypePurchaseCost, t) / m_PurchaseCostStepSize) * m_PurchaseCostStepSize;
 		}
 
 		public int GetResearchCost(ItemManager manager)
@@ -1422,7 +1422,7 @@ public class ItemManager : MonoBehaviour
 				manager = Manager.GetItemManager();
 			}
 			// Takes 900 to 1800 seconds by powered progression, recomputed on every call.
-			this.m_TotalResearchTime = Mathf.Lerp(900f, 1800f, this.GetCostProgressionPowered(manager));
+			this.m_TotalResearchTime = Mathf.Lerp(m_MinResearchTime, m_MaxResearchTime, this.GetCostProgressionPowered(manager));
 			return this.m_TotalResearchTime;
 		}
 
@@ -1439,7 +1439,7 @@ public class ItemManager : MonoBehaviour
 			}
 			float costProgressionPowered = this.GetCostProgressionPowered(manager);
 			// Example: progression 0.5 gives round(5) = 5 researchers.
-			return Mathf.RoundToInt(Mathf.Lerp(1f, 9f, costProgressionPowered));
+			return Mathf.RoundToInt(Mathf.Lerp(m_MinResearcherCount, m_MaxResearcherCount, costProgressionPowered));
 		}
 
 		public Action<ItemManager.ItemData> ItemDataChanged { get; set; }
@@ -1747,11 +1747,11 @@ public class ItemManager : MonoBehaviour
 			text += "\n\n";
 			text += string.Format(TextManager.Get().CurrentCultureInfo, TextManager.GetLoc("DESC_RESPAWN_TIME_ADDITION", true, false) + "\n", new object[]
 			{
-				this.GetCost(null) * 0.11f / 34f
+				this.GetCost(null) * m_ItemRespawnCostMultiplier / AgentAI.m_RespawnCostReducedPersecond
 			});
 			text += string.Format(TextManager.Get().CurrentCultureInfo, TextManager.GetLoc("DESC_RESPAWN_COST_ADDITION", true, false) + "\n", new object[]
 			{
-				this.GetCost(null) * 0.11f
+				this.GetCost(null) * m_ItemRespawnCostMultiplier
 			});
 			if (this.m_Slot == ItemSlotTypes.WeaponAugmentation)
 			{
