@@ -943,11 +943,11 @@ public class WardrobeManager : MonoBehaviour
     out Color lowerPrimaryColor, out Color lowerSecondaryColor, out Color trimColor)
   {
     ColorPallet pallet = GetColorPalette(colorPaletteName);
-    upperPrimaryColor = pallet.m_Colors[0];
-    upperSecondaryColor = pallet.m_Colors[1];
-    lowerPrimaryColor = pallet.m_Colors[2];
-    lowerSecondaryColor = pallet.m_Colors[3];
-    trimColor = pallet.m_Colors[4];
+    upperPrimaryColor = pallet.m_Colors[ColorPallet.UpperPrimaryColor];
+    upperSecondaryColor = pallet.m_Colors[ColorPallet.UpperSecondaryColor];
+    lowerPrimaryColor = pallet.m_Colors[ColorPallet.LowerPrimaryColor];
+    lowerSecondaryColor = pallet.m_Colors[ColorPallet.LowerSecondaryColor];
+    trimColor = pallet.m_Colors[ColorPallet.TrimColor];
   }
 
   /// <summary>
@@ -980,11 +980,11 @@ public class WardrobeManager : MonoBehaviour
     // lower secondary and trim.
     ColorPallet randomPallet = GetRandomColorPallet(wardrobeType, m_ClothesColorPallets, m_ClothesColorTotalWeights[wardrobeType]);
 
-    upperPrimaryColor = randomPallet.m_Colors[0];
-    upperSecondaryColor = randomPallet.m_Colors[1];
-    lowerPrimaryColor = randomPallet.m_Colors[2];
-    lowerSecondaryColor = randomPallet.m_Colors[3];
-    trimColor = randomPallet.m_Colors[4];
+    upperPrimaryColor = randomPallet.m_Colors[ColorPallet.UpperPrimaryColor];
+    upperSecondaryColor = randomPallet.m_Colors[ColorPallet.UpperSecondaryColor];
+    lowerPrimaryColor = randomPallet.m_Colors[ColorPallet.LowerPrimaryColor];
+    lowerSecondaryColor = randomPallet.m_Colors[ColorPallet.LowerSecondaryColor];
+    trimColor = randomPallet.m_Colors[ColorPallet.TrimColor];
   }
 
   /// <summary>
