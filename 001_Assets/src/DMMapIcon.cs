@@ -59,7 +59,7 @@ public class DMMapIcon : MonoBehaviour
 		{
 		case MapOrientation.XZ:
 			position.y = 10f;
-			zero = new Vector3(90f, 315f, 0f);
+			zero = new Vector3(90f, MapIconRotationAngle, 0f);
 			break;
 		case MapOrientation.XY:
 			position.z = 10f;

@@ -654,7 +654,7 @@ public class Shoot : State
         // A 30% share of the magazine, held between 4 and 50. For example, a 30-round magazine
         // gives 9, an 8-round magazine gives 2 which rises to 4, and a 200-round magazine gives 60
         // which falls to 50.
-        int bulletCount = Mathf.RoundToInt(m_Weapon.Get_max_bullets() * 0.3f);
+        int bulletCount = Mathf.RoundToInt(m_Weapon.Get_max_bullets() * m_bulletCountToFireBeforeCheckingIfHitting_MagazineMultiplier);
         return Mathf.Clamp(bulletCount, m_bulletCountToFireBeforeCheckingIfHittingMIN, m_bulletCountToFireBeforeCheckingIfHittingMAX);
     }
 

@@ -474,13 +474,13 @@ public class ValrafenAI : AIEntity
 		case GunMode.pistol:
 		case GunMode.twoHands:
 			// Arms last a random 20 to 30 seconds, the chest 6 seconds and the head 10 seconds.
-			m_ChangeGunTimer = Random.RandomRange(20f, 30f);
+			m_ChangeGunTimer = Random.RandomRange(m_ChangeGunTimeHandsMin, m_ChangeGunTimeHandsMax);
 			break;
 		case GunMode.chest:
-			m_ChangeGunTimer = 6f;
+			m_ChangeGunTimer = m_ChangeGunTimeChest;
 			break;
 		case GunMode.head:
-			m_ChangeGunTimer = 10f;
+			m_ChangeGunTimer = m_ChangeGunTimeHead;
 			break;
 		}
 	}
