@@ -2,8 +2,7 @@ using System;
 
 /// <summary>
 /// Bits of CoverNode.m_CoverFlags. The low four bits are not flags: they hold the player ID that
-/// owns a fake node, so every flag starts above them. The values are those of CoverFlag, which
-/// InputControl also tests as plain numbers.
+/// owns a fake node, so every flag starts above them. The values are those of CoverFlag.
 /// </summary>
 [Flags]
 public enum CoverFlags

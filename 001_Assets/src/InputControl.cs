@@ -2158,7 +2158,7 @@ public class InputControl : MonoBehaviour
                 // Extra cover from neighbouring groups is gathered only when the clicked group has
                 // fewer free nodes than there are player entities, and the node carries this flag.
                 // The count uses all player entities, not just the selected ones.
-                if (availCovers.Count < m_PlayerEntities.Count && (bestCover.m_CoverFlags & 0x40000000) != 0)
+                if (availCovers.Count < m_PlayerEntities.Count && (bestCover.m_CoverFlags & (int)CoverFlags.HALFHEIGHT) != 0)
                 {
                     var         numNeeded   = m_PlayerEntities.Count - availCovers.Count;
                     // availCovers[0] is safe here: the clicked node itself passed
@@ -3567,7 +3567,7 @@ protected IEnumerable<PlayerEntity> LocalPlayerEntitiesOnScreen()
                 // Nodes with this flag are not used directly. A fake cover owned by the local
                 // player's ID is allocated, copied from the node, and sent to the server before
                 // the command targets it. If allocation fails, the unit is skipped.
-                if ((cn.m_CoverFlags & 0x08000000) != 0)
+                if ((cn.m_CoverFlags & (int)CoverFlags.FAKE) != 0)
                 {
                     var _id = Manager.GetNetworkManager().PlayerManager.GetLocalPlayer().m_PlayerID;
 
