@@ -299,7 +299,7 @@ public class CarAI : AIEntity, IMessageHandler
             blip.transform.parent = transform;
             blip.transform.localPosition = Vector3.zero;
 
-            SetTaskImportance(9999999f);
+            SetTaskImportance(ActionPriority.IgnoreAllElse);
             if (m_Animator != null && m_Animator.GetComponent<MeshRenderer>() != null)
             {
                 m_Animator.gameObject.AddComponent<Visibility>();

@@ -194,7 +194,7 @@ public class Projectile : MonoBehaviour
 
 		if(m_ExplosionRadius > 0)
 		{
-			AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.ACTION_GRENADE_INCOMING, owner, targetPosition, 5.0f, 9999999f, Message.AllGroups, false));
+			AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.ACTION_GRENADE_INCOMING, owner, targetPosition, 5.0f, ActionPriority.MsgMax, Message.AllGroups, false));
 		}
 		
 		m_UID = UID.AttachUID(this.transform, m_Owner.GetComponent<UID>().m_Group);
@@ -315,7 +315,7 @@ public class Projectile : MonoBehaviour
 			// Fires once, on the frame the fuse crosses half a second.
 			if(m_Timer > 0.5f && (m_Timer - Time.deltaTime) <= 0.5f && m_ExplosionRadius > 0)
 			{
-				AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.ACTION_GRENADE_INCOMING, m_Owner, transform.position, 5.0f, 9999999f, Message.AllGroups, true));
+				AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.ACTION_GRENADE_INCOMING, m_Owner, transform.position, 5.0f, ActionPriority.MsgMax, Message.AllGroups, true));
 			}
 
 			m_Timer -= Time.deltaTime;
@@ -380,11 +380,11 @@ public class Projectile : MonoBehaviour
 			{
 				if(m_SilenceRadius > 0f)
 				{
-					AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.ACTION_DEAF_AND_SILENT, transform, transform.position, m_SilenceRadius, 9999999f, Message.AllGroups, false));
+					AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.ACTION_DEAF_AND_SILENT, transform, transform.position, m_SilenceRadius, ActionPriority.MsgMax, Message.AllGroups, false));
 				}
 				else if(m_SmokeRadius > 0f)
 				{
-					AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.ACTION_IN_SMOKE, transform, transform.position, m_SmokeRadius + 5.0f, 9999999f, Message.AllGroups, false));
+					AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.ACTION_IN_SMOKE, transform, transform.position, m_SmokeRadius + 5.0f, ActionPriority.MsgMax, Message.AllGroups, false));
 				}
 				else
 				{
@@ -463,7 +463,7 @@ public class Projectile : MonoBehaviour
 				m_DestroyDelay = m_SilenceTime;
 				m_ReSmokeMessage = 1f;
 
-				AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.ACTION_DEAF_AND_SILENT, transform, transform.position, m_SilenceRadius, 9999999f, Message.AllGroups, false));
+				AIWorld.Get().AddMessage(Message.CreateMessage(EventMessageType.ACTION_DEAF_AND_SILENT, transform, transform.position, m_SilenceRadius, ActionPriority.MsgMax, Message.AllGroups, false));
 				
 				SECTR_AudioSystem.Play(AudioManager.Get().m_GrenadeSonic, transform, Vector3.zero);
 				

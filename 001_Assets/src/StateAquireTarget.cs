@@ -179,7 +179,7 @@ public class StateAquireTarget : State
             AIEntity target = GetNearestToGroup(m_Owner.position, List);
 
             Message m = Message.CreateMessageCause(EventMessageType.ACTION_MECH_STOP_AND_SHOOT, m_Owner.transform, target.transform, 0.0f,
-                9999999f, 0, false);
+                ActionPriority.MsgMax, 0, false);
             m_AIEntity.HandleMessage(m);
             m.free();
 

@@ -53,14 +53,14 @@ public class StateAttackedByMiniMech : State
    public override bool OnResume( State _state )
    {
       // Very high importance keeps other tasks from taking over while resumed.
-      SetTaskImportance(9999999);
+      SetTaskImportance(ActionPriority.IgnoreAllElse);
       return true;
    }
 
    public override void OnPush()
    {
       Log( "AttackedMyMinimech:Set ignoreinput" );
-      SetTaskImportance(9999999);
+      SetTaskImportance(ActionPriority.IgnoreAllElse);
       m_AIEntity.m_IgnoreInput = true;
    }
 

@@ -34,7 +34,7 @@ public class StateKnockBack : State {
 	}
 
 	public override bool OnResume( State _state ){
-		SetTaskImportance( 9999999f );
+		SetTaskImportance( ActionPriority.IgnoreAllElse );
 		return true;
 	}
 
@@ -59,7 +59,7 @@ public class StateKnockBack : State {
 			}
 			Debug.LogFormat("StateKnockBack {0} knocked down turn = {1}",m_AIEntity.name,Manager.Get().m_GameTurn);
 		}
-		SetTaskImportance( 9999999f );
+		SetTaskImportance( ActionPriority.IgnoreAllElse );
 
 		m_AIEntity.m_IgnoreInput = true;
 		if(DebugOptions.ms_DebugEnabled){

@@ -2292,7 +2292,7 @@ public class StateLocomotion : INavAgent
 				if(!m_WaitDoor.IsWorking() && !m_AIEntity.m_IsControllable)
 					{
 					// Need power
-					Message msg = Message.CreateMessageCause(EventMessageType.ACTION_DOOR_NEEDS_POWER, m_Owner.transform, m_WaitDoor.transform, 0.0f, 9999999f, 0, false);
+					Message msg = Message.CreateMessageCause(EventMessageType.ACTION_DOOR_NEEDS_POWER, m_Owner.transform, m_WaitDoor.transform, 0.0f, ActionPriority.MsgMax, 0, false);
 					m_AIEntity.HandleMessage(msg);
 					msg.free();
 					}

@@ -143,7 +143,7 @@ public class StateMiniMechAttack : State
 
                 // This very high importance keeps other tasks from displacing the mech once it has
                 // jumped.
-                SetTaskImportance(9999999f);
+                SetTaskImportance(ActionPriority.IgnoreAllElse);
 
                 m_State = AttackState.jumping;
                 // Collision is turned off so the mech's own collider does not push against the

@@ -60,7 +60,7 @@ public class StateMiniMechExplosiveAttack : State
     public override void OnPush()
     {
         UnityEngine.Debug.Log("PUSH: StateMiniMechExplosiveAttack");
-        SetTaskImportance(9999999f);
+        SetTaskImportance(ActionPriority.IgnoreAllElse);
     }
 
     protected override void DoPop()

@@ -1389,7 +1389,7 @@ public class Weapon : IAmmoReciever
 
         if (entity != null)
         {
-            Message msg = Message.CreateMessageTo(EventMessageType.WEAPON_EMPTY, m_Owner.transform, m_Owner.transform.position, entity, 0, 9999999f);
+            Message msg = Message.CreateMessageTo(EventMessageType.WEAPON_EMPTY, m_Owner.transform, m_Owner.transform.position, entity, 0, ActionPriority.MsgMax);
             entity.HandleMessage(msg);
             msg.free();
         }
