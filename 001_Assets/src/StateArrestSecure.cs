@@ -42,7 +42,7 @@ public class StateArrestSecure : State
         // when the later checks only log.
         AddChild(m_Escort = new StateEscortToPoint(m_AIEntity, followAIE, 5.0f, m_ArrestGroup), true);
 
-        SetTaskImportance(0.4f);
+        SetTaskImportance(ActionPriority.Arresting);
 
         m_NoWeapon = (m_AIEntity.GetWeapon() == null);
         if (m_NoWeapon && !m_AIEntity.m_IAmAMiniMech )
@@ -258,7 +258,7 @@ public class StateArrestSecure : State
     public override bool OnResume(State _state)
     {
         LogError(GetName() + " resume escort needed " + _state);
-        SetTaskImportance(0.4f);
+        SetTaskImportance(ActionPriority.Arresting);
         return true;
     }
     public override void OnChildComplete(State _state)

@@ -393,7 +393,7 @@ public class StateBasicInteraction : State, Abilities.IAbilitiesToAllowQuery, UI
 			(m_AIEntity as CivilianAI).m_BasicInteractHack++;
 		}
 		
-		SetTaskImportance(0.2f);
+		SetTaskImportance(ActionPriority.Interacting);
 		m_AIEntity.SetAnimValue(AIEntity.m_APstepOut, false, false);
 		m_AIEntity.m_Abilities.UpdateAbilitiesToAllow();
 		m_AIEntity.m_UID.UpdateInputActions();

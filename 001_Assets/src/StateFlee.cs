@@ -105,7 +105,7 @@ public class StateFlee : State
 
 	public override void OnReplaced(State _state)
 	{
-		this.SetTaskImportance(0.8f);
+		this.SetTaskImportance(ActionPriority.Flee);
 	}
 
 	public override void OnPush()
@@ -117,7 +117,7 @@ public class StateFlee : State
 		}
 		// Any distance qualifies on the first push so a route is always attempted.
 		this.NavigateToNewPosition(99999f);
-		this.SetTaskImportance(0.8f);
+		this.SetTaskImportance(ActionPriority.Flee);
 	}
 
 	protected override void DoPop()

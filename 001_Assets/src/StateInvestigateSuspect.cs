@@ -466,7 +466,7 @@ public class StateInvestigateSuspect : State
 	{
 		// 0.11 is below GotoState's importance, so when both set importance at the same moment
 		// GotoState wins.
-		SetTaskImportance( 0.11f ); // less than GotoState, so if GotoState sets imporance at the same time it wins
+		SetTaskImportance( ActionPriority.Investigating ); // less than GotoState, so if GotoState sets imporance at the same time it wins
 		if ( m_ExtendedSearch )
 			m_StartInvestigateTimer = 0.1f;
 	}

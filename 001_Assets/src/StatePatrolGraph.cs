@@ -229,7 +229,7 @@ public class StatePatrolGraph : State, ILoadSaveState
 		this.AddChild(this.m_InvestigateGoto, true);
 		// 0.11 ranks just above plain patrolling (0.1). Entities at 0.1 or below are also the only
 		// ones validToTalkTo accepts.
-		this.SetTaskImportance(0.11f);
+		this.SetTaskImportance(ActionPriority.Investigating);
 	}
 
 	public override bool HandleMessage(Message _msg)
@@ -1054,7 +1054,7 @@ public class StatePatrolGraph : State, ILoadSaveState
 			}
 			this.m_InvestigateGoto = new GoToPoint(this.m_Owner, this.m_AIEntity.m_Locomotion, this.m_InvestigatePos, 1f, this.m_InvestigateQueuedMoveType, false, true);
 			this.AddChild(this.m_InvestigateGoto, true);
-			this.SetTaskImportance(0.11f);
+			this.SetTaskImportance(ActionPriority.Investigating);
 			return;
 		}
 		// After an ordinary child, the chance to investigate rises by 0.05 each time. Once it is

@@ -39,7 +39,7 @@ public class StateQueueInteraction : State
 
 	public StateQueueInteraction(Transform _owner, BasicQueue _target, bool teleportToStart = false, MoveType moveType = MoveType.RUN) : base(_owner, true, 0f)
 	{
-		base.SetTaskImportance(0.2f);
+		base.SetTaskImportance(ActionPriority.Interacting);
 		if (NetworkServer.active)
 		{
 			this.m_AIEntity.CallRpcIDStateNetworkDummy(this.m_NID);

@@ -89,7 +89,7 @@ public class StateReviveTarget : State
     {
         PushGoto();
 
-        SetTaskImportance(1.2f);
+        SetTaskImportance(ActionPriority.Reviving);
 
 
     }
@@ -110,7 +110,7 @@ public class StateReviveTarget : State
 
     public override bool OnResume(State _state)
     {
-        SetTaskImportance(1.2f);
+        SetTaskImportance(ActionPriority.Reviving);
         return true;
     }
 
