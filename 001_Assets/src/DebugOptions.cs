@@ -1245,7 +1245,7 @@ public class DebugOptions : MonoBehaviour
 				//add existing objects to Cloneables
                 if (ctrlDown && altDown)
                 {
-                    List<UID> targets = AIWorld.Get().FindGroup(393244, Vector3.zero, 10000f, null);
+                    List<UID> targets = AIWorld.Get().FindGroup((int)GroupIDMulti.NonPlayerEnts, Vector3.zero, 10000f, null);
                     Manager.GetCloneManager().AddCloneables(targets.Select(uid => uid.GetComponent<AIEntity>()).ToList());
                 }
                 else if(shiftDown)

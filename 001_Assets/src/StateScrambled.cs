@@ -81,7 +81,7 @@ public class StateScrambled : State, ICallback
         if (m_AIEntity.GetWeapon() != null)
         {
             // The first target in line of sight wins; the search is limited to weapon range.
-            List<UID> enemies = AIWorld.Get().FindMask(393244, m_Owner.position, range);
+            List<UID> enemies = AIWorld.Get().FindMask((int)GroupIDMulti.NonPlayerEnts, m_Owner.position, range);
             for (int i = 0; i < enemies.Count; i++)
             {
                 if (enemies[i] == null)
