@@ -359,15 +359,15 @@ public class SrGameServerPanelUi : MenuPanelUi, IListElementEvents<GameMatchInfo
         m_SortFieldUis = new Dictionary<ServerListSortField, SortFieldUi>
         {
             {
-                (ServerListSortField) 1, new SortFieldUi(m_ServerNameSortButton, m_ServerNameSortOrderImg,
+                ServerListSortField.ServerName, new SortFieldUi(m_ServerNameSortButton, m_ServerNameSortOrderImg,
                     x => x.GameMatch.GetServerName())
             },
             {
-                (ServerListSortField) 2, new SortFieldUi(m_PlayersSortButton, m_PlayersSortOrderImg,
+                ServerListSortField.Players, new SortFieldUi(m_PlayersSortButton, m_PlayersSortOrderImg,
                     x => x.GameMatch.GetCurrentPlayers())
             },
             {
-                (ServerListSortField) 3, new SortFieldUi(m_PingSortButton, m_PingSortOrderImg, x => x.GetPing())
+                ServerListSortField.Ping, new SortFieldUi(m_PingSortButton, m_PingSortOrderImg, x => x.GetPing())
             }
         };
 
