@@ -106,19 +106,19 @@ public struct Damage_dataNet
 	public float Damage {
 		get {
 			// Fixed point with three decimals: 1.2345 is sent as 1234 and read back as 1.234.
-			return this.damage / 1000f;
+			return this.damage / Damage_data.DmgDivisor;
 		}
 		set {
-			this.damage = (long)(value * 1000f);
+			this.damage = (long)(value * Damage_data.DmgDivisor);
 		}
 	}
 
 	public float Emp {
 		get {
-			return this.emp / 1000f;
+			return this.emp / Damage_data.DmgDivisor;
 		}
 		set {
-			this.emp = (long)(value * 1000f);
+			this.emp = (long)(value * Damage_data.DmgDivisor);
 		}
 	}
 
