@@ -365,7 +365,7 @@ public class DebugOptions : MonoBehaviour
 			m_DisabledLights = new List<Light>();
 		}
 		EnableAllLights();
-		Light[] lights = GameObject.FindObjectsOfType<Light>() as Light[];
+		Light[] lights = GameObject.FindObjectsOfType<Light>();
 
 		foreach(Light light in lights)
 		{

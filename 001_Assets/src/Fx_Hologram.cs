@@ -219,7 +219,7 @@ public class Fx_Hologram : MonoBehaviour
 		MeshFilter meshFilter = gameObject.GetComponent<MeshFilter>();
 
 		if (meshFilter == null)
-			meshFilter = gameObject.AddComponent<MeshFilter>() as MeshFilter;
+			meshFilter = gameObject.AddComponent<MeshFilter>();
 
 		if (baseMesh)
 		{
@@ -238,7 +238,7 @@ public class Fx_Hologram : MonoBehaviour
 
 		if (meshRenderer == null)
 		{
-			meshRenderer = gameObject.AddComponent<MeshRenderer>() as MeshRenderer;
+			meshRenderer = gameObject.AddComponent<MeshRenderer>();
 			meshRenderer.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
 			meshRenderer.receiveShadows = false;
 		}

@@ -96,7 +96,7 @@ public class NetworkedNode : MonoBehaviour, ITrackerActivityTimerQuery, ITracker
 
 		NetworkedNodeEditorConnection CreatePoint(int i)
 		{
-			var manip = new GameObject(i.ToString()) as GameObject;
+			var manip = new GameObject(i.ToString());
 			var conn = manip.AddComponent(typeof(NetworkedNodeEditorConnection)) as NetworkedNodeEditorConnection;
 			conn.m_Owner = this;
 			manip.transform.parent = this.m_EditingBits;
@@ -329,7 +329,7 @@ public class NetworkedNode : MonoBehaviour, ITrackerActivityTimerQuery, ITracker
 			}
 			m_End = end;
 
-			var lineRenderer = new GameObject("LR") as GameObject;
+			var lineRenderer = new GameObject("LR");
 			lineRenderer.transform.parent = t;
 			lineRenderer.layer = 21;
 			m_LineRenderer = lineRenderer.AddComponent(typeof(LineRenderer)) as LineRenderer;

@@ -301,7 +301,7 @@ public class QDoSkillsTutorial : QBase, IQ_Destructable
     /// </summary>
     private bool AgentClassHasSkillPoints(AgentAI.AgentClass c)
     {
-        SkillManager skillManager = Manager.GetSkillManager() as SkillManager;
+        SkillManager skillManager = Manager.GetSkillManager();
 
         if (skillManager)
             return skillManager.GetAgentSkillData(c).m_CurrentLevel > 0;

@@ -67,7 +67,7 @@ public class QuestListUi : ItemScrollListUi<QuestElement>, IListDataSource<Quest
     void InitBackButton()
     {
         // It is added as a component on this object because QuestElement instances are components.
-        m_QuestBackButton = gameObject.AddComponent<QuestListUi.QuestElementBackButton>() as QuestElementBackButton; 
+        m_QuestBackButton = gameObject.AddComponent<QuestListUi.QuestElementBackButton>(); 
     }
 
     private bool HasBackButtonElement()

@@ -29,7 +29,7 @@ public class RepairDrone : AIEntity
 		// target.
 		if((state is Repair) == true)
 		{
-			Vector3 pos = ((state as Repair).m_target as Transform).position;
+			Vector3 pos = (state as Repair).m_target.position;
 			if((transform.position - pos).magnitude > 1f)
 			{
 				m_Stack.Push(new GoToPoint(transform, m_Locomotion, pos, 1f, MoveType.NONE, false, true), null);
@@ -52,7 +52,7 @@ public class RepairDrone : AIEntity
 	
 	public void Repair_object(Transform t)
 	{
-		Health h = (t as Transform).GetComponent<Health>();
+		Health h = t.GetComponent<Health>();
 		if(h != null)
 		{
 			Repair_object(h);

@@ -138,7 +138,7 @@ public class TileMap : MonoBehaviour
     {
         // Counts compound areas with no m_Areas list per tile ID under their position, so
         // RebuildAll can colour tiles by how many such compounds share an ID.
-        List<CompoundArea> ccd = new List<CompoundArea>(FindObjectsOfType<CompoundArea>() as CompoundArea[]);
+        List<CompoundArea> ccd = new List<CompoundArea>(FindObjectsOfType<CompoundArea>());
         Dictionary<uint, int> compoundTable = new Dictionary<uint, int>();
         foreach (CompoundArea ca in ccd)
         {
