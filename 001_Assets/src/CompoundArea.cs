@@ -149,8 +149,7 @@ public class CompoundArea : MonoBehaviour, ILoadSave
 
 	public virtual SaveComponentBase CreateSave()
 	{
-		SaveCompoundArea result = new SaveCompoundArea(this);
-		return result;
+		return new SaveCompoundArea(this);
 	}
 
 	/// <summary>
@@ -163,7 +162,7 @@ public class CompoundArea : MonoBehaviour, ILoadSave
 		{
 			foreach (Transform item in base.transform)
 			{
-				if (((UnityEngine.Object)item).name.Equals("Streets_HQ"))
+				if (item.name.Equals("Streets_HQ"))
 				{
 					CompoundArea component = item.GetComponent<CompoundArea>();
 					if (!m_Areas.Contains(component))
@@ -179,7 +178,7 @@ public class CompoundArea : MonoBehaviour, ILoadSave
 		}
 		foreach (Transform item2 in base.transform)
 		{
-			if (((UnityEngine.Object)item2).name.Equals("Compound_B_facilityMain"))
+			if (item2.name.Equals("Compound_B_facilityMain"))
 			{
 				CompoundArea component2 = item2.GetComponent<CompoundArea>();
 				if (!m_Areas.Contains(component2))

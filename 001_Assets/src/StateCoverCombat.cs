@@ -484,8 +484,7 @@ public class StateCoverCombat : State
 
 	public override string ExtraDebugInfo()
 	{
-		string text = string.Concat("timer  ", m_Timer, " prep ", m_PrepareMode);
-		return text;
+		return string.Concat("timer  ", m_Timer, " prep ", m_PrepareMode);
 	}
 
 	public override bool Update()
@@ -499,7 +498,7 @@ public class StateCoverCombat : State
 		{
 			if (DebugOptions.ms_DebugEnabled)
 			{
-				Log(((UnityEngine.Object)m_AIEntity).name + "Controllable exit cover combat no children");
+				Log(m_AIEntity.name + "Controllable exit cover combat no children");
 			}
 			return false;
 		}

@@ -15,7 +15,7 @@ public class StateEscortToPoint : State
 		{
 			// The server mirrors this state to clients by network id; a null target is sent as id
 			// 0.
-			this.m_AIEntity.CallRpcIDStateEscortToPoint(this.m_NID, (!(_target == null)) ? ((uint)_target.m_UID.GetNID()) : 0u, _radius);
+			this.m_AIEntity.CallRpcIDStateEscortToPoint(this.m_NID, (!(_target == null)) ? _target.m_UID.GetNID() : 0u, _radius);
 			this.m_Networked = true;
 		}
 		this.m_ArrestGroup = _arrestGroup;
@@ -84,7 +84,7 @@ public class StateEscortToPoint : State
 			}
 			// The arrestee must react to the slap; a false return is only logged, the approach
 			// still proceeds.
-			if (!this.m_Target.m_Stack.HandleMessage(Message.CreateMessageCause(EventMessageType.ACTION_ARRESTEE_SLAPPED, this.m_Target.transform, this.m_Owner, 0f, 1f, 268435455, false), true))
+			if (!this.m_Target.m_Stack.HandleMessage(Message.CreateMessageCause(EventMessageType.ACTION_ARRESTEE_SLAPPED, this.m_Target.transform, this.m_Owner, 0f, 1f, Message.AllGroups, false), true))
 			{
 				this.LogError("Arestee ignore being slapped(after arrest) message " + this.m_Target);
 				this.m_Target.LogError(" ignored being slapped (after arrest) by " + this.m_Owner.name, 0);
@@ -433,8 +433,7 @@ public class StateEscortToPoint : State
 					}
 					return false;
 				}
-				bool flag = this.m_ArrestGroup.AllDone();
-				if (flag)
+				if (this.m_ArrestGroup.AllDone())
 				{
 					base.AddChild(this.m_GotoForFinalAttack = new GoToTransform(this.m_Owner, this.m_AIEntity.m_Locomotion, this.m_Target.transform, 1.8f, 3f, Vector3.zero, MoveType.WALK, false, true, 0f), true);
 				}

@@ -42,7 +42,7 @@ public class StateMiniMechAttack : State
         {
             // A null target is sent to clients as netId 0. The lines after this read _target
             // without a null check, so _target must not be null.
-            m_AIEntity.CallRpcIDStateMiniMechAttack(m_NID, (uint) ((_target != null) ? _target.GetComponent<NetworkIdentity>().netId.Value : 0));
+            m_AIEntity.CallRpcIDStateMiniMechAttack(m_NID, (_target != null) ? _target.GetComponent<NetworkIdentity>().netId.Value : 0);
             m_Networked = true;
         }
 
@@ -143,7 +143,7 @@ public class StateMiniMechAttack : State
 
                 // This very high importance keeps other tasks from displacing the mech once it has
                 // jumped.
-                SetTaskImportance(9999999f);
+                SetTaskImportance(ActionPriority.IgnoreAllElse);
 
                 m_State = AttackState.jumping;
                 // Collision is turned off so the mech's own collider does not push against the

@@ -23,7 +23,7 @@ public class StateMiniMechExplosiveAttack : State
     {
         if (NetworkServer.active)
         {
-            m_AIEntity.CallRpcIDStateMiniMechExplosiveAttack(m_NID, (uint) ((_target != null) ? _target.GetComponent<NetworkIdentity>().netId.Value : 0));
+            m_AIEntity.CallRpcIDStateMiniMechExplosiveAttack(m_NID, (_target != null) ? _target.GetComponent<NetworkIdentity>().netId.Value : 0);
             m_Networked = true;
         }
 
@@ -60,7 +60,7 @@ public class StateMiniMechExplosiveAttack : State
     public override void OnPush()
     {
         UnityEngine.Debug.Log("PUSH: StateMiniMechExplosiveAttack");
-        SetTaskImportance(9999999f);
+        SetTaskImportance(ActionPriority.IgnoreAllElse);
     }
 
     protected override void DoPop()

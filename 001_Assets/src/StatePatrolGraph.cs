@@ -19,7 +19,7 @@ public class StatePatrolGraph : State, ILoadSaveState
 	{
 		if (NetworkServer.active && this.m_AIEntity != null)
 		{
-			this.m_AIEntity.CallRpcIDStatePatrolGraph(this.m_NID, (uint)((_dest != null) ? _dest.m_UID.GetID() : 0U), (uint)((_prev != null) ? _prev.m_UID.GetID() : 0U), _canInvestigate, _civ, false);
+			this.m_AIEntity.CallRpcIDStatePatrolGraph(this.m_NID, (_dest != null) ? _dest.m_UID.GetID() : 0U, (_prev != null) ? _prev.m_UID.GetID() : 0U, _canInvestigate, _civ, false);
 			this.m_Networked = true;
 		}
 		this.m_Owner = _owner;
@@ -96,8 +96,7 @@ public class StatePatrolGraph : State, ILoadSaveState
 
 	public SaveStatesBase CreateSave()
 	{
-		StatePatrolGraph.SaveStatePatrolGraph result = new StatePatrolGraph.SaveStatePatrolGraph(this);
-		return result;
+		return new StatePatrolGraph.SaveStatePatrolGraph(this);
 	}
 
 	public void AddFollower(AIEntity _ent, Vector3 _offset)
@@ -122,7 +121,7 @@ public class StatePatrolGraph : State, ILoadSaveState
 	{
 		if (NetworkServer.active && this.m_Networked)
 		{
-			this.m_AIEntity.CallRpcIDStatePatrolGraph(this.m_NID, (uint)((this.m_Goto != null) ? this.m_Goto.m_UID.GetID() : 0U), (uint)((this.m_Prev != null) ? this.m_Prev.m_UID.GetID() : 0U), this.m_CanInvestigate, this.m_Civilian, this.m_WaitForFollowers);
+			this.m_AIEntity.CallRpcIDStatePatrolGraph(this.m_NID, (this.m_Goto != null) ? this.m_Goto.m_UID.GetID() : 0U, (this.m_Prev != null) ? this.m_Prev.m_UID.GetID() : 0U, this.m_CanInvestigate, this.m_Civilian, this.m_WaitForFollowers);
 			this.m_Networked = true;
 		}
 	}
@@ -231,7 +230,7 @@ public class StatePatrolGraph : State, ILoadSaveState
 		this.AddChild(this.m_InvestigateGoto, true);
 		// 0.11 ranks just above plain patrolling (0.1). Entities at 0.1 or below are also the only
 		// ones validToTalkTo accepts.
-		this.SetTaskImportance(0.11f);
+		this.SetTaskImportance(ActionPriority.Investigating);
 	}
 
 	public override bool HandleMessage(Message _msg)
@@ -1058,7 +1057,7 @@ public class StatePatrolGraph : State, ILoadSaveState
 			}
 			this.m_InvestigateGoto = new GoToPoint(this.m_Owner, this.m_AIEntity.m_Locomotion, this.m_InvestigatePos, 1f, this.m_InvestigateQueuedMoveType, false, true);
 			this.AddChild(this.m_InvestigateGoto, true);
-			this.SetTaskImportance(0.11f);
+			this.SetTaskImportance(ActionPriority.Investigating);
 			return;
 		}
 		// After an ordinary child, the chance to investigate rises by 0.05 each time. Once it is
@@ -1494,8 +1493,7 @@ public class StatePatrolGraph : State, ILoadSaveState
 			}
 			GraphNode component = (this.m_Goto != 0U) ? AIWorld.Get().GetUID(this.m_Goto).GetComponent<GraphNode>() : null;
 			GraphNode component2 = (this.m_Prev != 0U) ? AIWorld.Get().GetUID(this.m_Prev).GetComponent<GraphNode>() : null;
-			StatePatrolGraph result = new StatePatrolGraph(_aie.transform, component, component2, this.m_CanInvestigate, this.m_Civilian, false);
-			return result;
+			return new StatePatrolGraph(_aie.transform, component, component2, this.m_CanInvestigate, this.m_Civilian, false);
 		}
 
 		public uint m_Next;

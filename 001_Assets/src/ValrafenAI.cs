@@ -474,13 +474,13 @@ public class ValrafenAI : AIEntity
 		case GunMode.pistol:
 		case GunMode.twoHands:
 			// Arms last a random 20 to 30 seconds, the chest 6 seconds and the head 10 seconds.
-			m_ChangeGunTimer = Random.RandomRange(20f, 30f);
+			m_ChangeGunTimer = Random.RandomRange(m_ChangeGunTimeHandsMin, m_ChangeGunTimeHandsMax);
 			break;
 		case GunMode.chest:
-			m_ChangeGunTimer = 6f;
+			m_ChangeGunTimer = m_ChangeGunTimeChest;
 			break;
 		case GunMode.head:
-			m_ChangeGunTimer = 10f;
+			m_ChangeGunTimer = m_ChangeGunTimeHead;
 			break;
 		}
 	}
@@ -721,7 +721,7 @@ public class ValrafenAI : AIEntity
 	{
 		if (!NetworkServer.active)
 		{
-			Debug.LogError((object)"Command CmdSetGunMode called on client.");
+			Debug.LogError("Command CmdSetGunMode called on client.");
 		}
 		else
 		{
@@ -733,7 +733,7 @@ public class ValrafenAI : AIEntity
 	{
 		if (!NetworkClient.active)
 		{
-			Debug.LogError((object)"Command function CmdSetGunMode called on server.");
+			Debug.LogError("Command function CmdSetGunMode called on server.");
 			return;
 		}
 		if (base.isServer)
@@ -756,7 +756,7 @@ public class ValrafenAI : AIEntity
 	{
 		if (!NetworkClient.active)
 		{
-			Debug.LogError((object)"RPC RpcSetGunMode called on server.");
+			Debug.LogError("RPC RpcSetGunMode called on server.");
 		}
 		else
 		{
@@ -768,7 +768,7 @@ public class ValrafenAI : AIEntity
 	{
 		if (!NetworkServer.active)
 		{
-			Debug.LogError((object)"RPC Function RpcSetGunMode called on client.");
+			Debug.LogError("RPC Function RpcSetGunMode called on client.");
 			return;
 		}
 		NetworkWriter networkWriter = new NetworkWriter();
