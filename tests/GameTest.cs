@@ -31,15 +31,16 @@ public abstract class GameTest : IDisposable
         Scenes.BaseQuest = null;
         EngineLoop.Reset();
         UnityEngine.Networking.NetworkServer.Reset();
-        DropHandlersOfDestroyedObjects();
+        DropDestroyedObjectsFromStatics();
         // The pause of a menu left open when the game was torn down outlives it (the count is static).
         while (Manager.IsPaused())
             Manager.UnPause();
     }
 
-    // The game's static events outlive the objects that subscribed to them (some never unsubscribe, as they live
-    // as long as the game): the next test must not call the objects that the start made and Reset destroyed.
-    static void DropHandlersOfDestroyedObjects()
+    // The game's static events and singleton references outlive the objects that they hold (some never let go, as
+    // they live as long as the game, or let go in an OnDestroy that the teardown's order breaks): the next test must
+    // not call or keep the objects that the start made and Reset destroyed.
+    static void DropDestroyedObjectsFromStatics()
     {
         foreach (Type type in typeof(Manager).Assembly.GetTypes())
         {
@@ -47,18 +48,20 @@ public abstract class GameTest : IDisposable
                 continue;
             foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
             {
-                if (field.IsInitOnly || field.IsLiteral || !typeof(Delegate).IsAssignableFrom(field.FieldType))
+                if (field.IsInitOnly || field.IsLiteral)
                     continue;
-                Delegate handlers;
+                object value;
                 try
                 {
-                    handlers = (Delegate)field.GetValue(null);
+                    value = field.GetValue(null);
                 }
                 catch (TypeInitializationException)
                 {
                     break;
                 }
-                if (handlers == null)
+                if (value is UnityEngine.Object held && held == null)
+                    field.SetValue(null, null);
+                if (!(value is Delegate handlers))
                     continue;
                 foreach (Delegate handler in handlers.GetInvocationList())
                     if (handler.Target is UnityEngine.Object target && target == null)
