@@ -176,7 +176,7 @@ public static class Scenes
 	{
 		// The engine's start: the game's static methods marked to run before the first scene loads.
 		foreach (MethodInfo m in typeof(Manager).Assembly.GetTypes().SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic)))
-			if (m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()?.loadType == RuntimeInitializeLoadType.BeforeSceneLoad)
+			if (m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute)))
 				m.Invoke(null, null);
 		GameObject holder = new GameObject("Prefabs");
 		holder.SetActive(false);
