@@ -228,8 +228,8 @@ public class FakeCiv : IPosition
             List<GraphNode> nodesOn = null;
             m_Prev = m_Next;
             m_Next = m_Next.NextNode( cameFrom, GraphTypes.CivilianWander , false , null , ref nodesOn);
-            // At a dead end NextNode returns cameFrom, so a null next node needs a null m_Prev; it is
-            // only logged.
+            // At a dead end NextNode returns cameFrom, so the next node is null only when there was
+            // none to come from; that is only logged.
             if ( m_Next == null )
             {
                 VelleZo.LogErrorSQL(" Fake Civ has Null NextNode ");
