@@ -122,6 +122,18 @@ public class NetworkAndSaveTests : IDisposable
         Assert.Equal(Vector3.zero, back.Knockback);
     }
 
+    // Damage sent with its message flag on (the default) keeps it when the receiver rebuilds it.
+    [Fact]
+    public void DamageRebuiltFromTheNetworkKeepsItsSendMessageFlag()
+    {
+        NewAIWorld();
+        Damage_data sent = new Damage_data(WeaponAmmoType.standard, 5f, 0f, null, 0f, 0f, Vector3.zero, null);
+        NetworkWriter writer = new NetworkWriter();
+        GeneratedNetworkCode._WriteDamage_dataNet_None(writer, Damage_dataNet.ValueOf(sent));
+        Damage_data back = GeneratedNetworkCode._ReadDamage_dataNet_None(ReaderOf(writer)).DamageData;
+        Assert.True(back.m_SendMessage);
+    }
+
     [Fact]
     public void ASyncVarChangeIsDirtyAndOnSerializeCarriesItToAnotherInstance()
     {

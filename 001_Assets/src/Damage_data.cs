@@ -72,6 +72,7 @@ public class Damage_data
         m_Knockback = _data.Knockback;
 
         m_PerfectShot = _data.PerfectShot;
+        m_SendMessage = _data.SendMessage;
         m_Radius = _data.Radius;
 
         m_DestructionToRegister = 0.0f;
