@@ -149,4 +149,35 @@ public class SaveLoadTests : GameTest
         Assert.DoesNotContain("Error: SaveGame", m_Log.ToString());
         Assert.DoesNotContain("failed to find UID", m_Log.ToString());
     }
+
+    // The last bonus type sits at the flags' top bit; a game saved with it earned has it again after the load.
+    [Fact]
+    public void TheLastBonusTypeEarnedBeforeTheSaveIsThereAfterTheLoad()
+    {
+        Game();
+        ProgressionManager progression = ProgressionManager.Get();
+        progression.SetGlobalBonus(ProgressionManager.BonusType.ShutDownPoisonGas);
+        Assert.True(Manager.GetInputControl().DoSaveGame(2));
+
+        Manager.ptr.DoLoadGame(2);
+        Assert.True(Until(() => !Manager.ptr.IsLoading()));
+        Assert.True(progression.HasGlobalBonus(ProgressionManager.BonusType.ShutDownPoisonGas));
+    }
+
+    // Leaving a game resets it: the district, faction and compound bonuses earned in it are gone.
+    [Fact]
+    public void BonusesEarnedInAGameAreGoneOnceThePlayerLeavesIt()
+    {
+        Game();
+        ProgressionManager progression = ProgressionManager.Get();
+        progression.SetDistrictBonus(ProgressionManager.BonusType.atmLocations, District.Industrial);
+        progression.SetFactionBonus(ProgressionManager.BonusType.atmLocations, GroupID.Police);
+        progression.SetCompoundBonus(ProgressionManager.BonusType.atmLocations, District.Industrial, Compound.CompoundType.Other);
+
+        Manager.ptr.DoExitCurrentGame(false);
+        Assert.True(Until(() => Menu.UserLoginUi.GameModePanelUi.IsVisible(), 3000));
+        Assert.False(progression.HasDistrictBonus(ProgressionManager.BonusType.atmLocations, District.Industrial));
+        Assert.False(progression.HasFactionBonus(ProgressionManager.BonusType.atmLocations, GroupID.Police));
+        Assert.False(progression.HasCompoundBonus(ProgressionManager.BonusType.atmLocations, District.Industrial, Compound.CompoundType.Other));
+    }
 }

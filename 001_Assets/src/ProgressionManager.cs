@@ -40,9 +40,9 @@ public class ProgressionManager : MonoBehaviour
 		}
 
 		/// <summary>
-		/// Builds a snapshot of the manager. The key and per-district arrays are cloned. The bonus
-		/// flag lists and the compound inner lists are stored by reference, so later changes to the
-		/// manager's lists also show up in this object.
+		/// Builds a snapshot of the manager. The key and per-district arrays, the bonus flag lists
+		/// and the compound inner lists are copied, so later changes to the manager do not show up
+		/// in this object.
 		/// </summary>
 		public SaveProgressionManager(ProgressionManager manager)
 		{
@@ -65,8 +65,8 @@ public class ProgressionManager : MonoBehaviour
 			m_DistrictMask = manager.m_DistrictMask;
 			m_HasSeenIntro = manager.m_HasSeenIntro;
 			m_GlobalBonusFlags = manager.m_GlobalBonusFlags;
-			m_DistrictBonusFlags = manager.m_DistrictBonusFlags;
-			m_FactionBonusFlags = manager.m_FactionBonusFlags;
+			m_DistrictBonusFlags = new List<int>(manager.m_DistrictBonusFlags);
+			m_FactionBonusFlags = new List<int>(manager.m_FactionBonusFlags);
 			m_EnemiesKilledWithoutBeingSeen = manager.m_EnemiesKilledWithoutBeingSeen;
 			m_EnemiesKilled = manager.m_EnemiesKilled;
 			m_DevsKilled = manager.m_DevsKilled;
@@ -74,7 +74,7 @@ public class ProgressionManager : MonoBehaviour
             m_CompoundBonuses.Clear();
 			foreach (List<int> list in manager.m_CompoundBonuses)
 			{
-				m_CompoundBonuses.Add(new DistrictCompoundsBonusSaveData(list));
+				m_CompoundBonuses.Add(new DistrictCompoundsBonusSaveData(new List<int>(list)));
 			}
         }
 	}
@@ -523,7 +523,7 @@ public class ProgressionManager : MonoBehaviour
 		for (int b = 0; b < (int)ProgressionManager.BonusType.COUNT; ++b)
 		{
 			BonusType bonus = (BonusType)b;
-			SetGlobalBonus(bonus, (pmSave.m_GlobalBonusFlags & (1 << b)) > 0);
+			SetGlobalBonus(bonus, (pmSave.m_GlobalBonusFlags & (1 << b)) != 0);
 
 			for (int d = 0; d < (int)District.COUNT; ++d)
 			{
@@ -532,7 +532,7 @@ public class ProgressionManager : MonoBehaviour
 				// rather than an index error.
 				if (pmSave.m_DistrictBonusFlags != null && pmSave.m_DistrictBonusFlags.Count > d)
 				{
-					val = (pmSave.m_DistrictBonusFlags[d] & (1 << b)) > 0;
+					val = (pmSave.m_DistrictBonusFlags[d] & (1 << b)) != 0;
 				}
 				SetDistrictBonus(bonus, (District)d, val);
 				
@@ -543,7 +543,7 @@ public class ProgressionManager : MonoBehaviour
 				bool val = false;
 				if (pmSave.m_FactionBonusFlags != null && pmSave.m_FactionBonusFlags.Count > faction)
 				{
-					val = (pmSave.m_FactionBonusFlags[faction] & (1 << b)) > 0;
+					val = (pmSave.m_FactionBonusFlags[faction] & (1 << b)) != 0;
 				}
 				SetFactionBonus(bonus, (GroupID)faction, val);
 			}
@@ -561,7 +561,7 @@ public class ProgressionManager : MonoBehaviour
 						bool val = false;
 						if (pmSave.m_CompoundBonuses[d] != null && pmSave.m_CompoundBonuses[d].m_CompoundBonuses.Count > compoundBonus)
 						{
-							val = (pmSave.m_CompoundBonuses[d].m_CompoundBonuses[compoundBonus] & (1 << b)) > 0;
+							val = (pmSave.m_CompoundBonuses[d].m_CompoundBonuses[compoundBonus] & (1 << b)) != 0;
 						}
 						SetCompoundBonus(bonus, (District)d, (Compound.CompoundType) compoundBonus, val);
 					}
@@ -1663,7 +1663,7 @@ public class ProgressionManager : MonoBehaviour
 				bool val = false;
 				if (bonusFlags != null && bonusFlags.Count > d)
 				{
-					val = (bonusFlags[d] & (1 << b)) > 0;
+					val = (bonusFlags[d] & (1 << b)) != 0;
 				}
 				// Every district and bonus pair goes through SetDistrictBonus, raising an event
 				// per call. UpdateLocationText then runs once more after the loop.
@@ -1684,7 +1684,7 @@ public class ProgressionManager : MonoBehaviour
 				bool val = false;
 				if (bonusFlags != null && bonusFlags.Count > faction)
 				{
-					val = (bonusFlags[faction] & (1 << b)) > 0;
+					val = (bonusFlags[faction] & (1 << b)) != 0;
 				}
 				SetFactionBonus(bonus, (GroupID)faction, val);
 			}	
