@@ -71,4 +71,16 @@ public class CharacterTests : GameTest
         Assert.True(Until(() => guard.m_Health.GetHealth() < 100f, 300));
         Assert.Empty(Thrown());
     }
+
+    // The agents' prefabs carry a shoulder torch, but the soldier's rig has no torch nodes: the torch removes itself and
+    // leaves no despawn callback on the soldier.
+    [Fact]
+    public void AShoulderTorchWithoutTorchNodesLeavesNoDespawnCallbackOnItsAgent()
+    {
+        AgentAI agent = StartWithTheLevel(_ => { foreach (AgentAI a in Manager.ptr.m_Agents) a.gameObject.AddComponent<SholderTorch>(); });
+        Frames(2);
+        SholderTorch torch = agent.m_ShoulderTorch;
+        Assert.True(torch is object && torch == null);
+        Assert.False(agent.IsEventCallbackRegistered(AIEventNotification.Despawn, torch.AIEntityEventCallback));
+    }
 }

@@ -35,12 +35,16 @@ public class SholderTorch : MonoBehaviour, IRespawnable
 		Wardrobe w = GetComponent<Wardrobe>();
 		m_TorchTargets = w.GetTorchNodes();
 		
-		// With no nodes there is nothing to drive, so the component removes itself. It still
-		// registers the despawn callback.
+		// With no nodes there is nothing to drive, so the component removes itself, and drops the
+		// despawn callback that a spawn's Respawned may already have registered.
 		if(m_TorchTargets == null || m_TorchTargets.Length == 0)
 		{
 			Destroy(this);
-			Respawned(false);
+			AIEntity entity = GetComponent<AIEntity>();
+			if(entity != null)
+			{
+				entity.UnRegisterEventCallback(AIEventNotification.Despawn, AIEntityEventCallback );
+			}
 			return;
 		}
 			
