@@ -277,4 +277,17 @@ public class AbilityTests : GameTest
         Assert.True(Until(() => atm.m_IsHacked, 600), "the ATM is not hacked");
         Assert.Empty(Thrown());
     }
+
+    // The sky drop removed from the soldier no longer follows the funds: spent below its cost, they leave it as it was.
+    [Fact]
+    public void ASkyDropRemovedFromItsAgentNoLongerFollowsTheFunds()
+    {
+        AgentAI agent = Game();
+        Ability skyDrop = agent.m_Abilities.RemoveAbility(Records.m_AbilitySkyDrop[0].m_ID);
+        Assert.True(skyDrop.IsEnabled);
+        Manager.GetMoneyManager().SetCurrentFunds(0f);
+        Frames(2);
+        Assert.True(skyDrop.IsEnabled);
+        Assert.Empty(Thrown());
+    }
 }

@@ -289,4 +289,10 @@ public class AbilitySkyDrop : Ability
         this.m_Designators.Remove(d);
         this.UpdateEnabled();
     }
+
+    public override void Remove()
+    {
+        base.Remove();
+        Manager.GetMoneyManager().OnFundsChange -= new MoneyManager.OnFundsChangeDelegate(this.OnFundsChange);
+    }
 }
