@@ -90,4 +90,26 @@ public class MultiplayerTests : GameTest
         Assert.Equal(DebugOptions.GetUser().m_MPServerName, rows.GetElement(0).GetComponentInChildren<Text>().text);
         Assert.Empty(Thrown());
     }
+
+    // A client that joins while an agent uses a terminal is sent the agent's interaction (the RPC that recreates it)
+    // as under way at the terminal's first point: the client starts it there too, the agent holding that point.
+    [Fact]
+    public void AClientSentAnInteractionUnderWayStartsItAtTheServersPoint()
+    {
+        AgentAI agent = StartWithTheLevel(null, a => a.m_Stack.IsEmpty());
+        BasicInteractable terminal = Place("DataTerminal", agent.transform.position + Vector3.forward,
+            t => Point(t.GetComponent<BasicInteractable>(), agent.transform.position), typeof(UID), typeof(BasicInteractable), typeof(InformationTerminal)).GetComponent<BasicInteractable>();
+        Scenes.Frame();
+
+        // This process as a client, no longer the server, receiving the server's RPC as its handler does.
+        NetworkServer.Shutdown();
+        StateBasicInteraction bi = new StateBasicInteraction(agent.transform, terminal, false, MoveType.RUN, null, false);
+        new StateBasicInteraction.NetworkData
+        {
+            m_State = StateBasicInteraction.InteractionState.interacting, m_DataIndex = 0, m_LocalRand = 0.5f,
+            m_TimeInteractionStarted = Manager.GameTime, m_TimeInteractionStartedSetByServer = true, m_InteractionTimeMax = 10f,
+        }.UpdateBI(bi);
+        Assert.Same(agent, terminal.m_InteractionData[0].m_AIEntity);
+        Assert.Empty(Thrown());
+    }
 }

@@ -260,11 +260,13 @@ public class StateBasicInteraction : State, Abilities.IAbilitiesToAllowQuery, UI
                 _bi.m_iData = _bi.m_Target.AllocSpecificInteractionData(m_DataIndex, _bi.m_AIEntity);
                 _bi.m_StartPosTransform = _bi.m_iData.m_StartPoint;
 
-                // The interaction is restarted with _checkNetStatus false because the server state
-                // is already interacting. Without this, the client would wait for a start
-                // confirmation that has already happened.
+                // The server state is already interacting, so the state is put back to waiting to
+                // start, as StartInteraction only starts from there and sets interacting itself. It
+                // is called with _checkNetStatus false. Without this, the client would wait for a
+                // start confirmation that has already happened.
                 if (_bi.m_State == InteractionState.interacting)
                 {
+					_bi.m_State = InteractionState.waitingToStart;
 					_bi.StartInteraction(false);
                 }
             }
@@ -720,6 +722,7 @@ public class StateBasicInteraction : State, Abilities.IAbilitiesToAllowQuery, UI
 
                     m_DidStartInteraction = true;
                 }
+			}
 
                 if ( m_AIEntity.m_Locomotion.GetNavStatus() != NavStatus.none )
 				{
@@ -773,7 +776,6 @@ public class StateBasicInteraction : State, Abilities.IAbilitiesToAllowQuery, UI
 				{
 					PushGoTo();
 				}
-			}
 		}
 
 		return true;
