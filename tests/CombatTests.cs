@@ -60,6 +60,20 @@ public class CombatTests : GameTest
         Assert.Empty(Thrown());
     }
 
+    // A guard told to shoot at a point high above him, where his rifle can't aim, gives up after a second or so of
+    // aiming badly: the order times out.
+    [Fact]
+    public void AGuardThatCannotAimAtAPointHighAboveHimTimesOutShootingAtIt()
+    {
+        AgentAI agent = StartWithTheLevel(null);
+        AIEntity guard = Enemy("GuardPrefab", agent.transform.position + Vector3.back * 30f, Vector3.back);
+        Shoot shoot = new Shoot(guard.transform, guard.transform.position + Vector3.up * 20f);
+        guard.PushState(shoot);
+        Assert.True(Until(() => guard.m_Stack.Find<Shoot>() == null, 120));
+        Assert.True(shoot.m_TimedOut);
+        Assert.Empty(Thrown());
+    }
+
     // The police's squad comes out of its compound to look into the agent's place (the level's civilian, whom the police
     // count on, far away), where the agent opens fire on a guard before it: the officer answers the agent's shooting by
     // attacking it, and calls reinforcements (once the police's last call is old enough, a minute or so into the game),

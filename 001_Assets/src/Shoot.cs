@@ -11,6 +11,8 @@ public class Shoot : State
 	Vector3 m_TargetPos;
 	Transform m_Target;
 	float m_Timer;
+	// Time spent aiming in this state, for the check on aiming badly for over a second.
+	float m_AimTimer;
 	Weapon m_Weapon;
     bool m_StopOnDeath;
     float m_StopOnWeaponAccuracy;
@@ -282,10 +284,11 @@ public class Shoot : State
                     m_Weapon.StopShooting( ); // begin a stopping process
                 }
             }
-            // After more than a second with the aim worse than 60 degrees (dot below 0.5),
-            // entities with a PerfectShot modifier force firing anyway. All others get a tiny exit
-            // time, so the next Update times out.
-            if (res < 0.5 && m_Timer > 1.0f)
+            // After more than a second of aiming in this state, an aim worse than 60 degrees (dot
+            // below 0.5) makes entities with a PerfectShot modifier force firing anyway. All
+            // others get a tiny exit time, so the next Update times out.
+            m_AimTimer += Time.deltaTime;
+            if (res < 0.5 && m_AimTimer > 1.0f)
             {
                 if (m_AIEntity.m_Modifiers.GetModifierAdditive(ModifierType.PerfectShot) > 0)
                 {
