@@ -43,6 +43,19 @@ public class AgentOrdersTests : GameTest
         Assert.Empty(Thrown());
     }
 
+    // On screen (the engine's visibility call), the agent walks by its navigation, not the unseen character's cheap
+    // movement. Sent off on a goto but held where it stands (blocked), it counts as stuck for whoever asks, once held for
+    // over a second past its nav's start.
+    [Fact]
+    public void AnAgentHeldInPlaceOnItsWayCountsAsStuck()
+    {
+        AgentAI agent = StartWithSoldier(PlaceGround);
+        Vector3 at = agent.transform.position;
+        agent.IOnBecameVisible();
+        Order(new CommandData(agent.m_UID.GetID(), CommandID.GOTO, at + new Vector3(60f, 0f, 0f)));
+        Assert.True(Until(() => { agent.transform.position = at; return agent.m_Locomotion.IsStuck(); }, 300));
+    }
+
     [Fact]
     public void AUseCoverOrderTakesTheAgentIntoThePlacedCover()
     {

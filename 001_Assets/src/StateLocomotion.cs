@@ -52,6 +52,9 @@ public class StateLocomotion : INavAgent
 
     float m_StuckTimer;
     float m_StuckTimerSevere;
+    // How long the agent has been slow, for IsStuck; unlike m_StuckTimerSevere, the renav check
+    // does not reset it.
+    float m_StuckTime;
     float m_StuckTimerMax;
     float m_StopTimer;
     bool m_EmergencyStop;
@@ -164,7 +167,7 @@ public class StateLocomotion : INavAgent
     }
     public bool IsStuck()
     {
-        return m_StuckTimerSevere > 1.0f && !m_ignoreNavMesh;
+        return m_StuckTime > 1.0f && !m_ignoreNavMesh;
     }
     public Vector3 GetDestination()
     {
@@ -1457,11 +1460,13 @@ public class StateLocomotion : INavAgent
             {
             m_StuckTimer += Time.deltaTime;
             m_StuckTimerSevere += Time.deltaTime;
+            m_StuckTime += Time.deltaTime;
             }
         else
             {
             m_StuckTimer = 0;
             m_StuckTimerSevere = 0;
+            m_StuckTime = 0;
             }
 
         if (m_StuckTimerSevere > 1.0f && !m_ignoreNavMesh)
