@@ -72,8 +72,8 @@ public class CharacterTests : GameTest
         Assert.Empty(Thrown());
     }
 
-    // The agents' prefabs carry a shoulder torch, but the soldier's rig has no torch nodes: the torch removes itself and
-    // leaves no despawn callback on the soldier.
+    // Given a shoulder torch, an agent whose rig has no torch nodes loses it: the torch removes itself and leaves no
+    // despawn callback on the agent.
     [Fact]
     public void AShoulderTorchWithoutTorchNodesLeavesNoDespawnCallbackOnItsAgent()
     {

@@ -36,15 +36,11 @@ public class SholderTorch : MonoBehaviour, IRespawnable
 		m_TorchTargets = w.GetTorchNodes();
 		
 		// With no nodes there is nothing to drive, so the component removes itself, and drops the
-		// despawn callback that a spawn's Respawned may already have registered.
+		// despawn callback that a spawn's Respawned may already have registered, as a despawn does.
 		if(m_TorchTargets == null || m_TorchTargets.Length == 0)
 		{
 			Destroy(this);
-			AIEntity entity = GetComponent<AIEntity>();
-			if(entity != null)
-			{
-				entity.UnRegisterEventCallback(AIEventNotification.Despawn, AIEntityEventCallback );
-			}
+			AIEntityEventCallback(GetComponent<AIEntity>(), AIEventNotification.Despawn);
 			return;
 		}
 			
